@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AnimalHealth : AIHealth {
+
+
+
+    public void EnableLegColliders(bool b)
+    {
+        Legs.Collider.enabled = b;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses only the base holding behaviour.
+/// </summary>
+public class BoardHoldingBehaviour : ItemHoldingBehaviour
+{
+}

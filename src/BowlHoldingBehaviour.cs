@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BowlHoldingBehaviour : ItemHoldingBehaviour
+{
+	/// <summary>
+	/// Overridden empty, so using a bowl does nothing here.
+	/// </summary>
+	protected override void OnItemUsed()
+	{
+	}
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Dialog that picks a number of hours to sleep or wait and previews when it ends.
+/// </summary>
+public class GUISleepWaitTimer : GUIWindow
+{
+	[SerializeField]
+	private TextMeshProUGUI m_uiHours;
+
+	[SerializeField]
+	private Slider m_uiTimerSlider;
+
+	[SerializeField]
+	private GameObject m_uiSleepInfo;
+
+	[SerializeField]
+	private GameObject m_uiWaitInfo;
+
+	private SleepingActivity m_SleepingActivity;
+
+	/// <summary>
+	/// Slider value in hours; kept between openings because Open writes it back into the slider.
+	/// </summary>
+	private float m_fTimer = 1f;
+
+	public void OnAccept()
+	{
+		FirstDayDirector day = GameManager.Instance.Day01;
+		SecondDayDirector day2 = GameManager.Instance.Day02;
+		// The first-day director being active schedules the day change and the second-day event 6
+		// seconds after accepting.
+		if (day.gameObject.activeSelf)
+		{
+			day.Invoke("SetNextDay", 6f);
+			day2.Invoke("KillAllAnimalsBurnBarn", 6f);
+		}
+		// The fractional part of the slider value is dropped: 7.8 sleeps 7 hours.
+		m_SleepingActivity.SleepForHours((int)m_fTimer);
+		Close();
+	}
+
+	public void OnCancel()
+	{
+		m_SleepingActivity.Cancel();
+		Close();
+	}
+
+	public void OnSliderValue(Slider slider)
+	{
+		m_fTimer = slider.value;
+		Refresh();
+	}
+
+	private void More()
+	{
+		m_uiTimerSlider.value += 1f;
+	}
+
+	private void Less()
+	{
+		m_uiTimerSlider.value -= 1f;
+	}
+
+	public override void Open()
+	{
+		base.Open();
+		// SetValueWithoutNotify keeps OnSliderValue from firing while the stored value is
+		// restored.
+		m_uiTimerSlider.SetValueWithoutNotify(m_fTimer);
+		Refresh();
+		// The short lock stops the button press that opened or closed the dialog from also
+		// triggering a controller action here.
+		ControllerSupport.Instance.Lock(0.25f);
+		ControllerSupport instance = ControllerSupport.Instance;
+		instance.OnLeftActionEvent = (Action)Delegate.Combine(instance.OnLeftActionEvent, new Action(Less));
+		ControllerSupport instance2 = ControllerSupport.Instance;
+		instance2.OnRightActionEvent = (Action)Delegate.Combine(instance2.OnRightActionEvent, new Action(More));
+		ControllerSupport instance3 = ControllerSupport.Instance;
+		instance3.OnConfirmActionEvent = (Action)Delegate.Combine(instance3.OnConfirmActionEvent, new Action(OnAccept));
+		ControllerSupport instance4 = ControllerSupport.Instance;
+		instance4.OnCancelActionEvent = (Action)Delegate.Combine(instance4.OnCancelActionEvent, new Action(OnCancel));
+	}
+
+	public override void Close()
+	{
+		// Closing without having gone to sleep cancels the activity, so both Cancel and plain
+		// Close end it.
+		if (!m_SleepingActivity.WentSleeping)
+		{
+			m_SleepingActivity.Cancel();
+		}
+		base.Close();
+		ControllerSupport.Instance.Lock(0.25f);
+		ControllerSupport instance = ControllerSupport.Instance;
+		// Remove must match the delegates added in Open; otherwise each opening would stack
+		// another Less, More, OnAccept and OnCancel.
+		instance.OnLeftActionEvent = (Action)Delegate.Remove(instance.OnLeftActionEvent, new Action(Less));
+		ControllerSupport instance2 = ControllerSupport.Instance;
+		instance2.OnRightActionEvent = (Action)Delegate.Remove(instance2.OnRightActionEvent, new Action(More));
+		ControllerSupport instance3 = ControllerSupport.Instance;
+		instance3.OnConfirmActionEvent = (Action)Delegate.Remove(instance3.OnConfirmActionEvent, new Action(OnAccept));
+		ControllerSupport instance4 = ControllerSupport.Instance;
+		instance4.OnCancelActionEvent = (Action)Delegate.Remove(instance4.OnCancelActionEvent, new Action(OnCancel));
+	}
+
+	public override void Refresh()
+	{
+		base.Refresh();
+		m_uiHours.text = (int)m_fTimer + " " + LocalizedTexts.Get("Hours");
+		if ((bool)TimeController.Instance)
+		{
+			DateTime currentDate = TimeController.Instance.CurrentDate;
+			// Same truncated hour count as OnAccept, so the preview matches the actual sleep.
+			currentDate = currentDate.AddHours((int)m_fTimer);
+			if (m_SleepingActivity.IsInBed())
+			{
+				TextMeshProUGUI uiHours = m_uiHours;
+				// Minutes are zero-padded, hours are not: 7:05, not 07:05.
+				uiHours.text = uiHours.text + ", " + LocalizedTexts.Get("WakeUpAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
+			}
+			else
+			{
+				TextMeshProUGUI uiHours2 = m_uiHours;
+				uiHours2.text = uiHours2.text + ", " + LocalizedTexts.Get("StopWaitingAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
+			}
+		}
+		m_uiSleepInfo.SetActive(m_SleepingActivity.IsInBed());
+		m_uiWaitInfo.SetActive(!m_SleepingActivity.IsInBed());
+	}
+
+	public void SetActivity(SleepingActivity sa)
+	{
+		m_SleepingActivity = sa;
+	}
+}

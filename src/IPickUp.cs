@@ -1,0 +1,7 @@
+public interface IPickUp
+{
+	/// <summary>
+	/// Returns the item data of whatever was picked up.
+	/// </summary>
+	ItemData PickUp();
+}

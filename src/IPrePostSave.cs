@@ -1,0 +1,9 @@
+/// <summary>
+/// Paired hooks that run before and after a save.
+/// </summary>
+public interface IPrePostSave
+{
+	void PreSave();
+
+	void PostSave();
+}

@@ -1,0 +1,78 @@
+using System;
+using UnityEngine.UI;
+using TMPro;
+
+/// <summary>
+/// Wraps the shared GUIAmountSlider for the grabber, forwarding confirm and cancel to the active
+/// grabber mode.
+/// </summary>
+public class ItemSlider
+{
+    private GUIItemGrabber _guiItemGrabber;
+    private GUIAmountSlider m_AmountSlider;//Gui item slider
+    private Image _icon;
+    private TextMeshProUGUI _text;
+
+    public ItemSlider(GUIItemGrabber gUIItemGrabber, Image icon, TextMeshProUGUI text)
+    {
+        _guiItemGrabber = gUIItemGrabber;
+        _icon = icon;
+        _text = text;
+        m_AmountSlider = GUIManager.Instance.GUIAmountSlider;
+        GUIAmountSlider gUIAmountSlider = m_AmountSlider;
+        // Handlers are appended and never removed, so each constructed ItemSlider adds another
+        // listener to the shared slider and shop.
+        gUIAmountSlider.OnConfirmEvent = (Action)Delegate.Combine((Delegate)gUIAmountSlider.OnConfirmEvent, (Action)delegate
+        {
+            OnConfirmAmountSlider();
+        });
+        GUIAmountSlider gUIAmountSlider2 = m_AmountSlider;
+        gUIAmountSlider2.OnCancelEvent = (Action)Delegate.Combine((Delegate)gUIAmountSlider2.OnCancelEvent, (Action)delegate
+        {
+            OnCancelAmountSlider();
+        });
+
+        //Cancel the amount slider when the shop gets closed
+        GUIShop shopInstance = GUIManager.Instance.Shop;
+        // Closing the shop cancels any pending amount choice so a purchase cannot be confirmed
+        // after the shop is gone.
+        shopInstance.OnCloseEvent = (Action)Delegate.Combine(shopInstance.OnCloseEvent, (Action)delegate
+        {
+            OnCancelAmountSlider();
+        });
+    }
+
+    public void ShowAmountSlider(int iMin, int iMax, ItemData itemData, int cost, GUIContainerWindow sourceContainer)
+    {
+        GUIManager.Instance.OpenAmountSlider(iMin, iMax, itemData, cost, sourceContainer);
+        // The drag icon and count are hidden while the amount is being chosen.
+        _icon.enabled = false;
+        _text.text = "";
+    }
+
+    private void HideAmountSlider()
+    {
+        GUIManager.Instance.CloseAmountSlider();
+    }
+
+    private void OnConfirmAmountSlider()
+    {
+        // The chosen value must be stored before the mode's confirm reads GetDuplicates; the grab
+        // is cleared only afterwards.
+        _guiItemGrabber.SetDuplicates = GUIManager.Instance.GUIAmountSlider.GetValue();
+        _guiItemGrabber.GetCurrentMode.OnConfirmSlider();
+        HideAmountSlider();
+        _guiItemGrabber.Clear();
+    }
+
+    private void OnCancelAmountSlider()
+    {
+        HideAmountSlider();
+        _guiItemGrabber.Clear();
+    }
+
+    public bool IsAmountSliderOpened()
+    {
+        return m_AmountSlider.IsOpened;
+    }
+}

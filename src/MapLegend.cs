@@ -1,0 +1,81 @@
+using UnityEngine;
+
+public class MapLegend : MonoBehaviour, ISaveManager
+{
+	[SerializeField]
+	private LegendLabel[] _legendLabels;
+
+	[SerializeField]
+	private Color m_cSelectedColor = Color.white;
+
+	[SerializeField]
+	private Color m_cDefaultColor = Color.gray;
+
+	[SerializeField]
+	private GameObject m_CancelHint;
+
+	public (int ID, int Year) LoadedSeasonID { get; set; } = (ID: -1, Year: -1);
+
+	/// <summary>
+	/// Expects one "True|"/"False|" per label; the trailing separator leaves an empty last element
+	/// that the loop skips.
+	/// </summary>
+	public void LoadInformation(string info)
+	{
+		string[] array = info.Split('|');
+		for (int i = 0; i < array.Length - 1; i++)
+		{
+			_legendLabels[i].GetSwitchManager.isOn = bool.Parse(array[i]);
+		}
+	}
+
+	public void PostLoad()
+	{
+	}
+
+	/// <summary>
+	/// Every entry ends in "|", which LoadInformation relies on.
+	/// </summary>
+	public string SaveInformation()
+	{
+		string text = "";
+		for (int i = 0; i < _legendLabels.Length; i++)
+		{
+			text = text + _legendLabels[i].GetSwitchManager.isOn + "|";
+		}
+		return text;
+	}
+
+	/// <summary>
+	/// Selected labels get the selected colour, all others the default; each label needs a
+	/// ControllerNavigationElement.
+	/// </summary>
+	public void RefreshHighlights()
+	{
+		for (int i = 0; i < _legendLabels.Length; i++)
+		{
+			ControllerNavigationElement component = ((Component)_legendLabels[i]).GetComponent<ControllerNavigationElement>();
+			_legendLabels[i].SetLabelColor(component.IsSelected() ? m_cSelectedColor : m_cDefaultColor);
+		}
+	}
+
+	/// <summary>
+	/// Toggles only the first selected label.
+	/// </summary>
+	public void OnGamepadConfirm()
+	{
+		for (int i = 0; i < _legendLabels.Length; i++)
+		{
+			if (((Component)_legendLabels[i]).GetComponent<ControllerNavigationElement>().IsSelected())
+			{
+				_legendLabels[i].GetSwitchManager.AnimateSwitch();
+				break;
+			}
+		}
+	}
+
+	public void ShowCancelHint(bool b)
+	{
+		m_CancelHint.SetActive(b);
+	}
+}

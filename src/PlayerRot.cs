@@ -1,0 +1,35 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PlayerRot : MonoBehaviour
+{
+    private float MouseSensitivity = 2f;
+    public bool goRot = false;
+
+    Rigidbody Rigid; 
+
+    void Start()
+    {
+        StartCoroutine(enableRot());
+    }
+    private void FixedUpdate()
+    {
+        if (goRot)
+        {
+            // Read in FixedUpdate, so the turn speed follows the physics rate rather than the
+            // frame rate.
+            transform.Rotate(new Vector3(0f, Input.GetAxis("Mouse X") * MouseSensitivity, 0f));
+        }
+
+    }
+
+    /// <summary>
+    /// Mouse rotation stays off for the first second after Start.
+    /// </summary>
+    public IEnumerator enableRot()
+    {
+        yield return new WaitForSeconds(1);
+        goRot = true;
+    }
+}

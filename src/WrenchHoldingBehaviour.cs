@@ -1,0 +1,6 @@
+/// <summary>
+/// Uses the base behaviour unchanged.
+/// </summary>
+public class WrenchHoldingBehaviour : ItemHoldingBehaviour
+{
+}
