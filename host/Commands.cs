@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using Michsky.UI.Dark;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+// The stand-in keyboard and mouse: one command a line.
+//   frames N          run N frames
+//   key NAME          press a key (a KeyCode name) for one frame
+//   click PATH        click the object at a hierarchy path, e.g. Preloader/Canvas/MainMenu/Home/NewGame
+//   hold PATH N       press the mouse on the object, hold it N frames, release
+//   set PATH VALUE    drag the slider at PATH to VALUE
+//   pick PATH INDEX   choose item INDEX of the dropdown at PATH
+//   show PATH         print what is shown under PATH (active objects, texts, values)
+//   quit              end the input
+public static class Commands
+{
+	public static bool Run(string line)
+	{
+		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0 || words[0].StartsWith("#"))
+			return true;
+		string arg = words.Length > 1 ? words[1] : "";
+		switch (words[0])
+		{
+			case "frames": Engine.Run(words.Length > 1 ? int.Parse(arg) : 1); return true;
+			case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return true;
+			case "click": Click(arg); return true;
+			case "hold": Hold(arg, int.Parse(words[2])); return true;
+			case "set": SetSlider(arg, float.Parse(words[2], CultureInfo.InvariantCulture)); return true;
+			case "pick": Pick(arg, int.Parse(words[2])); return true;
+			case "show": Console.Write(Show(arg)); return true;
+			case "quit": Application.Quit(); return true;
+		}
+		return false;
+	}
+
+	public static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Frame();
+		Input.SetKey(key, false);
+		Engine.Frame();
+	}
+
+	// A click: the button's onClick, or the pointer handlers of the object and its parents.
+	public static void Click(string path)
+	{
+		var go = Shown(path);
+		var button = go.GetComponent<Button>();
+		if (button != null)
+			button.Click();
+		else
+		{
+			var data = Pointer(go);
+			Handle<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+			Handle<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+			Handle<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+		}
+		Engine.Frame();
+	}
+
+	public static void Hold(string path, int frames)
+	{
+		var go = Shown(path);
+		var data = Pointer(go);
+		Handle<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+		Engine.Run(frames);
+		if (go != null)
+			Handle<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+		Engine.Frame();
+	}
+
+	public static void SetSlider(string path, float value)
+	{
+		Shown(path).GetComponent<Slider>().value = value;
+		Engine.Frame();
+	}
+
+	public static void Pick(string path, int index)
+	{
+		Shown(path).GetComponent<CustomDropdown>().ChangeDropdownInfo(index);
+		Shown(path).GetComponent<CustomDropdown>().dropdownItems[index].OnItemSelection.Invoke();
+		Engine.Frame();
+	}
+
+	public static string Show(string path)
+	{
+		var go = TitleScene.Find(path);
+		if (go == null)
+			return path + ": not found\n";
+		var text = new StringBuilder();
+		Show(go.transform, path, text);
+		return text.ToString();
+	}
+
+	static void Show(Transform t, string path, StringBuilder text)
+	{
+		if (!t.gameObject.activeInHierarchy)
+			return;
+		string value = null;
+		if (t.GetComponent<Text>() != null) value = "\"" + t.GetComponent<Text>().text + "\"";
+		else if (t.GetComponent<TextMeshProUGUI>() != null) value = "\"" + t.GetComponent<TextMeshProUGUI>().text + "\"";
+		else if (t.GetComponent<Slider>() != null) value = "= " + t.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
+		else if (t.GetComponent<SwitchManager>() != null) value = t.GetComponent<SwitchManager>().isOn ? "[on]" : "[off]";
+		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText.text + "]";
+		else if (t.GetComponent<Button>() != null) value = "(button)";
+		text.Append(path).Append(value != null ? " " + value : "").Append('\n');
+		for (int i = 0; i < t.childCount; i++)
+			Show(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+	}
+
+	// Only what is on screen can be clicked.
+	static GameObject Shown(string path)
+	{
+		var go = TitleScene.Find(path);
+		if (go == null)
+			throw new ArgumentException(path + ": not found");
+		if (!go.activeInHierarchy)
+			throw new ArgumentException(path + ": not shown");
+		return go;
+	}
+
+	static PointerEventData Pointer(GameObject go)
+	{
+		var data = new PointerEventData(EventSystem.current);
+		for (var t = go.transform; t != null; t = t.parent)
+			data.hovered.Add(t.gameObject);
+		return data;
+	}
+
+	static void Handle<T>(GameObject go, Action<T> call) where T : class
+	{
+		foreach (var handler in go.GetComponentsInParent<T>())
+		{
+			call(handler);
+			return;
+		}
+	}
+}
