@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Pathfinding;
 using UnityEngine;
-using Utils;
 using Random = System.Random;
 
 public class AIBasic : MonoBehaviour, IInteractive, ISaveObject
@@ -171,7 +170,7 @@ public class AIBasic : MonoBehaviour, IInteractive, ISaveObject
     {
 		// Any health state other than Normal sends the creature to DeadState, even with HP left.
 		// The false return lets overriding code skip the rest of its update.
-		if (_health.HP <= 0 || _health.StateHealth != AIHealth.HealthStates.Normal)
+		if (_health.HP <= 0 || _health.StateHealth != AIHealth.HealthState.Healthy)
 		{
 			System.Type nextState = typeof(DeadState);
 			SwitchToNewState(nextState);

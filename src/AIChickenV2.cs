@@ -73,7 +73,7 @@ public class AIChickenV2 : AIAnimal2_0
     {
         base.RegenResource();
 
-        if (_sex == Sex.MALE)
+        if (_sex == Sex.Male)
             return;
 
         if (PlaceToSleep != null)

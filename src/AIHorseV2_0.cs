@@ -1,4 +1,3 @@
-using FLProject.Scripts.Managers.Others;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -15,8 +15,8 @@ public class AIMayor : AINPC
 
     private void OnPermission()
     {
-        // Relies on RelationsLevel being ordered so Friend and above compare as greater or equal.
-        if (GetPlayerRelationsLevel() >= RelationsLevel.Friend)
+        // Relies on PlayerRelationsLevel being ordered so Friendly and above compare as greater or equal.
+        if (GetPlayerRelationsLevel() >= PlayerRelationsLevel.Friendly)
         {
             GUIManager.Instance.CloseAllWindows();
             GUIManager.Instance.Map.SetMode(GUIMap.Mode.MayorMap);

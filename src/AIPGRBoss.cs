@@ -58,7 +58,7 @@ public class AIPGRBoss : AINPC
     {
         // Below neutral relations he refuses. The integer Random.Range excludes its upper bound,
         // so one of lines 0 to 2 is spoken.
-        if (GetPlayerRelationsLevel() < RelationsLevel.Neutral)
+        if (GetPlayerRelationsLevel() < PlayerRelationsLevel.Neutral)
         {
             SpeakAblity.Speak(LocalizedTexts.Get("PGR_Anthony_RelationsTooLow_" + UnityEngine.Random.Range(0, 3)));
             return;

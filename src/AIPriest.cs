@@ -24,7 +24,7 @@ public class AIPriest : AINPC
 
         // These options are new Interaction objects on every call. They are hidden while falling
         // or in any special state.
-        if (CurrentStateType != typeof(FallStandUpState) && SpecialState == SpecialState.None)
+        if (CurrentStateType != typeof(FallStandUpState) && SpecialState == SpecialStates.None)
         {
             interactionList.Add(new Interaction(LocalizedTexts.Get("ChurchDonation"), null, gameObject, OnDonation));
             interactionList.Add(new Interaction(LocalizedTexts.Get("ChurchMass"), null, gameObject, OnAttemptMass));

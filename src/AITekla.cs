@@ -64,7 +64,7 @@ public class AITekla : AINPC
             SpeakAblity.Speak(LocalizedTexts.Get("Tekla_Find_Not_Available"));
             return;
         }
-        if (GetPlayerRelationsLevel() < RelationsLevel.Neutral)
+        if (GetPlayerRelationsLevel() < PlayerRelationsLevel.Neutral)
         {
             SpeakAblity.Speak(LocalizedTexts.Get("Tekla_RelationsTooLow_" + UnityEngine.Random.Range(0, 3)));
             return;

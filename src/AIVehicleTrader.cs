@@ -133,7 +133,7 @@ public class AIVehicleTrader : AINPC
 
     private void OnRecoverUI()
     {
-        if (GetPlayerRelationsLevel() < RelationsLevel.Neutral)
+        if (GetPlayerRelationsLevel() < PlayerRelationsLevel.Neutral)
         {
             SpeakAblity.Speak(LocalizedTexts.Get("Tadeus_RelationsTooLow_" + UnityEngine.Random.Range(0, 3)));
             return;

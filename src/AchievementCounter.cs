@@ -19,7 +19,7 @@ public class AchievementCounter : MonoBehaviour, ISaveManager, ITimeHasChangedLi
     private float _timeDidntSleep;
     private bool _didntSleepAchievementAlreadySent;
     private List<GameObject> _listOfChickens;
-    public (int periodID, int year) LoadedSeasonID { get; set; }
+    public (int, int) LoadedSeasonID { get; set; }
     /// <summary>
     /// Checked one per frame in turn, so five checks take five frames per round.
     /// </summary>
@@ -128,7 +128,7 @@ public class AchievementCounter : MonoBehaviour, ISaveManager, ITimeHasChangedLi
     {
         // Skips the reset when the period is the one loaded from the save, so loaded counts
         // survive the first period event.
-        if (LoadedSeasonID.year == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.periodID == TimeController.Instance.CurrentTimePeriodID)
+        if (LoadedSeasonID.Item2 == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.Item1 == TimeController.Instance.CurrentTimePeriodID)
             return;
 
         _peopleDrenchedShit = 0;
@@ -141,7 +141,7 @@ public class AchievementCounter : MonoBehaviour, ISaveManager, ITimeHasChangedLi
 
     private void ResetAlcoholProducedDaily()
     {
-        if (LoadedSeasonID.year == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.periodID == TimeController.Instance.CurrentTimePeriodID)
+        if (LoadedSeasonID.Item2 == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.Item1 == TimeController.Instance.CurrentTimePeriodID)
             return;
 
         _alcoholProducedInOneDay = 0;
@@ -165,7 +165,7 @@ public class AchievementCounter : MonoBehaviour, ISaveManager, ITimeHasChangedLi
     private void ResetApplesYearly()
     {
         // Apples count per year; a loaded year keeps its total.
-        if (LoadedSeasonID.year == TimeController.Instance.CurrentDate.Year)
+        if (LoadedSeasonID.Item2 == TimeController.Instance.CurrentDate.Year)
             return;
 
         _applesProducedInYear = 0;
@@ -188,7 +188,7 @@ public class AchievementCounter : MonoBehaviour, ISaveManager, ITimeHasChangedLi
 
     private void ResetStolenObjectDaily()
     {
-        if (LoadedSeasonID.year == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.periodID == TimeController.Instance.CurrentTimePeriodID)
+        if (LoadedSeasonID.Item2 == TimeController.Instance.CurrentDate.Year && LoadedSeasonID.Item1 == TimeController.Instance.CurrentTimePeriodID)
             return;
 
         _stolenObjects = 0;

@@ -98,7 +98,7 @@ public class AnimalsToBoxTask : TaskWife
     /// </summary>
     private void CheckAnimalHealth(AIHealth health, AIAnimal2_0 aiHandler, AnimalPen[] animalPens, ref int iteLimit)
     {
-        if(health.StateHealth == AIHealth.HealthState.Alive && !aiHandler.IsSmall && !aiHandler.IsPet)
+        if(health.StateHealth == AIHealth.HealthState.Healthy && !aiHandler.IsSmall && !aiHandler.IsPet)
         {
             if (!aiHandler.enabled)
             {

@@ -105,7 +105,7 @@ public class BarCustomer : MonoBehaviour
 		{
 			// Any mode other than Normal uses the time-lapse logic, which teleports with SetAt and
 			// settles each phase in a single decision instead of walking and counting cycles.
-			if (TimeController.Instance.TimePassMode != TimeController.TimePass.Normal) 
+			if (TimeController.Instance.TimePassMode != TimePassMode.Normal) 
 			{
 				OnTimeLapseDecision();
 			}

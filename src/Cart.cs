@@ -4,7 +4,6 @@ using OneHourStudio.SnowDecalPainter;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Represents a vehicle that can be towed, controls wheels, connection, movement and stripe of both the vehicle and the towing animal/vehicle.

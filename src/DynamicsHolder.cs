@@ -1,4 +1,3 @@
-using BrataVik.SaveFileSystem;
 using System.Collections;
 
 using System.Collections.Generic;

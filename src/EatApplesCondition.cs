@@ -1,6 +1,4 @@
 using UnityEngine;
-using Utils;
-using Utils.InventorySystem;
 
 public class EatApplesCondition : TutorialCondition
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 using AwesomeTechnologies.Vegetation;
-using SymerioInput;
 using System;
 
 /// <summary>

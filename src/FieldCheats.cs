@@ -12,7 +12,7 @@ public class FieldCheats : CheatCategory
 {
     public override string GetNameOfCategory => "Field";
 
-    public override List<(string name, Action act)> ReturnActions()
+    public override List<(string, Action)> ReturnActions()
     {
         List<(string name, Action act)> actions = new List<(string name, Action act)>();
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using I2.Loc;
 
 public class FlailableItem : Item
 {

@@ -1,4 +1,3 @@
-using GreenHell;
 using System.Collections.Generic;
 using UnityEngine;
 

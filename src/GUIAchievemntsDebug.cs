@@ -1,4 +1,3 @@
-using FLProject.Scripts.Managers.GameManagers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using EasyUI.Tabs;
 using Michsky.UI.Dark;
 using System;
 using System.Collections.Generic;

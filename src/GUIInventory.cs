@@ -905,7 +905,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
 
     private void OnGamepadLT()
     {
-        // Filter values are walked as consecutive enum values from All to Stackable, and the ends
+        // Filter values are walked as consecutive enum values from All to Other, and the ends
         // do not wrap.
         if (GetItemFilter > ItemFilter.All)
         {
@@ -918,7 +918,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
 
     private void OnGamepadRT()
     {
-        if (GetItemFilter < ItemFilter.Stackable)
+        if (GetItemFilter < ItemFilter.Other)
         {
             GetItemFilter++;
             m_ItemFilter.SetSelection((int)GetItemFilter);

@@ -842,13 +842,14 @@ public class GUIManager : MonoBehaviour
         // menu and lock the cursor at once.
         switch (GameManager.ms_iMode)
         {
-            case GameManager.Mode.Normal:
+            case GameManager.Mode.Default:
                 this.OpenMainMenu();
                 this.LockCursor(false);
                 break;
-            case GameManager.Mode.Build:
-            case GameManager.Mode.GodMode:
-            case GameManager.Mode.Work:
+            case GameManager.Mode.AutostartNewGame:
+            case GameManager.Mode.AutostartTutorial:
+            case GameManager.Mode.AutostartContinueFromSavegame:
+            case GameManager.Mode.AutostartFromSelectedSavegame:
                 this.LockCursor(true);
                 break;
         }

@@ -1,5 +1,4 @@
 using System;
-using TheLastStand.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -1,4 +1,3 @@
-using Invector;
 using UnityEngine;
 
 public class KazekVisionCondition : TutorialCondition

@@ -1,4 +1,4 @@
-using FLGameplay;
+using FLProject;
 using Steamworks;
 using System;
 using System.Collections.Generic;

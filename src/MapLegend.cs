@@ -14,7 +14,7 @@ public class MapLegend : MonoBehaviour, ISaveManager
 	[SerializeField]
 	private GameObject m_CancelHint;
 
-	public (int ID, int Year) LoadedSeasonID { get; set; } = (ID: -1, Year: -1);
+	public (int, int) LoadedSeasonID { get; set; } = (-1, -1);
 
 	/// <summary>
 	/// Expects one "True|"/"False|" per label; the trailing separator leaves an empty last element

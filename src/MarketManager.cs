@@ -36,7 +36,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 
 	private const float _perlinAdd = 0.4f;
 
-	public (int ID, int Year) LoadedSeasonID { get; set; } = (ID: -1, Year: -1);
+	public (int, int) LoadedSeasonID { get; set; } = (-1, -1);
 
 	public List<ProductData> GetProducts => _products;
 
@@ -260,7 +260,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		TimeController instance = TimeController.Instance;
 		// Skips the first period after loading when it matches the saved period, so impact is not
 		// applied twice; the marker then clears.
-		if (LoadedSeasonID.ID == instance.CurrentTimePeriodID && LoadedSeasonID.Year == instance.CurrentDate.Year)
+		if (LoadedSeasonID.Item1 == instance.CurrentTimePeriodID && LoadedSeasonID.Item2 == instance.CurrentDate.Year)
 		{
 			LoadedSeasonID = (ID: -1, Year: -1);
 			return;

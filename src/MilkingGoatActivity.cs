@@ -1,6 +1,5 @@
 using Malbers.Demo;
 using Malbers.LowPolyAnimations;
-using UnityCommunity.UnitySingleton;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using Steamworks;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Riding activity: the motorcycle ignores collisions with the player while riding, and on falling

@@ -34,7 +34,7 @@ public class Mountable : MonoBehaviour, IInteractive
 	{
 		// Riding is offered only while the player is drunk, the animal is not in ShowPlaceState
 		// and its health state is healthy.
-		if (Player.Instance.IsDrunk && _aiAnimal.CurrentStateType != typeof(ShowPlaceState) && _aiHealth.StateHealth == EnemyState.healthy)
+		if (Player.Instance.IsDrunk && _aiAnimal.CurrentStateType != typeof(ShowPlaceState) && _aiHealth.StateHealth == AIHealth.HealthState.Healthy)
 		{
 			list.Add(DrunkRideInteraction);
 		}

@@ -1,6 +1,4 @@
 using FLProject;
-using FLProject.Cart;
-using FLProject.GizmoHelpers;
 using MalbersAnimations;
 using MalbersAnimations.Controller;
 using RootMotion.Dynamics;

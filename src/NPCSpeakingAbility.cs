@@ -1,4 +1,3 @@
-using DralaZa;
 using UnityEngine;
 
 /// <summary>

@@ -27,7 +27,7 @@ public class OpeningItemContainerActivity : Activity
 				AchievementsManager.Instance.UnlockAchievement(AchievementNames.ChurchRaider);
 			}
 			AIBear getBearConnected = component.GetBearConnected;
-			if ((bool)getBearConnected && getBearConnected.gameObject.activeSelf && getBearConnected.GetComponent<AIHealth>().StateHealth == HealthStates.Alive)
+			if ((bool)getBearConnected && getBearConnected.gameObject.activeSelf && getBearConnected.GetComponent<AIHealth>().StateHealth == AIHealth.HealthState.Healthy)
 			{
 				AchievementsManager.Instance.UnlockAchievement(AchievementNames.BearsBestFriend);
 			}

@@ -164,7 +164,7 @@ public class Pathmaker : Barrowlike {
                     {
                         // When the ground can't be dug, an existing cell with a crop takes
                         // weather-dependent damage, and a cell without a crop is cleared.
-                        if (cc.GetCropData() != null) cc.OnDamage(TimeController.Instance.CurrentWeatherPeriod.DegradationPerHoeStruck);
+                        if (cc.m_Data != null) cc.OnDamage(TimeController.Instance.CurrentWeatherPeriod.DegradationPerHoeStruck);
                         else m_CropManager.DestroyCropsAndPlants(vStrikePoint);
                     }
                 }

@@ -1,4 +1,3 @@
-using FLProject.GizmoHelpers;
 using UnityEngine;
 
 public class PathmakerDrivingActivity : BarrowlikeDrivingActivity

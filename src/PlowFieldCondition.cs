@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils.GUI;
 
 public class PlowFieldCondition : TutorialCondition
 {

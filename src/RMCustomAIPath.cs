@@ -1,4 +1,3 @@
-using FLProject.Interfaces;
 using System.Collections.Generic;
 using UnityEngine;
 

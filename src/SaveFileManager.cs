@@ -574,7 +574,7 @@ public class SaveFileManager : MonoBehaviour
         _player.GetComponent<Alcoholism>().ForceSetup(saveFile.Alcoholism[0], saveFile.Alcoholism[1], saveFile.Alcoholism[2], saveFile.Alcoholism[3]);
         #endregion
 
-        KazioStates.Instance.StopAll(skipStartVariables: true);
+        KazioStates.Instance.StopAll(true);
         KazioStates.Instance.SetupFromData(saveFile.StateData);
         physiology.IsBeaten = saveFile.IsBeaten;
 

@@ -5,7 +5,7 @@ public class SendInfoAnalytics : MonoBehaviour, ISaveManager
 {
     public static SendInfoAnalytics Instance;
 
-    public (int seasonID, int yearID) LoadedSeasonID { get; set; } = (-1, -1);
+    public (int, int) LoadedSeasonID { get; set; } = (-1, -1);
     private MultiSceneManager _multiSceneManager;
 
     //save variables

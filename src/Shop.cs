@@ -587,7 +587,7 @@ public class Shop : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
 			// is never discounted.
 			if(prl >= AINPC.PlayerRelationsLevel.Friendly)
 				fDiscount = 0.8f;
-			else if(prl >= AINPC.PlayerRelationsLevel.Warm)
+			else if(prl >= AINPC.PlayerRelationsLevel.Neutral)
 				fDiscount = 0.9f;
 
 			// discounts for wife DLC
@@ -598,7 +598,7 @@ public class Shop : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
 				{
 					if(prl >= AINPC.PlayerRelationsLevel.Friendly)
 						fDiscount -= 0.15f;
-					else if(prl >= AINPC.PlayerRelationsLevel.Warm)
+					else if(prl >= AINPC.PlayerRelationsLevel.Neutral)
 						fDiscount -= 0.1f;
 				}
 
@@ -647,7 +647,7 @@ public class Shop : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
 			AINPC.PlayerRelationsLevel prl = GetOwner().GetPlayerRelationsLevel();
             if (prl >= AINPC.PlayerRelationsLevel.Friendly)
                 fSellFactor = 0.2f;
-            else if (prl >= AINPC.PlayerRelationsLevel.Warm)
+            else if (prl >= AINPC.PlayerRelationsLevel.Neutral)
                 fSellFactor = 0.1f;
         }
 

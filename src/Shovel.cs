@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using AwesomeTechnologies;
 using System.Collections.Generic;
-using Utils;
 using AwesomeTechnologies.Vegetation;
 using AwesomeTechnologies.VegetationSystem;
 using System.Linq;
@@ -168,7 +167,7 @@ public class Shovel : Item
 
                     // The hit point is converted to splat map texels; flooring gives the single
                     // alphamap cell that is read and later painted.
-                    Vector3 vHitTerrainCoordinate = Utils.Utils.ConvertToSplatMapCoordinate(ref vHit, ref hitTerrain);
+                    Vector3 vHitTerrainCoordinate = Utils.ConvertToSplatMapCoordinate(ref vHit, ref hitTerrain);
                     int x1 = Mathf.FloorToInt(vHitTerrainCoordinate.x);
                     int y1 = Mathf.FloorToInt(vHitTerrainCoordinate.z);
 
@@ -240,7 +239,7 @@ public class Shovel : Item
             }
             else
             {
-                if (Utils.Utils.Chance(50)) // 50 percent chance
+                if (Utils.Chance(50)) // 50 percent chance
                 {
                     Player.Instance.SpeakAbility.Speak("Hoe_GroundTooHard");
                 }
@@ -258,10 +257,10 @@ public class Shovel : Item
     {
         Vector3 vStartPos = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 
-        RaycastHit[] raycastHits = Physics.RaycastAll(m_Camera.ScreenPointToRay(vStartPos), m_fMaxStrikeRange, Utils.Utils.ms_iLayerMask_Terrain);
+        RaycastHit[] raycastHits = Physics.RaycastAll(m_Camera.ScreenPointToRay(vStartPos), m_fMaxStrikeRange, Utils.ms_iLayerMask_Terrain);
         if (raycastHits.Length != 0)
         {
-            RaycastHit closestRaycastHit = Utils.Utils.GetClosestRaycastHit(ref raycastHits);
+            RaycastHit closestRaycastHit = Utils.GetClosestRaycastHit(ref raycastHits);
             vPoint = closestRaycastHit.point;
             terrain = closestRaycastHit.collider.GetComponent<Terrain>();
             return true;
@@ -287,7 +286,7 @@ public class Shovel : Item
     void CheckForVegeStudioObject(out VegetationItemInstanceInfo vsInfo)
     {
         Collider[] inSphere = Physics.OverlapSphere(transform.position, _radius, 
-            Utils.Utils.ms_iLayerMask_Choppable, QueryTriggerInteraction.Collide);
+            Utils.ms_iLayerMask_Choppable, QueryTriggerInteraction.Collide);
         vsInfo = null;
         
         foreach (var VARIABLE in inSphere)

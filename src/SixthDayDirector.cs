@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 using System.Linq;
 using Steamworks;
 using RootMotion.FinalIK;
@@ -76,7 +75,7 @@ public class SixthDayDirector : DayDirector
         // Resets physiology to full and money to zero, so every task can be done no matter what
         // state the previous day left behind.
         player.IsDrunk = false;
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.tutorial);
+        player.Physiology.ChangeMode(PhysiologyMode.tutorial);
         player.Physiology.ForceHunger(100);
         player.Physiology.ForceEnergy(100);
         player.Physiology.ForceHydration(100);

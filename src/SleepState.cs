@@ -1,4 +1,3 @@
-using PathCreation;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

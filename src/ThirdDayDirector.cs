@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Inventory;
 using UnityEngine;
-using Utils;
 using System.Linq;
 
 /// <summary>
@@ -51,7 +49,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
         base.OnEnable();
 
         player.IsDrunk = false;
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.tutorial);
+        player.Physiology.ChangeMode(PhysiologyMode.tutorial);
         player.Physiology.ForceHunger(25);
         player.Physiology.ForceEnergy(25);
         player.Physiology.ForceHydration(25);
@@ -91,7 +89,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
         // Only the grocery shop and the tool stand get forced stock. Every other shop is locked
         // for the day, and all shops have stealing and fighting blocked. Matching is by object
         // name.
-        foreach (Shop shop in Utils.Utils.FindAllObjectsOfTypeInScene<Shop>())
+        foreach (Shop shop in Utils.FindAllObjectsOfTypeInScene<Shop>())
         {
             shop.LockStealing(true);
             shop.LockFighting(true);
@@ -148,12 +146,12 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
     protected override void OnDisable()
     {
         base.OnDisable();
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.normal);
+        player.Physiology.ChangeMode(PhysiologyMode.normal);
         Bed.DisableReason();
         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
         _guiObjectives.DisplayObjective(Quests.ID.LieDown, false);
 
-        foreach (Shop shop in Utils.Utils.FindAllObjectsOfTypeInScene<Shop>())
+        foreach (Shop shop in Utils.FindAllObjectsOfTypeInScene<Shop>())
         {
             shop.LockStealing(false);
             shop.LockFighting(false);

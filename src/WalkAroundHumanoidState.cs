@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utils;
 using RootMotion.Demos;
 
 /// <summary>

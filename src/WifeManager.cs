@@ -415,9 +415,9 @@ public class WifeManager : MonoBehaviour, ITimeHasChangedListener,IOnPlayerSleep
 
     private void UpdateRelations(float seconds)
     {
-        // Only relations above Normal decay, by 2 each interval, so decay stops once the level
-        // drops to Normal.
-        if (_currentWife.GetPlayerRelationsLevel() > PlayerRelations.Normal)
+        // Only relations above Neutral decay, by 2 each interval, so decay stops once the level
+        // drops to Neutral.
+        if (_currentWife.GetPlayerRelationsLevel() > AINPC.PlayerRelationsLevel.Neutral)
         {
             _lowerRelationTimeLeft -= seconds;
             if (_lowerRelationTimeLeft < 0)
@@ -430,12 +430,12 @@ public class WifeManager : MonoBehaviour, ITimeHasChangedListener,IOnPlayerSleep
 
     public bool IsRelationsTooLowForTasks()
     {
-        return _currentWife.GetPlayerRelationsLevel() < PlayerRelations.Normal;
+        return _currentWife.GetPlayerRelationsLevel() < AINPC.PlayerRelationsLevel.Neutral;
     }
 
     public bool IsRelationsExcellent()
     {
-        return _currentWife.GetPlayerRelationsLevel() >= PlayerRelations.Good;
+        return _currentWife.GetPlayerRelationsLevel() >= AINPC.PlayerRelationsLevel.Cordial;
     }
 
     private void RefreshWifePosition(bool ignorePlayerLooking = false)

@@ -51,7 +51,7 @@ public class Thermometer : MonoBehaviour, IInteractive
 		// thermometer, the last one found wins.
 		int iCurrentTemperatureInCelcius = (int)EnviroManager.Instance.CurrentTemperature;
 
-		List<HeatedZone> heatedZones = Utils.Utils.FindAllObjectsOfTypeInScene<HeatedZone>();
+		List<HeatedZone> heatedZones = Utils.FindAllObjectsOfTypeInScene<HeatedZone>();
 		foreach( HeatedZone zone in heatedZones )
 		{
 			if( zone.Contains( transform.position ) )

@@ -132,7 +132,7 @@ public class Towable : MonoBehaviour, IInteractive
 			// Each connect point searches 3 units around it; the first horse or tractor that
 			// accepts the connection ends the search.
 			Collider[] inSphere = Physics.OverlapSphere( tConnection.position, 3.0f,
-				Utils.Utils.ms_iLayerMask_TowingObjects, QueryTriggerInteraction.Ignore );
+				Utils.ms_iLayerMask_TowingObjects, QueryTriggerInteraction.Ignore );
 			foreach( Collider col in inSphere )
 			{
 				AIHorseV2_0 ai = col.gameObject.GetComponentInParent<AIHorseV2_0>();

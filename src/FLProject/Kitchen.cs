@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 
 namespace FLProject{
 	/// <summary>
@@ -692,8 +691,8 @@ namespace FLProject{
 
 			// Both fields are required, or indexing throws.
 			string[] splitBasicInfo = basicInfo.Split(':');
-			m_fFirewood = Utils.Utils.GetFloat(splitBasicInfo[0]);
-			m_fWater = Utils.Utils.GetFloat(splitBasicInfo[1]);
+			m_fFirewood = Utils.GetFloat(splitBasicInfo[0]);
+			m_fWater = Utils.GetFloat(splitBasicInfo[1]);
 			m_Stove.SetupFromData(stoveInfo);
 			m_ColdSlot.SetupFromData(coldSlotInfo);
 			for(int i = 0; i < m_Slots.Length; i++){
