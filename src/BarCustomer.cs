@@ -249,7 +249,7 @@ public class BarCustomer : MonoBehaviour
 			case Phase.GoingToMyDance:
 				// Customers heading to a game or dance have already been fed, so they leave with
 				// their saved-up reputation rather than the lights-out penalty.
-				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 				m_BM.OnCustomerLeaving(this,false);
 				break;
 		}
@@ -501,13 +501,13 @@ public class BarCustomer : MonoBehaviour
 					} 
 					else 
 					{ // OK, we thought we wanted to dance, but there is no space available right now... Leave, just say bye
-						m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+						m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 						m_BM.OnCustomerLeaving(this,false);
 					}
 				}
 				else 
 				{ // Give tip, say bye
-					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 					m_BM.OnCustomerLeaving(this,false);
 				}
 			}
@@ -517,7 +517,7 @@ public class BarCustomer : MonoBehaviour
 			//
 			if (!(m_BM.MasterPowerOn)) 
 			{
-				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 				m_BM.OnCustomerLeaving(this,false); 
 				return;
 			}
@@ -544,7 +544,7 @@ public class BarCustomer : MonoBehaviour
 				}
 				else  
 				{ // No available seat, left, say bye
-					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 					m_BM.OnCustomerLeaving(this,false);
 				}
 			} 
@@ -807,13 +807,13 @@ public class BarCustomer : MonoBehaviour
 					} 
 					else 
 					{ // We thought we wanted to dance, but there is no space available right now... Leave, just say bye
-						m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+						m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 						m_BM.OnCustomerLeaving(this,true);
 					}
 				}
 				else 
 				{ // Give tip, say bye
-					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 					m_BM.OnCustomerLeaving(this,true);
 				}
 			}
@@ -823,7 +823,7 @@ public class BarCustomer : MonoBehaviour
 			//
 			if (!(m_BM.MasterPowerOn)) 
 			{
-				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+				m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 				m_BM.OnCustomerLeaving(this,true); 
 				return;
 			}
@@ -852,7 +852,7 @@ public class BarCustomer : MonoBehaviour
 				}
 				else  
 				{ // No available seat, left, say bye
-					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave);
+					m_BM.OnReputationChange(this,m_iBarRepChangeOnLeave,"");
 					m_BM.OnCustomerLeaving(this,true);
 				}
 			} 

@@ -37,7 +37,7 @@ public class ForestAnimalCheats : CheatCategory
     {
         // The animal is parented under DynamicsHolder, so it moves and is destroyed with that
         // holder rather than sitting at the scene root.
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Boar"),
             DynamicsHolder.Instance.transform
         );
@@ -66,7 +66,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnWhiteBoar()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("BoarWhite"),
             DynamicsHolder.Instance.transform
         );
@@ -84,7 +84,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnBear()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Bear"),
             DynamicsHolder.Instance.transform
         );
@@ -102,7 +102,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnFox()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Fox"),
             DynamicsHolder.Instance.transform
         );
@@ -120,7 +120,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnWhiteFox()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("FoxWhite"),
             DynamicsHolder.Instance.transform
         );
@@ -138,7 +138,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnDeerStag()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("DeerStag"),
             DynamicsHolder.Instance.transform
         );
@@ -156,7 +156,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnWhiteDeerStag()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("DeerStagWhite"),
             DynamicsHolder.Instance.transform
         );
@@ -174,7 +174,7 @@ public class ForestAnimalCheats : CheatCategory
 
     private void SpawnDeerDoe()
     {
-        GameObject animalObject = Instantiate(
+        GameObject animalObject = UnityEngine.Object.Instantiate(
             SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("DeerDoe"),
             DynamicsHolder.Instance.transform
         );

@@ -128,7 +128,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 					// container holds one disk at a time.
 					BackToPlayer();
 					_guiItemSlot.Initialize(item, 1);
-					ItemContainer.AddItem(item, 1, addOneByOne: false);
+					ItemContainer.AddItem(item, 1);
 					_gramophone.SetDisk = component;
 					if (_gramophone.GetIsPlaying)
 					{
@@ -139,7 +139,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 				else if (!ItemContainer.Contains(item.ItemData))
 				{
 					_guiItemSlot.Initialize(item, 1);
-					ItemContainer.AddItem(item, 1, addOneByOne: false);
+					ItemContainer.AddItem(item, 1);
 					_gramophone.SetDisk = component;
 				}
 				else

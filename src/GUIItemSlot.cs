@@ -204,11 +204,11 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 				GUIContainerWindow componentInParent = GetComponentInParent<GUIContainerWindow>();
 				if ((bool)componentInParent)
 				{
-					componentInParent.ItemContainer.RemoveItem(_item, 1, informUI: true);
+					componentInParent.ItemContainer.RemoveItem(_item, 1, true);
 				}
 				else
 				{
-					Player.Instance.Inventory.RemoveItem(_item, 1, informUI: true);
+					Player.Instance.Inventory.RemoveItem(_item, 1, true);
 				}
 				if ((bool)componentInParent)
 				{
@@ -224,11 +224,11 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 				GUIContainerWindow componentInParent2 = GetComponentInParent<GUIContainerWindow>();
 				if ((bool)componentInParent2)
 				{
-					componentInParent2.ItemContainer.RemoveItem(_item, 1, informUI: true);
+					componentInParent2.ItemContainer.RemoveItem(_item, 1, true);
 				}
 				else
 				{
-					Player.Instance.Inventory.RemoveItem(_item, 1, informUI: true);
+					Player.Instance.Inventory.RemoveItem(_item, 1, true);
 				}
 				if ((bool)componentInParent2)
 				{
@@ -246,11 +246,11 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 			GUIContainerWindow componentInParent3 = GetComponentInParent<GUIContainerWindow>();
 			if ((bool)componentInParent3)
 			{
-				componentInParent3.ItemContainer.RemoveItem(_item, 1, informUI: true);
+				componentInParent3.ItemContainer.RemoveItem(_item, 1, true);
 			}
 			else
 			{
-				Player.Instance.Inventory.RemoveItem(_item, 1, informUI: true);
+				Player.Instance.Inventory.RemoveItem(_item, 1, true);
 			}
 			if ((bool)componentInParent3)
 			{
@@ -342,7 +342,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 	public virtual void TakeOff()
 	{
 		// The item is added back to the inventory before being taken off.
-		GUIManager.Instance.Inventory.ItemContainer.AddItem(_item, 1, informUI: false);
+		GUIManager.Instance.Inventory.ItemContainer.AddItem(_item, 1);
 		Player.Instance.Clothing.TakeOffItem(_item);
 		GUIManager.Instance.GUIClothing.Refresh();
 		GUIManager.Instance.Inventory.Refresh();

@@ -202,7 +202,7 @@ public class SixthDayDirector : DayDirector
     IEnumerator ProcessDay()
     {
         yield return new WaitForSeconds(1);
-        _guiObjectives.DisplayObjective(Quests.ID.CollectHay);
+        _guiObjectives.DisplayObjective(Quests.ID.CollectHay, true);
 
         // Adds exactly 30 cut grass, which is the amount the next loop waits for the player to
         // carry.
@@ -226,7 +226,7 @@ public class SixthDayDirector : DayDirector
 
         playerSpeakAbility.Speak("Kazio_Day6_Line2");
         _guiObjectives.DisplayObjective(Quests.ID.CollectHay, false);
-        _guiObjectives.DisplayObjective(Quests.ID.PutHay);
+        _guiObjectives.DisplayObjective(Quests.ID.PutHay, true);
 
         AddOutline(_composter.gameObject);
         bool isNewStackPlaced = false;
@@ -257,7 +257,7 @@ public class SixthDayDirector : DayDirector
 
         yield return new WaitForSeconds(1);
         playerSpeakAbility.Speak("Kazio_Day6_Line3");
-        _guiObjectives.DisplayObjective(Quests.ID.FindFork);
+        _guiObjectives.DisplayObjective(Quests.ID.FindFork, true);
         _guiObjectives.DisplayObjective(Quests.ID.PutHay, false);
         // AddOutline runs before the null check, so the fork reference must still be assigned
         // here.
@@ -283,7 +283,7 @@ public class SixthDayDirector : DayDirector
 
         yield return new WaitForSeconds(1);
         playerSpeakAbility.Speak("Kazio_Day6_Line4");
-        _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter);
+        _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter, true);
         _guiObjectives.DisplayObjective(Quests.ID.FindFork, false);
 
         _aiFluffy.SetPointOfInterest(_customComposterPosition.position, null);
@@ -302,7 +302,7 @@ public class SixthDayDirector : DayDirector
         TutorialGUI.Instance.TurnOffAllLayouts();
         playerSpeakAbility.Speak("Kazio_Day6_Line5");
         _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter, false);
-        _guiObjectives.DisplayObjective(Quests.ID.CollectGunk);
+        _guiObjectives.DisplayObjective(Quests.ID.CollectGunk, true);
         _gunkParent.gameObject.SetActive(true);
         _aiFluffy.SetPointOfInterest(_gunkParent.position, null);
         AddOutline(_manureContainer.gameObject);
@@ -338,7 +338,7 @@ public class SixthDayDirector : DayDirector
 
         playerSpeakAbility.Speak("Kazio_Day6_Line6");
         _guiObjectives.DisplayObjective(Quests.ID.CollectGunk, false);
-        _guiObjectives.DisplayObjective(Quests.ID.FindGun);
+        _guiObjectives.DisplayObjective(Quests.ID.FindGun, true);
 
         _tableWithGun.gameObject.SetActive(true);
         _birdsShootingScene.gameObject.SetActive(true);
@@ -355,7 +355,7 @@ public class SixthDayDirector : DayDirector
             if (_gun == null || _inventory.Backpack.ItemContainer.Contains(_gunItemData, 1) || (_inventory.EquippedItem != null && _inventory.EquippedItem.ItemData == _gunItemData))
             {
                 playerSpeakAbility.Speak("Kazio_Day6_Line7");
-                _guiObjectives.DisplayObjective(Quests.ID.KillBirds);
+                _guiObjectives.DisplayObjective(Quests.ID.KillBirds, true);
                 _guiObjectives.DisplayObjective(Quests.ID.FindGun, false);
                 // Gives 200 bullets only once the gun is held, so there is ammunition for every
                 // crow.

@@ -185,7 +185,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 _gotToZalesie = true;
                 player.SpeakAbility.Speak("Sell_Tools");
                 _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie, false);
-                _guiObjectives.DisplayObjective(Quests.ID.SellTools);
+                _guiObjectives.DisplayObjective(Quests.ID.SellTools, true);
             }
         }
         else if (!_soldTools)
@@ -195,7 +195,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 _soldTools = true;
                 player.SpeakAbility.Speak("Buy_Alcohol");
                 _guiObjectives.DisplayObjective(Quests.ID.SellTools, false);
-                _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol);
+                _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol, true);
                 _aiFluffy.SetPointOfInterest(_BoozeSellerMarker.position, null);
             }
         }
@@ -207,7 +207,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 player.SpeakAbility.Speak("Kazio_Day3_Line3");
                 StartCoroutine(TellAStory());
                 _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol, false);
-                _guiObjectives.DisplayObjective(Quests.ID.ReturnHome);
+                _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, true);
 
                 _aiFluffy.SetPointOfInterest(_graphEndMarker.position, null);
             }
@@ -236,7 +236,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                         // before the well step.
                         _storage.enabled = false;
                         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
-                        _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell);
+                        _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell, true);
                         Bed.MakeReasonCantSleep("Cant_Sleep_Hunger_Thirst");
                         _aiFluffy.Day3Special(false);
                     }
@@ -249,7 +249,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                         Bed.MakeReasonCantSleep("Cant_Sleep_Hunger");
                         _storage.enabled = true;
                         _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell, false);
-                        _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage);
+                        _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage, true);
                         Invoke("PigGoStorageDelay", 4);
                     }
                 }
@@ -264,7 +264,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                     _ateFromStorage = true;
                     player.SpeakAbility.Speak("Go_Sleep");
                     _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage, false);
-                    _guiObjectives.DisplayObjective(Quests.ID.LieDown);
+                    _guiObjectives.DisplayObjective(Quests.ID.LieDown, true);
                     _aiFluffy.GoToSleep(_goToSleepPigPoiPositionMarker);
                 }
             }
@@ -273,7 +273,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
 
     IEnumerator ProcessDay()
     {
-        _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie);
+        _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie, true);
         yield return new WaitForSeconds(5);
         GUIManager.Instance.ShowPhysiologyUI(true);
 

@@ -38,7 +38,7 @@ public class TractorCheats : CheatCategory
     {
         // Scans the whole scene on every call, so it reaches every repairable machine that is
         // loaded, not only tractors.
-        RepairAbleMachine[] repairAbleMachines = (RepairAbleMachine[])FindObjectsOfType(typeof(RepairAbleMachine));
+        RepairAbleMachine[] repairAbleMachines = (RepairAbleMachine[])UnityEngine.Object.FindObjectsOfType(typeof(RepairAbleMachine));
 
         foreach (RepairAbleMachine repairAble in repairAbleMachines)
         {
@@ -48,7 +48,7 @@ public class TractorCheats : CheatCategory
 
     void AddMaxFuel()
     {
-        Tractor[] tractors = (Tractor[])FindObjectsOfType(typeof(Tractor));
+        Tractor[] tractors = (Tractor[])UnityEngine.Object.FindObjectsOfType(typeof(Tractor));
         foreach (Tractor tractor in tractors)
         {
             tractor.AddMaxFuel();
@@ -61,7 +61,7 @@ public class TractorCheats : CheatCategory
     /// </summary>
     void DamageRandomFreeElement()
     {
-        Tractor[] tractors = (Tractor[])FindObjectsOfType(typeof(Tractor));
+        Tractor[] tractors = (Tractor[])UnityEngine.Object.FindObjectsOfType(typeof(Tractor));
         foreach (Tractor tractor in tractors)
         {
             tractor.GetComponent<RepairAbleMachine>().DamageRandomFreeElement();
@@ -73,7 +73,7 @@ public class TractorCheats : CheatCategory
     /// </summary>
     void UnlockNewTractor()
     {
-        Tractor[] tractors = (Tractor[])FindObjectsOfType(typeof(Tractor));
+        Tractor[] tractors = (Tractor[])UnityEngine.Object.FindObjectsOfType(typeof(Tractor));
         foreach (Tractor tractor in tractors)
         {
             tractor.SetAvailable(true);
