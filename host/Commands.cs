@@ -13,6 +13,7 @@ using UnityEngine.UI;
 //   frames N          run N frames
 //   key NAME          press a key (a KeyCode name) for one frame
 //   click PATH        click the object at a hierarchy path, e.g. Preloader/Canvas/MainMenu/Home/NewGame
+//   hover PATH        move the mouse onto the object at PATH
 //   hold PATH N       press the mouse on the object, hold it N frames, release
 //   set PATH VALUE    drag the slider at PATH to VALUE
 //   pick PATH INDEX   choose item INDEX of the dropdown at PATH
@@ -31,6 +32,7 @@ public static class Commands
 			case "frames": Engine.Run(words.Length > 1 ? int.Parse(arg) : 1); return true;
 			case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return true;
 			case "click": Click(arg); return true;
+			case "hover": Hover(arg); return true;
 			case "hold": Hold(arg, int.Parse(words[2])); return true;
 			case "set": SetSlider(arg, float.Parse(words[2], CultureInfo.InvariantCulture)); return true;
 			case "pick": Pick(arg, int.Parse(words[2])); return true;
@@ -62,6 +64,14 @@ public static class Commands
 			Handle<IPointerUpHandler>(go, h => h.OnPointerUp(data));
 			Handle<IPointerClickHandler>(go, h => h.OnPointerClick(data));
 		}
+		Engine.Frame();
+	}
+
+	public static void Hover(string path)
+	{
+		var go = Shown(path);
+		var data = Pointer(go);
+		Handle<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
 		Engine.Frame();
 	}
 
