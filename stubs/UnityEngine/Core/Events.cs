@@ -1,0 +1,134 @@
+// Stand-in for the Unity engine: UnityEvent and UnityAction (listeners added in code, called in order by Invoke).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+	public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+	public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		// Listeners set up "in the inspector" (copied by Instantiate) and listeners added at run time (not copied).
+		internal readonly List<Delegate> m_Persistent = new List<Delegate>();
+		internal readonly List<UnityEventCallState> m_PersistentState = new List<UnityEventCallState>();
+		internal readonly List<Delegate> m_Runtime = new List<Delegate>();
+
+		public int GetPersistentEventCount() => m_Persistent.Count;
+		public string GetPersistentMethodName(int index) => m_Persistent[index]?.Method.Name ?? "";
+		public Object GetPersistentTarget(int index) => m_Persistent[index]?.Target as Object;
+		public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentState[index] = state;
+		public UnityEventCallState GetPersistentListenerState(int index) => m_PersistentState[index];
+		public void RemoveAllListeners() => m_Runtime.Clear();
+
+		internal void AddPersistent(Delegate d)
+		{
+			m_Persistent.Add(d);
+			m_PersistentState.Add(UnityEventCallState.RuntimeOnly);
+		}
+
+		protected void AddDelegate(Delegate d)
+		{
+			if (d != null) m_Runtime.Add(d);
+		}
+
+		protected void RemoveDelegate(Delegate d)
+		{
+			if (d == null) return;
+			for (int i = m_Runtime.Count - 1; i >= 0; i--)
+				if (Equals(m_Runtime[i], d)) m_Runtime.RemoveAt(i);
+			for (int i = m_Persistent.Count - 1; i >= 0; i--)
+				if (Equals(m_Persistent[i], d)) { m_Persistent.RemoveAt(i); m_PersistentState.RemoveAt(i); }
+		}
+
+		protected List<Delegate> Calls()
+		{
+			var calls = new List<Delegate>();
+			for (int i = 0; i < m_Persistent.Count; i++)
+				if (m_PersistentState[i] != UnityEventCallState.Off) calls.Add(m_Persistent[i]);
+			calls.AddRange(m_Runtime);
+			return calls;
+		}
+
+		internal UnityEventBase CloneForInstantiate()
+		{
+			var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+			copy.m_Persistent.AddRange(m_Persistent);
+			copy.m_PersistentState.AddRange(m_PersistentState);
+			return copy;
+		}
+
+		public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
+			=> obj?.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
+
+		public override string ToString() => base.ToString() + " " + GetType().FullName;
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public UnityEvent() { }
+		public void AddListener(UnityAction call) => AddDelegate(call);
+		public void RemoveListener(UnityAction call) => RemoveDelegate(call);
+		public void Invoke()
+		{
+			foreach (Delegate d in Calls()) ((UnityAction)d)();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public UnityEvent() { }
+		public void AddListener(UnityAction<T0> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0)
+		{
+			foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1> : UnityEventBase
+	{
+		public UnityEvent() { }
+		public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0, T1 arg1)
+		{
+			foreach (Delegate d in Calls()) ((UnityAction<T0, T1>)d)(arg0, arg1);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1, T2> : UnityEventBase
+	{
+		public UnityEvent() { }
+		public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+		{
+			foreach (Delegate d in Calls()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+	{
+		public UnityEvent() { }
+		public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
+		{
+			foreach (Delegate d in Calls()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
+		}
+	}
+}
