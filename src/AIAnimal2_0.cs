@@ -1023,7 +1023,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
                 var fireEffect = gameObject.GetComponent<FireEffect>();
                 if (fireEffect != null)
                 {
-                    if (fireEffect.FireState == FireEffect.EffectState.Off)
+                    if (fireEffect.FireState == FireEffect.State.Off)
                     {
                         list.Add(new Interaction("Catch", null, this.gameObject, CatchAnimal));
 

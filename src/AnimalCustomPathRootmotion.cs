@@ -43,7 +43,7 @@ public class AnimalCustomPathRootmotion : CustomAIPath
             _randomFrameCheckCollision = Random.Range(60, 100);
         }
 
-        UpdatePath();
+        UpdatePath(true);
 
 
         // With no path and no custom path the animal stops and footsteps are turned off.

@@ -191,7 +191,7 @@ public class AnimalPen : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
         }
         Open();
         _aiAnimal = _leadingHorseState.Animals[0];
-        _aiAnimal.GoToAnimalPen(this);
+        _aiAnimal.GoToAnimalPen(this, false);
         if (_door.StateDoors == Door.State.Close)
             _door.OpenDoorPlayer();
     }
@@ -212,7 +212,7 @@ public class AnimalPen : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
 
     public void SetArtificialAnimal(AIAnimal2_0 ai)
     {
-        ai.GoToAnimalPen(this);
+        ai.GoToAnimalPen(this, false);
         ai.transform.position = _stayPoint.position;
         _aiAnimal = ai;
     }

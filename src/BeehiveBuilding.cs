@@ -18,7 +18,7 @@ public class BeehiveBuilding : Building
     public override void UpdateInActivity(bool snapped)
     {
         base.UpdateInActivity(snapped);
-        _validHeight = CheckGround(_pointsToCheckGround);
+        _validHeight = CheckGround(_pointsToCheckGround, 1f, false);
     }
 
     public override void OnScaffolding(int activeSnapPointIndex, int forceID = -1, bool checkHeights = true, DataForDoubleSnap d = null)

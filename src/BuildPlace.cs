@@ -108,7 +108,7 @@ public class BuildPlace : MonoBehaviour, IInteractive
         {
             // Only living animals are released; those in a pen are freed from it and switched to
             // idle.
-            if(ai.GetComponent<AnimalHealth>().StateHealth == AnimalHealth.State.Alive)
+            if(ai.GetComponent<AnimalHealth>().StateHealth == AnimalHealth.HealthState.Healthy)
             {
                 ai.ClearPlaceToSleep();
                 ai.ResetAnimal();

@@ -396,7 +396,7 @@ public class CarryingActivity : Activity
                 if (itemStack != null)
                 {
                     // Gives thrown stacks a 3 second collision reaction.
-                    itemStack.AddTemporaryCollisionReaction(3f, true);
+                    itemStack.AddTemporaryCollisionReaction(3f, true, null);
                 }
             }
         }

@@ -161,7 +161,7 @@ public class Clothing : MonoBehaviour
 		// still owns the original.
 		m_Clothes[(int)getMode] = Object.Instantiate(item.ItemData.ItemPrefab) as ClothingItem;
 		m_Clothes[(int)getMode].OnStored(base.transform);
-		if (clothingItem.GetApplyMode == ClothingItem.ApplyMode.InPlaceAsset)
+		if (clothingItem.GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
 			Transform transform = EnableInModel(m_sNamesInModel[(int)getMode], bEnable: true);
 			if ((bool)transform)
@@ -191,7 +191,7 @@ public class Clothing : MonoBehaviour
 
 	public void PutOn(ClothingItem ci, Transform tModelPart)
 	{
-		if (ci.GetApplyMode == ClothingItem.ApplyMode.InPlaceAsset)
+		if (ci.GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
 			ci.ApplyMaterials(tModelPart);
 		}
@@ -230,7 +230,7 @@ public class Clothing : MonoBehaviour
 		}
 		m_Clothes[(int)slot] = Object.Instantiate(itemData.ItemPrefab) as ClothingItem;
 		m_Clothes[(int)slot].OnStored(base.transform);
-		if (m_Clothes[(int)slot].GetApplyMode == ClothingItem.ApplyMode.InPlaceAsset)
+		if (m_Clothes[(int)slot].GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
 			Transform transform = EnableInModel(m_sNamesInModel[(int)slot], bEnable: true);
 			if ((bool)transform)

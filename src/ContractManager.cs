@@ -564,7 +564,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		}
 		for (int i = animalsToRemove.Count - 1; i >= 0; i--)
 		{
-			animalsToRemove[i].UntieAnimal(full: true);
+			animalsToRemove[i].UntieAnimal(true);
 			UnityEngine.Object.Destroy(animalsToRemove[i].gameObject);
 		}
 		for (int i = objectsToDestroy.Count - 1; i >= 0; i--)

@@ -796,7 +796,7 @@ public class CropManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 			}
 
 			// Force crop patch rebuild all for sound planting, but only for crops
-			if(cd.m_iType == CropData.Type.Crops)
+			if(cd.m_iType == CropData.Type.ProceduralGrasslike)
 			{
 				if(laCells.Count > 0)
 				{
@@ -890,7 +890,7 @@ public class CropManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 			}
 
 			// Force crop patch rebuild all for sound planting, but only for crops
-			if(cd.m_iType == CropData.Type.Crops)
+			if(cd.m_iType == CropData.Type.ProceduralGrasslike)
 			{
 				if(laCells.Count > 0)
 				{

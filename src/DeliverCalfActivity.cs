@@ -101,7 +101,7 @@ public class DeliverCalfActivity : Activity
 
       case StateOfActivity.Gameplay:
         GUIInteractions.Instance.SetupLMBAction("Pull");
-        GUIInteractions.Instance.ShowLMBAction(show: true);
+        GUIInteractions.Instance.ShowLMBAction(true);
 
         _timeLeftAngry -= Time.deltaTime;
         _timeLeftPlayerSound -= Time.deltaTime;
@@ -178,7 +178,7 @@ public class DeliverCalfActivity : Activity
     _guiProgressBar.ProgressMode = GUIProgressBar.Mode.FadeOut;
     CancelInvoke("DisableCowAnimator");
     _cowAnimator.enabled = true;
-    GUIInteractions.Instance.ShowLMBAction(show: false);
+    GUIInteractions.Instance.ShowLMBAction(false);
     InputBasedMovementController.ForceStopMovement = false;
     _rigidBodyPlayer.isKinematic = false;
     _aiCow.enabled = true;

@@ -611,7 +611,7 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
     {
         if (ItemContainer == null)
         {
-            ItemContainer = new ItemContainer(transform);
+            ItemContainer = new ItemContainer(transform, false);
         }
     }
 

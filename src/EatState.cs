@@ -109,7 +109,7 @@ public class EatState : BaseState
                         cropCell.OnDestroyed(true);
                     }
 
-                    GUIManager.Instance.GUITwitter.ShowLocalizedMessage(quoteID: "Animal_Ate_Crops", translationID: "EatingCrops");
+                    GUIManager.Instance.GUITwitter.ShowLocalizedMessage("Animal_Ate_Crops", "EatingCrops");
                 }
 
                 return typeof(IdleState);

@@ -73,7 +73,7 @@ public class ExplosionFeature : MonoBehaviour
                 var tree = collider.GetComponent<TreeCutDown>();
                 if (tree)
                 {
-                    if (tree.TreeState == TreeCutDown.StateOfTree.Standing)
+                    if (tree.TreeState == TreeCutDown.StateOfTree.Static)
                     {
                         tree.SetTreeState(TreeCutDown.StateOfTree.Falling);
                     }

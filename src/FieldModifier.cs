@@ -84,10 +84,10 @@ public class FieldModifier : MonoBehaviour
                     break;
                 case Action.Sow:
                     cc.OnCropsSown(cd);
-                    // Sowing is followed by a new time period on the cell, and resources-based
+                    // Sowing is followed by a new time period on the cell, and incremental
                     // crops also refresh their projector.
                     cc.OnNewTimePeriod();
-                    if (cd.m_iGrowMode == CropData.GrowMode.ResourcesBased)
+                    if (cd.m_iGrowMode == CropData.GrowMode.Incremental)
                     {
                         cc.FieldProjector.OnCropCellModified(cc);
                     }

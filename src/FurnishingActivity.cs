@@ -139,7 +139,7 @@ public class FurnishingActivity : Activity
 			furnishingItem.OnModelLoaded = (System.Action)System.Delegate.Combine(furnishingItem.OnModelLoaded, new System.Action(PrepareNow));
 		}
 		GUIManager.Instance.CloseInventoryWindow();
-		GUIInteractions.Instance.ShowLMBAction(show: true);
+		GUIInteractions.Instance.ShowLMBAction(true);
 		GUIInteractions.Instance.SetupLMBAction("PutDown");
 		if (m_bHasVariants)
 		{
@@ -486,7 +486,7 @@ public class FurnishingActivity : Activity
 				{
 					// Inventory items are dropped as a separate instance, which is then
 					// positioned, reparented and installed. The variant is copied from the source.
-					furnishingItem = Player.Instance.Inventory.DropItem(m_FurnishingItem) as FurnishingItem;
+					furnishingItem = Player.Instance.Inventory.DropItem(m_FurnishingItem, 1, true) as FurnishingItem;
 					furnishingItem.MoveTo(m_ObjectGhost.transform);
 					furnishingItem.transform.SetParent(DynamicsHolder.Instance.transform, worldPositionStays: true);
 					furnishingItem.MoveTo(m_ObjectGhost.transform);
@@ -528,7 +528,7 @@ public class FurnishingActivity : Activity
 		listOfInteractions.Clear();
 		listOfInteractions.Add(new Interaction("Cancel", GetType(), base.gameObject, EndActivity));
 		GUIInteractions.Instance.SetInteractions(listOfInteractions);
-		GUIInteractions.Instance.ShowLMBAction(show: true);
+		GUIInteractions.Instance.ShowLMBAction(true);
 	}
 
 	public override void EndActivity()
@@ -542,9 +542,9 @@ public class FurnishingActivity : Activity
 			deactivatedCollider.enabled = true;
 		}
 		m_DeactivatedColliders.Clear();
-		GUIInteractions.Instance.ShowLMBAction(show: false);
+		GUIInteractions.Instance.ShowLMBAction(false);
 		GUIInteractions.Instance.ShowScrollAction(show: false);
-		GUIInteractions.Instance.ShowSpaceAction(show: false);
+		GUIInteractions.Instance.ShowSpaceAction(false);
 		Object.Destroy(this);
 	}
 

@@ -263,7 +263,7 @@ public class GUIBuilding : GUIWindow
         Player player = Player.Instance;
         // The activity is switched before the recipe is handed over, so BuildingActivity must
         // already exist on the player.
-        player.ForceSetActivity(typeof(BuildingActivity));
+        player.ForceSetActivity(typeof(BuildingActivity), null);
         player.GetComponent<BuildingActivity>().SetRecipie = _currentBuildingRecipe;
         Close();
     }
@@ -298,12 +298,12 @@ public class GUIBuilding : GUIWindow
     }
     private void OnClickDestroy()
     {
-        Player.Instance.ForceSetActivity(typeof(DestroyBuildingActivity));
+        Player.Instance.ForceSetActivity(typeof(DestroyBuildingActivity), null);
         Close();
     }
     private void OnClickElectricity()
     {
-        Player.Instance.ForceSetActivity(typeof(SetupElectricityActivity));
+        Player.Instance.ForceSetActivity(typeof(SetupElectricityActivity), null);
         Close();
     }
 

@@ -87,7 +87,7 @@ public class GUICart : GUIContainerWindow
             if (m_Shop != null && m_Shop.IsItemBlockedForSaleFromVehicle(kv.Key.ItemData)) continue;
             
             nSlot = Instantiate<GUIItemSlot>(GUIItemSlotPrefab, Content);
-            nSlot.Initialize(kv.Key, kv.Value, m_Shop == null ? GUIItemSlot.Mode.Default : GUIItemSlot.Mode.ShopSell);
+            nSlot.Initialize(kv.Key, kv.Value, GUIItemSlot.Mode.ContentChecklist);
             GUIItemSlotsVehicle.Add(nSlot);
             
             if (m_Shop != null)

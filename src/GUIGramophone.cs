@@ -136,7 +136,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 						_gramophone.PlayMusicImmediately(0);
 					}
 				}
-				else if (!ItemContainer.Contains(item.ItemData))
+				else if (!ItemContainer.Contains(item.ItemData, 1))
 				{
 					_guiItemSlot.Initialize(item, 1);
 					ItemContainer.AddItem(item, 1);

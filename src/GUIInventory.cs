@@ -554,7 +554,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
             Player.Instance.SpeakAbility.Speak("Cant_Sleep_Fire_Day");
             return;
         }
-        Player.Instance.ForceSetActivity(typeof(SleepingActivity));
+        Player.Instance.ForceSetActivity(typeof(SleepingActivity), null);
         Close();
     }
 

@@ -308,7 +308,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 			Player.Instance.Inventory.Consume(_item, countMultiplied);
 			if (Player.Instance.Inventory.IsMyItemContainer(componentInParent.ItemContainer))
 			{
-				Player.Instance.Inventory.RemoveItem(_item, countMultiplied);
+				Player.Instance.Inventory.RemoveItem(_item, countMultiplied, false);
 			}
 			else if (componentInParent.ItemContainer != null)
 			{
@@ -321,7 +321,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 		{
 			Player.Instance.Physiology.Consume(_item);
 			QuestManager.Instance.OnPlayerGotRidOfItem(_item.ItemData);
-			SingleSlotItem.SetItem(null, null);
+			SingleSlotItem.SetItem(null, null, false);
 		}
 		if (_gUIItemContextMenu.IsOpened)
 		{
@@ -358,7 +358,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 			{
 				componentInParent.OnDeactivated();
 			}
-			ControllerSupport.Instance.SetDPadBlockedForFocus(blocked: false);
+			ControllerSupport.Instance.SetDPadBlockedForFocus(false);
 			GUIItemGrabber.Instance.ForceDropItemFromEQ(this);
 		}
 	}
@@ -367,7 +367,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 	{
 		if (SingleSlotItem != null)
 		{
-			SingleSlotItem.SetItem(null, null);
+			SingleSlotItem.SetItem(null, null, false);
 		}
 		else
 		{
@@ -389,7 +389,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 			{
 				int countMultiplied = GetCountMultiplied();
 				ItemData itemData2 = Item.ItemData;
-				inventory.RemoveItem(Item, countMultiplied);
+				inventory.RemoveItem(Item, countMultiplied, false);
 				// The count is removed from the player's inventory first, then again from a
 				// foreign open container.
 				if (componentInParent != null && componentInParent.ItemContainer != null && !Player.Instance.Inventory.IsMyItemContainer(componentInParent.ItemContainer))

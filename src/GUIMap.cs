@@ -1352,7 +1352,7 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
         List<AIAnimal2_0> freeRoaming = new List<AIAnimal2_0>();
         foreach (AIAnimal2_0 animalAI in allAnimalAIs)
         {
-            if (animalAI.Mode == AIAnimal2_0.AnimalMode.FreeroamMode)
+            if (animalAI.Mode == AIAnimal2_0.SystemMode.Normal)
             {
                 freeRoaming.Add(animalAI);
             }

@@ -30,9 +30,9 @@ public class GUIObjectives: MonoBehaviour
     void Start()
     {
         GameObject template = transform.Find("!Template").gameObject;
-        // Covers IDs from ReleaseAnimalsFromBarn up to but excluding Count, so IDs before
+        // Covers IDs from ReleaseAnimalsFromBarn up to but excluding _MAX, so IDs before
         // ReleaseAnimalsFromBarn get no objective.
-        for (Quests.ID iID = Quests.ID.ReleaseAnimalsFromBarn; iID < Quests.ID.Count; ++iID)
+        for (Quests.ID iID = Quests.ID.ReleaseAnimalsFromBarn; iID < Quests.ID._MAX; ++iID)
         {
             GameObject objective = GameObject.Instantiate(template);
             objective.transform.SetParent(transform, false);

@@ -332,7 +332,7 @@ public class GUIPauseMenu : GUIWindow, IControllerNavigationWindow
     {
         Debug.Log("HELP");
         Close();
-        GUIKnowledgeBase.Instance.ShowTopic("WelcomeToBackersDemo");
+        GUIKnowledgeBase.Instance.ShowTopic("WelcomeToBackersDemo", true);
     }
 
     public void ReportBug()

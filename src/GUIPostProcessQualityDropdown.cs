@@ -26,9 +26,9 @@ public class GUIPostProcessQualityDropdown : MonoBehaviour,  IReloadLanguageList
         _customDropdown.dropdownItems.Clear();
 
         List<CustomDropdown.Item> items = new List<CustomDropdown.Item>();
-        // Lists every level from Low up to, but not including, COUNT; the enum name is also the
+        // Lists every level from Low up to, but not including, _MAX; the enum name is also the
         // text key.
-        for (SettingsVisuals.PostProcessQuality iLvl = SettingsVisuals.PostProcessQuality.Low; iLvl < SettingsVisuals.PostProcessQuality.COUNT; iLvl++)
+        for (SettingsVisuals.PostProcessQuality iLvl = SettingsVisuals.PostProcessQuality.Low; iLvl < SettingsVisuals.PostProcessQuality._MAX; iLvl++)
         {
             // Copied per iteration so each listener keeps its own level.
             SettingsVisuals.PostProcessQuality selectedLevel = iLvl;
@@ -45,7 +45,7 @@ public class GUIPostProcessQualityDropdown : MonoBehaviour,  IReloadLanguageList
         }
 
         _customDropdown.dropdownItems = items;
-        if (SettingsVisuals.Instance.postprocess_quality == SettingsVisuals.PostProcessQuality.UNINITIALIZED)
+        if (SettingsVisuals.Instance.postprocess_quality == SettingsVisuals.PostProcessQuality.Off)
         {
             SettingsVisuals.Instance.postprocess_quality = SettingsVisuals.PostProcessQuality.Low;
         }
@@ -71,7 +71,7 @@ public class GUIPostProcessQualityDropdown : MonoBehaviour,  IReloadLanguageList
 
     public void SetSelection(SettingsVisuals.PostProcessQuality ppq)
     {
-        if (ppq == SettingsVisuals.PostProcessQuality.UNINITIALIZED)
+        if (ppq == SettingsVisuals.PostProcessQuality.Off)
         {
             ppq = SettingsVisuals.PostProcessQuality.Low;
         }

@@ -65,7 +65,7 @@ public class GUIPutOnHatAnimal : SingleSlotItem, IControllerNavigationWindow
                 ItemContainer.AddItem(item, 1, false);
                 _aiAnimal.SetHat(item);
             }
-            else if (!ItemContainer.Contains(item.ItemData)) 
+            else if (!ItemContainer.Contains(item.ItemData, 1)) 
             { 
                 _guiItemSlot.Initialize(item);
                 ItemContainer.AddItem(item, 1, false);

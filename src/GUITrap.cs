@@ -29,7 +29,7 @@ public class GUITrap : SingleSlotItem, IControllerNavigationWindow
         _trap.CheckBait();
         _trap.RecalculateStatus();
         ItemContainer.RemoveAllItems();
-        _guiItemSlot.Initialize();
+        _guiItemSlot.Initialize(null, 1);
  
         HideInfo();
 
@@ -134,7 +134,7 @@ public class GUITrap : SingleSlotItem, IControllerNavigationWindow
                     ItemContainer.AddItem(item);
                     _trap.SetBait(item);
                 }
-                else if (!ItemContainer.Contains(item.ItemData))
+                else if (!ItemContainer.Contains(item.ItemData, 1))
                 {
                     _guiItemSlot.Initialize(item);
                     ItemContainer.AddItem(item);
@@ -148,7 +148,7 @@ public class GUITrap : SingleSlotItem, IControllerNavigationWindow
         }
         else
         {
-            _guiItemSlot.Initialize();
+            _guiItemSlot.Initialize(null, 1);
             _trap.SetBait(null);
             ItemContainer.RemoveAllItems();
         }

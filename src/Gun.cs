@@ -351,7 +351,7 @@ public class Gun : Item
             Debug.Log("Damage: " + damage);
             // The achievement is granted only when DealDamage reports success and the shot counted
             // as long.
-            if (animalHealth.DealDamage(damage*_damageToAnimal, AIHealth.Mode.Bullet))
+            if (animalHealth.DealDamage(damage*_damageToAnimal, AIHealth.Mode.Bullet, true))
             {
                 if (isLongShot)
                 {
@@ -395,13 +395,13 @@ public class Gun : Item
         Grenade grenade = hit.collider.GetComponent<Grenade>();
         if (grenade != null)
         {
-            grenade.GetExplosion.Explode();
+            grenade.GetExplosion.Explode(0f);
         }
 
         Bomb bomb = hit.collider.GetComponent<Bomb>();
         if (bomb != null)
         {
-            bomb.GetExplosion.Explode();
+            bomb.GetExplosion.Explode(0f);
         }
 
 

@@ -36,7 +36,7 @@ public class GunHoldingBehaviour : ItemHoldingBehaviour
 		// Loads the first-person gun camera profile; OnDestroy clears it by passing null.
 		CameraProfile cameraProfile = Resources.Load<CameraProfile>("CameraProfiles/GunFPP");
 		_cameraController.OverrideProfile(cameraProfile);
-		_guiCrosshairGun.EnableCrosshair(enable: true);
+		_guiCrosshairGun.EnableCrosshair(true);
 	}
 
 	public override void Update()
@@ -95,7 +95,7 @@ public class GunHoldingBehaviour : ItemHoldingBehaviour
 		if (!QuitManager.GetIsApplicationQuitting && GetComponents<GunHoldingBehaviour>().Length < 2)
 		{
 			_cameraController.OverrideProfile(null);
-			_guiCrosshairGun.EnableCrosshair(enable: false);
+			_guiCrosshairGun.EnableCrosshair(false);
 		}
 	}
 }

@@ -49,13 +49,13 @@ public class HarvesterDrivingActivity : Activity
 		m_Player = Player.Instance;
 		m_CS = ControllerSupport.Instance;
 		m_Harvester = interaction.InteractionTarget.GetComponent<Harvester>();
-		m_Harvester.SetActive(active: true, base.transform);
+		m_Harvester.SetActive(true, base.transform);
 		m_HarvesterUI = GUIHarvester.Instance;
-		m_HarvesterUI.Show(show: true);
+		m_HarvesterUI.Show(true);
 		RefreshUI();
 		m_Player.Inventory.HolsterEquippedItem();
 		GUIManager.Instance.Inventory.LockSleepHere = true;
-		GUIManager.Instance.Inventory.ShowEquippedSlot(show: false);
+		GUIManager.Instance.Inventory.ShowEquippedSlot(false);
 		QuestManager.Instance.OnQuestEvent(Quest.Event.HarvesterDriven);
 		m_Controls = SettingsControls.Instance;
 		GetComponent<Footsteps>().enabled = false;
@@ -77,19 +77,19 @@ public class HarvesterDrivingActivity : Activity
 	public override void EndActivity()
 	{
 		base.EndActivity();
-		m_Harvester.SetActive(active: false, null);
+		m_Harvester.SetActive(false, null);
 		CameraController.Instance.OverrideProfile(null);
 		PuppetMaster.SwitchToDisabledMode();
 		FinalIkInteractionSystem.ResumeAll();
 		GUIInteractions.Instance.ClearInteractions("RidingHarv 1");
 		if ((bool)GUIHarvester.Instance)
 		{
-			GUIHarvester.Instance.Show(show: false);
+			GUIHarvester.Instance.Show(false);
 		}
 		if ((bool)GUIManager.Instance.Inventory)
 		{
 			GUIManager.Instance.Inventory.LockSleepHere = false;
-			GUIManager.Instance.Inventory.ShowEquippedSlot(show: true);
+			GUIManager.Instance.Inventory.ShowEquippedSlot(true);
 		}
 		// Colliders may have been destroyed while driving, so each one is null-checked before
 		// collisions are restored.
@@ -189,7 +189,7 @@ public class HarvesterDrivingActivity : Activity
 		// Braking before SetActive(false) stops the machine rolling on after the player leaves.
 		// EndActivity calls SetActive(false) again.
 		m_Harvester.SetThrottleBrake(-1f);
-		m_Harvester.SetActive(active: false, null);
+		m_Harvester.SetActive(false, null);
 		m_Harvester.OnPlayerGettingOff();
 		EndActivity();
 	}

@@ -101,9 +101,8 @@ public class ItemCheats : CheatCategory
             // the bundle.
             if (clothingList[i].name != "Backpack")
             {
-                // No count is passed here, so this relies on the default amount of
-                // AddItemsToInventory.
-                Player.Instance.Inventory.AddItemsToInventory(clothingList[i]);
+                // One copy of each clothing item is added.
+                Player.Instance.Inventory.AddItemsToInventory(clothingList[i], 1);
             }
         }
     }

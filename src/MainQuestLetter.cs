@@ -114,7 +114,7 @@ public class MainQuestLetter : Item
 
         GUIManager gui = GUIManager.Instance;
         gui.CloseAllWindows();
-        gui.SetHUDVisible(false);
+        gui.SetHUDVisible(false, false);
         gui.GUICutscene.Open();
         Player.Instance.InputBasedMovementController.enabled = false;
         CameraController.Instance.enabled = false;
@@ -139,7 +139,7 @@ public class MainQuestLetter : Item
 
         GUIManager gui = GUIManager.Instance;
         gui.CloseAllWindows();
-        gui.SetHUDVisible(false);
+        gui.SetHUDVisible(false, false);
         Player.Instance.InputBasedMovementController.enabled = false;
         CameraController.Instance.enabled = false;
         // The state is set after ShowContents, which sets the same value itself.
@@ -199,7 +199,7 @@ public class MainQuestLetter : Item
             gui.CloseAllWindows();
         }
 
-        gui.SetHUDVisible(true);
+        gui.SetHUDVisible(true, true);
     }
 
 

@@ -80,13 +80,13 @@ public class MowerDrivingActivity : Activity
 		if (component != null)
 		{
 			m_Mower = component;
-			m_Mower.SetActive(enabled: true, base.transform);
+			m_Mower.SetActive(true, base.transform);
 			m_MAnimal = m_Mower.GetMAnimal();
 			m_AnimalHealth = m_MAnimal.GetComponent<AnimalHealth>();
 			m_FallCameraProfile = Resources.Load<CameraProfile>("CameraProfiles/RidingMower");
 			m_Player.Inventory.HolsterEquippedItem();
 			GUIManager.Instance.Inventory.LockSleepHere = true;
-			GUIManager.Instance.Inventory.ShowEquippedSlot(show: false);
+			GUIManager.Instance.Inventory.ShowEquippedSlot(false);
 		}
 		GetComponent<Footsteps>().enabled = false;
 		ControllerSupport instance = ControllerSupport.Instance;
@@ -111,14 +111,14 @@ public class MowerDrivingActivity : Activity
 		base.EndActivity();
 		if (m_Mower != null)
 		{
-			m_Mower.SetActive(enabled: false);
+			m_Mower.SetActive(false, null);
 		}
 		CameraController.Instance.OverrideProfile(null);
 		PuppetMaster.SwitchToDisabledMode();
 		FinalIkInteractionSystem.ResumeAll();
 		GUIInteractions.Instance.ClearInteractions("CartDriving 1");
 		GUIManager.Instance.Inventory.LockSleepHere = false;
-		GUIManager.Instance.Inventory.ShowEquippedSlot(show: true);
+		GUIManager.Instance.Inventory.ShowEquippedSlot(true);
 		GetComponent<Footsteps>().enabled = true;
 		ControllerSupport instance = ControllerSupport.Instance;
 		instance.OnUpActionEvent = (Action)System.Delegate.Remove(instance.OnUpActionEvent, new Action(OnSpeedUp));

@@ -100,7 +100,7 @@ public class MushroomFarm : MonoBehaviour, IInteractive, ITimeHasChangedListener
         if(IsHarvertReady() && _fullHarvestAlreadyCheck == false)
         {
             _fullHarvestAlreadyCheck = true;
-            GUIManager.Instance.GUITwitter.ShowLocalizedMessage("Mushrooms_Ready", "Mushroom", null, null);
+            GUIManager.Instance.GUITwitter.ShowLocalizedMessage("Mushrooms_Ready", "Mushroom");
         }
     }
 

@@ -17,6 +17,6 @@ public class OuthouseBuilding : Building
     public override void UpdateInActivity(bool snapped)
     {
         base.UpdateInActivity(snapped);
-        _validHeight = CheckGround(_pointsToCheckGround);
+        _validHeight = CheckGround(_pointsToCheckGround, 1f, false);
     }
 }

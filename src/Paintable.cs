@@ -91,7 +91,7 @@ public class Paintable : MonoBehaviour, ISaveObject
     GameObject m_CallOnPaint = null; // Usually a parent
 
     [SerializeField]
-    private DLCManager.DLCID m_iRequiredDLC = DLCManager.DLCID.DLC_TheBaseGame;
+    private DLCManager.DLCID m_iRequiredDLC = DLCManager.DLCID.None;
 
     [SerializeField]
     private List<Paintable> p_Claster = new List<Paintable>();
@@ -503,7 +503,7 @@ public class Paintable : MonoBehaviour, ISaveObject
     }
     public bool IsDLCLocked()
     {
-        if(m_iRequiredDLC == DLCManager.DLCID.DLC_TheBaseGame)
+        if(m_iRequiredDLC == DLCManager.DLCID.None)
             return false;
 
         return !DLCManager.Instance.IsDLCAvailable(m_iRequiredDLC);

@@ -22,7 +22,7 @@ public class PathmakerDrivingActivity : BarrowlikeDrivingActivity
 		base.EndActivity();
 		// The blades are raised on exit so the path maker does not keep digging after the player
 		// leaves.
-		m_PathMaker.SetBladesDown(value: false);
+		m_PathMaker.SetBladesDown(false);
 	}
 
 	protected override void UpdateDriving()
@@ -49,11 +49,11 @@ public class PathmakerDrivingActivity : BarrowlikeDrivingActivity
 
 	private void OnBladesUp()
 	{
-		m_PathMaker.SetBladesDown(value: false);
+		m_PathMaker.SetBladesDown(false);
 	}
 
 	private void OnBladesDown()
 	{
-		m_PathMaker.SetBladesDown(value: true);
+		m_PathMaker.SetBladesDown(true);
 	}
 }

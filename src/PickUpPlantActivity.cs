@@ -40,7 +40,7 @@ public class PickUpPlantActivity : Activity
 		if (_progress >= 1f)
 		{
 			AchievementsManager.Instance.UnlockAchievement(AchievementNames.FirstHarvest);
-			_growingPlantObject.OnHarvest();
+			_growingPlantObject.OnHarvest(null);
 			EndActivity();
 		}
 	}

@@ -54,7 +54,7 @@ public class PickingUpActivity : Activity
 					Inventory.AddItemToInventory(component);
 					Inventory.PlayRandomSound();
 					GUIManager.Instance.RefreshAllWindows();
-					QuestManager.Instance.OnPlayerBoughtItem(component.ItemData);
+					QuestManager.Instance.OnPlayerBoughtItem(component.ItemData, 1);
 				}
 				else
 				{

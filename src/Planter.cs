@@ -107,7 +107,7 @@ public class Planter : Item
             }
 
             m_AS.PlayOneShot(m_UseSounds[Random.Range(0, m_UseSounds.Length)]);
-            Player.Instance.Inventory.OnItemUsedUp(ItemData);
+            Player.Instance.Inventory.OnItemUsedUp(ItemData, 1f);
         }
         else
         {

@@ -445,7 +445,7 @@ public class Plow : MonoBehaviour, IInteractive, IJointConnectee, IPlow, ISaveOb
 
     {
 
-        if (reason == PlowBlade.CancelReason.VegeTooTick)
+        if (reason == PlowBlade.CancelReason.TooMuchVegetation)
 
         {
 

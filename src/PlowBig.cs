@@ -287,7 +287,7 @@ public class PlowBig : Vehicle, IInteractive, IJointConnectee, IPlow, ISaveObjec
 	}
 	public void OnCanceledByBlade(PlowBlade.CancelReason reason)
     {
-		if (reason == PlowBlade.CancelReason.GrassTooThick)
+		if (reason == PlowBlade.CancelReason.TooMuchVegetation)
 		{
 			m_fGrassDragMul = m_fMaxDragOnGrassMul;
 		}

@@ -379,16 +379,16 @@ public class PostProcessingManager : MonoBehaviour
         Debug.Log("PPM.SetQuality(" + pq + ")");
 
         // Cant disable post processing really if we use it
-        if(pq == SettingsVisuals.PostProcessQuality.Disabled)
+        if(pq == SettingsVisuals.PostProcessQuality.Off)
             pq = SettingsVisuals.PostProcessQuality.Low;
 
         PostProcessLayer layer = m_Camera.GetComponentInChildren<PostProcessLayer>();
-        layer.enabled = (pq != SettingsVisuals.PostProcessQuality.Disabled);
+        layer.enabled = (pq != SettingsVisuals.PostProcessQuality.Off);
 
         // Enable or disable
         m_VolumeDay.enabled = m_VolumeNight.enabled = layer.enabled;
 
-        if (pq != SettingsVisuals.PostProcessQuality.Disabled)
+        if (pq != SettingsVisuals.PostProcessQuality.Off)
         {
             // Set profile
             m_VolumeDay.profile = (PostProcessProfile)Resources.Load("PostProcessing/Day_" + pq);

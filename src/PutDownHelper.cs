@@ -88,7 +88,7 @@ public class PutDownHelper
                     component.AddForce(vThrowForce * component.mass);
                     if (vThrowForce.magnitude > 0.1f)
                     {
-                        itemStack.AddTemporaryCollisionReaction();
+                        itemStack.AddTemporaryCollisionReaction(3f, true, null);
                     }
                 }
             }
@@ -96,7 +96,7 @@ public class PutDownHelper
 		else if (ItemToPutDown != null)
 		{
 			GUIItemSlot.Mode slotMode = _guiItemGrabber.GetSlotMode;
-			if (slotMode == GUIItemSlot.Mode.EquipItem)
+			if (slotMode == GUIItemSlot.Mode.EquippedOrExistingItem)
 			{
                 Item item = ItemToPutDown;
                 // From the player's own inventory, DropItem returns the dropped object to place.
@@ -107,7 +107,7 @@ public class PutDownHelper
                     // An equipable stackable item also leaves the inventory entry after the drop.
                     if (ItemToPutDown.ItemData.IsEquipable && ItemToPutDown.ItemData.IsStackable)
                     {
-                        Player.Instance.Inventory.RemoveItem(item);
+                        Player.Instance.Inventory.RemoveItem(item, 1, true);
                     }
                 }
                 else
@@ -212,7 +212,7 @@ public class PutDownHelper
                     Player.Instance.ForceSetActivity(typeof(PuttingDownActivity), _guiItemGrabber.gameObject);
                 }
             }
-            else if (slotMode == GUIItemSlot.Mode.EquipItem)
+            else if (slotMode == GUIItemSlot.Mode.EquippedOrExistingItem)
             {
                 Debug.Log("HERE");
                 PrepareItemToPutDown(item);

@@ -113,9 +113,9 @@ public class QuestPainting : Quest
             // Checks already set are kept, so painting back to normal later does not undo them.
             if (m_bChecks[i] == false)
             {
-                // Any accepts every mode except Normal.
+                // Any accepts every mode except Clear.
                 if (m_ObjectsToPaint[i].CurrentMode == m_ColorsToUse[i] ||
-                    (m_ColorsToUse[i] == Paintable.PaintMode.Any && m_ObjectsToPaint[i].CurrentMode != Paintable.PaintMode.Normal)
+                    (m_ColorsToUse[i] == Paintable.PaintMode.Any && m_ObjectsToPaint[i].CurrentMode != Paintable.PaintMode.Clear)
                    )
                 {
                     m_bChecks[i] = true;
@@ -140,8 +140,8 @@ public class QuestPainting : Quest
             return;
         }
 
-        // A target of Normal is never completed by a paint event, only by the start check.
-        if (m_ColorsToUse[iObjID] == Paintable.PaintMode.Normal)
+        // A target of Clear is never completed by a paint event, only by the start check.
+        if (m_ColorsToUse[iObjID] == Paintable.PaintMode.Clear)
         {
             return;
         }

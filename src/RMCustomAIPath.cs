@@ -146,7 +146,7 @@ public class RMCustomAIPath : CustomAIPath
             ChangePhysicsMaterialInLegs(_physicsStay);
         }
 
-        UpdatePath();
+        UpdatePath(true);
 
     }
 

@@ -88,7 +88,7 @@ public class RaceAITractor : RaceAI
 
     private void DelayedInit()
     {
-        m_Tractor.SetActive(true);
+        m_Tractor.SetActive(true, null);
         m_TractorRB.isKinematic = false;
     }
 

@@ -529,13 +529,13 @@ public class RidingBikeActivity : Activity
         {
             _lastTimeRandomSteerSet = Time.time;
             _randomSteerCooldown = Random.Range(_activityPreset.MinInterval, _activityPreset.MaxInterval);
-            if (_activityPreset.RandomizerType == RidingBikeActivityPreset.Randomizer.FLOAT)
+            if (_activityPreset.RandomizerType == RidingBikeActivityPreset.RandomizationType.FULL_SCOPE)
             {
                 _randomModifier = Random.Range(-_activityPreset.MaxRandomSteer, _activityPreset.MaxRandomSteer);
             }
             else
             {
-                // The non-float randomizer always pushes at the full MaxRandomSteer, to the left
+                // The extremum-only randomizer always pushes at the full MaxRandomSteer, to the left
                 // or the right with equal chance.
                 _randomModifier = Random.value > 0.5f ? _activityPreset.MaxRandomSteer : -_activityPreset.MaxRandomSteer;
             }

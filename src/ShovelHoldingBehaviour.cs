@@ -122,7 +122,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 			// manager.
 			if (treeCutDown.TreeState != 0)
 			{
-				treeCutDown.SetRootVisible(visible: false);
+				treeCutDown.SetRootVisible(false);
 				CropManager.GetInstance().OnPointShoveled(go.transform.position);
 			}
 		}

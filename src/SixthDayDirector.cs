@@ -390,9 +390,9 @@ public class SixthDayDirector : DayDirector
             bool isEverythingDead = true;
             foreach (var crow in _placeForCrows)
             {
-                // Any crow still Alive keeps the loop going; it is polled every 0.5 s. Every entry
+                // Any crow still Healthy keeps the loop going; it is polled every 0.5 s. Every entry
                 // needs an AICrow with an AIHealth.
-                if (crow.AICrow.GetComponent<AIHealth>().StateHealth == AIHealth.Health.Alive)
+                if (crow.AICrow.GetComponent<AIHealth>().StateHealth == AIHealth.HealthState.Healthy)
                 {
                     isEverythingDead = false;
                     break;

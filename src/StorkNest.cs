@@ -73,7 +73,7 @@ public class StorkNest : MonoBehaviour, ISaveObject, IOnPlayerSleepListener
     public void OnGetUp()
     {
         // Checked on waking, so the season change shows after the player sleeps.
-        if (Utils.CheckIfInSeasonPeriod((int)TimeController.Instance.CurrentTimePeriod.PeriodSeason, (int)TimeController.Season.Spring, (int)TimeController.Season.Summer))
+        if (Utils.CheckIfInSeasonPeriod((int)TimeController.Instance.CurrentTimePeriod.PeriodSeason, (int)TimePeriodPreset.Season.SPRING, (int)TimePeriodPreset.Season.SUMMER))
         // if storks are back
         {
             if(_flewAway)

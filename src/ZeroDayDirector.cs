@@ -36,7 +36,7 @@ public class ZeroDayDirector : DayDirector
 			InitStory(isAutostart: true);
 		}
 		DateTime currentDate = new DateTime(1954, 5, 20, 12, 0, 0, DateTimeKind.Local);
-		TimeController.Instance.BlockTimePeriods(block: true);
+		TimeController.Instance.BlockTimePeriods(true);
 		TimeController.Instance.SetTimePassMode(TimePassMode.Normal);
 		TimeController.Instance.SetCurrentDate(currentDate);
 		WeatherForecast.Instance.ForceWeather(WeatherForecast.WeatherType.ClearSunny, false);
@@ -45,9 +45,9 @@ public class ZeroDayDirector : DayDirector
 		GUIInteractions.Instance.HideInteractions();
 		CropManager.GetInstance().ActivateProjectors();
 		GUIInventory.ms_bLocked = true;
-		QuestManager.Instance.SetLocked(_locked: true);
-		GUIManager.Instance.Map.SetLimitedMode(limitedMode: true);
-		GUIManager.Instance.Map.SetLocked(Locked: true);
+		QuestManager.Instance.SetLocked(true);
+		GUIManager.Instance.Map.SetLimitedMode(true);
+		GUIManager.Instance.Map.SetLocked(true);
 		MultiSceneManager instance = MultiSceneManager.Instance;
 		// Skip becomes available only once delayed loading reports done; until then the button
 		// stays hidden.
@@ -175,9 +175,9 @@ public class ZeroDayDirector : DayDirector
 		Debug.Log("OnInStoryFinished");
 		playerSpeakAbility.Clear();
 		GUIInventory.ms_bLocked = false;
-		GUIManager.Instance.Inventory.SetMoralityVisible(visible: false);
-		QuestManager.Instance.SetLocked(_locked: true);
-		GUIManager.Instance.Map.SetLocked(Locked: true);
+		GUIManager.Instance.Inventory.SetMoralityVisible(false);
+		QuestManager.Instance.SetLocked(true);
+		GUIManager.Instance.Map.SetLocked(true);
 		ShowSkipIntroButton(bShow: false);
 		GameManager.Instance.SetDay(1);
 	}
