@@ -1,4 +1,3 @@
-using Audio;
 using RootMotion.Dynamics;
 using RootMotion.FinalIK;
 using System;

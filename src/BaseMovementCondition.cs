@@ -1,6 +1,5 @@
 #region
 
-using CylevelDayTime;
 using UnityEngine;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using Zendafen.WeatherMageAPI;
 
 /// <summary>
 /// Streams an NPC body through Addressables and binds its skinned meshes to bones found under this

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Zendafen.WeatherMageAPI;
 
 /// <summary>
 /// Saves which destructible buildings still stand, as one "True|"/"False|" entry per building in

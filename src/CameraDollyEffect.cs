@@ -1,5 +1,4 @@
 using MalbersAnimations;
-using SmoothCamera2D;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-using Malbers.Volumes;
 using MalbersAnimations.Controller;
-using OneHourStudio.SnowDecalPainter;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

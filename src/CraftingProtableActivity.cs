@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Malbers.AnimalControl;
 using UnityEngine;
 using UnityEngine.Events;
 

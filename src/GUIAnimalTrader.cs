@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// Trader window: lists the shop's animals and caged animals as item slots the player inventory

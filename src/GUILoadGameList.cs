@@ -1,6 +1,5 @@
 using System.Collections;
 using TMPro;
-using Tayx.Graphy.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

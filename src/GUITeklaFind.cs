@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using Game.DialogueSystem;
 
 /// <summary>
 /// Window where the player pays Tekla to mark one kind of owned animal or vehicle on the map.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Malbers.Animations;
 
 public class GiveNameAnimalActivity : Activity
 {

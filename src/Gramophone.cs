@@ -1,4 +1,3 @@
-using Malbers.Animations;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

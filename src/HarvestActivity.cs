@@ -1,7 +1,4 @@
-using Enums;
-using Localization;
 using System;
-using UI;
 using UnityEngine;
 
 /// <summary>

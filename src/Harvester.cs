@@ -1,4 +1,3 @@
-using DarkUI.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,4 @@
-using AIs;
-using Enums;
-using Harvest;
 using RootMotion.FinalIK;
-using UI;
 using UnityEngine;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using CustomDataDto;
-using GenericGameEvent;
-using PingPongGIProject;
 
 [RequireComponent(typeof(Collider))]
 public class Item : MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObject

@@ -1,5 +1,3 @@
-using Malbers.Demo;
-using Malbers.LowPolyAnimations;
 using UnityEngine;
 using UnityEngine.UI;
 

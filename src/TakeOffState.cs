@@ -1,4 +1,3 @@
-using AR.RasterizationTool.DataModels;
 using System;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RootMotion.Demos;
 
 /// <summary>
 /// Walks the NPC to random points around PlaceToWalkAround, stopping when the player is in front.

@@ -1,5 +1,4 @@
 using System;
-using Malbers.PetAnimals;
 using UnityEngine;
 
 /// <summary>
