@@ -42,6 +42,30 @@ public abstract class BaseState
 
     protected int lx = Animator.StringToHash("Animer");
 
+    /// <summary>
+    /// Values of the Animer parameter: 0 hands the animal's animation to the path controller's
+    /// locomotion, 1 is an idle pose for animals and walking for humanoids.
+    /// </summary>
+    public enum AnimationLoco
+    {
+        Walking = 0
+    }
+
+    public enum IsGrazing
+    {
+        NoGrazing = 0,
+        Idle = 1
+    }
+
+    public enum Animer
+    {
+        Walk = 1
+    }
+
+    protected static readonly int LocationHash = Animator.StringToHash("Animer");
+    protected static readonly int _IsGrazingAnimationParameterAnimator = Animator.StringToHash("Animer");
+    protected static readonly int _s3IDRandomIdle = Animator.StringToHash("RandomIdle");
+
     protected BaseState(GameObject gameObject)
     {
         this.gameObject = gameObject;

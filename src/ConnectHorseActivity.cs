@@ -479,7 +479,7 @@ public class ConnectHorseActivity : Activity
       m_Plow.ConnectHorseActivity = null;
 
       // The sleep lock and equipped slot are released only when no checkpoint is active.
-      if (GameManager.Instance.CurrentCheckpoint == GameManager.Checkpoint.None)
+      if (GameManager.Instance.CurrentCheckpoint == Checkpoint.None)
       {
          GUIManager.Instance.Inventory.LockSleepHere = false;
          GUIManager.Instance.Inventory.ShowEquippedSlot(true);

@@ -46,6 +46,9 @@ public class GUIThresher : SingleSlotItem, IControllerNavigationWindow
     private int _duplicates = -1;
     private List<ItemContainer> _processedContainers = new List<ItemContainer>();
 
+    // The window's own navigation, which GUIWindow.StartInit finds on this object.
+    private ControllerNavigation _navigation => nl;
+
     /// <summary>
     /// Left empty so the base Awake does not run; containers are filled in Init instead.
     /// </summary>

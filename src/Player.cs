@@ -309,6 +309,16 @@ public class Player : MonoBehaviour
         ResetPlayer(this.transform.position, this.transform.rotation);
     }
 
+    /// <summary>
+    /// Whether the current activity is of the given type; with no current activity it is
+    /// NullActivity.
+    /// </summary>
+    public bool CompareCurrentActivity(Type activityType)
+    {
+        Type currentType = _currentActivity != null ? _currentActivity.GetType() : typeof(NullActivity);
+        return currentType == activityType;
+    }
+
     public Activity ForceSetActivity(Type activityType, GameObject interactionTarget)
     {
         // Resolves the type by its simple name, so it only works for types reachable that way from

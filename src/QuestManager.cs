@@ -1159,7 +1159,7 @@ public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 
 		// Quest routing only runs after the end-of-tutorial cutscene checkpoint; any earlier
 		// checkpoint blocks every event. When no GameManager exists the check is skipped.
-		if (GameManager.Instance && GameManager.Instance.CurrentCheckpoint != GameManager.eCheckpoint.Cutscene_EndOfTutorial)
+		if (GameManager.Instance && GameManager.Instance.CurrentCheckpoint != Checkpoint.Cutscene_EndOfTutorial)
 			return true;
 
 		return false;

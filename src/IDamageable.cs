@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks something that can take damage.
+/// </summary>
+public interface IDamageable
+{
+}
