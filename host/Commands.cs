@@ -44,9 +44,7 @@ public static class Commands
 
 	public static void Key(KeyCode key)
 	{
-		Input.SetKey(key, true);
-		Engine.Frame();
-		Input.SetKey(key, false);
+		Input.TapKey(key);
 		Engine.Frame();
 	}
 

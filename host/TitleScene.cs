@@ -25,7 +25,10 @@ public static class TitleScene
 	// Creates the scene's objects inactive, sets their fields, then wakes them in scene order.
 	public static void Load()
 	{
-		SceneManager.LoadScene(SceneName);
+		Engine.BuildScenes.Clear();
+		Engine.BuildScenes.Add(SceneName);
+		Engine.BuildScenes.Add(GameSceneName);
+		Engine.Reset();
 		ms_Roots.Clear();
 
 		var scenePreparator = Root("ScenePreparator").AddComponent<ScenePreparator>();
@@ -58,9 +61,9 @@ public static class TitleScene
 		BuildBugReporter(Root("BugReporter"));
 
 		var audioManager = Root("AudioManager").AddComponent<AudioManager>();
-		Set(audioManager, "_masterMixer", ScriptableObject.CreateInstance<AudioMixer>());
-		Set(audioManager, "_musicMixer", ScriptableObject.CreateInstance<AudioMixer>());
-		Set(audioManager, "_sfxMixer", ScriptableObject.CreateInstance<AudioMixer>());
+		Set(audioManager, "_masterMixer", Mixer("Master"));
+		Set(audioManager, "_musicMixer", Mixer("Music"));
+		Set(audioManager, "_sfxMixer", Mixer("SFX"));
 
 		Root("QuitManager").AddComponent<QuitManager>();
 
@@ -431,6 +434,13 @@ public static class TitleScene
 		Set(reporter, "m_WorkInProgress", Child(canvas, "WorkInProgress"));
 		Set(reporter, "m_Message", Child(messageBox, "Message").AddComponent<Text>());
 		Set(reporter, "m_ErrorsCount", Child(errors, "Count").AddComponent<Text>());
+	}
+
+	static AudioMixer Mixer(string name)
+	{
+		var mixer = new AudioMixer { name = name };
+		mixer.ExposeParameter("Volume", 0);
+		return mixer;
 	}
 
 	static GameObject Root(string name)
