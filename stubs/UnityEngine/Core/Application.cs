@@ -53,23 +53,23 @@ namespace UnityEngine
 			{
 				string root = Environment.GetEnvironmentVariable(DataFolderVariable);
 				if (string.IsNullOrEmpty(root))
-					root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStandIn");
+					root = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameStandIn");
 				return root;
 			}
 		}
 
 		static string Folder(string name)
 		{
-			string p = Path.Combine(Root, name);
-			Directory.CreateDirectory(p);
+			string p = System.IO.Path.Combine(Root, name);
+			System.IO.Directory.CreateDirectory(p);
 			return p.Replace('\\', '/');
 		}
 
 		public static string persistentDataPath => Folder("PersistentData");
 		public static string dataPath => Folder("Data");
-		public static string streamingAssetsPath => Folder(Path.Combine("Data", "StreamingAssets"));
+		public static string streamingAssetsPath => Folder(System.IO.Path.Combine("Data", "StreamingAssets"));
 		public static string temporaryCachePath => Folder("Temp");
-		public static string consoleLogPath => Path.Combine(Folder("Logs"), "Player.log").Replace('\\', '/');
+		public static string consoleLogPath => System.IO.Path.Combine(Folder("Logs"), "Player.log").Replace('\\', '/');
 		public static string absoluteURL => "";
 
 		public static bool isEditor => false;

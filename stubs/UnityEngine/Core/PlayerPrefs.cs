@@ -17,7 +17,7 @@ namespace UnityEngine
 		static Dictionary<string, object> s_Values;
 		static string s_LoadedFrom;
 
-		static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+		static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
 		static Dictionary<string, object> Values
 		{
@@ -33,10 +33,10 @@ namespace UnityEngine
 		{
 			s_Values = new Dictionary<string, object>();
 			s_LoadedFrom = path;
-			if (!File.Exists(path)) return;
+			if (!System.IO.File.Exists(path)) return;
 			try
 			{
-				JObject root = JObject.Parse(File.ReadAllText(path));
+				JObject root = JObject.Parse(System.IO.File.ReadAllText(path));
 				foreach (var kv in root)
 				{
 					if (!(kv.Value is JObject entry)) continue;
@@ -61,8 +61,8 @@ namespace UnityEngine
 				string t = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
 				root[kv.Key] = new JObject { ["t"] = t, ["v"] = JToken.FromObject(kv.Value) };
 			}
-			Directory.CreateDirectory(Path.GetDirectoryName(s_LoadedFrom));
-			File.WriteAllText(s_LoadedFrom, root.ToString(Formatting.Indented));
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(s_LoadedFrom));
+			System.IO.File.WriteAllText(s_LoadedFrom, root.ToString(Formatting.Indented));
 		}
 
 		public static void SetInt(string key, int value) { Values[key] = value; Write(); }

@@ -54,7 +54,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, TextAsset> s_Loaded = new Dictionary<string, TextAsset>(StringComparer.OrdinalIgnoreCase);
 
-		static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+		static string Root => System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		internal static void Register(string path, Object asset) => s_Registered[Normalize(path)] = asset;
 
@@ -64,16 +64,16 @@ namespace UnityEngine
 		{
 			path = Normalize(path);
 			if (s_Loaded.TryGetValue(path, out TextAsset cached) && cached) return cached;
-			string full = Path.Combine(Root, path);
-			string dir = Path.GetDirectoryName(full);
-			if (!Directory.Exists(dir)) return null;
-			string fileName = Path.GetFileName(full);
+			string full = System.IO.Path.Combine(Root, path);
+			string dir = System.IO.Path.GetDirectoryName(full);
+			if (!System.IO.Directory.Exists(dir)) return null;
+			string fileName = System.IO.Path.GetFileName(full);
 			foreach (string ext in s_TextExtensions)
 			{
-				string candidate = Path.Combine(dir, fileName + ext);
-				if (File.Exists(candidate))
+				string candidate = System.IO.Path.Combine(dir, fileName + ext);
+				if (System.IO.File.Exists(candidate))
 				{
-					var ta = new TextAsset(File.ReadAllBytes(candidate)) { name = fileName };
+					var ta = new TextAsset(System.IO.File.ReadAllBytes(candidate)) { name = fileName };
 					s_Loaded[path] = ta;
 					return ta;
 				}
@@ -118,16 +118,16 @@ namespace UnityEngine
 					&& kv.Value && systemTypeInstance.IsInstanceOfType(kv.Value)) list.Add(kv.Value);
 			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
 			{
-				string dir = Path.Combine(Root, prefix);
-				if (Directory.Exists(dir))
+				string dir = System.IO.Path.Combine(Root, prefix);
+				if (System.IO.Directory.Exists(dir))
 				{
-					var files = new List<string>(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+					var files = new List<string>(System.IO.Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
 					files.Sort(StringComparer.Ordinal);
 					foreach (string f in files)
 					{
-						if (Array.IndexOf(s_TextExtensions, Path.GetExtension(f).ToLowerInvariant()) < 0) continue;
-						string rel = Path.GetRelativePath(Root, f).Replace('\\', '/');
-						rel = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
+						if (Array.IndexOf(s_TextExtensions, System.IO.Path.GetExtension(f).ToLowerInvariant()) < 0) continue;
+						string rel = System.IO.Path.GetRelativePath(Root, f).Replace('\\', '/');
+						rel = rel.Substring(0, rel.Length - System.IO.Path.GetExtension(rel).Length);
 						TextAsset ta = LoadText(rel);
 						if (ta != null) list.Add(ta);
 					}
