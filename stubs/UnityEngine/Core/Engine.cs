@@ -19,7 +19,8 @@ namespace UnityEngine.StandIn
 	{
 		static bool s_InFrame;
 		static bool s_QuitPending;
-		static float s_FixedAccumulator;
+		// Starts one fixed step ahead so the first frame runs a FixedUpdate.
+		static float s_FixedAccumulator = 0.02f;
 
 		public static float FrameDelta { get; set; } = 1f / 60f;
 		public static bool QuitRequested { get; private set; }
@@ -87,7 +88,7 @@ namespace UnityEngine.StandIn
 			Time.Reset();
 			Application.Reset();
 			PlayerPrefs.Reset();
-			s_FixedAccumulator = 0f;
+			s_FixedAccumulator = 0.02f;
 			s_QuitPending = false;
 			QuitRequested = false;
 			FrameDelta = 1f / 60f;

@@ -113,7 +113,7 @@ namespace UnityEngine
 			a %= 360f;
 			if (a < 0f) a += 360f;
 			if (a >= 360f) a -= 360f;
-			return a;
+			return a + 0f;
 		}
 
 		public Vector3 eulerAngles
