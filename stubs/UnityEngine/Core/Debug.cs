@@ -73,7 +73,7 @@ namespace UnityEngine
 		public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
 		public static void LogException(Exception exception) => LogException(exception, null);
 		public static void LogException(Exception exception, Object context)
-			=> Write(LogType.Exception, exception == null ? "Null" : exception.GetType().Name + ": " + exception.Message, exception?.StackTrace ?? "");
+			=> Write(LogType.Exception, exception == null ? "Null" : exception.ToString(), exception?.StackTrace ?? "");
 		public static void LogAssertion(object message) => Write(LogType.Assert, Text(message));
 		public static void LogAssertion(object message, Object context) => Write(LogType.Assert, Text(message));
 

@@ -122,7 +122,7 @@ namespace UnityEngine.SceneManagement
 			if (scene.handle == s_Active) return true;
 			Scene old = GetActiveScene();
 			s_Active = scene.handle;
-			activeSceneChanged?.Invoke(old, scene);
+			Raise(activeSceneChanged, old, scene);
 			return true;
 		}
 		public static Scene GetSceneAt(int index)
@@ -238,13 +238,24 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
+		// The engine logs an exception thrown by a handler and goes on with the next one.
+		static void Raise(Delegate handlers, params object[] args)
+		{
+			if (handlers == null) return;
+			foreach (Delegate d in handlers.GetInvocationList())
+			{
+				try { d.DynamicInvoke(args); }
+				catch (System.Reflection.TargetInvocationException e) { Engine.ReportException(e.InnerException ?? e, d.Target as Object); }
+			}
+		}
+
 		static void Unload(int handle)
 		{
 			SceneInfo info = Info(handle);
 			if (info == null || !info.Loaded || handle == DontDestroyOnLoadHandle) return;
 			World.DestroyScene(handle);
 			info.Loaded = false;
-			sceneUnloaded?.Invoke(new Scene(handle));
+			Raise(sceneUnloaded, new Scene(handle));
 			if (handle == s_Active)
 			{
 				foreach (SceneInfo i in s_Scenes.Values)
@@ -271,15 +282,15 @@ namespace UnityEngine.SceneManagement
 				Scene before = GetActiveScene();
 				SceneInfo info = NewScene(p.Name, p.BuildIndex);
 				s_Active = info.Handle;
-				foreach (SceneInfo i in old) sceneUnloaded?.Invoke(new Scene(i.Handle));
+				foreach (SceneInfo i in old) Raise(sceneUnloaded, new Scene(i.Handle));
 				Time.LevelLoaded();
-				activeSceneChanged?.Invoke(before, new Scene(info.Handle));
-				sceneLoaded?.Invoke(new Scene(info.Handle), p.Mode);
+				Raise(activeSceneChanged, before, new Scene(info.Handle));
+				Raise(sceneLoaded, new Scene(info.Handle), p.Mode);
 			}
 			else
 			{
 				SceneInfo info = NewScene(p.Name, p.BuildIndex);
-				sceneLoaded?.Invoke(new Scene(info.Handle), p.Mode);
+				Raise(sceneLoaded, new Scene(info.Handle), p.Mode);
 			}
 		}
 	}

@@ -691,10 +691,12 @@ namespace UnityEngine.StandIn
 			return InvokeMethod(m, m.IsStatic ? null : mb, value, value != null) as IEnumerator;
 		}
 
+		// Messages reach active objects only, every script on them (enabled or not).
 		internal static void SendMessage(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
 		{
 			bool found = false;
-			foreach (Component c in go.m_Components.ToArray())
+			if (go.activeInHierarchy)
+				foreach (Component c in go.m_Components.ToArray())
 				if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + name + " has no receiver!");
@@ -707,7 +709,7 @@ namespace UnityEngine.StandIn
 			CollectTree(go, tree);
 			foreach (GameObject g in tree)
 			{
-				if (g != go && !g.activeInHierarchy) continue;
+				if (!g.activeInHierarchy) continue;
 				foreach (Component c in g.m_Components.ToArray())
 					if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			}
@@ -719,6 +721,7 @@ namespace UnityEngine.StandIn
 		{
 			bool found = false;
 			for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
+				if (t.m_GameObject.activeInHierarchy)
 				foreach (Component c in t.m_GameObject.m_Components.ToArray())
 					if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			if (!found && options == SendMessageOptions.RequireReceiver)
