@@ -436,6 +436,11 @@ namespace UnityEngine
         public static void Blit(Texture source, Material mat, int pass) { }
         public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
         public static void SetRenderTarget(RenderTexture rt, int mipLevel) { RenderTexture.active = rt; }
+        public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { RenderTexture.active = colorBuffer.m_Owner; }
+        public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer)
+        {
+            RenderTexture.active = colorBuffers != null && colorBuffers.Length > 0 ? colorBuffers[0].m_Owner : null;
+        }
         public static void CopyTexture(Texture src, Texture dst) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
@@ -497,5 +502,22 @@ namespace UnityEngine
         public bool HasCharacter(char c) { return true; }
         public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
+    }
+}
+
+namespace UnityEngine
+{
+    /// <summary>Text drawn in the world by a mesh renderer: it holds its text and looks.</summary>
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; }
+        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+        public float characterSize { get; set; } = 1f;
+        public float lineSpacing { get; set; } = 1f;
+        public float offsetZ { get; set; }
+        public float tabSize { get; set; } = 4f;
+        public bool richText { get; set; } = true;
     }
 }

@@ -228,3 +228,20 @@ namespace UnityEngine
         public static float reflectionIntensity { get; set; } = 1f;
     }
 }
+
+namespace UnityEngine.Device
+{
+    /// <summary>The device's screen: on a desktop it is the same as UnityEngine.Screen.</summary>
+    public static class Screen
+    {
+        public static int width { get { return UnityEngine.Screen.width; } }
+        public static int height { get { return UnityEngine.Screen.height; } }
+        public static float dpi { get { return UnityEngine.Screen.dpi; } }
+        public static Resolution currentResolution { get { return UnityEngine.Screen.currentResolution; } }
+        public static Resolution[] resolutions { get { return UnityEngine.Screen.resolutions; } }
+        public static FullScreenMode fullScreenMode { get { return UnityEngine.Screen.fullScreenMode; } set { UnityEngine.Screen.fullScreenMode = value; } }
+        public static bool fullScreen { get { return UnityEngine.Screen.fullScreen; } set { UnityEngine.Screen.fullScreen = value; } }
+        public static void SetResolution(int width, int height, bool fullscreen) { UnityEngine.Screen.SetResolution(width, height, fullscreen); }
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { UnityEngine.Screen.SetResolution(width, height, fullscreenMode); }
+    }
+}

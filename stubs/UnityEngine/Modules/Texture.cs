@@ -364,8 +364,18 @@ namespace UnityEngine
         sRGB = 2,
     }
 
+    public struct RenderBuffer
+    {
+        internal RenderTexture m_Owner;
+        internal bool m_Depth;
+        public IntPtr GetNativeRenderBufferPtr() { return IntPtr.Zero; }
+    }
+
     public class RenderTexture : Texture
     {
+        public RenderBuffer colorBuffer { get { return new RenderBuffer { m_Owner = this }; } }
+        public RenderBuffer depthBuffer { get { return new RenderBuffer { m_Owner = this, m_Depth = true }; } }
+
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
