@@ -158,7 +158,7 @@ namespace UnityEngine
 
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
-        private readonly Dictionary<string, AnimationClip> m_Overrides = new Dictionary<string, AnimationClip>();
+        private readonly HeldMap<string, AnimationClip> m_Overrides = new HeldMap<string, AnimationClip>();
 
         public AnimatorOverrideController() { }
         public AnimatorOverrideController(RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
@@ -227,13 +227,13 @@ namespace UnityEngine
             public AnimatorStateInfo state;
         }
 
-        private readonly Dictionary<int, Parameter> m_Params = new Dictionary<int, Parameter>();
+        private readonly HeldMap<int, Parameter> m_Params = new HeldMap<int, Parameter>();
         private readonly List<Layer> m_Layers = new List<Layer>();
-        private readonly Dictionary<AvatarIKGoal, Vector3> m_IKPos = new Dictionary<AvatarIKGoal, Vector3>();
-        private readonly Dictionary<AvatarIKGoal, Quaternion> m_IKRot = new Dictionary<AvatarIKGoal, Quaternion>();
-        private readonly Dictionary<AvatarIKGoal, float> m_IKPosWeight = new Dictionary<AvatarIKGoal, float>();
-        private readonly Dictionary<AvatarIKGoal, float> m_IKRotWeight = new Dictionary<AvatarIKGoal, float>();
-        private readonly Dictionary<HumanBodyBones, Transform> m_Bones = new Dictionary<HumanBodyBones, Transform>();
+        private readonly HeldMap<AvatarIKGoal, Vector3> m_IKPos = new HeldMap<AvatarIKGoal, Vector3>();
+        private readonly HeldMap<AvatarIKGoal, Quaternion> m_IKRot = new HeldMap<AvatarIKGoal, Quaternion>();
+        private readonly HeldMap<AvatarIKGoal, float> m_IKPosWeight = new HeldMap<AvatarIKGoal, float>();
+        private readonly HeldMap<AvatarIKGoal, float> m_IKRotWeight = new HeldMap<AvatarIKGoal, float>();
+        private readonly HeldMap<HumanBodyBones, Transform> m_Bones = new HeldMap<HumanBodyBones, Transform>();
 
         public Animator()
         {

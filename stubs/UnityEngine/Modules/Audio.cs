@@ -123,7 +123,7 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get; set; }
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
 
-        private readonly Dictionary<AudioSourceCurveType, AnimationCurve> m_Curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
+        private readonly HeldMap<AudioSourceCurveType, AnimationCurve> m_Curves = new HeldMap<AudioSourceCurveType, AnimationCurve>();
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { m_Curves[type] = curve; }
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) { AnimationCurve c; return m_Curves.TryGetValue(type, out c) ? c : null; }
 
@@ -276,7 +276,7 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        private readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
+        private readonly HeldMap<string, float> m_Parameters = new HeldMap<string, float>();
         private readonly List<AudioMixerGroup> m_Groups = new List<AudioMixerGroup>();
         private readonly List<AudioMixerSnapshot> m_Snapshots = new List<AudioMixerSnapshot>();
 

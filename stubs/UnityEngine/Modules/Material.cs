@@ -59,7 +59,7 @@ namespace UnityEngine
 
     internal class PropertyStore
     {
-        private readonly Dictionary<int, object> m_Values = new Dictionary<int, object>();
+        private readonly HeldMap<int, object> m_Values = new HeldMap<int, object>();
 
         public void Set(int id, object value) { m_Values[id] = value; }
         public bool Has(int id) { return m_Values.ContainsKey(id); }
@@ -78,17 +78,13 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void CopyFrom(PropertyStore other)
-        {
-            m_Values.Clear();
-            foreach (var kv in other.m_Values) m_Values[kv.Key] = kv.Value;
-        }
+        public void CopyFrom(PropertyStore other) { m_Values.CopyFrom(other.m_Values); }
     }
 
     public class Material : Object
     {
         internal readonly PropertyStore m_Props = new PropertyStore();
-        private readonly HashSet<string> m_Keywords = new HashSet<string>();
+        private readonly List<string> m_Keywords = new List<string>();
         private static readonly int s_Color = Shader.PropertyToID("_Color");
         private static readonly int s_MainTex = Shader.PropertyToID("_MainTex");
         private int m_RenderQueue = -1;
@@ -118,7 +114,7 @@ namespace UnityEngine
         public string[] shaderKeywords
         {
             get { return new List<string>(m_Keywords).ToArray(); }
-            set { m_Keywords.Clear(); if (value != null) foreach (string k in value) m_Keywords.Add(k); }
+            set { m_Keywords.Clear(); if (value != null) foreach (string k in value) if (!m_Keywords.Contains(k)) m_Keywords.Add(k); }
         }
 
         public Color color { get { return GetColor(s_Color); } set { SetColor(s_Color, value); } }
@@ -133,15 +129,15 @@ namespace UnityEngine
             enableInstancing = mat.enableInstancing;
             m_Props.CopyFrom(mat.m_Props);
             m_Keywords.Clear();
-            foreach (string k in mat.m_Keywords) m_Keywords.Add(k);
-            m_Offsets = new Dictionary<int, Vector2>(mat.m_Offsets);
-            m_Scales = new Dictionary<int, Vector2>(mat.m_Scales);
+            m_Keywords.AddRange(mat.m_Keywords);
+            m_Offsets.CopyFrom(mat.m_Offsets);
+            m_Scales.CopyFrom(mat.m_Scales);
         }
 
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
         public bool HasProperty(int nameID) { return m_Props.Has(nameID) || nameID == s_Color || nameID == s_MainTex; }
 
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
+        public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
         public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
         public void SetShaderPassEnabled(string passName, bool enabled) { }
@@ -151,7 +147,7 @@ namespace UnityEngine
         {
             string v; return m_Tags.TryGetValue(tag, out v) ? v : defaultValue;
         }
-        private readonly Dictionary<string, string> m_Tags = new Dictionary<string, string>();
+        private readonly HeldMap<string, string> m_Tags = new HeldMap<string, string>();
 
         public void SetFloat(string name, float value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Props.Set(nameID, value); }
@@ -184,8 +180,8 @@ namespace UnityEngine
         public void SetVectorArray(string name, Vector4[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
         public void SetColorArray(string name, Color[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
 
-        private Dictionary<int, Vector2> m_Offsets = new Dictionary<int, Vector2>();
-        private Dictionary<int, Vector2> m_Scales = new Dictionary<int, Vector2>();
+        private HeldMap<int, Vector2> m_Offsets = new HeldMap<int, Vector2>();
+        private HeldMap<int, Vector2> m_Scales = new HeldMap<int, Vector2>();
         public void SetTextureOffset(string name, Vector2 value) { m_Offsets[Shader.PropertyToID(name)] = value; }
         public void SetTextureOffset(int nameID, Vector2 value) { m_Offsets[nameID] = value; }
         public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }

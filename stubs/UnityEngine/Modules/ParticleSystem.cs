@@ -81,7 +81,7 @@ namespace UnityEngine
         // What the module structs read and write: a module copy still changes its system, as in the engine.
         internal sealed class Store
         {
-            private readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
+            private readonly HeldMap<string, object> m_Values = new HeldMap<string, object>();
             public T Get<T>(string key, T fallback) { object v; return m_Values.TryGetValue(key, out v) ? (T)v : fallback; }
             public void Set<T>(string key, T value) { m_Values[key] = value; }
         }
@@ -254,6 +254,10 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule(m_Store); } }
         public EmissionModule emission { get { return new EmissionModule(m_Store); } }
+
+        // The old shortcut to the main module's value.
+        [Obsolete("startSpeed property is deprecated. Use main.startSpeed or main.startSpeedMultiplier instead.")]
+        public float startSpeed { get { return main.startSpeedMultiplier; } set { var m = main; m.startSpeedMultiplier = value; } }
 
         public bool isPlaying { get { return m_Playing && !m_Paused; } }
         public bool isEmitting { get { return m_Emitting && !m_Paused; } }

@@ -148,7 +148,7 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        private readonly Dictionary<int, float> m_BlendWeights = new Dictionary<int, float>();
+        private readonly HeldMap<int, float> m_BlendWeights = new HeldMap<int, float>();
 
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];

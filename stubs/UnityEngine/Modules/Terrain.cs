@@ -52,7 +52,7 @@ namespace UnityEngine
         private float[,,] m_Alpha = new float[16, 16, 1];
         private TerrainLayer[] m_Layers = new TerrainLayer[0];
         private Vector3 m_Size = new Vector3(1000f, 600f, 1000f);
-        private readonly Dictionary<int, int[,]> m_Details = new Dictionary<int, int[,]>();
+        private readonly HeldMap<int, int[,]> m_Details = new HeldMap<int, int[,]>();
 
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
         public Bounds bounds { get { return new Bounds(m_Size * 0.5f, m_Size); } }
