@@ -1,0 +1,346 @@
+// Stand-in for the Unity engine: Selectable and its settings (Navigation, ColorBlock, SpriteState, AnimationTriggers); no visual transitions.
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [Serializable]
+    public struct Navigation : IEquatable<Navigation>
+    {
+        [Flags]
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+
+        [SerializeField] private Mode m_Mode;
+        [SerializeField] private bool m_WrapAround;
+        [SerializeField] private Selectable m_SelectOnUp;
+        [SerializeField] private Selectable m_SelectOnDown;
+        [SerializeField] private Selectable m_SelectOnLeft;
+        [SerializeField] private Selectable m_SelectOnRight;
+
+        public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
+        public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
+        public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
+        public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
+        public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
+        public Selectable selectOnRight { get { return m_SelectOnRight; } set { m_SelectOnRight = value; } }
+
+        public static Navigation defaultNavigation
+        {
+            get { var n = new Navigation(); n.m_Mode = Mode.Automatic; n.m_WrapAround = false; return n; }
+        }
+
+        public bool Equals(Navigation other)
+        {
+            return mode == other.mode && selectOnUp == other.selectOnUp && selectOnDown == other.selectOnDown
+                && selectOnLeft == other.selectOnLeft && selectOnRight == other.selectOnRight;
+        }
+    }
+
+    [Serializable]
+    public struct ColorBlock : IEquatable<ColorBlock>
+    {
+        [SerializeField] private Color m_NormalColor;
+        [SerializeField] private Color m_HighlightedColor;
+        [SerializeField] private Color m_PressedColor;
+        [SerializeField] private Color m_SelectedColor;
+        [SerializeField] private Color m_DisabledColor;
+        [SerializeField] private float m_ColorMultiplier;
+        [SerializeField] private float m_FadeDuration;
+
+        public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
+        public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
+        public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
+        public Color selectedColor { get { return m_SelectedColor; } set { m_SelectedColor = value; } }
+        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
+        public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
+        public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
+
+        public static ColorBlock defaultColorBlock
+        {
+            get
+            {
+                var c = new ColorBlock();
+                c.m_NormalColor = new Color32(255, 255, 255, 255);
+                c.m_HighlightedColor = new Color32(245, 245, 245, 255);
+                c.m_PressedColor = new Color32(200, 200, 200, 255);
+                c.m_SelectedColor = new Color32(245, 245, 245, 255);
+                c.m_DisabledColor = new Color32(200, 200, 200, 128);
+                c.m_ColorMultiplier = 1.0f;
+                c.m_FadeDuration = 0.1f;
+                return c;
+            }
+        }
+
+        public bool Equals(ColorBlock other)
+        {
+            return normalColor == other.normalColor && highlightedColor == other.highlightedColor && pressedColor == other.pressedColor
+                && selectedColor == other.selectedColor && disabledColor == other.disabledColor
+                && colorMultiplier == other.colorMultiplier && fadeDuration == other.fadeDuration;
+        }
+    }
+
+    [Serializable]
+    public struct SpriteState : IEquatable<SpriteState>
+    {
+        [SerializeField] private Sprite m_HighlightedSprite;
+        [SerializeField] private Sprite m_PressedSprite;
+        [SerializeField] private Sprite m_SelectedSprite;
+        [SerializeField] private Sprite m_DisabledSprite;
+
+        public Sprite highlightedSprite { get { return m_HighlightedSprite; } set { m_HighlightedSprite = value; } }
+        public Sprite pressedSprite { get { return m_PressedSprite; } set { m_PressedSprite = value; } }
+        public Sprite selectedSprite { get { return m_SelectedSprite; } set { m_SelectedSprite = value; } }
+        public Sprite disabledSprite { get { return m_DisabledSprite; } set { m_DisabledSprite = value; } }
+
+        public bool Equals(SpriteState other)
+        {
+            return highlightedSprite == other.highlightedSprite && pressedSprite == other.pressedSprite
+                && selectedSprite == other.selectedSprite && disabledSprite == other.disabledSprite;
+        }
+    }
+
+    [Serializable]
+    public class AnimationTriggers
+    {
+        [SerializeField] private string m_NormalTrigger = "Normal";
+        [SerializeField] private string m_HighlightedTrigger = "Highlighted";
+        [SerializeField] private string m_PressedTrigger = "Pressed";
+        [SerializeField] private string m_SelectedTrigger = "Selected";
+        [SerializeField] private string m_DisabledTrigger = "Disabled";
+
+        public string normalTrigger { get { return m_NormalTrigger; } set { m_NormalTrigger = value; } }
+        public string highlightedTrigger { get { return m_HighlightedTrigger; } set { m_HighlightedTrigger = value; } }
+        public string pressedTrigger { get { return m_PressedTrigger; } set { m_PressedTrigger = value; } }
+        public string selectedTrigger { get { return m_SelectedTrigger; } set { m_SelectedTrigger = value; } }
+        public string disabledTrigger { get { return m_DisabledTrigger; } set { m_DisabledTrigger = value; } }
+    }
+
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    {
+        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+
+        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+
+        private static readonly List<Selectable> s_Selectables = new List<Selectable>();
+
+        public static Selectable[] allSelectablesArray { get { return s_Selectables.ToArray(); } }
+        public static int allSelectableCount { get { return s_Selectables.Count; } }
+
+        public static int AllSelectablesNoAlloc(Selectable[] selectables)
+        {
+            int n = Mathf.Min(selectables.Length, s_Selectables.Count);
+            for (int i = 0; i < n; i++)
+                selectables[i] = s_Selectables[i];
+            return n;
+        }
+
+        [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
+        [SerializeField] private Transition m_Transition = Transition.ColorTint;
+        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private SpriteState m_SpriteState;
+        [SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
+        [SerializeField] private bool m_Interactable = true;
+        [SerializeField] private Graphic m_TargetGraphic;
+
+        private bool m_GroupsAllowInteraction = true;
+        private bool isPointerInside;
+        private bool isPointerDown;
+        private bool hasSelection;
+
+        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
+        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
+        public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
+        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
+        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
+        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+        public Animator animator { get { return GetComponent<Animator>(); } }
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set
+            {
+                if (m_Interactable == value)
+                    return;
+                m_Interactable = value;
+                if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                    EventSystem.current.SetSelectedGameObject(null);
+            }
+        }
+
+        protected SelectionState currentSelectionState
+        {
+            get
+            {
+                if (!IsInteractable()) return SelectionState.Disabled;
+                if (isPointerDown) return SelectionState.Pressed;
+                if (hasSelection) return SelectionState.Selected;
+                if (isPointerInside) return SelectionState.Highlighted;
+                return SelectionState.Normal;
+            }
+        }
+
+        protected Selectable() { }
+
+        // Interactable unless a CanvasGroup above turns interaction off.
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable)
+                return false;
+            Transform t = transform;
+            while (t != null)
+            {
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.enabled)
+                        continue;
+                    if (!g.interactable)
+                        return false;
+                    if (g.ignoreParentGroups)
+                        return m_GroupsAllowInteraction;
+                }
+                t = t.parent;
+            }
+            return m_GroupsAllowInteraction;
+        }
+
+        protected override void Awake()
+        {
+            if (m_TargetGraphic == null)
+                m_TargetGraphic = GetComponent<Graphic>();
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (!s_Selectables.Contains(this))
+                s_Selectables.Add(this);
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                hasSelection = true;
+            isPointerDown = false;
+        }
+
+        protected override void OnDisable()
+        {
+            s_Selectables.Remove(this);
+            isPointerInside = false;
+            isPointerDown = false;
+            hasSelection = false;
+            base.OnDisable();
+        }
+
+        protected virtual void InstantClearState()
+        {
+            isPointerInside = false;
+            isPointerDown = false;
+            hasSelection = false;
+        }
+
+        protected virtual void DoStateTransition(SelectionState state, bool instant) { }
+
+        protected bool IsHighlighted() { return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection; }
+        protected bool IsPressed() { return IsActive() && IsInteractable() && isPointerDown; }
+
+        // The nearest active, interactable selectable in a direction (in world space), as automatic navigation finds it.
+        public Selectable FindSelectable(Vector3 dir)
+        {
+            dir = dir.normalized;
+            Vector3 pos = transform.position;
+            float maxScore = Mathf.NegativeInfinity;
+            Selectable best = null;
+            foreach (Selectable sel in s_Selectables)
+            {
+                if (sel == this || sel == null)
+                    continue;
+                if (!sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None)
+                    continue;
+                Vector3 vec = sel.transform.position - pos;
+                float dot = Vector3.Dot(dir, vec);
+                if (dot <= 0)
+                    continue;
+                float score = dot / vec.sqrMagnitude;
+                if (score > maxScore)
+                {
+                    maxScore = score;
+                    best = sel;
+                }
+            }
+            return best;
+        }
+
+        public virtual Selectable FindSelectableOnLeft()
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit) return m_Navigation.selectOnLeft;
+            if ((m_Navigation.mode & Navigation.Mode.Horizontal) != 0) return FindSelectable(transform.rotation * Vector3.left);
+            return null;
+        }
+
+        public virtual Selectable FindSelectableOnRight()
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit) return m_Navigation.selectOnRight;
+            if ((m_Navigation.mode & Navigation.Mode.Horizontal) != 0) return FindSelectable(transform.rotation * Vector3.right);
+            return null;
+        }
+
+        public virtual Selectable FindSelectableOnUp()
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit) return m_Navigation.selectOnUp;
+            if ((m_Navigation.mode & Navigation.Mode.Vertical) != 0) return FindSelectable(transform.rotation * Vector3.up);
+            return null;
+        }
+
+        public virtual Selectable FindSelectableOnDown()
+        {
+            if (m_Navigation.mode == Navigation.Mode.Explicit) return m_Navigation.selectOnDown;
+            if ((m_Navigation.mode & Navigation.Mode.Vertical) != 0) return FindSelectable(transform.rotation * Vector3.down);
+            return null;
+        }
+
+        private void Navigate(AxisEventData eventData, Selectable sel)
+        {
+            if (sel != null && sel.IsActive())
+                eventData.selectedObject = sel.gameObject;
+        }
+
+        public virtual void OnMove(AxisEventData eventData)
+        {
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Right: Navigate(eventData, FindSelectableOnRight()); break;
+                case MoveDirection.Up: Navigate(eventData, FindSelectableOnUp()); break;
+                case MoveDirection.Left: Navigate(eventData, FindSelectableOnLeft()); break;
+                case MoveDirection.Down: Navigate(eventData, FindSelectableOnDown()); break;
+            }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            isPointerDown = true;
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            isPointerDown = false;
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
+        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
+        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
+        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+
+        public virtual void Select()
+        {
+            if (EventSystem.current == null || EventSystem.current.alreadySelecting)
+                return;
+            EventSystem.current.SetSelectedGameObject(gameObject);
+        }
+    }
+}
