@@ -1,0 +1,109 @@
+// Stand-in for the Michsky Dark UI package: panel tabs, panel brush and blur effects, modal windows and the
+// horizontal selector. The tab manager shows one panel at a time; the effects only hold their state.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Michsky.UI.Dark
+{
+	public class PanelTabManager : MonoBehaviour
+	{
+		[System.Serializable]
+		public class PanelItem
+		{
+			public string panelName;
+			public GameObject panelObject;
+			public GameObject buttonObject;
+		}
+
+		public List<PanelItem> panels = new List<PanelItem>();
+		public int currentPanelIndex;
+
+		public int GetCurrentTabIndex()
+		{
+			return currentPanelIndex;
+		}
+
+		public void OpenFirstTab()
+		{
+			OpenPanel(0);
+		}
+
+		public void NextPage()
+		{
+			if (currentPanelIndex < panels.Count - 1)
+				OpenPanel(currentPanelIndex + 1);
+		}
+
+		public void PrevPage()
+		{
+			if (currentPanelIndex > 0)
+				OpenPanel(currentPanelIndex - 1);
+		}
+
+		/// <summary>Shows the panel of that index and hides the others.</summary>
+		public void OpenPanel(int index)
+		{
+			currentPanelIndex = index;
+			for (int i = 0; i < panels.Count; i++)
+			{
+				if (panels[i].panelObject != null)
+					panels[i].panelObject.SetActive(i == index);
+			}
+		}
+	}
+
+	public class PanelBrushManager : MonoBehaviour
+	{
+		public Animator brushAnimator;
+
+		public void BrushSplashIn()
+		{
+			brushAnimator.Play("Panel In");
+		}
+
+		public void BrushSplashOut()
+		{
+			brushAnimator.Play("Panel Out");
+		}
+	}
+
+	public class BlurManager : MonoBehaviour
+	{
+		/// <summary>True while the blur is shown.</summary>
+		public bool isOn;
+
+		public void BlurInAnim()
+		{
+			isOn = true;
+		}
+
+		public void BlurOutAnim()
+		{
+			isOn = false;
+		}
+	}
+
+	public class PanelManager : MonoBehaviour
+	{
+	}
+
+	public class ModalWindowManager : MonoBehaviour
+	{
+		/// <summary>True while the window is open.</summary>
+		public bool isOn;
+
+		public void ModalWindowIn()
+		{
+			isOn = true;
+		}
+
+		public void ModalWindowOut()
+		{
+			isOn = false;
+		}
+	}
+
+	public class HorizontalSelector : MonoBehaviour
+	{
+	}
+}
