@@ -60,6 +60,7 @@ public class SteamManager : MonoBehaviour
 		// With domain reload disabled, statics survive between play sessions and are reset here.
 		s_EverInitialized = false;
 		s_instance = null;
+		WasDestroyed = SteamCloud.WasDestroyed = false;
 	}
 	
 	protected virtual void Awake()
