@@ -82,7 +82,7 @@ public class AIBear : AIAnimal2_0
         if (_timeLeftScaryPoint < 0.0f) 
         {
             _timeLeftScaryPoint = _timerScaryPoint;
-            ScaryPoint.SpawnScaryPoint(transform.position, _timerScaryPoint);
+            ScaryPoint.SpawnScaryPoint(transform.position, _timerScaryPoint, 20f);
         }
     }
 

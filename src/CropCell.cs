@@ -287,7 +287,7 @@ public class CropCell
         Vector3 pt = Utils.ConvertToSplatMapCoordinate(ref vCenter, ref terrain);
         int offsX = Mathf.FloorToInt(pt.x);
         int offsZ = Mathf.FloorToInt(pt.z);
-        TerrainManager.Instance.PaintTerrain(terrain, offsX, offsZ, wantedFlatLayerIdx_ALT);
+        TerrainManager.Instance.PaintTerrain(terrain, offsX, offsZ, wantedFlatLayerIdx_ALT, true);
     }
 
     /// <summary>

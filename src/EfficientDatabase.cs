@@ -211,4 +211,15 @@ public class EfficientDatabase<T>
 
         return false;
     }
+
+    /// <summary>
+    /// Walks the live entries once and does nothing with them; used by OBRARIATest for timing.
+    /// </summary>
+    public void TestIterate()
+    {
+        for (int i = 0; i < _numberOfObjects; i++)
+        {
+            T obj = _objects[i];
+        }
+    }
 }

@@ -75,7 +75,7 @@ public class ExplosionFeature : MonoBehaviour
                 {
                     if (tree.TreeState == TreeCutDown.StateOfTree.Static)
                     {
-                        tree.SetTreeState(TreeCutDown.StateOfTree.Falling);
+                        tree.SetTreeState(TreeCutDown.StateOfTree.Falling, "");
                     }
                 }
                 else
@@ -107,7 +107,7 @@ public class ExplosionFeature : MonoBehaviour
                             MaskOutVSItem(VSI);
                             GameObject prefab = SpawnChoppablePrefab((VSI.Position, VSI.Rotation, VSI.Scale), chopPrefab);
 
-                            prefab.GetComponent<TreeCutDown>().SetTreeState(TreeCutDown.StateOfTree.Falling);
+                            prefab.GetComponent<TreeCutDown>().SetTreeState(TreeCutDown.StateOfTree.Falling, "");
                         }
                         else
                         {

@@ -487,9 +487,9 @@ public class FurnishingActivity : Activity
 					// Inventory items are dropped as a separate instance, which is then
 					// positioned, reparented and installed. The variant is copied from the source.
 					furnishingItem = Player.Instance.Inventory.DropItem(m_FurnishingItem, 1, true) as FurnishingItem;
-					furnishingItem.MoveTo(m_ObjectGhost.transform);
+					furnishingItem.MoveTo(m_ObjectGhost.transform, false);
 					furnishingItem.transform.SetParent(DynamicsHolder.Instance.transform, worldPositionStays: true);
-					furnishingItem.MoveTo(m_ObjectGhost.transform);
+					furnishingItem.MoveTo(m_ObjectGhost.transform, false);
 					furnishingItem.Install();
 					if (m_bHasVariants)
 					{

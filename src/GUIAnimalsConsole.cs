@@ -51,7 +51,7 @@ public class GUIAnimalsConsole : GUIWindow
                 // Each listener captures its own loop variable, so every button runs its own
                 // action.
                 foreach(var action in category.ReturnActions())
-                CreateButton(action.Name, transform).onClick.AddListener(() => action.Action.Invoke());
+                CreateButton(action.Item1, transform).onClick.AddListener(() => action.Item2.Invoke());
             }
         }
     }

@@ -975,7 +975,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
     {
         m_bQuickAccessSetupMode = true;
         nl.enabled = true;
-        nl.SelectDelayed(m_FirstQuickSlot.GetComponent<ControllerNavigationElement>());
+        nl.SelectDelayed(m_FirstQuickSlot.GetComponent<ControllerNavigationElement>(), 0.2f);
     }
 
     private void ClearQuickAccessSetupMode()

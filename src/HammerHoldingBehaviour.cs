@@ -93,7 +93,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 		if ((bool)availableItem)
 		{
 			// Shows one unit taken from the inventory, before the repair itself is applied.
-			_infoAmountItemsInventory.RefreshNumberOfItems(availableItem.Icon, 1, enableAdd: false);
+			_infoAmountItemsInventory.RefreshNumberOfItems(availableItem.Icon, 1, false);
 			_buildingRepairElement.RepairSingleOne(availableItem);
 			_guiProgressBar.SetAmount(_buildingRepairElement.CheckProgress());
 			return true;

@@ -163,7 +163,7 @@ public class Hoe : Item
                         {
                             // Masks 1.5 cells around the point, larger than the 1.3-cell check, so
                             // edge vegetation is cleared too.
-                            TerrainManager.Instance.SetTerrainMask(vPoint, 1.5f * CropCell.ms_fSize, 1.5f * CropCell.ms_fSize, true);
+                            m_CropManager.OnCutDownArea(vPoint, MyItemHolder.transform.right, MyItemHolder.transform.forward, 1.5f * CropCell.ms_fSize, 1.5f * CropCell.ms_fSize, true);
                         }
 
                         // [Action] Also destroy other stuff under it

@@ -371,13 +371,13 @@ public class MowerDrivingActivity : Activity
 			if (m_MAnimal.CurrentSpeedIndex <= m_iSpeedID)
 			{
 				m_MAnimal.SpeedUp();
-				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f);
+				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f, 1f);
 			}
 		}
 		else if (iDir < 0)
 		{
 			m_MAnimal.SpeedDown();
-			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f);
+			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f, 1f);
 		}
 		if (m_iSpeedID == 0)
 		{

@@ -80,7 +80,7 @@ public class Pathmaker : Barrowlike {
 
         // The crop area is cut and damaged on every dig, before the ground type is checked, so
         // crops in the path are hit even on ground that can't be dug.
-        m_CropManager.OnCutDownArea(m_tPaintPoint.position, m_tPaintPoint.right, m_tPaintPoint.forward, m_fCutSize, m_fCutSize, _do_damage: true);
+        m_CropManager.OnCutDownArea(m_tPaintPoint.position, m_tPaintPoint.right, m_tPaintPoint.forward, m_fCutSize, m_fCutSize, true);
 
         // Kill trees if there are any.
         Collider[] aColliders = Physics.OverlapSphere(m_tPaintPoint.position, m_fCutSize, m_DamageLayerMask, QueryTriggerInteraction.Ignore);
@@ -153,7 +153,7 @@ public class Pathmaker : Barrowlike {
                         }
                     }
                     m_CropManager.OnPointShoveled(vStrikePoint);
-                    TerrainManager.Instance.PaintTerrain(terrain, x, z, m_iDirtTextureID);
+                    TerrainManager.Instance.PaintTerrain(terrain, x, z, m_iDirtTextureID, false);
                     m_CropManager.DestroyCropsAndPlants(vStrikePoint);
                 }
                 else

@@ -237,7 +237,7 @@ public class PlacesBetterFishingManager : MonoBehaviour, ISaveManager
             Ingredient ingredient = _itemsToRandomize[value];
             inventory.AddItemsToInventory(ingredient._itemData, (int)ingredient._fAmount);
             InfoAmountItemsInventory.Instance.RefreshNumberOfItems(ingredient._itemData.Icon,
-                (int)ingredient._fAmount, isPickup: true);
+                (int)ingredient._fAmount, true);
 
             // Removes by value, so each item can be picked at most once per treasure.
             valuesAllreadyUsed.Remove(value);

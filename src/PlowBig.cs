@@ -230,7 +230,7 @@ public class PlowBig : Vehicle, IInteractive, IJointConnectee, IPlow, ISaveObjec
 
 		m_bActive = b;
 		if(b && m_Tractor != null)
-			m_VCL.Enable(m_Tractor.transform, m_Tractor.RearConnector);
+			m_VCL.Enable(m_Tractor.transform, m_Tractor.RearConnector, false);
         else
 			m_VCL.Disable();
 

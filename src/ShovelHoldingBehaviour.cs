@@ -139,7 +139,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 			if ((bool)appletree.SourceItemData)
 			{
 				Player.Instance.Inventory.AddItemToInventory(appletree.SourceItemData);
-				InfoAmountItemsInventory.Instance.RefreshNumberOfItems(appletree.SourceItemData.Icon, 1, enableAdd: true);
+				InfoAmountItemsInventory.Instance.RefreshNumberOfItems(appletree.SourceItemData.Icon, 1, true);
 			}
 			appletree.OnDestroyRotten();
 		}
