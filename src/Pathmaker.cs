@@ -162,9 +162,9 @@ public class Pathmaker : Barrowlike {
                     CropCell cc = m_CropManager.GetCellAt(vStrikePoint);
                     if (cc != null)
                     {
-                        // When the ground can't be dug, an existing cell with a crop takes
-                        // weather-dependent damage, and a cell without a crop is cleared.
-                        if (cc.m_Data != null) cc.OnDamage(TimeController.Instance.CurrentWeatherPeriod.DegradationPerHoeStruck);
+                        // When the ground can't be dug, an existing cell with a crop has the
+                        // crop destroyed, and a cell without a crop is cleared.
+                        if (cc.m_Data != null) cc.OnDestroyed(true);
                         else m_CropManager.DestroyCropsAndPlants(vStrikePoint);
                     }
                 }
