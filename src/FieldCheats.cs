@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
+using FLProject;
 using Random = UnityEngine.Random;
 
 /// <summary>

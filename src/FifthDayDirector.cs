@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using FLProject;
 
 public class FifthDayDirector : DayDirector {
     [Header("Custom references")]

@@ -1,4 +1,5 @@
 using UnityEngine;
+using FLProject;
 
 public class FuelAndWaterKitchenTask : TaskWife
 {

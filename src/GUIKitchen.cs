@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using FLProject;
 
 public class GUIKitchen : GUIWindow, IControllerNavigationWindow
 {

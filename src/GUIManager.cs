@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using FLProject;
 
 public class GUIManager : MonoBehaviour
 {

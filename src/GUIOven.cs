@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using System;
 using UnityEngine.EventSystems;
+using FLProject;
 
 public class GUIOven : GUIWindow, IControllerNavigationWindow
 {

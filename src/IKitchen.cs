@@ -1,3 +1,5 @@
+using FLProject;
+
 /// <summary>
 /// Contract for a cooking station. Plain slots are reached by index up to GetSlotCount; fireplate
 /// and hot-slot methods take a slot ID.

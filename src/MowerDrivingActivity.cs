@@ -400,7 +400,7 @@ public class MowerDrivingActivity : Activity
 		base.OnFastTravelTo(tTarget);
 		// The horse is moved by the same offset as the mower. After the mower turns to the
 		// target's facing, the horse is placed straight ahead of it at its old distance.
-		Horse horse = Mower.Horse;
+		AIHorseV2_0 horse = Mower.Horse;
 		Vector3 position = horse.transform.position;
 		Vector3 position2 = Mower.transform.position;
 		Mower.transform.position = tTarget.position;

@@ -2,6 +2,7 @@ using AwesomeTechnologies.VegetationSystem;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using FLProject;
 
 /// <summary>
 /// The oven bakes from its own storage item and the player's inventory. Use is gated first by the

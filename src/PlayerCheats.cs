@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using FLProject;
 
 /// <summary>
 /// Menu category of player and debug toggles. Every toggle flips its current state, so pressing it

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using FLProject;
 
 public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 {

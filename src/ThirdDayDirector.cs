@@ -343,7 +343,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
     {
         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
         _guiObjectives.DisplayObjective(Quests.ID.LieDown, false);
-        player.GetComponent<PervertedReferences.Player.SleepingActivity>().SleepWithoutChangingTimePassMode();
+        player.GetComponent<SleepingActivity>().SleepWithoutChangingTimePassMode();
         GUIInteractions.Instance.ClearInteractions("3rd day on sit");
         _aiFluffy.GoToSleep(_goToSleepPigPoiPositionMarker);
         // Sitting ends the day 10 s later without changing the time pass mode.

@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Pool of world item instances, kept inactive under the items handler, so that cells coming into
+/// the player's range take instances from it and give them back when they leave it.
+/// </summary>
+public class ItemBufor
+{
+	private Transform _itemsHandler;
+	private Dictionary<GameObject, Stack<GameObject>> _freeItems = new Dictionary<GameObject, Stack<GameObject>>();
+	private Dictionary<GameObject, GameObject> _prefabOfLentItem = new Dictionary<GameObject, GameObject>();
+
+	public ItemBufor(Transform itemsHandler)
+	{
+		_itemsHandler = itemsHandler;
+	}
+
+	/// <summary>
+	/// Adds iCount new instances of the prefab to the pool; adding the same prefab again adds more.
+	/// </summary>
+	public void AddItemToBufor(GameObject prefab, int iCount)
+	{
+		if (prefab == null)
+		{
+			return;
+		}
+		Stack<GameObject> free = GetFreeItems(prefab);
+		for (int i = 0; i < iCount; i++)
+		{
+			free.Push(CreateInstance(prefab));
+		}
+	}
+
+	/// <summary>
+	/// An active instance of the prefab; a new one when the pool has none left.
+	/// </summary>
+	public GameObject GetItem(GameObject prefab)
+	{
+		Stack<GameObject> free = GetFreeItems(prefab);
+		GameObject item = null;
+		while (item == null && free.Count > 0)
+		{
+			item = free.Pop();
+		}
+		if (item == null)
+		{
+			item = CreateInstance(prefab);
+		}
+		_prefabOfLentItem[item] = prefab;
+		item.SetActive(true);
+		return item;
+	}
+
+	/// <summary>
+	/// Takes a lent instance back; instances that are not the pool's are left alone.
+	/// </summary>
+	public void ReturnItem(GameObject item)
+	{
+		GameObject prefab;
+		if (item == null || !_prefabOfLentItem.TryGetValue(item, out prefab))
+		{
+			return;
+		}
+		_prefabOfLentItem.Remove(item);
+		item.SetActive(false);
+		item.transform.SetParent(_itemsHandler, false);
+		GetFreeItems(prefab).Push(item);
+	}
+
+	/// <summary>
+	/// Forgets a lent instance that left the world, e.g. taken by the player.
+	/// </summary>
+	public void ReleaseItem(GameObject item)
+	{
+		if (item != null)
+		{
+			_prefabOfLentItem.Remove(item);
+		}
+	}
+
+	/// <summary>
+	/// Takes every lent instance back into the pool.
+	/// </summary>
+	public void RestartItemBufor()
+	{
+		foreach (GameObject item in new List<GameObject>(_prefabOfLentItem.Keys))
+		{
+			ReturnItem(item);
+		}
+	}
+
+	public void DebugItemBuforShowAllItems()
+	{
+		foreach (KeyValuePair<GameObject, Stack<GameObject>> kvp in _freeItems)
+		{
+			Debug.Log("Item bufor: " + kvp.Key.name + ", free: " + kvp.Value.Count);
+		}
+		Debug.Log("Item bufor: lent: " + _prefabOfLentItem.Count);
+	}
+
+	private Stack<GameObject> GetFreeItems(GameObject prefab)
+	{
+		Stack<GameObject> free;
+		if (!_freeItems.TryGetValue(prefab, out free))
+		{
+			free = new Stack<GameObject>();
+			_freeItems.Add(prefab, free);
+		}
+		return free;
+	}
+
+	private GameObject CreateInstance(GameObject prefab)
+	{
+		GameObject item = Object.Instantiate(prefab, _itemsHandler);
+		item.name = prefab.name;
+		item.SetActive(false);
+		return item;
+	}
+}
