@@ -26,8 +26,8 @@ public class FenceBuilding : Building
     public IList<BeamAndLookPos> GetBeamAndLookPos => _beamAndLookPos.AsReadOnly();
     [SerializeField] private List<BeamAndLookPos> _beamAndLookPos;
 
-    public Transform RailingParent => _railingParent;
     [Header("Railing")]
+    public Transform RailingParent => _railingParent;
     [SerializeField] private Transform _railingParent;
     [SerializeField] UnityEngine.Mesh[] m_AngleMeshes;
     [SerializeField] UnityEngine.Transform m_Complete;
