@@ -151,7 +151,7 @@ public class BuildingCheats : CheatCategory
     /// </summary>
     void EasyPainting()
     {
-        Paintable[] paintables = Utils.FindAllObjectsOfTypeInScene<Paintable>();
+        List<Paintable> paintables = Utils.FindAllObjectsOfTypeInScene<Paintable>();
 
         foreach (Paintable paintable in paintables)
         {

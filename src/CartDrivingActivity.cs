@@ -136,8 +136,8 @@ public class CartDrivingActivity : Activity
     {
         base.ChangeView();
 
-        // Reins are hidden only in first-person camera mode (0).
-        m_Cart.ShowReins(CameraController.Instance.GetCameraMode() != 0);
+        // Reins are hidden only in first-person camera mode.
+        m_Cart.ShowReins(CameraController.Instance.GetCameraMode() != CameraController.CameraMode.FirstPerson);
     }
     void UpdateInput()
     {

@@ -22,9 +22,9 @@ public class ItemHoldingBehaviour : MonoBehaviour
 	{
 		Item = item;
 		// Equipping during an activity in first person switches that activity to third person.
-		if (CameraController.Instance.GetCameraMode() == 0 && (bool)Player.Instance.CurrentActivity)
+		if (CameraController.Instance.GetCameraMode() == CameraController.CameraMode.FPP && (bool)Player.Instance.CurrentActivity)
 		{
-			Player.Instance.CurrentActivity.ForceView(1);
+			Player.Instance.CurrentActivity.ForceView(CameraController.CameraMode.TPP);
 		}
 	}
 

@@ -173,7 +173,7 @@ public class ManureSpreaderHorseDrivingActivity : Activity
 	protected override void ChangeView()
 	{
 		base.ChangeView();
-		m_Spreader.ShowReins(CameraController.Instance.GetCameraMode() != 0);
+		m_Spreader.ShowReins(CameraController.Instance.GetCameraMode() != CameraController.CameraMode.FirstPerson);
 	}
 
 	List<Interaction> m_Interactions = new List<Interaction>();

@@ -229,7 +229,7 @@ public class SailBoatActivity : Activity
         base.ChangeView();
 
         // Seat rotates to match third-person or first-person view.
-        _boat.RotateSeat(CameraController.Instance.GetCameraMode() != 0);
+        _boat.RotateSeat(CameraController.Instance.GetCameraMode() != CameraController.CameraMode.FirstPerson);
     }
 
     public enum Direction
