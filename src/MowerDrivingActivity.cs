@@ -371,13 +371,13 @@ public class MowerDrivingActivity : Activity
 			if (m_MAnimal.CurrentSpeedIndex <= m_iSpeedID)
 			{
 				m_MAnimal.SpeedUp();
-				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f);
+				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f, 1f);
 			}
 		}
 		else if (iDir < 0)
 		{
 			m_MAnimal.SpeedDown();
-			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f);
+			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f, 1f);
 		}
 		if (m_iSpeedID == 0)
 		{
@@ -400,7 +400,7 @@ public class MowerDrivingActivity : Activity
 		base.OnFastTravelTo(tTarget);
 		// The horse is moved by the same offset as the mower. After the mower turns to the
 		// target's facing, the horse is placed straight ahead of it at its old distance.
-		Horse horse = Mower.Horse;
+		AIHorseV2_0 horse = Mower.Horse;
 		Vector3 position = horse.transform.position;
 		Vector3 position2 = Mower.transform.position;
 		Mower.transform.position = tTarget.position;
