@@ -12,17 +12,6 @@ public class CameraController : MonoBehaviour
         DollyEffect
     }
 
-    /// <summary>
-    /// The view kept by SaveCameraMode and returned by GetCameraMode: 0 first person, 1 third
-    /// person (shoulder).
-    /// </summary>
-    public static class CameraMode
-    {
-        public const int FirstPerson = 0;
-        public const int FPP = FirstPerson;
-        public const int TPP = 1;
-    }
-
     Outline m_LastOutline = null;
 
     [Header("Default camera profiles")]
