@@ -151,7 +151,7 @@ public class BuildingCheats : CheatCategory
     /// </summary>
     void EasyPainting()
     {
-        Paintable[] paintables = Utils.FindAllObjectsOfTypeInScene<Paintable>();
+        Paintable[] paintables = Utils.FindAllObjectsOfTypeInScene<Paintable>().ToArray();
 
         foreach (Paintable paintable in paintables)
         {

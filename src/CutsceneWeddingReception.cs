@@ -451,7 +451,7 @@ public class CutsceneWeddingReception : Cutscene
     {
         m_AIFluffy = null;
         // If several pets are found, the last active one is taken.
-        AIFluffy[] fluffies = Utils.FindAllObjectsOfTypeInScene<AIFluffy>();
+        AIFluffy[] fluffies = Utils.FindAllObjectsOfTypeInScene<AIFluffy>().ToArray();
         foreach(AIFluffy fluffy in fluffies) {
             if(fluffy.gameObject.activeSelf) {
                 m_AIFluffy = fluffy; //take the active one!

@@ -178,8 +178,8 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
     {
         Clear();
 
-        Vector3 e1, e2;
-        Utils.GetExtentsOf(gameObject, out e1, out e2);
+        Vector3 e1 = Vector3.zero, e2 = Vector3.zero;
+        Utils.GetExtentsOf(gameObject, ref e1, ref e2);
 
         float fs = Spacing;
         int xs = Mathf.FloorToInt((e2.x - e1.x) / fs);

@@ -1188,7 +1188,7 @@ public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 	private void	RefreshQuestRelatedObjects()
 	{
 		// Scans the whole scene each call, so it is run only after completions and loads.
-		QuestRelatedObject[]	objects = Utils.FindAllObjectsOfTypeInScene<QuestRelatedObject>();
+		QuestRelatedObject[]	objects = Utils.FindAllObjectsOfTypeInScene<QuestRelatedObject>().ToArray();
 		foreach (QuestRelatedObject obj in objects)
 		{
 			obj.Refresh();
