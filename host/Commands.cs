@@ -48,28 +48,16 @@ public static class Commands
 		Engine.Frame();
 	}
 
-	// A click: the button's onClick, or the pointer handlers of the object and its parents.
+	// A click as the input module makes it: enter, down, up and click on the object or its parents.
 	public static void Click(string path)
 	{
-		var go = Shown(path);
-		var button = go.GetComponent<Button>();
-		if (button != null)
-			button.Click();
-		else
-		{
-			var data = Pointer(go);
-			Handle<IPointerDownHandler>(go, h => h.OnPointerDown(data));
-			Handle<IPointerUpHandler>(go, h => h.OnPointerUp(data));
-			Handle<IPointerClickHandler>(go, h => h.OnPointerClick(data));
-		}
+		UiPointer.Click(Shown(path));
 		Engine.Frame();
 	}
 
 	public static void Hover(string path)
 	{
-		var go = Shown(path);
-		var data = Pointer(go);
-		Handle<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
+		UiPointer.Enter(Shown(path));
 		Engine.Frame();
 	}
 
@@ -77,10 +65,11 @@ public static class Commands
 	{
 		var go = Shown(path);
 		var data = Pointer(go);
-		Handle<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+		UiPointer.Enter(go);
+		var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
 		Engine.Run(frames);
-		if (go != null)
-			Handle<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+		if (pressed != null)
+			ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
 		Engine.Frame();
 	}
 
@@ -92,8 +81,7 @@ public static class Commands
 
 	public static void Pick(string path, int index)
 	{
-		Shown(path).GetComponent<CustomDropdown>().ChangeDropdownInfo(index);
-		Shown(path).GetComponent<CustomDropdown>().dropdownItems[index].OnItemSelection.Invoke();
+		Shown(path).GetComponent<CustomDropdown>().SelectItem(index);
 		Engine.Frame();
 	}
 
@@ -116,7 +104,7 @@ public static class Commands
 		else if (t.GetComponent<TextMeshProUGUI>() != null) value = "\"" + t.GetComponent<TextMeshProUGUI>().text + "\"";
 		else if (t.GetComponent<Slider>() != null) value = "= " + t.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
 		else if (t.GetComponent<SwitchManager>() != null) value = t.GetComponent<SwitchManager>().isOn ? "[on]" : "[off]";
-		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText.text + "]";
+		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText + "]";
 		else if (t.GetComponent<Button>() != null) value = "(button)";
 		text.Append(path).Append(value != null ? " " + value : "").Append('\n');
 		for (int i = 0; i < t.childCount; i++)
@@ -134,20 +122,12 @@ public static class Commands
 		return go;
 	}
 
+	// A press of the left button over the object: the objects under the pointer are it and its parents.
 	static PointerEventData Pointer(GameObject go)
 	{
-		var data = new PointerEventData(EventSystem.current);
+		var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 		for (var t = go.transform; t != null; t = t.parent)
 			data.hovered.Add(t.gameObject);
 		return data;
-	}
-
-	static void Handle<T>(GameObject go, Action<T> call) where T : class
-	{
-		foreach (var handler in go.GetComponentsInParent<T>())
-		{
-			call(handler);
-			return;
-		}
 	}
 }

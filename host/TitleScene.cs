@@ -257,11 +257,10 @@ public static class TitleScene
 		panel.AddComponent<ControllerNavigation>();
 	}
 
-	// The row prefab of the save list; prefabs live outside the scene, here under an inactive holder.
+	// The row prefab of the save list.
 	static GameObject LoadGameListButtonPrefab()
 	{
-		var holder = Root("Prefabs");
-		var row = Child(holder, "LoadGameListButton");
+		var row = SceneData.CreatePrefab("LoadGameListButton");
 		row.AddComponent<RectTransform>();
 		var button = row.AddComponent<GUILoadGameListButton>();
 		Set(button, "m_uiNormalText", Child(row, "NormalText").AddComponent<TextMeshProUGUI>());
@@ -293,9 +292,10 @@ public static class TitleScene
 		for (int i = 0; i < pages.Length; i++)
 		{
 			int index = i;
-			Child(tabButtons, pages[i].name).AddComponent<Button>().onClick.AddListener(() => tabs.PanelAnim(index));
+			var tabButton = Child(tabButtons, pages[i].name);
+			tabButton.AddComponent<Button>().onClick.AddListener(() => tabs.OpenPanel(index));
+			tabs.panels.Add(new PanelTabManager.PanelItem { panelName = pages[i].name, panelObject = pages[i], buttonObject = tabButton });
 		}
-		SetupTabs(tabs, pages);
 
 		// Visuals
 		var sv = visuals.AddComponent<GUISettingsVisuals>();
@@ -363,13 +363,6 @@ public static class TitleScene
 		Set(settings, "m_TabManager", tabs);
 		Set(settings, "m_tSettingsSubParents", new[] { visuals.transform, audio.transform, game.transform, controls.transform });
 		return tabs;
-	}
-
-	static void SetupTabs(PanelTabManager tabs, GameObject[] pages)
-	{
-		foreach (var page in pages)
-			page.AddComponent<Animator>();
-		tabs.panels = new List<GameObject>(pages);
 	}
 
 	static GameObject Panel(GameObject menu, string name)
@@ -447,8 +440,7 @@ public static class TitleScene
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
-		if (name != "Prefabs")
-			ms_Roots.Add(go);
+		ms_Roots.Add(go);
 		return go;
 	}
 
