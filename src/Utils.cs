@@ -476,7 +476,7 @@ public static class Utils
     /// <summary>
     /// The first transform named sName among tParent and all below it, depth first; null if none.
     /// </summary>
-    public static Transform FindTransform(Transform tParent, string sName)
+    public static Transform FindTransform(this Transform tParent, string sName)
     {
         if (tParent == null)
         {
