@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 using AwesomeTechnologies.Vegetation;
-using SymerioInput;
 using System;
 
 /// <summary>
@@ -74,9 +73,9 @@ public class ExplosionFeature : MonoBehaviour
                 var tree = collider.GetComponent<TreeCutDown>();
                 if (tree)
                 {
-                    if (tree.TreeState == TreeCutDown.StateOfTree.Standing)
+                    if (tree.TreeState == TreeCutDown.StateOfTree.Static)
                     {
-                        tree.SetTreeState(TreeCutDown.StateOfTree.Falling);
+                        tree.SetTreeState(TreeCutDown.StateOfTree.Falling, "");
                     }
                 }
                 else
@@ -108,7 +107,7 @@ public class ExplosionFeature : MonoBehaviour
                             MaskOutVSItem(VSI);
                             GameObject prefab = SpawnChoppablePrefab((VSI.Position, VSI.Rotation, VSI.Scale), chopPrefab);
 
-                            prefab.GetComponent<TreeCutDown>().SetTreeState(TreeCutDown.StateOfTree.Falling);
+                            prefab.GetComponent<TreeCutDown>().SetTreeState(TreeCutDown.StateOfTree.Falling, "");
                         }
                         else
                         {

@@ -1,4 +1,3 @@
-using GreenHell;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -140,7 +139,7 @@ public class FurnishingActivity : Activity
 			furnishingItem.OnModelLoaded = (System.Action)System.Delegate.Combine(furnishingItem.OnModelLoaded, new System.Action(PrepareNow));
 		}
 		GUIManager.Instance.CloseInventoryWindow();
-		GUIInteractions.Instance.ShowLMBAction(show: true);
+		GUIInteractions.Instance.ShowLMBAction(true);
 		GUIInteractions.Instance.SetupLMBAction("PutDown");
 		if (m_bHasVariants)
 		{
@@ -487,10 +486,10 @@ public class FurnishingActivity : Activity
 				{
 					// Inventory items are dropped as a separate instance, which is then
 					// positioned, reparented and installed. The variant is copied from the source.
-					furnishingItem = Player.Instance.Inventory.DropItem(m_FurnishingItem) as FurnishingItem;
-					furnishingItem.MoveTo(m_ObjectGhost.transform);
+					furnishingItem = Player.Instance.Inventory.DropItem(m_FurnishingItem, 1, true) as FurnishingItem;
+					furnishingItem.MoveTo(m_ObjectGhost.transform, false);
 					furnishingItem.transform.SetParent(DynamicsHolder.Instance.transform, worldPositionStays: true);
-					furnishingItem.MoveTo(m_ObjectGhost.transform);
+					furnishingItem.MoveTo(m_ObjectGhost.transform, false);
 					furnishingItem.Install();
 					if (m_bHasVariants)
 					{
@@ -529,7 +528,7 @@ public class FurnishingActivity : Activity
 		listOfInteractions.Clear();
 		listOfInteractions.Add(new Interaction("Cancel", GetType(), base.gameObject, EndActivity));
 		GUIInteractions.Instance.SetInteractions(listOfInteractions);
-		GUIInteractions.Instance.ShowLMBAction(show: true);
+		GUIInteractions.Instance.ShowLMBAction(true);
 	}
 
 	public override void EndActivity()
@@ -543,9 +542,9 @@ public class FurnishingActivity : Activity
 			deactivatedCollider.enabled = true;
 		}
 		m_DeactivatedColliders.Clear();
-		GUIInteractions.Instance.ShowLMBAction(show: false);
+		GUIInteractions.Instance.ShowLMBAction(false);
 		GUIInteractions.Instance.ShowScrollAction(show: false);
-		GUIInteractions.Instance.ShowSpaceAction(show: false);
+		GUIInteractions.Instance.ShowSpaceAction(false);
 		Object.Destroy(this);
 	}
 

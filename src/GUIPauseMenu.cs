@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DarkTonic.MasterAudio;
 using Michsky.UI.Dark;
 using TMPro;
 using UnityEngine;
@@ -333,7 +332,7 @@ public class GUIPauseMenu : GUIWindow, IControllerNavigationWindow
     {
         Debug.Log("HELP");
         Close();
-        GUIKnowledgeBase.Instance.ShowTopic("WelcomeToBackersDemo");
+        GUIKnowledgeBase.Instance.ShowTopic("WelcomeToBackersDemo", true);
     }
 
     public void ReportBug()

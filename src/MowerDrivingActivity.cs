@@ -1,6 +1,4 @@
 using FLProject;
-using FLProject.Cart;
-using FLProject.GizmoHelpers;
 using MalbersAnimations;
 using MalbersAnimations.Controller;
 using RootMotion.Dynamics;
@@ -82,13 +80,13 @@ public class MowerDrivingActivity : Activity
 		if (component != null)
 		{
 			m_Mower = component;
-			m_Mower.SetActive(enabled: true, base.transform);
+			m_Mower.SetActive(true, base.transform);
 			m_MAnimal = m_Mower.GetMAnimal();
 			m_AnimalHealth = m_MAnimal.GetComponent<AnimalHealth>();
 			m_FallCameraProfile = Resources.Load<CameraProfile>("CameraProfiles/RidingMower");
 			m_Player.Inventory.HolsterEquippedItem();
 			GUIManager.Instance.Inventory.LockSleepHere = true;
-			GUIManager.Instance.Inventory.ShowEquippedSlot(show: false);
+			GUIManager.Instance.Inventory.ShowEquippedSlot(false);
 		}
 		GetComponent<Footsteps>().enabled = false;
 		ControllerSupport instance = ControllerSupport.Instance;
@@ -113,14 +111,14 @@ public class MowerDrivingActivity : Activity
 		base.EndActivity();
 		if (m_Mower != null)
 		{
-			m_Mower.SetActive(enabled: false);
+			m_Mower.SetActive(false, null);
 		}
 		CameraController.Instance.OverrideProfile(null);
 		PuppetMaster.SwitchToDisabledMode();
 		FinalIkInteractionSystem.ResumeAll();
 		GUIInteractions.Instance.ClearInteractions("CartDriving 1");
 		GUIManager.Instance.Inventory.LockSleepHere = false;
-		GUIManager.Instance.Inventory.ShowEquippedSlot(show: true);
+		GUIManager.Instance.Inventory.ShowEquippedSlot(true);
 		GetComponent<Footsteps>().enabled = true;
 		ControllerSupport instance = ControllerSupport.Instance;
 		instance.OnUpActionEvent = (Action)System.Delegate.Remove(instance.OnUpActionEvent, new Action(OnSpeedUp));
@@ -373,13 +371,13 @@ public class MowerDrivingActivity : Activity
 			if (m_MAnimal.CurrentSpeedIndex <= m_iSpeedID)
 			{
 				m_MAnimal.SpeedUp();
-				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f);
+				SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f, 1f);
 			}
 		}
 		else if (iDir < 0)
 		{
 			m_MAnimal.SpeedDown();
-			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f);
+			SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f, 1f);
 		}
 		if (m_iSpeedID == 0)
 		{
@@ -402,7 +400,7 @@ public class MowerDrivingActivity : Activity
 		base.OnFastTravelTo(tTarget);
 		// The horse is moved by the same offset as the mower. After the mower turns to the
 		// target's facing, the horse is placed straight ahead of it at its old distance.
-		Horse horse = Mower.Horse;
+		AIHorseV2_0 horse = Mower.Horse;
 		Vector3 position = horse.transform.position;
 		Vector3 position2 = Mower.transform.position;
 		Mower.transform.position = tTarget.position;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using FLProject;
 
 public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 {
@@ -1159,7 +1160,7 @@ public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 
 		// Quest routing only runs after the end-of-tutorial cutscene checkpoint; any earlier
 		// checkpoint blocks every event. When no GameManager exists the check is skipped.
-		if (GameManager.Instance && GameManager.Instance.CurrentCheckpoint != GameManager.eCheckpoint.Cutscene_EndOfTutorial)
+		if (GameManager.Instance && GameManager.Instance.CurrentCheckpoint != Checkpoint.Cutscene_EndOfTutorial)
 			return true;
 
 		return false;
@@ -1187,7 +1188,7 @@ public class QuestManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 	private void	RefreshQuestRelatedObjects()
 	{
 		// Scans the whole scene each call, so it is run only after completions and loads.
-		QuestRelatedObject[]	objects = Utils.FindAllObjectsOfTypeInScene<QuestRelatedObject>();
+		List<QuestRelatedObject>	objects = Utils.FindAllObjectsOfTypeInScene<QuestRelatedObject>();
 		foreach (QuestRelatedObject obj in objects)
 		{
 			obj.Refresh();
