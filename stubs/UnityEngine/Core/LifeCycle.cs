@@ -193,6 +193,15 @@ namespace UnityEngine.StandIn
 			{
 				MonoBehaviour[] batch = s_PendingStart.ToArray();
 				s_PendingStart.Clear();
+				// Stable sort by execution order.
+				var ordered = new List<KeyValuePair<int, MonoBehaviour>>(batch.Length);
+				for (int i = 0; i < batch.Length; i++) ordered.Add(new KeyValuePair<int, MonoBehaviour>(i, batch[i]));
+				ordered.Sort((a, b) =>
+				{
+					int c = Get(a.Value.GetType()).Order.CompareTo(Get(b.Value.GetType()).Order);
+					return c != 0 ? c : a.Key.CompareTo(b.Key);
+				});
+				for (int i = 0; i < batch.Length; i++) batch[i] = ordered[i].Value;
 				foreach (MonoBehaviour mb in batch)
 				{
 					mb.m_StartQueued = false;
