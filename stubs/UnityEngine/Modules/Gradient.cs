@@ -36,24 +36,6 @@ namespace UnityEngine
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode = GradientMode.Blend;
 
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = Sorted(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = Sorted(value); }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            m_ColorKeys = Sorted(colorKeys);
-            m_AlphaKeys = Sorted(alphaKeys);
-        }
-
         private static GradientColorKey[] Sorted(GradientColorKey[] keys)
         {
             var k = (GradientColorKey[])(keys ?? new GradientColorKey[0]).Clone();

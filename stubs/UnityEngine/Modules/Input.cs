@@ -171,11 +171,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static Vector2 mouseScrollDelta { get { return s_ScrollDelta; } }
-        public static bool mousePresent { get { return true; } }
         public static bool anyKey { get { return s_Held.Count > 0 || s_ButtonsHeld.Count > 0; } }
         public static bool anyKeyDown { get { return s_Down.Count > 0 || s_ButtonsDown.Count > 0; } }
         public static string inputString { get { return s_InputString; } }
-        public static int touchCount { get { return 0; } }
         public static string[] GetJoystickNames() { return (string[])s_JoystickNames.Clone(); }
 
         private static readonly Dictionary<string, KeyCode> s_Names = BuildNames();

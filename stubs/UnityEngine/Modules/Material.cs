@@ -29,31 +29,14 @@ namespace UnityEngine
             return s;
         }
 
-        public bool isSupported { get { return true; } }
         public int renderQueue { get; set; } = 2000;
-        public int maximumLOD { get; set; } = 600;
-        public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
         public static void SetGlobalFloat(string name, float value) { s_Globals.Set(PropertyToID(name), value); }
         public static void SetGlobalFloat(int nameID, float value) { s_Globals.Set(nameID, value); }
-        public static void SetGlobalInt(string name, int value) { s_Globals.Set(PropertyToID(name), (float)value); }
-        public static void SetGlobalInt(int nameID, int value) { s_Globals.Set(nameID, (float)value); }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals.Set(PropertyToID(name), value); }
         public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.Set(nameID, value); }
-        public static void SetGlobalColor(string name, Color value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalColor(int nameID, Color value) { s_Globals.Set(nameID, value); }
-        public static void SetGlobalTexture(string name, Texture value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalTexture(int nameID, Texture value) { s_Globals.Set(nameID, value); }
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_Globals.Set(PropertyToID(name), value); }
-        public static float GetGlobalFloat(string name) { return s_Globals.Get<float>(PropertyToID(name)); }
-        public static float GetGlobalFloat(int nameID) { return s_Globals.Get<float>(nameID); }
-        public static int GetGlobalInt(string name) { return (int)s_Globals.Get<float>(PropertyToID(name)); }
-        public static Vector4 GetGlobalVector(string name) { return s_Globals.Get<Vector4>(PropertyToID(name)); }
-        public static Color GetGlobalColor(string name) { return s_Globals.Get<Color>(PropertyToID(name)); }
-        public static Texture GetGlobalTexture(string name) { return s_Globals.Get<Texture>(PropertyToID(name)); }
         public static void EnableKeyword(string keyword) { s_GlobalKeywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_GlobalKeywords.Remove(keyword); }
-        public static bool IsKeywordEnabled(string keyword) { return s_GlobalKeywords.Contains(keyword); }
         private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
     }
 
@@ -109,18 +92,9 @@ namespace UnityEngine
             set { m_RenderQueue = value; }
         }
         public bool enableInstancing { get; set; }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
-        public int passCount { get { return 1; } }
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_Keywords).ToArray(); }
-            set { m_Keywords.Clear(); if (value != null) foreach (string k in value) if (!m_Keywords.Contains(k)) m_Keywords.Add(k); }
-        }
 
         public Color color { get { return GetColor(s_Color); } set { SetColor(s_Color, value); } }
         public Texture mainTexture { get { return GetTexture(s_MainTex); } set { SetTexture(s_MainTex, value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset(s_MainTex); } set { SetTextureOffset(s_MainTex, value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale(s_MainTex); } set { SetTextureScale(s_MainTex, value); } }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -134,20 +108,9 @@ namespace UnityEngine
             m_Scales.CopyFrom(mat.m_Scales);
         }
 
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return m_Props.Has(nameID) || nameID == s_Color || nameID == s_MainTex; }
-
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-        public void SetShaderPassEnabled(string passName, bool enabled) { }
         public bool SetPass(int pass) { return true; }
-        public void SetOverrideTag(string tag, string val) { m_Tags[tag] = val; }
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "")
-        {
-            string v; return m_Tags.TryGetValue(tag, out v) ? v : defaultValue;
-        }
-        private readonly HeldMap<string, string> m_Tags = new HeldMap<string, string>();
 
         public void SetFloat(string name, float value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Props.Set(nameID, value); }
@@ -165,20 +128,12 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) { m_Props.Set(nameID, value); }
         public Color GetColor(string name) { return m_Props.Get<Color>(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_Props.Get<Color>(nameID); }
-        public void SetVector(string name, Vector4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { m_Props.Set(nameID, value); }
-        public Vector4 GetVector(string name) { return m_Props.Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return m_Props.Get<Vector4>(nameID); }
         public void SetMatrix(string name, Matrix4x4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.Set(nameID, value); }
-        public Matrix4x4 GetMatrix(string name) { return m_Props.Get<Matrix4x4>(Shader.PropertyToID(name)); }
         public void SetTexture(string name, Texture value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Props.Set(nameID, value); }
         public Texture GetTexture(string name) { return m_Props.Get<Texture>(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return m_Props.Get<Texture>(nameID); }
-        public void SetFloatArray(string name, float[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
-        public void SetVectorArray(string name, Vector4[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
-        public void SetColorArray(string name, Color[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
 
         private HeldMap<int, Vector2> m_Offsets = new HeldMap<int, Vector2>();
         private HeldMap<int, Vector2> m_Scales = new HeldMap<int, Vector2>();
@@ -186,29 +141,14 @@ namespace UnityEngine
         public void SetTextureOffset(int nameID, Vector2 value) { m_Offsets[nameID] = value; }
         public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
         public Vector2 GetTextureOffset(int nameID) { Vector2 v; return m_Offsets.TryGetValue(nameID, out v) ? v : Vector2.zero; }
-        public void SetTextureScale(string name, Vector2 value) { m_Scales[Shader.PropertyToID(name)] = value; }
-        public void SetTextureScale(int nameID, Vector2 value) { m_Scales[nameID] = value; }
-        public Vector2 GetTextureScale(string name) { return GetTextureScale(Shader.PropertyToID(name)); }
-        public Vector2 GetTextureScale(int nameID) { Vector2 v; return m_Scales.TryGetValue(nameID, out v) ? v : Vector2.one; }
 
         public void Lerp(Material start, Material end, float t) { CopyPropertiesFromMaterial(t < 0.5f ? start : end); }
-    }
-
-    [Flags]
-    public enum MaterialGlobalIlluminationFlags
-    {
-        None = 0,
-        RealtimeEmissive = 1,
-        BakedEmissive = 2,
-        EmissiveIsBlack = 4,
-        AnyEmissive = 3,
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyStore m_Props = new PropertyStore();
 
-        public bool isEmpty { get { return m_Props.IsEmpty; } }
         public void Clear() { m_Props.Clear(); }
         public void SetFloat(string name, float value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Props.Set(nameID, value); }
@@ -221,15 +161,9 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) { m_Props.Set(nameID, value); }
         public Color GetColor(string name) { return m_Props.Get<Color>(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_Props.Get<Color>(nameID); }
-        public void SetVector(string name, Vector4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { m_Props.Set(nameID, value); }
-        public Vector4 GetVector(string name) { return m_Props.Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return m_Props.Get<Vector4>(nameID); }
         public void SetTexture(string name, Texture value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Props.Set(nameID, value); }
         public Texture GetTexture(string name) { return m_Props.Get<Texture>(Shader.PropertyToID(name)); }
         public void SetMatrix(string name, Matrix4x4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetFloatArray(string name, float[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
-        public void SetVectorArray(string name, Vector4[] values) { m_Props.Set(Shader.PropertyToID(name), values); }
     }
 }

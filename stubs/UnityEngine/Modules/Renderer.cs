@@ -9,25 +9,11 @@ namespace UnityEngine
     {
         private Material[] m_Shared = new Material[0];
         private bool[] m_Instanced = new bool[0];
-        private MaterialPropertyBlock m_Block;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public bool forceRenderingOff { get; set; }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public Transform probeAnchor { get; set; }
         public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
         public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
 
@@ -49,8 +35,6 @@ namespace UnityEngine
                 return b;
             }
         }
-
-        public Bounds localBounds { get { return LocalBounds; } }
 
         public Material sharedMaterial
         {
@@ -106,28 +90,10 @@ namespace UnityEngine
             m_Shared[i] = copy;
             m_Instanced[i] = true;
         }
-
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Shared); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
-
-        public bool HasPropertyBlock() { return m_Block != null && !m_Block.isEmpty; }
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (properties == null) { m_Block = null; return; }
-            m_Block = new MaterialPropertyBlock();
-            m_Block.m_Props.CopyFrom(properties.m_Props);
-        }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { SetPropertyBlock(properties); }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            if (m_Block != null) dest.m_Props.CopyFrom(m_Block.m_Props); else dest.Clear();
-        }
-        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) { GetPropertyBlock(dest); }
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
         protected override Bounds LocalBounds
         {
             get
@@ -154,15 +120,9 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public SkinQuality quality { get; set; }
-        public bool updateWhenOffscreen { get; set; }
-        public bool skinnedMotionVectors { get; set; } = true;
-        public Bounds localBoundsOverride { get; set; }
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero); } }
 
-        public float GetBlendShapeWeight(int index) { float w; return m_BlendWeights.TryGetValue(index, out w) ? w : 0f; }
         public void SetBlendShapeWeight(int index, float value) { m_BlendWeights[index] = value; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null && mesh != null) mesh.CopyFrom(sharedMesh); }
-        public void BakeMesh(Mesh mesh, bool useScale) { BakeMesh(mesh); }
     }
 
     public class MeshFilter : Component
@@ -196,31 +156,15 @@ namespace UnityEngine
         TransformZ = 1,
     }
 
-    public enum LineTextureMode
-    {
-        Stretch = 0,
-        Tile = 1,
-        DistributePerSegment = 2,
-        RepeatPerSegment = 3,
-    }
-
     public class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = new Vector3[2];
 
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Constant(0f, 1f, 1f);
         public Color startColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public Color endColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
         public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
 
         public int positionCount
         {
@@ -230,35 +174,6 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
-        public void SetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(positions, m_Positions, n);
-        }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
-        }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-    }
-
-    public class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public Color endColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public Gradient colorGradient { get; set; } = new Gradient();
-        public float minVertexDistance { get; set; } = 0.1f;
-        public bool autodestruct { get; set; }
-        public bool emitting { get; set; } = true;
-        public int positionCount { get { return 0; } }
-        public void Clear() { }
     }
 
     public enum IndexFormat
@@ -267,22 +182,11 @@ namespace UnityEngine
         UInt32 = 1,
     }
 
-    public enum MeshTopology
-    {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5,
-    }
-
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
         public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
-        public Vector4 lightmapScaleOffset { get; set; }
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
     public sealed class Mesh : Object
@@ -299,12 +203,7 @@ namespace UnityEngine
         public Mesh() { }
 
         public IndexFormat indexFormat { get; set; }
-        public bool isReadable { get { return true; } }
-        public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
-        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
-        public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public int blendShapeCount { get { return m_BlendShapes.Count; } }
         private readonly List<string> m_BlendShapes = new List<string>();
 
         public Vector3[] vertices
@@ -313,15 +212,8 @@ namespace UnityEngine
             set { m_Vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); }
         }
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; } }
-        public Vector4[] tangents { get { return (Vector4[])m_Tangents.Clone(); } set { m_Tangents = value != null ? (Vector4[])value.Clone() : new Vector4[0]; } }
         public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { m_Uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
-        public Vector2[] uv2 { get { return (Vector2[])m_Uv2.Clone(); } set { m_Uv2 = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = value != null ? (Color[])value.Clone() : new Color[0]; } }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[m_Colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = m_Colors[i]; return r; }
-            set { m_Colors = new Color[value != null ? value.Length : 0]; for (int i = 0; i < m_Colors.Length; i++) m_Colors[i] = value[i]; }
-        }
 
         public int subMeshCount
         {
@@ -347,8 +239,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
         public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
         {
@@ -356,15 +246,6 @@ namespace UnityEngine
             m_SubMeshes[submesh] = triangles != null ? (int[])triangles.Clone() : new int[0];
         }
         public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh, true); }
-
-        public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-        public void GetVertices(List<Vector3> outVertices) { outVertices.Clear(); outVertices.AddRange(m_Vertices); }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
-        public void GetNormals(List<Vector3> outNormals) { outNormals.Clear(); outNormals.AddRange(m_Normals); }
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else if (channel == 1) uv2 = uvs.ToArray(); }
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(channel == 0 ? m_Uv : channel == 1 ? m_Uv2 : new Vector2[0]); }
-        public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
@@ -397,8 +278,6 @@ namespace UnityEngine
             m_Normals = n;
         }
 
-        public void RecalculateTangents() { }
-        public void Optimize() { }
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
 
@@ -444,18 +323,5 @@ namespace UnityEngine
         }
 
         public int GetBlendShapeIndex(string blendShapeName) { return m_BlendShapes.IndexOf(blendShapeName); }
-        public string GetBlendShapeName(int shapeIndex) { return m_BlendShapes[shapeIndex]; }
-    }
-
-    public struct BoneWeight
-    {
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
-        public int boneIndex0 { get; set; }
-        public int boneIndex1 { get; set; }
-        public int boneIndex2 { get; set; }
-        public int boneIndex3 { get; set; }
     }
 }

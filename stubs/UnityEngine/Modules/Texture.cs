@@ -28,13 +28,6 @@ namespace UnityEngine
         R8 = 63,
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2,
-    }
-
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -49,12 +42,7 @@ namespace UnityEngine
 
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public int mipmapCount { get { return 1; } }
-        public Vector2 texelSize { get { return new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f); } }
     }
 
     public class Texture2D : Texture
@@ -71,41 +59,11 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable { get { return true; } }
-
-        private static Texture2D s_White, s_Black;
-        public static Texture2D whiteTexture { get { return s_White ?? (s_White = Filled(new Color32(255, 255, 255, 255))); } }
-        public static Texture2D blackTexture { get { return s_Black ?? (s_Black = Filled(new Color32(0, 0, 0, 0))); } }
-        private static Texture2D Filled(Color32 c)
-        {
-            var t = new Texture2D(4, 4);
-            for (int i = 0; i < t.m_Pixels.Length; i++) t.m_Pixels[i] = c;
-            return t;
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Width <= 0 || m_Height <= 0) return new Color(0f, 0f, 0f, 0f);
-            x = Math.Max(0, Math.Min(x, m_Width - 1)); y = Math.Max(0, Math.Min(y, m_Height - 1));
-            return m_Pixels[y * m_Width + x];
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            return GetPixel((int)(u * m_Width), (int)(v * m_Height));
-        }
 
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
             m_Pixels[y * m_Width + x] = color;
-        }
-
-        public Color[] GetPixels()
-        {
-            var r = new Color[m_Pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
-            return r;
         }
 
         public void SetPixels(Color[] colors)
@@ -121,18 +79,9 @@ namespace UnityEngine
                     SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
-        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length != m_Pixels.Length) throw new ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than the size of the texture");
-            Array.Copy(colors, m_Pixels, colors.Length);
-        }
-
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public void Compress(bool highQuality) { }
 
         public bool Reinitialize(int width, int height)
         {
@@ -151,22 +100,6 @@ namespace UnityEngine
             for (int y = 0; y < h; y++)
                 for (int x = 0; x < w; x++)
                     SetPixel(destX + x, destY + y, new Color(0f, 0f, 0f, 1f));
-        }
-
-        public byte[] GetRawTextureData()
-        {
-            var data = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++)
-            {
-                data[i * 4] = m_Pixels[i].r; data[i * 4 + 1] = m_Pixels[i].g; data[i * 4 + 2] = m_Pixels[i].b; data[i * 4 + 3] = m_Pixels[i].a;
-            }
-            return data;
-        }
-
-        public void LoadRawTextureData(byte[] data)
-        {
-            for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++)
-                m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
         }
 
         // ---- ImageConversion: PNG for real ----
@@ -199,9 +132,6 @@ namespace UnityEngine
             WriteChunk(ms, "IEND", new byte[0]);
             return ms.ToArray();
         }
-
-        public byte[] EncodeToJPG() { return EncodeToPNG(); }
-        public byte[] EncodeToJPG(int quality) { return EncodeToPNG(); }
 
         public bool LoadImage(byte[] data) { return LoadImage(data, false); }
 
@@ -368,7 +298,6 @@ namespace UnityEngine
     {
         internal RenderTexture m_Owner;
         internal bool m_Depth;
-        public IntPtr GetNativeRenderBufferPtr() { return IntPtr.Zero; }
     }
 
     public class RenderTexture : Texture
@@ -385,17 +314,10 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
-        public bool enableRandomWrite { get; set; }
 
         private bool m_Created;
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
-        public bool IsCreated() { return m_Created; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
 
         public static RenderTexture active { get; set; }
 
@@ -438,7 +360,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
