@@ -36,20 +36,6 @@ namespace UnityEngine
             { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode = GradientMode.Blend;
 
-        private static GradientColorKey[] Sorted(GradientColorKey[] keys)
-        {
-            var k = (GradientColorKey[])(keys ?? new GradientColorKey[0]).Clone();
-            Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-            return k;
-        }
-
-        private static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-        {
-            var k = (GradientAlphaKey[])(keys ?? new GradientAlphaKey[0]).Clone();
-            Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-            return k;
-        }
-
         public Color Evaluate(float time)
         {
             if (time < 0f) time = 0f; else if (time > 1f) time = 1f;

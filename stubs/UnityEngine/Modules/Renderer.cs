@@ -193,9 +193,7 @@ namespace UnityEngine
     {
         private Vector3[] m_Vertices = new Vector3[0];
         private Vector3[] m_Normals = new Vector3[0];
-        private Vector4[] m_Tangents = new Vector4[0];
         private Vector2[] m_Uv = new Vector2[0];
-        private Vector2[] m_Uv2 = new Vector2[0];
         private Color[] m_Colors = new Color[0];
         private List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         private Bounds m_Bounds;
@@ -250,8 +248,7 @@ namespace UnityEngine
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0];
-            m_Uv = new Vector2[0]; m_Uv2 = new Vector2[0]; m_Colors = new Color[0];
+            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Uv = new Vector2[0]; m_Colors = new Color[0];
             m_SubMeshes = new List<int[]> { new int[0] };
             m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
@@ -284,8 +281,7 @@ namespace UnityEngine
         internal void CopyFrom(Mesh other)
         {
             m_Vertices = (Vector3[])other.m_Vertices.Clone(); m_Normals = (Vector3[])other.m_Normals.Clone();
-            m_Tangents = (Vector4[])other.m_Tangents.Clone(); m_Uv = (Vector2[])other.m_Uv.Clone();
-            m_Uv2 = (Vector2[])other.m_Uv2.Clone(); m_Colors = (Color[])other.m_Colors.Clone();
+            m_Uv = (Vector2[])other.m_Uv.Clone(); m_Colors = (Color[])other.m_Colors.Clone();
             m_SubMeshes = new List<int[]>();
             foreach (int[] s in other.m_SubMeshes) m_SubMeshes.Add((int[])s.Clone());
             m_Bounds = other.m_Bounds;

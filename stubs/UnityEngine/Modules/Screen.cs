@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen, Resolution, Cursor, QualitySettings, SystemInfo, Display and RenderSettings (held values).
+// Stand-in for the Unity engine: Screen, Resolution, Cursor, QualitySettings, Display and RenderSettings (held values).
 using System;
 using System.Collections.Generic;
 
