@@ -58,10 +58,17 @@ namespace UnityEngine.Events
 			return calls;
 		}
 
-		internal UnityEventBase CloneForInstantiate()
+		// Instantiate: the copy keeps the persistent listeners, their targets inside the copied hierarchy pointing to the copies.
+		internal UnityEventBase CloneForInstantiate(IDictionary<object, object> map)
 		{
 			var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-			copy.m_Persistent.AddRange(m_Persistent);
+			foreach (Delegate d in m_Persistent)
+			{
+				Delegate c = d;
+				if (d != null && d.Target != null && map.TryGetValue(d.Target, out object target) && !d.Method.IsStatic)
+					c = Delegate.CreateDelegate(d.GetType(), target, d.Method);
+				copy.m_Persistent.Add(c);
+			}
 			copy.m_PersistentState.AddRange(m_PersistentState);
 			return copy;
 		}

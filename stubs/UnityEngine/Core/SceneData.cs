@@ -5,10 +5,14 @@
 //   SceneData.Get(component, "field")           reads such a field back.
 //   SceneData.CreatePrefab(name)                a GameObject that stays a template (never awake, not found, not in a scene);
 //                                               Instantiate makes live copies of it, as of a prefab asset.
+//   SceneData.AddListener(unityEvent, call)     a listener the scene holds (persistent): Instantiate copies it, pointed at the
+//                                               copy when its target is inside the copied hierarchy. (AddListener in code
+//                                               adds run-time listeners, which copies do not get, as in the engine.)
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using UnityEngine.Events;
 
 namespace UnityEngine.StandIn
 {
@@ -60,6 +64,17 @@ namespace UnityEngine.StandIn
 			var go = new GameObject(name);
 			go.m_IsPrefabAsset = true;
 			return go;
+		}
+
+		public static void AddListener(UnityEvent unityEvent, UnityAction call) => AddPersistent(unityEvent, call);
+		public static void AddListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => AddPersistent(unityEvent, call);
+		public static void AddListener<T0, T1>(UnityEvent<T0, T1> unityEvent, UnityAction<T0, T1> call) => AddPersistent(unityEvent, call);
+		public static void AddListener<T0, T1, T2>(UnityEvent<T0, T1, T2> unityEvent, UnityAction<T0, T1, T2> call) => AddPersistent(unityEvent, call);
+
+		static void AddPersistent(UnityEventBase unityEvent, Delegate call)
+		{
+			if (unityEvent == null) throw new ArgumentNullException(nameof(unityEvent));
+			if (call != null) unityEvent.AddPersistent(call);
 		}
 
 		internal static object Convert(object value, Type type)

@@ -372,7 +372,7 @@ namespace UnityEngine.StandIn
 			}
 			if (v is UnityEventBase ev)
 			{
-				UnityEventBase copy = ev.CloneForInstantiate();
+				UnityEventBase copy = ev.CloneForInstantiate(map);
 				map[v] = copy;
 				return copy;
 			}
