@@ -143,7 +143,7 @@ namespace UnityEngine
 			if (originalTo - current > 0f == output > originalTo)
 			{
 				output = originalTo;
-				currentVelocity = (output - originalTo) / deltaTime;
+				currentVelocity = deltaTime > 0f ? (output - originalTo) / deltaTime : 0f;
 			}
 			return output;
 		}
