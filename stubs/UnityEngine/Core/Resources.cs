@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: Resources and TextAsset. Load reads the files that src/Resources/ ships (copied next to the
-// build output under Resources/): a text file (.txt .json .bytes .csv .xml .html .htm .yaml) gives a TextAsset. Objects that
-// host/ or tests register with Engine.RegisterResource load too. Anything else: null, as for an asset that is not there.
+// build output under Resources/): a text file (.txt .json .bytes .csv .xml .html .htm .yaml) gives a TextAsset; a .json file
+// loaded as a ScriptableObject type gives an instance of it filled by JsonUtility (a "$type" field may name a derived class).
+// Objects that host/ or tests register with Engine.RegisterResource load too. Anything else: null, as for an asset that is
+// not there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,11 +83,42 @@ namespace UnityEngine
 			return null;
 		}
 
+		static readonly Dictionary<string, ScriptableObject> s_Assets = new Dictionary<string, ScriptableObject>(StringComparer.OrdinalIgnoreCase);
+
 		static Object LoadAny(string path, Type type)
 		{
 			if (s_Registered.TryGetValue(Normalize(path), out Object reg) && reg && type.IsInstanceOfType(reg)) return reg;
 			if (type.IsAssignableFrom(typeof(TextAsset))) return LoadText(path);
+			if (typeof(ScriptableObject).IsAssignableFrom(type)) return LoadScriptable(path, type);
 			return null;
+		}
+
+		static ScriptableObject LoadScriptable(string path, Type type)
+		{
+			path = Normalize(path);
+			if (s_Assets.TryGetValue(path, out ScriptableObject cached) && cached) return type.IsInstanceOfType(cached) ? cached : null;
+			string file = System.IO.Path.Combine(Root, path + ".json");
+			if (!System.IO.File.Exists(file)) return null;
+			string json = System.IO.File.ReadAllText(file);
+			Type concrete = type;
+			try
+			{
+				var root = Newtonsoft.Json.Linq.JObject.Parse(json);
+				if (root["$type"] != null) concrete = World.FindTypeByName((string)root["$type"]) ?? type;
+			}
+			catch (Newtonsoft.Json.JsonException)
+			{
+				return null;
+			}
+			if (!type.IsAssignableFrom(concrete) || concrete.IsAbstract) return null;
+			ScriptableObject so = World.CreateScriptableObject(concrete, o =>
+			{
+				JsonUtility.FromJsonOverwrite(json, o);
+				o.name = System.IO.Path.GetFileName(path);
+			});
+			if (so == null) return null;
+			s_Assets[path] = so;
+			return so;
 		}
 
 		public static Object Load(string path) => LoadAny(path, typeof(Object));
@@ -116,7 +149,8 @@ namespace UnityEngine
 			foreach (var kv in s_Registered)
 				if ((prefix.Length == 0 || kv.Key.StartsWith(prefix + "/", StringComparison.OrdinalIgnoreCase) || kv.Key.Equals(prefix, StringComparison.OrdinalIgnoreCase))
 					&& kv.Value && systemTypeInstance.IsInstanceOfType(kv.Value)) list.Add(kv.Value);
-			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+			bool scriptable = typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance);
+			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) || scriptable)
 			{
 				string dir = System.IO.Path.Combine(Root, prefix);
 				if (System.IO.Directory.Exists(dir))
@@ -125,11 +159,12 @@ namespace UnityEngine
 					files.Sort(StringComparer.Ordinal);
 					foreach (string f in files)
 					{
-						if (Array.IndexOf(s_TextExtensions, System.IO.Path.GetExtension(f).ToLowerInvariant()) < 0) continue;
+						string ext = System.IO.Path.GetExtension(f).ToLowerInvariant();
+						if (scriptable ? ext != ".json" : Array.IndexOf(s_TextExtensions, ext) < 0) continue;
 						string rel = System.IO.Path.GetRelativePath(Root, f).Replace('\\', '/');
 						rel = rel.Substring(0, rel.Length - System.IO.Path.GetExtension(rel).Length);
-						TextAsset ta = LoadText(rel);
-						if (ta != null) list.Add(ta);
+						Object asset = scriptable ? LoadScriptable(rel, systemTypeInstance) : LoadText(rel);
+						if (asset != null) list.Add(asset);
 					}
 				}
 			}

@@ -176,7 +176,10 @@ namespace UnityEngine.StandIn
 			old.m_Destroyed = true;
 		}
 
-		internal static ScriptableObject CreateScriptableObject(Type type)
+		internal static ScriptableObject CreateScriptableObject(Type type) => CreateScriptableObject(type, null);
+
+		// fill: sets the serialized data before Awake and OnEnable, as loading an asset does.
+		internal static ScriptableObject CreateScriptableObject(Type type, Action<ScriptableObject> fill)
 		{
 			if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type))
 			{
@@ -185,6 +188,7 @@ namespace UnityEngine.StandIn
 			}
 			var so = (ScriptableObject)NewInstance(type);
 			s_ScriptableObjects.Add(so);
+			fill?.Invoke(so);
 			LifeCycle.CallScriptable(so, "Awake");
 			LifeCycle.CallScriptable(so, "OnEnable");
 			return so;
