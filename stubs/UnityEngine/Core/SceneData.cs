@@ -5,6 +5,8 @@
 //   SceneData.Get(component, "field")           reads such a field back.
 //   SceneData.CreatePrefab(name)                a GameObject that stays a template (never awake, not found, not in a scene);
 //                                               Instantiate makes live copies of it, as of a prefab asset.
+//   SceneData.CreateAsset<T>(name, fill)        a ScriptableObject asset: fill sets its fields (with Set) before its Awake and
+//                                               OnEnable run, as when the engine loads an asset.
 //   SceneData.AddListener(unityEvent, call)     a listener the scene holds (persistent): Instantiate copies it, pointed at the
 //                                               copy when its target is inside the copied hierarchy. (AddListener in code
 //                                               adds run-time listeners, which copies do not get, as in the engine.)
@@ -64,6 +66,15 @@ namespace UnityEngine.StandIn
 			var go = new GameObject(name);
 			go.m_IsPrefabAsset = true;
 			return go;
+		}
+
+		public static T CreateAsset<T>(string name, Action<T> fill) where T : ScriptableObject
+		{
+			return (T)World.CreateScriptableObject(typeof(T), so =>
+			{
+				so.name = name;
+				fill?.Invoke((T)so);
+			});
 		}
 
 		public static void AddListener(UnityEvent unityEvent, UnityAction call) => AddPersistent(unityEvent, call);
