@@ -1,11 +1,9 @@
-using EasyUI.Tabs;
 using Michsky.UI.Dark;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 
 /// <summary>
 /// Trader window: lists the shop's animals and caged animals as item slots the player inventory

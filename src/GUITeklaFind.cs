@@ -1,11 +1,9 @@
 using System;
-using TheLastStand.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using Game.DialogueSystem;
 
 /// <summary>
 /// Window where the player pays Tekla to mark one kind of owned animal or vehicle on the map.

@@ -1,6 +1,3 @@
-using Malbers.Demo;
-using Malbers.LowPolyAnimations;
-using UnityCommunity.UnitySingleton;
 using UnityEngine;
 using UnityEngine.UI;
 

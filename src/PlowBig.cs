@@ -230,7 +230,7 @@ public class PlowBig : Vehicle, IInteractive, IJointConnectee, IPlow, ISaveObjec
 
 		m_bActive = b;
 		if(b && m_Tractor != null)
-			m_VCL.Enable(m_Tractor.transform, m_Tractor.RearConnector);
+			m_VCL.Enable(m_Tractor.transform, m_Tractor.RearConnector, false);
         else
 			m_VCL.Disable();
 
@@ -287,7 +287,7 @@ public class PlowBig : Vehicle, IInteractive, IJointConnectee, IPlow, ISaveObjec
 	}
 	public void OnCanceledByBlade(PlowBlade.CancelReason reason)
     {
-		if (reason == PlowBlade.CancelReason.GrassTooThick)
+		if (reason == PlowBlade.CancelReason.TooMuchVegetation)
 		{
 			m_fGrassDragMul = m_fMaxDragOnGrassMul;
 		}
