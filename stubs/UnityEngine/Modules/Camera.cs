@@ -148,7 +148,26 @@ namespace UnityEngine
             transform.position = other.transform.position; transform.rotation = other.transform.rotation;
         }
 
-        // ---- From the screen into the world, for real ----
+        // ---- Between the screen and the world, for real ----
+
+        /// <summary>A world point to the screen: pixels from the bottom left, z its distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 c = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float vx, vy;
+            if (orthographic)
+            {
+                float h = orthographicSize, w = h * aspect;
+                vx = c.x / w * 0.5f + 0.5f; vy = c.y / h * 0.5f + 0.5f;
+            }
+            else
+            {
+                float th = TanHalfFov, z = c.z != 0f ? c.z : 1e-6f;
+                vx = c.x / (z * th * aspect) * 0.5f + 0.5f; vy = c.y / (z * th) * 0.5f + 0.5f;
+            }
+            Rect p = pixelRect;
+            return new Vector3(p.x + vx * p.width, p.y + vy * p.height, c.z);
+        }
 
         /// <summary>A viewport point (z: distance in front of the camera) to camera space (x right, y up, z forward).</summary>
         private Vector3 ViewportToCamera(Vector3 v)
