@@ -226,13 +226,3 @@ namespace UnityEngine.Scripting
 	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Interface | AttributeTargets.Enum | AttributeTargets.Struct | AttributeTargets.Delegate | AttributeTargets.Event | AttributeTargets.Assembly, Inherited = false)]
 	public class PreserveAttribute : Attribute { }
 }
-
-namespace AOT
-{
-	// Marks a static method that native code calls back (needed under ahead-of-time compilation; nothing to do here).
-	[AttributeUsage(AttributeTargets.Method)]
-	public class MonoPInvokeCallbackAttribute : Attribute
-	{
-		public MonoPInvokeCallbackAttribute(Type type) { }
-	}
-}
