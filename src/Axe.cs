@@ -1,4 +1,5 @@
 using AwesomeTechnologies.Vegetation;
+using AwesomeTechnologies.VegetationSystem;
 using System;
 using UnityEngine;
 using DamageType = AIHealth.Mode;
