@@ -5,6 +5,13 @@ using UnityEngine;
 
 namespace DigitalRuby.WeatherMaker
 {
+	/// <summary>Settings of the day/night cycle.</summary>
+	public class WeatherMakerDayNightCycleProfileScript : ScriptableObject
+	{
+		/// <summary>Seconds between updates of the sky; 0 updates every frame.</summary>
+		public float UpdateInterval;
+	}
+
 	public class WeatherMakerDayNightCycleManagerScript : MonoBehaviour
 	{
 		static WeatherMakerDayNightCycleManagerScript s_Instance;
@@ -17,6 +24,8 @@ namespace DigitalRuby.WeatherMaker
 				return s_Instance;
 			}
 		}
+
+		public WeatherMakerDayNightCycleProfileScript DayNightProfile;
 
 		/// <summary>Degrees, north positive.</summary>
 		public double Latitude = 52.0;
