@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Steamworks;
 using UnityEngine;
+using FLProject;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -12,7 +13,7 @@ public class FieldCheats : CheatCategory
 {
     public override string GetNameOfCategory => "Field";
 
-    public override List<(string name, Action act)> ReturnActions()
+    public override List<(string, Action)> ReturnActions()
     {
         List<(string name, Action act)> actions = new List<(string name, Action act)>();
 

@@ -128,7 +128,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 					// container holds one disk at a time.
 					BackToPlayer();
 					_guiItemSlot.Initialize(item, 1);
-					ItemContainer.AddItem(item, 1, addOneByOne: false);
+					ItemContainer.AddItem(item, 1);
 					_gramophone.SetDisk = component;
 					if (_gramophone.GetIsPlaying)
 					{
@@ -136,10 +136,10 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 						_gramophone.PlayMusicImmediately(0);
 					}
 				}
-				else if (!ItemContainer.Contains(item.ItemData))
+				else if (!ItemContainer.Contains(item.ItemData, 1))
 				{
 					_guiItemSlot.Initialize(item, 1);
-					ItemContainer.AddItem(item, 1, addOneByOne: false);
+					ItemContainer.AddItem(item, 1);
 					_gramophone.SetDisk = component;
 				}
 				else

@@ -554,7 +554,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
             Player.Instance.SpeakAbility.Speak("Cant_Sleep_Fire_Day");
             return;
         }
-        Player.Instance.ForceSetActivity(typeof(SleepingActivity));
+        Player.Instance.ForceSetActivity(typeof(SleepingActivity), null);
         Close();
     }
 
@@ -905,7 +905,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
 
     private void OnGamepadLT()
     {
-        // Filter values are walked as consecutive enum values from All to Stackable, and the ends
+        // Filter values are walked as consecutive enum values from All to Other, and the ends
         // do not wrap.
         if (GetItemFilter > ItemFilter.All)
         {
@@ -918,7 +918,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
 
     private void OnGamepadRT()
     {
-        if (GetItemFilter < ItemFilter.Stackable)
+        if (GetItemFilter < ItemFilter.Other)
         {
             GetItemFilter++;
             m_ItemFilter.SetSelection((int)GetItemFilter);
@@ -975,7 +975,7 @@ public class GUIInventory : GUIContainerWindow, ISaveManager, IControllerNavigat
     {
         m_bQuickAccessSetupMode = true;
         nl.enabled = true;
-        nl.SelectDelayed(m_FirstQuickSlot.GetComponent<ControllerNavigationElement>());
+        nl.SelectDelayed(m_FirstQuickSlot.GetComponent<ControllerNavigationElement>(), 0.2f);
     }
 
     private void ClearQuickAccessSetupMode()

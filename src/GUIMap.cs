@@ -1352,7 +1352,7 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
         List<AIAnimal2_0> freeRoaming = new List<AIAnimal2_0>();
         foreach (AIAnimal2_0 animalAI in allAnimalAIs)
         {
-            if (animalAI.Mode == AIAnimal2_0.AnimalMode.FreeroamMode)
+            if (animalAI.Mode == AIAnimal2_0.SystemMode.Normal)
             {
                 freeRoaming.Add(animalAI);
             }
@@ -1632,7 +1632,7 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
         WorldItemsManager.Instance.ResetPlayerPosition();
         CropManager.GetInstance().ForceCropPatchesRefresh();
 
-        ((FockedTargetController)(CameraController.Instance.CurrentCameraTarget)).ForceFullTransition();
+        ((CameraTarget)(CameraController.Instance.CurrentCameraTarget)).ForceFullTransition();
     }
 
     private float GetTravelSpeed(FastTravelMode mode)

@@ -1,4 +1,3 @@
-using FLProject.Interfaces;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -147,7 +146,7 @@ public class RMCustomAIPath : CustomAIPath
             ChangePhysicsMaterialInLegs(_physicsStay);
         }
 
-        UpdatePath();
+        UpdatePath(true);
 
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils;
 using System.Linq;
 using Steamworks;
 using RootMotion.FinalIK;
@@ -76,7 +75,7 @@ public class SixthDayDirector : DayDirector
         // Resets physiology to full and money to zero, so every task can be done no matter what
         // state the previous day left behind.
         player.IsDrunk = false;
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.tutorial);
+        player.Physiology.ChangeMode(PhysiologyMode.tutorial);
         player.Physiology.ForceHunger(100);
         player.Physiology.ForceEnergy(100);
         player.Physiology.ForceHydration(100);
@@ -203,7 +202,7 @@ public class SixthDayDirector : DayDirector
     IEnumerator ProcessDay()
     {
         yield return new WaitForSeconds(1);
-        _guiObjectives.DisplayObjective(Quests.ID.CollectHay);
+        _guiObjectives.DisplayObjective(Quests.ID.CollectHay, true);
 
         // Adds exactly 30 cut grass, which is the amount the next loop waits for the player to
         // carry.
@@ -227,7 +226,7 @@ public class SixthDayDirector : DayDirector
 
         playerSpeakAbility.Speak("Kazio_Day6_Line2");
         _guiObjectives.DisplayObjective(Quests.ID.CollectHay, false);
-        _guiObjectives.DisplayObjective(Quests.ID.PutHay);
+        _guiObjectives.DisplayObjective(Quests.ID.PutHay, true);
 
         AddOutline(_composter.gameObject);
         bool isNewStackPlaced = false;
@@ -258,7 +257,7 @@ public class SixthDayDirector : DayDirector
 
         yield return new WaitForSeconds(1);
         playerSpeakAbility.Speak("Kazio_Day6_Line3");
-        _guiObjectives.DisplayObjective(Quests.ID.FindFork);
+        _guiObjectives.DisplayObjective(Quests.ID.FindFork, true);
         _guiObjectives.DisplayObjective(Quests.ID.PutHay, false);
         // AddOutline runs before the null check, so the fork reference must still be assigned
         // here.
@@ -284,7 +283,7 @@ public class SixthDayDirector : DayDirector
 
         yield return new WaitForSeconds(1);
         playerSpeakAbility.Speak("Kazio_Day6_Line4");
-        _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter);
+        _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter, true);
         _guiObjectives.DisplayObjective(Quests.ID.FindFork, false);
 
         _aiFluffy.SetPointOfInterest(_customComposterPosition.position, null);
@@ -303,7 +302,7 @@ public class SixthDayDirector : DayDirector
         TutorialGUI.Instance.TurnOffAllLayouts();
         playerSpeakAbility.Speak("Kazio_Day6_Line5");
         _guiObjectives.DisplayObjective(Quests.ID.PutGrassInComposter, false);
-        _guiObjectives.DisplayObjective(Quests.ID.CollectGunk);
+        _guiObjectives.DisplayObjective(Quests.ID.CollectGunk, true);
         _gunkParent.gameObject.SetActive(true);
         _aiFluffy.SetPointOfInterest(_gunkParent.position, null);
         AddOutline(_manureContainer.gameObject);
@@ -339,7 +338,7 @@ public class SixthDayDirector : DayDirector
 
         playerSpeakAbility.Speak("Kazio_Day6_Line6");
         _guiObjectives.DisplayObjective(Quests.ID.CollectGunk, false);
-        _guiObjectives.DisplayObjective(Quests.ID.FindGun);
+        _guiObjectives.DisplayObjective(Quests.ID.FindGun, true);
 
         _tableWithGun.gameObject.SetActive(true);
         _birdsShootingScene.gameObject.SetActive(true);
@@ -356,7 +355,7 @@ public class SixthDayDirector : DayDirector
             if (_gun == null || _inventory.Backpack.ItemContainer.Contains(_gunItemData, 1) || (_inventory.EquippedItem != null && _inventory.EquippedItem.ItemData == _gunItemData))
             {
                 playerSpeakAbility.Speak("Kazio_Day6_Line7");
-                _guiObjectives.DisplayObjective(Quests.ID.KillBirds);
+                _guiObjectives.DisplayObjective(Quests.ID.KillBirds, true);
                 _guiObjectives.DisplayObjective(Quests.ID.FindGun, false);
                 // Gives 200 bullets only once the gun is held, so there is ammunition for every
                 // crow.
@@ -391,9 +390,9 @@ public class SixthDayDirector : DayDirector
             bool isEverythingDead = true;
             foreach (var crow in _placeForCrows)
             {
-                // Any crow still Alive keeps the loop going; it is polled every 0.5 s. Every entry
+                // Any crow still Healthy keeps the loop going; it is polled every 0.5 s. Every entry
                 // needs an AICrow with an AIHealth.
-                if (crow.AICrow.GetComponent<AIHealth>().StateHealth == AIHealth.Health.Alive)
+                if (crow.AICrow.GetComponent<AIHealth>().StateHealth == AIHealth.HealthState.Healthy)
                 {
                     isEverythingDead = false;
                     break;

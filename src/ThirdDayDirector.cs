@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Inventory;
 using UnityEngine;
-using Utils;
 using System.Linq;
 
 /// <summary>
@@ -51,7 +49,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
         base.OnEnable();
 
         player.IsDrunk = false;
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.tutorial);
+        player.Physiology.ChangeMode(PhysiologyMode.tutorial);
         player.Physiology.ForceHunger(25);
         player.Physiology.ForceEnergy(25);
         player.Physiology.ForceHydration(25);
@@ -91,7 +89,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
         // Only the grocery shop and the tool stand get forced stock. Every other shop is locked
         // for the day, and all shops have stealing and fighting blocked. Matching is by object
         // name.
-        foreach (Shop shop in Utils.Utils.FindAllObjectsOfTypeInScene<Shop>())
+        foreach (Shop shop in Utils.FindAllObjectsOfTypeInScene<Shop>())
         {
             shop.LockStealing(true);
             shop.LockFighting(true);
@@ -148,12 +146,12 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
     protected override void OnDisable()
     {
         base.OnDisable();
-        player.Physiology.ChangeMode(Physiology.PhysiologyMode.normal);
+        player.Physiology.ChangeMode(PhysiologyMode.normal);
         Bed.DisableReason();
         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
         _guiObjectives.DisplayObjective(Quests.ID.LieDown, false);
 
-        foreach (Shop shop in Utils.Utils.FindAllObjectsOfTypeInScene<Shop>())
+        foreach (Shop shop in Utils.FindAllObjectsOfTypeInScene<Shop>())
         {
             shop.LockStealing(false);
             shop.LockFighting(false);
@@ -187,7 +185,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 _gotToZalesie = true;
                 player.SpeakAbility.Speak("Sell_Tools");
                 _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie, false);
-                _guiObjectives.DisplayObjective(Quests.ID.SellTools);
+                _guiObjectives.DisplayObjective(Quests.ID.SellTools, true);
             }
         }
         else if (!_soldTools)
@@ -197,7 +195,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 _soldTools = true;
                 player.SpeakAbility.Speak("Buy_Alcohol");
                 _guiObjectives.DisplayObjective(Quests.ID.SellTools, false);
-                _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol);
+                _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol, true);
                 _aiFluffy.SetPointOfInterest(_BoozeSellerMarker.position, null);
             }
         }
@@ -209,7 +207,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                 player.SpeakAbility.Speak("Kazio_Day3_Line3");
                 StartCoroutine(TellAStory());
                 _guiObjectives.DisplayObjective(Quests.ID.BuyAlcohol, false);
-                _guiObjectives.DisplayObjective(Quests.ID.ReturnHome);
+                _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, true);
 
                 _aiFluffy.SetPointOfInterest(_graphEndMarker.position, null);
             }
@@ -238,7 +236,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                         // before the well step.
                         _storage.enabled = false;
                         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
-                        _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell);
+                        _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell, true);
                         Bed.MakeReasonCantSleep("Cant_Sleep_Hunger_Thirst");
                         _aiFluffy.Day3Special(false);
                     }
@@ -251,7 +249,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                         Bed.MakeReasonCantSleep("Cant_Sleep_Hunger");
                         _storage.enabled = true;
                         _guiObjectives.DisplayObjective(Quests.ID.DrinkWaterFromWell, false);
-                        _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage);
+                        _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage, true);
                         Invoke("PigGoStorageDelay", 4);
                     }
                 }
@@ -266,7 +264,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
                     _ateFromStorage = true;
                     player.SpeakAbility.Speak("Go_Sleep");
                     _guiObjectives.DisplayObjective(Quests.ID.EatFromStorage, false);
-                    _guiObjectives.DisplayObjective(Quests.ID.LieDown);
+                    _guiObjectives.DisplayObjective(Quests.ID.LieDown, true);
                     _aiFluffy.GoToSleep(_goToSleepPigPoiPositionMarker);
                 }
             }
@@ -275,7 +273,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
 
     IEnumerator ProcessDay()
     {
-        _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie);
+        _guiObjectives.DisplayObjective(Quests.ID.ReachZalesie, true);
         yield return new WaitForSeconds(5);
         GUIManager.Instance.ShowPhysiologyUI(true);
 
@@ -345,7 +343,7 @@ public class ThirdDayDirector : DayDirector, IOnPlayerSleepListener
     {
         _guiObjectives.DisplayObjective(Quests.ID.ReturnHome, false);
         _guiObjectives.DisplayObjective(Quests.ID.LieDown, false);
-        player.GetComponent<PervertedReferences.Player.SleepingActivity>().SleepWithoutChangingTimePassMode();
+        player.GetComponent<SleepingActivity>().SleepWithoutChangingTimePassMode();
         GUIInteractions.Instance.ClearInteractions("3rd day on sit");
         _aiFluffy.GoToSleep(_goToSleepPigPoiPositionMarker);
         // Sitting ends the day 10 s later without changing the time pass mode.
