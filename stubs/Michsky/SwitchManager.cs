@@ -1,7 +1,8 @@
-// Stand-in for the Michsky Dark UI package: the on/off switch. It holds isOn; switching flips it and raises
-// OnEvents or OffEvents.
+// Stand-in for the Michsky Dark UI package: the on/off switch. It holds isOn; a click on its button flips it
+// and raises OnEvents or OffEvents.
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace Michsky.UI.Dark
 {
@@ -12,6 +13,13 @@ namespace Michsky.UI.Dark
 
 		public bool isOn = true;
 		public bool invokeAtStart;
+
+		void Awake()
+		{
+			Button switchButton = GetComponent<Button>();
+			if (switchButton != null)
+				switchButton.onClick.AddListener(AnimateSwitch);
+		}
 
 		void Start()
 		{
