@@ -1,5 +1,6 @@
 // Stand-in for the Michsky Dark UI package: panel tabs, panel brush and blur effects, modal windows and the
-// horizontal selector. The tab manager shows one panel at a time; the effects only hold their state.
+// horizontal selector. They hold their state: the tab manager the open tab (its panels' objects are left
+// as they are; showing them is the package's animation), the effects whether they are shown.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,15 +41,10 @@ namespace Michsky.UI.Dark
 				OpenPanel(currentPanelIndex - 1);
 		}
 
-		/// <summary>Shows the panel of that index and hides the others.</summary>
+		/// <summary>Makes the panel of that index the open tab.</summary>
 		public void OpenPanel(int index)
 		{
 			currentPanelIndex = index;
-			for (int i = 0; i < panels.Count; i++)
-			{
-				if (panels[i].panelObject != null)
-					panels[i].panelObject.SetActive(i == index);
-			}
 		}
 	}
 
