@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using static LootTableData;
 
 /// <summary>
 /// Tractor-pulled plow. It hitches through a SpringJoint added to the tractor, raises and lowers
