@@ -61,7 +61,7 @@ public class BucketHoldingBehaviour : ItemHoldingBehaviour
 		}
 		// Uses a non-short-circuit & here; both operands are plain bools, so the result matches
 		// &&.
-		if (notAimingAtInteractive & isHandFree && noActivity && m_Bucket.HasContents() && m_Bucket.Content == ConsumableData.SubType.Water)
+		if (notAimingAtInteractive & isHandFree && noActivity && m_Bucket.HasContents() && m_Bucket.Content == Fluid.Type.Water)
 		{
 			GUIInteractions.Instance.ForceSetInteraction(_interactionDrink);
 		}

@@ -745,7 +745,7 @@ public class EnginePortable : Item, IInteractive, ITimeHasChangedListener
             {
                 Initialize(ItemState.STATIC);
 
-                if (m_Target.GetBeltMode == ELevel.Nothing)
+                if (m_Target.GetBeltMode == EnginePropelledMachine.BeltMode.UseEngineBelt)
                 {
                     ShowBelt(true, m_bRightMounted);
                     Transform t = null;

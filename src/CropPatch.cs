@@ -54,7 +54,7 @@ public class CropPatch : MonoBehaviour
 
             if (mr != null)
             {
-                if (m_VSP.VegetationSettings.GrassShadows && SettingsVisuals.Instance.shadow_quality != MyQualityLevel.Level.Off)
+                if (m_VSP.VegetationSettings.GrassShadows && SettingsVisuals.Instance.shadow_quality != SettingsVisuals.ShadowQuality.Off)
                 {
                     mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
                 }
@@ -117,7 +117,7 @@ public class CropPatch : MonoBehaviour
             mr.sharedMaterials = mats;
             if (vsp != null)
             {
-                if (vsp.VegetationSettings.GrassShadows && SettingsVisuals.Instance.shadow_quality != MyQualityLevel.Level.Off)
+                if (vsp.VegetationSettings.GrassShadows && SettingsVisuals.Instance.shadow_quality != SettingsVisuals.ShadowQuality.Off)
                 {
                     mr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
                 }

@@ -180,9 +180,9 @@ public class FieldProjector : MonoBehaviour
 				// Set only on sown cells so that Restore and OnNewYear refill just those cells
 				// with this projector's crop.
 				cell.m_bRestorable = true;				// need it here for the sown cells (after restore, it returns to false)
-				// In shader growth mode a sown cell is registered as active, which brings it into
+				// In incremental growth mode a sown cell is registered as active, which brings it into
 				// time updates and saves.
-				if ( v.m_iGrowMode == CropGrowingMode.Shaders )
+				if ( v.m_iGrowMode == CropData.GrowMode.Incremental )
 				{
 					OnCropCellModified ( cell );
 				}
@@ -523,7 +523,7 @@ public class FieldProjector : MonoBehaviour
 				if ( m_AllCells [ i ].m_bRestorable )
 				{
 					m_AllCells [ i ].OnRestore ( v, CropCell.GrowthType.Crops, CropCell.State.Barren );
-					if ( v.m_iGrowMode == CropGrowingMode.Shaders )
+					if ( v.m_iGrowMode == CropData.GrowMode.Incremental )
 					{
 						OnCropCellModified ( m_AllCells [ i ] );
 					}

@@ -329,7 +329,7 @@ public class Shovel : Item
                 tree = go.GetComponentInParent<TreeCutDown>();
             }
 
-            if (tree && tree.TreeState != TreeState.Stump)
+            if (tree && tree.TreeState != TreeCutDown.StateOfTree.End)
             {
                 return tree.gameObject;
             }
