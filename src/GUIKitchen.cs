@@ -574,7 +574,7 @@ public class GUIKitchen : GUIWindow, IControllerNavigationWindow
 		int iChildID = 0;
 		for(int i=0; i<recipes.Count; ++i)
 		{
-			if((recipes[i].CraftingStationType == DataContainerCrafting.EnumCraftingStationType.NONE))
+			if((recipes[i].CraftingStationType == CraftingStation.Type.Kitchen))
 			{
 				GameObject udr = Instantiate(m_RecipeButtonPrefab);
 				udr.name = "Recipe" + iChildID;
@@ -602,7 +602,7 @@ public class GUIKitchen : GUIWindow, IControllerNavigationWindow
 			// the reset above.
 			if(iShowInSlot<slotCount)
 			{
-				if((recipes[i].RequiresBurningStove == bHotRecipes) && recipes[i].CraftingStationType == DataContainerCrafting.EnumCraftingStationType.NONE)
+				if((recipes[i].RequiresBurningStove == bHotRecipes) && recipes[i].CraftingStationType == CraftingStation.Type.Kitchen)
 				{
 					SetRecipeListSlot(iShowInSlot, recipes[i], m_rtRecipeListContent);
 					iShowInSlot++;
