@@ -8,5 +8,5 @@ public static class Helpers
 	/// <summary>
 	/// The layer of models drawn as part of the player's own view, as held items are.
 	/// </summary>
-	public static readonly int ImitationOfPlayer_Layer = LayerMask.NameToLayer("ItemInHand");
+	public static int ImitationOfPlayer_Layer => LayerMask.NameToLayer("ItemInHand");
 }

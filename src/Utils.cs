@@ -13,21 +13,22 @@ using UnityEngine.SceneManagement;
 public static class Utils
 {
     #region Layers
-    public static readonly int ms_iLayerMask_Terrain = LayerMask.GetMask("Terrain");
+    // Masks are worked out from the layer names on each use.
+    public static int ms_iLayerMask_Terrain => LayerMask.GetMask("Terrain");
     // What a placed or spawned object must not overlap.
-    public static readonly int ms_iLayerMask_Placement = LayerMask.GetMask("Default", "Item", "Building", "Character", "Animal");
+    public static int ms_iLayerMask_Placement => LayerMask.GetMask("Default", "Item", "Building", "Character", "Animal");
     // What an object can be put down on.
-    public static readonly int ms_iLayerMask_Putdown = LayerMask.GetMask("Default", "Terrain", "Building", "Item");
+    public static int ms_iLayerMask_Putdown => LayerMask.GetMask("Default", "Terrain", "Building", "Item");
     // Solid surfaces, for flat objects that may rest on other items.
-    public static readonly int ms_iLayerMask_Physical = LayerMask.GetMask("Default", "Terrain", "Building");
+    public static int ms_iLayerMask_Physical => LayerMask.GetMask("Default", "Terrain", "Building");
     // Trees and logs that tools can chop.
-    public static readonly int ms_iLayerMask_Choppable = LayerMask.GetMask("Default", "Item");
-    public static readonly int ms_iLayerMask_Animals = LayerMask.GetMask("Animal");
+    public static int ms_iLayerMask_Choppable => LayerMask.GetMask("Default", "Item");
+    public static int ms_iLayerMask_Animals => LayerMask.GetMask("Animal");
     // What may not stand on a fast travel arrival spot.
-    public static readonly int ms_iLayerMask_FastTravelObstacle = LayerMask.GetMask("Default", "Item", "Building", "Animal");
+    public static int ms_iLayerMask_FastTravelObstacle => LayerMask.GetMask("Default", "Item", "Building", "Animal");
     // What a towed object is dragged along.
-    public static readonly int ms_iLayerMask_TowingObjects = LayerMask.GetMask("Terrain", "Default", "Building");
-    public static readonly int ItemLayer = LayerMask.GetMask("Item");
+    public static int ms_iLayerMask_TowingObjects => LayerMask.GetMask("Terrain", "Default", "Building");
+    public static int ItemLayer => LayerMask.GetMask("Item");
 
     public static bool IsInLayerMask(int iLayer, LayerMask mask)
     {
