@@ -3,13 +3,15 @@ using UnityEngine;
 
 /// <summary>
 /// Pool of world item instances, kept inactive under the items handler, so that cells coming into
-/// the player's range take instances from it and give them back when they leave it.
+/// the player's range take instances from it and give them back when they leave it. Instances are
+/// made when first wanted; each prefab keeps up to its capacity of them for reuse.
 /// </summary>
 public class ItemBufor
 {
 	private Transform _itemsHandler;
 	private Dictionary<GameObject, Stack<GameObject>> _freeItems = new Dictionary<GameObject, Stack<GameObject>>();
 	private Dictionary<GameObject, GameObject> _prefabOfLentItem = new Dictionary<GameObject, GameObject>();
+	private Dictionary<GameObject, int> _capacity = new Dictionary<GameObject, int>();
 
 	public ItemBufor(Transform itemsHandler)
 	{
@@ -17,7 +19,8 @@ public class ItemBufor
 	}
 
 	/// <summary>
-	/// Adds iCount new instances of the prefab to the pool; adding the same prefab again adds more.
+	/// Lets the pool keep iCount more instances of the prefab; adding the same prefab again adds
+	/// more.
 	/// </summary>
 	public void AddItemToBufor(GameObject prefab, int iCount)
 	{
@@ -25,11 +28,10 @@ public class ItemBufor
 		{
 			return;
 		}
-		Stack<GameObject> free = GetFreeItems(prefab);
-		for (int i = 0; i < iCount; i++)
-		{
-			free.Push(CreateInstance(prefab));
-		}
+		int iCapacity;
+		_capacity.TryGetValue(prefab, out iCapacity);
+		_capacity[prefab] = iCapacity + iCount;
+		GetFreeItems(prefab);
 	}
 
 	/// <summary>
@@ -53,7 +55,8 @@ public class ItemBufor
 	}
 
 	/// <summary>
-	/// Takes a lent instance back; instances that are not the pool's are left alone.
+	/// Takes a lent instance back, or destroys it when the prefab's capacity is kept already;
+	/// instances that are not the pool's are left alone.
 	/// </summary>
 	public void ReturnItem(GameObject item)
 	{
@@ -63,17 +66,25 @@ public class ItemBufor
 			return;
 		}
 		_prefabOfLentItem.Remove(item);
+		Stack<GameObject> free = GetFreeItems(prefab);
+		int iCapacity;
+		_capacity.TryGetValue(prefab, out iCapacity);
+		if (free.Count >= iCapacity)
+		{
+			Object.Destroy(item);
+			return;
+		}
 		item.SetActive(false);
 		item.transform.SetParent(_itemsHandler, false);
-		GetFreeItems(prefab).Push(item);
+		free.Push(item);
 	}
 
 	/// <summary>
-	/// Forgets a lent instance that left the world, e.g. taken by the player.
+	/// Forgets a lent instance that left the world, e.g. taken by the player or destroyed.
 	/// </summary>
 	public void ReleaseItem(GameObject item)
 	{
-		if (item != null)
+		if ((object)item != null)
 		{
 			_prefabOfLentItem.Remove(item);
 		}
@@ -94,7 +105,9 @@ public class ItemBufor
 	{
 		foreach (KeyValuePair<GameObject, Stack<GameObject>> kvp in _freeItems)
 		{
-			Debug.Log("Item bufor: " + kvp.Key.name + ", free: " + kvp.Value.Count);
+			int iCapacity;
+			_capacity.TryGetValue(kvp.Key, out iCapacity);
+			Debug.Log("Item bufor: " + kvp.Key.name + ", kept: " + kvp.Value.Count + " of " + iCapacity);
 		}
 		Debug.Log("Item bufor: lent: " + _prefabOfLentItem.Count);
 	}

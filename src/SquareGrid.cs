@@ -235,12 +235,8 @@ public class SquareGrid
 		IsActive = false;
 		foreach (GameObject go in _spawnedItems)
 		{
-			if (go == null)
-			{
-				continue;
-			}
-			Item worldItem = go.GetComponent<Item>();
-			if (worldItem != null && worldItem.WorldItemsManager == null)
+			Item worldItem = go != null ? go.GetComponent<Item>() : null;
+			if (go == null || (worldItem != null && worldItem.WorldItemsManager == null))
 			{
 				_itemBufor.ReleaseItem(go);
 			}
