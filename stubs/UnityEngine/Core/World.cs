@@ -176,7 +176,10 @@ namespace UnityEngine.StandIn
 			old.m_Destroyed = true;
 		}
 
-		internal static ScriptableObject CreateScriptableObject(Type type)
+		internal static ScriptableObject CreateScriptableObject(Type type) => CreateScriptableObject(type, null);
+
+		// fill: sets the serialized data before Awake and OnEnable, as loading an asset does.
+		internal static ScriptableObject CreateScriptableObject(Type type, Action<ScriptableObject> fill)
 		{
 			if (type == null || type.IsAbstract || !typeof(ScriptableObject).IsAssignableFrom(type))
 			{
@@ -185,6 +188,7 @@ namespace UnityEngine.StandIn
 			}
 			var so = (ScriptableObject)NewInstance(type);
 			s_ScriptableObjects.Add(so);
+			fill?.Invoke(so);
 			LifeCycle.CallScriptable(so, "Awake");
 			LifeCycle.CallScriptable(so, "OnEnable");
 			return so;
@@ -372,7 +376,7 @@ namespace UnityEngine.StandIn
 			}
 			if (v is UnityEventBase ev)
 			{
-				UnityEventBase copy = ev.CloneForInstantiate();
+				UnityEventBase copy = ev.CloneForInstantiate(map);
 				map[v] = copy;
 				return copy;
 			}
@@ -691,10 +695,12 @@ namespace UnityEngine.StandIn
 			return InvokeMethod(m, m.IsStatic ? null : mb, value, value != null) as IEnumerator;
 		}
 
+		// Messages reach active objects only, every script on them (enabled or not).
 		internal static void SendMessage(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
 		{
 			bool found = false;
-			foreach (Component c in go.m_Components.ToArray())
+			if (go.activeInHierarchy)
+				foreach (Component c in go.m_Components.ToArray())
 				if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + name + " has no receiver!");
@@ -707,7 +713,7 @@ namespace UnityEngine.StandIn
 			CollectTree(go, tree);
 			foreach (GameObject g in tree)
 			{
-				if (g != go && !g.activeInHierarchy) continue;
+				if (!g.activeInHierarchy) continue;
 				foreach (Component c in g.m_Components.ToArray())
 					if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			}
@@ -719,6 +725,7 @@ namespace UnityEngine.StandIn
 		{
 			bool found = false;
 			for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
+				if (t.m_GameObject.activeInHierarchy)
 				foreach (Component c in t.m_GameObject.m_Components.ToArray())
 					if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
 			if (!found && options == SendMessageOptions.RequireReceiver)
