@@ -460,8 +460,9 @@ public static class Utils
     /// </summary>
     public static bool CheckWayForObstacles(Vector3 vFrom, Vector3 vTo, float fHeight)
     {
-        Vector3 vUp = Vector3.up * fHeight;
-        return !Physics.Linecast(vFrom + vUp, vTo + vUp, ms_iLayerMask_Placement, QueryTriggerInteraction.Ignore);
+        Vector3 vStart = vFrom + Vector3.up * fHeight;
+        Vector3 vWay = vTo - vFrom;
+        return !Physics.Raycast(vStart, vWay.normalized, vWay.magnitude, ms_iLayerMask_Placement, QueryTriggerInteraction.Ignore);
     }
 
     /// <summary>
