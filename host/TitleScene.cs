@@ -215,8 +215,8 @@ public static class TitleScene
 		Set(menu, "_gUISettings", tabs);
 		Set(menu, "m_uiContinue", continueButton);
 		Set(menu, "m_uiLoad", loadButton);
-		Set(menu, "m_uiWishlist", Child(home, "Wishlist"));
-		Set(menu, "m_uiPrologue", Child(home, "Prologue"));
+		Set(menu, "m_uiWishlist", Hidden(Child(home, "Wishlist")));
+		Set(menu, "m_uiPrologue", Hidden(Child(home, "Prologue")));
 		Set(menu, "m_uiVersion", version);
 		Set(menu, "_olgAge", oldAge);
 		Set(menu, "_ownRules", ownRules);
@@ -230,9 +230,8 @@ public static class TitleScene
 		var scroll = Child(panel, "List");
 		scroll.AddComponent<ScrollRect>();
 		var viewport = Child(scroll, "Viewport");
-		viewport.AddComponent<RectTransform>();
 		var content = Child(viewport, "Content");
-		var contentRect = content.AddComponent<RectTransform>();
+		var contentRect = content.GetComponent<RectTransform>();
 
 		var selectAll = Child(panel, "SelectAll");
 		selectAll.AddComponent<Button>().onClick.AddListener(list.ToggleSelectAll);
@@ -261,7 +260,6 @@ public static class TitleScene
 	static GameObject LoadGameListButtonPrefab()
 	{
 		var row = SceneData.CreatePrefab("LoadGameListButton");
-		row.AddComponent<RectTransform>();
 		var button = row.AddComponent<GUILoadGameListButton>();
 		Set(button, "m_uiNormalText", Child(row, "NormalText").AddComponent<TextMeshProUGUI>());
 		Set(button, "m_uiHighText", Child(row, "HighText").AddComponent<TextMeshProUGUI>());
@@ -354,8 +352,8 @@ public static class TitleScene
 			secondary.AddComponent<Button>().onClick.AddListener(() => { waiting.ModalWindowIn(); sc.OnBindInputAction_Secondary(actionName); });
 			Child(secondary, "Title").AddComponent<TextMeshProUGUI>();
 		}
-		Set(sc, "m_rtBindingListParent", bindings.AddComponent<RectTransform>());
-		Set(sc, "m_rtList", list.AddComponent<RectTransform>());
+		Set(sc, "m_rtBindingListParent", bindings.GetComponent<RectTransform>());
+		Set(sc, "m_rtList", list.GetComponent<RectTransform>());
 
 		Child(panel, "Back").AddComponent<Button>().onClick.AddListener(() => settings.OnBackAction());
 
@@ -429,6 +427,12 @@ public static class TitleScene
 		Set(reporter, "m_ErrorsCount", Child(errors, "Count").AddComponent<Text>());
 	}
 
+	static GameObject Hidden(GameObject go)
+	{
+		go.SetActive(false);
+		return go;
+	}
+
 	static AudioMixer Mixer(string name)
 	{
 		var mixer = new AudioMixer { name = name };
@@ -444,9 +448,10 @@ public static class TitleScene
 		return go;
 	}
 
+	// Objects below the roots are UI objects, laid out by a RectTransform.
 	static GameObject Child(GameObject parent, string name)
 	{
-		var go = new GameObject(name);
+		var go = new GameObject(name, typeof(RectTransform));
 		go.transform.SetParent(parent.transform, false);
 		return go;
 	}
