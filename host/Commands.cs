@@ -16,26 +16,30 @@ using UnityEngine.UI;
 //   hover PATH        move the mouse onto the object at PATH
 //   hold PATH N       press the mouse on the object, hold it N frames, release
 //   set PATH VALUE    drag the slider at PATH to VALUE
-//   pick PATH INDEX   choose item INDEX of the dropdown at PATH
 //   show PATH         print what is shown under PATH (active objects, texts, values)
 //   quit              end the input
 public static class Commands
 {
 	public static bool Run(string line)
 	{
-		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		if (words.Length == 0 || words[0].StartsWith("#"))
+		// The path may hold spaces (dropdown items are named by their texts); a number comes last.
+		line = line.Trim();
+		if (line.Length == 0 || line.StartsWith("#"))
 			return true;
-		string arg = words.Length > 1 ? words[1] : "";
-		switch (words[0])
+		int space = line.IndexOf(' ');
+		string command = space < 0 ? line : line.Substring(0, space);
+		string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+		int last = arg.LastIndexOf(' ');
+		string path = last < 0 ? arg : arg.Substring(0, last).Trim();
+		string number = last < 0 ? "" : arg.Substring(last + 1);
+		switch (command)
 		{
-			case "frames": Engine.Run(words.Length > 1 ? int.Parse(arg) : 1); return true;
+			case "frames": Engine.Run(arg.Length > 0 ? int.Parse(arg) : 1); return true;
 			case "key": Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); return true;
 			case "click": Click(arg); return true;
 			case "hover": Hover(arg); return true;
-			case "hold": Hold(arg, int.Parse(words[2])); return true;
-			case "set": SetSlider(arg, float.Parse(words[2], CultureInfo.InvariantCulture)); return true;
-			case "pick": Pick(arg, int.Parse(words[2])); return true;
+			case "hold": Hold(path, int.Parse(number)); return true;
+			case "set": SetSlider(path, float.Parse(number, CultureInfo.InvariantCulture)); return true;
 			case "show": Console.Write(Show(arg)); return true;
 			case "quit": Application.Quit(); return true;
 		}
@@ -79,12 +83,6 @@ public static class Commands
 		Engine.Frame();
 	}
 
-	public static void Pick(string path, int index)
-	{
-		Shown(path).GetComponent<CustomDropdown>().SelectItem(index);
-		Engine.Frame();
-	}
-
 	public static string Show(string path)
 	{
 		var go = TitleScene.Find(path);
@@ -104,11 +102,13 @@ public static class Commands
 		else if (t.GetComponent<TextMeshProUGUI>() != null) value = "\"" + t.GetComponent<TextMeshProUGUI>().text + "\"";
 		else if (t.GetComponent<Slider>() != null) value = "= " + t.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
 		else if (t.GetComponent<SwitchManager>() != null) value = t.GetComponent<SwitchManager>().isOn ? "[on]" : "[off]";
-		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText + "]";
+		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText.text + "]";
 		else if (t.GetComponent<Button>() != null) value = "(button)";
 		text.Append(path).Append(value != null ? " " + value : "").Append('\n');
+		var dropdown = t.GetComponent<CustomDropdown>();
 		for (int i = 0; i < t.childCount; i++)
-			Show(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+			if (dropdown == null || dropdown.IsOn() || t.GetChild(i) != dropdown.itemParent)
+				Show(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
 	}
 
 	// Only what is on screen can be clicked.

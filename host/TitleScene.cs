@@ -382,7 +382,10 @@ public static class TitleScene
 	static T Dropdown<T>(GameObject parent, string name) where T : MonoBehaviour
 	{
 		var go = Child(parent, name);
+		go.AddComponent<Button>();
 		var dropdown = go.AddComponent<CustomDropdown>();
+		dropdown.selectedText = Child(go, "Selected").AddComponent<TextMeshProUGUI>();
+		dropdown.itemParent = Child(go, "Items").transform;
 		var gui = go.AddComponent<T>();
 		Set(gui, "_customDropdown", dropdown);
 		return gui;
@@ -397,7 +400,6 @@ public static class TitleScene
 		sw.isOn = isOn;
 		sw.OnEvents.AddListener(() => onSwitchOn(button));
 		sw.OffEvents.AddListener(() => onSwitchOff(button));
-		button.onClick.AddListener(sw.AnimateSwitch);
 		return sw;
 	}
 
