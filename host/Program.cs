@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 // The start: plays the engine's part of opening the title scene and runs the frame loop.
@@ -9,6 +10,10 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		TitleScene.Load();
+		// The game scene is not written: the host tells what it would start with.
+		SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("Host: scene loaded: " + scene.name
+			+ " (game mode " + GameManager.ms_iMode + ", selected save '" + GameManager.ms_sSelectedSavefileName + "')");
+		Console.WriteLine("Host: saves are read from " + SaveSystemGame.Path);
 		Engine.Frame();
 
 		string line;

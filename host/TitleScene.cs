@@ -104,7 +104,7 @@ public static class TitleScene
 		var loading = Child(canvas, "Loading");
 		loading.AddComponent<CanvasGroup>();
 		Child(loading, "Spinner").AddComponent<Image>();
-		Child(loading, "LoadingText").AddComponent<TextMeshProUGUI>();
+		Child(loading, "LoadingText").AddComponent<TextMeshProUGUI>().text = "Loading";
 		Child(canvas, "SplashScreen");
 		Child(canvas, "FadeScreen").AddComponent<Image>();
 
