@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -9,7 +10,7 @@ using Xunit;
 
 // The title scene's jobs, driven as a user would: the scene the host builds, clicks and frames.
 [Collection("Title")]
-public class TitleTests
+public class TitleTests : IDisposable
 {
 	const string Menu = "Preloader/Canvas/MainMenu/";
 	const string Settings = Menu + "Settings/";
@@ -26,6 +27,12 @@ public class TitleTests
 		if (Directory.Exists(SaveSystemGame.Path))
 			Directory.Delete(SaveSystemGame.Path, true);
 		PlayerPrefs.DeleteAll();
+	}
+
+	// No script may have thrown on the way.
+	public void Dispose()
+	{
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	// What a new run of the program starts with.
@@ -46,10 +53,14 @@ public class TitleTests
 
 	static GameObject Find(string path) => TitleScene.Find(path);
 
+	// A save as the game writes it; its constructor gathers the game scene, which a load skips too.
 	static void WriteSave()
 	{
-		var save = new SaveFileIO { InGameTime = 7380, EQAmountOfMoney = 250, Age = 31 };
+		var save = (SaveFileIO)RuntimeHelpers.GetUninitializedObject(typeof(SaveFileIO));
 		save.Date = new[] { 1880, 5, 1, 8, 30 };
+		save.InGameTime = 7380;
+		save.EQAmountOfMoney = 250;
+		save.Age = 31;
 		SaveSystemGame.Save(save, SaveName);
 	}
 
@@ -158,6 +169,8 @@ public class TitleTests
 		StartToMenu();
 		Commands.Click(Menu + "Home/Settings");
 		Commands.SetSlider(Settings + "Visuals/Brightness", 70);
+		Commands.Click(Settings + "Visuals/Quality");
+		Commands.Click(Settings + "Visuals/Quality/Items/Very low");
 		Commands.Click(Settings + "Tabs/Audio");
 		Commands.SetSlider(Settings + "Audio/MasterVolume", 40);
 		Commands.Click(Settings + "Tabs/Game");
@@ -167,6 +180,7 @@ public class TitleTests
 		Commands.Click(Settings + "Back");
 
 		Assert.Equal(70f, PlayerPrefs.GetFloat("SettingsVisual_Brightness"));
+		Assert.Equal(0, PlayerPrefs.GetInt("SettingsVisual_QualityLevel"));
 		Assert.Contains("\"master_volume\":\"0.4\"", PlayerPrefs.GetString("SettingsAudio_Data"));
 		Assert.Equal(0, PlayerPrefs.GetInt("SettingsGame_AutoSave"));
 		Assert.Contains("\"look_sensitivity\":\"1.5\"", PlayerPrefs.GetString("SettingsControls_Data"));
@@ -174,6 +188,7 @@ public class TitleTests
 		FreshStart();
 		StartToMenu();
 		Assert.Equal(70f, Find(Settings + "Visuals/Brightness").GetComponent<Slider>().value);
+		Assert.Equal("Very low", Find(Settings + "Visuals/Quality").GetComponent<CustomDropdown>().selectedText.text);
 		Assert.Equal(40f, Find(Settings + "Audio/MasterVolume").GetComponent<Slider>().value, 3);
 		Assert.False(Find(Settings + "Game/AutoSave").GetComponent<SwitchManager>().isOn);
 		Assert.Equal(150f, Find(Settings + "Controls/LookSensitivity").GetComponent<Slider>().value, 3);
