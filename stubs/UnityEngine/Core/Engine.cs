@@ -63,6 +63,7 @@ namespace UnityEngine.StandIn
 				Invokes.Run();
 				LifeCycle.Run(LifeCycle.Phase.LateUpdate);
 				Coroutines.Run(Coroutines.WaitKind.EndOfFrame);
+				Input.EndFrame();
 				World.ProcessDestroys();
 				SceneManager.ProcessPending();
 				if (s_QuitPending) DoQuit();
