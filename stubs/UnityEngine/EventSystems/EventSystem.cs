@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
+    [DisallowMultipleComponent]
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
@@ -109,6 +110,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
+    [RequireComponent(typeof(EventSystem))]
     public abstract class BaseInputModule : UIBehaviour
     {
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
@@ -157,6 +159,7 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster rootRaycaster { get { return this; } }
     }
 
+    [RequireComponent(typeof(Camera))]
     public class PhysicsRaycaster : BaseRaycaster
     {
         public override Camera eventCamera { get { return GetComponent<Camera>(); } }

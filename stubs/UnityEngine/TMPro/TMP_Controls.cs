@@ -209,6 +209,7 @@ namespace TMPro
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
         [Serializable]

@@ -367,6 +367,9 @@ namespace TMPro
         }
     }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(CanvasRenderer))]
     public class TextMeshProUGUI : TMP_Text, ILayoutElement
     {
         public virtual void CalculateLayoutInputHorizontal() { }
@@ -374,6 +377,9 @@ namespace TMPro
         public override Material materialForRendering { get { return fontSharedMaterial; } }
     }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(MeshRenderer))]
+    [RequireComponent(typeof(MeshFilter))]
     public class TextMeshPro : TMP_Text
     {
         public int sortingLayerID { get; set; }

@@ -4,6 +4,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour, IMaterialModifier
     {
         [SerializeField] private bool m_ShowMaskGraphic = true;
@@ -17,6 +19,8 @@ namespace UnityEngine.UI
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
     }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
     {
         [SerializeField] private Vector4 m_Padding;
@@ -55,6 +59,8 @@ namespace UnityEngine.UI
 
     public class PositionAsUV1 : BaseMeshEffect { }
 
+    [RequireComponent(typeof(Canvas))]
+    [DisallowMultipleComponent]
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -84,6 +90,7 @@ namespace UnityEngine.UI
         public float dynamicPixelsPerUnit { get { return m_DynamicPixelsPerUnit; } set { m_DynamicPixelsPerUnit = value; } }
     }
 
+    [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
         public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }

@@ -19,6 +19,9 @@ namespace UnityEngine.UI
     public interface IClippable { GameObject gameObject { get; } void RecalculateClipping(); }
     public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         private static Material s_DefaultUI;

@@ -22,6 +22,8 @@ namespace UnityEngine.UI
     public interface ILayoutSelfController : ILayoutController { }
     public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
@@ -118,6 +120,7 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
@@ -132,6 +135,7 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
         public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
@@ -146,6 +150,7 @@ namespace UnityEngine.UI
         public virtual void SetLayoutVertical() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
     {
         [SerializeField] private bool m_IgnoreLayout = false;

@@ -5,6 +5,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [SelectionBase]
+    [DisallowMultipleComponent]
+    [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
