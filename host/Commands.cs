@@ -98,17 +98,26 @@ public static class Commands
 		if (!t.gameObject.activeInHierarchy)
 			return;
 		string value = null;
-		if (t.GetComponent<Text>() != null) value = "\"" + t.GetComponent<Text>().text + "\"";
+		var menu = t.GetComponent<GUIMainMenu>();
+		if (menu != null) value = "[showing panel " + menu.panels[menu.currentPanelIndex].name + "]";
+		else if (t.GetComponent<Text>() != null) value = "\"" + t.GetComponent<Text>().text + "\"";
 		else if (t.GetComponent<TextMeshProUGUI>() != null) value = "\"" + t.GetComponent<TextMeshProUGUI>().text + "\"";
 		else if (t.GetComponent<Slider>() != null) value = "= " + t.GetComponent<Slider>().value.ToString(CultureInfo.InvariantCulture);
 		else if (t.GetComponent<SwitchManager>() != null) value = t.GetComponent<SwitchManager>().isOn ? "[on]" : "[off]";
 		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText.text + "]";
 		else if (t.GetComponent<Button>() != null) value = "(button)";
 		text.Append(path).Append(value != null ? " " + value : "").Append('\n');
+		// A closed dropdown hides its items; the menu shows one of its panels (its animations fade the others out).
 		var dropdown = t.GetComponent<CustomDropdown>();
 		for (int i = 0; i < t.childCount; i++)
-			if (dropdown == null || dropdown.IsOn() || t.GetChild(i) != dropdown.itemParent)
-				Show(t.GetChild(i), path + "/" + t.GetChild(i).name, text);
+		{
+			var child = t.GetChild(i);
+			if (dropdown != null && !dropdown.IsOn() && child == dropdown.itemParent)
+				continue;
+			if (menu != null && menu.panels.Contains(child.gameObject) && menu.panels.IndexOf(child.gameObject) != menu.currentPanelIndex)
+				continue;
+			Show(child, path + "/" + child.name, text);
+		}
 	}
 
 	// Only what is on screen can be clicked.
