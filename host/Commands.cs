@@ -106,6 +106,7 @@ public static class Commands
 		else if (t.GetComponent<SwitchManager>() != null) value = t.GetComponent<SwitchManager>().isOn ? "[on]" : "[off]";
 		else if (t.GetComponent<CustomDropdown>() != null) value = "[" + t.GetComponent<CustomDropdown>().selectedText.text + "]";
 		else if (t.GetComponent<Button>() != null) value = "(button)";
+		else if (t.GetComponent<Image>() != null) value = "(image, alpha " + t.GetComponent<Image>().color.a.ToString("0.##", CultureInfo.InvariantCulture) + ")";
 		text.Append(path).Append(value != null ? " " + value : "").Append('\n');
 		// A closed dropdown hides its items; the menu shows one of its panels (its animations fade the others out).
 		var dropdown = t.GetComponent<CustomDropdown>();
