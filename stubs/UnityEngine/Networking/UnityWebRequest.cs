@@ -233,6 +233,9 @@ namespace UnityEngine.Networking
                 headers["Content-Type"] = uploadHandler.contentType;
             m_Task = HttpTransport.Send(method, url, uploadHandler != null ? uploadHandler.data : null, headers, timeout);
             m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            // The frame waits for the response, so the operation is done (and its completed event raised) on the main thread.
+            m_Task.Wait();
+            HttpResult done = Finished;
             return m_Operation;
         }
 
