@@ -176,7 +176,7 @@ namespace UnityEngine
 
         public static GUISkin skin
         {
-            get { return s_Skin ?? (s_Skin = ScriptableObject.CreateInstance<GUISkin>()); }
+            get { if (s_Skin == null) s_Skin = ScriptableObject.CreateInstance<GUISkin>(); return s_Skin; }
             set { s_Skin = value; }
         }
 
