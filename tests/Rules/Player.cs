@@ -1,0 +1,62 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+// Starts the program as a player would: the title scene of a first run (its own data folder, so no
+// saves, settings or cloud files of another test), or of a later run on the same machine.
+static class Player
+{
+	public const string Menu = "Preloader/Canvas/MainMenu/";
+	public const string SaveList = Menu + "LoadGame/List/Viewport/Content";
+
+	public static void FirstRun()
+	{
+		Engine.Reset();
+		Environment.SetEnvironmentVariable(Application.DataFolderVariable, Path.Combine(Path.GetTempPath(), "rules-tests-" + Guid.NewGuid().ToString("N")));
+		SaveSystemGame.Clear();
+		NextRun();
+	}
+
+	// A new start of the program: the statics the engine would load afresh.
+	public static void NextRun()
+	{
+		Engine.Reset();
+		Settings.Instance = null;
+		GameManager.ms_iMode = GameManager.Mode.Default;
+		GameManager.ms_sSelectedSavefileName = "";
+		CustomModeManager.CustomModeActivated = false;
+	}
+
+	public static void ToMenu()
+	{
+		TitleScene.Load();
+		Engine.Run(120);
+	}
+
+	// A save as the game writes it; its constructor gathers the game scene, which the title scene lacks.
+	public static void WriteSave(string name, bool autoSave = false)
+	{
+		var save = (SaveFileIO)RuntimeHelpers.GetUninitializedObject(typeof(SaveFileIO));
+		save.Date = new[] { 1880, 5, 1, 8, 30 };
+		save.AutoSave = autoSave;
+		SaveSystemGame.Save(save, name);
+	}
+
+	// Runs the rest of a test under a culture, as on a player's machine set to it.
+	public static IDisposable Culture(string name)
+	{
+		CultureInfo before = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo(name);
+		return new Restore(() => CultureInfo.CurrentCulture = before);
+	}
+
+	sealed class Restore : IDisposable
+	{
+		readonly Action m_Undo;
+		public Restore(Action undo) { m_Undo = undo; }
+		public void Dispose() { m_Undo(); }
+	}
+}
