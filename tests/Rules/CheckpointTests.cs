@@ -9,7 +9,7 @@ public class CheckpointTests : IDisposable
 {
 	public CheckpointTests()
 	{
-		Player.FirstRun();
+		Launch.FirstRun();
 	}
 
 	public void Dispose()
@@ -25,10 +25,10 @@ public class CheckpointTests : IDisposable
 	public void APendingCheckpointChoosesWhatContinueStarts(Checkpoint checkpoint, GameManager.Mode start)
 	{
 		PlayerPrefs.SetInt("Checkpoint", (int)checkpoint);
-		Player.ToMenu();
+		Launch.ToMenu();
 
-		Assert.True(TitleScene.Find(Player.Menu + "Home/Continue").activeSelf);
-		Commands.Click(Player.Menu + "Home/Continue");
+		Assert.True(TitleScene.Find(Launch.Menu + "Home/Continue").activeSelf);
+		Commands.Click(Launch.Menu + "Home/Continue");
 		Assert.Equal(start, GameManager.ms_iMode);
 	}
 }

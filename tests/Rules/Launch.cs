@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 
 // Starts the program as a player would: the title scene of a first run (its own data folder, so no
 // saves, settings or cloud files of another test), or of a later run on the same machine.
-static class Player
+static class Launch
 {
 	public const string Menu = "Preloader/Canvas/MainMenu/";
 	public const string SaveList = Menu + "LoadGame/List/Viewport/Content";

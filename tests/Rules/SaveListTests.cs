@@ -1,19 +1,22 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
 // The saves the title scene offers: which one Continue takes, the order of the Load game list,
-// files that are no saves, the autosave rotation and the cloud copies.
+// saves of the engine's build, files that are no saves, the autosave rotation and the cloud copies.
 [Collection("Title")]
 public class SaveListTests : IDisposable
 {
 	public SaveListTests()
 	{
-		Player.FirstRun();
+		Launch.FirstRun();
 	}
 
 	public void Dispose()
@@ -23,7 +26,7 @@ public class SaveListTests : IDisposable
 
 	static string[] ListedSaves()
 	{
-		Transform list = TitleScene.Find(Player.SaveList).transform;
+		Transform list = TitleScene.Find(Launch.SaveList).transform;
 		return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name).ToArray();
 	}
 
@@ -34,14 +37,41 @@ public class SaveListTests : IDisposable
 	{
 		TitleScene.Load();
 		Engine.Frame();
-		Player.WriteSave("9_5_2024_10_0_0.save");
-		Player.WriteSave("10_5_2024_8_0_0.save");
-		Player.WriteSave("1_6_2023_23_59_59.save");
+		Launch.WriteSave("9_5_2024_10_0_0.save");
+		Launch.WriteSave("10_5_2024_8_0_0.save");
+		Launch.WriteSave("1_6_2023_23_59_59.save");
 		Engine.Run(120);
 
 		Assert.Equal(new[] { "10_5_2024_8_0_0.save", "9_5_2024_10_0_0.save", "1_6_2023_23_59_59.save" }, ListedSaves());
 		Assert.True(SaveFileManager.CheckIfThereIsFileToContinue(out string continued));
 		Assert.Equal("10_5_2024_8_0_0.save", continued);
+	}
+
+	// Names the game's types as the engine's build does, under its own assembly.
+	class EngineBuildNames : SerializationBinder
+	{
+		public override void BindToName(Type type, out string assemblyName, out string typeName)
+		{
+			assemblyName = type.Assembly == typeof(SaveFileIO).Assembly ? "Assembly-CSharp, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null" : null;
+			typeName = null;
+		}
+
+		public override Type BindToType(string assemblyName, string typeName) => null;
+	}
+
+	// Saves made with the engine's build read here as well: the game's binder takes their types
+	// from its own assembly, whatever assembly the save names.
+	[Fact]
+	public void ASaveMadeWithTheEngineBuildIsListed()
+	{
+		var save = (SaveFileIO)RuntimeHelpers.GetUninitializedObject(typeof(SaveFileIO));
+		save.Date = new[] { 1880, 5, 1, 8, 30 };
+		using (FileStream file = File.Create(SaveSystemGame.Path + "/1_5_2024_8_0_0.save"))
+			new BinaryFormatter { Binder = new EngineBuildNames() }.Serialize(file, save);
+
+		Launch.ToMenu();
+
+		Assert.Equal(new[] { "1_5_2024_8_0_0.save" }, ListedSaves());
 	}
 
 	// A file in the save folder that does not read as a save (cut short, or not a save at all) is
@@ -51,12 +81,12 @@ public class SaveListTests : IDisposable
 	{
 		TitleScene.Load();
 		Engine.Frame();
-		Player.WriteSave("1_5_2024_8_0_0.save");
+		Launch.WriteSave("1_5_2024_8_0_0.save");
 		File.WriteAllBytes(SaveSystemGame.Path + "/2_5_2024_8_0_0.save", new byte[0]);
 		File.WriteAllText(SaveSystemGame.Path + "/3_5_2024_8_0_0.save", "no save");
 		Engine.Run(120);
 
-		Assert.True(TitleScene.Find(Player.Menu + "Home/Continue").activeSelf);
+		Assert.True(TitleScene.Find(Launch.Menu + "Home/Continue").activeSelf);
 		Assert.Equal(new[] { "1_5_2024_8_0_0.save" }, ListedSaves());
 		SaveFileManager.CheckIfThereIsFileToContinue(out string continued);
 		Assert.Equal("1_5_2024_8_0_0.save", continued);
@@ -69,9 +99,9 @@ public class SaveListTests : IDisposable
 	{
 		TitleScene.Load();
 		Engine.Frame();
-		Player.WriteSave("1_1_2024_0_0_0.save");
+		Launch.WriteSave("1_1_2024_0_0_0.save");
 		for (int day = 2; day <= 8; day++)
-			Player.WriteSave(day + "_1_2024_0_0_0.save", autoSave: true);
+			Launch.WriteSave(day + "_1_2024_0_0_0.save", autoSave: true);
 
 		SteamCloud.Instance.QuickAccessToSaveFileDataBase.FindAndRemoveAutoSaveIfOverLimit();
 

@@ -32,7 +32,7 @@ public class SaveStringTests
 	{
 		Engine.Reset();
 		string saved;
-		using (Player.Culture("de-DE"))
+		using (Launch.Culture("de-DE"))
 		{
 			AchievementCounter german = Counter();
 			german.LoadInformation("0|0|0|0|0|1.5|");
@@ -40,7 +40,7 @@ public class SaveStringTests
 		}
 		Assert.Equal("0|0|0|0|0|1,5|", saved);
 
-		using (Player.Culture("en-US"))
+		using (Launch.Culture("en-US"))
 		{
 			AchievementCounter english = Counter();
 			english.LoadInformation(saved);

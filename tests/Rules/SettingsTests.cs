@@ -8,11 +8,11 @@ using Xunit;
 [Collection("Title")]
 public class SettingsTests : IDisposable
 {
-	const string Settings = Player.Menu + "Settings/";
+	const string Settings = Launch.Menu + "Settings/";
 
 	public SettingsTests()
 	{
-		Player.FirstRun();
+		Launch.FirstRun();
 	}
 
 	public void Dispose()
@@ -26,10 +26,10 @@ public class SettingsTests : IDisposable
 	[Fact]
 	public void SettingsStoredUnderACommaCultureReadBackUnderADotCulture()
 	{
-		using (Player.Culture("de-DE"))
+		using (Launch.Culture("de-DE"))
 		{
-			Player.ToMenu();
-			Commands.Click(Player.Menu + "Home/Settings");
+			Launch.ToMenu();
+			Commands.Click(Launch.Menu + "Home/Settings");
 			Commands.Click(Settings + "Tabs/Audio");
 			Commands.SetSlider(Settings + "Audio/MasterVolume", 40);
 			Commands.Click(Settings + "Tabs/Controls");
@@ -37,10 +37,10 @@ public class SettingsTests : IDisposable
 			Commands.Click(Settings + "Back");
 		}
 
-		using (Player.Culture("en-US"))
+		using (Launch.Culture("en-US"))
 		{
-			Player.NextRun();
-			Player.ToMenu();
+			Launch.NextRun();
+			Launch.ToMenu();
 			Assert.Equal(40f, Slider("Audio/MasterVolume"), 3);
 			Assert.Equal(150f, Slider("Controls/LookSensitivity"), 3);
 		}
@@ -51,7 +51,7 @@ public class SettingsTests : IDisposable
 	public void VolumesMissingFromOlderSettingsKeepTheShippedDefault()
 	{
 		PlayerPrefs.SetString("SettingsAudio_Data", "{\"master_volume\":\"0.4\",\"sfx_volume\":\"0.5\",\"music_volume\":\"0.6\"}");
-		Player.ToMenu();
+		Launch.ToMenu();
 
 		Assert.Equal(40f, Slider("Audio/MasterVolume"), 3);
 		Assert.Equal(100f, Slider("Audio/VoiceVolume"), 3);
