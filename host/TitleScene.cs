@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Michsky.UI.Dark;
 using TMPro;
 using UnityEngine;
@@ -30,7 +29,7 @@ public static class TitleScene
 		Engine.BuildScenes.Add(SceneName);
 		Engine.BuildScenes.Add(GameSceneName);
 		Engine.Reset();
-		RunInitializeOnLoadMethods(false);
+		Engine.RunInitializeOnLoadMethods(typeof(Preloader).Assembly, false);
 		ms_Roots.Clear();
 
 		var scenePreparator = Root("ScenePreparator").AddComponent<ScenePreparator>();
@@ -79,20 +78,7 @@ public static class TitleScene
 
 		foreach (var root in ms_Roots)
 			root.SetActive(true);
-		RunInitializeOnLoadMethods(true);
-	}
-
-	// The engine calls the game's [RuntimeInitializeOnLoadMethod] methods as it starts, before or after the first scene.
-	static void RunInitializeOnLoadMethods(bool afterSceneLoad)
-	{
-		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-		foreach (var type in typeof(Preloader).Assembly.GetTypes())
-			foreach (var method in type.GetMethods(statics))
-			{
-				var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-				if (attribute != null && (attribute.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad)
-					method.Invoke(null, null);
-			}
+		Engine.RunInitializeOnLoadMethods(typeof(Preloader).Assembly, true);
 	}
 
 	// The object at a hierarchy path such as "Preloader/Canvas/MainMenu/Home/NewGame", or null.

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -18,10 +16,8 @@ static class SteamScene
 	public static void Open(bool withCloud)
 	{
 		Engine.Reset();
-		foreach (MethodInfo m in typeof(SteamManager).Assembly.GetTypes()
-			.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			.Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))))
-			m.Invoke(null, null);
+		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
+		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, true);
 
 		var preparator = new GameObject("ScenePreparator");
 		preparator.SetActive(false);

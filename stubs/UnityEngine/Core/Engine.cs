@@ -9,8 +9,10 @@
 //   Engine.BuildScenes        scene names by build index (SceneManager's build settings).
 //   Engine.Reset()            destroys every object and clears scene, time, timers, quit state (for tests).
 //   Engine.RegisterResource   makes an object loadable by Resources.Load at a path (besides the shipped text files).
+//   Engine.RunInitializeOnLoadMethods  calls the game's [RuntimeInitializeOnLoadMethod] methods, as entering play does.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
@@ -111,7 +113,23 @@ namespace UnityEngine.StandIn
 			if (!Application.RaiseWantsToQuit()) return;
 			LifeCycle.ApplicationQuit();
 			Application.RaiseQuitting();
+			// Quitting tears the scene down: every object gets OnDisable and OnDestroy.
+			World.DestroyAll();
 			QuitRequested = true;
+		}
+
+		// Calls the static methods marked [RuntimeInitializeOnLoadMethod] in the game's assembly that run before
+		// (afterSceneLoad false) or after the first scene loads, as the engine does on entering play.
+		public static void RunInitializeOnLoadMethods(Assembly game, bool afterSceneLoad)
+		{
+			const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			foreach (Type type in game.GetTypes())
+				foreach (MethodInfo method in type.GetMethods(statics))
+				{
+					var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+					if (attribute != null && (attribute.loadType == RuntimeInitializeLoadType.AfterSceneLoad) == afterSceneLoad)
+						method.Invoke(null, null);
+				}
 		}
 
 		internal static void ReportException(Exception e, Object context)
