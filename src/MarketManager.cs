@@ -262,7 +262,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		// applied twice; the marker then clears.
 		if (LoadedSeasonID.Item1 == instance.CurrentTimePeriodID && LoadedSeasonID.Item2 == instance.CurrentDate.Year)
 		{
-			LoadedSeasonID = (ID: -1, Year: -1);
+			LoadedSeasonID = (-1, -1);
 			return;
 		}
 		for (int i = 0; i < _products.Count; i++)
