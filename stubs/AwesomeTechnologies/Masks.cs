@@ -17,12 +17,6 @@ namespace AwesomeTechnologies
 		/// <summary>The corner points of the mask, in the object's local space.</summary>
 		public List<Node> Nodes = new List<Node>();
 
-		public bool RemoveGrass = true;
-		public bool RemovePlants = true;
-		public bool RemoveTrees;
-		public bool RemoveObjects;
-		public bool RemoveLargeObjects;
-
 		/// <summary>The corner points in world space, put on the ground by the game's hook once it is set up.</summary>
 		public List<Vector3> GetWorldSpaceNodePositions()
 		{
@@ -42,7 +36,6 @@ namespace AwesomeTechnologies
 	{
 		public string VegetationItemID = "";
 		public VegetationType VegetationType;
-		public bool RemoveGrass = true;
 		public bool RemovePlants = true;
 		public bool RemoveTrees = true;
 		public bool RemoveObjects = true;
@@ -59,23 +52,12 @@ namespace AwesomeTechnologies
 		{
 			Initialized = false;
 		}
-
-		public virtual bool Contains(Vector3 position)
-		{
-			return false;
-		}
 	}
 
 	public class CircleMaskArea : BaseMaskArea
 	{
 		public float Radius;
 		public Vector3 Position;
-
-		public override bool Contains(Vector3 position)
-		{
-			Vector2 d = new Vector2(position.x - Position.x, position.z - Position.z);
-			return d.magnitude <= Radius;
-		}
 	}
 }
 
@@ -95,9 +77,6 @@ namespace AwesomeTechnologies.VegetationStudio
 				return s_Instance;
 			}
 		}
-
-		/// <summary>The mask areas added from code.</summary>
-		public static IReadOnlyList<BaseMaskArea> MaskAreas { get { return s_Masks; } }
 
 		public static void AddVegetationMask(BaseMaskArea maskArea)
 		{

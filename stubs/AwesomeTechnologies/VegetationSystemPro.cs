@@ -16,7 +16,6 @@ namespace AwesomeTechnologies.VegetationSystem
 		public string PropertyName;
 		public float FloatValue;
 		public Color ColorValue;
-		public bool BoolValue;
 	}
 
 	[Serializable]
@@ -31,7 +30,6 @@ namespace AwesomeTechnologies.VegetationSystem
 	{
 		public string Name = "";
 		public string VegetationItemID = Guid.NewGuid().ToString();
-		public VegetationType VegetationType;
 		public GameObject VegetationPrefab;
 		public bool EnableRuntimeSpawn = true;
 		public Vector3 ScaleMultiplier = Vector3.one;
@@ -51,15 +49,12 @@ namespace AwesomeTechnologies.VegetationSystem
 	public class VegetationSettings
 	{
 		public bool GrassShadows;
-		public bool PlantShadows;
-		public bool TreeShadows = true;
 	}
 
 	[Serializable]
 	public class EnvironmentSettings
 	{
 		public float SnowAmount;
-		public float RainAmount;
 	}
 
 	public class VegetationSystemPro : MonoBehaviour
@@ -86,11 +81,6 @@ namespace AwesomeTechnologies.VegetationSystem
 				}
 			}
 			return null;
-		}
-
-		public void ClearCache()
-		{
-			ClearCacheCount++;
 		}
 
 		public void ClearCache(string vegetationItemID)
