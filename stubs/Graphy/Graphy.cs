@@ -10,8 +10,6 @@ namespace Tayx.Graphy
 
 		public ModuleState FpsModuleState = ModuleState.FULL;
 		public ModuleState RamModuleState = ModuleState.FULL;
-		public ModuleState AudioModuleState = ModuleState.FULL;
-		public ModuleState AdvancedModuleState = ModuleState.FULL;
 	}
 }
 
