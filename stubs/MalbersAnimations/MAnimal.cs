@@ -37,8 +37,6 @@ namespace MalbersAnimations.Controller
 		/// <summary>Movement direction in world space.</summary>
 		public Vector3 MoveDirection { get; private set; }
 
-		public bool MovementDetected { get { return MovementAxis != Vector3.zero || MoveDirection != Vector3.zero; } }
-
 		/// <summary>ID of the state last activated.</summary>
 		public int ActiveStateID { get; private set; }
 
@@ -98,14 +96,6 @@ namespace MalbersAnimations
 	/// <summary>IDs of the animal states.</summary>
 	public static class StateEnum
 	{
-		public const int Idle = 0;
-		public const int Locomotion = 1;
 		public const int Jump = 2;
-		public const int Fall = 3;
-		public const int Swim = 4;
-		public const int Fly = 5;
-		public const int Climb = 6;
-		public const int UnderWater = 7;
-		public const int Death = 10;
 	}
 }

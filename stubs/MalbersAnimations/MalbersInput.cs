@@ -11,7 +11,6 @@ namespace MalbersAnimations
 	public class InputRow
 	{
 		public string name;
-		public bool active = true;
 		public InputType type;
 		public string input;
 		public KeyCode key;
@@ -31,7 +30,6 @@ namespace MalbersAnimations
 	public class MalbersInput : MonoBehaviour
 	{
 		public InputAxis Horizontal = new InputAxis("Horizontal");
-		public InputAxis Vertical = new InputAxis("Vertical");
 		public List<InputRow> inputs = new List<InputRow>();
 
 		/// <summary>The input of the given name, added when the animal has none of that name.</summary>
