@@ -7,8 +7,6 @@ namespace MilkShake
 {
 	public class ShakePreset : ScriptableObject
 	{
-		public float Strength = 1f;
-		public float Duration = 1f;
 	}
 
 	/// <summary>One running shake.</summary>
@@ -31,8 +29,6 @@ namespace MilkShake
 		/// <summary>Position and rotation (euler angles) the shake is added to.</summary>
 		public Vector3 SetOffsetPosition { get; set; }
 		public Vector3 SetOffsetRotation { get; set; }
-
-		public IReadOnlyList<ShakeInstance> Shakes { get { return m_Shakes; } }
 
 		public ShakeInstance Shake(ShakePreset preset, int? seed = null)
 		{
