@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class NGSS_Directional : MonoBehaviour
 {
-	public enum ShadowMapResolution { UseQualitySettings = 256, e1024 = 1024, e2048 = 2048, e4096 = 4096, e8192 = 8192, e16384 = 16384 }
+	public enum ShadowMapResolution { UseQualitySettings = 256, e1024 = 1024, e2048 = 2048, e4096 = 4096, e8192 = 8192 }
 
 	public ShadowMapResolution NGSS_SHADOWS_RESOLUTION = ShadowMapResolution.UseQualitySettings;
 	public bool NGSS_CASCADES_BLENDING = true;
