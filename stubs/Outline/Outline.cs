@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class Outline : MonoBehaviour
 {
-	public enum Mode { OutlineAll, OutlineVisible, OutlineHidden, OutlineAndSilhouette, SilhouetteOnly }
+	public enum Mode { OutlineAll }
 
 	public Mode OutlineMode = Mode.OutlineAll;
 	public Color OutlineColor = Color.white;
