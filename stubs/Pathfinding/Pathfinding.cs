@@ -13,8 +13,6 @@ namespace Pathfinding
 	{
 		public Vector3 position;
 		public bool Walkable = true;
-		public uint Tag;
-		public uint Penalty;
 
 		public GraphNode(Vector3 position) { this.position = position; }
 	}
@@ -39,12 +37,9 @@ namespace Pathfinding
 
 		public GraphMask(int value) { this.value = value; }
 
-		public static implicit operator int(GraphMask mask) { return mask.value; }
 		public static implicit operator GraphMask(int value) { return new GraphMask(value); }
 
 		public static GraphMask everything { get { return new GraphMask(-1); } }
-
-		public bool Contains(int graphIndex) { return ((value >> graphIndex) & 1) != 0; }
 	}
 
 	/// <summary>Rules a nearest node query follows.</summary>
@@ -54,7 +49,6 @@ namespace Pathfinding
 		public bool constrainTags = true;
 		public int tags = -1;
 		public bool constrainWalkability = true;
-		public bool walkable = true;
 		public bool distanceXZ;
 
 		public static NNConstraint Default { get { return new NNConstraint(); } }
@@ -97,11 +91,6 @@ namespace Pathfinding
 		Path m_Pending;
 		OnPathDelegate m_PendingCallback;
 
-		public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback)
-		{
-			return StartPath(start, end, callback, graphMask);
-		}
-
 		public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback, GraphMask mask)
 		{
 			Path p = new Path();
@@ -129,11 +118,6 @@ namespace Pathfinding
 			m_PendingCallback = null;
 		}
 
-		public bool IsDone()
-		{
-			return m_Pending == null;
-		}
-
 		void Update()
 		{
 			if (m_Pending == null)
@@ -153,8 +137,6 @@ namespace Pathfinding
 		public static NNConstraint cachedNNConstraint = NNConstraint.Default;
 
 		public float endReachedDistance = 0.2f;
-		public float maxSpeed = 1f;
-		public bool canMove = true;
 
 		Vector3 m_Destination = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
 
@@ -179,13 +161,9 @@ namespace Pathfinding
 	/// <summary>Cuts a hole in the navmesh around its object.</summary>
 	public class NavmeshCut : MonoBehaviour
 	{
-		public enum MeshType { Rectangle, Circle, CustomMesh, Box, Sphere, Capsule }
-
-		public MeshType type = MeshType.Rectangle;
 		public Vector3 center;
 		public float height = 1f;
 		public Vector2 rectangleSize = new Vector2(1f, 1f);
-		public float circleRadius = 1f;
 		public float updateDistance = 0.4f;
 		public float updateRotationDistance = 10f;
 	}
@@ -193,9 +171,7 @@ namespace Pathfinding
 	/// <summary>Changes the graph nodes inside its shape when applied.</summary>
 	public class GraphUpdateScene : MonoBehaviour
 	{
-		public bool modifyWalkability;
 		public bool setWalkability;
-		public int penaltyDelta;
 
 		/// <summary>Times it was applied.</summary>
 		public int applyCount;
