@@ -10,13 +10,12 @@ namespace RootMotion.Dynamics
 	{
 		public Rigidbody rigidbody;
 		public Collider[] colliders = new Collider[0];
-		public Transform target;
 	}
 
 	public class PuppetMaster : MonoBehaviour
 	{
 		public enum Mode { Active, Kinematic, Disabled }
-		public enum State { Alive, Dead, Frozen }
+		public enum State { Alive, Dead }
 
 		public Mode mode = Mode.Active;
 		public State state = State.Alive;
@@ -50,7 +49,6 @@ namespace RootMotion.Dynamics
 	[System.Serializable]
 	public class PuppetEvent
 	{
-		public string animationState;
 		public UnityEvent unityEvent = new UnityEvent();
 
 		public void Trigger()

@@ -47,11 +47,6 @@ namespace RootMotion.FinalIK
 		{
 			m_Paused.Clear();
 		}
-
-		public bool IsInInteraction(FullBodyBipedEffector effector)
-		{
-			return m_Interactions.ContainsKey(effector);
-		}
 	}
 
 	public class IKConstraintBend
