@@ -43,13 +43,6 @@ namespace DigitalRuby.WeatherMaker
 			set { m_DateTime = value; }
 		}
 
-		/// <summary>Seconds since midnight of the date.</summary>
-		public float TimeOfDay
-		{
-			get { return (float)m_DateTime.TimeOfDay.TotalSeconds; }
-			set { m_DateTime = m_DateTime.Date.AddSeconds(value); }
-		}
-
 		/// <summary>Height of the sun's centre above the horizon in degrees (negative below it).</summary>
 		public float SunElevation
 		{

@@ -111,7 +111,6 @@ namespace DigitalRuby.WeatherMaker
 	[Serializable]
 	public class WeatherMakerLoopingAudioSource
 	{
-		public AudioSource AudioSource;
 		/// <summary>Multiplier of the volume set from outside.</summary>
 		public float ExternalModifier = 1f;
 	}
