@@ -10,7 +10,6 @@ namespace UnityEngine.AddressableAssets
     public interface IKeyEvaluator
     {
         object RuntimeKey { get; }
-        bool RuntimeKeyIsValid();
     }
 
     public class InvalidKeyException : Exception
@@ -22,9 +21,6 @@ namespace UnityEngine.AddressableAssets
     public static class Addressables
     {
         private static readonly HashSet<GameObject> s_Instances = new HashSet<GameObject>();
-
-        public static string RuntimePath { get { return Application.streamingAssetsPath + "/aa"; } }
-        public static string BuildPath { get { return "Library/com.unity.addressables/aa"; } }
 
         private static string KeyOf(object key)
         {
@@ -63,44 +59,9 @@ namespace UnityEngine.AddressableAssets
             return AsyncOperationHandle<SceneInstance>.Done(instance, true);
         }
 
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync()
-        {
-            return AsyncOperationHandle<IResourceLocator>.Done(null, true);
-        }
-
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle)
-        {
-            return InitializeAsync();
-        }
-
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) { return Load<TObject>(key); }
-
-        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
-        {
-            var list = new List<TObject>();
-            AsyncOperationHandle<TObject> one = Load<TObject>(key);
-            if (one.Status == AsyncOperationStatus.Succeeded)
-            {
-                list.Add(one.Result);
-                if (callback != null)
-                    callback(one.Result);
-            }
-            return AsyncOperationHandle<IList<TObject>>.Done(list, list.Count > 0);
-        }
-
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
         {
             return Instantiate(key, new InstantiationParameters(parent, instantiateInWorldSpace));
-        }
-
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Vector3 position, Quaternion rotation, Transform parent = null, bool trackHandle = true)
-        {
-            return Instantiate(key, new InstantiationParameters(position, rotation, parent));
-        }
-
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, InstantiationParameters instantiateParameters, bool trackHandle = true)
-        {
-            return Instantiate(key, instantiateParameters);
         }
 
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
@@ -115,26 +76,6 @@ namespace UnityEngine.AddressableAssets
             return AsyncOperationHandle<SceneInstance>.Done(scene, true);
         }
 
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle handle, bool autoReleaseHandle = true)
-        {
-            return UnloadSceneAsync(handle.Convert<SceneInstance>().Result, autoReleaseHandle);
-        }
-
-        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true)
-        {
-            return UnloadSceneAsync(handle.Result, autoReleaseHandle);
-        }
-
-        public static void Release<TObject>(TObject obj)
-        {
-            GameObject go = obj as GameObject;
-            if (go != null)
-                ReleaseInstance(go);
-        }
-
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { handle.Release(); }
-        public static void Release(AsyncOperationHandle handle) { handle.Release(); }
-
         // Destroys an instance that Addressables made; other objects are left alone.
         public static bool ReleaseInstance(GameObject instance)
         {
@@ -143,25 +84,6 @@ namespace UnityEngine.AddressableAssets
             Object.Destroy(instance);
             return true;
         }
-
-        public static bool ReleaseInstance(AsyncOperationHandle handle)
-        {
-            bool released = ReleaseInstance(handle.Result as GameObject);
-            handle.Release();
-            return released;
-        }
-
-        public static bool ReleaseInstance(AsyncOperationHandle<GameObject> handle)
-        {
-            bool released = ReleaseInstance(handle.Result);
-            handle.Release();
-            return released;
-        }
-    }
-
-    public interface IResourceLocator
-    {
-        string LocatorId { get; }
     }
 
     [Serializable]
@@ -174,28 +96,8 @@ namespace UnityEngine.AddressableAssets
         private AsyncOperationHandle m_Operation;
 
         public AssetReference() { }
-        public AssetReference(string guid) { m_AssetGUID = guid; }
 
-        public string AssetGUID { get { return m_AssetGUID; } }
-        public string SubObjectName { get { return m_SubObjectName; } set { m_SubObjectName = value; } }
         public virtual object RuntimeKey { get { return m_AssetGUID ?? ""; } }
-        public AsyncOperationHandle OperationHandle { get { return m_Operation; } internal set { m_Operation = value; } }
-        public bool IsDone { get { return m_Operation.IsDone; } }
-        public virtual Object Asset { get { return m_Operation.IsValid() ? m_Operation.Result as Object : null; } }
-
-        public bool IsValid() { return m_Operation.IsValid(); }
-        public virtual bool RuntimeKeyIsValid() { return !string.IsNullOrEmpty(m_AssetGUID); }
-        public virtual bool ValidateAsset(Object obj) { return true; }
-        public virtual bool ValidateAsset(string path) { return true; }
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
-        {
-            if (m_Operation.IsValid())
-                throw new Exception("Attempting to load AssetReference that has already been loaded. Handle is exposed through getter OperationHandle");
-            AsyncOperationHandle<TObject> result = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
-            m_Operation = result;
-            return result;
-        }
 
         public virtual AsyncOperationHandle<SceneInstance> LoadSceneAsync(LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
@@ -206,64 +108,13 @@ namespace UnityEngine.AddressableAssets
             return result;
         }
 
-        public virtual AsyncOperationHandle<SceneInstance> UnLoadScene()
-        {
-            AsyncOperationHandle<SceneInstance> result = Addressables.UnloadSceneAsync(m_Operation, true);
-            m_Operation = default(AsyncOperationHandle);
-            return result;
-        }
-
-        public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Vector3 position, Quaternion rotation, Transform parent = null)
-        {
-            return Addressables.InstantiateAsync(RuntimeKey, position, rotation, parent, true);
-        }
-
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false)
         {
             return Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace, true);
         }
 
-        public virtual void ReleaseAsset()
-        {
-            if (!m_Operation.IsValid())
-            {
-                Debug.LogWarning("Cannot release a null or unloaded asset.");
-                return;
-            }
-            m_Operation.Release();
-            m_Operation = default(AsyncOperationHandle);
-        }
-
         public virtual void ReleaseInstance(GameObject obj) { Addressables.ReleaseInstance(obj); }
 
         public override string ToString() { return "[" + m_AssetGUID + "]"; }
-    }
-
-    [Serializable]
-    public class AssetReferenceT<TObject> : AssetReference where TObject : Object
-    {
-        public AssetReferenceT(string guid) : base(guid) { }
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync() { return LoadAssetAsync<TObject>(); }
-        public override bool ValidateAsset(Object obj) { return obj is TObject; }
-        public new TObject Asset { get { return base.Asset as TObject; } }
-    }
-
-    [Serializable]
-    public class AssetReferenceGameObject : AssetReferenceT<GameObject>
-    {
-        public AssetReferenceGameObject(string guid) : base(guid) { }
-    }
-
-    [Serializable]
-    public class AssetReferenceTexture2D : AssetReferenceT<Texture2D>
-    {
-        public AssetReferenceTexture2D(string guid) : base(guid) { }
-    }
-
-    [Serializable]
-    public class AssetReferenceSprite : AssetReferenceT<Sprite>
-    {
-        public AssetReferenceSprite(string guid) : base(guid) { }
     }
 }

@@ -13,27 +13,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationStatus Status;
         internal Exception Exception;
         internal bool Valid = true;
-        internal string DebugName = "";
-        internal Action<CompletedOperation> Destroyed;
-
-        internal void Release()
-        {
-            if (!Valid)
-                return;
-            Valid = false;
-            Action<CompletedOperation> d = Destroyed;
-            Destroyed = null;
-            if (d != null)
-                d(this);
-        }
-    }
-
-    public struct DownloadStatus
-    {
-        public long TotalBytes;
-        public long DownloadedBytes;
-        public bool IsDone;
-        public float Percent { get { return TotalBytes > 0 ? (float)DownloadedBytes / TotalBytes : (IsDone ? 1.0f : 0f); } }
     }
 
     public struct AsyncOperationHandle<TObject> : IEnumerator, IEquatable<AsyncOperationHandle<TObject>>
@@ -70,31 +49,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             remove { }
         }
 
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add { var op = Op; if (op != null && value != null) value(this); }
-            remove { }
-        }
-
-        public event Action<AsyncOperationHandle> Destroyed
-        {
-            add { AsyncOperationHandle self = this; Op.Destroyed += _ => value(self); }
-            remove { }
-        }
-
-        public string DebugName { get { return IsValid() ? m_Op.DebugName : "InvalidHandle"; } }
         public bool IsDone { get { return !IsValid() || m_Op.Status != AsyncOperationStatus.None; } }
-        public float PercentComplete { get { return 1f; } }
-        public Exception OperationException { get { return Op.Exception; } }
         public TObject Result { get { return (TObject)Op.Result; } }
         public AsyncOperationStatus Status { get { return Op.Status; } }
-        public Task<TObject> Task { get { return System.Threading.Tasks.Task.FromResult(Result); } }
-        public int ReferenceCount { get { return IsValid() ? 1 : 0; } }
 
         public bool IsValid() { return m_Op != null && m_Op.Valid; }
-        public TObject WaitForCompletion() { return Result; }
-        public DownloadStatus GetDownloadStatus() { return new DownloadStatus { IsDone = true }; }
-        public void Release() { if (m_Op != null) m_Op.Release(); }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> obj) { return new AsyncOperationHandle(obj.m_Op); }
 
@@ -123,33 +82,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
         }
 
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var op = Op; if (op != null && value != null) value(this); }
-            remove { }
-        }
-
-        public event Action<AsyncOperationHandle> Destroyed
-        {
-            add { AsyncOperationHandle self = this; Op.Destroyed += _ => value(self); }
-            remove { }
-        }
-
-        public string DebugName { get { return IsValid() ? m_Op.DebugName : "InvalidHandle"; } }
         public bool IsDone { get { return !IsValid() || m_Op.Status != AsyncOperationStatus.None; } }
-        public float PercentComplete { get { return 1f; } }
-        public Exception OperationException { get { return Op.Exception; } }
         public object Result { get { return Op.Result; } }
-        public AsyncOperationStatus Status { get { return Op.Status; } }
-        public Task<object> Task { get { return System.Threading.Tasks.Task.FromResult(Result); } }
-        public int ReferenceCount { get { return IsValid() ? 1 : 0; } }
 
         public bool IsValid() { return m_Op != null && m_Op.Valid; }
-        public object WaitForCompletion() { return Result; }
-        public DownloadStatus GetDownloadStatus() { return new DownloadStatus { IsDone = true }; }
-        public void Release() { if (m_Op != null) m_Op.Release(); }
-
-        public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(m_Op); }
 
         public bool Equals(AsyncOperationHandle other) { return m_Op == other.m_Op; }
         public override bool Equals(object obj) { return obj is AsyncOperationHandle h && Equals(h); }
@@ -168,17 +104,8 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
     public struct SceneInstance
     {
         internal Scene m_Scene;
-        internal bool m_Activated;
 
         public Scene Scene { get { return m_Scene; } internal set { m_Scene = value; } }
-
-        // The scene is already loaded and active; the operation is done at once.
-        public AsyncOperation ActivateAsync()
-        {
-            var op = new AsyncOperation();
-            op.SetDone();
-            return op;
-        }
 
         public override int GetHashCode() { return Scene.GetHashCode(); }
         public override bool Equals(object obj) { return obj is SceneInstance s && s.Scene == Scene; }
@@ -196,12 +123,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
         {
             Position = Vector3.zero; Rotation = Quaternion.identity; Parent = parent;
             InstantiateInWorldPosition = instantiateInWorldSpace; SetPositionRotation = false;
-        }
-
-        public InstantiationParameters(Vector3 position, Quaternion rotation, Transform parent)
-        {
-            Position = position; Rotation = rotation; Parent = parent;
-            InstantiateInWorldPosition = false; SetPositionRotation = true;
         }
 
         public TObject Instantiate<TObject>(TObject source) where TObject : Object
