@@ -33,11 +33,6 @@ namespace UnityEngine
             m_Types.Add("text/plain; charset=\"" + e.WebName + "\"");
         }
 
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-        public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-
         public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             m_ContainsFiles = true;
@@ -123,26 +118,10 @@ namespace UnityEngine
             m_Task = HttpTransport.Send("POST", url, form.data, form.headers);
         }
 
-        public WWW(string url, byte[] postData)
-        {
-            m_Url = url;
-            m_Task = HttpTransport.Send(postData == null ? "GET" : "POST", url, postData, null);
-        }
-
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
-        {
-            m_Url = url;
-            m_Task = HttpTransport.Send(postData == null ? "GET" : "POST", url, postData, headers);
-        }
-
         private HttpResult Result { get { return m_Task.IsCompleted ? m_Task.Result : null; } }
 
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Task.IsCompleted; } }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public int bytesDownloaded { get { return bytes.Length; } }
 
         public string error
         {
@@ -182,9 +161,6 @@ namespace UnityEngine
                 return r != null ? r.headers : new Dictionary<string, string>();
             }
         }
-
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s ?? ""); }
 
         public void Dispose() { }
     }
