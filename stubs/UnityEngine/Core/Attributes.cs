@@ -64,52 +64,6 @@ namespace UnityEngine
 		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
 	}
 
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-		public MultilineAttribute() { lines = 3; }
-		public MultilineAttribute(int lines) { this.lines = lines; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class ColorUsageAttribute : PropertyAttribute
-	{
-		public readonly bool showAlpha = true;
-		public readonly bool hdr;
-		public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
-		public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class DelayedAttribute : PropertyAttribute { }
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class GradientUsageAttribute : PropertyAttribute
-	{
-		public readonly bool hdr;
-		public GradientUsageAttribute(bool hdr) { this.hdr = hdr; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-	public class ContextMenuItemAttribute : PropertyAttribute
-	{
-		public readonly string name;
-		public readonly string function;
-		public ContextMenuItemAttribute(string name, string function) { this.name = name; this.function = function; }
-	}
-
-	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-	public sealed class ContextMenu : Attribute
-	{
-		public readonly string menuItem;
-		public readonly bool validate;
-		public readonly int priority;
-		public ContextMenu(string itemName) : this(itemName, false) { }
-		public ContextMenu(string itemName, bool isValidateFunction) : this(itemName, isValidateFunction, 1000000) { }
-		public ContextMenu(string itemName, bool isValidateFunction, int priority) { menuItem = itemName; validate = isValidateFunction; this.priority = priority; }
-	}
-
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -117,8 +71,6 @@ namespace UnityEngine
 		public Type m_Type1;
 		public Type m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
@@ -129,23 +81,7 @@ namespace UnityEngine
 	{
 		public string menuName { get; set; }
 		public string fileName { get; set; }
-		public int order { get; set; }
 	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class AddComponentMenu : Attribute
-	{
-		public readonly string componentMenu;
-		public readonly int componentOrder;
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public AddComponentMenu(string menuName, int order) { componentMenu = menuName; componentOrder = order; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
-	public sealed class ExecuteInEditMode : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
-	public sealed class ExecuteAlways : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
 	public sealed class SelectionBaseAttribute : Attribute { }
@@ -154,51 +90,14 @@ namespace UnityEngine
 	public class DefaultExecutionOrder : Attribute
 	{
 		public int order { get; private set; }
-		public DefaultExecutionOrder(int order) { this.order = order; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class HelpURLAttribute : Attribute
-	{
-		public string URL { get; }
-		public HelpURLAttribute(string url) { URL = url; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class IconAttribute : Attribute
-	{
-		public string path { get; }
-		public IconAttribute(string path) { this.path = path; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Class | AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Interface | AttributeTargets.Enum | AttributeTargets.Struct | AttributeTargets.Delegate | AttributeTargets.Event | AttributeTargets.Assembly, Inherited = false)]
 	public class PreserveAttribute : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class ImageEffectOpaque : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Method, Inherited = false)]
-	public sealed class ImageEffectTransformsToLDR : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class ImageEffectAllowedInSceneView : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class InspectorNameAttribute : PropertyAttribute
-	{
-		public readonly string displayName;
-		public InspectorNameAttribute(string displayName) { this.displayName = displayName; }
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class NonReorderableAttribute : PropertyAttribute { }
-
 	public enum RuntimeInitializeLoadType
 	{
 		AfterSceneLoad = 0,
-		BeforeSceneLoad = 1,
-		AfterAssembliesLoaded = 2,
-		BeforeSplashScreen = 3,
 		SubsystemRegistration = 4
 	}
 
@@ -216,8 +115,6 @@ namespace UnityEngine.Serialization
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
 	public class FormerlySerializedAsAttribute : Attribute
 	{
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
 	}
 }
 

@@ -50,20 +50,6 @@ namespace UnityEngine
 		public override void Reset() { m_WaitUntilTime = -1f; }
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => !m_Predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => m_Predicate();
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour m_Owner;
@@ -89,7 +75,6 @@ namespace UnityEngine
 
 		public bool isDone => m_IsDone;
 		public float progress => m_IsDone ? 1f : m_Progress;
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
 
 		public event Action<AsyncOperation> completed
@@ -254,18 +239,6 @@ namespace UnityEngine.StandIn
 			Finish(co);
 		}
 
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (Coroutine co in s_Active.ToArray())
-				if (co.m_Owner == (object)owner && (co.m_Routine == routine || co.m_Stack.Contains(routine))) Finish(co);
-		}
-
-		internal static void Stop(MonoBehaviour owner, string methodName)
-		{
-			foreach (Coroutine co in s_Active.ToArray())
-				if (co.m_Owner == (object)owner && co.m_MethodName == methodName) Finish(co);
-		}
-
 		internal static void StopAll(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in s_Active.ToArray())
@@ -299,13 +272,6 @@ namespace UnityEngine.StandIn
 			foreach (Entry e in s_Entries)
 				if (e.Owner == (object)owner && (method == null || e.Method == method)) e.Cancelled = true;
 			s_Entries.RemoveAll(e => e.Cancelled);
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (Entry e in s_Entries)
-				if (!e.Cancelled && e.Owner == (object)owner && (method == null || e.Method == method)) return true;
-			return false;
 		}
 
 		internal static void Run()

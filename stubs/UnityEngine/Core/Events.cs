@@ -9,10 +9,8 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
-	public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
+	public enum UnityEventCallState { Off = 0, RuntimeOnly = 2 }
 
 	[Serializable]
 	public abstract class UnityEventBase
@@ -22,11 +20,6 @@ namespace UnityEngine.Events
 		internal readonly List<UnityEventCallState> m_PersistentState = new List<UnityEventCallState>();
 		internal readonly List<Delegate> m_Runtime = new List<Delegate>();
 
-		public int GetPersistentEventCount() => m_Persistent.Count;
-		public string GetPersistentMethodName(int index) => m_Persistent[index]?.Method.Name ?? "";
-		public Object GetPersistentTarget(int index) => m_Persistent[index]?.Target as Object;
-		public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentState[index] = state;
-		public UnityEventCallState GetPersistentListenerState(int index) => m_PersistentState[index];
 		public void RemoveAllListeners() => m_Runtime.Clear();
 
 		internal void AddPersistent(Delegate d)
@@ -38,15 +31,6 @@ namespace UnityEngine.Events
 		protected void AddDelegate(Delegate d)
 		{
 			if (d != null) m_Runtime.Add(d);
-		}
-
-		protected void RemoveDelegate(Delegate d)
-		{
-			if (d == null) return;
-			for (int i = m_Runtime.Count - 1; i >= 0; i--)
-				if (Equals(m_Runtime[i], d)) m_Runtime.RemoveAt(i);
-			for (int i = m_Persistent.Count - 1; i >= 0; i--)
-				if (Equals(m_Persistent[i], d)) { m_Persistent.RemoveAt(i); m_PersistentState.RemoveAt(i); }
 		}
 
 		protected List<Delegate> Calls()
@@ -73,9 +57,6 @@ namespace UnityEngine.Events
 			return copy;
 		}
 
-		public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
-			=> obj?.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
-
 		public override string ToString() => base.ToString() + " " + GetType().FullName;
 	}
 
@@ -84,7 +65,6 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		public void AddListener(UnityAction call) => AddDelegate(call);
-		public void RemoveListener(UnityAction call) => RemoveDelegate(call);
 		public void Invoke()
 		{
 			foreach (Delegate d in Calls()) ((UnityAction)d)();
@@ -96,7 +76,6 @@ namespace UnityEngine.Events
 	{
 		public UnityEvent() { }
 		public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-		public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
 		public void Invoke(T0 arg0)
 		{
 			foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0);
@@ -107,35 +86,11 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public UnityEvent() { }
-		public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (Delegate d in Calls()) ((UnityAction<T0, T1>)d)(arg0, arg1);
-		}
 	}
 
 	[Serializable]
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public UnityEvent() { }
-		public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-		{
-			foreach (Delegate d in Calls()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
-		}
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-	{
-		public UnityEvent() { }
-		public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddDelegate(call);
-		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveDelegate(call);
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-		{
-			foreach (Delegate d in Calls()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
-		}
 	}
 }

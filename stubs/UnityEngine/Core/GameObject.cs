@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
-	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3 }
 
 	public sealed partial class GameObject : Object
 	{
@@ -60,20 +60,12 @@ namespace UnityEngine
 				return p == null || p.m_GameObject.activeInHierarchy;
 			}
 		}
-		[Obsolete("use activeSelf / activeInHierarchy")]
-		public bool active { get => activeInHierarchy; set => SetActive(value); }
 
 		public void SetActive(bool value)
 		{
 			if (m_ActiveSelf == value) return;
 			m_ActiveSelf = value;
 			LifeCycle.SyncTree(this);
-		}
-		[Obsolete]
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_Transform.m_Children.ToArray()) t.m_GameObject.SetActiveRecursively(state);
-			SetActive(state);
 		}
 
 		public bool isStatic { get; set; }
@@ -104,21 +96,10 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(c) && c.IsAlive) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (c.IsAlive && World.TypeNameMatches(c.GetType(), type)) return c;
-			return null;
-		}
 		public bool TryGetComponent<T>(out T component)
 		{
 			component = GetComponent<T>();
 			return component != null && !(component is Object o && !o);
-		}
-		public bool TryGetComponent(Type type, out Component component)
-		{
-			component = GetComponent(type);
-			return component != null;
 		}
 
 		public T[] GetComponents<T>()
@@ -132,18 +113,6 @@ namespace UnityEngine
 			results.Clear();
 			foreach (Component c in m_Components)
 				if (c is T t && c.IsAlive) results.Add(t);
-		}
-		public Component[] GetComponents(Type type)
-		{
-			var list = new List<Component>();
-			foreach (Component c in m_Components)
-				if (type.IsInstanceOfType(c) && c.IsAlive) list.Add(c);
-			return list.ToArray();
-		}
-		public void GetComponents(Type type, List<Component> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents(type));
 		}
 
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -159,19 +128,6 @@ namespace UnityEngine
 			}
 			return default;
 		}
-		public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			if (!includeInactive && !activeInHierarchy) return null;
-			Component mine = GetComponent(type);
-			if (mine != null) return mine;
-			foreach (Transform child in m_Transform.m_Children)
-			{
-				Component found = child.m_GameObject.GetComponentInChildren(type, includeInactive);
-				if (found != null) return found;
-			}
-			return null;
-		}
 
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -180,12 +136,6 @@ namespace UnityEngine
 			CollectInChildren(list, includeInactive);
 			return list.ToArray();
 		}
-		public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			CollectInChildren(results, includeInactive);
-		}
 		void CollectInChildren<T>(List<T> list, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy) return;
@@ -193,14 +143,6 @@ namespace UnityEngine
 				if (c is T t && c.IsAlive) list.Add(t);
 			foreach (Transform child in m_Transform.m_Children)
 				child.m_GameObject.CollectInChildren(list, includeInactive);
-		}
-		public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			var list = new List<Component>();
-			foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
-				if (type.IsInstanceOfType(c)) list.Add(c);
-			return list.ToArray();
 		}
 
 		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
@@ -214,60 +156,16 @@ namespace UnityEngine
 			}
 			return default;
 		}
-		public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-		public Component GetComponentInParent(Type type, bool includeInactive)
-		{
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-				Component found = t.m_GameObject.GetComponent(type);
-				if (found != null) return found;
-			}
-			return null;
-		}
-		public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			var list = new List<T>();
-			GetComponentsInParent(includeInactive, list);
-			return list.ToArray();
-		}
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-				foreach (Component c in t.m_GameObject.m_Components)
-					if (c is T x && c.IsAlive) results.Add(x);
-			}
-		}
-		public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-		{
-			var list = new List<Component>();
-			foreach (Component c in GetComponentsInParent<Component>(includeInactive))
-				if (type.IsInstanceOfType(c)) list.Add(c);
-			return list.ToArray();
-		}
 
 		// ---- messages ----
-		public void SendMessage(string methodName) => World.SendMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, object value) => World.SendMessage(this, methodName, value, true, SendMessageOptions.RequireReceiver);
 		public void SendMessage(string methodName, SendMessageOptions options) => World.SendMessage(this, methodName, null, false, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => World.SendMessage(this, methodName, value, true, options);
-		public void BroadcastMessage(string methodName) => World.BroadcastMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object parameter) => World.BroadcastMessage(this, methodName, parameter, true, SendMessageOptions.RequireReceiver);
 		public void BroadcastMessage(string methodName, SendMessageOptions options) => World.BroadcastMessage(this, methodName, null, false, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => World.BroadcastMessage(this, methodName, parameter, true, options);
-		public void SendMessageUpwards(string methodName) => World.SendMessageUpwards(this, methodName, null, false, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value) => World.SendMessageUpwards(this, methodName, value, true, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => World.SendMessageUpwards(this, methodName, null, false, options);
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => World.SendMessageUpwards(this, methodName, value, true, options);
 
 		// ---- finding ----
 		public static GameObject Find(string name) => World.FindGameObject(name);
-		public static GameObject FindWithTag(string tag) => World.FindWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => World.FindWithTag(tag);
 		public static GameObject[] FindGameObjectsWithTag(string tag) => World.FindAllWithTag(tag);
 
 		public static GameObject CreatePrimitive(PrimitiveType type) => World.CreatePrimitive(type);

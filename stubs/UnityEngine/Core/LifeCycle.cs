@@ -244,19 +244,6 @@ namespace UnityEngine.StandIn
 			}
 		}
 
-		internal static void SendApplicationMessage(bool focus, bool state)
-		{
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-			{
-				if (mb.m_Destroyed || !mb.m_EnabledCalled) continue;
-				Callbacks cb = Get(mb.GetType());
-				MethodInfo m = focus ? cb.OnApplicationFocus : cb.OnApplicationPause;
-				if (m == null) continue;
-				try { m.Invoke(mb, new object[] { state }); }
-				catch (TargetInvocationException e) { Engine.ReportException(e.InnerException ?? e, mb); }
-			}
-		}
-
 		// ScriptableObject: Awake and OnEnable at creation, OnDisable and OnDestroy when destroyed.
 		internal static void CallScriptable(ScriptableObject so, string name)
 		{

@@ -12,9 +12,6 @@ namespace UnityEngine
 		internal bool m_Started;
 		internal bool m_StartQueued;
 
-		public bool useGUILayout { get; set; } = true;
-		public bool runInEditMode { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -23,22 +20,14 @@ namespace UnityEngine
 			if (routine == null) return null;
 			return Coroutines.Start(this, routine, methodName);
 		}
-		[Obsolete]
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
 
-		public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
 		public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-		public void StopCoroutine(string methodName) => Coroutines.Stop(this, methodName);
 		public void StopAllCoroutines() => Coroutines.StopAll(this);
 
 		public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
 		public void CancelInvoke() => Invokes.Cancel(this, null);
 		public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-		public bool IsInvoking() => Invokes.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public partial class ScriptableObject : Object
@@ -47,19 +36,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type t = World.FindTypeByName(className);
-			if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t))
-			{
-				Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-				return null;
-			}
-			return CreateInstance(t);
-		}
-		public static ScriptableObject CreateInstance(Type type) => World.CreateScriptableObject(type);
 		public static T CreateInstance<T>() where T : ScriptableObject => (T)World.CreateScriptableObject(typeof(T));
-
-		public void SetDirty() { }
 	}
 }

@@ -8,19 +8,8 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
 		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
 	}
-
-	public enum FindObjectsInactive { Exclude, Include }
-	public enum FindObjectsSortMode { None, InstanceID }
 
 	public partial class Object
 	{
@@ -77,11 +66,6 @@ namespace UnityEngine
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
 		// ---- Instantiate ----
-		public static Object Instantiate(Object original) => World.Instantiate(original, null, false, null, null);
-		public static Object Instantiate(Object original, Transform parent) => World.Instantiate(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => World.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => World.Instantiate(original, null, true, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => World.Instantiate(original, parent, true, position, rotation);
 		public static T Instantiate<T>(T original) where T : Object => (T)World.Instantiate(original, null, false, null, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)World.Instantiate(original, parent, false, null, null);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)World.Instantiate(original, parent, worldPositionStays, null, null);
@@ -92,25 +76,12 @@ namespace UnityEngine
 		public static void Destroy(Object obj) => World.Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) => World.Destroy(obj, t);
 		public static void DestroyImmediate(Object obj) => World.DestroyNow(obj);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => World.DestroyNow(obj);
-		public static void DestroyObject(Object obj) => World.Destroy(obj, 0f);
-		public static void DestroyObject(Object obj, float t) => World.Destroy(obj, t);
 		public static void DontDestroyOnLoad(Object target) => World.DontDestroyOnLoad(target);
 
 		// ---- Find ----
 		public static T FindObjectOfType<T>() where T : Object => (T)World.FindFirst(typeof(T), false);
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)World.FindFirst(typeof(T), includeInactive);
 		public static Object FindObjectOfType(Type type) => World.FindFirst(type, false);
-		public static Object FindObjectOfType(Type type, bool includeInactive) => World.FindFirst(type, includeInactive);
 		public static T[] FindObjectsOfType<T>() where T : Object => World.FindAll<T>(false);
-		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => World.FindAll<T>(includeInactive);
 		public static Object[] FindObjectsOfType(Type type) => World.FindAll(type, false);
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive) => World.FindAll(type, includeInactive);
-		public static T FindFirstObjectByType<T>() where T : Object => (T)World.FindFirst(typeof(T), false);
-		public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => (T)World.FindFirst(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-		public static T FindAnyObjectByType<T>() where T : Object => (T)World.FindFirst(typeof(T), false);
-		public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => (T)World.FindFirst(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-		public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => World.FindAll<T>(false);
-		public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => World.FindAll<T>(findObjectsInactive == FindObjectsInactive.Include);
 	}
 }

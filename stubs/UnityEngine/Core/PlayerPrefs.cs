@@ -7,11 +7,6 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public class PlayerPrefs
 	{
 		static Dictionary<string, object> s_Values;
@@ -77,18 +72,9 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
 
 		public static bool HasKey(string key) => Values.ContainsKey(key);
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key)) Write();
-		}
 		public static void DeleteAll()
 		{
 			Values.Clear();
-			Write();
-		}
-		public static void Save()
-		{
-			Dictionary<string, object> unused = Values;
 			Write();
 		}
 

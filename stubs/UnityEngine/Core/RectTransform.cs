@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public sealed partial class RectTransform : Transform
 	{
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 		public enum Axis { Horizontal = 0, Vertical = 1 }
 
 		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -14,8 +13,6 @@ namespace UnityEngine
 		Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
 		public RectTransform() { }
-
-		public static event Action<RectTransform> reapplyDrivenProperties;
 
 		public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
 		public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
@@ -26,11 +23,6 @@ namespace UnityEngine
 		{
 			get => new Vector2(m_LocalPosition.x, m_LocalPosition.y);
 			set => localPosition = new Vector3(value.x, value.y, m_LocalPosition.z);
-		}
-		public Vector3 anchoredPosition3D
-		{
-			get => m_LocalPosition;
-			set => localPosition = value;
 		}
 
 		Vector2 ParentSize
@@ -51,46 +43,12 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
-				m_SizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-				m_SizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, m_Pivot);
-			}
-		}
-
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			int i = (int)axis;
 			Vector2 sd = m_SizeDelta;
 			sd[i] = size - ParentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
 			m_SizeDelta = sd;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchor = end ? 1f : 0f;
-			Vector2 a = m_AnchorMin; a[axis] = anchor; m_AnchorMin = a;
-			a = m_AnchorMax; a[axis] = anchor; m_AnchorMax = a;
-			Vector2 sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-			Vector2 pos = anchoredPosition;
-			pos[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-			anchoredPosition = pos;
 		}
 
 		public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -118,7 +76,5 @@ namespace UnityEngine
 			Matrix4x4 m = localToWorldMatrix;
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
 		}
-
-		public void ForceUpdateRectTransforms() { }
 	}
 }

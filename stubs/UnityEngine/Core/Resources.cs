@@ -39,8 +39,6 @@ namespace UnityEngine
 				return m_Text;
 			}
 		}
-		public byte[] bytes => m_Bytes;
-		public long dataSize => m_Bytes.Length;
 		public override string ToString() => text;
 	}
 
@@ -125,7 +123,6 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance) => LoadAny(path, systemTypeInstance);
 		public static T Load<T>(string path) where T : Object => LoadAny(path, typeof(T)) as T;
 
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
@@ -134,7 +131,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			Object[] all = LoadAll(path, typeof(T));
@@ -171,10 +167,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public static T GetBuiltinResource<T>(string path) where T : Object => null;
-		public static Object GetBuiltinResource(Type type, string path) => null;
-		public static Object[] FindObjectsOfTypeAll(Type type) => World.FindAll(type, true);
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object => World.FindAll<T>(true);
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets()
 		{

@@ -8,16 +8,7 @@ using UnityEngine.StandIn;
 namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single = 0, Additive = 1 }
-	public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
-	[Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
-
-	public struct LoadSceneParameters
-	{
-		public LoadSceneMode loadSceneMode;
-		public LocalPhysicsMode localPhysicsMode;
-		public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-		public LoadSceneParameters(LoadSceneMode mode, LocalPhysicsMode physicsMode) { loadSceneMode = mode; localPhysicsMode = physicsMode; }
-	}
+	[Flags] public enum UnloadSceneOptions { None = 0 }
 
 	public struct Scene : IEquatable<Scene>
 	{
@@ -27,18 +18,9 @@ namespace UnityEngine.SceneManagement
 		public int handle => m_Handle;
 		public bool IsValid() => SceneManager.Info(m_Handle) != null;
 		public string name => SceneManager.Info(m_Handle)?.Name;
-		public string path => SceneManager.Info(m_Handle) is SceneManager.SceneInfo i ? "Assets/Scenes/" + i.Name + ".unity" : "";
 		public int buildIndex => SceneManager.Info(m_Handle)?.BuildIndex ?? -1;
 		public bool isLoaded => SceneManager.Info(m_Handle)?.Loaded ?? false;
-		public bool isDirty => false;
-		public bool isSubScene { get; set; }
-		public int rootCount => World.Roots(m_Handle).Count;
 		public GameObject[] GetRootGameObjects() => World.Roots(m_Handle).ToArray();
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			rootGameObjects.AddRange(World.Roots(m_Handle));
-		}
 
 		public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
 		public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
@@ -111,8 +93,6 @@ namespace UnityEngine.SceneManagement
 				return n;
 			}
 		}
-		public static int sceneCountInBuildSettings => Math.Max(1, Engine.BuildScenes.Count);
-		[Obsolete] public static int loadedSceneCount => sceneCount;
 
 		public static Scene GetActiveScene() => new Scene(s_Active);
 		public static bool SetActiveScene(Scene scene)
@@ -138,22 +118,6 @@ namespace UnityEngine.SceneManagement
 				if (i.Handle != DontDestroyOnLoadHandle && i.Loaded && i.Name == name) return new Scene(i.Handle);
 			return default;
 		}
-		public static Scene GetSceneByBuildIndex(int buildIndex)
-		{
-			foreach (SceneInfo i in s_Scenes.Values)
-				if (i.Handle != DontDestroyOnLoadHandle && i.Loaded && i.BuildIndex == buildIndex) return new Scene(i.Handle);
-			return default;
-		}
-		public static Scene CreateScene(string sceneName)
-		{
-			SceneInfo info = NewScene(sceneName, -1);
-			return new Scene(info.Handle);
-		}
-		public static void MoveGameObjectToScene(GameObject go, Scene scene)
-		{
-			if (go.transform.parent != null) return;
-			go.m_SceneHandle = scene.handle;
-		}
 
 		static int IndexOf(string name)
 		{
@@ -174,33 +138,18 @@ namespace UnityEngine.SceneManagement
 		// LoadScene: the engine loads it at the end of the current frame (here: at once when no frame runs).
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, IndexOf(sceneName), mode, null);
-		public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) { LoadScene(sceneName, parameters.loadSceneMode); return default; }
 		public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue(NameOf(sceneBuildIndex), sceneBuildIndex, mode, null);
-		public static Scene LoadScene(int sceneBuildIndex, LoadSceneParameters parameters) { LoadScene(sceneBuildIndex, parameters.loadSceneMode); return default; }
 
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
 			var op = new AsyncOperation();
 			Queue(sceneName, IndexOf(sceneName), mode, op);
 			return op;
 		}
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => LoadSceneAsync(sceneName, parameters.loadSceneMode);
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			var op = new AsyncOperation();
-			Queue(NameOf(sceneBuildIndex), sceneBuildIndex, mode, op);
-			return op;
-		}
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => LoadSceneAsync(sceneBuildIndex, parameters.loadSceneMode);
 
 		public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 		public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
-		public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByName(sceneName));
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 		public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
 		{
 			if (!scene.IsValid() || !scene.isLoaded) return null;
@@ -208,9 +157,6 @@ namespace UnityEngine.SceneManagement
 			s_Pending.Add(new PendingLoad { Unload = true, UnloadHandle = scene.handle, Op = op });
 			return op;
 		}
-		[Obsolete] public static bool UnloadScene(string sceneName) { Unload(GetSceneByName(sceneName).handle); return true; }
-		[Obsolete] public static bool UnloadScene(int sceneBuildIndex) { Unload(GetSceneByBuildIndex(sceneBuildIndex).handle); return true; }
-		[Obsolete] public static bool UnloadScene(Scene scene) { Unload(scene.handle); return true; }
 
 		static void Queue(string name, int buildIndex, LoadSceneMode mode, AsyncOperation op)
 		{

@@ -9,27 +9,19 @@ namespace UnityEngine
 		static float s_LevelLoadTime;
 
 		public static float time { get; private set; }
-		public static double timeAsDouble => time;
 		public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : s_DeltaTime;
 		static float s_DeltaTime;
 		public static float unscaledTime { get; private set; }
-		public static double unscaledTimeAsDouble => unscaledTime;
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime => s_DeltaTime;
 		public static float fixedTime { get; private set; }
 		public static float fixedUnscaledTime { get; private set; }
-		public static float fixedUnscaledDeltaTime => s_TimeScale > 0f ? fixedDeltaTime / s_TimeScale : fixedDeltaTime;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static float maximumParticleDeltaTime { get; set; } = 0.03f;
 		public static int frameCount { get; private set; }
-		public static int renderedFrameCount => frameCount;
 		public static float realtimeSinceStartup => unscaledTime;
-		public static double realtimeSinceStartupAsDouble => unscaledTime;
-		public static float timeSinceLevelLoad => time - s_LevelLoadTime;
 		public static bool inFixedTimeStep { get; private set; }
 		public static int captureFramerate { get; set; }
-		public static float captureDeltaTime { get; set; }
 
 		public static float timeScale
 		{

@@ -583,13 +583,6 @@ namespace UnityEngine.StandIn
 			return null;
 		}
 
-		internal static GameObject FindWithTag(string tag)
-		{
-			foreach (GameObject go in LiveObjects(false))
-				if (go.m_Tag == tag) return go;
-			return null;
-		}
-
 		internal static GameObject[] FindAllWithTag(string tag)
 		{
 			var list = new List<GameObject>();
@@ -719,17 +712,6 @@ namespace UnityEngine.StandIn
 			}
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("BroadcastMessage " + name + " has no receiver!");
-		}
-
-		internal static void SendMessageUpwards(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
-		{
-			bool found = false;
-			for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
-				if (t.m_GameObject.activeInHierarchy)
-				foreach (Component c in t.m_GameObject.m_Components.ToArray())
-					if (c is MonoBehaviour mb && !mb.m_Destroyed && CallByName(mb, name, value, hasValue, false)) found = true;
-			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + name + " has no receiver!");
 		}
 
 		// ---- reset and scenes ----
