@@ -6,12 +6,9 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Once = 1,
         Loop = 2,
         PingPong = 4,
-        Default = 0,
         ClampForever = 8,
-        Clamp = 1,
     }
 
     [Serializable]
@@ -25,11 +22,6 @@ namespace UnityEngine
         public Keyframe(float time, float value)
         {
             this.time = time; this.value = value; inTangent = 0f; outTangent = 0f;
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
         }
     }
 
@@ -46,16 +38,6 @@ namespace UnityEngine
         {
             if (keys != null) { m_Keys.AddRange(keys); Sort(); }
         }
-
-        public Keyframe[] keys
-        {
-            get { return m_Keys.ToArray(); }
-            set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); }
-        }
-
-        public int length { get { return m_Keys.Count; } }
-
-        public Keyframe this[int index] { get { return m_Keys[index]; } }
 
         private void Sort() { m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
 
@@ -99,13 +81,6 @@ namespace UnityEngine
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
         {
             return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
     }
 }

@@ -26,35 +26,12 @@ namespace UnityEngine
     {
         LeftFoot = 0,
         RightFoot = 1,
-        LeftHand = 2,
-        RightHand = 3,
-    }
-
-    public enum HumanBodyBones
-    {
-        Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftLowerLeg = 3, RightLowerLeg = 4, LeftFoot = 5, RightFoot = 6,
-        Spine = 7, Chest = 8, Neck = 9, Head = 10, LeftShoulder = 11, RightShoulder = 12, LeftUpperArm = 13, RightUpperArm = 14,
-        LeftLowerArm = 15, RightLowerArm = 16, LeftHand = 17, RightHand = 18, LeftToes = 19, RightToes = 20, LeftEye = 21,
-        RightEye = 22, Jaw = 23, LeftThumbProximal = 24, LeftThumbIntermediate = 25, LeftThumbDistal = 26,
-        LeftIndexProximal = 27, LeftIndexIntermediate = 28, LeftIndexDistal = 29, LeftMiddleProximal = 30,
-        LeftMiddleIntermediate = 31, LeftMiddleDistal = 32, LeftRingProximal = 33, LeftRingIntermediate = 34,
-        LeftRingDistal = 35, LeftLittleProximal = 36, LeftLittleIntermediate = 37, LeftLittleDistal = 38,
-        RightThumbProximal = 39, RightThumbIntermediate = 40, RightThumbDistal = 41, RightIndexProximal = 42,
-        RightIndexIntermediate = 43, RightIndexDistal = 44, RightMiddleProximal = 45, RightMiddleIntermediate = 46,
-        RightMiddleDistal = 47, RightRingProximal = 48, RightRingIntermediate = 49, RightRingDistal = 50,
-        RightLittleProximal = 51, RightLittleIntermediate = 52, RightLittleDistal = 53, UpperChest = 54, LastBone = 55,
     }
 
     public struct AnimatorStateInfo
     {
         internal int m_FullPath, m_Name;
         internal float m_NormalizedTime, m_Length, m_Speed;
-        internal bool m_Loop;
-
-        public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
-        public float speed { get { return m_Speed; } }
-        public bool loop { get { return m_Loop; } }
     }
 
     public class Motion : Object
@@ -64,20 +41,10 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-
-        public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public bool empty { get { return length <= 0f; } }
-        public AnimationEvent[] events
-        {
-            get { return m_Events.ToArray(); }
-            set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); }
-        }
     }
 
     public sealed class AnimationEvent
     {
-        public float time { get; set; }
     }
 
     public class RuntimeAnimatorController : Object
@@ -121,8 +88,6 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool logWarnings { get; set; } = true;
-        public Vector3 velocity { get { return Vector3.zero; } }
-        public Vector3 angularVelocity { get { return Vector3.zero; } }
 
         // ---- Parameters ----
 
@@ -139,12 +104,6 @@ namespace UnityEngine
 
         private Parameter Find(int id) { Parameter p; return m_Params.TryGetValue(id, out p) ? p : null; }
 
-        /// <summary>For the host and the tests: declares a parameter, as the controller asset would.</summary>
-        public void DeclareParameter(string name, AnimatorControllerParameterType type)
-        {
-            Get(StringToHash(name), type, name).type = type;
-        }
-
         public AnimatorControllerParameter[] parameters
         {
             get
@@ -158,8 +117,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { Get(StringToHash(name), AnimatorControllerParameterType.Float, name).f = value; }
         public void SetFloat(int id, float value) { Get(id, AnimatorControllerParameterType.Float, null).f = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public void SetFloat(int id, float value, float dampTime, float deltaTime) { SetFloat(id, value); }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { Parameter p = Find(id); return p == null ? 0f : p.type == AnimatorControllerParameterType.Int ? p.i : p.f; }
 
@@ -197,10 +154,6 @@ namespace UnityEngine
             return s;
         }
 
-        public int layerCount { get { return m_Layers.Count; } }
-
-        public bool HasState(int layerIndex, int stateID) { return true; }
-
         private void Enter(string stateName, int stateHash, int layer, float normalizedTime)
         {
             if (layer < 0) layer = 0;
@@ -212,10 +165,7 @@ namespace UnityEngine
         }
 
         public void Play(string stateName) { Enter(stateName, 0, 0, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Enter(stateName, 0, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime) { Enter(stateName, 0, layer, normalizedTime); }
-        public void Play(int stateNameHash) { Enter(null, stateNameHash, 0, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer) { Enter(null, stateNameHash, layer, float.NegativeInfinity); }
         public void Play(int stateNameHash, int layer, float normalizedTime) { Enter(null, stateNameHash, layer, normalizedTime); }
 
         public void Rebind()
@@ -237,13 +187,6 @@ namespace UnityEngine
     public enum PlayMode
     {
         StopSameLayer = 0,
-        StopAll = 4,
-    }
-
-    public enum AnimationBlendMode
-    {
-        Blend = 0,
-        Additive = 1,
     }
 
     public class AnimationState
@@ -252,18 +195,7 @@ namespace UnityEngine
         public AnimationClip clip { get; private set; }
         public string name { get; set; }
         public bool enabled { get; set; }
-        public float weight { get; set; } = 1f;
-        public WrapMode wrapMode { get; set; }
         public float time { get; set; }
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
-        public float speed { get; set; } = 1f;
-        public float length { get { return clip != null ? clip.length : 0f; } }
-        public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
     }
 
     /// <summary>The legacy animation component: it keeps its clips and which is playing; nothing moves.</summary>
@@ -273,7 +205,6 @@ namespace UnityEngine
         private AnimationState m_Playing;
 
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
 
         private AnimationState State(string name)
         {
@@ -282,27 +213,9 @@ namespace UnityEngine
             return s;
         }
 
-        public AnimationState this[string name] { get { return State(name); } }
-
-        public AnimationClip GetClip(string name) { AnimationState s = State(name); return s != null ? s.clip : null; }
-
-        public bool isPlaying { get { return IsActiveState(m_Playing); } }
-
         private float m_StartedAt;
 
-        // A clip that loops plays until stopped; one that does not, for its length in game time.
-        private bool IsActiveState(AnimationState s)
-        {
-            if (s == null || !s.enabled) return false;
-            WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode != WrapMode.Default ? wrapMode : (s.clip != null ? s.clip.wrapMode : WrapMode.Default);
-            if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) return true;
-            if (Time.time - m_StartedAt < s.length / (s.speed > 0f ? s.speed : 1f)) return true;
-            s.enabled = false;
-            return false;
-        }
-
         public bool Play() { return clip != null && Play(clip.name); }
-        public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode)
         {
@@ -312,22 +225,6 @@ namespace UnityEngine
             s.enabled = true; s.time = 0f; m_Playing = s; m_StartedAt = Time.time;
             return true;
         }
-
-        public void Blend(string animation) { }
-        public void Blend(string animation, float targetWeight) { }
-        public void Blend(string animation, float targetWeight, float fadeLength) { }
-
-        public void Stop() { foreach (AnimationState s in m_States) s.enabled = false; m_Playing = null; }
-        public void Stop(string name)
-        {
-            AnimationState s = State(name);
-            if (s == null) return;
-            s.enabled = false;
-            if (m_Playing == s) m_Playing = null;
-        }
-        public void Rewind() { foreach (AnimationState s in m_States) s.time = 0f; }
-        public void Rewind(string name) { AnimationState s = State(name); if (s != null) s.time = 0f; }
-        public void Sample() { }
 
         public IEnumerator GetEnumerator()
         {

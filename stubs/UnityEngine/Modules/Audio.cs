@@ -9,24 +9,8 @@ namespace UnityEngine
         private float[] m_Data;
 
         public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            var c = new AudioClip();
-            c.name = name; c.samples = lengthSamples; c.channels = Math.Max(1, channels); c.frequency = frequency;
-            c.m_Data = new float[Math.Max(0, lengthSamples) * c.channels];
-            return c;
-        }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (m_Data == null) return false;
-            Array.Copy(m_Data, Math.Min(offsetSamples * channels, m_Data.Length), data, 0, Math.Min(data.Length, Math.Max(0, m_Data.Length - offsetSamples * channels)));
-            return true;
-        }
     }
 
     public class AudioBehaviour : Behaviour { }
@@ -42,12 +26,7 @@ namespace UnityEngine
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public float spread { get; set; }
-        public int priority { get; set; } = 128;
-        public bool mute { get; set; }
         public bool loop { get; set; }
-        public float minDistance { get; set; } = 1f;
-        public float maxDistance { get; set; } = 500f;
 
         private static double Now { get { return Time.unscaledTime; } }
 
@@ -92,8 +71,6 @@ namespace UnityEngine
             m_Playing = true; m_Paused = false; m_StartedAt = Now;
         }
 
-        public void Play(ulong delay) { Play(); }
-
         public void Stop() { m_Playing = false; m_Paused = false; }
 
         public void Pause()
@@ -107,12 +84,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
-
-    public class AudioListener : AudioBehaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
 }
 
 namespace UnityEngine.Audio
@@ -121,14 +92,11 @@ namespace UnityEngine.Audio
     {
         private readonly HeldMap<string, float> m_Parameters = new HeldMap<string, float>();
 
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-
         /// <summary>For the host and the tests: the exposed parameters a mixer asset would declare.</summary>
         public void ExposeParameter(string name, float value) { m_Parameters[name] = value; }
 
         // Parameters the asset exposes are set and read; here every name set once is exposed.
         public bool SetFloat(string name, float value) { m_Parameters[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { return m_Parameters.TryGetValue(name, out value); }
 
         public AudioMixerSnapshot currentSnapshot { get; internal set; }
     }

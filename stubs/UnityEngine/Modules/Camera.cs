@@ -5,22 +5,11 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
-    }
-
     [Flags]
     public enum DepthTextureMode
     {
-        None = 0,
         Depth = 1,
         DepthNormals = 2,
-        MotionVectors = 4,
     }
 
     public class Camera : Behaviour
@@ -54,17 +43,11 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get; internal set; }
-
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }
         public bool allowMSAA { get; set; } = true;
@@ -136,38 +119,9 @@ namespace UnityEngine
             set { m_WorldToCamera = value; }
         }
 
-        public Vector3 velocity { get { return Vector3.zero; } }
-
         public void Render() { }
-        public void CopyFrom(Camera other)
-        {
-            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane;
-            orthographic = other.orthographic; orthographicSize = other.orthographicSize; depth = other.depth;
-            cullingMask = other.cullingMask; clearFlags = other.clearFlags; backgroundColor = other.backgroundColor;
-            rect = other.rect; targetTexture = other.targetTexture; depthTextureMode = other.depthTextureMode;
-            transform.position = other.transform.position; transform.rotation = other.transform.rotation;
-        }
 
         // ---- Between the screen and the world, for real ----
-
-        /// <summary>A world point to the screen: pixels from the bottom left, z its distance in front of the camera.</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 c = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float vx, vy;
-            if (orthographic)
-            {
-                float h = orthographicSize, w = h * aspect;
-                vx = c.x / w * 0.5f + 0.5f; vy = c.y / h * 0.5f + 0.5f;
-            }
-            else
-            {
-                float th = TanHalfFov, z = c.z != 0f ? c.z : 1e-6f;
-                vx = c.x / (z * th * aspect) * 0.5f + 0.5f; vy = c.y / (z * th) * 0.5f + 0.5f;
-            }
-            Rect p = pixelRect;
-            return new Vector3(p.x + vx * p.width, p.y + vy * p.height, c.z);
-        }
 
         /// <summary>A viewport point (z: distance in front of the camera) to camera space (x right, y up, z forward).</summary>
         private Vector3 ViewportToCamera(Vector3 v)
@@ -201,55 +155,24 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
     }
 
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3,
-        Rectangle = 3,
-        Disc = 4,
-    }
-
     public enum LightShadows
     {
         None = 0,
         Hard = 1,
-        Soft = 2,
     }
 
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
-        public int cullingMask { get; set; } = -1;
-    }
-
-    public class Skybox : Behaviour
-    {
-        public Material material { get; set; }
     }
 
     public class ReflectionProbe : Behaviour
     {
-        public ReflectionProbeMode mode { get; set; }
-        public float intensity { get; set; } = 1f;
-        public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
-        public Vector3 center { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
-        public int resolution { get; set; } = 128;
-        public Texture customBakedTexture { get; set; }
-        public Texture bakedTexture { get; set; }
-        public Texture texture { get { return customBakedTexture ?? bakedTexture; } }
-        public Bounds bounds { get { return new Bounds(transform.position + center, size); } }
         private int m_RenderId;
         public int RenderProbe() { return ++m_RenderId; }
-        public int RenderProbe(RenderTexture targetTexture) { return ++m_RenderId; }
     }
 
     public struct LOD
@@ -270,8 +193,6 @@ namespace UnityEngine
     {
         private LOD[] m_Lods = new LOD[0];
 
-        public bool enabled { get; set; } = true;
-        public float size { get; set; } = 1f;
         public int lodCount { get { return m_Lods.Length; } }
 
         public LOD[] GetLODs() { return (LOD[])m_Lods.Clone(); }
@@ -283,10 +204,7 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
@@ -297,11 +215,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-        public static void Blit(Texture source, Material mat) { }
-        public static void Blit(Texture source, Material mat, int pass) { }
-        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
-        public static void SetRenderTarget(RenderTexture rt, int mipLevel) { RenderTexture.active = rt; }
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { RenderTexture.active = colorBuffer.m_Owner; }
         public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer)
         {
@@ -318,21 +231,13 @@ namespace UnityEngine
         public static void LoadOrtho() { }
         public static void Begin(int mode) { }
         public static void End() { }
-        public static void Vertex(Vector3 v) { }
         public static void Vertex3(float x, float y, float z) { }
         public static void TexCoord2(float x, float y) { }
-        public static void Color(Color c) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
     }
 
     public class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public Material material { get; set; }
-        public bool dynamic { get { return true; } }
-        public int fontSize { get; set; } = 16;
     }
 }
 
@@ -345,7 +250,5 @@ namespace UnityEngine
         public Font font { get; set; }
         public int fontSize { get; set; }
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public float offsetZ { get; set; }
-        public bool richText { get; set; } = true;
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
         private List<TKey> m_Keys = new List<TKey>();
         private List<TValue> m_Values = new List<TValue>();
 
-        public int Count { get { return m_Keys.Count; } }
-        public List<TKey> Keys { get { return new List<TKey>(m_Keys); } }
         public List<TValue> Values { get { return new List<TValue>(m_Values); } }
 
         private int IndexOf(TKey key)
@@ -22,8 +20,6 @@ namespace UnityEngine
             for (int i = 0; i < m_Keys.Count; i++) if (cmp.Equals(m_Keys[i], key)) return i;
             return -1;
         }
-
-        public bool ContainsKey(TKey key) { return IndexOf(key) >= 0; }
 
         public bool TryGetValue(TKey key, out TValue value)
         {
@@ -41,16 +37,6 @@ namespace UnityEngine
                 if (i >= 0) m_Values[i] = value; else { m_Keys.Add(key); m_Values.Add(value); }
             }
         }
-
-        public bool Remove(TKey key)
-        {
-            int i = IndexOf(key);
-            if (i < 0) return false;
-            m_Keys.RemoveAt(i); m_Values.RemoveAt(i);
-            return true;
-        }
-
-        public void Clear() { m_Keys.Clear(); m_Values.Clear(); }
 
         public void CopyFrom(HeldMap<TKey, TValue> other)
         {

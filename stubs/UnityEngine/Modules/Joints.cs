@@ -10,12 +10,6 @@ namespace UnityEngine
         public float targetPosition;
     }
 
-    public struct JointMotor
-    {
-        public float targetVelocity { get; set; }
-        public float force { get; set; }
-    }
-
     public struct JointLimits
     {
         public float min { get; set; }
@@ -42,24 +36,19 @@ namespace UnityEngine
         public float damper { get; set; } = 0.2f;
         public float minDistance { get; set; }
         public float maxDistance { get; set; }
-        public float tolerance { get; set; } = 0.025f;
     }
 
     public class HingeJoint : Joint
     {
-        public JointMotor motor { get; set; }
         public JointLimits limits { get; set; }
         public JointSpring spring { get; set; }
         public bool useSpring { get; set; }
-        public float velocity { get { return 0f; } }
-        public float angle { get { return 0f; } }
     }
 
     public class WheelCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        public float mass { get; set; } = 20f;
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }

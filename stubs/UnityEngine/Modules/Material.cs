@@ -20,23 +20,10 @@ namespace UnityEngine
             }
         }
 
-        // The engine finds the shaders included in the build; here every name is one.
-        public static Shader Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            Shader s;
-            if (!s_Shaders.TryGetValue(name, out s) || s == null) { s = new Shader(); s.name = name; s_Shaders[name] = s; }
-            return s;
-        }
-
         public int renderQueue { get; set; } = 2000;
 
         public static void SetGlobalFloat(string name, float value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalFloat(int nameID, float value) { s_Globals.Set(nameID, value); }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalVector(int nameID, Vector4 value) { s_Globals.Set(nameID, value); }
-        public static void EnableKeyword(string keyword) { s_GlobalKeywords.Add(keyword); }
-        public static void DisableKeyword(string keyword) { s_GlobalKeywords.Remove(keyword); }
         private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
     }
 
@@ -45,9 +32,6 @@ namespace UnityEngine
         private readonly HeldMap<int, object> m_Values = new HeldMap<int, object>();
 
         public void Set(int id, object value) { m_Values[id] = value; }
-        public bool Has(int id) { return m_Values.ContainsKey(id); }
-        public void Clear() { m_Values.Clear(); }
-        public bool IsEmpty { get { return m_Values.Count == 0; } }
 
         public T Get<T>(int id)
         {
@@ -72,12 +56,6 @@ namespace UnityEngine
         private static readonly int s_MainTex = Shader.PropertyToID("_MainTex");
         private int m_RenderQueue = -1;
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-            m_Props.Set(s_Color, new Color(1f, 1f, 1f, 1f));
-        }
-
         public Material(Material source)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
@@ -94,7 +72,6 @@ namespace UnityEngine
         public bool enableInstancing { get; set; }
 
         public Color color { get { return GetColor(s_Color); } set { SetColor(s_Color, value); } }
-        public Texture mainTexture { get { return GetTexture(s_MainTex); } set { SetTexture(s_MainTex, value); } }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -113,57 +90,20 @@ namespace UnityEngine
         public bool SetPass(int pass) { return true; }
 
         public void SetFloat(string name, float value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetFloat(int nameID, float value) { m_Props.Set(nameID, value); }
         public float GetFloat(string name) { return m_Props.Get<float>(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return m_Props.Get<float>(nameID); }
         public void SetInt(string name, int value) { m_Props.Set(Shader.PropertyToID(name), (float)value); }
-        public void SetInt(int nameID, int value) { m_Props.Set(nameID, (float)value); }
-        public int GetInt(string name) { return (int)m_Props.Get<float>(Shader.PropertyToID(name)); }
-        public int GetInt(int nameID) { return (int)m_Props.Get<float>(nameID); }
-        public void SetInteger(string name, int value) { m_Props.Set(Shader.PropertyToID(name), (float)value); }
-        public void SetInteger(int nameID, int value) { m_Props.Set(nameID, (float)value); }
-        public int GetInteger(string name) { return (int)m_Props.Get<float>(Shader.PropertyToID(name)); }
-        public int GetInteger(int nameID) { return (int)m_Props.Get<float>(nameID); }
         public void SetColor(string name, Color value) { m_Props.Set(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_Props.Set(nameID, value); }
         public Color GetColor(string name) { return m_Props.Get<Color>(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_Props.Get<Color>(nameID); }
         public void SetMatrix(string name, Matrix4x4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetMatrix(int nameID, Matrix4x4 value) { m_Props.Set(nameID, value); }
         public void SetTexture(string name, Texture value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { m_Props.Set(nameID, value); }
         public Texture GetTexture(string name) { return m_Props.Get<Texture>(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return m_Props.Get<Texture>(nameID); }
 
         private HeldMap<int, Vector2> m_Offsets = new HeldMap<int, Vector2>();
         private HeldMap<int, Vector2> m_Scales = new HeldMap<int, Vector2>();
         public void SetTextureOffset(string name, Vector2 value) { m_Offsets[Shader.PropertyToID(name)] = value; }
-        public void SetTextureOffset(int nameID, Vector2 value) { m_Offsets[nameID] = value; }
         public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
         public Vector2 GetTextureOffset(int nameID) { Vector2 v; return m_Offsets.TryGetValue(nameID, out v) ? v : Vector2.zero; }
-
-        public void Lerp(Material start, Material end, float t) { CopyPropertiesFromMaterial(t < 0.5f ? start : end); }
-    }
-
-    public sealed class MaterialPropertyBlock
-    {
-        internal readonly PropertyStore m_Props = new PropertyStore();
-
-        public void Clear() { m_Props.Clear(); }
-        public void SetFloat(string name, float value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetFloat(int nameID, float value) { m_Props.Set(nameID, value); }
-        public float GetFloat(string name) { return m_Props.Get<float>(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return m_Props.Get<float>(nameID); }
-        public void SetInt(string name, int value) { m_Props.Set(Shader.PropertyToID(name), (float)value); }
-        public void SetInt(int nameID, int value) { m_Props.Set(nameID, (float)value); }
-        public int GetInt(string name) { return (int)m_Props.Get<float>(Shader.PropertyToID(name)); }
-        public void SetColor(string name, Color value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetColor(int nameID, Color value) { m_Props.Set(nameID, value); }
-        public Color GetColor(string name) { return m_Props.Get<Color>(Shader.PropertyToID(name)); }
-        public Color GetColor(int nameID) { return m_Props.Get<Color>(nameID); }
-        public void SetTexture(string name, Texture value) { m_Props.Set(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { m_Props.Set(nameID, value); }
-        public Texture GetTexture(string name) { return m_Props.Get<Texture>(Shader.PropertyToID(name)); }
-        public void SetMatrix(string name, Matrix4x4 value) { m_Props.Set(Shader.PropertyToID(name), value); }
     }
 }

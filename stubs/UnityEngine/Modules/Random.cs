@@ -25,12 +25,6 @@ namespace UnityEngine
 
         public static void InitState(int seed) { s_State = Seeded(seed); }
 
-        public static State state
-        {
-            get { return s_State; }
-            set { s_State = value; }
-        }
-
         private static uint NextUInt()
         {
             uint t = s_State.s0 ^ (s_State.s0 << 11);

@@ -14,8 +14,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-        public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
-        public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
 
         protected virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
@@ -104,14 +102,6 @@ namespace UnityEngine
         }
     }
 
-    public enum SkinQuality
-    {
-        Auto = 0,
-        Bone1 = 1,
-        Bone2 = 2,
-        Bone4 = 4,
-    }
-
     public class SkinnedMeshRenderer : Renderer
     {
         private readonly HeldMap<int, float> m_BlendWeights = new HeldMap<int, float>();
@@ -119,7 +109,6 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
-        public SkinQuality quality { get; set; }
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero); } }
 
         public void SetBlendShapeWeight(int index, float value) { m_BlendWeights[index] = value; }
@@ -150,21 +139,12 @@ namespace UnityEngine
         }
     }
 
-    public enum LineAlignment
-    {
-        View = 0,
-        TransformZ = 1,
-    }
-
     public class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = new Vector3[2];
 
-        public bool loop { get; set; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public LineAlignment alignment { get; set; }
 
         public int positionCount
         {
@@ -173,13 +153,10 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
     }
 
     public enum IndexFormat
     {
-        UInt16 = 0,
-        UInt32 = 1,
     }
 
     public struct CombineInstance
@@ -243,15 +220,6 @@ namespace UnityEngine
             if (submesh >= m_SubMeshes.Count) subMeshCount = submesh + 1;
             m_SubMeshes[submesh] = triangles != null ? (int[])triangles.Clone() : new int[0];
         }
-        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
-
-        public void Clear() { Clear(true); }
-        public void Clear(bool keepVertexLayout)
-        {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Uv = new Vector2[0]; m_Colors = new Color[0];
-            m_SubMeshes = new List<int[]> { new int[0] };
-            m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
-        }
 
         public void RecalculateBounds()
         {
@@ -288,8 +256,6 @@ namespace UnityEngine
             indexFormat = other.indexFormat;
         }
 
-        public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true, false); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true, false); }
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) { CombineMeshes(combine, mergeSubMeshes, useMatrices, false); }
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
         {

@@ -5,23 +5,11 @@ namespace UnityEngine.Rendering
     {
         Off = 0,
         On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3,
     }
 
     public enum LightProbeUsage
     {
-        Off = 0,
         BlendProbes = 1,
-        UseProxyVolume = 2,
-        CustomProvided = 4,
-    }
-
-    public enum ReflectionProbeMode
-    {
-        Baked = 0,
-        Realtime = 1,
-        Custom = 2,
     }
 }
 

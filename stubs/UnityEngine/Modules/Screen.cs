@@ -12,16 +12,6 @@ namespace UnityEngine
         Windowed = 3,
     }
 
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5,
-        Landscape = 3,
-    }
-
     [Serializable]
     public struct Resolution
     {
@@ -57,30 +47,12 @@ namespace UnityEngine
         public static Resolution currentResolution { get { return s_Current; } }
         public static Resolution[] resolutions { get { return (Resolution[])s_Resolutions.Clone(); } }
         public static FullScreenMode fullScreenMode { get { return s_Mode; } set { s_Mode = value; } }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-
-        public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, preferredRefreshRate);
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { SetResolution(width, height, fullscreenMode, 0); }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
             s_Width = width; s_Height = height; s_Mode = fullscreenMode;
             if (fullscreenMode != FullScreenMode.Windowed)
                 s_Current = Make(width, height, preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate);
-        }
-
-        /// <summary>For the host and the tests: the size of the stand-in screen and the resolutions it offers.</summary>
-        public static void SetScreen(int width, int height, Resolution[] offered = null)
-        {
-            s_Width = width; s_Height = height;
-            s_Current = Make(width, height, s_Current.refreshRate);
-            if (offered != null) s_Resolutions = (Resolution[])offered.Clone();
         }
     }
 
@@ -115,7 +87,6 @@ namespace UnityEngine
         {
             s_Level = Math.Max(0, Math.Min(index, names.Length - 1));
         }
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) { SetQualityLevel(s_Level + 1); }
 
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static float shadowDistance { get; set; } = 150f;
@@ -123,22 +94,11 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
     }
 
-    public class Display
-    {
-        private static Display[] s_Displays = { new Display() };
-        public static Display[] displays { get { return s_Displays; } }
-        public static Display main { get { return s_Displays[0]; } }
-        public bool active { get; private set; } = true;
-        public void Activate() { active = true; }
-    }
-
     public static class RenderSettings
     {
-        public static bool fog { get; set; }
         public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
-        public static Light sun { get; set; }
     }
 }
 
@@ -147,12 +107,5 @@ namespace UnityEngine.Device
     /// <summary>The device's screen: on a desktop it is the same as UnityEngine.Screen.</summary>
     public static class Screen
     {
-        public static int width { get { return UnityEngine.Screen.width; } }
-        public static int height { get { return UnityEngine.Screen.height; } }
-        public static Resolution currentResolution { get { return UnityEngine.Screen.currentResolution; } }
-        public static Resolution[] resolutions { get { return UnityEngine.Screen.resolutions; } }
-        public static FullScreenMode fullScreenMode { get { return UnityEngine.Screen.fullScreenMode; } set { UnityEngine.Screen.fullScreenMode = value; } }
-        public static void SetResolution(int width, int height, bool fullscreen) { UnityEngine.Screen.SetResolution(width, height, fullscreen); }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { UnityEngine.Screen.SetResolution(width, height, fullscreenMode); }
     }
 }

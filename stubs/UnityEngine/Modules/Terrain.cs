@@ -7,7 +7,6 @@ namespace UnityEngine
     public class TerrainLayer : Object
     {
         public Texture2D diffuseTexture { get; set; }
-        public float smoothness { get; set; }
     }
 
     public sealed class TerrainData : Object
@@ -20,13 +19,10 @@ namespace UnityEngine
         private Vector3 m_Size = new Vector3(1000f, 600f, 1000f);
 
         public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-        public Bounds bounds { get { return new Bounds(m_Size * 0.5f, m_Size); } }
 
         public int alphamapWidth { get { return m_AlphaRes; } }
         public int alphamapHeight { get { return m_AlphaRes; } }
         public int alphamapLayers { get { return Math.Max(1, m_Layers.Length); } }
-        public int detailWidth { get; private set; } = 1024;
-        public int detailHeight { get; private set; } = 1024;
 
         public TerrainLayer[] terrainLayers
         {
@@ -108,7 +104,6 @@ namespace UnityEngine
         }
 
         public TerrainData terrainData { get; set; }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public Vector3 GetPosition() { return transform.position; }
 
         /// <summary>The terrain's height under a world position, from its held heightmap (0 without data).</summary>

@@ -8,32 +8,10 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
         RGB565 = 7,
-        R16 = 9,
         DXT1 = 10,
-        DXT5 = 12,
-        RGBA4444 = 13,
-        BGRA32 = 14,
-        RHalf = 15,
-        RGHalf = 16,
-        RGBAHalf = 17,
-        RFloat = 18,
-        RGFloat = 19,
-        RGBAFloat = 20,
-        R8 = 63,
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3,
     }
 
     public class Texture : Object
@@ -42,7 +20,6 @@ namespace UnityEngine
 
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -72,25 +49,7 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
         }
 
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Reinitialize(int width, int height)
-        {
-            m_Width = width; m_Height = height; m_Pixels = new Color32[width * height];
-            return true;
-        }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { return Reinitialize(width, height, format, hasMipMap); }
 
         // Copies from RenderTexture.active (or the screen), whose pixels are never drawn here: they read black.
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -269,29 +228,7 @@ namespace UnityEngine
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Shadowmap = 3,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
         Default = 7,
-        ARGB2101010 = 8,
-        DefaultHDR = 9,
-        ARGBFloat = 11,
-        RGFloat = 12,
-        RGHalf = 13,
-        RFloat = 14,
-        RHalf = 15,
-        R8 = 16,
-    }
-
-    public enum RenderTextureReadWrite
-    {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2,
     }
 
     public struct RenderBuffer
@@ -305,25 +242,21 @@ namespace UnityEngine
         public RenderBuffer colorBuffer { get { return new RenderBuffer { m_Owner = this }; } }
         public RenderBuffer depthBuffer { get { return new RenderBuffer { m_Owner = this, m_Depth = true }; } }
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             m_Width = width; m_Height = height; this.depth = depth; this.format = format;
         }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
 
         private bool m_Created;
         public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
 
         public static RenderTexture active { get; set; }
 
         private static readonly List<RenderTexture> s_Pool = new List<RenderTexture>();
 
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
@@ -341,8 +274,6 @@ namespace UnityEngine
             n.Create();
             return n;
         }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        { return GetTemporary(width, height, depthBuffer, format); }
 
         public static void ReleaseTemporary(RenderTexture temp)
         {
@@ -350,48 +281,8 @@ namespace UnityEngine
         }
     }
 
-    public enum SpriteMeshType
-    {
-        FullRect = 0,
-        Tight = 1,
-    }
-
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = new Vector2(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit);
-                Vector2 c = new Vector2((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit);
-                return new Bounds(new Vector3(c.x, c.y, 0f), new Vector3(size.x, size.y, 0.2f));
-            }
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        { return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        { return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-        { return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        { return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
-        {
-            if (texture == null) return null;
-            var s = new Sprite();
-            s.texture = texture;
-            s.rect = rect;
-            // The given pivot is normalised; the sprite keeps it in pixels, as the engine does.
-            s.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            s.pixelsPerUnit = pixelsPerUnit;
-            s.border = border;
-            return s;
-        }
     }
 }

@@ -49,12 +49,6 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] private bool m_IsOn;
 
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set { SetToggleGroup(value, true); }
-        }
-
         public bool isOn
         {
             get { return m_IsOn; }
@@ -62,10 +56,6 @@ namespace UnityEngine.UI
         }
 
         public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
-
-        public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         protected override void OnEnable()
         {
@@ -202,20 +192,6 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() { return m_Toggles.Find(x => x.isOn) != null; }
         public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(x => x.isOn); }
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToList())
-            {
-                if (sendCallback)
-                    t.isOn = false;
-                else
-                    t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -233,10 +209,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_WholeNumbers = false;
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 
         public float minValue
         {
@@ -262,19 +234,9 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
-        public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         private float ClampValue(float input)
         {
@@ -293,8 +255,6 @@ namespace UnityEngine.UI
             if (sendCallback)
                 m_OnValueChanged.Invoke(newValue);
         }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
 
         private bool IsHorizontal() { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft; }
         private bool IsReverse() { return m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom; }
@@ -330,7 +290,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
 
         public override Selectable FindSelectableOnLeft()
         {
@@ -360,7 +319,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight }
 
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
 
@@ -370,9 +329,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Size = 0.2f;
         [SerializeField] private int m_NumberOfSteps = 0;
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
 
         public float value
         {
@@ -386,15 +342,7 @@ namespace UnityEngine.UI
             set { Set(value); }
         }
 
-        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { if (m_NumberOfSteps != value) { m_NumberOfSteps = value; Set(m_Value); } } }
-        public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-
-        public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         private void Set(float input, bool sendCallback = true)
         {
@@ -406,10 +354,7 @@ namespace UnityEngine.UI
                 m_OnValueChanged.Invoke(value);
         }
 
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
-
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
     }
 }

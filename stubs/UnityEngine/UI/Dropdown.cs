@@ -20,8 +20,6 @@ namespace UnityEngine.UI
 
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
 
         [Serializable]
@@ -45,23 +43,14 @@ namespace UnityEngine.UI
 
         private bool m_Expanded;
 
-        public RectTransform template { get { return m_Template; } set { m_Template = value; } }
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float alphaFadeSpeed { get { return m_AlphaFadeSpeed; } set { m_AlphaFadeSpeed = value; } }
-        public bool IsExpanded { get { return m_Expanded; } }
 
         public int value
         {
             get { return m_Value; }
             set { Set(value); }
         }
-
-        public void SetValueWithoutNotify(int input) { Set(input, false); }
 
         private void Set(int value, bool sendCallback = true)
         {
@@ -93,27 +82,6 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
 
-        public void AddOptions(List<string> options)
-        {
-            foreach (string s in options)
-                this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite s in options)
-                this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
         // The list opens and closes as a state only; the host chooses an item by setting value.
         public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
         public void Hide() { m_Expanded = false; }
@@ -125,12 +93,10 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+        public enum CharacterValidation { None }
+        public enum LineType { SingleLine }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
@@ -159,43 +125,13 @@ namespace UnityEngine.UI
         private int m_CaretPosition;
         private int m_SelectAnchor;
 
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-        public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; } }
-        public bool shouldHideMobileInput { get { return m_HideMobileInput; } set { m_HideMobileInput = value; } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
-        public Color caretColor { get { return m_CaretColor; } set { m_CaretColor = value; } }
-        public Color selectionColor { get { return m_SelectionColor; } set { m_SelectionColor = value; } }
-        public float caretBlinkRate { get { return m_CaretBlinkRate; } set { m_CaretBlinkRate = value; } }
-        public int caretWidth { get { return m_CaretWidth; } set { m_CaretWidth = value; } }
-        public int caretPosition { get { return m_CaretPosition; } set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_SelectAnchor = m_CaretPosition; } }
-        public int selectionAnchorPosition { get { return m_SelectAnchor; } set { m_SelectAnchor = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int selectionFocusPosition { get { return m_CaretPosition; } set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public bool isFocused { get { return m_Focused; } }
         public bool wasCanceled { get; private set; }
-        public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-        public EndEditEvent onEndEdit { get { return m_OnDidEndEdit; } set { m_OnDidEndEdit = value; } }
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public OnValidateInput onValidateInput { get; set; }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Mathf.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) SetText(m_Text); }
-        }
 
         public string text
         {
             get { return m_Text; }
             set { SetText(value); }
         }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         protected void SetText(string value, bool sendCallback = true)
         {
@@ -238,20 +174,10 @@ namespace UnityEngine.UI
             m_OnDidEndEdit.Invoke(m_Text);
         }
 
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; if (!shift) m_SelectAnchor = m_CaretPosition; }
-        public void MoveTextStart(bool shift) { m_CaretPosition = 0; if (!shift) m_SelectAnchor = 0; }
-        public void ForceLabelUpdate() { UpdateLabel(); }
-
-        public virtual void Rebuild(CanvasUpdate update) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
 
         public virtual void OnSubmit(BaseEventData eventData)

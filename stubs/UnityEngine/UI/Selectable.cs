@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         [SerializeField] private Selectable m_SelectOnRight;
 
         public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-        public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
         public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
         public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
         public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -108,32 +107,13 @@ namespace UnityEngine.UI
         [SerializeField] private string m_PressedTrigger = "Pressed";
         [SerializeField] private string m_SelectedTrigger = "Selected";
         [SerializeField] private string m_DisabledTrigger = "Disabled";
-
-        public string normalTrigger { get { return m_NormalTrigger; } set { m_NormalTrigger = value; } }
-        public string highlightedTrigger { get { return m_HighlightedTrigger; } set { m_HighlightedTrigger = value; } }
-        public string pressedTrigger { get { return m_PressedTrigger; } set { m_PressedTrigger = value; } }
-        public string selectedTrigger { get { return m_SelectedTrigger; } set { m_SelectedTrigger = value; } }
-        public string disabledTrigger { get { return m_DisabledTrigger; } set { m_DisabledTrigger = value; } }
     }
 
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
-        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+        public enum Transition { None, ColorTint }
 
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
-
-        public static Selectable[] allSelectablesArray { get { return s_Selectables.ToArray(); } }
-        public static int allSelectableCount { get { return s_Selectables.Count; } }
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            int n = Mathf.Min(selectables.Length, s_Selectables.Count);
-            for (int i = 0; i < n; i++)
-                selectables[i] = s_Selectables[i];
-            return n;
-        }
 
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
@@ -149,13 +129,6 @@ namespace UnityEngine.UI
         private bool hasSelection;
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-        public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
-        public Animator animator { get { return GetComponent<Animator>(); } }
 
         public bool interactable
         {
@@ -167,18 +140,6 @@ namespace UnityEngine.UI
                 m_Interactable = value;
                 if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
                     EventSystem.current.SetSelectedGameObject(null);
-            }
-        }
-
-        protected SelectionState currentSelectionState
-        {
-            get
-            {
-                if (!IsInteractable()) return SelectionState.Disabled;
-                if (isPointerDown) return SelectionState.Pressed;
-                if (hasSelection) return SelectionState.Selected;
-                if (isPointerInside) return SelectionState.Highlighted;
-                return SelectionState.Normal;
             }
         }
 
@@ -230,18 +191,6 @@ namespace UnityEngine.UI
             hasSelection = false;
             base.OnDisable();
         }
-
-        protected virtual void InstantClearState()
-        {
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
-        }
-
-        protected virtual void DoStateTransition(SelectionState state, bool instant) { }
-
-        protected bool IsHighlighted() { return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection; }
-        protected bool IsPressed() { return IsActive() && IsInteractable() && isPointerDown; }
 
         // The nearest active, interactable selectable in a direction (in world space), as automatic navigation finds it.
         public Selectable FindSelectable(Vector3 dir)
