@@ -90,8 +90,6 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference : IKeyEvaluator
     {
         [SerializeField] protected internal string m_AssetGUID = "";
-        [SerializeField] private string m_SubObjectName;
-        [SerializeField] private string m_SubObjectType;
 
         private AsyncOperationHandle m_Operation;
 

@@ -4,9 +4,6 @@ using System;
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3 }
-    public enum FontStyle { Normal = 0 }
-    public enum HorizontalWrapMode { Wrap = 0 }
-    public enum VerticalWrapMode { Truncate = 0 }
 
     [Serializable]
     public class GUIStyleState
@@ -17,8 +14,6 @@ namespace UnityEngine
     [Serializable]
     public class GUIStyle
     {
-        private static GUIStyle s_None;
-
         public GUIStyle() { }
 
         public string name { get; set; } = "";
@@ -30,18 +25,12 @@ namespace UnityEngine
         public override string ToString() { return string.Format("GUIStyle '{0}'", name); }
     }
 
-    public sealed class GUISkin : ScriptableObject
-    {
-    }
-
     public sealed class GUILayoutOption
     {
     }
 
     public class GUI
     {
-        private static GUISkin s_Skin;
-
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
 

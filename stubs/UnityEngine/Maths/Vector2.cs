@@ -124,7 +124,6 @@ namespace UnityEngine
 	[Serializable]
 	public struct Vector4 : IEquatable<Vector4>, IFormattable
 	{
-		public const float kEpsilon = 0.00001f;
 		public float x;
 		public float y;
 		public float z;
@@ -133,15 +132,10 @@ namespace UnityEngine
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
 		public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-		public float sqrMagnitude => Dot(this, this);
-		public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		public static Vector4 Lerp(Vector4 a, Vector4 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t)
 			=> new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
 
-		public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		public static bool operator ==(Vector4 lhs, Vector4 rhs) => (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
-		public static bool operator !=(Vector4 lhs, Vector4 rhs) => !(lhs == rhs);
 		public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
 
 		public override bool Equals(object other) => other is Vector4 v && Equals(v);

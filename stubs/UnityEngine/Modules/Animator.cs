@@ -40,11 +40,6 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Motion
     {
-        private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
-    }
-
-    public sealed class AnimationEvent
-    {
     }
 
     public class RuntimeAnimatorController : Object

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        private float[] m_Data;
-
         public int samples { get; private set; }
         public int frequency { get; private set; } = 44100;
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
@@ -103,7 +101,6 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        private AudioMixer m_Mixer;
     }
 
     public class AudioMixerSnapshot : Object

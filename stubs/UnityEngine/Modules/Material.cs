@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
-        private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         internal static readonly PropertyStore s_Globals = new PropertyStore();
 
         public static int PropertyToID(string name)
@@ -24,7 +23,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) { s_Globals.Set(PropertyToID(name), value); }
         public static void SetGlobalVector(string name, Vector4 value) { s_Globals.Set(PropertyToID(name), value); }
-        private static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
     }
 
     internal class PropertyStore
@@ -53,7 +51,6 @@ namespace UnityEngine
         internal readonly PropertyStore m_Props = new PropertyStore();
         private readonly List<string> m_Keywords = new List<string>();
         private static readonly int s_Color = Shader.PropertyToID("_Color");
-        private static readonly int s_MainTex = Shader.PropertyToID("_MainTex");
         private int m_RenderQueue = -1;
 
         public Material(Material source)

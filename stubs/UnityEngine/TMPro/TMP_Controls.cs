@@ -12,41 +12,25 @@ namespace TMPro
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None }
-        public enum LineType { SingleLine }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
-        [Serializable] public class TouchScreenKeyboardEvent : UnityEvent<string> { }
 
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private InputType m_InputType = InputType.Standard;
         [SerializeField] private char m_AsteriskChar = '*';
-        [SerializeField] private LineType m_LineType = LineType.SingleLine;
-        [SerializeField] private CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
         [SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
-        [SerializeField] private TextSelectionEvent m_OnTextSelection = new TextSelectionEvent();
-        [SerializeField] private TextSelectionEvent m_OnEndTextSelection = new TextSelectionEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private TouchScreenKeyboardEvent m_OnTouchScreenKeyboardStatusChanged = new TouchScreenKeyboardEvent();
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private bool m_ReadOnly;
-        [SerializeField] private bool m_RichText = true;
-        [SerializeField] private bool m_ResetOnDeActivation = true;
         [SerializeField] private bool m_RestoreOriginalTextOnEscape = true;
         [SerializeField] private bool m_OnFocusSelectAll = true;
-        [SerializeField] private float m_CaretBlinkRate = 0.85f;
-        [SerializeField] private int m_CaretWidth = 1;
-        [SerializeField] private Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] private Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
 
         private bool m_Focused;
         private string m_OriginalText = "";

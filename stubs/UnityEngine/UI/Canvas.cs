@@ -1,22 +1,10 @@
 // Stand-in for the Unity engine: Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility (namespace UnityEngine).
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0 }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private Camera m_Camera;
-        [SerializeField] private float m_PlaneDistance = 100f;
-        [SerializeField] private bool m_PixelPerfect;
-        [SerializeField] private bool m_OverrideSorting;
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private string m_SortingLayerName = "Default";
-        [SerializeField] private int m_SortingLayerID;
-        [SerializeField] private int m_TargetDisplay;
-        [SerializeField] private float m_ScaleFactor = 1f;
-        [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
 
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
     }
@@ -36,7 +24,6 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        private Color m_Color = Color.white;
         private float m_Alpha = 1f;
 
         public void SetAlpha(float alpha) { m_Alpha = alpha; }

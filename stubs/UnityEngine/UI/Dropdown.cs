@@ -31,15 +31,11 @@ namespace UnityEngine.UI
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
-        [SerializeField] private Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
         [SerializeField] private int m_Value;
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
 
         private bool m_Expanded;
 
@@ -93,10 +89,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement
     {
-        public enum ContentType { Standard }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None }
-        public enum LineType { SingleLine }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
@@ -104,22 +97,13 @@ namespace UnityEngine.UI
 
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
-        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private InputType m_InputType = InputType.Standard;
         [SerializeField] private char m_AsteriskChar = '*';
-        [SerializeField] private LineType m_LineType = LineType.SingleLine;
-        [SerializeField] private bool m_HideMobileInput;
-        [SerializeField] private CharacterValidation m_CharacterValidation = CharacterValidation.None;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private EndEditEvent m_OnDidEndEdit = new EndEditEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] private Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private float m_CaretBlinkRate = 0.85f;
-        [SerializeField] private int m_CaretWidth = 1;
-        [SerializeField] private bool m_ReadOnly;
 
         private bool m_Focused;
         private int m_CaretPosition;

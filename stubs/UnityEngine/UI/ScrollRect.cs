@@ -11,25 +11,12 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement
     {
         public enum MovementType { Unrestricted, Elastic }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        [SerializeField] private RectTransform m_Content;
-        [SerializeField] private bool m_Horizontal = true;
-        [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
-        [SerializeField] private float m_ScrollSensitivity = 1.0f;
-        [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private float m_HorizontalScrollbarSpacing;
-        [SerializeField] private float m_VerticalScrollbarSpacing;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);

@@ -36,90 +36,11 @@ namespace UnityEngine.UI
         }
     }
 
-    [Serializable]
-    public struct ColorBlock : IEquatable<ColorBlock>
-    {
-        [SerializeField] private Color m_NormalColor;
-        [SerializeField] private Color m_HighlightedColor;
-        [SerializeField] private Color m_PressedColor;
-        [SerializeField] private Color m_SelectedColor;
-        [SerializeField] private Color m_DisabledColor;
-        [SerializeField] private float m_ColorMultiplier;
-        [SerializeField] private float m_FadeDuration;
-
-        public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
-        public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-        public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-        public Color selectedColor { get { return m_SelectedColor; } set { m_SelectedColor = value; } }
-        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-        public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-        public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
-
-        public static ColorBlock defaultColorBlock
-        {
-            get
-            {
-                var c = new ColorBlock();
-                c.m_NormalColor = new Color32(255, 255, 255, 255);
-                c.m_HighlightedColor = new Color32(245, 245, 245, 255);
-                c.m_PressedColor = new Color32(200, 200, 200, 255);
-                c.m_SelectedColor = new Color32(245, 245, 245, 255);
-                c.m_DisabledColor = new Color32(200, 200, 200, 128);
-                c.m_ColorMultiplier = 1.0f;
-                c.m_FadeDuration = 0.1f;
-                return c;
-            }
-        }
-
-        public bool Equals(ColorBlock other)
-        {
-            return normalColor == other.normalColor && highlightedColor == other.highlightedColor && pressedColor == other.pressedColor
-                && selectedColor == other.selectedColor && disabledColor == other.disabledColor
-                && colorMultiplier == other.colorMultiplier && fadeDuration == other.fadeDuration;
-        }
-    }
-
-    [Serializable]
-    public struct SpriteState : IEquatable<SpriteState>
-    {
-        [SerializeField] private Sprite m_HighlightedSprite;
-        [SerializeField] private Sprite m_PressedSprite;
-        [SerializeField] private Sprite m_SelectedSprite;
-        [SerializeField] private Sprite m_DisabledSprite;
-
-        public Sprite highlightedSprite { get { return m_HighlightedSprite; } set { m_HighlightedSprite = value; } }
-        public Sprite pressedSprite { get { return m_PressedSprite; } set { m_PressedSprite = value; } }
-        public Sprite selectedSprite { get { return m_SelectedSprite; } set { m_SelectedSprite = value; } }
-        public Sprite disabledSprite { get { return m_DisabledSprite; } set { m_DisabledSprite = value; } }
-
-        public bool Equals(SpriteState other)
-        {
-            return highlightedSprite == other.highlightedSprite && pressedSprite == other.pressedSprite
-                && selectedSprite == other.selectedSprite && disabledSprite == other.disabledSprite;
-        }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        [SerializeField] private string m_NormalTrigger = "Normal";
-        [SerializeField] private string m_HighlightedTrigger = "Highlighted";
-        [SerializeField] private string m_PressedTrigger = "Pressed";
-        [SerializeField] private string m_SelectedTrigger = "Selected";
-        [SerializeField] private string m_DisabledTrigger = "Disabled";
-    }
-
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint }
-
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
 
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
-        [SerializeField] private Transition m_Transition = Transition.ColorTint;
-        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] private SpriteState m_SpriteState;
-        [SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
 
