@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Color, Color32 and ColorUtility (real maths).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -39,12 +38,7 @@ namespace UnityEngine
 		public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
 		public override int GetHashCode() => ((Vector4)this).GetHashCode();
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F3";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("RGBA", format, "F3", formatProvider, r, g, b, a);
 	}
 
 	[Serializable]
@@ -61,10 +55,6 @@ namespace UnityEngine
 		public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
 
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("RGBA", format, null, formatProvider, r, g, b, a);
 	}
 }

@@ -70,18 +70,5 @@ namespace UnityEngine
 			if (delta > 180f) delta -= 360f;
 			return delta;
 		}
-
-		// Classic gradient noise in [0,1].
-		static readonly int[] s_Perm = BuildPerm();
-		static int[] BuildPerm()
-		{
-			var rnd = new System.Random(0);
-			var p = new int[256];
-			for (int i = 0; i < 256; i++) p[i] = i;
-			for (int i = 255; i > 0; i--) { int j = rnd.Next(i + 1); int t = p[i]; p[i] = p[j]; p[j] = t; }
-			var perm = new int[512];
-			for (int i = 0; i < 512; i++) perm[i] = p[i & 255];
-			return perm;
-		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Quaternion (real maths; Euler angles in the engine's Z, X, Y order).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -223,11 +222,6 @@ namespace UnityEngine
 		public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F5";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("", format, "F5", formatProvider, x, y, z, w);
 	}
 }

@@ -113,12 +113,7 @@ namespace UnityEngine
 		public bool Equals(Vector2 other) => x == other.x && y == other.y;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F2";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("", format, "F2", formatProvider, x, y);
 	}
 
 	[Serializable]
@@ -142,12 +137,7 @@ namespace UnityEngine
 		public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F2";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("", format, "F2", formatProvider, x, y, z, w);
 	}
 
 	[Serializable]
@@ -164,5 +154,19 @@ namespace UnityEngine
 		public bool Equals(Vector2Int other) => x == other.x && y == other.y;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
 		public override string ToString() => "(" + x + ", " + y + ")";
+	}
+
+	// The text of a vector-like value, "(x, y, ...)": each part in the given format (else the type's own) and culture (else the invariant one).
+	internal static class VectorText
+	{
+		internal static string Of(string prefix, string format, string ownFormat, IFormatProvider formatProvider, params float[] parts)
+		{
+			if (string.IsNullOrEmpty(format)) format = ownFormat;
+			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+			var text = new System.Text.StringBuilder(prefix).Append('(');
+			for (int i = 0; i < parts.Length; i++)
+				text.Append(i == 0 ? "" : ", ").Append(parts[i].ToString(format, formatProvider));
+			return text.Append(')').ToString();
+		}
 	}
 }

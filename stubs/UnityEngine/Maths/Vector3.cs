@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Vector3 (real maths).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -167,11 +166,6 @@ namespace UnityEngine
 		public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
 		public override string ToString() => ToString(null, null);
-		public string ToString(string format, IFormatProvider formatProvider)
-		{
-			if (string.IsNullOrEmpty(format)) format = "F2";
-			if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
-			return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ")";
-		}
+		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("", format, "F2", formatProvider, x, y, z);
 	}
 }

@@ -30,12 +30,9 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private bool m_RestoreOriginalTextOnEscape = true;
-        [SerializeField] private bool m_OnFocusSelectAll = true;
 
         private bool m_Focused;
         private string m_OriginalText = "";
-        private int m_CaretPosition;
-        private int m_SelectAnchor;
 
         public bool wasCanceled { get; private set; }
 
@@ -54,8 +51,6 @@ namespace TMPro
             if (m_Text == value)
                 return;
             m_Text = value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_Text.Length;
-            if (m_SelectAnchor > m_Text.Length) m_SelectAnchor = m_Text.Length;
             UpdateLabel();
             if (sendCallback)
                 m_OnValueChanged.Invoke(m_Text);
@@ -76,8 +71,6 @@ namespace TMPro
             m_Focused = true;
             wasCanceled = false;
             m_OriginalText = m_Text;
-            m_CaretPosition = m_Text.Length;
-            m_SelectAnchor = m_OnFocusSelectAll ? 0 : m_CaretPosition;
         }
 
         public void DeactivateInputField(bool clearSelection = false)

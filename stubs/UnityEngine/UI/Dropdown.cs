@@ -106,8 +106,6 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
 
         private bool m_Focused;
-        private int m_CaretPosition;
-        private int m_SelectAnchor;
 
         public bool wasCanceled { get; private set; }
 
@@ -126,8 +124,6 @@ namespace UnityEngine.UI
             if (m_Text == value)
                 return;
             m_Text = value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_Text.Length;
-            if (m_SelectAnchor > m_Text.Length) m_SelectAnchor = m_Text.Length;
             UpdateLabel();
             if (sendCallback)
                 m_OnValueChanged.Invoke(m_Text);
@@ -147,7 +143,6 @@ namespace UnityEngine.UI
                 return;
             m_Focused = true;
             wasCanceled = false;
-            m_CaretPosition = m_SelectAnchor = m_Text.Length;
         }
 
         public void DeactivateInputField()
