@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace AwesomeTechnologies.VegetationSystem
 {
-	public enum VegetationType { Grass, Plant, Tree, Objects, LargeObjects }
+	public enum VegetationType { Grass = 0, Tree = 2, Objects = 3, LargeObjects = 4 }
 
 	[Serializable]
 	public class SerializedControllerProperty

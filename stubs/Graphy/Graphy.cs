@@ -6,7 +6,7 @@ namespace Tayx.Graphy
 {
 	public class GraphyManager : MonoBehaviour
 	{
-		public enum ModuleState { FULL, TEXT, BASIC, BACKGROUND, OFF }
+		public enum ModuleState { FULL = 0, OFF = 4 }
 
 		public ModuleState FpsModuleState = ModuleState.FULL;
 		public ModuleState RamModuleState = ModuleState.FULL;

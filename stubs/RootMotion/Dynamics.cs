@@ -14,7 +14,7 @@ namespace RootMotion.Dynamics
 
 	public class PuppetMaster : MonoBehaviour
 	{
-		public enum Mode { Active, Kinematic, Disabled }
+		public enum Mode { Active = 0, Disabled = 2 }
 		public enum State { Alive, Dead }
 
 		public Mode mode = Mode.Active;

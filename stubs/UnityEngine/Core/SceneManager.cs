@@ -229,7 +229,6 @@ namespace UnityEngine.SceneManagement
 				SceneInfo info = NewScene(p.Name, p.BuildIndex);
 				s_Active = info.Handle;
 				foreach (SceneInfo i in old) Raise(sceneUnloaded, new Scene(i.Handle));
-				Time.LevelLoaded();
 				Raise(activeSceneChanged, before, new Scene(info.Handle));
 				Raise(sceneLoaded, new Scene(info.Handle), p.Mode);
 			}

@@ -6,7 +6,6 @@ namespace UnityEngine
 	public class Time
 	{
 		static float s_TimeScale = 1f;
-		static float s_LevelLoadTime;
 
 		public static float time { get; private set; }
 		public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : s_DeltaTime;
@@ -49,8 +48,6 @@ namespace UnityEngine
 
 		internal static void EndFixedStep() => inFixedTimeStep = false;
 
-		internal static void LevelLoaded() => s_LevelLoadTime = time;
-
 		internal static void Reset()
 		{
 			time = 0f;
@@ -63,7 +60,6 @@ namespace UnityEngine
 			maximumDeltaTime = 0.3333333f;
 			frameCount = 0;
 			s_TimeScale = 1f;
-			s_LevelLoadTime = 0f;
 			inFixedTimeStep = false;
 			captureFramerate = 0;
 		}

@@ -208,7 +208,6 @@ namespace UnityEngine
             return s;
         }
 
-        private float m_StartedAt;
 
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
@@ -217,7 +216,7 @@ namespace UnityEngine
             AnimationState s = State(animation);
             if (s == null) return false;
             if (m_Playing != null && m_Playing != s) m_Playing.enabled = false;
-            s.enabled = true; s.time = 0f; m_Playing = s; m_StartedAt = Time.time;
+            s.enabled = true; s.time = 0f; m_Playing = s;
             return true;
         }
 

@@ -4,16 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemCurveMode
-    {
-        Constant = 0,
-    }
-
-    public enum ParticleSystemGradientMode
-    {
-        Color = 0,
-    }
-
     public enum ParticleSystemStopBehavior
     {
         StopEmitting = 1,
@@ -30,22 +20,16 @@ namespace UnityEngine
         }
 
         private readonly Store m_Store = new Store();
-        private bool m_Playing, m_Paused, m_Emitting;
-        private int m_Count;
+        private bool m_Playing;
 
         [Serializable]
         public struct MinMaxCurve
         {
-            [SerializeField] private ParticleSystemCurveMode m_Mode;
-            [SerializeField] private float m_CurveMultiplier;
-            [SerializeField] private AnimationCurve m_CurveMin;
-            [SerializeField] private AnimationCurve m_CurveMax;
-            [SerializeField] private float m_ConstantMin;
             [SerializeField] private float m_ConstantMax;
 
             public MinMaxCurve(float constant) : this()
             {
-                m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMax = constant; m_ConstantMin = constant; m_CurveMultiplier = 1f;
+                m_ConstantMax = constant;
             }
 
             public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
@@ -56,13 +40,7 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            [SerializeField] private ParticleSystemGradientMode m_Mode;
-            [SerializeField] private Gradient m_GradientMin;
-            [SerializeField] private Gradient m_GradientMax;
-            [SerializeField] private Color m_ColorMin;
-            [SerializeField] private Color m_ColorMax;
-
-            public MinMaxGradient(Color color) : this() { m_Mode = ParticleSystemGradientMode.Color; m_ColorMin = color; m_ColorMax = color; }
+            public MinMaxGradient(Color color) : this() { }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
@@ -98,7 +76,7 @@ namespace UnityEngine
         [Obsolete("startSpeed property is deprecated. Use main.startSpeed or main.startSpeedMultiplier instead.")]
         public float startSpeed { get { return main.startSpeedMultiplier; } set { var m = main; m.startSpeedMultiplier = value; } }
 
-        public bool isPlaying { get { return m_Playing && !m_Paused; } }
+        public bool isPlaying { get { return m_Playing; } }
 
         private IEnumerable<ParticleSystem> Family(bool withChildren)
         {
@@ -109,21 +87,18 @@ namespace UnityEngine
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
-            foreach (ParticleSystem p in Family(withChildren)) { p.m_Playing = true; p.m_Emitting = true; p.m_Paused = false; }
+            foreach (ParticleSystem p in Family(withChildren)) p.m_Playing = true;
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
         // Particles live no time here, so a system that stops emitting has stopped.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
-            foreach (ParticleSystem p in Family(withChildren)) { p.m_Playing = false; p.m_Emitting = false; p.m_Paused = false; p.m_Count = 0; }
+            foreach (ParticleSystem p in Family(withChildren)) p.m_Playing = false;
         }
 
         public void Clear() { Clear(true); }
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem p in Family(withChildren)) p.m_Count = 0;
-        }
+        public void Clear(bool withChildren) { }
     }
 
     public class ParticleSystemRenderer : Renderer

@@ -250,8 +250,7 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
 
-        private bool m_Created;
-        public bool Create() { m_Created = true; return true; }
+        public bool Create() { return true; }
 
         public static RenderTexture active { get; set; }
 

@@ -107,14 +107,12 @@ namespace UnityEngine
     // A request started at construction; it is done when the response has come (or failed).
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        private readonly string m_Url;
         private readonly Task<HttpResult> m_Task;
 
-        public WWW(string url) { m_Url = url; m_Task = HttpTransport.Send("GET", url, null, null); }
+        public WWW(string url) { m_Task = HttpTransport.Send("GET", url, null, null); }
 
         public WWW(string url, WWWForm form)
         {
-            m_Url = url;
             m_Task = HttpTransport.Send("POST", url, form.data, form.headers);
         }
 

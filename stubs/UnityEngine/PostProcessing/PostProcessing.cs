@@ -84,7 +84,7 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public sealed class PostProcessLayer : MonoBehaviour
     {
-        public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing }
+        public enum Antialiasing { None = 0, SubpixelMorphologicalAntialiasing = 2 }
 
         public Antialiasing antialiasingMode = Antialiasing.None;
     }

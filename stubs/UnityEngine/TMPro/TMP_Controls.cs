@@ -10,8 +10,8 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler, ICanvasElement
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password }
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum ContentType { Standard = 0, Password = 7 }
+        public enum InputType { Standard = 0, Password = 2 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }

@@ -24,9 +24,7 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        private float m_Alpha = 1f;
-
-        public void SetAlpha(float alpha) { m_Alpha = alpha; }
+        public void SetAlpha(float alpha) { }
     }
 
     public sealed class RectTransformUtility

@@ -197,7 +197,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight = 0, RightToLeft = 1, TopToBottom = 3 }
 
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 

@@ -37,7 +37,6 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        private bool m_Expanded;
 
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -79,8 +78,8 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
 
         // The list opens and closes as a state only; the host chooses an item by setting value.
-        public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
-        public void Hide() { m_Expanded = false; }
+        public void Show() { }
+        public void Hide() { }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }
@@ -89,7 +88,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement
     {
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum InputType { Standard = 0, Password = 2 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         [SerializeField] private Mode m_Mode;
-        [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp;
         [SerializeField] private Selectable m_SelectOnDown;
         [SerializeField] private Selectable m_SelectOnLeft;
@@ -26,7 +25,7 @@ namespace UnityEngine.UI
 
         public static Navigation defaultNavigation
         {
-            get { var n = new Navigation(); n.m_Mode = Mode.Automatic; n.m_WrapAround = false; return n; }
+            get { var n = new Navigation(); n.m_Mode = Mode.Automatic; return n; }
         }
 
         public bool Equals(Navigation other)
@@ -45,9 +44,6 @@ namespace UnityEngine.UI
         [SerializeField] private Graphic m_TargetGraphic;
 
         private bool m_GroupsAllowInteraction = true;
-        private bool isPointerInside;
-        private bool isPointerDown;
-        private bool hasSelection;
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 
@@ -99,17 +95,11 @@ namespace UnityEngine.UI
             base.OnEnable();
             if (!s_Selectables.Contains(this))
                 s_Selectables.Add(this);
-            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-                hasSelection = true;
-            isPointerDown = false;
         }
 
         protected override void OnDisable()
         {
             s_Selectables.Remove(this);
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
             base.OnDisable();
         }
 
@@ -191,20 +181,14 @@ namespace UnityEngine.UI
                 return;
             if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
         }
 
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-                return;
-            isPointerDown = false;
-        }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; }
-        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
 
         public virtual void Select()
         {
