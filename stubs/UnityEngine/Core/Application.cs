@@ -62,8 +62,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
-		// Values the player's build settings give; host/ may set them through these setters.
-
 		public static int targetFrameRate { get; set; } = -1;
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 

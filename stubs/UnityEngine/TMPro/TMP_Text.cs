@@ -29,8 +29,6 @@ namespace TMPro
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
         public TMP_SpriteAsset spriteAsset { get { return m_spriteAsset; } set { m_spriteAsset = value; } }
         public bool havePropertiesChanged { get; set; }
-
-        // A simple measure: half the font size per character of the longest line, the font size per line.
     }
 
     [DisallowMultipleComponent]

@@ -77,7 +77,7 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
 
-        // The list opens and closes as a state only; the host chooses an item by setting value.
+        // The list is not drawn; the host chooses an item by setting value.
         public void Show() { }
         public void Hide() { }
 

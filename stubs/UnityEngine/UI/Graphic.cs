@@ -74,7 +74,5 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set { m_Text = value ?? string.Empty; SetVerticesDirty(); SetLayoutDirty(); }
         }
-
-        // Simple measure: half the font size per character of the longest line.
     }
 }
