@@ -208,7 +208,6 @@ namespace UnityEngine
             return s;
         }
 
-
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode)

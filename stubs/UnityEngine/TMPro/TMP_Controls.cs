@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler, ICanvasElement
+    public class TMP_InputField : Selectable, IBeginDragHandler, IDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
         public enum ContentType { Standard = 0, Password = 7 }
         public enum InputType { Standard = 0, Password = 2 }

@@ -34,7 +34,7 @@ namespace TMPro
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(CanvasRenderer))]
-    public class TextMeshProUGUI : TMP_Text, ILayoutElement
+    public class TextMeshProUGUI : TMP_Text
     {
     }
 }

@@ -37,7 +37,6 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -86,7 +85,7 @@ namespace UnityEngine.UI
         public virtual void OnCancel(BaseEventData eventData) { Hide(); }
     }
 
-    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement
+    public class InputField : Selectable, IBeginDragHandler, IDragHandler, IPointerClickHandler, ISubmitHandler
     {
         public enum InputType { Standard = 0, Password = 2 }
 

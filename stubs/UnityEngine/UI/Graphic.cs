@@ -4,18 +4,10 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public interface ICanvasElement
-    {
-    }
-
-    public interface IMaskable { }
-    public interface IClippable { }
-    public interface IMaterialModifier { }
-
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(CanvasRenderer))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
 
@@ -43,11 +35,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic, IMaskable, IClippable, IMaterialModifier
+    public abstract class MaskableGraphic : Graphic
     {
     }
 
-    public class Image : MaskableGraphic, ILayoutElement
+    public class Image : MaskableGraphic
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private bool m_PreserveAspect;
@@ -65,7 +57,7 @@ namespace UnityEngine.UI
         public Texture texture { get { return m_Texture; } set { m_Texture = value; SetAllDirty(); } }
     }
 
-    public class Text : MaskableGraphic, ILayoutElement
+    public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = string.Empty;
 

@@ -4,16 +4,9 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
-    {
-    }
-
-    public interface ILayoutController { }
-    public interface ILayoutGroup : ILayoutController { }
-
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    public abstract class LayoutGroup : UIBehaviour
     {
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
     [SelectionBase]
     [DisallowMultipleComponent]
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler
     {
         public enum MovementType { Unrestricted, Elastic }
 
