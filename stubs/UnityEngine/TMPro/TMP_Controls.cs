@@ -8,10 +8,10 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler, ICanvasElement
+    public class TMP_InputField : Selectable, IBeginDragHandler, IDragHandler, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password }
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum ContentType { Standard = 0, Password = 7 }
+        public enum InputType { Standard = 0, Password = 2 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -30,12 +30,9 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private bool m_RestoreOriginalTextOnEscape = true;
-        [SerializeField] private bool m_OnFocusSelectAll = true;
 
         private bool m_Focused;
         private string m_OriginalText = "";
-        private int m_CaretPosition;
-        private int m_SelectAnchor;
 
         public bool wasCanceled { get; private set; }
 
@@ -54,8 +51,6 @@ namespace TMPro
             if (m_Text == value)
                 return;
             m_Text = value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_Text.Length;
-            if (m_SelectAnchor > m_Text.Length) m_SelectAnchor = m_Text.Length;
             UpdateLabel();
             if (sendCallback)
                 m_OnValueChanged.Invoke(m_Text);
@@ -76,8 +71,6 @@ namespace TMPro
             m_Focused = true;
             wasCanceled = false;
             m_OriginalText = m_Text;
-            m_CaretPosition = m_Text.Length;
-            m_SelectAnchor = m_OnFocusSelectAll ? 0 : m_CaretPosition;
         }
 
         public void DeactivateInputField(bool clearSelection = false)

@@ -37,8 +37,6 @@ namespace UnityEngine.UI
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        private bool m_Expanded;
-
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -78,18 +76,18 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
 
-        // The list opens and closes as a state only; the host chooses an item by setting value.
-        public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
-        public void Hide() { m_Expanded = false; }
+        // The list is not drawn; the host chooses an item by setting value.
+        public void Show() { }
+        public void Hide() { }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }
         public virtual void OnCancel(BaseEventData eventData) { Hide(); }
     }
 
-    public class InputField : Selectable, IUpdateSelectedHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler, ISubmitHandler, ICanvasElement
+    public class InputField : Selectable, IBeginDragHandler, IDragHandler, IPointerClickHandler, ISubmitHandler
     {
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum InputType { Standard = 0, Password = 2 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
@@ -106,8 +104,6 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
 
         private bool m_Focused;
-        private int m_CaretPosition;
-        private int m_SelectAnchor;
 
         public bool wasCanceled { get; private set; }
 
@@ -126,8 +122,6 @@ namespace UnityEngine.UI
             if (m_Text == value)
                 return;
             m_Text = value;
-            if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_Text.Length;
-            if (m_SelectAnchor > m_Text.Length) m_SelectAnchor = m_Text.Length;
             UpdateLabel();
             if (sendCallback)
                 m_OnValueChanged.Invoke(m_Text);
@@ -147,7 +141,6 @@ namespace UnityEngine.UI
                 return;
             m_Focused = true;
             wasCanceled = false;
-            m_CaretPosition = m_SelectAnchor = m_Text.Length;
         }
 
         public void DeactivateInputField()
