@@ -41,6 +41,7 @@ public class GUIAnimalsConsole : GUIWindow
         _cheatCategorys.Add(new FoodWipeCheats());
         _cheatCategorys.Add(new CameraShakeCheats());
         _cheatCategorys.Add(new CheatsTester());
+        _cheatCategorys.Add(new AutoSaveCheats());
 
         // Without an animals manager no buttons are built at all.
         if (_animalsManager)

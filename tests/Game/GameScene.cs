@@ -190,7 +190,7 @@ static class GameScene
 	}
 
 	// A component that stays asleep, registered as its class's instance (if it has one) as the scene's order would leave it.
-	static T Inactive<T>(string name) where T : Component
+	public static T Inactive<T>(string name) where T : Component
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
