@@ -892,6 +892,7 @@ public class SaveFileManager : MonoBehaviour
         timeDyn = Time.realtimeSinceStartup;
 
         _timeController.SetTimePeriod(saveFile.TimePeriodID, date.Hour, date.Year, date.Minute);
+        WeatherForecast.Instance.ForceWeather((WeatherForecast.WeatherType)saveFile.WeatherType);
 
         _enviroManager.SetCurrentTemperature(saveFile.Temperature);
 

@@ -70,11 +70,10 @@ static class GameScene
 		saves.AddComponent<SaveFileManager>();
 		saves.AddComponent<CheatDetectionManager>();
 		Root("CustomModeManager").AddComponent<CustomModeManager>();
+		Root("SendInfoAnalytics").AddComponent<SendInfoAnalytics>();
 		var printer = Root("DialoguePrinter").AddComponent<DialoguePrinter>();
 		SceneData.Set(printer, "_text", Child(printer.gameObject, "Text").AddComponent<Text>());
 		Root("BuildingAdministrator").AddComponent<BuildingAdministrator>();
-		var quests = Root("QuestManager").AddComponent<QuestManager>();
-		SceneData.Set(quests, "m_Harvester", Inactive<Harvester>("Harvester"));
 
 		// Windows sit under the canvas, closed; the manager itself needs every window of the game in
 		// its Awake, so it stays asleep and is registered with the windows the jobs open.
@@ -82,7 +81,6 @@ static class GameScene
 		canvas.AddComponent<Canvas>();
 		var pauseMenu = Window<GUIPauseMenu>(canvas, "PauseMenu");
 		var gui = Inactive<GUIManager>("GUIManager");
-		gui.transform.SetParent(canvas.transform, false);
 		SceneData.Set(gui, "_pauseMenu", pauseMenu);
 		SceneData.Set(gui, "_guiReqMaterials", Window<GUIReqMaterials>(canvas, "ReqMaterials"));
 		SceneData.Set(gui, "_allWindows", new List<GUIWindow> { pauseMenu });
@@ -90,13 +88,24 @@ static class GameScene
 		Fill(interactions);
 		Child(((GameObject)SceneData.Get(interactions, "_SpaceAction")), "Key").AddComponent<Text>();
 
-		// Singletons whose Awake or Start needs far more of the scene than the jobs use.
+		// Singletons whose Awake or Start needs far more of the scene than the jobs use (the quests:
+		// the game's quests by name and the harvester).
+		var quests = Inactive<QuestManager>("QuestManager");
+		foreach (var list in new[] { "m_StartingQuests", "m_MainQuests", "m_ObsoleteQuests" })
+			SceneData.Set(quests, list, new Quest[0]);
 		Inactive<GameManager>("GameManager");
-		Inactive<CameraController>("CameraController");
+		var cameraController = Inactive<CameraController>("CameraController");
 		Inactive<AmbientAudio>("AmbientAudio");
+		Inactive<InfoAmountItemsInventory>("InfoAmountItemsInventory");
 		Inactive<MultiSceneManager>("MultiSceneManager");
 
-		BuildPlayer(Root("Player"));
+		var player = Root("Player");
+		BuildPlayer(player);
+		// The point the camera follows on the player, as the controller's Awake would take it up.
+		var cameraTarget = Root("PlayerCameraTarget").AddComponent<CameraTarget>();
+		SceneData.Set(cameraTarget, "_follow", player.transform);
+		SceneData.Set(cameraController, "_playerCameraTarget", cameraTarget);
+		SceneData.Set(cameraController, "_target", cameraTarget);
 
 		foreach (var root in ms_Roots)
 			root.SetActive(true);
@@ -159,7 +168,9 @@ static class GameScene
 		SceneData.Set(inventory, "_backpack", backpack);
 		var holder = Child(go, "AdditionalItemHolder").AddComponent<AdditionalItemHolder>();
 		SceneData.Set(inventory, "_additionalItemHolder", holder);
-		SceneData.Set(go.AddComponent<Player>(), "_additionalItemHolder", holder);
+		var player = go.AddComponent<Player>();
+		SceneData.Set(player, "_additionalItemHolder", holder);
+		SceneData.Set(player, "m_MoneySounds", new[] { new AudioClip() });
 	}
 
 	// Periods run a month each from January; winter brings snow, the rest rain.
@@ -189,12 +200,12 @@ static class GameScene
 		return go.AddComponent<T>();
 	}
 
-	// A component that stays asleep, registered as its class's instance (if it has one) as the scene's order would leave it.
+	// A component that stays asleep, registered as its class's instance (if it has one) as the scene's
+	// order would leave it. It is held outside the scene, so no search of the scene (a save) meets it
+	// and nothing that switches its object on wakes it.
 	public static T Inactive<T>(string name) where T : Component
 	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		var component = go.AddComponent<T>();
+		var component = SceneData.CreatePrefab(name).AddComponent<T>();
 		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 		var property = typeof(T).GetProperty("Instance", statics);
 		if (property != null)

@@ -1,0 +1,93 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using WeatherType = WeatherForecast.WeatherType;
+
+public class SaveTests
+{
+	// Row 3: a save written in the game brings back, through the load the scene's start runs for a
+	// selected save, the date, period, weather, money, a backpack item and a manager's string; the
+	// autosave is written when its timer runs out, but put off while an activity runs.
+	[Fact]
+	public void SaveLoadsBackAndAutosaveWaitsForActivities()
+	{
+		GameScene.Open();
+		BuildSavePart();
+		var potato = GameScene.Kind("Potato");
+		GameScene.Inventory.AddItemsToInventory(potato, 3);
+		GameScene.Player.ChangeMoneyViaGameMechanic(250);
+		GameScene.Time.SetTimePeriod(6, 14, 1951, 30);
+		WeatherForecast.Instance.ForceWeather(WeatherType.Storm);
+		CustomModeManager.CustomModeActivated = true;
+		CustomModeManager.Instance.SetupTimeMulti(2f);
+
+		string name = SaveFileManager.Instance.SaveGame();
+		Assert.True(File.Exists(SaveSystemGame.Path + "/" + name));
+
+		GameScene.Inventory.Clear();
+		GameScene.Player.ChangeMoneyViaGameMechanic(-100);
+		GameScene.Time.ForceTimePeriodChange(1);
+		WeatherForecast.Instance.ForceWeather(WeatherType.ClearSunny);
+		CustomModeManager.Instance.SetupTimeMulti(1f);
+		SaveFileManager.Instance.LoadSaveFile(name);
+		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
+			Engine.Run(1);
+
+		Assert.False(SaveFileManager.IsLoading);
+		Assert.Equal(6, GameScene.Time.CurrentTimePeriodID);
+		Assert.Equal("1951-07-01 14:30", GameScene.Time.CurrentDate.ToString("yyyy-MM-dd HH:mm"));
+		Assert.Equal(WeatherType.Storm, WeatherForecast.Instance.CurrentWeatherType);
+		Assert.Equal(250, GameScene.Player.GetMoney);
+		Assert.Equal(3, GameScene.Backpack.GetNumberOfItems(potato));
+		Assert.Equal(2f, CustomModeManager.Instance.GetTimeMulti);
+
+		// The autosave timer runs out: a save marked AutoSave is written and the timer starts again.
+		var saves = SaveFileManager.Instance;
+		foreach (var file in Directory.GetFiles(SaveSystemGame.Path))
+			SaveSystemGame.DeleteSaveFile(Path.GetFileName(file));
+		saves.SetTimeAutoSave = 1200f;
+		Engine.Run(1);
+		var autosave = Assert.Single(Directory.GetFiles(SaveSystemGame.Path));
+		Assert.True(SaveSystemGame.Load(Path.GetFileName(autosave)).AutoSave);
+		Assert.True((float)SceneData.Get(saves, "_timeAutoSave") < 1f);
+
+		// Refused: while the player holds a bucket of water, the autosave is put off two minutes.
+		SaveSystemGame.DeleteSaveFile(Path.GetFileName(autosave));
+		GameScene.Player.ForceSetActivity(typeof(HoldingBucketWaterActivity), GameScene.NewItem(GameScene.Kind("BucketWater")).gameObject);
+		saves.SetTimeAutoSave = 1200f;
+		Engine.Run(1);
+		Assert.Empty(Directory.GetFiles(SaveSystemGame.Path));
+		Assert.Equal(1080f, (float)SceneData.Get(saves, "_timeAutoSave"), 0.1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// What saving and loading pass through besides the common part: the player's body, the title
+	// scene's cloud, the world's item and animal managers, and the area streamer woken as the load
+	// needs it.
+	static void BuildSavePart()
+	{
+		var player = GameScene.Player.gameObject;
+		var states = new GameObject("KazioStates");
+		states.SetActive(false);
+		new GameObject("Overburden").AddComponent<CharacterState_Overburden>().transform.SetParent(states.transform);
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		GameScene.Inactive<GUICharacterStates>("GUICharacterStates");
+		player.AddComponent<Physiology>();
+		var alcoholism = player.AddComponent<Alcoholism>();
+		SceneData.Set(alcoholism, "m_cNeedToDrinkOverIntensity", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(alcoholism, "m_cLiverDamageOveralcoholLevel", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(GameScene.Player, "MoralitySystem", player.AddComponent<MoralitySystem>());
+		new GameObject("SteamCloud").AddComponent<SteamCloud>();
+		GameScene.Inactive<AchievementsManager>("AchievementsManager");
+		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
+		GameScene.Inactive<AnimalsManager>("AnimalsManager");
+		GameScene.Inactive<AnimalDelayedBuffer>("AnimalDelayedBuffer");
+		var streamer = new GameObject("MultiSceneManager");
+		streamer.SetActive(false);
+		SceneData.Set(streamer.AddComponent<MultiSceneManager>(), "m_sSceneNames", new string[0]);
+		streamer.SetActive(true);
+		Engine.Run(1);
+	}
+}
