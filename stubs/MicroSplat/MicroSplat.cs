@@ -2,29 +2,28 @@
 // keeps for real) and the terrain component with its sync of all terrains.
 using UnityEngine;
 
-/// <summary>Properties of each terrain texture: a table of colours by texture index and channel.</summary>
+/// <summary>Properties of the terrain textures: a table of 32 x 32 colours, read at (x, y) as values[y * 32 + x].</summary>
 public class MicroSplatPropData : ScriptableObject
 {
-	public const int TextureCount = 32;
-	public const int ChannelCount = 16;
+	public const int Size = 32;
 
 	[SerializeField] Color[] values = NewValues();
 
 	static Color[] NewValues()
 	{
-		Color[] v = new Color[TextureCount * ChannelCount];
+		Color[] v = new Color[Size * Size];
 		for (int i = 0; i < v.Length; i++) v[i] = Color.white;
 		return v;
 	}
 
-	public Color GetValue(int textureIndex, int channel)
+	public Color GetValue(int x, int y)
 	{
-		return values[textureIndex * ChannelCount + channel];
+		return values[y * Size + x];
 	}
 
-	public void SetValue(int textureIndex, int channel, Color value)
+	public void SetValue(int x, int y, Color value)
 	{
-		values[textureIndex * ChannelCount + channel] = value;
+		values[y * Size + x] = value;
 	}
 }
 
