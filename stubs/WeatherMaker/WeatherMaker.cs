@@ -1,7 +1,7 @@
 // Stand-in for the Weather Maker package: its manager scripts, weather zone, profiles, celestial objects and
 // audio. Rendering, particles and sound are not simulated (the scripts hold what is set on them); the day/night
 // cycle computes the sun's height from its date, latitude and longitude, and from it the day, dawn/dusk and
-// night multipliers.
+// night multipliers; the precipitation manager moves the rain's intensity to the weather zone's profile.
 using System;
 using UnityEngine;
 
@@ -44,9 +44,12 @@ namespace DigitalRuby.WeatherMaker
 		public float m_fFogFarRange;
 		public float m_fSunBaseIntensity = 1f;
 		public float m_fSunShadowStrength = 1f;
+		/// <summary>Intensity of the rain this weather brings, 0 to 1 (none for dry or snowy weather).</summary>
+		public float RainIntensity;
 	}
 
-	/// <summary>A zone that holds a weather profile and the times of its transitions.</summary>
+	/// <summary>A zone that holds a weather profile and the times of its transitions: once both the transition
+	/// and the hold have run out, a new transition to the profile starts, then a hold.</summary>
 	public class WeatherMakerWeatherZoneScript : MonoBehaviour
 	{
 		public WeatherMakerProfileScript SingleProfile;
@@ -54,6 +57,23 @@ namespace DigitalRuby.WeatherMaker
 		public RangeOfFloats HoldDuration = new RangeOfFloats(600f, 1200f);
 		public float secondsRemainingHold;
 		public float secondsRemainingTransition;
+
+		void Update()
+		{
+			if (secondsRemainingTransition > 0f)
+			{
+				secondsRemainingTransition = Mathf.Max(0f, secondsRemainingTransition - Time.deltaTime);
+			}
+			else if (secondsRemainingHold > 0f)
+			{
+				secondsRemainingHold -= Time.deltaTime;
+			}
+			else
+			{
+				secondsRemainingTransition = UnityEngine.Random.Range(TransitionDuration.Minimum, TransitionDuration.Maximum);
+				secondsRemainingHold = UnityEngine.Random.Range(HoldDuration.Minimum, HoldDuration.Maximum);
+			}
+		}
 	}
 
 	public class WeatherMakerNullZoneScript : MonoBehaviour
@@ -95,8 +115,20 @@ namespace DigitalRuby.WeatherMaker
 		public float Intensity;
 	}
 
+	/// <summary>Moves the intensity of its child "Rain" to the rain of the weather zone's profile over the zone's
+	/// transition.</summary>
 	public class WeatherMakerPrecipitationManagerScript : MonoBehaviour
 	{
+		void Update()
+		{
+			WeatherMakerWeatherZoneScript zone = FindObjectOfType<WeatherMakerWeatherZoneScript>();
+			Transform rain = transform.Find("Rain");
+			// Both times out: the zone starts its transition to the profile first.
+			if (zone == null || zone.SingleProfile == null || rain == null || (zone.secondsRemainingTransition <= 0f && zone.secondsRemainingHold <= 0f)) return;
+			WeatherMakerFallingParticleScript3D script = rain.GetComponent<WeatherMakerFallingParticleScript3D>();
+			float t = zone.secondsRemainingTransition > 0f ? Mathf.Clamp01(Time.deltaTime / zone.secondsRemainingTransition) : 1f;
+			script.Intensity = Mathf.Lerp(script.Intensity, zone.SingleProfile.RainIntensity, t);
+		}
 	}
 
 	public class WeatherMakerSkyManagerScript : MonoBehaviour
