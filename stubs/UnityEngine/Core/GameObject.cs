@@ -118,11 +118,11 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			if (!includeInactive && !activeInHierarchy) return default;
 			T mine = GetComponent<T>();
 			if (mine != null) return mine;
 			foreach (Transform child in m_Transform.m_Children)
 			{
+				if (!includeInactive && !child.m_GameObject.activeInHierarchy) continue;
 				T found = child.m_GameObject.GetComponentInChildren<T>(includeInactive);
 				if (found != null) return found;
 			}
