@@ -1392,7 +1392,7 @@ public class Cart : Vehicle, IInteractive, IJointConnectee, ISlotSnapper, ISaveO
 
     /// <summary>
     /// Counts the carried units per item data across load-zone children, the stacks among them, the
-    /// dynamic stack's child items and its container. Woodwork and livestock items under the load
+    /// dynamic stack's slot items and its container. Woodwork and livestock items under the load
     /// zone are left out, as the inline comments explain.
     /// </summary>
     public Dictionary<ItemData, int> GetAllCarriedItemDatas()
@@ -1443,6 +1443,7 @@ public class Cart : Vehicle, IInteractive, IJointConnectee, ISlotSnapper, ISaveO
 
         foreach(Item item in m_DynamicStack.GetComponentsInChildren<Item>(true))
         {
+            if (m_DynamicStack.ItemContainer.ContainedItems.ContainsKey(item)) continue;
             if (dictItemDatasCount.ContainsKey(item.ItemData))
             {
                 dictItemDatasCount[item.ItemData]++;
@@ -1515,6 +1516,7 @@ public class Cart : Vehicle, IInteractive, IJointConnectee, ISlotSnapper, ISaveO
 
         foreach (Item item in m_DynamicStack.GetComponentsInChildren<Item>(true))
         {
+            if (m_DynamicStack.ItemContainer.ContainedItems.ContainsKey(item)) continue;
             AddToItemsInfo(item, 1, ref fullInfos);
         }
 

@@ -218,7 +218,7 @@ public class Race: MonoBehaviour
         starter.SetActive(true);
         starter.transform.position = m_tStarterPoint.position;
         starter.transform.rotation = m_tStarterPoint.rotation;
-        NPCDelayedBuffer.Instance.GetNPCByName(m_sNPCRacerBufforName).GetComponent<AINPC>().SetBlockTurningOff = true;
+        NPCDelayedBuffer.Instance.GetNPCByName(m_sNPCRacerBufforName, true).GetComponent<AINPC>().SetBlockTurningOff = true;
     }
 
     public virtual void SetupDrivers()
@@ -248,10 +248,8 @@ public class Race: MonoBehaviour
 
             m_fTimer = 1.0f;
             m_iRewardStep = -1;
-            // The money step is counted only when m_iMoney is above 0. OnNextReward, however,
-            // always spends step -1 on money, so it can push the item index past the end when the
-            // money is 0 and there are items.
-            m_iRewardsSum = m_Items.Length + (m_iMoney > 0 ? 1 : 0);
+            // Step -1 is the money step, spent by OnNextReward even when m_iMoney is 0.
+            m_iRewardsSum = m_Items.Length + 1;
 
             QuestManager.Instance.OnQuestEvent(Quest.Event.RaceWon, name);
 
@@ -263,7 +261,7 @@ public class Race: MonoBehaviour
         }
 
         // Undoes the turning block set in SetupStarter, on both a win and a loss.
-        NPCDelayedBuffer.Instance.GetNPCByName(m_sNPCRacerBufforName).GetComponent<AINPC>().SetBlockTurningOff = false;
+        NPCDelayedBuffer.Instance.GetNPCByName(m_sNPCRacerBufforName, true).GetComponent<AINPC>().SetBlockTurningOff = false;
     }
 
     public virtual void OnPlayerWon()
