@@ -51,7 +51,6 @@ static class GameScene
 		enviro.m_cSnowOverYear = new AnimationCurve(new Keyframe(0f, 0f));
 		enviro.m_MircroSplatPropData = ScriptableObject.CreateInstance<MicroSplatPropData>();
 		enviro.m_GrassTintOverYear = new Gradient();
-		SceneData.Set(enviro, "m_iGrassTintID", 31); // TEMPORARY: until the MicroSplat stand-in holds texture 33
 
 		var forecast = Root("WeatherForecast").AddComponent<WeatherForecast>();
 		SceneData.Set(forecast, "_weatherZone", zone);
