@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -9,6 +11,9 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		// With GAME_STANDIN_SERVER set, the feedback server's replacement answers at that address (stubs/FeedbackServer).
+		string server = Environment.GetEnvironmentVariable("GAME_STANDIN_SERVER");
+		using var feedback = string.IsNullOrEmpty(server) ? null : new FeedbackServer(server, Path.Combine(Path.GetDirectoryName(Application.persistentDataPath), "FeedbackServer"));
 		TitleScene.Load();
 		// The game scene is not written: the host tells what it would start with.
 		SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("Host: scene loaded: " + scene.name

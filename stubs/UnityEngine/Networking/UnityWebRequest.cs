@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: UnityWebRequest and its handlers; requests go out for real through HttpClient.
+// The setting GAME_STANDIN_SERVER (a base address, e.g. http://127.0.0.1:8731/) sends every request of WWW and UnityWebRequest
+// there in place of the scheme and host the code names (the feedback server's replacement, stubs/FeedbackServer, answers there).
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -27,6 +29,9 @@ namespace UnityEngine.Networking
                 var result = new HttpResult();
                 try
                 {
+                    string server = Environment.GetEnvironmentVariable("GAME_STANDIN_SERVER");
+                    if (!string.IsNullOrEmpty(server))
+                        url = server.TrimEnd('/') + new Uri(url).PathAndQuery;
                     var request = new HttpRequestMessage(new HttpMethod(method), url);
                     string contentType = null;
                     if (headers != null)
