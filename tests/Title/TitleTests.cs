@@ -18,7 +18,7 @@ public class TitleTests : IDisposable
 
 	static TitleTests()
 	{
-		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "title-tests-" + Environment.ProcessId));
+		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "title-tests-" + Guid.NewGuid().ToString("N")));
 	}
 
 	public TitleTests()
