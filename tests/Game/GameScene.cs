@@ -25,6 +25,7 @@ static class GameScene
 	public static void Open()
 	{
 		Launch.FirstRun();
+		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, false);
 		// What the title scene leaves to the game scene: its controller support, the settings and the version.
 		Inactive<ControllerSupport>("ControllerSupport");
 		new Settings();
@@ -109,6 +110,7 @@ static class GameScene
 		foreach (var root in ms_Roots)
 			root.SetActive(true);
 		SaveFileManager.Instance.ItemDatas.Add(Inventory.Backpack.ItemData);
+		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, true);
 		Engine.Run(1);
 		// Registered once the player's start has applied the settings, which would need the
 		// post-processing profiles that nothing ships.

@@ -7,8 +7,8 @@ using WeatherType = WeatherForecast.WeatherType;
 public class SaveTests
 {
 	// Row 3: a save written in the game brings back, through the load the scene's start runs for a
-	// selected save, the date, period, weather, money, a backpack item and a manager's string; the
-	// autosave is written when its timer runs out, but put off while an activity runs.
+	// selected save, the date, period, weather, money, a backpack item and a manager's string (the
+	// income); the autosave is written when its timer runs out, but put off while an activity runs.
 	[Fact]
 	public void SaveLoadsBackAndAutosaveWaitsForActivities()
 	{
@@ -19,17 +19,14 @@ public class SaveTests
 		GameScene.Player.ChangeMoneyViaGameMechanic(250);
 		GameScene.Time.SetTimePeriod(6, 14, 1951, 30);
 		WeatherForecast.Instance.ForceWeather(WeatherType.Storm);
-		CustomModeManager.CustomModeActivated = true;
-		CustomModeManager.Instance.SetupTimeMulti(2f);
 
 		string name = SaveFileManager.Instance.SaveGame();
 		Assert.True(File.Exists(SaveSystemGame.Path + "/" + name));
 
 		GameScene.Inventory.Clear();
-		GameScene.Player.ChangeMoneyViaGameMechanic(-100);
+		GameScene.Player.ChangeMoneyViaGameMechanic(50);
 		GameScene.Time.ForceTimePeriodChange(1);
 		WeatherForecast.Instance.ForceWeather(WeatherType.ClearSunny);
-		CustomModeManager.Instance.SetupTimeMulti(1f);
 		SaveFileManager.Instance.LoadSaveFile(name);
 		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
 			Engine.Run(1);
@@ -40,7 +37,7 @@ public class SaveTests
 		Assert.Equal(WeatherType.Storm, WeatherForecast.Instance.CurrentWeatherType);
 		Assert.Equal(250, GameScene.Player.GetMoney);
 		Assert.Equal(3, GameScene.Backpack.GetNumberOfItems(potato));
-		Assert.Equal(2f, CustomModeManager.Instance.GetTimeMulti);
+		Assert.Equal("0|250|0|0|0|0|0", SendInfoAnalytics.Instance.SaveInformation());
 
 		// The autosave timer runs out: a save marked AutoSave is written and the timer starts again.
 		var saves = SaveFileManager.Instance;
@@ -79,6 +76,7 @@ public class SaveTests
 		SceneData.Set(alcoholism, "m_cNeedToDrinkOverIntensity", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(alcoholism, "m_cLiverDamageOveralcoholLevel", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(GameScene.Player, "MoralitySystem", player.AddComponent<MoralitySystem>());
+		new GameObject("SteamManager").AddComponent<SteamManager>();
 		new GameObject("SteamCloud").AddComponent<SteamCloud>();
 		GameScene.Inactive<AchievementsManager>("AchievementsManager");
 		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
