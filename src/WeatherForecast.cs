@@ -159,6 +159,7 @@ public class WeatherForecast : MonoBehaviour,ITimeHasChangedListener
     {
         Debug.Log("Forcing weather: " + weatherType);
         CurrentWeatherType = weatherType;
+        m_WeatherStartDate = TimeController.Instance.CurrentDate;
         // Ripples are switched off first; only Rain and Storm turn them back on.
         _rainRipples.SetActive(false);
         // An unmatched value such as _MAX keeps the clear profile and zero overcast target.
@@ -264,8 +265,7 @@ public class WeatherForecast : MonoBehaviour,ITimeHasChangedListener
             return;
         }
         
-        // Measured from the last forced change; m_WeatherStartDate is only set by
-        // ForceRandomWeather and ForceBaseWeather.
+        // Measured from the last forced change; every ForceWeather sets m_WeatherStartDate.
         _span = currentDateTime - m_WeatherStartDate;
 
         // A random pick equal to the base type counts as base, so the next switch waits the longer

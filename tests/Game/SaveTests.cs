@@ -25,11 +25,12 @@ public class SaveTests
 
 		GameScene.Inventory.Clear();
 		GameScene.Player.ChangeMoneyViaGameMechanic(50);
-		GameScene.Time.ForceTimePeriodChange(1);
+		GameScene.Time.ForceTimePeriodChange(-1);
 		WeatherForecast.Instance.ForceWeather(WeatherType.ClearSunny);
 		SaveFileManager.Instance.LoadSaveFile(name);
 		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
 			Engine.Run(1);
+		Engine.Run(120); // the loaded weather holds past the forecast's next tick
 
 		Assert.False(SaveFileManager.IsLoading);
 		Assert.Equal(6, GameScene.Time.CurrentTimePeriodID);
