@@ -20,8 +20,6 @@ public class TimeWeatherTests
 	public void TimePassesAndMidnightStartsTheNextPeriod()
 	{
 		GameScene.Open();
-		// The scene's grass tint, which GameScene still sets aside to 31.
-		SceneData.Set(EnviroManager.Instance, "m_iGrassTintID", 33);
 		TimeController time = GameScene.Time;
 		var listener = new Listener();
 		time.SubscribeTimeHasChangedListener(listener);
