@@ -12,7 +12,7 @@ public class PhysiologyTests
 	// What the player prefab adds for the body: clothing (none worn), the water check, the physiology in a
 	// mild climate, and the character states under KazioStates; the states' icon panel, the closed map
 	// window the physiology asks about fast travel, the achievement counter (asleep) and the event system.
-	static Physiology Body()
+	internal static Physiology Body()
 	{
 		var panel = new GameObject("CharacterStates");
 		panel.SetActive(false);

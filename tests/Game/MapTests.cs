@@ -1,0 +1,179 @@
+using System;
+using System.Reflection;
+using Michsky.UI.Dark;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+public class MapTests
+{
+	// The world's fast-travel points, and the player's map window as the scene holds it, closed: its parts
+	// as children, the animal and trap markers and the personal marker on the window itself, the legend's
+	// four switches, a marker for each point (and one, the bridge, with no point), a hidden place far
+	// away; then what travelling touches: progress bar, plot areas, notifier, world items, crops, camera.
+	static GUIMap Map()
+	{
+		var points = new GameObject("FastTravelSystem");
+		Child(points, "Mill").transform.position = new Vector3(300f, 0f, 0f);
+		Child(points, "Church").transform.position = new Vector3(0f, 0f, -600f);
+
+		var go = new GameObject("Map");
+		go.SetActive(false);
+		var map = go.AddComponent<GUIMap>();
+		Fill(go.AddComponent<AnimalsAndTrapsMarkers>());
+		var marker = SceneData.CreatePrefab("Marker");
+		marker.AddComponent<RectTransform>();
+		marker.AddComponent<Image>();
+		SceneData.Set(go.GetComponent<AnimalsAndTrapsMarkers>(), "_markerPrefab", marker);
+		Fill(go.AddComponent<PersonalMarker>());
+		SceneData.Set(map, "_animalsTrapMarkers", go.GetComponent<AnimalsAndTrapsMarkers>());
+		SceneData.Set(map, "_personalMarker", go.GetComponent<PersonalMarker>());
+		Fill(map);
+		((GameObject)SceneData.Get(map, "m_RecoveryConfirmation")).SetActive(false);
+		var legend = (MapLegend)SceneData.Get(map, "_mapLegend");
+		var labels = new LegendLabel[4];
+		var list = ((Transform)SceneData.Get(map, "_legendList")).gameObject;
+		foreach (string name in new[] { "Tekla", "Traps", "Animals", "Player" })
+		{
+			var label = Child(list, name);
+			labels[Array.IndexOf(labels, null)] = label.AddComponent<LegendLabel>();
+			SceneData.Set(label.GetComponent<LegendLabel>(), "_switchManager", label.AddComponent<SwitchManager>());
+			SceneData.Set(label.GetComponent<LegendLabel>(), "_label", label.AddComponent<TextMeshProUGUI>());
+			label.AddComponent<ControllerNavigationElement>();
+		}
+		SceneData.Set(legend, "_legendLabels", labels);
+		legend.gameObject.AddComponent<ControllerNavigation>();
+		((GameObject)SceneData.Get(map, "m_SelectedArea")).AddComponent<ControllerNavigation>();
+		((Component)SceneData.Get(map, "_idleFarmPanel")).gameObject.AddComponent<ControllerNavigation>();
+		var clamp = new AnimationCurve(new Keyframe(0f, 1000f));
+		SceneData.Set(map, "m_acPanClampXByZoom", clamp);
+		SceneData.Set(map, "m_acPanClampYByZoom", clamp);
+		SceneData.Set(map, "_farmSizeIcons", new[] { Child(go, "Size1").AddComponent<Image>(), Child(go, "Size2").AddComponent<Image>(), Child(go, "Size3").AddComponent<Image>() });
+		SceneData.Set(map, "m_rtMarkers", new RectTransform[0]);
+		SceneData.Set(map, "m_rtHidden", new[] { Marker(map, "Well", new Vector3(1500f, 0f, 1500f)) });
+		SceneData.Set(map, "m_rtFastTravel", new[] { Marker(map, "Mill", new Vector3(300f, 0f, 0f)), Marker(map, "Church", new Vector3(0f, 0f, -600f)), Marker(map, "Bridge", new Vector3(100f, 0f, -600f)) });
+		SceneData.Set(GUIManager.Instance, "_guiMap", map);
+
+		var bar = new GameObject("ProgressBar");
+		bar.SetActive(false);
+		Fill(bar.AddComponent<GUIProgressBar>());
+		bar.SetActive(true);
+		var plots = new GameObject("PlotAreaManager");
+		plots.SetActive(false);
+		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", Child(plots, "Camera").AddComponent<Camera>());
+		plots.SetActive(true);
+		Asleep<GUIQuestNotifier>("QuestNotifier");
+		Asleep<WorldItemsManager>("WorldItemsManager");
+		Asleep<CropManager>("CropManager");
+		var target = new GameObject("PlayerCameraTarget");
+		target.SetActive(false);
+		SceneData.Set(target.AddComponent<CameraTarget>(), "_follow", GameScene.Player.transform);
+		target.SetActive(true);
+		SceneData.Set(CameraController.Instance, "_target", target.GetComponent<CameraTarget>());
+		map.StartInit();
+		return map;
+	}
+
+	static RectTransform Marker(GUIMap map, string name, Vector3 world)
+	{
+		var rt = Child(map.gameObject, name).AddComponent<RectTransform>();
+		rt.anchoredPosition = map.WorldPosToMapPos(world);
+		return rt;
+	}
+
+	// A UI script's unset references, each to a child of its own as its prefab has them: objects and
+	// graphics live, other scripts asleep, filled in turn.
+	static void Fill(MonoBehaviour ui)
+	{
+		for (Type type = ui.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+			{
+				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) as UnityEngine.Object != null)
+					continue;
+				if (field.FieldType == typeof(GameObject))
+					field.SetValue(ui, Child(ui.gameObject, field.Name));
+				else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+				{
+					var child = Child(ui.gameObject, field.Name);
+					bool script = typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !typeof(Graphic).IsAssignableFrom(field.FieldType);
+					child.SetActive(!script);
+					field.SetValue(ui, child.AddComponent(field.FieldType));
+					if (script)
+						Fill((MonoBehaviour)field.GetValue(ui));
+				}
+			}
+	}
+
+	// A manager that stays asleep, registered as its class's instance, as the scene's order leaves it.
+	static void Asleep<T>(string name) where T : Component
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		var component = go.AddComponent<T>();
+		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		(typeof(T).GetField("Instance", statics) ?? typeof(T).GetField("ms_Instance", statics)).SetValue(null, component);
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	// With the gamepad's crosshair over a marker, confirming picks it and confirming again travels.
+	static void Pick(GUIMap map, string marker)
+	{
+		var crosshair = (RectTransform)SceneData.Get(map, "m_rtCrosshair");
+		crosshair.anchoredPosition = ((RectTransform)map.transform.Find(marker)).anchoredPosition;
+		GameScene.Frames(1);
+		ControllerSupport.Instance.OnConfirmActionEvent();
+	}
+
+	// Walking by two fast-travel points finds them; picking one on the map and confirming takes the player
+	// there on foot: time passes by distance / speed x time scale, then the map closes. A found marker
+	// with no point in the FastTravelSystem logs its error, and nothing moves.
+	[Fact]
+	public void FoundPointsTakeThePlayerThereAfterTheirTravelTime()
+	{
+		GameScene.Open();
+		PhysiologyTests.Body();
+		GUIMap map = Map();
+		// The player uses a gamepad: its crosshair finds markers, where the mouse's UI raycast finds nothing here.
+		SceneData.Set(ControllerSupport.Instance, "m_bActive", true);
+		Player player = GameScene.Player;
+		player.transform.position = new Vector3(290f, 0f, 0f);
+		GameScene.Frames(90);
+		player.transform.position = new Vector3(50f, 0f, -595f);
+		GameScene.Frames(90);
+
+		foreach (var (name, point) in new[] { ("Mill", new Vector3(300f, 0f, 0f)), ("Church", new Vector3(0f, 0f, -600f)) })
+		{
+			float expected = Vector3.Distance(point, player.transform.position) / 5.5f * 60f;
+			DateTime start = GameScene.Time.CurrentDate;
+			map.Open();
+			Pick(map, name);
+			ControllerSupport.Instance.OnConfirmActionEvent();
+			Assert.Equal(point, player.transform.position);
+			Assert.True(map.IsFastTravelling());
+			for (int i = 0; i < 600 && map.IsOpened; i++)
+				GameScene.Frames(1);
+			Assert.False(map.IsOpened);
+			Assert.Equal(TimePassMode.Normal, GameScene.Time.TimePassMode);
+			Assert.InRange((GameScene.Time.CurrentDate - start).TotalSeconds, expected, expected + 30f);
+		}
+		Assert.Empty(Engine.Exceptions);
+
+		string error = null;
+		Application.LogCallback log = (message, stack, type) => error = type == LogType.Error ? message : error;
+		Application.logMessageReceived += log;
+		map.Open();
+		Pick(map, "Bridge");
+		Application.logMessageReceived -= log;
+		Assert.StartsWith("Fast travel ERROR: There is no point", error);
+		Assert.Equal(new Vector3(0f, 0f, -600f), player.transform.position);
+		Assert.False(map.IsFastTravelling());
+	}
+}
