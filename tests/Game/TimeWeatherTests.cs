@@ -1,6 +1,5 @@
 using System;
 using DigitalRuby.WeatherMaker;
-using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 using WeatherType = WeatherForecast.WeatherType;
