@@ -56,6 +56,7 @@ public class PhysiologyTests
 		counter.SetActive(false);
 		AchievementCounter.Instance = counter.AddComponent<AchievementCounter>();
 		new GameObject("EventSystem").AddComponent<EventSystem>();
+		// The game is being played, as after the menu: physiology runs only then.
 		GameManager.Instance.PauseGame(false);
 		GameScene.Time.SetTimePassMode(TimePassMode.Normal);
 		return body;
