@@ -1,0 +1,144 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Row 20 of JOBS.md: machines and vehicles.
+public class MachineTests
+{
+	[Fact]
+	public void TractorTakesFuelFromTheBackpackAndBurnsItWhileDriven()
+	{
+		Machines.Open();
+		ItemData fuel = GameScene.Kind("Fuel");
+		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
+		tractor.gameObject.SetActive(true);
+		GameScene.Frames(2);
+
+		tractor.AddFuelFromPlayer();
+		Assert.Contains("Tractor_PlayerHasNoFuelOnHim", Machines.Said());
+		Assert.Equal(0f, tractor.GetFuel());
+		Assert.False(tractor.HasFuel());
+
+		GameScene.Backpack.AddItemsFromData(fuel, 3);
+		tractor.AddFuelFromPlayer();
+		Assert.Equal(3f, tractor.GetFuel());
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItemsInBackpack(fuel));
+
+		tractor.SetActive(true, null);
+		tractor.SetThrottleBrake(1f);
+		GameScene.Frames(60);
+		Assert.InRange(tractor.GetFuel(), 2.5f, 2.999f);
+		var wheel = (WheelCollider)SceneData.Get(tractor, "m_RearLeftCollider");
+		Assert.True(wheel.motorTorque > 1f);
+
+		tractor.SetFuel(0f);
+		GameScene.Frames(2);
+		Assert.Equal(0.00001f, wheel.motorTorque);
+		Assert.Empty(Engine.Exceptions);
+	}
+}
+
+// What the game scene holds for the machines, built as the engine would load it.
+static class Machines
+{
+	// The game scene with what the machines' jobs also reach: the item-count labels.
+	public static void Open()
+	{
+		GameScene.Open();
+		Asleep<InfoAmountItemsInventory>();
+		Asleep<SendInfoAnalytics>();
+		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+	}
+
+	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
+	// movement and IK, and the first-person view chosen.
+	public static void Driving()
+	{
+		var dashboard = Asleep<GUITractor>();
+		Wire(dashboard);
+		SceneData.Set(dashboard, "m_ExternalCommandsKeys", new[] { Child(dashboard.gameObject, "Key1").AddComponent<TMPro.TextMeshProUGUI>(), Child(dashboard.gameObject, "Key2").AddComponent<TMPro.TextMeshProUGUI>() });
+		SceneData.Set(dashboard, "m_ExternalCommandsNames", new[] { Child(dashboard.gameObject, "Name1").AddComponent<UnityEngine.UI.Text>(), Child(dashboard.gameObject, "Name2").AddComponent<UnityEngine.UI.Text>() });
+		var inventory = Inactive("GUIInventory").AddComponent<GUIInventory>();
+		Wire(inventory);
+		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
+		PlayerPrefs.SetInt("CameraMode", 0);
+		GameObject player = GameScene.Player.gameObject;
+		player.AddComponent<RootMotion.FinalIK.Grounder>();
+		player.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+		player.SetActive(false);
+		player.AddComponent<InputBasedMovementController>().enabled = false;
+		player.SetActive(true);
+	}
+
+	// The line the player said last, as the dialogue printer shows it.
+	public static string Said()
+	{
+		return ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
+	}
+
+	// A tractor as its prefab holds it: wheels, audio, exhaust and its fuel kind.
+	public static Tractor Tractor(GameObject go, ItemData fuel)
+	{
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<SubmersionChecker>();
+		Tractor tractor = go.AddComponent<Tractor>();
+		var audio = Child(go, "Audio");
+		Child(audio, "EngineAudio").AddComponent<AudioSource>();
+		Child(audio, "TurboAudio").AddComponent<AudioSource>();
+		SceneData.Set(tractor, "m_MainAudio", audio);
+		SceneData.Set(tractor, "m_fTransmissions", new[] { -1f, 1f, 2f });
+		SceneData.Set(tractor, "m_FuelItemData", fuel);
+		Wire(tractor);
+		return tractor;
+	}
+
+	// Sets each serialized engine reference that the scene would hold (a child object with that
+	// component) and each list or array to an empty one, as the engine loads them.
+	public static void Wire(Component c)
+	{
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+					continue;
+				Type ft = f.FieldType;
+				if (ft.IsArray)
+					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(c, Activator.CreateInstance(ft));
+				else if (ft == typeof(GameObject))
+					f.SetValue(c, Child(c.gameObject, f.Name));
+				else if (ft == typeof(Transform))
+					f.SetValue(c, Child(c.gameObject, f.Name).transform);
+				else if (typeof(Component).IsAssignableFrom(ft) && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine") || ft.Namespace == "TMPro")
+					f.SetValue(c, Child(c.gameObject, f.Name).AddComponent(ft));
+			}
+	}
+
+	// A singleton whose Awake needs far more of the scene than the job uses, asleep and registered.
+	public static T Asleep<T>() where T : Component
+	{
+		T c = Inactive(typeof(T).Name).AddComponent<T>();
+		typeof(T).GetField("Instance", BindingFlags.Static | BindingFlags.Public).SetValue(null, c);
+		return c;
+	}
+
+	public static GameObject Inactive(string name)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+}
