@@ -10,18 +10,19 @@ using Xunit;
 public class MachineTests
 {
 	[Fact]
-	public void TractorTakesFuelFromTheBackpackAndBurnsItWhileDriven()
+	public void TractorTakesFuelFromTheBackpackBurnsItWhileDrivenAndIsRepairedWithBolts()
 	{
 		Machines.Open();
-		ItemData fuel = GameScene.Kind("Fuel");
+		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
+		SceneData.Set(tractor, "m_bOldTractorQuest", false);
+		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
 		tractor.gameObject.SetActive(true);
 		GameScene.Frames(2);
 
 		tractor.AddFuelFromPlayer();
 		Assert.Contains("Tractor_PlayerHasNoFuelOnHim", Machines.Said());
 		Assert.Equal(0f, tractor.GetFuel());
-		Assert.False(tractor.HasFuel());
 
 		GameScene.Backpack.AddItemsFromData(fuel, 3);
 		tractor.AddFuelFromPlayer();
@@ -35,8 +36,24 @@ public class MachineTests
 		var wheel = (WheelCollider)SceneData.Get(tractor, "m_RearLeftCollider");
 		Assert.True(wheel.motorTorque > 1f);
 
+		// A crash into a wall (what the physics contact leads to) damages a part, and the engine stops.
+		var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+		tractor.gameObject.SendMessage("OnCollisionEnter", new Collision { relativeVelocity = Vector3.forward * 10f, impulse = Vector3.back * 5000f, collider = wall });
+		GameScene.Frames(2);
+		Assert.True(tractor.IsDamaged());
+		Assert.Equal(0.00001f, wheel.motorTorque);
+
+		// The repair (what RepairActivity does at its start and when its time is up) takes the bolts.
+		GameScene.Backpack.AddItemsFromData(bolts, 3);
+		Assert.True(engine.GetComponent<RepairElement>().CheckRequirementsFromActivity());
+		engine.GetComponent<RepairElement>().Repair();
+		GameScene.Frames(2);
+		Assert.False(tractor.IsDamaged());
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItemsInBackpack(bolts));
+
 		tractor.SetFuel(0f);
 		GameScene.Frames(2);
+		Assert.False(tractor.HasFuel());
 		Assert.Equal(0.00001f, wheel.motorTorque);
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -52,6 +69,22 @@ static class Machines
 		Asleep<InfoAmountItemsInventory>();
 		Asleep<SendInfoAnalytics>();
 		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+	}
+
+	// A machine's part that breaks and is repaired with some of a kind of item.
+	public static GameObject Repairable(GameObject machine, ItemData kind, int count)
+	{
+		var part = Child(machine, "Engine");
+		part.AddComponent<MeshRenderer>();
+		part.AddComponent<BoxCollider>();
+		var detector = Child(machine, "Presence");
+		detector.AddComponent<BoxCollider>();
+		var repairs = machine.AddComponent<RepairAbleMachine>();
+		Wire(repairs);
+		SceneData.Set(repairs, "_playerPresenceDetector", detector.AddComponent<ObjectPresenceDetector>());
+		var info = SceneData.CreateAsset<RepairObjectScriptableObject>("Engine repair", r => r.RequiredItemsWhenDamaged = new List<RepairObjectScriptableObject.Requirement> { new RepairObjectScriptableObject.Requirement { ItemData = kind, NumberOfItems = count } });
+		repairs.ObjectToRepairInfoList.Add(new RepairAbleMachine.ObjectToRepairInfo { ObjectSetup = part, Info = info, CustomMeshRenderer = new MeshRenderer[0], Fault = RepairAbleMachine.ObjectToRepairInfo.TypeOfFault.Working });
+		return part;
 	}
 
 	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
