@@ -57,6 +57,74 @@ public class MachineTests
 		Assert.Equal(0.00001f, wheel.motorTorque);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// Five potatoes loaded on a cart (four on its stack's places, one over them) sell for five at a
+	// shop (issue 13, item 1).
+	[Fact]
+	public void CartSellsEachCarriedPotatoOnce()
+	{
+		Machines.Open();
+		ItemData potato = GameScene.Kind("Potato", d =>
+		{
+			SceneData.Set(d, "_price", 10);
+			d.ItemPrefab.gameObject.AddComponent<BoxCollider>();
+			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
+		});
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+
+		var go = Machines.Inactive("Cart");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
+			Machines.Wire(go.AddComponent(type));
+		var cart = go.AddComponent<Cart>();
+		SceneData.Set(cart, "m_WheelColliders", new[] { Machines.Child(go, "WheelFL").AddComponent<WheelCollider>(), Machines.Child(go, "WheelFR").AddComponent<WheelCollider>() });
+		SceneData.Set(cart, "m_Wheels", new[] { Machines.Child(go, "ModelFL").transform, Machines.Child(go, "ModelFR").transform });
+		SceneData.Set(cart, "m_LoadZone", Machines.Child(go, "LoadZone").AddComponent<HelperZone>());
+		var stackObject = Machines.Child(go, "Stack");
+		for (int i = 0; i < 4; i++)
+			Machines.Child(stackObject, "Place" + i);
+		var stack = stackObject.AddComponent<DynamicItemStack>();
+		stack.m_ApplicableItemDatas = new[] { potato };
+		stack.m_iOvercapacity = 5;
+		SceneData.Set(cart, "m_DynamicStack", stack);
+		Machines.Wire(cart);
+		go.SetActive(true);
+
+		var shop = Machines.Inactive("Shop").AddComponent<Shop>();
+		Machines.Wire(shop);
+		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f) });
+		SceneData.Set(shop, "m_Setup", Machines.Inactive("ShopSetup").AddComponent<ShopSetup>());
+		var shopWindow = Machines.Inactive("GUIShop").AddComponent<GUIShop>();
+		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
+		var cartWindow = Machines.Inactive("GUICart").AddComponent<GUICart>();
+		Machines.Wire(cartWindow);
+		var slot = SceneData.CreatePrefab("ItemSlot");
+		slot.AddComponent<UnityEngine.UI.Button>();
+		Machines.Wire(slot.AddComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_gUIItemSlotPrefab", slot.GetComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_guiItemInfo", Machines.Inactive("ItemInfo").AddComponent<GUIItemInfo>());
+		SceneData.Set(GUIManager.Instance, "_guiShop", shopWindow);
+		SceneData.Set(GUIManager.Instance, "_guiCart", cartWindow);
+		var inventory = Machines.Inactive("GUIInventory").AddComponent<GUIInventory>();
+		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
+		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
+		GameScene.Frames(2);
+
+		// Dropped into the cart (what their fall into its stack's trigger leads to).
+		for (int i = 0; i < 5; i++)
+			stackObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
+		GameScene.Frames(60);
+		Assert.Equal(5, cart.GetAllCarriedItemDatas()[potato]);
+
+		GUIManager.Instance.OpenCartWindow(cart, shop);
+		Assert.Equal(25, cartWindow.GetTotalSellMoney());
+		int money = GameScene.Player.GetMoney;
+		cartWindow.SellAllFromVehicle();
+		Assert.Equal(money + 25, GameScene.Player.GetMoney);
+		Assert.Equal(5, shopWindow.ItemContainer.GetNumberOfItems(potato));
+		Assert.Equal(0, stack.GetItemsCount());
+		Assert.Empty(Engine.Exceptions);
+	}
 }
 
 // What the game scene holds for the machines, built as the engine would load it.
