@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -10,7 +9,7 @@ using Xunit;
 public class MachineTests
 {
 	[Fact]
-	public void TractorTakesFuelFromTheBackpackBurnsItWhileDrivenAndIsRepairedWithBolts()
+	public void TractorIsFuelledDrivenPullsASeederAndIsRepairedWithBolts()
 	{
 		Machines.Open();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
@@ -35,6 +34,30 @@ public class MachineTests
 		Assert.InRange(tractor.GetFuel(), 2.5f, 2.999f);
 		var wheel = (WheelCollider)SceneData.Get(tractor, "m_RearLeftCollider");
 		Assert.True(wheel.motorTorque > 1f);
+
+		// A seeder hitched behind (its Connect interaction) and lowered (the driver's first command)
+		// sows the ploughed cells it is pulled over, as the physics would move it.
+		CropCell[] cells = Machines.Field(3);
+		CropManager.GetInstance().OnPointPlowed(cells[0].GetCenter());
+		CropManager.GetInstance().OnPointPlowed(cells[1].GetCenter());
+		Seeder seeder = Machines.Seeder(tractor, cells[0].GetCenter());
+		var interactions = new List<Interaction>();
+		seeder.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
+		Assert.Same(seeder.gameObject, tractor.GetConnected());
+		seeder.ItemContainer.AddItemsFromData(GameScene.Kind("WheatSeedBag"), 10);
+		GameScene.Frames(1);
+		tractor.OnExternalCommand(0);
+		Assert.True(seeder.IsSeederDown());
+		for (int i = 0; i < 8; i++)
+		{
+			tractor.transform.position += Vector3.forward * 0.6f;
+			seeder.transform.position += Vector3.forward * 0.6f;
+			GameScene.Frames(1);
+		}
+		Assert.True(cells[0].HasCrops() && cells[1].HasCrops());
+		Assert.False(cells[2].HasCrops());
+		Assert.InRange(seeder.ItemContainer.GetNumberOfAllItems(), 1, 9);
 
 		// A crash into a wall (what the physics contact leads to) damages a part, and the engine stops.
 		var wall = new GameObject("Wall").AddComponent<BoxCollider>();
@@ -155,6 +178,67 @@ static class Machines
 		return part;
 	}
 
+	// A field of a row of cells along the z axis, each a place the field projector's terrain ray
+	// would give, with wheat to sow on it.
+	public static CropCell[] Field(int count)
+	{
+		var go = Inactive("CropManager");
+		var wheat = Child(go, "Wheat").AddComponent<CropData>();
+		wheat.m_Materials = new[] { new Material((Shader)null) };
+		wheat.m_vPhasesUVs = new Vector4[1];
+		wheat.m_cGrowthCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		wheat.m_FXPrefabs = new[] { SceneData.CreatePrefab("WheatFX") };
+		var field = Child(go, "Field");
+		field.AddComponent<BoxCollider>();
+		field.AddComponent<MeshRenderer>();
+		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
+		var projector = field.AddComponent<FieldProjector>();
+		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		var points = new List<Vector3>();
+		for (int i = 0; i < count; i++)
+			points.Add(new Vector3(CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.z + 0.3f));
+		SceneData.Set(projector, "m_Points", points);
+		Child(go, "GrowingPlants");
+		var crops = go.AddComponent<CropManager>();
+		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
+		SceneData.Set(crops, "m_CropCellMarker", UnityEngine.Object.Instantiate(marker));
+		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
+		Wire(crops);
+		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
+			SceneData.Set(crops, material, new Material((Shader)null));
+		Asleep<PlayerVision>();
+		Asleep<PlotAreaManager>();
+		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
+		go.SetActive(true);
+		GameScene.Frames(1);
+		crops.ActivateProjectors();
+		var cells = new CropCell[count];
+		for (int i = 0; i < count; i++)
+			cells[i] = crops.GetCellAt(0, i);
+		return cells;
+	}
+
+	// A seeder standing behind the tractor, facing the same way, its seeding centre behind the point.
+	public static Seeder Seeder(Tractor tractor, Vector3 before)
+	{
+		Asleep<SeasonFoodManager>();
+		new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
+		var go = Inactive("Seeder");
+		go.AddComponent<Rigidbody>();
+		Wire(go.AddComponent<VehicleConnectionLimitter>());
+		Wire(go.AddComponent<WheelDriftHelper>());
+		var seeder = go.AddComponent<Seeder>();
+		Wire(seeder);
+		((Transform)SceneData.Get(seeder, "m_tConnectionCheckPoint")).localPosition = new Vector3(0f, 0f, 1.5f);
+		((Transform)SceneData.Get(seeder, "m_tSeedingCenter")).localPosition = new Vector3(0f, 0f, -1f);
+		go.transform.position = before + new Vector3(0f, 0f, 0.5f);
+		tractor.transform.position = go.transform.position + new Vector3(0f, 0f, 4f);
+		tractor.RearConnector.localPosition = new Vector3(0f, 0f, -2f);
+		GameScene.Player.transform.position = tractor.transform.position + Vector3.right * 2f;
+		go.SetActive(true);
+		return seeder;
+	}
+
 	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
 	// movement and IK, and the first-person view chosen.
 	public static void Driving()
@@ -225,7 +309,11 @@ static class Machines
 	public static T Asleep<T>() where T : Component
 	{
 		T c = Inactive(typeof(T).Name).AddComponent<T>();
-		typeof(T).GetField("Instance", BindingFlags.Static | BindingFlags.Public).SetValue(null, c);
+		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public;
+		if (typeof(T).GetField("Instance", statics) is FieldInfo field)
+			field.SetValue(null, c);
+		else
+			typeof(T).GetProperty("Instance", statics).SetValue(null, c);
 		return c;
 	}
 
