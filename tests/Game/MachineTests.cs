@@ -153,7 +153,8 @@ public class MachineTests
 // What the game scene holds for the machines, built as the engine would load it.
 static class Machines
 {
-	// The game scene with what the machines' jobs also reach: the item-count labels.
+	// The game scene with what the machines' jobs also reach: the item-count labels, the play
+	// statistics and the player's coin sounds.
 	public static void Open()
 	{
 		GameScene.Open();
@@ -218,7 +219,8 @@ static class Machines
 		return cells;
 	}
 
-	// A seeder standing behind the tractor, facing the same way, its seeding centre behind the point.
+	// A seeder standing behind the tractor, facing the same way, its seeding centre behind the point;
+	// the player stands by them.
 	public static Seeder Seeder(Tractor tractor, Vector3 before)
 	{
 		Asleep<SeasonFoodManager>();
@@ -300,7 +302,7 @@ static class Machines
 					f.SetValue(c, Child(c.gameObject, f.Name));
 				else if (ft == typeof(Transform))
 					f.SetValue(c, Child(c.gameObject, f.Name).transform);
-				else if (typeof(Component).IsAssignableFrom(ft) && ft.Namespace != null && ft.Namespace.StartsWith("UnityEngine") || ft.Namespace == "TMPro")
+				else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace?.StartsWith("UnityEngine") == true || ft.Namespace == "TMPro"))
 					f.SetValue(c, Child(c.gameObject, f.Name).AddComponent(ft));
 			}
 	}
