@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Row 20 of JOBS.md: machines and vehicles.
+public class MachineTests
+{
+	[Fact]
+	public void TractorIsFuelledDrivenPullsASeederAndIsRepairedWithBolts()
+	{
+		Machines.Open();
+		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
+		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
+		SceneData.Set(tractor, "m_bOldTractorQuest", false);
+		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
+		tractor.gameObject.SetActive(true);
+		GameScene.Frames(2);
+
+		tractor.AddFuelFromPlayer();
+		Assert.Contains("Tractor_PlayerHasNoFuelOnHim", Machines.Said());
+		Assert.Equal(0f, tractor.GetFuel());
+
+		GameScene.Backpack.AddItemsFromData(fuel, 3);
+		tractor.AddFuelFromPlayer();
+		Assert.Equal(3f, tractor.GetFuel());
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItemsInBackpack(fuel));
+
+		tractor.SetActive(true, null);
+		tractor.SetThrottleBrake(1f);
+		GameScene.Frames(60);
+		Assert.InRange(tractor.GetFuel(), 2.5f, 2.999f);
+		var wheel = (WheelCollider)SceneData.Get(tractor, "m_RearLeftCollider");
+		Assert.True(wheel.motorTorque > 1f);
+
+		// A seeder hitched behind (its Connect interaction) and lowered (the driver's first command)
+		// sows the ploughed cells it is pulled over, as the physics would move it.
+		CropCell[] cells = Machines.Field(3);
+		CropManager.GetInstance().OnPointPlowed(cells[0].GetCenter());
+		CropManager.GetInstance().OnPointPlowed(cells[1].GetCenter());
+		Seeder seeder = Machines.Seeder(tractor, cells[0].GetCenter());
+		var interactions = new List<Interaction>();
+		seeder.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
+		Assert.Same(seeder.gameObject, tractor.GetConnected());
+		seeder.ItemContainer.AddItemsFromData(GameScene.Kind("WheatSeedBag"), 10);
+		GameScene.Frames(1);
+		tractor.OnExternalCommand(0);
+		Assert.True(seeder.IsSeederDown());
+		for (int i = 0; i < 8; i++)
+		{
+			tractor.transform.position += Vector3.forward * 0.6f;
+			seeder.transform.position += Vector3.forward * 0.6f;
+			GameScene.Frames(1);
+		}
+		Assert.True(cells[0].HasCrops() && cells[1].HasCrops());
+		Assert.False(cells[2].HasCrops());
+		Assert.InRange(seeder.ItemContainer.GetNumberOfAllItems(), 1, 9);
+
+		// A crash into a wall (what the physics contact leads to) damages a part, and the engine stops.
+		var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+		tractor.gameObject.SendMessage("OnCollisionEnter", new Collision { relativeVelocity = Vector3.forward * 10f, impulse = Vector3.back * 5000f, collider = wall });
+		GameScene.Frames(2);
+		Assert.True(tractor.IsDamaged());
+		Assert.Equal(0.00001f, wheel.motorTorque);
+
+		// The repair (what RepairActivity does at its start and when its time is up) takes the bolts.
+		GameScene.Backpack.AddItemsFromData(bolts, 3);
+		Assert.True(engine.GetComponent<RepairElement>().CheckRequirementsFromActivity());
+		engine.GetComponent<RepairElement>().Repair();
+		GameScene.Frames(2);
+		Assert.False(tractor.IsDamaged());
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItemsInBackpack(bolts));
+
+		tractor.SetFuel(0f);
+		GameScene.Frames(2);
+		Assert.False(tractor.HasFuel());
+		Assert.Equal(0.00001f, wheel.motorTorque);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// Five potatoes loaded on a cart (four on its stack's places, one over them) sell for five at a
+	// shop (issue 13, item 1).
+	[Fact]
+	public void CartSellsEachCarriedPotatoOnce()
+	{
+		Machines.Open();
+		ItemData potato = GameScene.Kind("Potato", d =>
+		{
+			SceneData.Set(d, "_price", 10);
+			d.ItemPrefab.gameObject.AddComponent<BoxCollider>();
+			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
+		});
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+
+		var go = Machines.Inactive("Cart");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
+			Machines.Wire(go.AddComponent(type));
+		var cart = go.AddComponent<Cart>();
+		SceneData.Set(cart, "m_WheelColliders", new[] { Machines.Child(go, "WheelFL").AddComponent<WheelCollider>(), Machines.Child(go, "WheelFR").AddComponent<WheelCollider>() });
+		SceneData.Set(cart, "m_Wheels", new[] { Machines.Child(go, "ModelFL").transform, Machines.Child(go, "ModelFR").transform });
+		SceneData.Set(cart, "m_LoadZone", Machines.Child(go, "LoadZone").AddComponent<HelperZone>());
+		var stackObject = Machines.Child(go, "Stack");
+		for (int i = 0; i < 4; i++)
+			Machines.Child(stackObject, "Place" + i);
+		var stack = stackObject.AddComponent<DynamicItemStack>();
+		stack.m_ApplicableItemDatas = new[] { potato };
+		stack.m_iOvercapacity = 5;
+		SceneData.Set(cart, "m_DynamicStack", stack);
+		Machines.Wire(cart);
+		go.SetActive(true);
+
+		var shop = Machines.Inactive("Shop").AddComponent<Shop>();
+		Machines.Wire(shop);
+		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f) });
+		SceneData.Set(shop, "m_Setup", Machines.Inactive("ShopSetup").AddComponent<ShopSetup>());
+		var shopWindow = Machines.Inactive("GUIShop").AddComponent<GUIShop>();
+		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
+		var cartWindow = Machines.Inactive("GUICart").AddComponent<GUICart>();
+		Machines.Wire(cartWindow);
+		var slot = SceneData.CreatePrefab("ItemSlot");
+		slot.AddComponent<UnityEngine.UI.Button>();
+		Machines.Wire(slot.AddComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_gUIItemSlotPrefab", slot.GetComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_guiItemInfo", Machines.Inactive("ItemInfo").AddComponent<GUIItemInfo>());
+		SceneData.Set(GUIManager.Instance, "_guiShop", shopWindow);
+		SceneData.Set(GUIManager.Instance, "_guiCart", cartWindow);
+		var inventory = Machines.Inactive("GUIInventory").AddComponent<GUIInventory>();
+		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
+		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
+		GameScene.Frames(2);
+
+		// Dropped into the cart (what their fall into its stack's trigger leads to).
+		for (int i = 0; i < 5; i++)
+			stackObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
+		GameScene.Frames(60);
+		Assert.Equal(5, cart.GetAllCarriedItemDatas()[potato]);
+
+		GUIManager.Instance.OpenCartWindow(cart, shop);
+		Assert.Equal(25, cartWindow.GetTotalSellMoney());
+		int money = GameScene.Player.GetMoney;
+		cartWindow.SellAllFromVehicle();
+		Assert.Equal(money + 25, GameScene.Player.GetMoney);
+		Assert.Equal(5, shopWindow.ItemContainer.GetNumberOfItems(potato));
+		Assert.Equal(0, stack.GetItemsCount());
+		Assert.Empty(Engine.Exceptions);
+	}
+}
+
+// What the game scene holds for the machines, built as the engine would load it.
+static class Machines
+{
+	// The game scene with what the machines' jobs also reach: the item-count labels, the play
+	// statistics and the player's coin sounds.
+	public static void Open()
+	{
+		GameScene.Open();
+		Asleep<InfoAmountItemsInventory>();
+		Asleep<SendInfoAnalytics>();
+		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+	}
+
+	// A machine's part that breaks and is repaired with some of a kind of item.
+	public static GameObject Repairable(GameObject machine, ItemData kind, int count)
+	{
+		var part = Child(machine, "Engine");
+		part.AddComponent<MeshRenderer>();
+		part.AddComponent<BoxCollider>();
+		var detector = Child(machine, "Presence");
+		detector.AddComponent<BoxCollider>();
+		var repairs = machine.AddComponent<RepairAbleMachine>();
+		Wire(repairs);
+		SceneData.Set(repairs, "_playerPresenceDetector", detector.AddComponent<ObjectPresenceDetector>());
+		var info = SceneData.CreateAsset<RepairObjectScriptableObject>("Engine repair", r => r.RequiredItemsWhenDamaged = new List<RepairObjectScriptableObject.Requirement> { new RepairObjectScriptableObject.Requirement { ItemData = kind, NumberOfItems = count } });
+		repairs.ObjectToRepairInfoList.Add(new RepairAbleMachine.ObjectToRepairInfo { ObjectSetup = part, Info = info, CustomMeshRenderer = new MeshRenderer[0], Fault = RepairAbleMachine.ObjectToRepairInfo.TypeOfFault.Working });
+		return part;
+	}
+
+	// A field of a row of cells along the z axis, each a place the field projector's terrain ray
+	// would give, with wheat to sow on it.
+	public static CropCell[] Field(int count)
+	{
+		var go = Inactive("CropManager");
+		var wheat = Child(go, "Wheat").AddComponent<CropData>();
+		wheat.m_Materials = new[] { new Material((Shader)null) };
+		wheat.m_vPhasesUVs = new Vector4[1];
+		wheat.m_cGrowthCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		wheat.m_FXPrefabs = new[] { SceneData.CreatePrefab("WheatFX") };
+		var field = Child(go, "Field");
+		field.AddComponent<BoxCollider>();
+		field.AddComponent<MeshRenderer>();
+		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
+		var projector = field.AddComponent<FieldProjector>();
+		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		var points = new List<Vector3>();
+		for (int i = 0; i < count; i++)
+			points.Add(new Vector3(CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.z + 0.3f));
+		SceneData.Set(projector, "m_Points", points);
+		Child(go, "GrowingPlants");
+		var crops = go.AddComponent<CropManager>();
+		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
+		SceneData.Set(crops, "m_CropCellMarker", UnityEngine.Object.Instantiate(marker));
+		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
+		Wire(crops);
+		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
+			SceneData.Set(crops, material, new Material((Shader)null));
+		Asleep<PlayerVision>();
+		Asleep<PlotAreaManager>();
+		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
+		go.SetActive(true);
+		GameScene.Frames(1);
+		crops.ActivateProjectors();
+		var cells = new CropCell[count];
+		for (int i = 0; i < count; i++)
+			cells[i] = crops.GetCellAt(0, i);
+		return cells;
+	}
+
+	// A seeder standing behind the tractor, facing the same way, its seeding centre behind the point;
+	// the player stands by them.
+	public static Seeder Seeder(Tractor tractor, Vector3 before)
+	{
+		Asleep<SeasonFoodManager>();
+		new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
+		var go = Inactive("Seeder");
+		go.AddComponent<Rigidbody>();
+		Wire(go.AddComponent<VehicleConnectionLimitter>());
+		Wire(go.AddComponent<WheelDriftHelper>());
+		var seeder = go.AddComponent<Seeder>();
+		Wire(seeder);
+		((Transform)SceneData.Get(seeder, "m_tConnectionCheckPoint")).localPosition = new Vector3(0f, 0f, 1.5f);
+		((Transform)SceneData.Get(seeder, "m_tSeedingCenter")).localPosition = new Vector3(0f, 0f, -1f);
+		go.transform.position = before + new Vector3(0f, 0f, 0.5f);
+		tractor.transform.position = go.transform.position + new Vector3(0f, 0f, 4f);
+		tractor.RearConnector.localPosition = new Vector3(0f, 0f, -2f);
+		GameScene.Player.transform.position = tractor.transform.position + Vector3.right * 2f;
+		go.SetActive(true);
+		return seeder;
+	}
+
+	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
+	// movement and IK, and the first-person view chosen.
+	public static void Driving()
+	{
+		var dashboard = Asleep<GUITractor>();
+		Wire(dashboard);
+		SceneData.Set(dashboard, "m_ExternalCommandsKeys", new[] { Child(dashboard.gameObject, "Key1").AddComponent<TMPro.TextMeshProUGUI>(), Child(dashboard.gameObject, "Key2").AddComponent<TMPro.TextMeshProUGUI>() });
+		SceneData.Set(dashboard, "m_ExternalCommandsNames", new[] { Child(dashboard.gameObject, "Name1").AddComponent<UnityEngine.UI.Text>(), Child(dashboard.gameObject, "Name2").AddComponent<UnityEngine.UI.Text>() });
+		var inventory = Inactive("GUIInventory").AddComponent<GUIInventory>();
+		Wire(inventory);
+		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
+		PlayerPrefs.SetInt("CameraMode", 0);
+		GameObject player = GameScene.Player.gameObject;
+		player.AddComponent<RootMotion.FinalIK.Grounder>();
+		player.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+		player.SetActive(false);
+		player.AddComponent<InputBasedMovementController>().enabled = false;
+		player.SetActive(true);
+	}
+
+	// The line the player said last, as the dialogue printer shows it.
+	public static string Said()
+	{
+		return ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
+	}
+
+	// A tractor as its prefab holds it: wheels, audio, exhaust and its fuel kind.
+	public static Tractor Tractor(GameObject go, ItemData fuel)
+	{
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<SubmersionChecker>();
+		Tractor tractor = go.AddComponent<Tractor>();
+		var audio = Child(go, "Audio");
+		Child(audio, "EngineAudio").AddComponent<AudioSource>();
+		Child(audio, "TurboAudio").AddComponent<AudioSource>();
+		SceneData.Set(tractor, "m_MainAudio", audio);
+		SceneData.Set(tractor, "m_fTransmissions", new[] { -1f, 1f, 2f });
+		SceneData.Set(tractor, "m_FuelItemData", fuel);
+		Wire(tractor);
+		return tractor;
+	}
+
+	// Sets each serialized engine reference that the scene would hold (a child object with that
+	// component) and each list or array to an empty one, as the engine loads them.
+	public static void Wire(Component c)
+	{
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null))
+					continue;
+				Type ft = f.FieldType;
+				if (ft.IsArray)
+					f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(c, Activator.CreateInstance(ft));
+				else if (ft == typeof(GameObject))
+					f.SetValue(c, Child(c.gameObject, f.Name));
+				else if (ft == typeof(Transform))
+					f.SetValue(c, Child(c.gameObject, f.Name).transform);
+				else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace?.StartsWith("UnityEngine") == true || ft.Namespace == "TMPro"))
+					f.SetValue(c, Child(c.gameObject, f.Name).AddComponent(ft));
+			}
+	}
+
+	// A singleton whose Awake needs far more of the scene than the job uses, asleep and registered.
+	public static T Asleep<T>() where T : Component
+	{
+		T c = Inactive(typeof(T).Name).AddComponent<T>();
+		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public;
+		if (typeof(T).GetField("Instance", statics) is FieldInfo field)
+			field.SetValue(null, c);
+		else
+			typeof(T).GetProperty("Instance", statics).SetValue(null, c);
+		return c;
+	}
+
+	public static GameObject Inactive(string name)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+}
