@@ -1,0 +1,53 @@
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Row 8: items picked up from the world into the backpack, moved to a chest and dropped.
+public class InventoryTests
+{
+	static void Pick(Item item)
+	{
+		GameScene.Player.OnInteraction(new Interaction("Pick", typeof(PickingUpActivity), item.gameObject));
+		GameScene.Frames(1);
+	}
+
+	[Fact]
+	public void PickStackMoveAndDrop()
+	{
+		GameScene.Open();
+		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
+		var apple = GameScene.Kind("Apple", d => SceneData.Set(d, "_isConsumable", true));
+		var axe = GameScene.Kind("Axe", d => SceneData.Set(d, "_isStackable", false));
+		var bale = GameScene.Kind("HayBale", d => SceneData.Set(d, "_size", 198f));
+		var chest = GameScene.NewItem(GameScene.Kind("Chest", d => SceneData.Set(d, "_isContainter", true)));
+		Item[] world = { GameScene.NewItem(apple), GameScene.NewItem(apple), GameScene.NewItem(axe), GameScene.NewItem(bale) };
+		GameScene.Frames(1);
+
+		foreach (var item in world[..3])
+			Pick(item);
+		ItemContainer backpack = GameScene.Backpack;
+		Assert.Equal(2, backpack.ContainedItems.Count);
+		Assert.Equal(2, backpack.GetNumberOfItems(apple));
+		Assert.Equal(1, backpack.GetNumberOfItems(axe));
+		Assert.Equal(3f, backpack.GetTotalSpace());
+
+		// Full: the bale stays in the world and the player says why.
+		Pick(world[3]);
+		Assert.Equal(0, backpack.GetNumberOfItems(bale));
+		Assert.Equal(Item.ItemState.STATIC, world[3].CurrentItemState);
+		Assert.StartsWith("?Inventory_NoSpaceLeft_", Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
+
+		// One apple into the chest, as a drag between the windows moves it; the axe dropped.
+		Item stored = backpack.GetItemByData(apple);
+		backpack.RemoveItem(stored, 1);
+		chest.ItemContainer.AddItem(Object.Instantiate(apple.ItemPrefab), 1, true);
+		Item dropped = GameScene.Inventory.DropItem(backpack.GetItemByData(axe), 1, true);
+		Assert.Equal(1, backpack.GetNumberOfItems(apple));
+		Assert.Equal(1, chest.ItemContainer.GetNumberOfItems(apple));
+		Assert.Equal(0, backpack.GetNumberOfItems(axe));
+		Assert.Equal(1f, backpack.GetTotalSpace());
+		Assert.Equal(Item.ItemState.DROPPED, dropped.CurrentItemState);
+		Assert.Equal(DynamicsHolder.Instance.transform, dropped.transform.parent);
+	}
+}
