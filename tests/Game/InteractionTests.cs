@@ -1,0 +1,110 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Row 9: what a look offers, and the activity the choice starts and ends.
+public class InteractionTests
+{
+	static string[] Offered(GameObject looked)
+	{
+		GUIInteractions.Instance.SetInteractions(looked);
+		return GUIInteractions.Instance.CurrentInteractions.Select(i => i.Name).ToArray();
+	}
+
+	static void Choose(int index)
+	{
+		GUIInteractions gui = GUIInteractions.Instance;
+		gui.OnInteractionSelected(gui.CurrentInteractions[index]);
+	}
+
+	// The bed with its entrance, and what sleeping goes through: the window that asks how long, the
+	// progress bar, the dream hints, the sleep statistics and the player's physiology and movement.
+	static Bed NewBed()
+	{
+		var bed = new GameObject("Bed").AddComponent<Bed>();
+		var entrance = new GameObject("Entrance");
+		entrance.transform.SetParent(bed.transform, false);
+		SceneData.Set(bed, "_entrancePositionMarker", entrance.transform);
+
+		var window = new GameObject("SleepWait");
+		window.SetActive(false);
+		var timer = window.AddComponent<GUISleepWaitTimer>();
+		SceneData.Set(timer, "m_uiHours", new GameObject("Hours").AddComponent<TextMeshProUGUI>());
+		var slider = new GameObject("Slider").AddComponent<Slider>();
+		slider.minValue = 1f;
+		slider.maxValue = 24f;
+		SceneData.AddListener(slider.onValueChanged, _ => timer.OnSliderValue(slider));
+		SceneData.Set(timer, "m_uiTimerSlider", slider);
+		SceneData.Set(timer, "m_uiSleepInfo", new GameObject("SleepInfo"));
+		SceneData.Set(timer, "m_uiWaitInfo", new GameObject("WaitInfo"));
+		SceneData.Set(GUIManager.Instance, "_guiSleepWaitWindow", timer);
+
+		// The introduction days are over: their directors sleep.
+		var days = new GameObject("Days");
+		days.SetActive(false);
+		SceneData.Set(GameManager.Instance, "_day01", days.AddComponent<FirstDayDirector>());
+		SceneData.Set(GameManager.Instance, "_day02", days.AddComponent<SecondDayDirector>());
+
+		var bar = new GameObject("ProgressBar");
+		bar.SetActive(false);
+		var progress = bar.AddComponent<GUIProgressBar>();
+		SceneData.Set(progress, "_background", new GameObject("Background").AddComponent<Image>());
+		SceneData.Set(progress, "_fillAmountImage", new GameObject("Fill").AddComponent<Image>());
+		SceneData.Set(progress, "_fillAmountText", new GameObject("Text").AddComponent<Text>());
+		bar.SetActive(true);
+		new GameObject("SendInfoAnalytics").AddComponent<SendInfoAnalytics>();
+		var physiologyBars = new GameObject("PhysiologyAndHealth");
+		physiologyBars.SetActive(false);
+		SceneData.Set(physiologyBars.AddComponent<GUIPhysiology>(), "m_DreamHints", new TextMeshProUGUI[0]);
+		SceneData.Set(GUIManager.Instance, "_guiPhysiologyAndHealth", physiologyBars);
+
+		// Left off the common scene's player, which looks its physiology up on waking.
+		SceneData.Set(GameScene.Player, "Physiology", GameScene.Player.gameObject.AddComponent<Physiology>());
+		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+
+		// The ragdoll and camera target that a teleport moves, and the effect the asleep camera
+		// controller would have found on waking.
+		var puppet = new GameObject("Puppet").AddComponent<RootMotion.Dynamics.PuppetMaster>();
+		SceneData.Set(GameScene.Player, "_puppetMaster", puppet);
+		var target = new GameObject("CameraTarget").AddComponent<CameraTarget>();
+		SceneData.Set(target, "_follow", GameScene.Player.transform);
+		SceneData.Set(CameraController.Instance, "_target", target);
+		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
+		return bed;
+	}
+
+	[Fact]
+	public void LookChooseSleepAndGetUp()
+	{
+		GameScene.Open();
+		var apple = GameScene.NewItem(GameScene.Kind("Apple", d => { SceneData.Set(d, "_isConsumable", true); SceneData.Set(d, "_isEquipable", false); }));
+		Bed bed = NewBed();
+		GameScene.Frames(1);
+
+		Assert.Equal(new[] { "Pick", "Consume" }, Offered(apple.gameObject));
+		Assert.Equal(new[] { "Sleep" }, Offered(bed.gameObject));
+		Choose(0);
+		var sleeping = Assert.IsType<SleepingActivity>(GameScene.Player.CurrentActivity);
+		GUISleepWaitTimer window = GUIManager.Instance.GUISleepWaitWindow;
+		Assert.True(window.IsOpened);
+
+		((Slider)SceneData.Get(window, "m_uiTimerSlider")).value = 2f;
+		window.OnAccept();
+		Assert.True(sleeping.WentSleeping);
+		System.DateTime fellAsleep = GameScene.Time.CurrentDate;
+		GameScene.Frames(600);
+		Assert.False(GameScene.Player.CurrentActivity);
+		Assert.True(GameScene.Time.CurrentDate >= fellAsleep.AddHours(2));
+
+		// A bed with a reason not to sleep: the player says it and no activity stays.
+		bed.MakeReasonCantSleep("Bed_NotYours");
+		Offered(bed.gameObject);
+		Choose(0);
+		GameScene.Frames(1);
+		Assert.False(GameScene.Player.CurrentActivity);
+		Assert.Equal("?Bed_NotYours?", Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
+	}
+}
