@@ -1,0 +1,78 @@
+using Steamworks;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class BarTests
+{
+	static readonly AppId_t ms_BarDlc = new AppId_t(3);
+
+	// The game scene entered from a start with Steam (the title scene's SteamManager and DLCManager),
+	// and the bar, not built yet: its parts hidden but the guest book.
+	static BarManager OpenBar()
+	{
+		GameScene.Open();
+		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
+		var steam = new GameObject("SteamManager").AddComponent<SteamManager>();
+		var dlc = MarketTests.Asleep<DLCManager>();
+		SceneData.Set(dlc, "m_SteamManager", steam);
+		SceneData.Set(dlc, "m_iDLCAppID_PimpMyCottage", 1);
+		SceneData.Set(dlc, "m_iDLCAppID_SpreadTheBread", 2);
+		SceneData.Set(dlc, "m_iDLCAppID_BoozeBitesBets", (int)ms_BarDlc.m_AppId);
+		dlc.gameObject.SetActive(true);
+
+		GUIQuestNotifier.Instance = MarketTests.Asleep<GUIQuestNotifier>();
+		var book = MarketTests.Asleep<GUIBarGuestBook>();
+		book.transform.SetParent(GUIManager.Instance.transform.parent, false);
+		SceneData.Set(GUIManager.Instance, "_guiBarGuestBook", book);
+
+		var bar = MarketTests.Asleep<BarManager>();
+		SceneData.Set(bar, "m_bActive", true);
+		SceneData.Set(bar, "m_CustomerDoors", new DoorNoPhysics[0]);
+		SceneData.Set(bar, "m_DoorNMCs", new GameObject[0]);
+		SceneData.Set(bar, "m_TemporaryCollider", new GameObject("TemporaryCollider"));
+		SceneData.Set(bar, "m_tDoorParent", new GameObject("Doors").transform);
+		SceneData.Set(bar, "m_Signboard", MarketTests.Asleep<BarSignboard>());
+		SceneData.Set(bar, "m_CallBell", MarketTests.Asleep<BarCallBell>());
+		SceneData.Set(bar, "m_Kitchen", MarketTests.Asleep<KitchenExternal>());
+		SceneData.Set(bar, "m_MasterSwitch", MarketTests.Asleep<BarMasterSwitch>());
+		new GameObject("GuestBook").AddComponent<BarGuestBook>().transform.SetParent(bar.transform, false);
+		bar.gameObject.SetActive(true);
+		GameScene.Frames(1);
+		return bar;
+	}
+
+	// Unowned, the bar switches itself off; owned (the test's own call to the store), it stays on,
+	// its reputation moves level and fill and what it earns adds to the day's and the year's takings.
+	[Fact]
+	public void RunsOnlyWhenOwned()
+	{
+		BarManager bar = OpenBar();
+		Assert.False(DLCManager.Instance.IsDLCAvailable(DLCManager.DLCID.DLC_3_Booze_Bites_Bets));
+		Assert.False(bar.gameObject.activeSelf);
+
+		SteamApps.SetDlcOwnedForTests(ms_BarDlc, true);
+		try
+		{
+			bar = OpenBar();
+		}
+		finally
+		{
+			SteamApps.SetDlcOwnedForTests(ms_BarDlc, false);
+		}
+		Assert.True(DLCManager.Instance.IsDLCAvailable(DLCManager.DLCID.DLC_3_Booze_Bites_Bets));
+		Assert.False(DLCManager.Instance.IsDLCAvailable(DLCManager.DLCID.DLC_2_SpreadTheBread));
+		Assert.True(bar.gameObject.activeSelf);
+
+		bar.OnReputationChange(null, 130, "");
+		Assert.Equal((2, 30), (bar.ReputationLevel, bar.ReputationFill));
+		bar.OnReputationChange(null, -50, "");
+		Assert.Equal((1, 80), (bar.ReputationLevel, bar.ReputationFill));
+
+		bar.OnMoneyEarned(null, 40);
+		bar.OnMoneyEarned(null, 25);
+		Assert.Equal((65, 65), (bar.DailyEarnings, bar.AnnualEarnings));
+		bar.OnNextDayReset();
+		Assert.Equal((0, 65), (bar.DailyEarnings, bar.AnnualEarnings));
+	}
+}
