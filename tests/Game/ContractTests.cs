@@ -29,6 +29,25 @@ public class ContractTests
 		return (Text)SceneData.Get(DialoguePrinter.Instance, "_text");
 	}
 
+	// The contract board as the game's windows start (five contract buttons made from their prefab), opened.
+	static GUITakeContract Board()
+	{
+		var prefab = SceneData.CreatePrefab("ContractButton");
+		prefab.AddComponent<Button>();
+		MarketTests.Filled(prefab.AddComponent<PanelButton>());
+		var board = MarketTests.Filled(MarketTests.Asleep<GUITakeContract>());
+		board.gameObject.AddComponent<ControllerNavigation>();
+		SceneData.Set(board, "_buttonPrefab", prefab);
+		board.StartInit();
+		board.Open();
+		return board;
+	}
+
+	static void Click(Component ui, string button)
+	{
+		((Button)SceneData.Get(ui, button)).onClick.Invoke();
+	}
+
 	// A contract taken as the confirm button takes it and completed from the backpack: reward paid,
 	// goods taken, no more contracts this year. Refused: one unit short takes and pays nothing.
 	[Fact]
@@ -47,23 +66,25 @@ public class ContractTests
 		ContractManager contracts = ContractManager.Instance;
 		Assert.Equal(ContractManager.NumberOfContractsPerSeason, contracts.GetContracts.Count);
 
-		Contract contract = contracts.GetContracts[0];
-		contracts.SetCurrentContract = contract;
-		contracts.SetContractAlreadyTakenThisYear = true;
-		contracts.SetStateOfContracts = ContractManager.StateOfContracts.Signed;
+		GUITakeContract board = Board();
+		board.GetComponentInChildren<PanelButton>(true).OnPointerClick(null);
+		Click(board, "_yesButton");
+		Contract contract = contracts.GetCurrentContract.Value;
+		Assert.Equal(contracts.GetContracts[0].ItemAmount, contract.ItemAmount);
+		Assert.Equal(ContractManager.StateOfContracts.Signed, contracts.GetStateOfContracts);
 		foreach ((ItemData good, int amount) in contract.ItemAmount)
 			GameScene.Backpack.AddItemsFromData(good, amount);
 		(ItemData last, int lastAmount) = contract.ItemAmount.Last();
 		GameScene.Inventory.RemoveItem(last, 1);
 
-		Assert.False(contracts.TryCompleteContract());
+		Click(board, "_completeContractButton");
 		Assert.Equal("?Dont_Have_Enough_Contract?", said.text);
 		Assert.Equal(0, GameScene.Player.GetMoney);
 		Assert.Equal(lastAmount - 1, GameScene.Inventory.GetNumberOfItems(last));
 		Assert.Equal(ContractManager.StateOfContracts.Signed, contracts.GetStateOfContracts);
 
 		GameScene.Backpack.AddItemsFromData(last, 1);
-		Assert.True(contracts.TryCompleteContract());
+		Click(board, "_completeContractButton");
 		Assert.Equal(contract.GetReward(), GameScene.Player.GetMoney);
 		Assert.All(contract.ItemAmount, demand => Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(demand.Item1)));
 		Assert.Equal(ContractManager.StateOfContracts.NoMore, contracts.GetStateOfContracts);
