@@ -33,8 +33,24 @@ public class PlotTests
 		return row;
 	}
 
-	// The mayor's map: the selected plot's permission rows, as the map's start would leave them.
-	static GUIMap MayorMap()
+	// The idle farm panel: a field farm's products in its dropdown, each option made from its prefab.
+	static IdleFarmGUI IdleFarmPanel(ItemData product)
+	{
+		var panel = MarketTests.Asleep<IdleFarmGUI>();
+		panel.gameObject.AddComponent<ControllerNavigation>();
+		SceneData.Set(panel, "_idleProductField", new[] { product });
+		var dropdown = (MyDropdown)SceneData.Get(MarketTests.Filled(panel), "_dropDown");
+		var option = SceneData.CreatePrefab("Option");
+		MarketTests.Filled(option.AddComponent<PanelButton>());
+		option.AddComponent<ControllerNavigationElement>();
+		SceneData.Set(dropdown, "_buttonPrefab", option);
+		MarketTests.Filled(((Button)SceneData.Get(MarketTests.Filled(dropdown), "_dropButton")).gameObject.AddComponent<PanelButton>());
+		return panel;
+	}
+
+	// The mayor's map: the selected plot's permission rows and idle farm panel, as the map's start
+	// would leave them.
+	static GUIMap MayorMap(ItemData product)
 	{
 		var map = MarketTests.Asleep<GUIMap>();
 		map.transform.SetParent(GUIManager.Instance.transform.parent, false);
@@ -46,7 +62,7 @@ public class PlotTests
 		foreach (var row in new[] { "m_ForestryPermission", "m_FarmingPermission", "m_BuildingPermission", "m_ElectricityPermission", "_idleFarmPermission" })
 			SceneData.Set(map, row, Row(selected, row));
 		SceneData.Set(map, "_permissionsHint", new GameObject("PermissionsHint"));
-		SceneData.Set(map, "_idleFarmPanel", MarketTests.Asleep<IdleFarmGUI>());
+		SceneData.Set(map, "_idleFarmPanel", IdleFarmPanel(product));
 		SceneData.Set(map, "_farmSizeIcons", new[] { new GameObject("Size1").AddComponent<Image>(), new GameObject("Size2").AddComponent<Image>(), new GameObject("Size3").AddComponent<Image>() });
 		SceneData.Set(map, "m_tAreaIconSetsParent", new GameObject("AreaIcons").AddComponent<RectTransform>());
 		SceneData.Set(map, "m_Player", GameScene.Player);
@@ -60,15 +76,15 @@ public class PlotTests
 		typeof(PlotAreaManager).GetMethod("SelectArea", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(PlotAreaManager.Instance, new object[] { plot });
 	}
 
-	// The mayor sells farming on a plot for its price; an idle farm given a product pays its income at
-	// the next period. Refused: a plot too dear stays locked and the money stays.
+	// The mayor sells farming on a plot for its price, then an idle farm there; given a product, it
+	// pays its income at the next period. Refused: a plot too dear stays locked and the money stays.
 	[Fact]
 	public void SellsPermissionsAndIdleFarmsPay()
 	{
 		GameScene.Open();
 		var wheat = GameScene.Kind("Wheat", d => SceneData.Set(d, "_price", 50));
 		MarketTests.OpenMarket(new[] { wheat });
-		GUIMap map = MayorMap();
+		GUIMap map = MayorMap(wheat);
 		var plots = MarketTests.Asleep<PlotAreaManager>();
 		SceneData.Set(plots, "m_Camera", new GameObject("PlotCamera").AddComponent<Camera>());
 		PlotArea cheap = Plot(plots.gameObject, "Plot_2", 500, true), dear = Plot(plots.gameObject, "Plot_3", 5000, false);
@@ -87,12 +103,18 @@ public class PlotTests
 		Assert.False(dear.FarmingUnlocked);
 		Assert.Equal(1500, GameScene.Player.GetMoney);
 
-		cheap.UnlockIdleFarm();
-		cheap.GetIdleFarmLogic.SetupProduct(wheat);
+		PlotAreaManager.Instance.UnlockIdleFarmsGlobally(); // as the quest that brings them does
+		Select(cheap);
+		map.OnBuyPermissionIdleFarm();
+		Assert.True(cheap.IdleFarmUnlocked);
+		Assert.Equal(500, GameScene.Player.GetMoney);
+		var dropdown = (MyDropdown)SceneData.Get(SceneData.Get(map, "_idleFarmPanel"), "_dropDown");
+		((GameObject)SceneData.Get(dropdown, "_listContent")).GetComponentInChildren<PanelButton>(true).OnPointerClick(null);
+		Assert.Equal(wheat, cheap.GetIdleFarmLogic.GetCurrentProduct);
 		int price = MarketManager.Instance.GetCurrentPriceForItemData(wheat);
 		GameScene.Time.BlockTimePeriods(false); // as the introduction days leave it
-		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddDays(1));
-		Assert.Equal(1500 + price * 18, GameScene.Player.GetMoney);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddDays(1)); // full efficiency: a small farm makes 900 / 50 = 18 wheat
+		Assert.Equal(500 + price * 18, GameScene.Player.GetMoney);
 		Assert.Equal(price * 18, cheap.GetIdleFarmLogic.GetEarnings);
 	}
 }
