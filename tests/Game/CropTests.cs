@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class CropTests
+{
+	// Ploughed cells are sown with two crops (a seed bag's marked cells, a seeder's area), a day grows each by its hours,
+	// a scythe cut puts the ripe and the unripe harvest into a container and manure restores the soil the crops used;
+	// an unploughed cell is not sown.
+	[Fact]
+	public void PloughSowGrowCutAndFertilise()
+	{
+		GameScene.Open();
+		ItemData wheatItem = GameScene.Kind("Wheat"), oatItem = GameScene.Kind("OatGreen");
+		var go = new GameObject("CropManager");
+		go.SetActive(false);
+		Crop(go, "Wheat", 24, wheatItem, null);
+		Crop(go, "Oat", 48, null, oatItem);
+		var field = new GameObject("Field");
+		field.transform.SetParent(go.transform);
+		field.AddComponent<BoxCollider>();
+		field.AddComponent<MeshRenderer>();
+		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
+		var projector = field.AddComponent<FieldProjector>();
+		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		new GameObject("GrowingPlants").transform.SetParent(go.transform);
+		var crops = go.AddComponent<CropManager>();
+		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
+		SceneData.Set(crops, "m_CropCellMarker", Object.Instantiate(marker));
+		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
+		SceneData.Set(crops, "m_iCellAreaMarkersCount", 2);
+		SceneData.Set(crops, "m_tCellAreaMarkersParent", new GameObject("CellAreaMarkers").transform);
+		SceneData.Set(crops, "m_tHighlightsParent", new GameObject("Highlights").transform);
+		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
+			SceneData.Set(crops, material, new Material((Shader)null));
+		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
+		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
+		var vision = new GameObject("PlayerVision");
+		vision.SetActive(false);
+		typeof(PlayerVision).GetProperty("Instance").SetValue(null, vision.AddComponent<PlayerVision>());
+		var plots = new GameObject("PlotAreaManager");
+		plots.SetActive(false);
+		PlotAreaManager.Instance = plots.AddComponent<PlotAreaManager>();
+		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
+		go.SetActive(true);
+		GameScene.Frames(1);
+
+		// The projector's raycasts find no terrain here: the points they would give are the scene's data, a row of three cells.
+		var cells = new List<Vector3>();
+		for (int i = 0; i < 3; i++)
+			cells.Add(new Vector3(CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ms_vWorldOffset.z + 0.3f));
+		SceneData.Set(projector, "m_Points", cells);
+		crops.ActivateProjectors();
+		CropCell a = crops.GetCellAt(0, 0), b = crops.GetCellAt(1, 0), c = crops.GetCellAt(2, 0);
+
+		crops.OnPointPlowed(a.GetCenter());
+		crops.OnPointPlowed(b.GetCenter());
+		// A seed bag sows the cells its markers stand on (set where the terrain ray would hit): the ploughed one and the one left barren.
+		var markers = (List<CropCellMarker>)SceneData.Get(crops, "m_CellAreaMarkers");
+		markers[0].SetAt(0, 0, 0f);
+		markers[0].SetVisible(true);
+		markers[1].SetAt(2, 0, 0f);
+		markers[1].SetVisible(true);
+		crops.OnSowMarkedCellArea("Wheat");
+		var seeder = new GameObject("SeedingCenter").transform;
+		seeder.position = b.GetCenter();
+		crops.OnSowArea(GameScene.Kind("OatSeedBag"), seeder, 0.3f, 0.3f, 10, out int seedsUsed);
+		Assert.Equal(1, seedsUsed);
+		Assert.True(a.HasCrops() && b.HasCrops());
+		Assert.False(c.HasCrops());
+		Assert.Equal(75, a.m_iFertility);
+
+		for (int hour = 0; hour < 24; hour++)
+			GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddHours(1));
+		Assert.Equal(1f, a.GetProgress());
+		Assert.Equal(0.5f, b.GetProgress());
+
+		var bin = new ItemContainer(new GameObject("Harvester").transform, false);
+		crops.OnCutDownArea(b.GetCenter(), Vector3.right, Vector3.forward, 1f, 0.3f, bin, "Scythe", true);
+		Assert.Equal(1, bin.GetNumberOfItems(wheatItem));
+		Assert.Equal(1, bin.GetNumberOfItems(oatItem));
+		Assert.False(a.HasCrops() || b.HasCrops());
+
+		seeder.position = a.GetCenter();
+		crops.OnFertilizeArea(Fluid.Type.Manure, seeder, 0.3f, 0.3f);
+		Assert.Equal(100, a.m_iFertility);
+		Assert.Equal(75, b.m_iFertility);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static CropData Crop(GameObject manager, string name, int hours, ItemData ripe, ItemData unripe)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(manager.transform);
+		var crop = go.AddComponent<CropData>();
+		crop.m_iHoursToFullyGrown = hours;
+		crop.m_Materials = new[] { new Material((Shader)null) };
+		crop.m_vPhasesUVs = new Vector4[1];
+		crop.m_FXPrefabs = new[] { SceneData.CreatePrefab(name + "FX") };
+		crop.m_RipeHarvestPrefab = ripe?.ItemPrefab.gameObject;
+		crop.m_NotRipeHarvestPrefab = unripe?.ItemPrefab.gameObject;
+		return crop;
+	}
+}
