@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class AnimalTests
+{
+	[Fact]
+	public void BuyFeedBreedSicken()
+	{
+		GameScene.Open();
+		object energy = new NutritionalValues();
+		SceneData.Set(energy, "_energy", 10f);
+		ItemData grain = GameScene.Kind("Grain", d => SceneData.Set(d, "_nutritionValues", energy));
+		GameObject hen = Animal<AIChickenV2>("Hen", AIBasic.Sex.Female, grain), rooster = Animal<AIChickenV2>("Rooster", AIBasic.Sex.Male, grain);
+		SceneData.Set(hen.GetComponent<AIChickenV2>(), "m_ChildPrefab", Animal<AIChickenV2>("Chick", AIBasic.Sex.Female, grain));
+		var manager = Farm(hen, rooster);
+		Engine.Run(5);
+
+		// The shop sells the two chickens as livestock: each comes out at a free spot, the price leaves the player's purse.
+		ItemData[] wares = { Livestock(hen, 30), Livestock(rooster, 40) };
+		var shop = Shop(wares);
+		GameScene.Player.ForceAmountMoney(500);
+		int money = GameScene.Player.GetMoney;
+		foreach (ItemData ware in wares)
+		{
+			GameScene.Inventory.AddItemsToInventory(ware, 1);
+			shop.OnItemsSoldToPlayer(ware, 1);
+		}
+		Engine.Run(2);
+		var chickens = manager.GetLisOfActivesChikens;
+		Assert.Equal(2, chickens.Count);
+		Assert.Equal(money - 42 - 56, GameScene.Player.GetMoney);
+		AIHealth henHealth = chickens[0].GetComponent<AIHealth>();
+
+		// At sleep the rooster makes the hen pregnant; nine days later she wakes with a chick. The feeder stands empty: their hunger grows.
+		var feeder = Feeder(hen);
+		Sleep(9);
+		Assert.Equal(3, chickens.Count);
+		Assert.True(henHealth.IsStarving());
+
+		// Grain in the feeder: waking after a night they eat it.
+		feeder.ItemContainers[0].AddItemsFromData(grain, 10);
+		Sleep(1);
+		Assert.True(henHealth.GetHunger < henHealth.MaxHunger / 2);
+		Assert.True(feeder.ItemContainers[0].GetNumberOfItems(grain) < 10);
+
+		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
+		Engine.Run(600);
+		for (int i = 0; i < 140; i++)
+			Object.Instantiate(hen);
+		Engine.Run(1);
+		GameScene.Time.BlockTimePeriods(false);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
+		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
+		Assert.InRange(sick.Count, 1, 40);
+		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// What a bed does: the sleep listeners are told, the nights pass, and those there in the morning are told the player got up.
+	static void Sleep(int days)
+	{
+		foreach (var listener in Object.FindObjectsOfType<MonoBehaviour>().OfType<IOnPlayerSleepListener>())
+			listener.OnSleep(true);
+		for (int day = 0; day < days; day++)
+			GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddDays(1));
+		foreach (var listener in Object.FindObjectsOfType<MonoBehaviour>().OfType<IOnPlayerSleepListener>())
+			listener.OnGetUp();
+		Engine.Run(2);
+	}
+
+	static AnimalFoodContainer Feeder(params GameObject[] eaters)
+	{
+		var go = new GameObject("Feeder");
+		go.SetActive(false);
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		var feeder = go.AddComponent<AnimalFoodContainer>();
+		SceneData.Set(feeder, "_itemData", GameScene.Kind("Feeder"));
+		SceneData.Set(feeder, "_positionsToEat", new GameObject("PositionsToEat").transform);
+		SceneData.Set(feeder, "_animals", eaters);
+		SceneData.Set(feeder, "_itemContainerTransforms", new[] { go.transform });
+		go.SetActive(true);
+		return feeder;
+	}
+
+	static AnimalShop Shop(params ItemData[] wares)
+	{
+		var go = new GameObject("AnimalShop");
+		go.SetActive(false);
+		var shop = go.AddComponent<AnimalShop>();
+		var stock = GameScene.NewItem(GameScene.Kind("AnimalShopStock", d => SceneData.Set(d, "_isContainter", true)));
+		stock.name = "AnimalShopStock";
+		stock.transform.SetParent(go.transform);
+		var spots = new List<Transform>();
+		for (int i = 0; i < wares.Length; i++)
+		{
+			spots.Add(new GameObject("Spot" + i).transform);
+			spots[i].SetParent(go.transform);
+		}
+		SceneData.Set(shop, "m_tAnimalSpawnPoints", spots);
+		var stockList = new List<Ingredient>();
+		foreach (ItemData ware in wares)
+			stockList.Add(new Ingredient(ware, 1));
+		SceneData.Set(shop, "m_DefaultStock", stockList);
+		SceneData.Set(shop, "m_ImprovedStock", new Ingredient[0]);
+		SceneData.Set(shop, "m_BestStock", new Ingredient[0]);
+		// The shop's area, loaded with it: a setup with no trader.
+		var setup = new GameObject("AnimalShopSetup").AddComponent<AnimalShopSetup>();
+		foreach (string objects in new[] { "m_TraderNPCs", "m_InternalLights", "m_ExternalLights" })
+			SceneData.Set(setup, objects, new GameObject[0]);
+		SceneData.Set(GUIManager.Instance, "_guiShop", Asleep<GUIShop>());
+		SceneData.Set(shop, "m_Setup", setup);
+		go.SetActive(true);
+		Engine.Run(1);
+		return shop;
+	}
+
+	static ItemData Livestock(GameObject animal, int price)
+	{
+		var prefab = SceneData.CreatePrefab("LIVESTOCK_" + animal.name);
+		var trade = prefab.AddComponent<LivestockTradeItem>();
+		SceneData.Set(trade, "m_SpawnPrefab", animal);
+		var data = SceneData.CreateAsset<ItemData>(prefab.name, d =>
+		{
+			SceneData.Set(d, "_itemPrefab", trade);
+			SceneData.Set(d, "_price", price);
+		});
+		SceneData.Set(trade, "_itemData", data);
+		SaveFileManager.Instance.ItemDatas.Add(data);
+		return data;
+	}
+
+	// A farm animal's prefab as the scene's save categories hold it.
+	static GameObject Animal<T>(string name, AIBasic.Sex sex, ItemData food) where T : AIAnimal2_0
+	{
+		var prefab = SceneData.CreatePrefab(name);
+		prefab.AddComponent<Animator>();
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<AudioSource>();
+		prefab.AddComponent<Pathfinding.Seeker>();
+		prefab.AddComponent<CustomAIPath>();
+		SceneData.Set(prefab.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
+		var debug = new GameObject("DebugState");
+		debug.transform.SetParent(prefab.transform);
+		debug.SetActive(false);
+		debug.AddComponent<DebugAnimalState>();
+		var health = prefab.AddComponent<AIHealth>();
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var go = new GameObject(part.Name);
+			go.transform.SetParent(prefab.transform);
+			go.AddComponent<BoxCollider>();
+			var bodyPart = go.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", go.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		var animal = prefab.AddComponent<T>();
+		SceneData.Set(animal, "_sex", sex);
+		SceneData.Set(animal, "_dirtLevelMaterial", new object[0]);
+		SceneData.Set(animal, "_nameOfAnimal", name);
+		SceneData.Set(animal, "_favouriteFood", new[] { food });
+		SceneData.Set(animal, "_isSmall", true);
+		return prefab;
+	}
+
+	// What the farm holds for its animals: the managers, the wild animals' pools and the save categories.
+	static AnimalsManager Farm(params GameObject[] homeAnimals)
+	{
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
+		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
+		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
+		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
+		GUICharacterStates.Instance = Asleep<GUICharacterStates>();
+		SceneData.Set(GUICharacterStates.Instance, "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
+		var states = new GameObject("KazioStates");
+		states.SetActive(false);
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var market = new GameObject("MarketManager");
+		market.SetActive(false);
+		MarketManager.Instance = market.AddComponent<MarketManager>();
+		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
+		for (int i = 0; i < days.Length; i++)
+		{
+			var day = new GameObject(days[i].Name);
+			day.SetActive(false);
+			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), day.AddComponent(days[i]));
+		}
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
+		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", Asleep<GUITwitter>());
+		GameScene.Player.gameObject.AddComponent<Physiology>();
+		var go = new GameObject("AnimalsManager");
+		go.SetActive(false);
+		new GameObject("HomePosition").transform.SetParent(go.transform);
+		var manager = go.AddComponent<AnimalsManager>();
+		var wild = new List<AnimalsManager.AnimalInfoPossibleToSpawn>();
+		foreach (string pool in new[] { "boar", "crow", "stag", "doe", "fox" })
+		{
+			var t = new GameObject(pool).transform;
+			t.SetParent(go.transform);
+			SceneData.Set(manager, "_bufor" + char.ToUpper(pool[0]) + pool.Substring(1), t);
+			wild.Add(new AnimalsManager.AnimalInfoPossibleToSpawn { NameOfAnimal = pool, GameObjectAnimal = Wild(pool) });
+		}
+		SceneData.Set(manager, "_animalsPossibleSpawn", wild);
+		SceneData.Set(manager, "_specialAnimalPrefabs", new[] { Wild("BoarWhite"), Wild("DeerStagWhite"), Wild("FoxWhite") });
+		go.SetActive(true);
+		return manager;
+	}
+
+	// The wild animals' pools are filled at the start; they stay asleep in them here.
+	static GameObject Wild(string name)
+	{
+		var prefab = SceneData.CreatePrefab(name);
+		prefab.SetActive(false);
+		prefab.AddComponent<AIBoarV2>();
+		return prefab;
+	}
+
+	// A window whose Awake needs far more of the scene than these jobs use: asleep, registered by the caller.
+	static T Asleep<T>() where T : Component
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+}
