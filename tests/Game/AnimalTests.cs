@@ -46,6 +46,16 @@ public class AnimalTests
 		Assert.True(henHealth.GetHunger < henHealth.MaxHunger / 2);
 		Assert.True(feeder.ItemContainers[0].GetNumberOfItems(grain) < 10);
 
+		// At night the hen asks for a place to sleep and is given the nest; waking there fed, she lays four eggs in it, which the player gathers.
+		ItemData egg = GameScene.Kind("Egg");
+		var nest = Nest(hen, egg);
+		var henAI = chickens[0].GetComponent<AIChickenV2>();
+		manager.SendPlaceToSleepRequest(henAI);
+		Engine.Run(1);
+		henAI.RegenResource();
+		nest.Harvest();
+		Assert.Equal(4, GameScene.Backpack.GetNumberOfItems(egg));
+
 		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
 		Engine.Run(600);
 		for (int i = 0; i < 140; i++)
@@ -69,6 +79,20 @@ public class AnimalTests
 		foreach (var listener in Object.FindObjectsOfType<MonoBehaviour>().OfType<IOnPlayerSleepListener>())
 			listener.OnGetUp();
 		Engine.Run(2);
+	}
+
+	static HarvestAble Nest(GameObject layer, ItemData egg)
+	{
+		var go = new GameObject("Nest");
+		go.SetActive(false);
+		SceneData.Set(go.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { layer });
+		var nest = go.AddComponent<HarvestAble>();
+		SceneData.Set(nest, "_itemData", egg);
+		var eggs = new GameObject("Eggs");
+		eggs.transform.SetParent(go.transform);
+		SceneData.Set(nest, "_visualRepresentationHarvest", eggs);
+		go.SetActive(true);
+		return nest;
 	}
 
 	static AnimalFoodContainer Feeder(params GameObject[] eaters)
