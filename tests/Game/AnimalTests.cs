@@ -14,8 +14,9 @@ public class AnimalTests
 		SceneData.Set(energy, "_energy", 10f);
 		ItemData grain = GameScene.Kind("Grain", d => SceneData.Set(d, "_nutritionValues", energy));
 		GameObject hen = Animal<AIChickenV2>("Hen", AIBasic.Sex.Female, grain), rooster = Animal<AIChickenV2>("Rooster", AIBasic.Sex.Male, grain);
-		SceneData.Set(hen.GetComponent<AIChickenV2>(), "m_ChildPrefab", Animal<AIChickenV2>("Chick", AIBasic.Sex.Female, grain));
-		var manager = Farm(hen, rooster);
+		GameObject chick = Animal<AIChickenV2>("Chick", AIBasic.Sex.Female, grain);
+		SceneData.Set(hen.GetComponent<AIChickenV2>(), "m_ChildPrefab", chick);
+		var manager = Farm(hen, rooster, chick);
 		Engine.Run(5);
 
 		// The shop sells the two chickens as livestock: each comes out at a free spot, the price leaves the player's purse.
@@ -66,7 +67,54 @@ public class AnimalTests
 		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
 		Assert.InRange(sick.Count, 1, 40);
 		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
+
+
+		// A cow in a strawed pen: without an empty bucket in hand she is not milked; with one, the player milks her.
+		var cowPrefab = Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, grain, false);
+		var cow = Object.Instantiate(cowPrefab).GetComponent<AICowV2_0>();
+		foreach (string side in new[] { "L", "R" })
+		{
+			var udder = new GameObject("Udder" + side, typeof(ParticleSystem));
+			udder.transform.SetParent(cow.transform);
+			SceneData.Set(cow, "_udder" + side, udder.transform);
+			SceneData.Set(cow, "_particleUdder" + side, udder.GetComponent<ParticleSystem>());
+		}
+		SceneData.Set(cow, "_additionalAudioSource", cow.gameObject.AddComponent<AdditionalAudioSource>());
+		ItemData milk = GameScene.Kind("MilkBottle");
+		SceneData.Set(cow, "_milkBottleItemData", milk);
+		var pen = Pen(cowPrefab);
+		pen.OnZoneEntered(pen.gameObject, new GameObject("StrawCut"));
+		pen.SetArtificialAnimal(cow);
+		Engine.Run(5);
+		Assert.True(cow.IsInsideStrawedPen());
+		var interactions = new List<Interaction>();
+		cow.GetInteractions(interactions);
+		Interaction milking = interactions.Single(i => i.ActivityType == typeof(MilkingCowActivity));
+		GameScene.Player.OnInteraction(milking);
+		Engine.Run(1);
+		Assert.Null(GameScene.Player.GetComponent<MilkingCowActivity>());
+		Assert.True(cow.HasMilk);
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	static AnimalPen Pen(GameObject animal)
+	{
+		var go = new GameObject("AnimalPen", typeof(Rigidbody), typeof(HingeJoint));
+		go.SetActive(false);
+		go.AddComponent<Door>();
+		var bed = new GameObject("Bed");
+		bed.transform.SetParent(go.transform);
+		SceneData.Set(bed.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { animal });
+		var pen = go.AddComponent<AnimalPen>();
+		SceneData.Set(pen, "_placeToSleep", bed.GetComponent<PlaceToSleep>());
+		SceneData.Set(pen, "_returnPoint", go.transform);
+		SceneData.Set(pen, "_stayPoint", go.transform);
+		var straw = new GameObject("StrawFloor", typeof(MeshRenderer));
+		straw.transform.SetParent(go.transform);
+		SceneData.Set(pen, "m_StrawFloor", straw.GetComponent<MeshRenderer>());
+		SceneData.Set(pen, "m_StrawFloorMats", new[] { new Material((Shader)null) });
+		go.SetActive(true);
+		return pen;
 	}
 
 	// What a bed does: the sleep listeners are told, the nights pass, and those there in the morning are told the player got up.
@@ -157,20 +205,21 @@ public class AnimalTests
 	}
 
 	// A farm animal's prefab as the scene's save categories hold it.
-	static GameObject Animal<T>(string name, AIBasic.Sex sex, ItemData food) where T : AIAnimal2_0
+	static GameObject Animal<T>(string name, AIBasic.Sex sex, ItemData food, bool small = true) where T : AIAnimal2_0
 	{
 		var prefab = SceneData.CreatePrefab(name);
 		prefab.AddComponent<Animator>();
 		prefab.AddComponent<Rigidbody>();
 		prefab.AddComponent<AudioSource>();
 		prefab.AddComponent<Pathfinding.Seeker>();
-		prefab.AddComponent<CustomAIPath>();
+		SceneData.Set(prefab.AddComponent<CustomAIPath>(), "_pointRaycast", prefab.transform);
 		SceneData.Set(prefab.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
 		var debug = new GameObject("DebugState");
 		debug.transform.SetParent(prefab.transform);
 		debug.SetActive(false);
 		debug.AddComponent<DebugAnimalState>();
 		var health = prefab.AddComponent<AIHealth>();
+		SceneData.Set(health, "_maxHP", 100);
 		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
 		{
 			var go = new GameObject(part.Name);
@@ -185,7 +234,18 @@ public class AnimalTests
 		SceneData.Set(animal, "_dirtLevelMaterial", new object[0]);
 		SceneData.Set(animal, "_nameOfAnimal", name);
 		SceneData.Set(animal, "_favouriteFood", new[] { food });
-		SceneData.Set(animal, "_isSmall", true);
+		SceneData.Set(animal, "_isSmall", small);
+		if (!small)
+		{
+			var stimpack = new GameObject("Stimpack", typeof(ParticleSystem));
+			stimpack.transform.SetParent(prefab.transform);
+			var fog = stimpack.AddComponent<ParticleSystemRenderer>();
+			fog.sharedMaterial = new Material((Shader)null);
+			stimpack.SetActive(false);
+			SceneData.Set(stimpack.AddComponent<StimpackParticles>(), "_particleRenderer", fog);
+			stimpack.SetActive(true);
+			SceneData.Set(animal, "_stimpackParticles", stimpack.GetComponent<StimpackParticles>());
+		}
 		return prefab;
 	}
 

@@ -37,6 +37,8 @@ namespace UnityEngine.StandIn
 			try
 			{
 				Time.BeginFrame(FrameDelta);
+				// A Destroy called between frames (by the host or a test) completes before this frame's scripts, as the engine ends it with the frame it came in.
+				World.ProcessDestroys();
 				LifeCycle.RunStarts();
 
 				s_FixedAccumulator += Time.deltaTime;
