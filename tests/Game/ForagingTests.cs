@@ -13,7 +13,9 @@ public class ForagingTests
 	public void HarvestTwoBushesChopATreeAndOpenLoot()
 	{
 		GameScene.Open();
-		InfoAmountItemsInventory.Instance = new GameObject("InfoAmount").AddComponent<InfoAmountItemsInventory>();
+		var labels = new GameObject("InfoAmountItemsInventory");
+		labels.SetActive(false);
+		InfoAmountItemsInventory.Instance = labels.AddComponent<InfoAmountItemsInventory>();
 		ItemData berry = GameScene.Kind("Berry");
 		var bushes = new List<HarvestAble>();
 		foreach (string name in new[] { "Raspberry", "Blueberry" })
@@ -45,6 +47,19 @@ public class ForagingTests
 		GameScene.Time.ForceTimePeriodChange(1);
 		Assert.All(bushes, bush => Assert.True(bush.IsThereObjectsToHarvest()));
 
+		// A tree in front of the player: both notches chopped it falls, both joints cut it lies in logs.
+		var tree = Tree(new Vector3(0f, 0f, 2f));
+		foreach (var notch in new[] { -0.1f, 0.1f })
+			tree.Chop(new Vector3(notch, 1f, 1.7f));
+		GameScene.Frames(40);
+		Assert.Equal(TreeCutDown.StateOfTree.NoBranches, tree.TreeState);
+		foreach (var joint in UnityEngine.Object.FindObjectsOfType<ConnectionTree>())
+			foreach (Transform part in joint.transform)
+				joint.ChopPart(part.position);
+		GameScene.Frames(1);
+		Assert.Equal(TreeCutDown.StateOfTree.End, tree.TreeState);
+		Assert.Equal(3, DynamicsHolder.Instance.GetComponentsInChildren<WoodworkItem>().Length);
+
 		// A crate rolls one of its random goods and always holds its certain ones; the player takes them.
 		ItemData nail = GameScene.Kind("Nail"), bolt = GameScene.Kind("Bolt"), crowbar = GameScene.Kind("Crowbar");
 		var crate = Spawn<RandomLoot>("Crate", d => SceneData.Set(d, "_isContainter", true), loot =>
@@ -60,6 +75,7 @@ public class ForagingTests
 		// Refused: a chest that needs a crowbar stays shut without one in hand.
 		var chest = Spawn<RandomLoot>("Chest", d => SceneData.Set(d, "_isContainter", true), loot =>
 		{
+			SceneData.Set(loot, "m_RandomItems", new Ingredient[0]);
 			SceneData.Set(loot, "m_CertainItems", new[] { new Ingredient(bolt, 1) });
 			SceneData.Set(loot, "m_OpenerItem", crowbar);
 		});
@@ -67,6 +83,7 @@ public class ForagingTests
 		Assert.Null(shut.ActivityType);
 		shut.Action();
 		Assert.Equal(LocalizedTexts.Get("Require_Crowbar"), Said);
+		Assert.Empty(Engine.Exceptions);
 	}
 
 	static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
@@ -76,6 +93,58 @@ public class ForagingTests
 		var list = new List<Interaction>();
 		item.GetInteractions(list);
 		return Assert.Single(list);
+	}
+
+	// A standing tree of the scene: two notches to chop, a trunk that falls and two joints that part
+	// it into two logs and the main log.
+	static TreeCutDown Tree(Vector3 position)
+	{
+		var go = new GameObject("Tree");
+		go.SetActive(false);
+		go.transform.position = position;
+		go.AddComponent<BoxCollider>();
+		var tree = go.AddComponent<TreeCutDown>();
+		SceneData.Set(tree, "_fromScene", true);
+		SceneData.Set(tree, "_audioSource", go.AddComponent<AudioSource>());
+		SceneData.Set(tree, "_woodChopParticlePrefab", SceneData.CreatePrefab("WoodChop"));
+		SceneData.Set(tree, "_root", Part(go, "Root", Vector3.zero));
+		SceneData.Set(tree, "_parentPieces", go.transform);
+		SceneData.Set(tree, "_piecesCutOff", new[] { Part(go, "Notch", new Vector3(-0.1f, 1f, -0.3f)), Part(go, "Notch", new Vector3(0.1f, 1f, -0.3f)) });
+		var trunk = Part(go, "Trunk", Vector3.up * 5f);
+		trunk.AddComponent<BoxCollider>();
+		SceneData.Set(tree, "_partOfTreeToFall", trunk.AddComponent<Rigidbody>());
+		ItemData wood = GameScene.Kind("Log");
+		SceneData.Set(tree, "_mainLogTree", Log(trunk, wood));
+		var joints = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			joints[i] = Part(trunk, "Joint", Vector3.up * (i * 4f - 2f));
+			joints[i].AddComponent<BoxCollider>();
+			for (int p = 0; p < 2; p++)
+				Part(joints[i], "Cut", Vector3.right * p).AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+			SceneData.Set(joints[i].AddComponent<ConnectionTree>(), "_partToFallOff", Log(trunk, wood));
+		}
+		SceneData.Set(tree, "_connections", joints);
+		SceneData.Set(tree, "_branches", new GameObject[0]);
+		SceneData.Set(tree, "_rayPos", new Transform[0]);
+		go.SetActive(true);
+		return tree;
+	}
+
+	static GameObject Log(GameObject trunk, ItemData wood)
+	{
+		var log = Part(trunk, "Log", Vector3.zero);
+		log.AddComponent<BoxCollider>();
+		SceneData.Set(log.AddComponent<WoodworkItem>(), "_itemData", wood);
+		return log;
+	}
+
+	static GameObject Part(GameObject parent, string name, Vector3 localPosition)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = localPosition;
+		return go;
 	}
 
 	// An item of the scene of its own kind, with its serialized fields set on the prefab.

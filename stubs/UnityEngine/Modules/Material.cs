@@ -53,6 +53,8 @@ namespace UnityEngine
         private static readonly int s_Color = Shader.PropertyToID("_Color");
         private int m_RenderQueue = -1;
 
+        public Material(Shader shader) { this.shader = shader; }
+
         public Material(Material source)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
