@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -83,7 +85,57 @@ public class ForagingTests
 		Assert.Null(shut.ActivityType);
 		shut.Action();
 		Assert.Equal(LocalizedTexts.Get("Require_Crowbar"), Said);
+
+		// The world grid: the forest cell holds the summer goods of its biom, the field cells none;
+		// waking in a new season takes the autumn goods in their place.
+		GameObject summer = SceneData.CreatePrefab("Mushroom"), autumn = SceneData.CreatePrefab("Chanterelle");
+		var world = World(Biom("Forest", (TimePeriodPreset.Season.SUMMER, summer), (TimePeriodPreset.Season.AUTUMN, autumn)), Biom("Field"));
+		Assert.Equal(2, world.GetComponentsInChildren<Transform>().Count(t => t.name == "Mushroom"));
+		Assert.Empty(world.Grid[1].PositionsInUse);
+		world.IsRefreshPerSeason = true;
+		GameScene.Time.ForceTimePeriodChange(2);
+		world.OnGetUp();
+		Assert.Equal(autumn, Assert.Single(world.Grid[0].PositionsInUse).ItemToSpawn);
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	static BiomCellScriptableObject Biom(string name, params (TimePeriodPreset.Season season, GameObject prefab)[] goods)
+	{
+		var biom = SceneData.CreateAsset<BiomCellScriptableObject>(name, b =>
+		{
+			foreach (var good in goods)
+				b.ListOfSpawn.Add(new BiomCellScriptableObject.ObjectsDensity { seasonBeginning = good.season, seasongEnding = good.season, sizeOfItem = BiomCellScriptableObject.ObjectsDensity.SizeOfItem.BIG, SpawnPrefab = { good.prefab }, Density = 2 });
+		});
+		Engine.RegisterResource("Bioms/" + name, biom);
+		return biom;
+	}
+
+	// The world items grid, four cells of 100 m round the player: the first of the given bioms in
+	// the first cell, the second in the rest, each with three spots. The grid file it loads is
+	// written through the game's own grid save, as the editor does.
+	public static WorldItemsManager World(BiomCellScriptableObject first, BiomCellScriptableObject rest)
+	{
+		var go = new GameObject("WorldItemsManager");
+		go.SetActive(false);
+		var world = go.AddComponent<WorldItemsManager>();
+		SceneData.Set(world, "_densityOfGrid", 2);
+		SceneData.Set(world, "_origin", 100f);
+		SceneData.Set(world, "_isDebugOn", false);
+		SceneData.Set(world, "_currentCellDebugPrefab", SceneData.CreatePrefab("CurrentCell"));
+		SceneData.Set(world, "_neighboursPrefab", SceneData.CreatePrefab("Neighbour"));
+		SceneData.Set(world, "_itemsHandler", Part(go, "Items", Vector3.zero).transform);
+		SceneData.Set(world, "_playerExample", GameScene.Player.transform);
+		go.SetActive(true);
+
+		var grid = new WorldItemsManager.SaveDataGrid(WorldItemsManager.PositionSaveFileSize);
+		grid.SaveBioms(new[] { first.name, rest.name, rest.name, rest.name });
+		foreach (var cell in world.Grid)
+			for (int i = 0; i < 3; i++)
+				grid.AddPositionToSaveData(new PossiblePositionToSpawn(cell.ID, i, BiomCellScriptableObject.ObjectsDensity.SizeOfItem.BIG, cell.Center + Vector3.right * i * 5f, Vector3.zero));
+		Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "ItemGridSave"));
+		WorldItemsManager.SaveSystemGrid.Save(grid);
+		GameScene.Frames(1);
+		return world;
 	}
 
 	static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
