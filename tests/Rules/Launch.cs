@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -24,6 +25,11 @@ static class Launch
 	public static void NextRun()
 	{
 		Engine.Reset();
+		// The game's singletons of the last run are gone with its objects.
+		foreach (Type type in typeof(Settings).Assembly.GetTypes())
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (!type.ContainsGenericParameters && !field.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType))
+					field.SetValue(null, null);
 		Settings.Instance = null;
 		GameManager.ms_iMode = GameManager.Mode.Default;
 		GameManager.ms_sSelectedSavefileName = "";
