@@ -12,7 +12,7 @@ public class MapTests
 	// The world's fast-travel points, and the player's map window as the scene holds it, closed: its parts
 	// as children, the animal and trap markers and the personal marker on the window itself, the legend's
 	// four switches, a marker for each point (and one, the bridge, with no point), a hidden place far
-	// away; then what travelling touches: progress bar, plot areas, notifier, world items, crops, camera.
+	// away; then what travelling touches: progress bar, plot areas, notifier, world items, crops.
 	static GUIMap Map()
 	{
 		var points = new GameObject("FastTravelSystem");
@@ -64,14 +64,9 @@ public class MapTests
 		plots.SetActive(false);
 		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", Child(plots, "Camera").AddComponent<Camera>());
 		plots.SetActive(true);
-		Asleep<GUIQuestNotifier>("QuestNotifier");
-		Asleep<WorldItemsManager>("WorldItemsManager");
-		Asleep<CropManager>("CropManager");
-		var target = new GameObject("PlayerCameraTarget");
-		target.SetActive(false);
-		SceneData.Set(target.AddComponent<CameraTarget>(), "_follow", GameScene.Player.transform);
-		target.SetActive(true);
-		SceneData.Set(CameraController.Instance, "_target", target.GetComponent<CameraTarget>());
+		GameScene.Inactive<GUIQuestNotifier>("QuestNotifier");
+		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
+		GameScene.Inactive<CropManager>("CropManager");
 		map.StartInit();
 		return map;
 	}
@@ -104,16 +99,6 @@ public class MapTests
 						Fill((MonoBehaviour)field.GetValue(ui));
 				}
 			}
-	}
-
-	// A manager that stays asleep, registered as its class's instance, as the scene's order leaves it.
-	static void Asleep<T>(string name) where T : Component
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		var component = go.AddComponent<T>();
-		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-		(typeof(T).GetField("Instance", statics) ?? typeof(T).GetField("ms_Instance", statics)).SetValue(null, component);
 	}
 
 	static GameObject Child(GameObject parent, string name)

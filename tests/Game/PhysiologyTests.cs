@@ -52,9 +52,7 @@ public class PhysiologyTests
 		var map = new GameObject("Map");
 		map.SetActive(false);
 		SceneData.Set(GUIManager.Instance, "_guiMap", map.AddComponent<GUIMap>());
-		var counter = new GameObject("AchievementCounter");
-		counter.SetActive(false);
-		AchievementCounter.Instance = counter.AddComponent<AchievementCounter>();
+		GameScene.Inactive<AchievementCounter>("AchievementCounter");
 		new GameObject("EventSystem").AddComponent<EventSystem>();
 		// The game is being played, as after the menu: physiology runs only then.
 		GameManager.Instance.PauseGame(false);
