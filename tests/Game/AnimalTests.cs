@@ -57,18 +57,6 @@ public class AnimalTests
 		nest.Harvest();
 		Assert.Equal(4, GameScene.Backpack.GetNumberOfItems(egg));
 
-		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
-		Engine.Run(600);
-		for (int i = 0; i < 140; i++)
-			Object.Instantiate(hen);
-		Engine.Run(1);
-		GameScene.Time.BlockTimePeriods(false);
-		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
-		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
-		Assert.InRange(sick.Count, 1, 40);
-		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
-
-
 		// A cow in a strawed pen: without an empty bucket in hand she is not milked; with one, the player milks her.
 		var cowPrefab = Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, grain, false);
 		var cow = Object.Instantiate(cowPrefab).GetComponent<AICowV2_0>();
@@ -94,7 +82,73 @@ public class AnimalTests
 		Engine.Run(1);
 		Assert.Null(GameScene.Player.GetComponent<MilkingCowActivity>());
 		Assert.True(cow.HasMilk);
+
+		// With an empty bucket in hand the player kneels by her; once the camera has settled, pulls on alternate udders
+		// fill the pail: three bottles, as the pen is strawed.
+		var puppet = new GameObject("Puppet", typeof(RootMotion.Dynamics.PuppetMaster), typeof(RootMotion.Dynamics.BehaviourPuppet));
+		puppet.transform.SetParent(GameScene.Player.transform);
+		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		SceneData.Set(GUIManager.Instance, "_guiMap", Asleep<GUIMap>());
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", Asleep<GUIBuilding>());
+		typeof(PlayerVision).GetProperty("Instance").SetValue(null, Asleep<PlayerVision>());
+		var crops = Asleep<CropManager>();
+		typeof(CropManager).GetField("ms_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, crops);
+		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
+		ItemData bucket = Bucket();
+		GameScene.Inventory.Equip(bucket);
+		var preset = ScriptableObject.CreateInstance<MilkingCowActivityPreset>();
+		preset.Bucket = bucket.ItemPrefab.gameObject;
+		preset.UI = SceneData.CreatePrefab("MilkingUI");
+		foreach (string side in new[] { "BackGroundLeft", "BackGroundRight" })
+		{
+			var bar = new GameObject(side);
+			bar.transform.SetParent(preset.UI.transform);
+			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(bar.transform);
+		}
+		GameScene.Player.ActivityPresetsByActivityType[typeof(MilkingCowActivity)] = preset;
+		GameScene.Player.OnInteraction(milking);
+		Engine.Run(600);
+		for (int pull = 0; cow.HasMilk && pull < 100; pull++)
+		{
+			Input.TapKey(pull % 2 == 0 ? KeyCode.Mouse0 : KeyCode.Mouse1);
+			Engine.Run(30);
+		}
+		Assert.Equal(3, GameScene.Backpack.GetNumberOfItems(milk));
+		Assert.False(cow.HasMilk);
+
+		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
+		for (int i = 0; i < 140; i++)
+			Object.Instantiate(hen);
+		Engine.Run(1);
+		GameScene.Time.BlockTimePeriods(false);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
+		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
+		Assert.InRange(sick.Count, 1, 40);
+		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
+
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	// An empty bucket, and what it shows when milk is poured in (the game's resources).
+	static ItemData Bucket()
+	{
+		var prefab = SceneData.CreatePrefab("Bucket");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<Rigidbody>();
+		var contents = new GameObject("Contents", typeof(Animator));
+		contents.transform.SetParent(prefab.transform);
+		var bucket = prefab.AddComponent<Bucket>();
+		SceneData.Set(bucket, "m_tContentsParent", contents.transform);
+		SceneData.Set(bucket, "m_tContentsParentEmpty", contents.transform);
+		var data = SceneData.CreateAsset<ItemData>("Bucket", d => SceneData.Set(d, "_itemPrefab", bucket));
+		SceneData.Set(bucket, "_itemData", data);
+		Engine.RegisterResource("Various/Bucket/BucketContents_Milk", SceneData.CreatePrefab("BucketContents_Milk"));
+		Engine.RegisterResource("Various/Bucket/SplashFX_Milk", SceneData.CreatePrefab("SplashFX_Milk").AddComponent<ParticleSystem>().gameObject);
+		return data;
 	}
 
 	static AnimalPen Pen(GameObject animal)
@@ -253,8 +307,10 @@ public class AnimalTests
 	static AnimalsManager Farm(params GameObject[] homeAnimals)
 	{
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
 		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
 		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
 		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
 		GUICharacterStates.Instance = Asleep<GUICharacterStates>();
@@ -280,6 +336,13 @@ public class AnimalTests
 		paths.SetActive(true);
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
+		AchievementsManager.Instance = Asleep<AchievementsManager>();
+		var progress = new GameObject("ProgressBar");
+		progress.SetActive(false);
+		SceneData.Set(progress.AddComponent<GUIProgressBar>(), "_background", progress.AddComponent<UnityEngine.UI.Image>());
+		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountImage", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
+		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountText", progress.AddComponent<UnityEngine.UI.Text>());
+		progress.SetActive(true);
 		SceneData.Set(GUIManager.Instance, "_guiTwitter", Asleep<GUITwitter>());
 		GameScene.Player.gameObject.AddComponent<Physiology>();
 		var go = new GameObject("AnimalsManager");
