@@ -7,7 +7,7 @@ using Xunit;
 public class AnimalTests
 {
 	[Fact]
-	public void BuyFeedBreedSicken()
+	public void BuyBreedFeedCollectMilkAndSicken()
 	{
 		GameScene.Open();
 		object energy = new NutritionalValues();
@@ -57,20 +57,10 @@ public class AnimalTests
 		nest.Harvest();
 		Assert.Equal(4, GameScene.Backpack.GetNumberOfItems(egg));
 
-		// A cow in a strawed pen: without an empty bucket in hand she is not milked; with one, the player milks her.
-		var cowPrefab = Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, grain, false);
-		var cow = Object.Instantiate(cowPrefab).GetComponent<AICowV2_0>();
-		foreach (string side in new[] { "L", "R" })
-		{
-			var udder = new GameObject("Udder" + side, typeof(ParticleSystem));
-			udder.transform.SetParent(cow.transform);
-			SceneData.Set(cow, "_udder" + side, udder.transform);
-			SceneData.Set(cow, "_particleUdder" + side, udder.GetComponent<ParticleSystem>());
-		}
-		SceneData.Set(cow, "_additionalAudioSource", cow.gameObject.AddComponent<AdditionalAudioSource>());
+		// A cow in a strawed pen: without an empty bucket in hand she is not milked.
 		ItemData milk = GameScene.Kind("MilkBottle");
-		SceneData.Set(cow, "_milkBottleItemData", milk);
-		var pen = Pen(cowPrefab);
+		var cow = Cow(grain, milk);
+		var pen = Pen(cow);
 		pen.OnZoneEntered(pen.gameObject, new GameObject("StrawCut"));
 		pen.SetArtificialAnimal(cow);
 		Engine.Run(5);
@@ -83,33 +73,9 @@ public class AnimalTests
 		Assert.Null(GameScene.Player.GetComponent<MilkingCowActivity>());
 		Assert.True(cow.HasMilk);
 
-		// With an empty bucket in hand the player kneels by her; once the camera has settled, pulls on alternate udders
-		// fill the pail: three bottles, as the pen is strawed.
-		var puppet = new GameObject("Puppet", typeof(RootMotion.Dynamics.PuppetMaster), typeof(RootMotion.Dynamics.BehaviourPuppet));
-		puppet.transform.SetParent(GameScene.Player.transform);
-		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
-		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
-		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
-		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
-		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
-		SceneData.Set(GUIManager.Instance, "_guiMap", Asleep<GUIMap>());
-		SceneData.Set(GUIManager.Instance, "_guiBuilding", Asleep<GUIBuilding>());
-		typeof(PlayerVision).GetProperty("Instance").SetValue(null, Asleep<PlayerVision>());
-		var crops = Asleep<CropManager>();
-		typeof(CropManager).GetField("ms_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, crops);
-		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
-		ItemData bucket = Bucket();
-		GameScene.Inventory.Equip(bucket);
-		var preset = ScriptableObject.CreateInstance<MilkingCowActivityPreset>();
-		preset.Bucket = bucket.ItemPrefab.gameObject;
-		preset.UI = SceneData.CreatePrefab("MilkingUI");
-		foreach (string side in new[] { "BackGroundLeft", "BackGroundRight" })
-		{
-			var bar = new GameObject(side);
-			bar.transform.SetParent(preset.UI.transform);
-			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(bar.transform);
-		}
-		GameScene.Player.ActivityPresetsByActivityType[typeof(MilkingCowActivity)] = preset;
+		// With one the player kneels by her; once the camera has settled, pulls on alternate udders fill the pail:
+		// three bottles, as the pen is strawed.
+		GameScene.Inventory.Equip(MilkingScene());
 		GameScene.Player.OnInteraction(milking);
 		Engine.Run(600);
 		for (int pull = 0; cow.HasMilk && pull < 100; pull++)
@@ -133,9 +99,40 @@ public class AnimalTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// An empty bucket, and what it shows when milk is poured in (the game's resources).
-	static ItemData Bucket()
+	static AICowV2_0 Cow(ItemData food, ItemData milk)
 	{
+		var cow = Object.Instantiate(Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, food, false)).GetComponent<AICowV2_0>();
+		foreach (string side in new[] { "L", "R" })
+		{
+			var udder = new GameObject("Udder" + side, typeof(ParticleSystem));
+			udder.transform.SetParent(cow.transform);
+			SceneData.Set(cow, "_udder" + side, udder.transform);
+			SceneData.Set(cow, "_particleUdder" + side, udder.GetComponent<ParticleSystem>());
+		}
+		SceneData.Set(cow, "_additionalAudioSource", cow.gameObject.AddComponent<AdditionalAudioSource>());
+		SceneData.Set(cow, "_milkBottleItemData", milk);
+		return cow;
+	}
+
+	// What milking goes through: the player's walking (stopped while kneeling), the windows an activity locks, the crop
+	// manager a held bucket asks, the activity's preset (the pail and the udder bars) and the milk resources; it
+	// gives the empty bucket to hold.
+	static ItemData MilkingScene()
+	{
+		var puppet = new GameObject("Puppet", typeof(RootMotion.Dynamics.PuppetMaster), typeof(RootMotion.Dynamics.BehaviourPuppet));
+		puppet.transform.SetParent(GameScene.Player.transform);
+		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		SceneData.Set(GUIManager.Instance, "_guiMap", Asleep<GUIMap>());
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", Asleep<GUIBuilding>());
+		typeof(PlayerVision).GetProperty("Instance").SetValue(null, Asleep<PlayerVision>());
+		var crops = Asleep<CropManager>();
+		typeof(CropManager).GetField("ms_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, crops);
+		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
+
 		var prefab = SceneData.CreatePrefab("Bucket");
 		prefab.AddComponent<BoxCollider>();
 		prefab.AddComponent<Rigidbody>();
@@ -148,17 +145,28 @@ public class AnimalTests
 		SceneData.Set(bucket, "_itemData", data);
 		Engine.RegisterResource("Various/Bucket/BucketContents_Milk", SceneData.CreatePrefab("BucketContents_Milk"));
 		Engine.RegisterResource("Various/Bucket/SplashFX_Milk", SceneData.CreatePrefab("SplashFX_Milk").AddComponent<ParticleSystem>().gameObject);
+
+		var preset = ScriptableObject.CreateInstance<MilkingCowActivityPreset>();
+		preset.Bucket = prefab;
+		preset.UI = SceneData.CreatePrefab("MilkingUI");
+		foreach (string side in new[] { "BackGroundLeft", "BackGroundRight" })
+		{
+			var bar = new GameObject(side);
+			bar.transform.SetParent(preset.UI.transform);
+			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(bar.transform);
+		}
+		GameScene.Player.ActivityPresetsByActivityType[typeof(MilkingCowActivity)] = preset;
 		return data;
 	}
 
-	static AnimalPen Pen(GameObject animal)
+	static AnimalPen Pen(AIAnimal2_0 animal)
 	{
 		var go = new GameObject("AnimalPen", typeof(Rigidbody), typeof(HingeJoint));
 		go.SetActive(false);
 		go.AddComponent<Door>();
 		var bed = new GameObject("Bed");
 		bed.transform.SetParent(go.transform);
-		SceneData.Set(bed.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { animal });
+		SceneData.Set(bed.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { animal.gameObject });
 		var pen = go.AddComponent<AnimalPen>();
 		SceneData.Set(pen, "_placeToSleep", bed.GetComponent<PlaceToSleep>());
 		SceneData.Set(pen, "_returnPoint", go.transform);
@@ -336,6 +344,9 @@ public class AnimalTests
 		paths.SetActive(true);
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
+		// A new start of the program resets the Steam statics (GameScene.Open does not), so the achievement a milking
+		// unlocks starts Steam afresh.
+		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
 		AchievementsManager.Instance = Asleep<AchievementsManager>();
 		var progress = new GameObject("ProgressBar");
 		progress.SetActive(false);
