@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -14,10 +13,62 @@ public class CropTests
 	{
 		GameScene.Open();
 		ItemData wheatItem = GameScene.Kind("Wheat"), oatItem = GameScene.Kind("OatGreen");
+		var crops = Fields(Crop("Wheat", 24, wheatItem, null), Crop("Oat", 48, null, oatItem));
+		var projector = crops.GetComponentInChildren<FieldProjector>();
+
+		// The projector's raycasts find no terrain here: the points they would give are the scene's data, a row of three cells.
+		var cells = new List<Vector3>();
+		for (int i = 0; i < 3; i++)
+			cells.Add(new Vector3(CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ms_vWorldOffset.z + 0.3f));
+		SceneData.Set(projector, "m_Points", cells);
+		crops.ActivateProjectors();
+		CropCell a = crops.GetCellAt(0, 0), b = crops.GetCellAt(1, 0), c = crops.GetCellAt(2, 0);
+
+		crops.OnPointPlowed(a.GetCenter());
+		crops.OnPointPlowed(b.GetCenter());
+		// A seed bag sows the cells its markers stand on (set where the terrain ray would hit): the ploughed one and the one left barren.
+		var markers = (List<CropCellMarker>)SceneData.Get(crops, "m_CellAreaMarkers");
+		markers[0].SetAt(0, 0, 0f);
+		markers[0].SetVisible(true);
+		markers[1].SetAt(2, 0, 0f);
+		markers[1].SetVisible(true);
+		crops.OnSowMarkedCellArea("Wheat");
+		var seeder = new GameObject("SeedingCenter").transform;
+		seeder.position = b.GetCenter();
+		crops.OnSowArea(GameScene.Kind("OatSeedBag"), seeder, 0.3f, 0.3f, 10, out int seedsUsed);
+		Assert.Equal(1, seedsUsed);
+		Assert.True(a.HasCrops() && b.HasCrops());
+		Assert.False(c.HasCrops());
+		Assert.Equal(75, a.m_iFertility);
+
+		// A day passes, an hour at a time: the wheat (24 hours) is ripe, the oat (48) half grown.
+		for (int hour = 0; hour < 24; hour++)
+			GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddHours(1));
+		Assert.Equal(1f, a.GetProgress());
+		Assert.Equal(0.5f, b.GetProgress());
+
+		// A cut over the row puts the ripe wheat and the unripe oat into the harvester's container.
+		var bin = new ItemContainer(new GameObject("Harvester").transform, false);
+		crops.OnCutDownArea(b.GetCenter(), Vector3.right, Vector3.forward, 1f, 0.3f, bin, "Scythe", true);
+		Assert.Equal(1, bin.GetNumberOfItems(wheatItem));
+		Assert.Equal(1, bin.GetNumberOfItems(oatItem));
+		Assert.False(a.HasCrops() || b.HasCrops());
+
+		// Manure on the wheat's cell gives back the fertility its sowing took.
+		seeder.position = a.GetCenter();
+		crops.OnFertilizeArea(Fluid.Type.Manure, seeder, 0.3f, 0.3f);
+		Assert.Equal(100, a.m_iFertility);
+		Assert.Equal(75, b.m_iFertility);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The crop manager as the scene holds it, with its crops and one field projector, started.
+	static CropManager Fields(params CropData[] kinds)
+	{
 		var go = new GameObject("CropManager");
 		go.SetActive(false);
-		Crop(go, "Wheat", 24, wheatItem, null);
-		Crop(go, "Oat", 48, null, oatItem);
+		foreach (CropData kind in kinds)
+			kind.transform.SetParent(go.transform);
 		var field = new GameObject("Field");
 		field.transform.SetParent(go.transform);
 		field.AddComponent<BoxCollider>();
@@ -46,55 +97,12 @@ public class CropTests
 		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
 		go.SetActive(true);
 		GameScene.Frames(1);
-
-		// The projector's raycasts find no terrain here: the points they would give are the scene's data, a row of three cells.
-		var cells = new List<Vector3>();
-		for (int i = 0; i < 3; i++)
-			cells.Add(new Vector3(CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ms_vWorldOffset.z + 0.3f));
-		SceneData.Set(projector, "m_Points", cells);
-		crops.ActivateProjectors();
-		CropCell a = crops.GetCellAt(0, 0), b = crops.GetCellAt(1, 0), c = crops.GetCellAt(2, 0);
-
-		crops.OnPointPlowed(a.GetCenter());
-		crops.OnPointPlowed(b.GetCenter());
-		// A seed bag sows the cells its markers stand on (set where the terrain ray would hit): the ploughed one and the one left barren.
-		var markers = (List<CropCellMarker>)SceneData.Get(crops, "m_CellAreaMarkers");
-		markers[0].SetAt(0, 0, 0f);
-		markers[0].SetVisible(true);
-		markers[1].SetAt(2, 0, 0f);
-		markers[1].SetVisible(true);
-		crops.OnSowMarkedCellArea("Wheat");
-		var seeder = new GameObject("SeedingCenter").transform;
-		seeder.position = b.GetCenter();
-		crops.OnSowArea(GameScene.Kind("OatSeedBag"), seeder, 0.3f, 0.3f, 10, out int seedsUsed);
-		Assert.Equal(1, seedsUsed);
-		Assert.True(a.HasCrops() && b.HasCrops());
-		Assert.False(c.HasCrops());
-		Assert.Equal(75, a.m_iFertility);
-
-		for (int hour = 0; hour < 24; hour++)
-			GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddHours(1));
-		Assert.Equal(1f, a.GetProgress());
-		Assert.Equal(0.5f, b.GetProgress());
-
-		var bin = new ItemContainer(new GameObject("Harvester").transform, false);
-		crops.OnCutDownArea(b.GetCenter(), Vector3.right, Vector3.forward, 1f, 0.3f, bin, "Scythe", true);
-		Assert.Equal(1, bin.GetNumberOfItems(wheatItem));
-		Assert.Equal(1, bin.GetNumberOfItems(oatItem));
-		Assert.False(a.HasCrops() || b.HasCrops());
-
-		seeder.position = a.GetCenter();
-		crops.OnFertilizeArea(Fluid.Type.Manure, seeder, 0.3f, 0.3f);
-		Assert.Equal(100, a.m_iFertility);
-		Assert.Equal(75, b.m_iFertility);
-		Assert.Empty(Engine.Exceptions);
+		return crops;
 	}
 
-	static CropData Crop(GameObject manager, string name, int hours, ItemData ripe, ItemData unripe)
+	static CropData Crop(string name, int hours, ItemData ripe, ItemData unripe)
 	{
-		var go = new GameObject(name);
-		go.transform.SetParent(manager.transform);
-		var crop = go.AddComponent<CropData>();
+		var crop = new GameObject(name).AddComponent<CropData>();
 		crop.m_iHoursToFullyGrown = hours;
 		crop.m_Materials = new[] { new Material((Shader)null) };
 		crop.m_vPhasesUVs = new Vector4[1];
