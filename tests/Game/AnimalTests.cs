@@ -126,11 +126,10 @@ public class AnimalTests
 		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
 		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
 		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
-		SceneData.Set(GUIManager.Instance, "_guiMap", Asleep<GUIMap>());
-		SceneData.Set(GUIManager.Instance, "_guiBuilding", Asleep<GUIBuilding>());
-		typeof(PlayerVision).GetProperty("Instance").SetValue(null, Asleep<PlayerVision>());
-		var crops = Asleep<CropManager>();
-		typeof(CropManager).GetField("ms_Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, crops);
+		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Inactive<GUIMap>("GUIMap"));
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Inactive<GUIBuilding>("GUIBuilding"));
+		GameScene.Inactive<PlayerVision>("PlayerVision");
+		var crops = GameScene.Inactive<CropManager>("CropManager");
 		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
 
 		var prefab = SceneData.CreatePrefab("Bucket");
@@ -244,7 +243,7 @@ public class AnimalTests
 		var setup = new GameObject("AnimalShopSetup").AddComponent<AnimalShopSetup>();
 		foreach (string objects in new[] { "m_TraderNPCs", "m_InternalLights", "m_ExternalLights" })
 			SceneData.Set(setup, objects, new GameObject[0]);
-		SceneData.Set(GUIManager.Instance, "_guiShop", Asleep<GUIShop>());
+		SceneData.Set(GUIManager.Instance, "_guiShop", GameScene.Inactive<GUIShop>("GUIShop"));
 		SceneData.Set(shop, "m_Setup", setup);
 		go.SetActive(true);
 		Engine.Run(1);
@@ -316,21 +315,16 @@ public class AnimalTests
 	{
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
-		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
-		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
 		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
 		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
-		GUICharacterStates.Instance = Asleep<GUICharacterStates>();
-		SceneData.Set(GUICharacterStates.Instance, "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
+		SceneData.Set(GameScene.Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
 		var states = new GameObject("KazioStates");
 		states.SetActive(false);
 		states.AddComponent<CharacterState_LeadingHorse>();
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
-		var market = new GameObject("MarketManager");
-		market.SetActive(false);
-		MarketManager.Instance = market.AddComponent<MarketManager>();
+		GameScene.Inactive<MarketManager>("MarketManager");
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 		{
@@ -344,17 +338,14 @@ public class AnimalTests
 		paths.SetActive(true);
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
-		// A new start of the program resets the Steam statics (GameScene.Open does not), so the achievement a milking
-		// unlocks starts Steam afresh.
-		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
-		AchievementsManager.Instance = Asleep<AchievementsManager>();
+		GameScene.Inactive<AchievementsManager>("AchievementsManager");
 		var progress = new GameObject("ProgressBar");
 		progress.SetActive(false);
 		SceneData.Set(progress.AddComponent<GUIProgressBar>(), "_background", progress.AddComponent<UnityEngine.UI.Image>());
 		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountImage", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
 		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountText", progress.AddComponent<UnityEngine.UI.Text>());
 		progress.SetActive(true);
-		SceneData.Set(GUIManager.Instance, "_guiTwitter", Asleep<GUITwitter>());
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", GameScene.Inactive<GUITwitter>("GUITwitter"));
 		GameScene.Player.gameObject.AddComponent<Physiology>();
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
@@ -381,13 +372,5 @@ public class AnimalTests
 		prefab.SetActive(false);
 		prefab.AddComponent<AIBoarV2>();
 		return prefab;
-	}
-
-	// A window whose Awake needs far more of the scene than these jobs use: asleep, registered by the caller.
-	static T Asleep<T>() where T : Component
-	{
-		var go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
 	}
 }

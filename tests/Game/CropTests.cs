@@ -88,13 +88,8 @@ public class CropTests
 			SceneData.Set(crops, material, new Material((Shader)null));
 		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
 		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
-		var vision = new GameObject("PlayerVision");
-		vision.SetActive(false);
-		typeof(PlayerVision).GetProperty("Instance").SetValue(null, vision.AddComponent<PlayerVision>());
-		var plots = new GameObject("PlotAreaManager");
-		plots.SetActive(false);
-		PlotAreaManager.Instance = plots.AddComponent<PlotAreaManager>();
-		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
+		GameScene.Inactive<PlayerVision>("PlayerVision");
+		SceneData.Set(GameScene.Inactive<PlotAreaManager>("PlotAreaManager"), "m_PlotAreas", new PlotArea[0]);
 		go.SetActive(true);
 		GameScene.Frames(1);
 		return crops;
