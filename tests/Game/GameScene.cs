@@ -25,11 +25,6 @@ static class GameScene
 	public static void Open()
 	{
 		Launch.FirstRun();
-		// A new run starts with no objects, so no class still names one left from the last run.
-		foreach (var type in typeof(Player).Assembly.GetTypes())
-			foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if (!type.ContainsGenericParameters && !field.IsInitOnly && typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType))
-					field.SetValue(null, null);
 		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, false);
 		// What the title scene leaves to the game scene: its controller support, the settings and the version.
 		Inactive<ControllerSupport>("ControllerSupport");
