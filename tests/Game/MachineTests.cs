@@ -12,6 +12,7 @@ public class MachineTests
 	public void TractorIsFuelledDrivenPullsASeederAndIsRepairedWithBolts()
 	{
 		Machines.Open();
+		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
 		SceneData.Set(tractor, "m_bOldTractorQuest", false);
@@ -66,11 +67,13 @@ public class MachineTests
 		Assert.True(tractor.IsDamaged());
 		Assert.Equal(0.00001f, wheel.motorTorque);
 
-		// The repair (what RepairActivity does at its start and when its time is up) takes the bolts.
+		// The part's Repair interaction with a wrench in hand takes the bolts when its time is up.
 		GameScene.Backpack.AddItemsFromData(bolts, 3);
-		Assert.True(engine.GetComponent<RepairElement>().CheckRequirementsFromActivity());
-		engine.GetComponent<RepairElement>().Repair();
-		GameScene.Frames(2);
+		GameScene.Inventory.Equip(Machines.Wrench());
+		var repair = new List<Interaction>();
+		engine.GetComponent<RepairElement>().GetInteractions(repair);
+		GameScene.Player.OnInteraction(repair[0]);
+		GameScene.Frames(60 * 4);
 		Assert.False(tractor.IsDamaged());
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItemsInBackpack(bolts));
 
@@ -154,13 +157,14 @@ public class MachineTests
 static class Machines
 {
 	// The game scene with what the machines' jobs also reach: the item-count labels, the play
-	// statistics and the player's coin sounds.
+	// statistics and the player's coin and item sounds.
 	public static void Open()
 	{
 		GameScene.Open();
 		Asleep<InfoAmountItemsInventory>();
 		Asleep<SendInfoAnalytics>();
 		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
 	}
 
 	// A machine's part that breaks and is repaired with some of a kind of item.
@@ -241,6 +245,19 @@ static class Machines
 		return seeder;
 	}
 
+	// A wrench as its prefab holds it, lying in the world, and the progress bar its use shows.
+	public static Item Wrench()
+	{
+		var prefab = SceneData.CreatePrefab("Wrench");
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<BoxCollider>();
+		var wrench = prefab.AddComponent<Wrench>();
+		SceneData.Set(wrench, "_audioClips", new List<AudioClip> { null });
+		SceneData.Set(wrench, "_itemData", SceneData.CreateAsset<ItemData>("Wrench", d => SceneData.Set(d, "_itemPrefab", wrench)));
+		Wire(Asleep<GUIProgressBar>());
+		return UnityEngine.Object.Instantiate(wrench);
+	}
+
 	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
 	// movement and IK, and the first-person view chosen.
 	public static void Driving()
@@ -257,7 +274,9 @@ static class Machines
 		player.AddComponent<RootMotion.FinalIK.Grounder>();
 		player.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
 		player.SetActive(false);
-		player.AddComponent<InputBasedMovementController>().enabled = false;
+		var movement = player.AddComponent<InputBasedMovementController>();
+		movement.enabled = false;
+		SceneData.Set(GameScene.Player, "InputBasedMovementController", movement);
 		player.SetActive(true);
 	}
 
