@@ -15,7 +15,6 @@ public class MachineTests
 		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
-		SceneData.Set(tractor, "m_bOldTractorQuest", false);
 		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
 		tractor.gameObject.SetActive(true);
 		GameScene.Frames(2);
@@ -29,6 +28,7 @@ public class MachineTests
 		Assert.Equal(3f, tractor.GetFuel());
 		Assert.Equal(0, GameScene.Inventory.GetNumberOfItemsInBackpack(fuel));
 
+		// Driven as the driver's controls do it (TractorDrivingActivity): engine on, full throttle.
 		tractor.SetActive(true, null);
 		tractor.SetThrottleBrake(1f);
 		GameScene.Frames(60);
@@ -157,7 +157,7 @@ public class MachineTests
 static class Machines
 {
 	// The game scene with what the machines' jobs also reach: the item-count labels, the play
-	// statistics and the player's coin and item sounds.
+	// statistics, the player's coin and item sounds, and the achievements kept from the title scene.
 	public static void Open()
 	{
 		GameScene.Open();
@@ -165,6 +165,7 @@ static class Machines
 		Asleep<SendInfoAnalytics>();
 		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
 		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
+		new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
 	}
 
 	// A machine's part that breaks and is repaired with some of a kind of item.
