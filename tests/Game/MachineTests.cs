@@ -15,6 +15,7 @@ public class MachineTests
 		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
+		SceneData.Set(tractor, "m_bOldTractorQuest", false);
 		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
 		tractor.gameObject.SetActive(true);
 		GameScene.Frames(2);
@@ -157,7 +158,7 @@ public class MachineTests
 static class Machines
 {
 	// The game scene with what the machines' jobs also reach: the item-count labels, the play
-	// statistics, the player's coin and item sounds, and the achievements kept from the title scene.
+	// statistics and the player's coin and item sounds.
 	public static void Open()
 	{
 		GameScene.Open();
@@ -165,7 +166,6 @@ static class Machines
 		Asleep<SendInfoAnalytics>();
 		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
 		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
-		new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
 	}
 
 	// A machine's part that breaks and is repaired with some of a kind of item.
