@@ -12,7 +12,6 @@ public class BarTests
 	static BarManager OpenBar()
 	{
 		GameScene.Open();
-		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
 		var steam = new GameObject("SteamManager").AddComponent<SteamManager>();
 		var dlc = MarketTests.Asleep<DLCManager>();
 		SceneData.Set(dlc, "m_SteamManager", steam);
@@ -21,8 +20,8 @@ public class BarTests
 		SceneData.Set(dlc, "m_iDLCAppID_BoozeBitesBets", (int)ms_BarDlc.m_AppId);
 		dlc.gameObject.SetActive(true);
 
-		GUIQuestNotifier.Instance = MarketTests.Asleep<GUIQuestNotifier>();
-		var book = MarketTests.Asleep<GUIBarGuestBook>();
+		GameScene.Inactive<GUIQuestNotifier>("GUIQuestNotifier");
+		var book = MarketTests.Asleep<GUIBarGuestBook>(); // closed
 		book.transform.SetParent(GUIManager.Instance.transform.parent, false);
 		SceneData.Set(GUIManager.Instance, "_guiBarGuestBook", book);
 
@@ -32,10 +31,10 @@ public class BarTests
 		SceneData.Set(bar, "m_DoorNMCs", new GameObject[0]);
 		SceneData.Set(bar, "m_TemporaryCollider", new GameObject("TemporaryCollider"));
 		SceneData.Set(bar, "m_tDoorParent", new GameObject("Doors").transform);
-		SceneData.Set(bar, "m_Signboard", MarketTests.Asleep<BarSignboard>());
-		SceneData.Set(bar, "m_CallBell", MarketTests.Asleep<BarCallBell>());
-		SceneData.Set(bar, "m_Kitchen", MarketTests.Asleep<KitchenExternal>());
-		SceneData.Set(bar, "m_MasterSwitch", MarketTests.Asleep<BarMasterSwitch>());
+		SceneData.Set(bar, "m_Signboard", GameScene.Inactive<BarSignboard>("BarSignboard"));
+		SceneData.Set(bar, "m_CallBell", GameScene.Inactive<BarCallBell>("BarCallBell"));
+		SceneData.Set(bar, "m_Kitchen", GameScene.Inactive<KitchenExternal>("KitchenExternal"));
+		SceneData.Set(bar, "m_MasterSwitch", GameScene.Inactive<BarMasterSwitch>("BarMasterSwitch"));
 		new GameObject("GuestBook").AddComponent<BarGuestBook>().transform.SetParent(bar.transform, false);
 		bar.gameObject.SetActive(true);
 		GameScene.Frames(1);

@@ -23,8 +23,7 @@ public class ContractTests
 		npc.AddComponent<AINPC>();
 		npc.SetActive(true);
 		npc.SetActive(false);
-		var buffer = MarketTests.Asleep<NPCDelayedBuffer>();
-		NPCDelayedBuffer.Instance = buffer;
+		var buffer = GameScene.Inactive<NPCDelayedBuffer>("NPCDelayedBuffer");
 		SceneData.Set(buffer, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = npc, NPCName = npc.name } });
 		return (Text)SceneData.Get(DialoguePrinter.Instance, "_text");
 	}

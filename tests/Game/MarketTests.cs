@@ -25,13 +25,10 @@ public class MarketTests
 		var market = marketObject.AddComponent<MarketManager>();
 		SceneData.Set(market, "_shopItemsIncject", new[] { shop });
 		SceneData.Set(market, "_marketDebug", new GameObject("MarketDebug").AddComponent<MarketManagerDebug>());
-		marketObject.AddComponent<SendInfoAnalytics>();
 		more?.Invoke(marketObject);
 		marketObject.SetActive(true);
 		shopObject.SetActive(true);
-		WifeManager.Instance = Asleep<WifeManager>();
-		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
-		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+		GameScene.Inactive<WifeManager>("WifeManager");
 		GameScene.Frames(1);
 
 		SceneData.Set(MultiSceneManager.Instance, "m_iMode", MultiSceneManager.Mode.Done);
@@ -44,7 +41,7 @@ public class MarketTests
 		return shop;
 	}
 
-	// A singleton asleep, as the scene's order would leave it when the job needs no more of it.
+	// A scene object created asleep, to be filled with its scene data before it wakes.
 	internal static T Asleep<T>() where T : Component
 	{
 		var go = new GameObject(typeof(T).Name);
