@@ -271,17 +271,9 @@ public class Inventory : MonoBehaviour
         return _backpack.ItemContainer.GetNumberOfItems(itemData) + (IsItemEquipped(itemData) ? 1 : 0);
     }
 
-    /// <summary>
-    /// iAmount is not checked; any single equipped or stored copy returns true.
-    /// </summary>
     public bool HasItem(ItemData itemData, int iAmount)
     {
-        if (EquippedItem && EquippedItem.ItemData == itemData)
-        {
-            return true;
-        }
-
-        return GetNumberOfItemsInBackpack(itemData) > 0;
+        return GetNumberOfItems(itemData) >= iAmount;
     }
 
     public void Equip(Item item)
