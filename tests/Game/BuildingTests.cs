@@ -101,12 +101,15 @@ static class Hud
 		SceneData.Set(progress, "_fillAmountText", new GameObject("Text").AddComponent<UnityEngine.UI.Text>());
 		bar.SetActive(true);
 		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
-		// The walking controller needs the ragdoll; what the jobs here read is whether it is on.
+		// The walking controller needs the ragdoll, and the needs run on their own: what the jobs
+		// here read is whether walking is on and the player's age.
 		GameScene.Player.gameObject.SetActive(false);
 		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
-		walking.enabled = false;
+		var physiology = GameScene.Player.gameObject.AddComponent<Physiology>();
+		walking.enabled = physiology.enabled = false;
 		GameScene.Player.gameObject.SetActive(true);
 		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		SceneData.Set(GameScene.Player, "Physiology", physiology);
 		var cells = new List<ReqMaterialCell>();
 		for (int i = 0; i < 4; i++)
 		{
@@ -116,9 +119,6 @@ static class Hud
 			cells.Add(cell);
 		}
 		SceneData.Set(GUIManager.Instance.GUIReqMaterials, "_requimentIconQuantity", cells);
-		var counts = new GameObject("InfoAmountItemsInventory");
-		counts.SetActive(false);
-		InfoAmountItemsInventory.Instance = counts.AddComponent<InfoAmountItemsInventory>();
 		SceneData.Set(GUIInteractions.Instance, "_LMBAction", new GameObject("LMBAction"));
 		SceneData.Set(GUIInteractions.Instance, "_LMBActionName", new GameObject("LMBActionName").AddComponent<UnityEngine.UI.Text>());
 	}
