@@ -85,8 +85,8 @@ public class BuildingTests
 	}
 }
 
-// The heads-up pieces that building, crafting and electricity report to: the progress bar, the
-// counts shown by the inventory, and the mouse-button hint.
+// What building, crafting and electricity report to beyond the common scene: the progress bar, the
+// cells of the materials wanted, the sounds of handling items, and the player's walking and needs.
 static class Hud
 {
 	public static string Said => ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
@@ -119,7 +119,5 @@ static class Hud
 			cells.Add(cell);
 		}
 		SceneData.Set(GUIManager.Instance.GUIReqMaterials, "_requimentIconQuantity", cells);
-		SceneData.Set(GUIInteractions.Instance, "_LMBAction", new GameObject("LMBAction"));
-		SceneData.Set(GUIInteractions.Instance, "_LMBActionName", new GameObject("LMBActionName").AddComponent<UnityEngine.UI.Text>());
 	}
 }
