@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -14,38 +13,8 @@ public class CropTests
 	{
 		GameScene.Open();
 		ItemData wheatItem = GameScene.Kind("Wheat"), oatItem = GameScene.Kind("OatGreen");
-		var go = new GameObject("CropManager");
-		go.SetActive(false);
-		Crop(go, "Wheat", 24, wheatItem, null);
-		Crop(go, "Oat", 48, null, oatItem);
-		var field = new GameObject("Field");
-		field.transform.SetParent(go.transform);
-		field.AddComponent<BoxCollider>();
-		field.AddComponent<MeshRenderer>();
-		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
-		var projector = field.AddComponent<FieldProjector>();
-		SceneData.Set(projector, "m_iSowCropsChance", 0);
-		new GameObject("GrowingPlants").transform.SetParent(go.transform);
-		var crops = go.AddComponent<CropManager>();
-		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
-		SceneData.Set(crops, "m_CropCellMarker", Object.Instantiate(marker));
-		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
-		SceneData.Set(crops, "m_iCellAreaMarkersCount", 2);
-		SceneData.Set(crops, "m_tCellAreaMarkersParent", new GameObject("CellAreaMarkers").transform);
-		SceneData.Set(crops, "m_tHighlightsParent", new GameObject("Highlights").transform);
-		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
-			SceneData.Set(crops, material, new Material((Shader)null));
-		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
-		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
-		var vision = new GameObject("PlayerVision");
-		vision.SetActive(false);
-		typeof(PlayerVision).GetProperty("Instance").SetValue(null, vision.AddComponent<PlayerVision>());
-		var plots = new GameObject("PlotAreaManager");
-		plots.SetActive(false);
-		PlotAreaManager.Instance = plots.AddComponent<PlotAreaManager>();
-		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
-		go.SetActive(true);
-		GameScene.Frames(1);
+		var crops = Fields(Crop("Wheat", 24, wheatItem, null), Crop("Oat", 48, null, oatItem));
+		var projector = crops.GetComponentInChildren<FieldProjector>();
 
 		// The projector's raycasts find no terrain here: the points they would give are the scene's data, a row of three cells.
 		var cells = new List<Vector3>();
@@ -72,17 +41,20 @@ public class CropTests
 		Assert.False(c.HasCrops());
 		Assert.Equal(75, a.m_iFertility);
 
+		// A day passes, an hour at a time: the wheat (24 hours) is ripe, the oat (48) half grown.
 		for (int hour = 0; hour < 24; hour++)
 			GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddHours(1));
 		Assert.Equal(1f, a.GetProgress());
 		Assert.Equal(0.5f, b.GetProgress());
 
+		// A cut over the row puts the ripe wheat and the unripe oat into the harvester's container.
 		var bin = new ItemContainer(new GameObject("Harvester").transform, false);
 		crops.OnCutDownArea(b.GetCenter(), Vector3.right, Vector3.forward, 1f, 0.3f, bin, "Scythe", true);
 		Assert.Equal(1, bin.GetNumberOfItems(wheatItem));
 		Assert.Equal(1, bin.GetNumberOfItems(oatItem));
 		Assert.False(a.HasCrops() || b.HasCrops());
 
+		// Manure on the wheat's cell gives back the fertility its sowing took.
 		seeder.position = a.GetCenter();
 		crops.OnFertilizeArea(Fluid.Type.Manure, seeder, 0.3f, 0.3f);
 		Assert.Equal(100, a.m_iFertility);
@@ -90,11 +62,42 @@ public class CropTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	static CropData Crop(GameObject manager, string name, int hours, ItemData ripe, ItemData unripe)
+	// The crop manager as the scene holds it, with its crops and one field projector, started.
+	static CropManager Fields(params CropData[] kinds)
 	{
-		var go = new GameObject(name);
-		go.transform.SetParent(manager.transform);
-		var crop = go.AddComponent<CropData>();
+		var go = new GameObject("CropManager");
+		go.SetActive(false);
+		foreach (CropData kind in kinds)
+			kind.transform.SetParent(go.transform);
+		var field = new GameObject("Field");
+		field.transform.SetParent(go.transform);
+		field.AddComponent<BoxCollider>();
+		field.AddComponent<MeshRenderer>();
+		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
+		var projector = field.AddComponent<FieldProjector>();
+		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		new GameObject("GrowingPlants").transform.SetParent(go.transform);
+		var crops = go.AddComponent<CropManager>();
+		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
+		SceneData.Set(crops, "m_CropCellMarker", Object.Instantiate(marker));
+		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
+		SceneData.Set(crops, "m_iCellAreaMarkersCount", 2);
+		SceneData.Set(crops, "m_tCellAreaMarkersParent", new GameObject("CellAreaMarkers").transform);
+		SceneData.Set(crops, "m_tHighlightsParent", new GameObject("Highlights").transform);
+		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
+			SceneData.Set(crops, material, new Material((Shader)null));
+		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
+		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
+		GameScene.Inactive<PlayerVision>("PlayerVision");
+		SceneData.Set(GameScene.Inactive<PlotAreaManager>("PlotAreaManager"), "m_PlotAreas", new PlotArea[0]);
+		go.SetActive(true);
+		GameScene.Frames(1);
+		return crops;
+	}
+
+	static CropData Crop(string name, int hours, ItemData ripe, ItemData unripe)
+	{
+		var crop = new GameObject(name).AddComponent<CropData>();
 		crop.m_iHoursToFullyGrown = hours;
 		crop.m_Materials = new[] { new Material((Shader)null) };
 		crop.m_vPhasesUVs = new Vector4[1];
