@@ -123,9 +123,9 @@ public class AnimalTests
 		puppet.transform.SetParent(GameScene.Player.transform);
 		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
 		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
-		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		var walking = GameScene.Player.InputBasedMovementController;
 		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
-		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		walking.enabled = true;
 		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Inactive<GUIMap>("GUIMap"));
 		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Inactive<GUIBuilding>("GUIBuilding"));
 		GameScene.Inactive<PlayerVision>("PlayerVision");
@@ -315,8 +315,6 @@ public class AnimalTests
 	{
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
 		SceneData.Set(GameScene.Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
 		var states = new GameObject("KazioStates");
@@ -338,15 +336,8 @@ public class AnimalTests
 		paths.SetActive(true);
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
-		GameScene.Inactive<AchievementsManager>("AchievementsManager");
-		var progress = new GameObject("ProgressBar");
-		progress.SetActive(false);
-		SceneData.Set(progress.AddComponent<GUIProgressBar>(), "_background", progress.AddComponent<UnityEngine.UI.Image>());
-		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountImage", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
-		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountText", progress.AddComponent<UnityEngine.UI.Text>());
-		progress.SetActive(true);
 		SceneData.Set(GUIManager.Instance, "_guiTwitter", GameScene.Inactive<GUITwitter>("GUITwitter"));
-		GameScene.Player.gameObject.AddComponent<Physiology>();
+		GameScene.Player.Physiology.enabled = true;
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
 		new GameObject("HomePosition").transform.SetParent(go.transform);

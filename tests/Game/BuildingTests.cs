@@ -85,31 +85,14 @@ public class BuildingTests
 	}
 }
 
-// What building, crafting and electricity report to beyond the common scene: the progress bar, the
-// cells of the materials wanted, the sounds of handling items, and the player's walking and needs.
+// What building, crafting and electricity report to beyond the common scene: the cells of the
+// materials wanted.
 static class Hud
 {
 	public static string Said => ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 
 	public static void Open()
 	{
-		var bar = new GameObject("ProgressBar");
-		bar.SetActive(false);
-		var progress = bar.AddComponent<GUIProgressBar>();
-		SceneData.Set(progress, "_background", bar.AddComponent<UnityEngine.UI.Image>());
-		SceneData.Set(progress, "_fillAmountImage", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
-		SceneData.Set(progress, "_fillAmountText", new GameObject("Text").AddComponent<UnityEngine.UI.Text>());
-		bar.SetActive(true);
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
-		// The walking controller needs the ragdoll, and the needs run on their own: what the jobs
-		// here read is whether walking is on and the player's age.
-		GameScene.Player.gameObject.SetActive(false);
-		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
-		var physiology = GameScene.Player.gameObject.AddComponent<Physiology>();
-		walking.enabled = physiology.enabled = false;
-		GameScene.Player.gameObject.SetActive(true);
-		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
-		SceneData.Set(GameScene.Player, "Physiology", physiology);
 		var cells = new List<ReqMaterialCell>();
 		for (int i = 0; i < 4; i++)
 		{

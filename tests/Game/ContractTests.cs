@@ -9,7 +9,6 @@ public class ContractTests
 	// Anthony, who takes the goods at the market: awake once with his body not loaded, then parked by the NPC buffer.
 	static Text Anthony()
 	{
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		var npc = new GameObject("Anthony_PGR");
 		npc.SetActive(false);
 		new GameObject("DebugState").transform.SetParent(npc.transform, false);

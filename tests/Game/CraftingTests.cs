@@ -102,7 +102,6 @@ static class Windows
 {
 	public static void Open()
 	{
-		new GameObject("EventSystem").AddComponent<EventSystem>();
 		GameScene.Inactive<MoralitySystem>("MoralitySystem");
 		SceneData.Set(ControllerSupport.Instance, "m_bActive", true);
 		var canvas = GUIManager.Instance.PauseMenu.transform.parent.gameObject;

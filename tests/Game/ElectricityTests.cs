@@ -19,10 +19,6 @@ public class ElectricityTests
 		new GameObject("Sound").AddComponent<AudioSource>().transform.SetParent(fx.transform, false);
 		var other = SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(fx));
 		SceneData.Set(SaveFileManager.Instance, "LoadAssetsFromResource", new LoadAssetFromResource(new List<PrefabsLoadByCategory> { other }));
-		new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
-		var sounds = new GameObject("AdditionalAudioSource").AddComponent<AdditionalAudioSource>();
-		SceneData.Set(sounds, "_audioSource", sounds.gameObject.AddComponent<AudioSource>());
-		SceneData.Set(GameScene.Player, "_additionalAudioSource", sounds);
 
 		var plots = new GameObject("PlotAreaManager");
 		plots.SetActive(false);

@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Reflection;
 using DigitalRuby.WeatherMaker;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using WeatherType = WeatherForecast.WeatherType;
 
 // The common part of the game scene as the engine would load it for a new run: the managers, the
-// weather, the windows the jobs open and the player with a backpack. Each test of a job inside the
+// weather, the windows the jobs open, the progress bar and the player with a backpack, its body and
+// its walking. Each test of a job inside the
 // game starts from Open() and builds what only its job needs in its own file.
 static class GameScene
 {
@@ -74,6 +76,8 @@ static class GameScene
 		var printer = Root("DialoguePrinter").AddComponent<DialoguePrinter>();
 		SceneData.Set(printer, "_text", Child(printer.gameObject, "Text").AddComponent<Text>());
 		Root("BuildingAdministrator").AddComponent<BuildingAdministrator>();
+		Root("AIHealthManager").AddComponent<AIHealthManager>();
+		Root("EventSystem").AddComponent<EventSystem>();
 
 		// Windows sit under the canvas, closed; the manager itself needs every window of the game in
 		// its Awake, so it stays asleep and is registered with the windows the jobs open.
@@ -87,6 +91,7 @@ static class GameScene
 		var interactions = Child(canvas, "Interactions").AddComponent<GUIInteractions>();
 		Fill(interactions);
 		Child(((GameObject)SceneData.Get(interactions, "_SpaceAction")), "Key").AddComponent<Text>();
+		Fill(Child(canvas, "ProgressBar").AddComponent<GUIProgressBar>());
 
 		// Singletons whose Awake or Start needs far more of the scene than the jobs use (the quests:
 		// the game's quests by name and the harvester).
@@ -98,6 +103,7 @@ static class GameScene
 		Inactive<AmbientAudio>("AmbientAudio");
 		Inactive<InfoAmountItemsInventory>("InfoAmountItemsInventory");
 		Inactive<MultiSceneManager>("MultiSceneManager");
+		Inactive<AchievementsManager>("AchievementsManager");
 
 		var player = Root("Player");
 		BuildPlayer(player);
@@ -159,7 +165,20 @@ static class GameScene
 		var voice = go.AddComponent<AudioSource>();
 		SceneData.Set(go.AddComponent<SpeakAbility>(), "_audioSource", voice);
 		SceneData.Set(go.AddComponent<Footsteps>(), "_audioSource", voice);
+		// The body, asleep until a job lets its needs run (it asks for the character states then),
+		// and the walking, asleep until a job gives it the ragdoll: the player's own fields take them up.
+		go.AddComponent<SubmersionChecker>();
+		var undershirt = NewKind("Undershirt", null);
+		SceneData.Set(go.AddComponent<Clothing>(), "m_DefaultItemDatas", new[] { undershirt, undershirt, undershirt, undershirt });
+		var body = go.AddComponent<Physiology>();
+		SceneData.Set(body, "m_cTemperatureInfluence", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(body, "m_TooTiredSounds", new[] { new AudioClip() });
+		body.enabled = false;
+		go.AddComponent<InputBasedMovementController>().enabled = false;
+		var sounds = Child(go, "AdditionalAudioSource").AddComponent<AdditionalAudioSource>();
+		SceneData.Set(sounds, "_audioSource", sounds.gameObject.AddComponent<AudioSource>());
 		var inventory = go.AddComponent<Inventory>();
+		SceneData.Set(inventory, "m_RandomUseSounds", new[] { new AudioClip() });
 		SceneData.Set(inventory, "_itemHolder", new GameObject("ItemHolder").transform);
 		inventory.ItemHolder.SetParent(go.transform, false);
 
@@ -172,6 +191,7 @@ static class GameScene
 		var player = go.AddComponent<Player>();
 		SceneData.Set(player, "_additionalItemHolder", holder);
 		SceneData.Set(player, "m_MoneySounds", new[] { new AudioClip() });
+		SceneData.Set(player, "_additionalAudioSource", sounds);
 	}
 
 	// Periods run a month each from January; winter brings snow, the rest rain.

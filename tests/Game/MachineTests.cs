@@ -97,7 +97,6 @@ public class MachineTests
 			d.ItemPrefab.gameObject.AddComponent<BoxCollider>();
 			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
 		});
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
 		var go = Machines.Inactive("Cart");
 		go.AddComponent<Rigidbody>();
@@ -157,15 +156,13 @@ public class MachineTests
 // What the game scene holds for the machines, built as the engine would load it.
 static class Machines
 {
-	// The game scene with what the machines' jobs also reach: the item-count labels, the play
-	// statistics and the player's coin and item sounds.
+	// The game scene with what the machines' jobs also reach: the item-count labels and the play
+	// statistics.
 	public static void Open()
 	{
 		GameScene.Open();
 		Asleep<InfoAmountItemsInventory>();
 		Asleep<SendInfoAnalytics>();
-		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
 	}
 
 	// A machine's part that breaks and is repaired with some of a kind of item.
@@ -246,7 +243,7 @@ static class Machines
 		return seeder;
 	}
 
-	// A wrench as its prefab holds it, lying in the world, and the progress bar its use shows.
+	// A wrench as its prefab holds it, lying in the world.
 	public static Item Wrench()
 	{
 		var prefab = SceneData.CreatePrefab("Wrench");
@@ -255,12 +252,11 @@ static class Machines
 		var wrench = prefab.AddComponent<Wrench>();
 		SceneData.Set(wrench, "_audioClips", new List<AudioClip> { null });
 		SceneData.Set(wrench, "_itemData", SceneData.CreateAsset<ItemData>("Wrench", d => SceneData.Set(d, "_itemPrefab", wrench)));
-		Wire(Asleep<GUIProgressBar>());
 		return UnityEngine.Object.Instantiate(wrench);
 	}
 
 	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
-	// movement and IK, and the first-person view chosen.
+	// IK, and the first-person view chosen.
 	public static void Driving()
 	{
 		var dashboard = Asleep<GUITractor>();
@@ -274,11 +270,6 @@ static class Machines
 		GameObject player = GameScene.Player.gameObject;
 		player.AddComponent<RootMotion.FinalIK.Grounder>();
 		player.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
-		player.SetActive(false);
-		var movement = player.AddComponent<InputBasedMovementController>();
-		movement.enabled = false;
-		SceneData.Set(GameScene.Player, "InputBasedMovementController", movement);
-		player.SetActive(true);
 	}
 
 	// The line the player said last, as the dialogue printer shows it.

@@ -12,7 +12,7 @@ public class MapTests
 	// The world's fast-travel points, and the player's map window as the scene holds it, closed: its parts
 	// as children, the animal and trap markers and the personal marker on the window itself, the legend's
 	// four switches, a marker for each point (and one, the bridge, with no point), a hidden place far
-	// away; then what travelling touches: progress bar, plot areas, notifier, world items, crops.
+	// away; then what travelling touches: plot areas, notifier, world items, crops.
 	static GUIMap Map()
 	{
 		var points = new GameObject("FastTravelSystem");
@@ -56,10 +56,6 @@ public class MapTests
 		SceneData.Set(map, "m_rtFastTravel", new[] { Marker(map, "Mill", new Vector3(300f, 0f, 0f)), Marker(map, "Church", new Vector3(0f, 0f, -600f)), Marker(map, "Bridge", new Vector3(100f, 0f, -600f)) });
 		SceneData.Set(GUIManager.Instance, "_guiMap", map);
 
-		var bar = new GameObject("ProgressBar");
-		bar.SetActive(false);
-		Fill(bar.AddComponent<GUIProgressBar>());
-		bar.SetActive(true);
 		var plots = new GameObject("PlotAreaManager");
 		plots.SetActive(false);
 		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", Child(plots, "Camera").AddComponent<Camera>());

@@ -1,7 +1,6 @@
 using DigitalRuby.WeatherMaker;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -9,9 +8,9 @@ using WeatherType = WeatherForecast.WeatherType;
 
 public class PhysiologyTests
 {
-	// What the player prefab adds for the body: clothing (none worn), the water check, the physiology in a
-	// mild climate, and the character states under KazioStates; the states' icon panel, the closed map
-	// window the physiology asks about fast travel, the achievement counter (asleep) and the event system.
+	// The character states under KazioStates, then the player's physiology (in a mild climate, no
+	// clothing worn) woken; the states' icon panel, the closed map window the physiology asks about fast
+	// travel and the achievement counter (asleep).
 	internal static Physiology Body()
 	{
 		var panel = new GameObject("CharacterStates");
@@ -36,24 +35,13 @@ public class PhysiologyTests
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
 
-		// The player's own components, with their scene data before they wake.
-		player.gameObject.SetActive(false);
-		ItemData undershirt = GameScene.Kind("Undershirt");
-		var clothing = player.gameObject.AddComponent<Clothing>();
-		SceneData.Set(clothing, "m_DefaultItemDatas", new[] { undershirt, undershirt, undershirt, undershirt });
-		player.gameObject.AddComponent<SubmersionChecker>();
-		var body = player.gameObject.AddComponent<Physiology>();
-		SceneData.Set(body, "m_cTemperatureInfluence", new AnimationCurve(new Keyframe(0f, 0f)));
-		SceneData.Set(body, "m_TooTiredSounds", new[] { new AudioClip() });
-		SceneData.Set(player, "Physiology", body);
-		SceneData.Set(player, "Clothing", clothing);
-		player.gameObject.SetActive(true);
+		var body = player.Physiology;
+		body.enabled = true;
 
 		var map = new GameObject("Map");
 		map.SetActive(false);
 		SceneData.Set(GUIManager.Instance, "_guiMap", map.AddComponent<GUIMap>());
 		GameScene.Inactive<AchievementCounter>("AchievementCounter");
-		new GameObject("EventSystem").AddComponent<EventSystem>();
 		// The game is being played, as after the menu: physiology runs only then.
 		GameManager.Instance.PauseGame(false);
 		GameScene.Time.SetTimePassMode(TimePassMode.Normal);

@@ -72,14 +72,13 @@ public class SaveTests
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
 		GameScene.Inactive<GUICharacterStates>("GUICharacterStates");
-		player.AddComponent<Physiology>();
+		GameScene.Player.Physiology.enabled = true;
 		var alcoholism = player.AddComponent<Alcoholism>();
 		SceneData.Set(alcoholism, "m_cNeedToDrinkOverIntensity", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(alcoholism, "m_cLiverDamageOveralcoholLevel", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(GameScene.Player, "MoralitySystem", player.AddComponent<MoralitySystem>());
 		new GameObject("SteamManager").AddComponent<SteamManager>();
 		new GameObject("SteamCloud").AddComponent<SteamCloud>();
-		GameScene.Inactive<AchievementsManager>("AchievementsManager");
 		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
 		GameScene.Inactive<AnimalsManager>("AnimalsManager");
 		GameScene.Inactive<AnimalDelayedBuffer>("AnimalDelayedBuffer");
