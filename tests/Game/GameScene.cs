@@ -10,8 +10,8 @@ using WeatherType = WeatherForecast.WeatherType;
 
 // The common part of the game scene as the engine would load it for a new run: the managers, the
 // weather, the windows the jobs open, the progress bar and the player with a backpack, its body and
-// its walking. Each test of a job inside the
-// game starts from Open() and builds what only its job needs in its own file.
+// its walking. Each test of a job inside the game starts from Open() and builds what only its job
+// needs in its own file.
 static class GameScene
 {
 	static readonly List<GameObject> ms_Roots = new List<GameObject>();
