@@ -32,8 +32,8 @@ public class ContractTests
 	{
 		var prefab = SceneData.CreatePrefab("ContractButton");
 		prefab.AddComponent<Button>();
-		MarketTests.Filled(prefab.AddComponent<PanelButton>());
-		var board = MarketTests.Filled(MarketTests.Asleep<GUITakeContract>());
+		GameScene.Fill(prefab.AddComponent<PanelButton>());
+		var board = GameScene.Fill(MarketTests.Asleep<GUITakeContract>());
 		board.gameObject.AddComponent<ControllerNavigation>();
 		SceneData.Set(board, "_buttonPrefab", prefab);
 		board.StartInit();

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -147,49 +145,8 @@ static class Windows
 		go.transform.SetParent(canvas.transform, false);
 		go.AddComponent<ControllerNavigation>();
 		var window = go.AddComponent<T>();
-		Fill(window);
+		GameScene.Fill(window, 1);
 		return window;
-	}
-
-	// A window's unset serialized references, each to a child of its own, filled in turn when it
-	// is one of the game's; an item slot is a button the gamepad reaches.
-	static void Fill(MonoBehaviour ui, int depth = 0)
-	{
-		if (ui is GUIItemSlot)
-		{
-			ui.gameObject.AddComponent<Button>();
-			ui.gameObject.AddComponent<ControllerNavigationElement>();
-		}
-		for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-			{
-				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
-					continue;
-				if (field.FieldType.IsArray && (field.FieldType == typeof(GameObject[]) || typeof(Component).IsAssignableFrom(field.FieldType.GetElementType())))
-				{
-					int count = field.FieldType.GetElementType().Assembly == typeof(Player).Assembly ? 0 : 2;
-					var parts = Array.CreateInstance(field.FieldType.GetElementType(), count);
-					for (int i = 0; i < count; i++)
-					{
-						var go = Child(ui.gameObject, field.Name + i);
-						parts.SetValue(field.FieldType == typeof(GameObject[]) ? go.AddComponent<Button>().gameObject : go.AddComponent(field.FieldType.GetElementType()), i);
-					}
-					field.SetValue(ui, parts);
-					continue;
-				}
-				GameObject child = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) ? Child(ui.gameObject, field.Name) : null;
-				if (field.FieldType == typeof(GameObject))
-					field.SetValue(ui, child);
-				else if (child != null)
-				{
-					// The game's own parts stay asleep but for the item slots the windows fill.
-					child.SetActive(field.FieldType.Assembly != typeof(Player).Assembly || field.FieldType == typeof(GUIItemSlot));
-					var part = child.AddComponent(field.FieldType);
-					field.SetValue(ui, part);
-					if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth < 1)
-						Fill(mb, depth + 1);
-				}
-			}
 	}
 
 	static GameObject Child(GameObject parent, string name)

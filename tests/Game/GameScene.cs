@@ -236,23 +236,54 @@ static class GameScene
 		return component;
 	}
 
-	// A UI script's unset serialized references, each to a child of its own: objects and texts live,
-	// other scripts asleep until the job opens them.
-	static void Fill(MonoBehaviour ui)
+	// A UI script's unset serialized references, each to a child of its own as its scene object holds
+	// them: objects and graphics live, other scripts asleep but for the item slots the windows fill;
+	// arrays of engine parts get two, of the game's parts none. The game's scripts among them are
+	// filled in turn, `levels` deep; an item slot is a button the gamepad reaches.
+	internal static T Fill<T>(T ui, int levels = 0) where T : MonoBehaviour
 	{
-		foreach (var field in ui.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+		if (ui is GUIItemSlot)
 		{
-			if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
-				continue;
-			if (field.FieldType == typeof(GameObject))
-				field.SetValue(ui, Child(ui.gameObject, field.Name));
-			else if (typeof(Component).IsAssignableFrom(field.FieldType))
-			{
-				var child = Child(ui.gameObject, field.Name);
-				child.SetActive(!typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || typeof(Graphic).IsAssignableFrom(field.FieldType));
-				field.SetValue(ui, child.AddComponent(field.FieldType));
-			}
+			ui.gameObject.AddComponent<Button>();
+			ui.gameObject.AddComponent<ControllerNavigationElement>();
 		}
+		for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+			{
+				Type type = field.FieldType;
+				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
+					continue;
+				if (type.IsArray && (type == typeof(GameObject[]) || typeof(Component).IsAssignableFrom(type.GetElementType())))
+				{
+					int count = type.GetElementType().Assembly == typeof(Player).Assembly ? 0 : 2;
+					var parts = Array.CreateInstance(type.GetElementType(), count);
+					for (int i = 0; i < count; i++)
+					{
+						var go = UIChild(ui.gameObject, field.Name + i);
+						parts.SetValue(type == typeof(GameObject[]) ? go.AddComponent<Button>().gameObject : go.AddComponent(type.GetElementType()), i);
+					}
+					field.SetValue(ui, parts);
+				}
+				else if (type == typeof(GameObject))
+					field.SetValue(ui, UIChild(ui.gameObject, field.Name));
+				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+				{
+					var child = UIChild(ui.gameObject, field.Name);
+					child.SetActive(!typeof(MonoBehaviour).IsAssignableFrom(type) || typeof(Graphic).IsAssignableFrom(type) || type == typeof(GUIItemSlot));
+					var part = child.AddComponent(type);
+					field.SetValue(ui, part);
+					if (part is MonoBehaviour script && type.Assembly == typeof(Player).Assembly && levels > 0)
+						Fill(script, levels - 1);
+				}
+			}
+		return ui;
+	}
+
+	static GameObject UIChild(GameObject parent, string name)
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		return go;
 	}
 
 	static GameObject Root(string name)

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Michsky.UI.Dark;
 using TMPro;
 using UnityEngine;
@@ -22,15 +21,15 @@ public class MapTests
 		var go = new GameObject("Map");
 		go.SetActive(false);
 		var map = go.AddComponent<GUIMap>();
-		Fill(go.AddComponent<AnimalsAndTrapsMarkers>());
+		GameScene.Fill(go.AddComponent<AnimalsAndTrapsMarkers>(), int.MaxValue);
 		var marker = SceneData.CreatePrefab("Marker");
 		marker.AddComponent<RectTransform>();
 		marker.AddComponent<Image>();
 		SceneData.Set(go.GetComponent<AnimalsAndTrapsMarkers>(), "_markerPrefab", marker);
-		Fill(go.AddComponent<PersonalMarker>());
+		GameScene.Fill(go.AddComponent<PersonalMarker>(), int.MaxValue);
 		SceneData.Set(map, "_animalsTrapMarkers", go.GetComponent<AnimalsAndTrapsMarkers>());
 		SceneData.Set(map, "_personalMarker", go.GetComponent<PersonalMarker>());
-		Fill(map);
+		GameScene.Fill(map, int.MaxValue);
 		((GameObject)SceneData.Get(map, "m_RecoveryConfirmation")).SetActive(false);
 		var legend = (MapLegend)SceneData.Get(map, "_mapLegend");
 		var labels = new LegendLabel[4];
@@ -72,29 +71,6 @@ public class MapTests
 		var rt = Child(map.gameObject, name).AddComponent<RectTransform>();
 		rt.anchoredPosition = map.WorldPosToMapPos(world);
 		return rt;
-	}
-
-	// A UI script's unset references, each to a child of its own as its prefab has them: objects and
-	// graphics live, other scripts asleep, filled in turn.
-	static void Fill(MonoBehaviour ui)
-	{
-		for (Type type = ui.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-			foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-			{
-				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) as UnityEngine.Object != null)
-					continue;
-				if (field.FieldType == typeof(GameObject))
-					field.SetValue(ui, Child(ui.gameObject, field.Name));
-				else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-				{
-					var child = Child(ui.gameObject, field.Name);
-					bool script = typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !typeof(Graphic).IsAssignableFrom(field.FieldType);
-					child.SetActive(!script);
-					field.SetValue(ui, child.AddComponent(field.FieldType));
-					if (script)
-						Fill((MonoBehaviour)field.GetValue(ui));
-				}
-			}
 	}
 
 	static GameObject Child(GameObject parent, string name)

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 public class MarketTests
@@ -47,22 +45,6 @@ public class MarketTests
 		var go = new GameObject(typeof(T).Name);
 		go.SetActive(false);
 		return go.AddComponent<T>();
-	}
-
-	// A UI script's unset serialized references, each to a child of its own, as its scene object holds
-	// them: objects and graphics live, other scripts asleep.
-	internal static T Filled<T>(T ui) where T : MonoBehaviour
-	{
-		foreach (var field in ui.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-		{
-			if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null || !(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)))
-				continue;
-			var child = new GameObject(field.Name);
-			child.transform.SetParent(ui.transform, false);
-			child.SetActive(!typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || typeof(Graphic).IsAssignableFrom(field.FieldType));
-			field.SetValue(ui, field.FieldType == typeof(GameObject) ? child : child.AddComponent(field.FieldType));
-		}
-		return ui;
 	}
 
 	// Selling pays the market price and buying costs it plus the base price; many sold of one good

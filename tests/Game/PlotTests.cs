@@ -39,12 +39,12 @@ public class PlotTests
 		var panel = MarketTests.Asleep<IdleFarmGUI>();
 		panel.gameObject.AddComponent<ControllerNavigation>();
 		SceneData.Set(panel, "_idleProductField", new[] { product });
-		var dropdown = (MyDropdown)SceneData.Get(MarketTests.Filled(panel), "_dropDown");
+		var dropdown = (MyDropdown)SceneData.Get(GameScene.Fill(panel), "_dropDown");
 		var option = SceneData.CreatePrefab("Option");
-		MarketTests.Filled(option.AddComponent<PanelButton>());
+		GameScene.Fill(option.AddComponent<PanelButton>());
 		option.AddComponent<ControllerNavigationElement>();
 		SceneData.Set(dropdown, "_buttonPrefab", option);
-		MarketTests.Filled(((Button)SceneData.Get(MarketTests.Filled(dropdown), "_dropButton")).gameObject.AddComponent<PanelButton>());
+		GameScene.Fill(((Button)SceneData.Get(GameScene.Fill(dropdown), "_dropButton")).gameObject.AddComponent<PanelButton>());
 		return panel;
 	}
 
