@@ -128,7 +128,6 @@ public class AnimalTests
 		walking.enabled = true;
 		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Inactive<GUIMap>("GUIMap"));
 		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Inactive<GUIBuilding>("GUIBuilding"));
-		GameScene.Inactive<PlayerVision>("PlayerVision");
 		var crops = GameScene.Inactive<CropManager>("CropManager");
 		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
 
@@ -316,7 +315,6 @@ public class AnimalTests
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
-		SceneData.Set(GameScene.Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
 		var states = new GameObject("KazioStates");
 		states.SetActive(false);
 		states.AddComponent<CharacterState_LeadingHorse>();

@@ -32,7 +32,7 @@ public class BuildingTests
 		Assert.Equal(0f, wall.CheckProgress());
 
 		Assert.False(paintable.Paint(Paintable.PaintMode.Red));
-		Assert.Equal(LocalizedTexts.Get("Paint_NotBuiltYet"), Hud.Said);
+		Assert.Equal(LocalizedTexts.Get("Paint_NotBuiltYet"), GameScene.Said);
 		var hammer = (Hammer)GameScene.Inventory.Equip(GameScene.Kind("Hammer", d => Hammer(d)));
 		SceneData.Set(CameraController.Instance, "AimedAt", wall.gameObject);
 		GameScene.Inventory.AddItemsToInventory(plank, 1);
@@ -43,7 +43,7 @@ public class BuildingTests
 
 		hammer.OnHit();
 		Assert.Equal(0.5f, wall.CheckProgress());
-		Assert.Equal(LocalizedTexts.Get("MissingMaterial_Nail"), Hud.Said);
+		Assert.Equal(LocalizedTexts.Get("MissingMaterial_Nail"), GameScene.Said);
 		Assert.Empty(built);
 
 		GameScene.Inventory.AddItemsToInventory(nail, 2);
@@ -89,8 +89,6 @@ public class BuildingTests
 // materials wanted.
 static class Hud
 {
-	public static string Said => ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
-
 	public static void Open()
 	{
 		var cells = new List<ReqMaterialCell>();

@@ -32,7 +32,7 @@ public class CraftingTests
 		Interact(station, "UseStation");
 		Craft("Shirt");
 		Craft("Shirt");
-		Assert.Equal(LocalizedTexts.Get("SewingNotPossible"), Hud.Said);
+		Assert.Equal(LocalizedTexts.Get("SewingNotPossible"), GameScene.Said);
 		Craft("Bag");
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(shirt));
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(bag));
@@ -56,7 +56,7 @@ public class CraftingTests
 		window.OnItemAdded(saw, 1, GUIManager.Instance.Inventory.ItemContainer, repairSlot);
 		Assert.True(saw.IsWorn());
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(plank));
-		Assert.Equal(LocalizedTexts.Get("Build_MissingMaterial"), Hud.Said);
+		Assert.Equal(LocalizedTexts.Get("Build_MissingMaterial"), GameScene.Said);
 
 		GameScene.Inventory.AddItemsToInventory(plank, 1);
 		window.OnItemAdded(saw, 1, GUIManager.Instance.Inventory.ItemContainer, repairSlot);

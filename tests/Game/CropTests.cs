@@ -88,7 +88,6 @@ public class CropTests
 			SceneData.Set(crops, material, new Material((Shader)null));
 		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
 		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
-		GameScene.Inactive<PlayerVision>("PlayerVision");
 		SceneData.Set(GameScene.Inactive<PlotAreaManager>("PlotAreaManager"), "m_PlotAreas", new PlotArea[0]);
 		go.SetActive(true);
 		GameScene.Frames(1);

@@ -48,7 +48,7 @@ public class ElectricityTests
 
 		lamps[0].Build();
 		Assert.False(lamps[0].Built);
-		Assert.Equal(LocalizedTexts.Get("MissingMaterial_Wire"), Hud.Said);
+		Assert.Equal(LocalizedTexts.Get("MissingMaterial_Wire"), GameScene.Said);
 
 		GameScene.Inventory.AddItemsToInventory(wire, 3);
 		wallSwitch.Build();

@@ -21,6 +21,8 @@ static class GameScene
 	public static ItemContainer Backpack => Player.Instance.Inventory.Backpack.ItemContainer;
 	public static TimeController Time => TimeController.Instance;
 	public static TimePeriodPreset[] Periods { get; private set; }
+	// The line the player said last, as the dialogue printer shows it.
+	public static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 
 	// A new start of the program on a fresh data folder, then the scene's objects created inactive,
 	// their fields set, and woken in scene order.
@@ -104,6 +106,10 @@ static class GameScene
 		Inactive<InfoAmountItemsInventory>("InfoAmountItemsInventory");
 		Inactive<MultiSceneManager>("MultiSceneManager");
 		Inactive<AchievementsManager>("AchievementsManager");
+		Inactive<PlayerVision>("PlayerVision");
+		var stateIcon = SceneData.CreatePrefab("StateIcon");
+		stateIcon.AddComponent<Image>();
+		SceneData.Set(Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", stateIcon);
 
 		var player = Root("Player");
 		BuildPlayer(player);

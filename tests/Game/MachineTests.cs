@@ -21,7 +21,7 @@ public class MachineTests
 		GameScene.Frames(2);
 
 		tractor.AddFuelFromPlayer();
-		Assert.Contains("Tractor_PlayerHasNoFuelOnHim", Machines.Said());
+		Assert.Contains("Tractor_PlayerHasNoFuelOnHim", GameScene.Said);
 		Assert.Equal(0f, tractor.GetFuel());
 
 		GameScene.Backpack.AddItemsFromData(fuel, 3);
@@ -209,7 +209,6 @@ static class Machines
 		Wire(crops);
 		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
 			SceneData.Set(crops, material, new Material((Shader)null));
-		Asleep<PlayerVision>();
 		Asleep<PlotAreaManager>();
 		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
 		go.SetActive(true);
@@ -270,12 +269,6 @@ static class Machines
 		GameObject player = GameScene.Player.gameObject;
 		player.AddComponent<RootMotion.FinalIK.Grounder>();
 		player.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
-	}
-
-	// The line the player said last, as the dialogue printer shows it.
-	public static string Said()
-	{
-		return ((UnityEngine.UI.Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 	}
 
 	// A tractor as its prefab holds it: wheels, audio, exhaust and its fuel kind.

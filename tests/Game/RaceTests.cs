@@ -18,7 +18,7 @@ public class RaceTests
 		Start(race);
 		Pass(race, 0);
 		Pass(race, 2);
-		Assert.Contains("Race_WrongGate_", Machines.Said());
+		Assert.Contains("Race_WrongGate_", GameScene.Said);
 		Assert.True(race.IsUnderway());
 		GameScene.Frames(60 * 40);
 		Assert.False(race.IsUnderway());
@@ -38,7 +38,7 @@ public class RaceTests
 		// Another try during the cooldown is refused.
 		GUIRacing.Instance.ShowRaceInfo(race);
 		GUIRacing.Instance.OnRaceAccepted();
-		Assert.Contains("Racing_Cooldown", Machines.Said());
+		Assert.Contains("Racing_Cooldown", GameScene.Said);
 		GameScene.Frames(120);
 		Assert.False(race.IsUnderway());
 	}

@@ -71,7 +71,6 @@ public class SaveTests
 		new GameObject("Overburden").AddComponent<CharacterState_Overburden>().transform.SetParent(states.transform);
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
-		GameScene.Inactive<GUICharacterStates>("GUICharacterStates");
 		GameScene.Player.Physiology.enabled = true;
 		var alcoholism = player.AddComponent<Alcoholism>();
 		SceneData.Set(alcoholism, "m_cNeedToDrinkOverIntensity", new AnimationCurve(new Keyframe(0f, 0f)));
