@@ -11,7 +11,7 @@ public class MachineTests
 	[Fact]
 	public void TractorIsFuelledDrivenPullsASeederAndIsRepairedWithBolts()
 	{
-		Machines.Open();
+		GameScene.Open();
 		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
@@ -90,7 +90,7 @@ public class MachineTests
 	[Fact]
 	public void CartSellsEachCarriedPotatoOnce()
 	{
-		Machines.Open();
+		GameScene.Open();
 		ItemData potato = GameScene.Kind("Potato", d =>
 		{
 			SceneData.Set(d, "_price", 10);
@@ -156,15 +156,6 @@ public class MachineTests
 // What the game scene holds for the machines, built as the engine would load it.
 static class Machines
 {
-	// The game scene with what the machines' jobs also reach: the item-count labels and the play
-	// statistics.
-	public static void Open()
-	{
-		GameScene.Open();
-		Asleep<InfoAmountItemsInventory>();
-		Asleep<SendInfoAnalytics>();
-	}
-
 	// A machine's part that breaks and is repaired with some of a kind of item.
 	public static GameObject Repairable(GameObject machine, ItemData kind, int count)
 	{

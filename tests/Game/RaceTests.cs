@@ -60,7 +60,7 @@ public class RaceTests
 	// gates, its villager in the NPC pool (taken by the place he stands at), and the player's tractor.
 	RaceTractor Open(int money)
 	{
-		Machines.Open();
+		GameScene.Open();
 		Machines.Driving();
 		GameScene.Player.ForceAmountMoney(1000);
 		m_Cup = GameScene.Kind("Cup");
