@@ -13,7 +13,7 @@ public class CropTests
 	{
 		GameScene.Open();
 		ItemData wheatItem = GameScene.Kind("Wheat"), oatItem = GameScene.Kind("OatGreen");
-		var crops = Fields(Crop("Wheat", 24, wheatItem, null), Crop("Oat", 48, null, oatItem));
+		var crops = GameScene.Fields(Crop("Wheat", 24, wheatItem, null), Crop("Oat", 48, null, oatItem));
 		var projector = crops.GetComponentInChildren<FieldProjector>();
 
 		// The projector's raycasts find no terrain here: the points they would give are the scene's data, a row of three cells.
@@ -60,38 +60,6 @@ public class CropTests
 		Assert.Equal(100, a.m_iFertility);
 		Assert.Equal(75, b.m_iFertility);
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	// The crop manager as the scene holds it, with its crops and one field projector, started.
-	static CropManager Fields(params CropData[] kinds)
-	{
-		var go = new GameObject("CropManager");
-		go.SetActive(false);
-		foreach (CropData kind in kinds)
-			kind.transform.SetParent(go.transform);
-		var field = new GameObject("Field");
-		field.transform.SetParent(go.transform);
-		field.AddComponent<BoxCollider>();
-		field.AddComponent<MeshRenderer>();
-		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
-		var projector = field.AddComponent<FieldProjector>();
-		SceneData.Set(projector, "m_iSowCropsChance", 0);
-		new GameObject("GrowingPlants").transform.SetParent(go.transform);
-		var crops = go.AddComponent<CropManager>();
-		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
-		SceneData.Set(crops, "m_CropCellMarker", Object.Instantiate(marker));
-		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
-		SceneData.Set(crops, "m_iCellAreaMarkersCount", 2);
-		SceneData.Set(crops, "m_tCellAreaMarkersParent", new GameObject("CellAreaMarkers").transform);
-		SceneData.Set(crops, "m_tHighlightsParent", new GameObject("Highlights").transform);
-		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
-			SceneData.Set(crops, material, new Material((Shader)null));
-		SceneData.Set(crops, "m_CropHighlightMat_Plants", new Material[0]);
-		SceneData.Set(crops, "m_GrowingPlantPrefabs", new GrowingPlantObject[0]);
-		SceneData.Set(GameScene.Inactive<PlotAreaManager>("PlotAreaManager"), "m_PlotAreas", new PlotArea[0]);
-		go.SetActive(true);
-		GameScene.Frames(1);
-		return crops;
 	}
 
 	static CropData Crop(string name, int hours, ItemData ripe, ItemData unripe)

@@ -176,34 +176,16 @@ static class Machines
 	// would give, with wheat to sow on it.
 	public static CropCell[] Field(int count)
 	{
-		var go = Inactive("CropManager");
-		var wheat = Child(go, "Wheat").AddComponent<CropData>();
+		var wheat = new GameObject("Wheat").AddComponent<CropData>();
 		wheat.m_Materials = new[] { new Material((Shader)null) };
 		wheat.m_vPhasesUVs = new Vector4[1];
 		wheat.m_cGrowthCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
 		wheat.m_FXPrefabs = new[] { SceneData.CreatePrefab("WheatFX") };
-		var field = Child(go, "Field");
-		field.AddComponent<BoxCollider>();
-		field.AddComponent<MeshRenderer>();
-		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
-		var projector = field.AddComponent<FieldProjector>();
-		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		var crops = GameScene.Fields(wheat);
 		var points = new List<Vector3>();
 		for (int i = 0; i < count; i++)
 			points.Add(new Vector3(CropCell.ms_vWorldOffset.x + 0.3f, 0f, CropCell.ToFloat(i) + CropCell.ms_vWorldOffset.z + 0.3f));
-		SceneData.Set(projector, "m_Points", points);
-		Child(go, "GrowingPlants");
-		var crops = go.AddComponent<CropManager>();
-		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
-		SceneData.Set(crops, "m_CropCellMarker", UnityEngine.Object.Instantiate(marker));
-		SceneData.Set(crops, "m_CellAreaMarkerPrefab", marker.gameObject);
-		Wire(crops);
-		foreach (string material in new[] { "m_CropHighlightMat_Crops", "m_FullFertilityHighlightMat", "m_AverageFertilityHighlightMat", "m_LowFertilityHighlightMat" })
-			SceneData.Set(crops, material, new Material((Shader)null));
-		Asleep<PlotAreaManager>();
-		SceneData.Set(PlotAreaManager.Instance, "m_PlotAreas", new PlotArea[0]);
-		go.SetActive(true);
-		GameScene.Frames(1);
+		SceneData.Set(crops.GetComponentInChildren<FieldProjector>(), "m_Points", points);
 		crops.ActivateProjectors();
 		var cells = new CropCell[count];
 		for (int i = 0; i < count; i++)
