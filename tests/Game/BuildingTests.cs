@@ -20,9 +20,9 @@ public class BuildingTests
 		var manager = shed.AddComponent<BuildingManager>();
 		var paintable = shed.AddComponent<Paintable>();
 		shed.AddComponent<MeshRenderer>();
-		Child(shed, "GoodPivot");
-		Child(shed, "RepairFinishedFX_BarnWall").AddComponent<AudioSource>();
-		var wall = Child(shed, "Wall").AddComponent<BuildingRepairElement>();
+		GameScene.Child(shed, "GoodPivot");
+		GameScene.Child(shed, "RepairFinishedFX_BarnWall").AddComponent<AudioSource>();
+		var wall = GameScene.Child(shed, "Wall").AddComponent<BuildingRepairElement>();
 		wall.Requiments = new[] { Pieces(wall, plank, 2, 2), Pieces(wall, nail, 2, 1) };
 		SceneData.Set(manager, "_buildingRepairElementsToDestroy", new List<BuildingRepairElement> { wall });
 		var built = new List<GameObject>();
@@ -61,9 +61,9 @@ public class BuildingTests
 
 	static BuildingRepairElement.Requiment Pieces(BuildingRepairElement element, ItemData kind, int count, int divider)
 	{
-		var parent = Child(element.transform.parent.gameObject, kind.name + "s");
+		var parent = GameScene.Child(element.transform.parent.gameObject, kind.name + "s");
 		for (int i = 0; i < count; i++)
-			Child(parent, kind.name + i);
+			GameScene.Child(parent, kind.name + i);
 		return new BuildingRepairElement.Requiment(kind, 0, parent.transform, divider);
 	}
 
@@ -75,13 +75,6 @@ public class BuildingTests
 		hammer._audioClips.Add(new AudioClip());
 		SceneData.Set(hammer, "_itemData", kind);
 		SceneData.Set(kind, "_itemPrefab", hammer);
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 }
 

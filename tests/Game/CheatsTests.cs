@@ -21,25 +21,25 @@ public class CheatsTests
 		new GameObject("FastTravelPoints");
 		var canvas = GameObject.Find("GUI");
 
-		var cheats = Closed<CheatManager>(canvas, "Cheats");
+		var cheats = GameScene.Window<CheatManager>(canvas, "Cheats");
 		var generic = SceneData.CreatePrefab("GenericButton");
 		generic.AddComponent<Button>();
-		SceneData.Set(generic.AddComponent<GUIGenericButton>(), "_label", Child(generic, "Label").AddComponent<TextMeshProUGUI>());
+		SceneData.Set(generic.AddComponent<GUIGenericButton>(), "_label", GameScene.Child(generic, "Label").AddComponent<TextMeshProUGUI>());
 		SceneData.Set(cheats, "_genericButtonPrefab", generic);
 		foreach (var content in new[] { "_content", "m_ItemsContent", "m_VehiclesContent", "m_FishContent" })
-			SceneData.Set(cheats, content, Child(cheats.gameObject, content).transform);
+			SceneData.Set(cheats, content, GameScene.Child(cheats.gameObject, content).transform);
 		foreach (var list in new[] { "m_ItemsToSpawn", "m_VehiclesToSpawn", "m_FishToCatch" })
 			SceneData.Set(cheats, list, new ItemData[0]);
 
-		var console = Closed<GUIAnimalsConsole>(canvas, "AnimalsConsole");
-		var categories = Child(console.gameObject, "List").transform;
+		var console = GameScene.Window<GUIAnimalsConsole>(canvas, "AnimalsConsole");
+		var categories = GameScene.Child(console.gameObject, "List").transform;
 		var button = SceneData.CreatePrefab("Button");
 		button.AddComponent<Button>();
-		Child(button, "Label").AddComponent<Text>();
+		GameScene.Child(button, "Label").AddComponent<Text>();
 		var category = SceneData.CreatePrefab("Category");
-		var header = Child(category, "Header");
+		var header = GameScene.Child(category, "Header");
 		SceneData.Set(header.AddComponent<SimpleDropDown>(), "_button", header.AddComponent<Button>());
-		Child(header, "Name").AddComponent<TextMeshProUGUI>();
+		GameScene.Child(header, "Name").AddComponent<TextMeshProUGUI>();
 		SceneData.Set(console, "_buttonListContent", categories);
 		SceneData.Set(console, "_buttonPrefab", button);
 		SceneData.Set(console, "_categoryPrefab", category);
@@ -47,7 +47,7 @@ public class CheatsTests
 
 		SceneData.Set(GUIManager.Instance, "_cheats", cheats);
 		SceneData.Set(GUIManager.Instance, "_guiAnimalsConsole", console);
-		SceneData.Set(GUIManager.Instance, "_guiMap", Closed<GUIMap>(canvas, "Map"));
+		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Window<GUIMap>(canvas, "Map"));
 
 		cheats.Open();
 		cheats.transform.Find("_content").GetComponentsInChildren<GUIGenericButton>().First(b => ((TextMeshProUGUI)SceneData.Get(b, "_label")).text == "Cheats").GetComponent<Button>().onClick.Invoke();
@@ -64,19 +64,5 @@ public class CheatsTests
 		Assert.True(timeContent.gameObject.activeSelf);
 		Assert.Equal(before.AddHours(1), GameScene.Time.CurrentDate);
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	static T Closed<T>(GameObject canvas, string name) where T : Component
-	{
-		var go = Child(canvas, name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 }

@@ -110,16 +110,16 @@ static class Windows
 		button.AddComponent<GUIRecipeSlot>();
 		button.AddComponent<ControllerNavigationElement>();
 		foreach (var path in new[] { "Highlighted", "Normal" })
-			Child(Child(button, path), "Text").AddComponent<TextMeshProUGUI>();
+			GameScene.UIChild(GameScene.UIChild(button, path), "Text").AddComponent<TextMeshProUGUI>();
 		SceneData.Set(sewing, "m_RecipeButtonPrefab", button);
 		var info = (GameObject)SceneData.Get(sewing, "m_RecipeInfo");
-		var requirements = Child(info, "Requirements");
+		var requirements = GameScene.UIChild(info, "Requirements");
 		foreach (var text in new[] { "Name", "Description" })
-			Child(info, text).AddComponent<TextMeshProUGUI>();
+			GameScene.UIChild(info, text).AddComponent<TextMeshProUGUI>();
 		foreach (var text in new[] { "StoveMustBurn", "WaterRequired", "Locked", "Ingredient0", "Ingredient1" })
-			Child(requirements, text).AddComponent<TextMeshProUGUI>();
+			GameScene.UIChild(requirements, text).AddComponent<TextMeshProUGUI>();
 		var workshop = Window<GUIWorkshop>(canvas, "Workshop");
-		Child((GameObject)SceneData.Get(inventory, "m_CarriedWeight"), "Stats").AddComponent<TextMeshProUGUI>();
+		GameScene.UIChild((GameObject)SceneData.Get(inventory, "m_CarriedWeight"), "Stats").AddComponent<TextMeshProUGUI>();
 		var menu = Window<GUIItemContextMenu>(canvas, "ItemContextMenu");
 		GUIItemContextMenu.Instance = menu;
 		GUIItemGrabber.Instance = Window<GUIItemGrabber>(canvas, "ItemGrabber");
@@ -147,12 +147,5 @@ static class Windows
 		var window = go.AddComponent<T>();
 		GameScene.Fill(window, 1);
 		return window;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 }

@@ -252,7 +252,8 @@ static class GameScene
 		});
 	}
 
-	static T Window<T>(GameObject canvas, string name) where T : Component
+	// A window under the canvas, closed.
+	internal static T Window<T>(GameObject canvas, string name) where T : Component
 	{
 		var go = Child(canvas, name);
 		go.SetActive(false);
@@ -317,7 +318,7 @@ static class GameScene
 		return ui;
 	}
 
-	static GameObject UIChild(GameObject parent, string name)
+	internal static GameObject UIChild(GameObject parent, string name)
 	{
 		var go = new GameObject(name, typeof(RectTransform));
 		go.transform.SetParent(parent.transform, false);
@@ -332,7 +333,7 @@ static class GameScene
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	internal static GameObject Child(GameObject parent, string name)
 	{
 		var go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);

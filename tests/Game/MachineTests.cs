@@ -103,12 +103,12 @@ public class MachineTests
 		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
 			Machines.Wire(go.AddComponent(type));
 		var cart = go.AddComponent<Cart>();
-		SceneData.Set(cart, "m_WheelColliders", new[] { Machines.Child(go, "WheelFL").AddComponent<WheelCollider>(), Machines.Child(go, "WheelFR").AddComponent<WheelCollider>() });
-		SceneData.Set(cart, "m_Wheels", new[] { Machines.Child(go, "ModelFL").transform, Machines.Child(go, "ModelFR").transform });
-		SceneData.Set(cart, "m_LoadZone", Machines.Child(go, "LoadZone").AddComponent<HelperZone>());
-		var stackObject = Machines.Child(go, "Stack");
+		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
+		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
+		SceneData.Set(cart, "m_LoadZone", GameScene.Child(go, "LoadZone").AddComponent<HelperZone>());
+		var stackObject = GameScene.Child(go, "Stack");
 		for (int i = 0; i < 4; i++)
-			Machines.Child(stackObject, "Place" + i);
+			GameScene.Child(stackObject, "Place" + i);
 		var stack = stackObject.AddComponent<DynamicItemStack>();
 		stack.m_ApplicableItemDatas = new[] { potato };
 		stack.m_iOvercapacity = 5;
@@ -159,10 +159,10 @@ static class Machines
 	// A machine's part that breaks and is repaired with some of a kind of item.
 	public static GameObject Repairable(GameObject machine, ItemData kind, int count)
 	{
-		var part = Child(machine, "Engine");
+		var part = GameScene.Child(machine, "Engine");
 		part.AddComponent<MeshRenderer>();
 		part.AddComponent<BoxCollider>();
-		var detector = Child(machine, "Presence");
+		var detector = GameScene.Child(machine, "Presence");
 		detector.AddComponent<BoxCollider>();
 		var repairs = machine.AddComponent<RepairAbleMachine>();
 		Wire(repairs);
@@ -233,8 +233,8 @@ static class Machines
 	{
 		var dashboard = Asleep<GUITractor>();
 		Wire(dashboard);
-		SceneData.Set(dashboard, "m_ExternalCommandsKeys", new[] { Child(dashboard.gameObject, "Key1").AddComponent<TMPro.TextMeshProUGUI>(), Child(dashboard.gameObject, "Key2").AddComponent<TMPro.TextMeshProUGUI>() });
-		SceneData.Set(dashboard, "m_ExternalCommandsNames", new[] { Child(dashboard.gameObject, "Name1").AddComponent<UnityEngine.UI.Text>(), Child(dashboard.gameObject, "Name2").AddComponent<UnityEngine.UI.Text>() });
+		SceneData.Set(dashboard, "m_ExternalCommandsKeys", new[] { GameScene.Child(dashboard.gameObject, "Key1").AddComponent<TMPro.TextMeshProUGUI>(), GameScene.Child(dashboard.gameObject, "Key2").AddComponent<TMPro.TextMeshProUGUI>() });
+		SceneData.Set(dashboard, "m_ExternalCommandsNames", new[] { GameScene.Child(dashboard.gameObject, "Name1").AddComponent<UnityEngine.UI.Text>(), GameScene.Child(dashboard.gameObject, "Name2").AddComponent<UnityEngine.UI.Text>() });
 		var inventory = Inactive("GUIInventory").AddComponent<GUIInventory>();
 		Wire(inventory);
 		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
@@ -251,9 +251,9 @@ static class Machines
 		go.AddComponent<BoxCollider>();
 		go.AddComponent<SubmersionChecker>();
 		Tractor tractor = go.AddComponent<Tractor>();
-		var audio = Child(go, "Audio");
-		Child(audio, "EngineAudio").AddComponent<AudioSource>();
-		Child(audio, "TurboAudio").AddComponent<AudioSource>();
+		var audio = GameScene.Child(go, "Audio");
+		GameScene.Child(audio, "EngineAudio").AddComponent<AudioSource>();
+		GameScene.Child(audio, "TurboAudio").AddComponent<AudioSource>();
 		SceneData.Set(tractor, "m_MainAudio", audio);
 		SceneData.Set(tractor, "m_fTransmissions", new[] { -1f, 1f, 2f });
 		SceneData.Set(tractor, "m_FuelItemData", fuel);
@@ -276,11 +276,11 @@ static class Machines
 				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
 					f.SetValue(c, Activator.CreateInstance(ft));
 				else if (ft == typeof(GameObject))
-					f.SetValue(c, Child(c.gameObject, f.Name));
+					f.SetValue(c, GameScene.Child(c.gameObject, f.Name));
 				else if (ft == typeof(Transform))
-					f.SetValue(c, Child(c.gameObject, f.Name).transform);
+					f.SetValue(c, GameScene.Child(c.gameObject, f.Name).transform);
 				else if (typeof(Component).IsAssignableFrom(ft) && (ft.Namespace?.StartsWith("UnityEngine") == true || ft.Namespace == "TMPro"))
-					f.SetValue(c, Child(c.gameObject, f.Name).AddComponent(ft));
+					f.SetValue(c, GameScene.Child(c.gameObject, f.Name).AddComponent(ft));
 			}
 	}
 
@@ -300,13 +300,6 @@ static class Machines
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
-		return go;
-	}
-
-	public static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
 		return go;
 	}
 }

@@ -15,8 +15,8 @@ public class MapTests
 	static GUIMap Map()
 	{
 		var points = new GameObject("FastTravelSystem");
-		Child(points, "Mill").transform.position = new Vector3(300f, 0f, 0f);
-		Child(points, "Church").transform.position = new Vector3(0f, 0f, -600f);
+		GameScene.Child(points, "Mill").transform.position = new Vector3(300f, 0f, 0f);
+		GameScene.Child(points, "Church").transform.position = new Vector3(0f, 0f, -600f);
 
 		var go = new GameObject("Map");
 		go.SetActive(false);
@@ -36,7 +36,7 @@ public class MapTests
 		var list = ((Transform)SceneData.Get(map, "_legendList")).gameObject;
 		foreach (string name in new[] { "Tekla", "Traps", "Animals", "Player" })
 		{
-			var label = Child(list, name);
+			var label = GameScene.Child(list, name);
 			labels[Array.IndexOf(labels, null)] = label.AddComponent<LegendLabel>();
 			SceneData.Set(label.GetComponent<LegendLabel>(), "_switchManager", label.AddComponent<SwitchManager>());
 			SceneData.Set(label.GetComponent<LegendLabel>(), "_label", label.AddComponent<TextMeshProUGUI>());
@@ -49,7 +49,7 @@ public class MapTests
 		var clamp = new AnimationCurve(new Keyframe(0f, 1000f));
 		SceneData.Set(map, "m_acPanClampXByZoom", clamp);
 		SceneData.Set(map, "m_acPanClampYByZoom", clamp);
-		SceneData.Set(map, "_farmSizeIcons", new[] { Child(go, "Size1").AddComponent<Image>(), Child(go, "Size2").AddComponent<Image>(), Child(go, "Size3").AddComponent<Image>() });
+		SceneData.Set(map, "_farmSizeIcons", new[] { GameScene.Child(go, "Size1").AddComponent<Image>(), GameScene.Child(go, "Size2").AddComponent<Image>(), GameScene.Child(go, "Size3").AddComponent<Image>() });
 		SceneData.Set(map, "m_rtMarkers", new RectTransform[0]);
 		SceneData.Set(map, "m_rtHidden", new[] { Marker(map, "Well", new Vector3(1500f, 0f, 1500f)) });
 		SceneData.Set(map, "m_rtFastTravel", new[] { Marker(map, "Mill", new Vector3(300f, 0f, 0f)), Marker(map, "Church", new Vector3(0f, 0f, -600f)), Marker(map, "Bridge", new Vector3(100f, 0f, -600f)) });
@@ -57,7 +57,7 @@ public class MapTests
 
 		var plots = new GameObject("PlotAreaManager");
 		plots.SetActive(false);
-		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", Child(plots, "Camera").AddComponent<Camera>());
+		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", GameScene.Child(plots, "Camera").AddComponent<Camera>());
 		plots.SetActive(true);
 		GameScene.Inactive<GUIQuestNotifier>("QuestNotifier");
 		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
@@ -68,16 +68,9 @@ public class MapTests
 
 	static RectTransform Marker(GUIMap map, string name, Vector3 world)
 	{
-		var rt = Child(map.gameObject, name).AddComponent<RectTransform>();
+		var rt = GameScene.Child(map.gameObject, name).AddComponent<RectTransform>();
 		rt.anchoredPosition = map.WorldPosToMapPos(world);
 		return rt;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 
 	// With the gamepad's crosshair over a marker, confirming picks it and confirming again travels.

@@ -15,10 +15,10 @@ public class PhysiologyTests
 	{
 		var panel = new GameObject("CharacterStates");
 		panel.SetActive(false);
-		var info = Child(panel, "StateInfo");
+		var info = GameScene.Child(panel, "StateInfo");
 		foreach (string text in new[] { "Name", "Description", "AdditionalInfo" })
-			Child(info, text).AddComponent<TextMeshProUGUI>();
-		var template = Child(panel, "Template");
+			GameScene.Child(info, text).AddComponent<TextMeshProUGUI>();
+		var template = GameScene.Child(panel, "Template");
 		SceneData.Set(template.AddComponent<GUIFlasher>(), "m_Image", template.AddComponent<Image>());
 		var icons = panel.AddComponent<GUICharacterStates>();
 		SceneData.Set(icons, "m_StateInfo", info);
@@ -26,12 +26,12 @@ public class PhysiologyTests
 		panel.SetActive(true);
 
 		Player player = GameScene.Player;
-		var states = Child(player.gameObject, "KazioStates");
+		var states = GameScene.Child(player.gameObject, "KazioStates");
 		states.SetActive(false);
-		Child(states, "SleepDepravation").AddComponent<CharacterState_SleepDepravation>();
-		Child(states, "Pneumonia").AddComponent<CharacterState_Pneumonia>();
-		SceneData.Set(Child(states, "Cold").AddComponent<CharacterState_Cold>(), "m_acSniffles", new[] { new AudioClip() });
-		SceneData.Set(Child(states, "Wet").AddComponent<CharacterState_Wet>(), "m_cDrynessOverTemperature", new AnimationCurve(new Keyframe(0f, 1f)));
+		GameScene.Child(states, "SleepDepravation").AddComponent<CharacterState_SleepDepravation>();
+		GameScene.Child(states, "Pneumonia").AddComponent<CharacterState_Pneumonia>();
+		SceneData.Set(GameScene.Child(states, "Cold").AddComponent<CharacterState_Cold>(), "m_acSniffles", new[] { new AudioClip() });
+		SceneData.Set(GameScene.Child(states, "Wet").AddComponent<CharacterState_Wet>(), "m_cDrynessOverTemperature", new AnimationCurve(new Keyframe(0f, 1f)));
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
 
@@ -55,13 +55,6 @@ public class PhysiologyTests
 		SceneData.Set(values, "_hydration", hydration);
 		SceneData.Set(values, "_rest", rest);
 		return GameScene.Kind(name, d => { SceneData.Set(d, "_nutritionValues", values); SceneData.Set(d, "_heating", heating); });
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 
 	// Six hours take hunger, water and energy down by their daily rates and a meal gives them back; a day's

@@ -75,7 +75,7 @@ public class RaceTests
 		Machines.Wire(GUIRacing.Instance);
 
 		var pool = Machines.Inactive("NPCDelayedBuffer");
-		var npc = Machines.Child(pool, "Racer");
+		var npc = GameScene.Child(pool, "Racer");
 		npc.SetActive(false);
 		foreach (var type in new[] { typeof(AINPC), typeof(RMCustomAIPath), typeof(NPCLookAtPlayer), typeof(CapsuleCollider), typeof(Animator), typeof(InteractionSystem) })
 			npc.AddComponent(type);
@@ -93,7 +93,7 @@ public class RaceTests
 		foreach (string starter in new[] { "m_PigStarter", "m_PigDead" })
 			((GameObject)SceneData.Get(manager, starter)).AddComponent<Animator>();
 
-		var race = Machines.Child(go, "TractorRace").AddComponent<RaceTractor>();
+		var race = GameScene.Child(go, "TractorRace").AddComponent<RaceTractor>();
 		SceneData.Set(race, "m_sNPCRacerBufforName", "Racer_NPC");
 		SceneData.Set(race, "m_iEntryFee", 10);
 		SceneData.Set(race, "m_iMoney", money);
@@ -105,7 +105,7 @@ public class RaceTests
 		Machines.Wire(race);
 		for (int i = 0; i < 3; i++)
 		{
-			var gate = Machines.Child(race.gameObject, "Gate_" + i);
+			var gate = GameScene.Child(race.gameObject, "Gate_" + i);
 			gate.transform.localPosition = new Vector3(0f, 0f, 20f * (i + 1));
 			Machines.Wire(gate.AddComponent<RaceGate>());
 		}
