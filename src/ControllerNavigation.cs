@@ -478,12 +478,8 @@ public class ControllerNavigation : MonoBehaviour
 			EventSystem.current.SetSelectedGameObject(null);
 		}
 
-		// Rescans only when the array already exists. This guards against running before Awake,
-		// when the loop below would otherwise read a null array.
-		if( null != m_NavElements )
-        {
-		    m_NavElements = GetComponentsInChildren<ControllerNavigationElement>(true);
-        }
+		// Rescans every time, so a window closed before its Awake has its elements too.
+		m_NavElements = GetComponentsInChildren<ControllerNavigationElement>(true);
 
         for ( int i = 0 ; i < m_NavElements.Length ; ++i )
         {

@@ -89,7 +89,8 @@ public class ForagingTests
 		// The world grid: the forest cell holds the summer goods of its biom, the field cells none;
 		// waking in a new season takes the autumn goods in their place.
 		GameObject summer = SceneData.CreatePrefab("Mushroom"), autumn = SceneData.CreatePrefab("Chanterelle");
-		var world = World(Biom("Forest", (TimePeriodPreset.Season.SUMMER, summer), (TimePeriodPreset.Season.AUTUMN, autumn)), Biom("Field"));
+		BiomCellScriptableObject forest = Biom("Forest", (TimePeriodPreset.Season.SUMMER, summer), (TimePeriodPreset.Season.AUTUMN, autumn)), field = Biom("Field");
+		var world = World(forest, field, field, field);
 		Assert.Equal(2, world.GetComponentsInChildren<Transform>().Count(t => t.name == "Mushroom"));
 		Assert.Empty(world.Grid[1].PositionsInUse);
 		world.IsRefreshPerSeason = true;
@@ -99,7 +100,7 @@ public class ForagingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	static BiomCellScriptableObject Biom(string name, params (TimePeriodPreset.Season season, GameObject prefab)[] goods)
+	public static BiomCellScriptableObject Biom(string name, params (TimePeriodPreset.Season season, GameObject prefab)[] goods)
 	{
 		var biom = SceneData.CreateAsset<BiomCellScriptableObject>(name, b =>
 		{
@@ -110,16 +111,17 @@ public class ForagingTests
 		return biom;
 	}
 
-	// The world items grid, four cells of 100 m round the player: the first of the given bioms in
-	// the first cell, the second in the rest, each with three spots. The grid file it loads is
-	// written through the game's own grid save, as the editor does.
-	public static WorldItemsManager World(BiomCellScriptableObject first, BiomCellScriptableObject rest)
+	// The world items grid round the player, a square of cells of 100 m with the given bioms row by
+	// row from its lowest corner, each with three spots. The grid file it loads is written through
+	// the game's own grid save, as the editor does.
+	public static WorldItemsManager World(params BiomCellScriptableObject[] cells)
 	{
+		int density = (int)Math.Sqrt(cells.Length);
 		var go = new GameObject("WorldItemsManager");
 		go.SetActive(false);
 		var world = go.AddComponent<WorldItemsManager>();
-		SceneData.Set(world, "_densityOfGrid", 2);
-		SceneData.Set(world, "_origin", 100f);
+		SceneData.Set(world, "_densityOfGrid", density);
+		SceneData.Set(world, "_origin", density * 50f);
 		SceneData.Set(world, "_isDebugOn", false);
 		SceneData.Set(world, "_currentCellDebugPrefab", SceneData.CreatePrefab("CurrentCell"));
 		SceneData.Set(world, "_neighboursPrefab", SceneData.CreatePrefab("Neighbour"));
@@ -128,7 +130,7 @@ public class ForagingTests
 		go.SetActive(true);
 
 		var grid = new WorldItemsManager.SaveDataGrid(WorldItemsManager.PositionSaveFileSize);
-		grid.SaveBioms(new[] { first.name, rest.name, rest.name, rest.name });
+		grid.SaveBioms(cells.Select(b => b.name).ToArray());
 		foreach (var cell in world.Grid)
 			for (int i = 0; i < 3; i++)
 				grid.AddPositionToSaveData(new PossiblePositionToSpawn(cell.ID, i, BiomCellScriptableObject.ObjectsDensity.SizeOfItem.BIG, cell.Center + Vector3.right * i * 5f, Vector3.zero));

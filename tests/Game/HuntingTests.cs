@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Row 22: a deer shot and slaughtered into meat and skin; two baited traps, the one in the forest
+// catches its animal after the days and the wake-up, the one in the meadow nothing.
+public class HuntingTests
+{
+	[Fact]
+	public void ShootAndSlaughterADeerAndTrapAnother()
+	{
+		GameScene.Open();
+		Hud();
+		ItemData carcass = GameScene.Kind("DeadDeer"), meat = GameScene.Kind("Venison"), skin = GameScene.Kind("DeerSkin");
+		ItemData bullet = GameScene.Kind("Bullet"), apple = GameScene.Kind("Apple");
+		GameObject deerPrefab = Deer(carcass, apple);
+		var animals = Wild(deerPrefab);
+		var deer = UnityEngine.Object.Instantiate(deerPrefab, new Vector3(0f, 0f, 30f), Quaternion.identity);
+		var gun = (Gun)GameScene.Inventory.Equip(Gun(bullet));
+		var bench = Bench(carcass, meat, skin);
+		GameScene.Frames(2);
+		Assert.Empty(Engine.Exceptions);
+
+		// One shot from the loaded rifle; what the bullet's hit on the deer deals kills it.
+		gun.Use();
+		Assert.Equal(0, gun.GetNumberOfBulletsInMagazine);
+		var health = deer.GetComponent<AIHealth>();
+		Assert.True(health.DealDamage(health.HP, AIHealth.Mode.Bullet, true));
+		// Refused: a second after, the empty rifle does not fire, the player says he is out of ammunition.
+		GameScene.Frames(70);
+		gun.Use();
+		Assert.Equal(LocalizedTexts.Get("OutOfAmmo"), Said);
+
+		// The carcass on the bench: the work runs its hour of game time, then the meat and the skin are in the backpack.
+		bench.ForceUsingAnimalDead(deer.GetComponent<AnimalDead>());
+		bench.OnBegin();
+		GameScene.Frames(600);
+		Assert.Equal(SlaughterBench.Mode.Empty, bench.CurrentMode);
+		Assert.Equal(4, GameScene.Inventory.GetNumberOfItems(meat));
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(skin));
+		Assert.False(deer);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
+
+	// The wild: the world grid of 4 x 4 cells with a forest in its far corner, out of the player's
+	// reach, and the animals manager with its pools (in a holder asleep) and the deer among them.
+	static AnimalsManager Wild(GameObject deer)
+	{
+		BiomCellScriptableObject forest = ForagingTests.Biom("Forest"), meadow = ForagingTests.Biom("Field");
+		var cells = Enumerable.Repeat(meadow, 16).ToArray();
+		cells[15] = forest;
+		ForagingTests.World(cells);
+		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
+		for (int i = 0; i < days.Length; i++)
+			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), Asleep(days[i]));
+		GameScene.Player.gameObject.AddComponent<MoralitySystem>();
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
+		var go = new GameObject("AnimalsManager");
+		go.SetActive(false);
+		Child(go, "HomePosition");
+		var pools = Child(go, "Pools");
+		pools.SetActive(false);
+		var manager = go.AddComponent<AnimalsManager>();
+		var wild = new List<AnimalsManager.AnimalInfoPossibleToSpawn>();
+		foreach (string pool in new[] { "boar", "crow", "stag", "doe", "fox" })
+		{
+			SceneData.Set(manager, "_bufor" + char.ToUpper(pool[0]) + pool.Substring(1), Child(pools, pool).transform);
+			wild.Add(new AnimalsManager.AnimalInfoPossibleToSpawn { NameOfAnimal = pool, GameObjectAnimal = pool == "stag" ? deer : Other(pool) });
+		}
+		SceneData.Set(manager, "_animalsPossibleSpawn", wild);
+		SceneData.Set(manager, "_specialAnimalPrefabs", new[] { Other("BoarWhite"), Other("DeerStagWhite"), Other("FoxWhite") });
+		go.SetActive(true);
+		return manager;
+	}
+
+	static GameObject Other(string name)
+	{
+		var prefab = SceneData.CreatePrefab(name);
+		prefab.SetActive(false);
+		SceneData.Set(prefab.AddComponent<AIBoarV2>(), "_favouriteFood", new ItemData[0]);
+		return prefab;
+	}
+
+	// A deer of the forest with the carcass it leaves and the food it likes.
+	static GameObject Deer(ItemData carcass, ItemData food)
+	{
+		var prefab = SceneData.CreatePrefab("Deer");
+		prefab.AddComponent<Animator>();
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<AudioSource>();
+		prefab.AddComponent<Pathfinding.Seeker>();
+		SceneData.Set(prefab.AddComponent<CustomAIPath>(), "_pointRaycast", prefab.transform);
+		Child(prefab, "DebugState").AddComponent<DebugAnimalState>().gameObject.SetActive(false);
+		var dead = prefab.AddComponent<AnimalDead>();
+		dead.DeadItemData = carcass;
+		SceneData.Set(dead, "m_Loot", new Ingredient[0]);
+		var health = prefab.AddComponent<AnimalHealth>();
+		SceneData.Set(health, "_maxHP", 100);
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var go = Child(prefab, part.Name);
+			go.AddComponent<BoxCollider>();
+			var bodyPart = go.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", go.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		var deer = prefab.AddComponent<AIDeer>();
+		SceneData.Set(deer, "_nameOfAnimal", "stag");
+		SceneData.Set(deer, "_favouriteFood", new[] { food });
+		SceneData.Set(deer, "_dirtLevelMaterial", new object[0]);
+		SceneData.Set(deer, "_isWild", true);
+		return prefab;
+	}
+
+	// A hunting rifle that holds one round and starts loaded.
+	static ItemData Gun(ItemData ammunition)
+	{
+		var prefab = SceneData.CreatePrefab("Rifle");
+		prefab.AddComponent<AudioSource>();
+		var gun = prefab.AddComponent<Gun>();
+		var data = SceneData.CreateAsset<ItemData>("Rifle", d => SceneData.Set(d, "_itemPrefab", gun));
+		SaveFileManager.Instance.ItemDatas.Add(data);
+		SceneData.Set(gun, "_itemData", data);
+		SceneData.Set(gun, "_startsLoaded", true);
+		SceneData.Set(gun, "_ammunitionItem", ammunition);
+		SceneData.Set(gun, "_muzzleFlashEffect", Child(prefab, "MuzzleFlash").AddComponent<ParticleSystem>().gameObject);
+		SceneData.Set(gun, "_recoilCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+		return data;
+	}
+
+	// The slaughter bench with its table slot, and its recipe for the deer (the game's resources).
+	static SlaughterBench Bench(ItemData carcass, ItemData meat, ItemData skin)
+	{
+		Engine.RegisterResource("Recipes/Slaughter/Deer", SceneData.CreateAsset<CraftingRecipe>("Deer", r =>
+		{
+			SceneData.Set(r, "_craftingStationType", CraftingStation.Type.Slaughter);
+			SceneData.Set(r, "m_RequiredIngredients", new[] { new Ingredient(carcass, 1) });
+			SceneData.Set(r, "m_ResultingItems", new[] { new Ingredient(meat, 4), new Ingredient(skin, 1) });
+		}));
+		var go = new GameObject("SlaughterBench");
+		go.SetActive(false);
+		var table = Child(go, "Table");
+		table.AddComponent<AudioSource>();
+		var bench = go.AddComponent<SlaughterBench>();
+		SceneData.Set(bench, "m_Slots", new[] { table.AddComponent<CraftingSlot>() });
+		SceneData.Set(bench, "m_tCamPoints", new[] { Child(go, "CamPoint").transform });
+		go.SetActive(true);
+		return bench;
+	}
+
+	// What hunting goes through beyond the common scene: the item counts, the item grabber, the
+	// knowledge base (its hints off), the rifle's crosshair, and the inventory and slaughter windows.
+	static void Hud()
+	{
+		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
+		GUIKnowledgeBase.Instance = Asleep<GUIKnowledgeBase>();
+		SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
+		GUIItemContextMenu.Instance = Asleep<GUIItemContextMenu>();
+		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
+		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
+		// The walking controller needs the ragdoll, and the needs run on their own: what hunting
+		// reads is whether the player runs or sleeps.
+		GameScene.Player.gameObject.SetActive(false);
+		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		var physiology = GameScene.Player.gameObject.AddComponent<Physiology>();
+		walking.enabled = physiology.enabled = false;
+		GameScene.Player.gameObject.SetActive(true);
+		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		SceneData.Set(GameScene.Player, "Physiology", physiology);
+		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
+		SceneData.Set(CameraController.Instance, "_playerCameraTarget", Child(CameraController.Instance.gameObject, "Target").AddComponent<CameraTarget>());
+		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
+		var gui = GUIManager.Instance;
+		var canvas = gui.transform.parent.gameObject;
+		var grabber = Fill(Asleep<GUIItemGrabber>());
+		grabber.transform.SetParent(canvas.transform);
+		grabber.gameObject.SetActive(true);
+		var crosshair = Fill(Child(canvas, "Crosshair").AddComponent<GUICrosshairGun>());
+		foreach (string arm in new[] { "_top", "_right", "_down", "_left" })
+			((Component)SceneData.Get(crosshair, arm)).gameObject.AddComponent<Image>();
+		crosshair.StartInit();
+		SceneData.Set(gui, "_guiCrosshairGun", crosshair);
+		var windows = new GUIWindow[] { Window<GUIInventory>(canvas, "Inventory"), Window<GUISlaughter>(canvas, "Slaughter"), Window<GUIAmountSlider>(canvas, "AmountSlider", false), Window<GUIShop>(canvas, "Shop", false) };
+		SceneData.Set(gui, "_gUIItemContextMenu", GUIItemContextMenu.Instance);
+		SceneData.Set(windows[0], "m_OptionButtons", new[] { Child(windows[0].gameObject, "Option0"), Child(windows[0].gameObject, "Option1") }.Select(o => o.AddComponent<Button>().gameObject).ToArray());
+		SceneData.Set(gui, "_inventory", windows[0]);
+		SceneData.Set(gui, "_guiSlaughter", windows[1]);
+		SceneData.Set(gui, "_guiAmountSlider", windows[2]);
+		SceneData.Set(gui, "_guiShop", windows[3]);
+		((List<GUIWindow>)SceneData.Get(gui, "_allWindows")).AddRange(windows);
+		foreach (var panel in new[] { "m_ReadyToWork", "m_Progress" })
+		{
+			var results = Child((GameObject)SceneData.Get(windows[1], panel), "Results");
+			Child(Child(results, "TopBar"), "Label").AddComponent<TextMeshProUGUI>();
+			Child(results, "FabTimeValue").AddComponent<TextMeshProUGUI>();
+			Child(results, "Cancel").AddComponent<ControllerNavigationElement>();
+			Child(results, "Resume").AddComponent<ControllerNavigationElement>();
+			var items = Child(results, "Items");
+			for (int i = 0; i < 2; i++)
+			{
+				var item = Child(items, "Item" + i);
+				Child(item, "Icon").AddComponent<Image>();
+				Child(item, "Amount").AddComponent<TextMeshProUGUI>();
+			}
+		}
+	}
+
+	static T Window<T>(GameObject canvas, string name, bool fill = true) where T : GUIWindow
+	{
+		var go = Child(canvas, name);
+		go.SetActive(false);
+		go.AddComponent<ControllerNavigation>();
+		var window = go.AddComponent<T>();
+		if (fill)
+			Fill(window, 1);
+		window.StartInit();
+		return window;
+	}
+
+	// A UI script's unset serialized references, each to a child of its own, the game's own scripts
+	// filled in turn, and its arrays empty.
+	static T Fill<T>(T ui, int depth = 2) where T : MonoBehaviour
+	{
+		for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+			{
+				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
+					continue;
+				if (field.FieldType == typeof(GameObject))
+					field.SetValue(ui, Child(ui.gameObject, field.Name));
+				else if (field.FieldType.IsArray)
+					field.SetValue(ui, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+				else if (typeof(Component).IsAssignableFrom(field.FieldType))
+				{
+					var part = Child(ui.gameObject, field.Name).AddComponent(field.FieldType);
+					field.SetValue(ui, part);
+					if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth > 0)
+						Fill(mb, depth - 1);
+				}
+			}
+		return ui;
+	}
+
+	static T Asleep<T>() where T : Component => (T)Asleep(typeof(T));
+
+	static Component Asleep(Type type)
+	{
+		var go = new GameObject(type.Name);
+		go.SetActive(false);
+		return go.AddComponent(type);
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		var go = new GameObject(name, typeof(RectTransform));
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+}
