@@ -45,6 +45,22 @@ public class HuntingTests
 		Assert.Equal(4, GameScene.Inventory.GetNumberOfItems(meat));
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(skin));
 		Assert.False(deer);
+
+		// Two traps baited with apples, one in the forest, one in the meadow; four months on, the
+		// morning after finds a deer dead in the forest trap and the meadow trap still waiting.
+		var traps = new[] { new Vector3(150f, 0f, 150f), new Vector3(-150f, 0f, -150f) }.Select(at => Trap(at, apple)).ToArray();
+		Assert.Equal(traps, animals.GetTrapManager.GetActiveTraps);
+		GameScene.Time.ForceTimePeriodChange(4);
+		foreach (var trap in traps)
+			trap.OnGetUp();
+		Assert.False(traps[0].GetIsActive);
+		Assert.Null(traps[0].Bait);
+		var caught = Assert.Single(UnityEngine.Object.FindObjectsOfType<AIDeer>());
+		Assert.Equal(traps[0].transform.position, caught.transform.position);
+		Assert.Equal(AIHealth.HealthState.Dead, caught.GetComponent<AIHealth>().StateHealth);
+		// Refused: out of the forest the trap catches nothing, however long it waits.
+		Assert.True(traps[1].GetIsActive);
+		Assert.Equal(1, traps[1].GetoverallStatus);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -61,7 +77,7 @@ public class HuntingTests
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), Asleep(days[i]));
-		GameScene.Player.gameObject.AddComponent<MoralitySystem>();
+		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new MoralityAction[0]);
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
@@ -118,6 +134,30 @@ public class HuntingTests
 		SceneData.Set(deer, "_dirtLevelMaterial", new object[0]);
 		SceneData.Set(deer, "_isWild", true);
 		return prefab;
+	}
+
+	// A trap set at a spot and baited, as the player's setting and the trap window's bait slot do.
+	static Trap Trap(Vector3 at, ItemData bait)
+	{
+		var prefab = SceneData.CreatePrefab("HuntingTrap");
+		var trap = prefab.AddComponent<Trap>();
+		SceneData.Set(trap, "_clavsAnimator", prefab.AddComponent<Animator>());
+		SceneData.Set(trap, "_collider", prefab.AddComponent<BoxCollider>());
+		SceneData.Set(trap, "_animalInfo", new GameObject[0]);
+		var data = SceneData.CreateAsset<ItemData>("HuntingTrap", d =>
+		{
+			SceneData.Set(d, "_itemPrefab", trap);
+			SceneData.Set(d, "_isContainter", true);
+		});
+		SaveFileManager.Instance.ItemDatas.Add(data);
+		SceneData.Set(trap, "_itemData", data);
+		trap = UnityEngine.Object.Instantiate(trap, at, Quaternion.identity);
+		GameScene.Frames(1);
+		trap.SetTrap();
+		var food = GameScene.NewItem(bait);
+		trap.ItemContainer.AddItem(food);
+		trap.SetBait(food);
+		return trap;
 	}
 
 	// A hunting rifle that holds one round and starts loaded.
