@@ -64,7 +64,7 @@ public class HuntingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
+	internal static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 
 	// The wild: the world grid of 4 x 4 cells with a forest in its far corner, out of the player's
 	// reach, and the animals manager with its pools (in a holder asleep) and the deer among them.
@@ -198,7 +198,7 @@ public class HuntingTests
 
 	// What hunting goes through beyond the common scene: the item counts, the item grabber, the
 	// knowledge base (its hints off), the rifle's crosshair, and the inventory and slaughter windows.
-	static void Hud()
+	internal static void Hud()
 	{
 		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
 		GUIKnowledgeBase.Instance = Asleep<GUIKnowledgeBase>();
@@ -273,7 +273,7 @@ public class HuntingTests
 
 	// A UI script's unset serialized references, each to a child of its own, the game's own scripts
 	// filled in turn, and its arrays empty.
-	static T Fill<T>(T ui, int depth = 2) where T : MonoBehaviour
+	internal static T Fill<T>(T ui, int depth = 2) where T : MonoBehaviour
 	{
 		for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
@@ -295,7 +295,7 @@ public class HuntingTests
 		return ui;
 	}
 
-	static T Asleep<T>() where T : Component => (T)Asleep(typeof(T));
+	internal static T Asleep<T>() where T : Component => (T)Asleep(typeof(T));
 
 	static Component Asleep(Type type)
 	{
@@ -304,7 +304,7 @@ public class HuntingTests
 		return go.AddComponent(type);
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	internal static GameObject Child(GameObject parent, string name)
 	{
 		var go = new GameObject(name, typeof(RectTransform));
 		go.transform.SetParent(parent.transform, false);
