@@ -15,9 +15,6 @@ public class ForagingTests
 	public void HarvestTwoBushesChopATreeAndOpenLoot()
 	{
 		GameScene.Open();
-		var labels = new GameObject("InfoAmountItemsInventory");
-		labels.SetActive(false);
-		InfoAmountItemsInventory.Instance = labels.AddComponent<InfoAmountItemsInventory>();
 		ItemData berry = GameScene.Kind("Berry");
 		var bushes = new List<HarvestAble>();
 		foreach (string name in new[] { "Raspberry", "Blueberry" })

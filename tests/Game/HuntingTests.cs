@@ -67,13 +67,21 @@ public class HuntingTests
 	internal static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 
 	// The wild: the world grid of 4 x 4 cells with a forest in its far corner, out of the player's
-	// reach, and the animals manager with its pools (in a holder asleep) and the deer among them.
+	// reach, what animals live by (health, time slicing, paths), and the animals manager with its
+	// pools (in a holder asleep) and the deer among them.
 	static AnimalsManager Wild(GameObject deer)
 	{
 		BiomCellScriptableObject forest = ForagingTests.Biom("Forest"), meadow = ForagingTests.Biom("Field");
 		var cells = Enumerable.Repeat(meadow, 16).ToArray();
 		cells[15] = forest;
 		ForagingTests.World(cells);
+		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
+		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), Asleep(days[i]));
@@ -196,22 +204,15 @@ public class HuntingTests
 		return bench;
 	}
 
-	// What hunting goes through beyond the common scene: the item counts, the item grabber, the
-	// knowledge base (its hints off), the rifle's crosshair, and the inventory and slaughter windows.
+	// What hunting and fishing go through beyond the common scene: the knowledge base (its hints
+	// off), the item grabber, the walking controller, the rifle's crosshair, and the inventory and
+	// slaughter windows.
 	internal static void Hud()
 	{
-		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
 		GUIKnowledgeBase.Instance = Asleep<GUIKnowledgeBase>();
 		SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
 		GUIItemContextMenu.Instance = Asleep<GUIItemContextMenu>();
 		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
-		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
-		var paths = new GameObject("AStarPathManager");
-		paths.SetActive(false);
-		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
-		paths.SetActive(true);
-		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		// The walking controller needs the ragdoll, and the needs run on their own: what hunting
 		// reads is whether the player runs or sleeps.
 		GameScene.Player.gameObject.SetActive(false);
@@ -222,10 +223,9 @@ public class HuntingTests
 		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
 		SceneData.Set(GameScene.Player, "Physiology", physiology);
 		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
-		SceneData.Set(CameraController.Instance, "_playerCameraTarget", Child(CameraController.Instance.gameObject, "Target").AddComponent<CameraTarget>());
 		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
 		var gui = GUIManager.Instance;
-		var canvas = gui.transform.parent.gameObject;
+		var canvas = GUIInteractions.Instance.transform.parent.gameObject;
 		var grabber = Fill(Asleep<GUIItemGrabber>());
 		grabber.transform.SetParent(canvas.transform);
 		grabber.gameObject.SetActive(true);
