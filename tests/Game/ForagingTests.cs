@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
+using static HuntingTests;
 
 // Row 24: bushes harvested and grown back, a tree chopped into logs, loot crates, and the world
 // items spawned by biome and refreshed by season.
@@ -136,8 +136,6 @@ public class ForagingTests
 		GameScene.Frames(1);
 		return world;
 	}
-
-	static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
 
 	static Interaction Offered(Item item)
 	{
