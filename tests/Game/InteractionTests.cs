@@ -20,8 +20,21 @@ public class InteractionTests
 		gui.OnInteractionSelected(gui.CurrentInteractions[index]);
 	}
 
+	// What the common scene leaves off the player, set as the player finds them on waking: its
+	// physiology, and its walking, which needs the ragdoll (here only whether it is on is read).
+	internal static void Body()
+	{
+		Player player = GameScene.Player;
+		player.gameObject.SetActive(false);
+		var walking = player.gameObject.AddComponent<InputBasedMovementController>();
+		walking.enabled = false;
+		SceneData.Set(player, "Physiology", player.gameObject.AddComponent<Physiology>());
+		player.gameObject.SetActive(true);
+		SceneData.Set(player, "InputBasedMovementController", walking);
+	}
+
 	// The bed with its entrance, and what sleeping goes through: the window that asks how long, the
-	// progress bar, the dream hints, the sleep statistics and the player's physiology and movement.
+	// progress bar, the dream hints and the player's physiology and movement.
 	static Bed NewBed()
 	{
 		var bed = new GameObject("Bed").AddComponent<Bed>();
@@ -55,23 +68,16 @@ public class InteractionTests
 		SceneData.Set(progress, "_fillAmountImage", new GameObject("Fill").AddComponent<Image>());
 		SceneData.Set(progress, "_fillAmountText", new GameObject("Text").AddComponent<Text>());
 		bar.SetActive(true);
-		new GameObject("SendInfoAnalytics").AddComponent<SendInfoAnalytics>();
 		var physiologyBars = new GameObject("PhysiologyAndHealth");
 		physiologyBars.SetActive(false);
 		SceneData.Set(physiologyBars.AddComponent<GUIPhysiology>(), "m_DreamHints", new TextMeshProUGUI[0]);
 		SceneData.Set(GUIManager.Instance, "_guiPhysiologyAndHealth", physiologyBars);
 
-		// Left off the common scene's player, which looks its physiology up on waking.
-		SceneData.Set(GameScene.Player, "Physiology", GameScene.Player.gameObject.AddComponent<Physiology>());
-		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		Body();
 
-		// The ragdoll and camera target that a teleport moves, and the effect the asleep camera
-		// controller would have found on waking.
-		var puppet = new GameObject("Puppet").AddComponent<RootMotion.Dynamics.PuppetMaster>();
-		SceneData.Set(GameScene.Player, "_puppetMaster", puppet);
-		var target = new GameObject("CameraTarget").AddComponent<CameraTarget>();
-		SceneData.Set(target, "_follow", GameScene.Player.transform);
-		SceneData.Set(CameraController.Instance, "_target", target);
+		// The ragdoll that a teleport moves, and the effect the asleep camera controller would have
+		// found on waking.
+		SceneData.Set(GameScene.Player, "_puppetMaster", new GameObject("Puppet").AddComponent<RootMotion.Dynamics.PuppetMaster>());
 		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
 		return bed;
 	}

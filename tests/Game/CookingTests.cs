@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using FLProject;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+// Row 10: a recipe cooked at an outdoor kitchen from the backpack, and food rotting at a new period.
+public class CookingTests
+{
+	[Fact]
+	public void CookFromTheBackpackAndFoodRots()
+	{
+		GameScene.Open();
+		ItemData potato = GameScene.Kind("Potato", d => SceneData.Set(d, "_isRaw", true));
+		ItemData salad = GameScene.Kind("Salad", d => SceneData.Set(d, "_isConsumable", true));
+		ItemData rotten = GameScene.Kind("RottenFood");
+		Engine.RegisterResource("Recipes/Cooking/Salad", SceneData.CreateAsset<CookingRecipe>("Salad", r =>
+		{
+			SceneData.Set(r, "m_RequiredIngredients", new[] { new Ingredient(potato, 2) });
+			SceneData.Set(r, "m_ResultingItems", new[] { new Ingredient(salad, 1) });
+		}));
+		Scene.Open();
+		GameScene.Inventory.AddItemsToInventory(potato, 3);
+		var kitchen = Scene.Station<KitchenExternal>("KitchenExternal");
+		GameScene.Frames(1);
+
+		var offered = new List<Interaction>();
+		kitchen.GetInteractions(offered);
+		GameScene.Player.OnInteraction(offered[0]);
+		GUIKitchen window = GUIManager.Instance.Kitchen;
+		Assert.True(window.IsOpened);
+		window.PrepareCold();
+		Scene.Choose("Salad");
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(potato));
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(salad));
+
+		// One potato short: the player says it can't be done, and nothing is taken or made.
+		Scene.Choose("Salad");
+		Assert.Equal(LocalizedTexts.Get("CookingNotPossible"), Scene.Said);
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(potato));
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(salad));
+
+		// The next period is the one of the wipe: the food in the backpack and in the world rots.
+		window.Close();
+		Item dropped = GameScene.Inventory.DropItem(GameScene.Inventory.FindItem(salad), 1, true);
+		GameScene.Time.SetTimePeriod(1, 23, GameScene.Time.CurrentDate.Year, 59);
+		GameScene.Time.BlockTimePeriods(false);
+		GameScene.Time.SetTimePassMode(TimePassMode.Normal);
+		GameScene.Frames(120);
+		Assert.Equal(2, GameScene.Time.CurrentTimePeriodID);
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(potato));
+		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(rotten));
+		Assert.False(dropped);
+		Assert.Single(DynamicsHolder.Instance.GetComponentsInChildren<Item>(), i => i.ItemData == rotten);
+	}
+
+	// What cooking and the wipe go through beyond the common scene: the house kitchen that holds
+	// the recipes, the inventory and kitchen windows, the container, feeder and news windows the
+	// wipe closes or posts to, the vehicles the wipe asks, and a gamepad in use.
+	static class Scene
+	{
+		public static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
+
+		public static void Open()
+		{
+			new GameObject("EventSystem").AddComponent<EventSystem>();
+			SceneData.Set(ControllerSupport.Instance, "m_bActive", true);
+			Station<Kitchen>("Kitchen");
+			new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
+			new GameObject("SeasonFoodManager").AddComponent<SeasonFoodManager>();
+
+			var canvas = UnityEngine.Object.FindObjectOfType<Canvas>().gameObject;
+			var kitchen = Window<GUIKitchen>(canvas, "Kitchen", go =>
+			{
+				var main = Child(go, "Main");
+				for (int i = 1; i <= 4; i++)
+				{
+					var slot = Child(main, "HotSlot" + i);
+					Child(slot, "Cook");
+					Child(slot, "TakeOff");
+					Label(slot, "CookingStats");
+					Label(Child(slot, "TopBar"), "Label");
+				}
+				var cold = Child(main, "ColdSlot");
+				Child(cold, "PrepareCold");
+				Child(cold, "TakeOff");
+				Label(cold, "CookingStats");
+				var selection = Child(go, "RecipeSelection");
+				var info = Child(selection, "Info");
+				foreach (var name in new[] { "Name", "Description", "PrepTimeVal" })
+					Label(info, name);
+				var requirements = Child(info, "Requirements");
+				foreach (var name in new[] { "StoveMustBurn", "WaterRequired", "Locked", "Ingredient0", "Ingredient1" })
+					Label(requirements, name);
+				var button = SceneData.CreatePrefab("RecipeButton");
+				button.AddComponent<Button>();
+				button.AddComponent<GUIRecipeSlot>();
+				Label(Child(button, "Highlighted"), "Text");
+				Label(Child(button, "Normal"), "Text");
+				return new Dictionary<string, object> { { "m_Main", main }, { "m_RecipeSelection", selection }, { "m_RecipeButtonPrefab", button } };
+			});
+			var windows = new GUIWindow[]
+			{
+				Window<GUIInventory>(canvas, "Inventory", go =>
+				{
+					var slot = SceneData.CreatePrefab("ItemSlot");
+					var options = new[] { Child(go, "Option0"), Child(go, "Option1") };
+					foreach (var option in options)
+						option.AddComponent<Button>();
+					return new Dictionary<string, object>
+					{
+						{ "_gUIItemSlotPrefab", Slot(slot.AddComponent<GUIItemSlot>()) }, { "m_OptionButtons", options },
+						{ "m_QuickBarSlots", new GUIQuickItemSlot[0] }, { "m_MainElements", new GameObject[0] },
+						{ "m_TakeAllKeys", new TextMeshProUGUI[0] }, { "m_TakeAllButtons", new TextMeshProUGUI[0] },
+					};
+				}), kitchen, Window<GUIContainerWindow>(canvas, "Container"),
+				Window<GUIAnimalsFoodContainer>(canvas, "AnimalFoodContainer"), Window<GUIItemContextMenu>(canvas, "ItemContextMenu"),
+			};
+			Label((GameObject)SceneData.Get(windows[0], "m_CarriedWeight"), "Stats");
+			InteractionTests.Body();
+			var morality = new GameObject("MoralitySystem");
+			morality.SetActive(false);
+			MoralitySystem.Instance = morality.AddComponent<MoralitySystem>();
+			GUIItemContextMenu.Instance = (GUIItemContextMenu)windows[4];
+			GUIItemGrabber.Instance = Window<GUIItemGrabber>(canvas, "ItemGrabber");
+			// The player has ticked "stop showing" the knowledge base's topics.
+			GUIKnowledgeBase.Instance = Window<GUIKnowledgeBase>(canvas, "KnowledgeBase");
+			SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
+			var gui = GUIManager.Instance;
+			SceneData.Set(gui, "_gUIItemContextMenu", windows[4]);
+			SceneData.Set(gui, "_guiAmountSlider", Window<GUIAmountSlider>(canvas, "AmountSlider"));
+			SceneData.Set(gui, "_inventory", windows[0]);
+			SceneData.Set(gui, "_guiKitchen", windows[1]);
+			SceneData.Set(gui, "_guiContainerWindow", windows[2]);
+			SceneData.Set(gui, "_guiAnimalFoodContainer", windows[3]);
+			((List<GUIWindow>)SceneData.Get(gui, "_allWindows")).AddRange(windows);
+			foreach (var w in windows)
+				w.StartInit();
+			var news = Child(canvas, "Twitter").AddComponent<GUITwitter>();
+			SceneData.Set(news, "_categoriesSprites", new GUITwitter.CategorySprite[0]);
+			Fill(news);
+			SceneData.Set(gui, "_guiTwitter", news);
+		}
+
+		// A cooking station as the scene holds it: its stove, cold slot, chimney smoke and slot light.
+		public static T Station<T>(string name) where T : CraftingStation
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			var cold = Child(go, "ColdSlot");
+			cold.AddComponent<AudioSource>();
+			cold.AddComponent<CraftingSlot>();
+			Child(go, "ChimneySmokeFX").AddComponent<ParticleSystem>();
+			Child(go, "StoveSlotsLight").AddComponent<Light>();
+			SceneData.Set(go.AddComponent<Stove>(), "m_FireLight", Child(go, "FireLight").AddComponent<Light>());
+			var station = go.AddComponent<T>();
+			SceneData.Set(station, "m_Slots", new CraftingSlot[0]);
+			go.SetActive(true);
+			return station;
+		}
+
+		// The gamepad's selection on the recipe's button, a frame for the window to read it, then the
+		// confirm button.
+		public static void Choose(string recipe)
+		{
+			var list = (RectTransform)SceneData.Get(GUIManager.Instance.Kitchen, "m_rtRecipeListContent");
+			foreach (Transform button in list)
+				if (button.gameObject.activeSelf && button.GetComponent<GUIRecipeSlot>().Recipe.name == recipe)
+					EventSystem.current.SetSelectedGameObject(button.gameObject);
+			GameScene.Frames(1);
+			ControllerSupport.Instance.OnConfirmActionEvent();
+			GameScene.Frames(1);
+		}
+
+		static T Window<T>(GameObject canvas, string name, Func<GameObject, Dictionary<string, object>> layout = null) where T : MonoBehaviour
+		{
+			var go = Child(canvas, name);
+			go.SetActive(false);
+			go.AddComponent<ControllerNavigation>();
+			var window = go.AddComponent<T>();
+			if (layout != null)
+				foreach (var field in layout(go))
+					SceneData.Set(window, field.Key, field.Value);
+			Fill(window);
+			return window;
+		}
+
+		// A script's unset serialized references, each to a child of its own (scripts asleep until
+		// their window opens them), filled in turn when one of the game's (two levels down).
+		static void Fill(MonoBehaviour ui, int depth = 2)
+		{
+			for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				{
+					if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
+						continue;
+					if (field.FieldType == typeof(GameObject))
+						field.SetValue(ui, Child(ui.gameObject, field.Name));
+					else if (typeof(Component).IsAssignableFrom(field.FieldType))
+					{
+						var child = Child(ui.gameObject, field.Name);
+						child.SetActive(!typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || typeof(Graphic).IsAssignableFrom(field.FieldType));
+						var part = child.AddComponent(field.FieldType);
+						field.SetValue(ui, part);
+						if (part is GUIItemSlot slot)
+							Slot(slot);
+						else if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth > 0)
+							Fill(mb, depth - 1);
+					}
+				}
+		}
+
+		// An item slot is a button the gamepad can select.
+		static GUIItemSlot Slot(GUIItemSlot slot)
+		{
+			slot.gameObject.AddComponent<Button>();
+			slot.gameObject.AddComponent<ControllerNavigationElement>();
+			Fill(slot, 0);
+			return slot;
+		}
+
+		static void Label(GameObject parent, string name)
+		{
+			Child(parent, name).AddComponent<TextMeshProUGUI>();
+		}
+
+		static GameObject Child(GameObject parent, string name)
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+	}
+}
