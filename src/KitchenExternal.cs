@@ -297,12 +297,12 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
 
         }
 
-        // Each multi-ingredient entry takes only its first alternative, then breaks.
+        // Each multi-ingredient entry takes the first alternative found nearby or on the player.
         if (recipe.MultiIngredients != null)
         {
             for (int i = 0; i < recipe.MultiIngredients.Length; i++)
             {
-                for (int j = 0; j < recipe.MultiIngredients.Length; j++)
+                for (int j = 0; j < recipe.MultiIngredients[i]._ings.Length; j++)
                 {
                     Ingredient ing = recipe.MultiIngredients[i]._ings[j];
 
@@ -312,7 +312,7 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
                         container.RemoveItemsByData(ing._itemData, (int)ing._fAmount);
                         break;
                     }
-                    else
+                    else if (Player.Instance.Inventory.Contains(ing._itemData, ing._fAmount))
                     {
                         Player.Instance.Inventory.RemoveItem(ing._itemData, (int)ing._fAmount);
                         break;
@@ -390,7 +390,7 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
         {
             for (int i = 0; i < recipe.MultiIngredients.Length; i++)
             {
-                for (int j = 0; j < recipe.MultiIngredients.Length; j++)
+                for (int j = 0; j < recipe.MultiIngredients[i]._ings.Length; j++)
                 {
                     Ingredient ing = recipe.MultiIngredients[i]._ings[j];
 
@@ -400,7 +400,7 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
                         container.RemoveItemsByData(ing._itemData, (int)ing._fAmount);
                         break;
                     }
-                    else
+                    else if (Player.Instance.Inventory.Contains(ing._itemData, ing._fAmount))
                     {
                         Player.Instance.Inventory.RemoveItem(ing._itemData, (int)ing._fAmount);
                         break;

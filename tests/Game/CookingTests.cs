@@ -12,6 +12,7 @@ using Xunit;
 // Row 10: a recipe cooked at an outdoor kitchen from the backpack, and food rotting at a new period.
 public class CookingTests
 {
+	// The salad takes two potatoes and either oil; the player has the second oil.
 	[Fact]
 	public void CookFromTheBackpackAndFoodRots()
 	{
@@ -19,13 +20,16 @@ public class CookingTests
 		ItemData potato = GameScene.Kind("Potato", d => SceneData.Set(d, "_isRaw", true));
 		ItemData salad = GameScene.Kind("Salad", d => SceneData.Set(d, "_isConsumable", true));
 		ItemData rotten = GameScene.Kind("RottenFood");
+		ItemData oliveOil = GameScene.Kind("OliveOil"), sunflowerOil = GameScene.Kind("SunflowerOil");
 		Engine.RegisterResource("Recipes/Cooking/Salad", SceneData.CreateAsset<CookingRecipe>("Salad", r =>
 		{
 			SceneData.Set(r, "m_RequiredIngredients", new[] { new Ingredient(potato, 2) });
+			SceneData.Set(r, "m_RequiredMultiIngredients", new[] { new MultiIngredient("Oil", new[] { new Ingredient(oliveOil, 1), new Ingredient(sunflowerOil, 1) }) });
 			SceneData.Set(r, "m_ResultingItems", new[] { new Ingredient(salad, 1) });
 		}));
 		Scene.Open();
 		GameScene.Inventory.AddItemsToInventory(potato, 3);
+		GameScene.Inventory.AddItemsToInventory(sunflowerOil, 1);
 		var kitchen = Scene.Station<KitchenExternal>("KitchenExternal");
 		GameScene.Frames(1);
 
@@ -37,6 +41,7 @@ public class CookingTests
 		window.PrepareCold();
 		Scene.Choose("Salad");
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(potato));
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(sunflowerOil));
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(salad));
 
 		// One potato short: the player says it can't be done, and nothing is taken or made.
