@@ -185,9 +185,9 @@ public class SeasonFoodManager : MonoBehaviour, ISaveManager
 
             if (CheckWipeForItemData(currentItemData))
             {
-                // Uses the container's total for this ItemData. That total becomes the amount of
-                // rotten food added back.
-                int correctAmount = ic.GetNumberOfItems(currentItemData);
+                // Each entry's count becomes the amount of rotten food added back; items kept on
+                // their own (not stacked) are one entry each.
+                int correctAmount = containedItem.Value;
                 itemsToCheck.Add((currentItemData, correctAmount));
             }
         }

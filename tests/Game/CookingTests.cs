@@ -21,6 +21,7 @@ public class CookingTests
 		ItemData salad = GameScene.Kind("Salad", d => SceneData.Set(d, "_isConsumable", true));
 		ItemData rotten = GameScene.Kind("RottenFood");
 		ItemData oliveOil = GameScene.Kind("OliveOil"), sunflowerOil = GameScene.Kind("SunflowerOil");
+		ItemData stew = GameScene.Kind("Stew", d => { SceneData.Set(d, "_isConsumable", true); SceneData.Set(d, "_isStackable", false); });
 		Engine.RegisterResource("Recipes/Cooking/Salad", SceneData.CreateAsset<CookingRecipe>("Salad", r =>
 		{
 			SceneData.Set(r, "m_RequiredIngredients", new[] { new Ingredient(potato, 2) });
@@ -50,8 +51,10 @@ public class CookingTests
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(potato));
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(salad));
 
-		// The next period is the one of the wipe: the food in the backpack and in the world rots.
+		// The next period is the one of the wipe: the food in the backpack (two stews, each kept on
+		// its own) and in the world rots.
 		window.Close();
+		GameScene.Inventory.AddItemsToInventory(stew, 2);
 		Item dropped = GameScene.Inventory.DropItem(GameScene.Inventory.FindItem(salad), 1, true);
 		GameScene.Time.SetTimePeriod(1, 23, GameScene.Time.CurrentDate.Year, 59);
 		GameScene.Time.BlockTimePeriods(false);
@@ -59,7 +62,8 @@ public class CookingTests
 		GameScene.Frames(120);
 		Assert.Equal(2, GameScene.Time.CurrentTimePeriodID);
 		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(potato));
-		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(rotten));
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(stew));
+		Assert.Equal(3, GameScene.Inventory.GetNumberOfItems(rotten));
 		Assert.False(dropped);
 		Assert.Single(DynamicsHolder.Instance.GetComponentsInChildren<Item>(), i => i.ItemData == rotten);
 	}
