@@ -132,9 +132,7 @@ public class CookingTests
 			};
 			Label((GameObject)SceneData.Get(windows[0], "m_CarriedWeight"), "Stats");
 			InteractionTests.Body();
-			var morality = new GameObject("MoralitySystem");
-			morality.SetActive(false);
-			MoralitySystem.Instance = morality.AddComponent<MoralitySystem>();
+			GameScene.Inactive<MoralitySystem>("MoralitySystem");
 			GUIItemContextMenu.Instance = (GUIItemContextMenu)windows[4];
 			GUIItemGrabber.Instance = Window<GUIItemGrabber>(canvas, "ItemGrabber");
 			// The player has ticked "stop showing" the knowledge base's topics.

@@ -111,6 +111,6 @@ public class InteractionTests
 		Choose(0);
 		GameScene.Frames(1);
 		Assert.False(GameScene.Player.CurrentActivity);
-		Assert.Equal("?Bed_NotYours?", Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
+		Assert.Equal(LocalizedTexts.Get("Bed_NotYours"), Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
 	}
 }
