@@ -13,7 +13,7 @@ public class BarTests
 	{
 		GameScene.Open();
 		var steam = new GameObject("SteamManager").AddComponent<SteamManager>();
-		var dlc = MarketTests.Asleep<DLCManager>();
+		var dlc = GameScene.Asleep<DLCManager>();
 		SceneData.Set(dlc, "m_SteamManager", steam);
 		SceneData.Set(dlc, "m_iDLCAppID_PimpMyCottage", 1);
 		SceneData.Set(dlc, "m_iDLCAppID_SpreadTheBread", 2);
@@ -21,11 +21,11 @@ public class BarTests
 		dlc.gameObject.SetActive(true);
 
 		GameScene.Inactive<GUIQuestNotifier>("GUIQuestNotifier");
-		var book = MarketTests.Asleep<GUIBarGuestBook>(); // closed
+		var book = GameScene.Asleep<GUIBarGuestBook>(); // closed
 		book.transform.SetParent(GUIManager.Instance.transform.parent, false);
 		SceneData.Set(GUIManager.Instance, "_guiBarGuestBook", book);
 
-		var bar = MarketTests.Asleep<BarManager>();
+		var bar = GameScene.Asleep<BarManager>();
 		SceneData.Set(bar, "m_bActive", true);
 		SceneData.Set(bar, "m_CustomerDoors", new DoorNoPhysics[0]);
 		SceneData.Set(bar, "m_DoorNMCs", new GameObject[0]);

@@ -33,7 +33,7 @@ public class ContractTests
 		var prefab = SceneData.CreatePrefab("ContractButton");
 		prefab.AddComponent<Button>();
 		GameScene.Fill(prefab.AddComponent<PanelButton>());
-		var board = GameScene.Fill(MarketTests.Asleep<GUITakeContract>());
+		var board = GameScene.Fill(GameScene.Asleep<GUITakeContract>());
 		board.gameObject.AddComponent<ControllerNavigation>();
 		SceneData.Set(board, "_buttonPrefab", prefab);
 		board.StartInit();

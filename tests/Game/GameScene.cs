@@ -275,6 +275,19 @@ static class GameScene
 		return component;
 	}
 
+	// A scene object created asleep, to be filled with its scene data before it wakes.
+	internal static T Asleep<T>() where T : Component
+	{
+		return Asleep(typeof(T).Name).AddComponent<T>();
+	}
+
+	internal static GameObject Asleep(string name)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
 	// A UI script's unset serialized references, each to a child of its own as its scene object holds
 	// them: objects and graphics live, other scripts asleep but for the item slots the windows fill;
 	// arrays of engine parts get two, of the game's parts none. The game's scripts among them are

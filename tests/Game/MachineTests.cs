@@ -14,7 +14,7 @@ public class MachineTests
 		GameScene.Open();
 		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
-		Tractor tractor = Machines.Tractor(Machines.Inactive("Tractor"), fuel);
+		Tractor tractor = Machines.Tractor(GameScene.Asleep("Tractor"), fuel);
 		SceneData.Set(tractor, "m_bOldTractorQuest", false);
 		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
 		tractor.gameObject.SetActive(true);
@@ -98,7 +98,7 @@ public class MachineTests
 			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
 		});
 
-		var go = Machines.Inactive("Cart");
+		var go = GameScene.Asleep("Cart");
 		go.AddComponent<Rigidbody>();
 		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
 			Machines.Wire(go.AddComponent(type));
@@ -116,22 +116,22 @@ public class MachineTests
 		Machines.Wire(cart);
 		go.SetActive(true);
 
-		var shop = Machines.Inactive("Shop").AddComponent<Shop>();
+		var shop = GameScene.Asleep("Shop").AddComponent<Shop>();
 		Machines.Wire(shop);
 		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f) });
-		SceneData.Set(shop, "m_Setup", Machines.Inactive("ShopSetup").AddComponent<ShopSetup>());
-		var shopWindow = Machines.Inactive("GUIShop").AddComponent<GUIShop>();
+		SceneData.Set(shop, "m_Setup", GameScene.Asleep("ShopSetup").AddComponent<ShopSetup>());
+		var shopWindow = GameScene.Asleep("GUIShop").AddComponent<GUIShop>();
 		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
-		var cartWindow = Machines.Inactive("GUICart").AddComponent<GUICart>();
+		var cartWindow = GameScene.Asleep("GUICart").AddComponent<GUICart>();
 		Machines.Wire(cartWindow);
 		var slot = SceneData.CreatePrefab("ItemSlot");
 		slot.AddComponent<UnityEngine.UI.Button>();
 		Machines.Wire(slot.AddComponent<GUIItemSlot>());
 		SceneData.Set(cartWindow, "_gUIItemSlotPrefab", slot.GetComponent<GUIItemSlot>());
-		SceneData.Set(cartWindow, "_guiItemInfo", Machines.Inactive("ItemInfo").AddComponent<GUIItemInfo>());
+		SceneData.Set(cartWindow, "_guiItemInfo", GameScene.Asleep("ItemInfo").AddComponent<GUIItemInfo>());
 		SceneData.Set(GUIManager.Instance, "_guiShop", shopWindow);
 		SceneData.Set(GUIManager.Instance, "_guiCart", cartWindow);
-		var inventory = Machines.Inactive("GUIInventory").AddComponent<GUIInventory>();
+		var inventory = GameScene.Asleep("GUIInventory").AddComponent<GUIInventory>();
 		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
 		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
 		GameScene.Frames(2);
@@ -199,7 +199,7 @@ static class Machines
 	{
 		Asleep<SeasonFoodManager>();
 		new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
-		var go = Inactive("Seeder");
+		var go = GameScene.Asleep("Seeder");
 		go.AddComponent<Rigidbody>();
 		Wire(go.AddComponent<VehicleConnectionLimitter>());
 		Wire(go.AddComponent<WheelDriftHelper>());
@@ -235,7 +235,7 @@ static class Machines
 		Wire(dashboard);
 		SceneData.Set(dashboard, "m_ExternalCommandsKeys", new[] { GameScene.Child(dashboard.gameObject, "Key1").AddComponent<TMPro.TextMeshProUGUI>(), GameScene.Child(dashboard.gameObject, "Key2").AddComponent<TMPro.TextMeshProUGUI>() });
 		SceneData.Set(dashboard, "m_ExternalCommandsNames", new[] { GameScene.Child(dashboard.gameObject, "Name1").AddComponent<UnityEngine.UI.Text>(), GameScene.Child(dashboard.gameObject, "Name2").AddComponent<UnityEngine.UI.Text>() });
-		var inventory = Inactive("GUIInventory").AddComponent<GUIInventory>();
+		var inventory = GameScene.Asleep("GUIInventory").AddComponent<GUIInventory>();
 		Wire(inventory);
 		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
 		PlayerPrefs.SetInt("CameraMode", 0);
@@ -287,19 +287,12 @@ static class Machines
 	// A singleton whose Awake needs far more of the scene than the job uses, asleep and registered.
 	public static T Asleep<T>() where T : Component
 	{
-		T c = Inactive(typeof(T).Name).AddComponent<T>();
+		T c = GameScene.Asleep<T>();
 		const BindingFlags statics = BindingFlags.Static | BindingFlags.Public;
 		if (typeof(T).GetField("Instance", statics) is FieldInfo field)
 			field.SetValue(null, c);
 		else
 			typeof(T).GetProperty("Instance", statics).SetValue(null, c);
 		return c;
-	}
-
-	public static GameObject Inactive(string name)
-	{
-		var go = new GameObject(name);
-		go.SetActive(false);
-		return go;
 	}
 }

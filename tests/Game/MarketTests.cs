@@ -39,14 +39,6 @@ public class MarketTests
 		return shop;
 	}
 
-	// A scene object created asleep, to be filled with its scene data before it wakes.
-	internal static T Asleep<T>() where T : Component
-	{
-		var go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
-	}
-
 	// Selling pays the market price and buying costs it plus the base price; many sold of one good
 	// lower its price at the next period. Refused: no money, nothing affordable.
 	[Fact]

@@ -36,7 +36,7 @@ public class PlotTests
 	// The idle farm panel: a field farm's products in its dropdown, each option made from its prefab.
 	static IdleFarmGUI IdleFarmPanel(ItemData product)
 	{
-		var panel = MarketTests.Asleep<IdleFarmGUI>();
+		var panel = GameScene.Asleep<IdleFarmGUI>();
 		panel.gameObject.AddComponent<ControllerNavigation>();
 		SceneData.Set(panel, "_idleProductField", new[] { product });
 		var dropdown = (MyDropdown)SceneData.Get(GameScene.Fill(panel), "_dropDown");
@@ -52,7 +52,7 @@ public class PlotTests
 	// would leave them.
 	static GUIMap MayorMap(ItemData product)
 	{
-		var map = MarketTests.Asleep<GUIMap>();
+		var map = GameScene.Asleep<GUIMap>();
 		map.transform.SetParent(GUIManager.Instance.transform.parent, false);
 		map.m_iMode = GUIMap.Mode.MayorMap;
 		var selected = new GameObject("SelectedArea");
@@ -85,7 +85,7 @@ public class PlotTests
 		var wheat = GameScene.Kind("Wheat", d => SceneData.Set(d, "_price", 50));
 		MarketTests.OpenMarket(new[] { wheat });
 		GUIMap map = MayorMap(wheat);
-		var plots = MarketTests.Asleep<PlotAreaManager>();
+		var plots = GameScene.Asleep<PlotAreaManager>();
 		SceneData.Set(plots, "m_Camera", new GameObject("PlotCamera").AddComponent<Camera>());
 		PlotArea cheap = Plot(plots.gameObject, "Plot_2", 500, true), dear = Plot(plots.gameObject, "Plot_3", 5000, false);
 		plots.gameObject.SetActive(true);

@@ -66,15 +66,15 @@ public class RaceTests
 		m_Cup = GameScene.Kind("Cup");
 		m_Medal = GameScene.Kind("Medal");
 		ItemData fuel = GameScene.Kind("Fuel");
-		m_Mine = Machines.Tractor(Machines.Inactive("Tractor"), fuel).GetComponent<Collider>();
+		m_Mine = Machines.Tractor(GameScene.Asleep("Tractor"), fuel).GetComponent<Collider>();
 		m_Mine.transform.position = new Vector3(3f, 0f, 0f);
 		m_Mine.gameObject.SetActive(true);
 
-		var racing = Machines.Inactive("GUIRacing");
+		var racing = GameScene.Asleep("GUIRacing");
 		GUIRacing.Instance = racing.AddComponent<GUIRacing>();
 		Machines.Wire(GUIRacing.Instance);
 
-		var pool = Machines.Inactive("NPCDelayedBuffer");
+		var pool = GameScene.Asleep("NPCDelayedBuffer");
 		var npc = GameScene.Child(pool, "Racer");
 		npc.SetActive(false);
 		foreach (var type in new[] { typeof(AINPC), typeof(RMCustomAIPath), typeof(NPCLookAtPlayer), typeof(CapsuleCollider), typeof(Animator), typeof(InteractionSystem) })
@@ -83,10 +83,10 @@ public class RaceTests
 		pool.SetActive(true);
 		NPCDelayedBuffer.Instance.GetNPCByName("Racer_NPC");
 
-		var go = Machines.Inactive("RaceManager");
+		var go = GameScene.Asleep("RaceManager");
 		go.AddComponent<AudioSource>();
 		var manager = go.AddComponent<RaceManager>();
-		SceneData.Set(manager, "m_Fluffy", Machines.Inactive("Fluffy").AddComponent<AnimalHealth>());
+		SceneData.Set(manager, "m_Fluffy", GameScene.Asleep("Fluffy").AddComponent<AnimalHealth>());
 		SceneData.Set(manager, "m_acCountdownSounds", new AudioClip[1]);
 		SceneData.Set(manager, "m_acGoSounds", new AudioClip[1]);
 		Machines.Wire(manager);
