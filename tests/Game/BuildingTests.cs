@@ -13,7 +13,6 @@ public class BuildingTests
 	public void HammerBuildsTheShedAndTheBrushPaintsIt()
 	{
 		GameScene.Open();
-		Hud.Open();
 		ItemData plank = GameScene.Kind("Plank"), nail = GameScene.Kind("Nail");
 		var shed = new GameObject("Shed");
 		shed.SetActive(false);
@@ -75,23 +74,5 @@ public class BuildingTests
 		hammer._audioClips.Add(new AudioClip());
 		SceneData.Set(hammer, "_itemData", kind);
 		SceneData.Set(kind, "_itemPrefab", hammer);
-	}
-}
-
-// What building, crafting and electricity report to beyond the common scene: the cells of the
-// materials wanted.
-static class Hud
-{
-	public static void Open()
-	{
-		var cells = new List<ReqMaterialCell>();
-		for (int i = 0; i < 4; i++)
-		{
-			var cell = new GameObject("Cell" + i).AddComponent<ReqMaterialCell>();
-			SceneData.Set(cell, "_iconImage", cell.gameObject.AddComponent<UnityEngine.UI.Image>());
-			SceneData.Set(cell, "_textMeshPro", cell.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
-			cells.Add(cell);
-		}
-		SceneData.Set(GUIManager.Instance.GUIReqMaterials, "_requimentIconQuantity", cells);
 	}
 }

@@ -16,7 +16,6 @@ public class CraftingTests
 	public void SewingStationCraftsAndTheWorkshopRepairs()
 	{
 		GameScene.Open();
-		Hud.Open();
 		Windows.Open();
 		ItemData cloth = GameScene.Kind("Cloth"), thread = GameScene.Kind("Thread"), plank = GameScene.Kind("Plank");
 		ItemData shirt = GameScene.Kind("Shirt"), bag = GameScene.Kind("Bag");

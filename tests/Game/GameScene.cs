@@ -88,7 +88,18 @@ static class GameScene
 		var pauseMenu = Window<GUIPauseMenu>(canvas, "PauseMenu");
 		var gui = Inactive<GUIManager>("GUIManager");
 		SceneData.Set(gui, "_pauseMenu", pauseMenu);
-		SceneData.Set(gui, "_guiReqMaterials", Window<GUIReqMaterials>(canvas, "ReqMaterials"));
+		var wanted = Window<GUIReqMaterials>(canvas, "ReqMaterials");
+		SceneData.Set(gui, "_guiReqMaterials", wanted);
+		// The cells of the materials a build wants.
+		var cells = new List<ReqMaterialCell>();
+		for (int i = 0; i < 4; i++)
+		{
+			var cell = Root("Cell" + i).AddComponent<ReqMaterialCell>();
+			SceneData.Set(cell, "_iconImage", cell.gameObject.AddComponent<Image>());
+			SceneData.Set(cell, "_textMeshPro", cell.gameObject.AddComponent<TMPro.TextMeshProUGUI>());
+			cells.Add(cell);
+		}
+		SceneData.Set(wanted, "_requimentIconQuantity", cells);
 		SceneData.Set(gui, "_allWindows", new List<GUIWindow> { pauseMenu });
 		var interactions = Child(canvas, "Interactions").AddComponent<GUIInteractions>();
 		Fill(interactions);
