@@ -20,7 +20,6 @@ public class BarTests
 		SceneData.Set(dlc, "m_iDLCAppID_BoozeBitesBets", (int)ms_BarDlc.m_AppId);
 		dlc.gameObject.SetActive(true);
 
-		GameScene.Inactive<GUIQuestNotifier>("GUIQuestNotifier");
 		var book = GameScene.Asleep<GUIBarGuestBook>(); // closed
 		book.transform.SetParent(GUIManager.Instance.transform.parent, false);
 		SceneData.Set(GUIManager.Instance, "_guiBarGuestBook", book);

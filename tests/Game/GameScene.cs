@@ -118,6 +118,7 @@ static class GameScene
 		Inactive<MultiSceneManager>("MultiSceneManager");
 		Inactive<AchievementsManager>("AchievementsManager");
 		Inactive<PlayerVision>("PlayerVision");
+		Inactive<GUIQuestNotifier>("GUIQuestNotifier");
 		var stateIcon = SceneData.CreatePrefab("StateIcon");
 		stateIcon.AddComponent<Image>();
 		SceneData.Set(Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", stateIcon);

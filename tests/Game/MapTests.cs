@@ -11,7 +11,7 @@ public class MapTests
 	// The world's fast-travel points, and the player's map window as the scene holds it, closed: its parts
 	// as children, the animal and trap markers and the personal marker on the window itself, the legend's
 	// four switches, a marker for each point (and one, the bridge, with no point), a hidden place far
-	// away; then what travelling touches: plot areas, notifier, world items, crops.
+	// away; then what travelling touches: plot areas, world items, crops.
 	static GUIMap Map()
 	{
 		var points = new GameObject("FastTravelSystem");
@@ -59,7 +59,6 @@ public class MapTests
 		plots.SetActive(false);
 		SceneData.Set(plots.AddComponent<PlotAreaManager>(), "m_Camera", GameScene.Child(plots, "Camera").AddComponent<Camera>());
 		plots.SetActive(true);
-		GameScene.Inactive<GUIQuestNotifier>("QuestNotifier");
 		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
 		GameScene.Inactive<CropManager>("CropManager");
 		map.StartInit();
