@@ -12,7 +12,7 @@ public class BarTests
 	static BarManager OpenBar()
 	{
 		GameScene.Open();
-		var steam = new GameObject("SteamManager").AddComponent<SteamManager>();
+		var steam = Object.FindObjectOfType<SteamManager>();
 		var dlc = GameScene.Asleep<DLCManager>();
 		SceneData.Set(dlc, "m_SteamManager", steam);
 		SceneData.Set(dlc, "m_iDLCAppID_PimpMyCottage", 1);

@@ -76,7 +76,6 @@ public class SaveTests
 		SceneData.Set(alcoholism, "m_cNeedToDrinkOverIntensity", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(alcoholism, "m_cLiverDamageOveralcoholLevel", new AnimationCurve(new Keyframe(0f, 0f)));
 		SceneData.Set(GameScene.Player, "MoralitySystem", player.AddComponent<MoralitySystem>());
-		new GameObject("SteamManager").AddComponent<SteamManager>();
 		new GameObject("SteamCloud").AddComponent<SteamCloud>();
 		GameScene.Inactive<WorldItemsManager>("WorldItemsManager");
 		GameScene.Inactive<AnimalsManager>("AnimalsManager");
