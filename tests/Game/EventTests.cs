@@ -1,0 +1,67 @@
+using System;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class EventTests
+{
+	static GameObject Child(GameObject parent, string name, bool active)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.SetActive(active);
+		return go;
+	}
+
+	// A thunder strike by date (11:00:10) flashes its light and shows its effect when the clock passes
+	// its hour, the light off after 0.1 s, the effect after 1 s; before the hour nothing fires. A seasonal
+	// event of June, 18:00 to 20:59, starts at its hourly check within them and ends after them.
+	[Fact]
+	public void EventsRunAtTheirDateAndEndAfterIt()
+	{
+		GameScene.Open();
+		TimeController time = GameScene.Time;
+		time.SetTimePeriod(5, 10, 1950);
+		var go = new GameObject("ThunderStrike");
+		go.SetActive(false);
+		var thunder = go.AddComponent<ThunderStrikeEvent>();
+		GameObject effect = Child(go, "Effect", true), light = Child(go, "Light", false);
+		SceneData.Set(thunder, "_thunderStrikeEffect", effect);
+		SceneData.Set(thunder, "_light", light);
+		SceneData.Set(thunder, "_thunderStrikeAudio", go.AddComponent<AudioSource>());
+		SceneData.Set(thunder, "_radiusCenterPositionMarker", go.transform);
+		SceneData.Set(thunder, "_hour", 11);
+		SceneData.Set(thunder, "_activationMode", 1);
+		go.SetActive(true);
+		GameScene.Frames(1);
+
+		time.SetCurrentDate(new DateTime(1950, 6, 1, 11, 0, 0));
+		Assert.False(effect.activeSelf || light.activeSelf);
+		time.SetCurrentDate(new DateTime(1950, 6, 1, 11, 0, 30));
+		Assert.True(effect.activeSelf && light.activeSelf);
+		GameScene.Frames(12);
+		Assert.True(effect.activeSelf);
+		Assert.False(light.activeSelf);
+		GameScene.Frames(60);
+		Assert.False(effect.activeSelf);
+
+		var seasonal = new GameObject("SummerEvent");
+		seasonal.SetActive(false);
+		var special = seasonal.AddComponent<SpecialEvent>();
+		SceneData.Set(special, "m_TimePeriods", new[] { GameScene.Periods[5] });
+		SceneData.Set(special, "m_iStartHour", 18);
+		SceneData.Set(special, "m_iEndHour", 20);
+		seasonal.SetActive(true);
+		time.SetTimePassMode(TimePassMode.Sleeping);
+		Func<int, string> until = hour =>
+		{
+			while (time.CurrentDate < new DateTime(1950, 6, 1, hour, 0, 0))
+				GameScene.Frames(1);
+			return special.SaveInformation().Substring(0, 3);
+		};
+		Assert.Equal("0:0", until(18));
+		Assert.Equal("1:0", until(21));
+		Assert.Equal("0:0", until(22));
+		Assert.Empty(Engine.Exceptions);
+	}
+}
