@@ -1,3 +1,4 @@
+using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -9,14 +10,33 @@ public class NpcTests
 	// A villager who likes flowers (worth 40) and brandy (worth 15), awake as the scene loads him.
 	static AINPC Villager(string name, params Ingredient[] gifts)
 	{
+		Engine.RegisterResource("NPCProperties/Default", SceneData.CreateAsset<NPCPropertiesScriptableObject>("Default", p =>
+		{
+			p.TurnRateCurve = new AnimationCurve(new Keyframe(0f, 90f));
+			p.RequiredDistance = 0.5f;
+		}));
 		var go = new GameObject(name);
 		go.SetActive(false);
-		new GameObject("DebugState").transform.SetParent(go.transform, false);
+		go.AddComponent<CapsuleCollider>();
+		var debug = new GameObject("DebugState");
+		debug.transform.SetParent(go.transform, false);
+		debug.SetActive(false);
+		debug.AddComponent<DebugAnimalState>();
 		go.AddComponent<Animator>();
 		go.AddComponent<Rigidbody>();
-		go.AddComponent<CustomAIPath>();
-		go.AddComponent<AIHealth>();
-		go.AddComponent<NPCLookAtPlayer>();
+		go.AddComponent<Pathfinding.Seeker>();
+		SceneData.Set(go.AddComponent<RMCustomAIPath>(), "_pointRaycast", go.transform);
+		var health = go.AddComponent<AIHealth>();
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var body = new GameObject(part.Name);
+			body.transform.SetParent(go.transform, false);
+			body.AddComponent<BoxCollider>();
+			var bodyPart = body.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", body.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		SceneData.Set(go.AddComponent<NPCLookAtPlayer>(), "m_tHead", go.transform.Find("HeadAnimal"));
 		go.AddComponent<BodyConnect>().enabled = false;
 		var voice = go.AddComponent<NPCSpeakingAbility>();
 		SceneData.Set(voice, "m_asMouth", go.AddComponent<AudioSource>());
@@ -49,6 +69,45 @@ public class NpcTests
 		GUIManager.Instance.OpenNPCInteractionsWindow(npc);
 	}
 
+	// The wife's household as the scene holds it: her spots by the house, the pantry her fuel chore
+	// fills, the NPC buffer that names her and the messages her chores send.
+	static Item Household(AINPC wife, ItemData fuel)
+	{
+		var buffer = MarketTests.Asleep<NPCDelayedBuffer>();
+		NPCDelayedBuffer.Instance = buffer;
+		SceneData.Set(buffer, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = wife.gameObject, NPCName = "Maria" } });
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", MarketTests.Filled(MarketTests.Asleep<GUITwitter>()));
+		SceneData.Set(GUIManager.Instance.GUITwitter, "_categoriesSprites", new GUITwitter.CategorySprite[0]);
+		var home = new GameObject("HomePosition");
+		SceneData.Set(GameScene.Inactive<AnimalsManager>("AnimalsManager"), "_homePosition", home.transform);
+		var crops = GameScene.Inactive<CropManager>("CropManager");
+		SceneData.Set(crops, "m_tGrowingParent", crops.transform);
+		GameScene.Inactive<AchievementCounter>("AchievementCounter");
+		new GameObject("NPCManager").AddComponent<NPCManager>();
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new System.Collections.Generic.List<AStarGraphMask.GraphCordinatesAndMask>();
+
+		var go = new GameObject("WifeManager");
+		go.SetActive(false);
+		var manager = go.AddComponent<WifeManager>();
+		foreach (string spots in new[] { "_positionsWifeOutside", "_positionsWifeInside" })
+		{
+			var root = new GameObject(spots);
+			new GameObject("Spot").transform.SetParent(root.transform, false);
+			SceneData.Set(manager, spots, root.transform);
+		}
+		var pantry = GameScene.NewItem(GameScene.Kind("Pantry", d => SceneData.Set(d, "_isContainter", true)));
+		SceneData.Set(manager, "_storage", pantry);
+		go.SetActive(true);
+		var task = new GameObject("FuelPantryTask").AddComponent<FuelPantryTask>();
+		task.transform.SetParent(wife.transform, false);
+		SceneData.Set(wife, "_tasksForWife", new TaskWife[] { task });
+		return pantry;
+	}
+
 	// Gifts the villager likes raise relations by their worth and leave the backpack, moving him up the
 	// bands; a gift not carried changes nothing.
 	[Fact]
@@ -75,6 +134,21 @@ public class NpcTests
 		Assert.Equal(95, npc.PlayerRelations);
 		Assert.Equal(AINPC.PlayerRelationsLevel.Cordial, npc.GetPlayerRelationsLevel());
 		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(flowers) + GameScene.Inventory.GetNumberOfItems(brandy));
+
+		// Married, she does her morning chore after the hours it takes: 50 fuel, 65 when relations are cordial.
+		var fuel = GameScene.Kind("Fuel");
+		Item pantry = Household(npc, fuel);
+		GameScene.Frames(2);
+		npc.MakeWife();
+		GameScene.Time.BlockTimePeriods(true);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddHours(29));
+		GameScene.Time.SetTimePassMode(TimePassMode.Sleeping);
+		while (GameScene.Time.CurrentDate.Hour < 6)
+			GameScene.Frames(1);
+		Assert.Equal(0, pantry.ItemContainer.GetNumberOfItems(fuel));
+		while (GameScene.Time.CurrentDate.Hour < 7)
+			GameScene.Frames(1);
+		Assert.Equal(65, pantry.ItemContainer.GetNumberOfItems(fuel));
 		Assert.Empty(Engine.Exceptions);
 	}
 }
