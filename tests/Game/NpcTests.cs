@@ -1,4 +1,3 @@
-using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -7,7 +6,7 @@ using Xunit;
 
 public class NpcTests
 {
-	// A villager who likes flowers (worth 40) and brandy (worth 15), awake as the scene loads him.
+	// A villager with the gifts she likes and their worth, her AI parts as her prefab holds them.
 	static AINPC Villager(string name, params Ingredient[] gifts)
 	{
 		Engine.RegisterResource("NPCProperties/Default", SceneData.CreateAsset<NPCPropertiesScriptableObject>("Default", p =>
@@ -108,8 +107,46 @@ public class NpcTests
 		return pantry;
 	}
 
-	// Gifts the villager likes raise relations by their worth and leave the backpack, moving him up the
-	// bands; a gift not carried changes nothing.
+	// What a fist fight brings in: the player's fighting model and the villager's fight moves (the
+	// activity's preset), the camera's shaker and its punch presets, the fight bar, the player's body
+	// parts the model copies, and the bar that may hold the villager.
+	static void FightScene(AINPC npc)
+	{
+		PhysiologyTests.Body();
+		GameScene.Player.gameObject.SetActive(false);
+		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>().enabled = false;
+		GameScene.Player.gameObject.SetActive(true);
+		var body = new GameObject("Body");
+		foreach (string part in new[] { "Tank_top", "Underwear_bottoms" })
+			new GameObject(part).transform.SetParent(body.transform, false);
+		SceneData.Set(GameScene.Player.Clothing, "m_tBodyParent", body.transform);
+		var model = SceneData.CreatePrefab("KazekFighting");
+		model.AddComponent<Animator>();
+		model.AddComponent<FightAnimatorEventHandler>();
+		foreach (string part in new[] { "Tank_top", "Underwear_Bottoms" })
+			new GameObject(part).transform.SetParent(model.transform, false);
+		npc.gameObject.AddComponent<FightAnimatorEventHandler>().enabled = false;
+		GameScene.Player.ActivityPresetsByActivityType[typeof(FightActivity)] = SceneData.CreateAsset<FightActivityPreset>("Fight", p =>
+		{
+			p.KazekFightingModel = model;
+			p.SuccessPunch = new System.Collections.Generic.List<AudioClip>();
+			p.FailPunch = new System.Collections.Generic.List<AudioClip>();
+		});
+		CameraController.Instance.gameObject.AddComponent<MilkShake.Shaker>();
+		var other = SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c =>
+		{
+			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFight", null));
+			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFightSmall", null));
+		});
+		SceneData.Set(SaveFileManager.Instance.LoadAssetsFromResource, "_other", other);
+		var fightBar = MarketTests.Filled(MarketTests.Asleep<GUIFight>());
+		SceneData.Set(GUIManager.Instance, "GUIFight", fightBar);
+		GameScene.Inactive<BarManager>("BarManager");
+	}
+
+	// Gifts the villager likes raise relations by their worth and leave the backpack, moving her up the
+	// bands; a gift not carried changes nothing. Married, her morning chore is done after its hours,
+	// its yield by her relations; a fight with her lowers them.
 	[Fact]
 	public void GiftsFightsAndTasksMoveRelations()
 	{
@@ -150,5 +187,15 @@ public class NpcTests
 			GameScene.Frames(1);
 		Assert.Equal(65, pantry.ItemContainer.GetNumberOfItems(fuel));
 		Assert.Empty(Engine.Exceptions);
+
+		// A fight picked with her lowers relations by her reaction to it (25): cordial to friendly. (The
+		// fight moves the camera under its own point, which wakes the common scene's asleep camera
+		// controller; what that needs is none of this job's.)
+		FightScene(npc);
+		int before = npc.PlayerRelations;
+		GameScene.Player.OnInteraction(new Interaction("NPC_Fight", typeof(FightActivity), npc.gameObject));
+		Assert.IsType<FightActivity>(GameScene.Player.CurrentActivity);
+		Assert.Equal(before - 25, npc.PlayerRelations);
+		Assert.Equal(AINPC.PlayerRelationsLevel.Friendly, npc.GetPlayerRelationsLevel());
 	}
 }
