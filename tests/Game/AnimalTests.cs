@@ -7,7 +7,7 @@ using Xunit;
 public class AnimalTests
 {
 	[Fact]
-	public void BuyFeedBreedSicken()
+	public void BuyBreedFeedCollectMilkAndSicken()
 	{
 		GameScene.Open();
 		object energy = new NutritionalValues();
@@ -57,32 +57,10 @@ public class AnimalTests
 		nest.Harvest();
 		Assert.Equal(4, GameScene.Backpack.GetNumberOfItems(egg));
 
-		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
-		Engine.Run(600);
-		for (int i = 0; i < 140; i++)
-			Object.Instantiate(hen);
-		Engine.Run(1);
-		GameScene.Time.BlockTimePeriods(false);
-		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
-		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
-		Assert.InRange(sick.Count, 1, 40);
-		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
-
-
-		// A cow in a strawed pen: without an empty bucket in hand she is not milked; with one, the player milks her.
-		var cowPrefab = Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, grain, false);
-		var cow = Object.Instantiate(cowPrefab).GetComponent<AICowV2_0>();
-		foreach (string side in new[] { "L", "R" })
-		{
-			var udder = new GameObject("Udder" + side, typeof(ParticleSystem));
-			udder.transform.SetParent(cow.transform);
-			SceneData.Set(cow, "_udder" + side, udder.transform);
-			SceneData.Set(cow, "_particleUdder" + side, udder.GetComponent<ParticleSystem>());
-		}
-		SceneData.Set(cow, "_additionalAudioSource", cow.gameObject.AddComponent<AdditionalAudioSource>());
+		// A cow in a strawed pen: without an empty bucket in hand she is not milked.
 		ItemData milk = GameScene.Kind("MilkBottle");
-		SceneData.Set(cow, "_milkBottleItemData", milk);
-		var pen = Pen(cowPrefab);
+		var cow = Cow(grain, milk);
+		var pen = Pen(cow);
 		pen.OnZoneEntered(pen.gameObject, new GameObject("StrawCut"));
 		pen.SetArtificialAnimal(cow);
 		Engine.Run(5);
@@ -94,17 +72,100 @@ public class AnimalTests
 		Engine.Run(1);
 		Assert.Null(GameScene.Player.GetComponent<MilkingCowActivity>());
 		Assert.True(cow.HasMilk);
+
+		// With one the player kneels by her; once the camera has settled, pulls on alternate udders fill the pail:
+		// three bottles, as the pen is strawed.
+		GameScene.Inventory.Equip(MilkingScene());
+		GameScene.Player.OnInteraction(milking);
+		Engine.Run(600);
+		for (int pull = 0; cow.HasMilk && pull < 100; pull++)
+		{
+			Input.TapKey(pull % 2 == 0 ? KeyCode.Mouse0 : KeyCode.Mouse1);
+			Engine.Run(30);
+		}
+		Assert.Equal(3, GameScene.Backpack.GetNumberOfItems(milk));
+		Assert.False(cow.HasMilk);
+
+		// A flock of 140 hens (twice the limit) at a new period: about a tenth fall ill, with four days left to live.
+		for (int i = 0; i < 140; i++)
+			Object.Instantiate(hen);
+		Engine.Run(1);
+		GameScene.Time.BlockTimePeriods(false);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
+		var sick = chickens.Select(c => c.GetComponent<AIAnimal2_0>()).Where(c => c.GetSick).ToList();
+		Assert.InRange(sick.Count, 1, 40);
+		Assert.All(sick, c => Assert.Equal(AnimalsDiseaseManager.DiseaseLifeExpectency, c.GetCurrentLifeExpectancy));
+
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	static AnimalPen Pen(GameObject animal)
+	static AICowV2_0 Cow(ItemData food, ItemData milk)
+	{
+		var cow = Object.Instantiate(Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, food, false)).GetComponent<AICowV2_0>();
+		foreach (string side in new[] { "L", "R" })
+		{
+			var udder = new GameObject("Udder" + side, typeof(ParticleSystem));
+			udder.transform.SetParent(cow.transform);
+			SceneData.Set(cow, "_udder" + side, udder.transform);
+			SceneData.Set(cow, "_particleUdder" + side, udder.GetComponent<ParticleSystem>());
+		}
+		SceneData.Set(cow, "_additionalAudioSource", cow.gameObject.AddComponent<AdditionalAudioSource>());
+		SceneData.Set(cow, "_milkBottleItemData", milk);
+		return cow;
+	}
+
+	// What milking goes through: the player's walking (stopped while kneeling), the windows an activity locks, the crop
+	// manager a held bucket asks, the activity's preset (the pail and the udder bars) and the milk resources; it
+	// gives the empty bucket to hold.
+	static ItemData MilkingScene()
+	{
+		var puppet = new GameObject("Puppet", typeof(RootMotion.Dynamics.PuppetMaster), typeof(RootMotion.Dynamics.BehaviourPuppet));
+		puppet.transform.SetParent(GameScene.Player.transform);
+		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
+		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
+		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Inactive<GUIMap>("GUIMap"));
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Inactive<GUIBuilding>("GUIBuilding"));
+		GameScene.Inactive<PlayerVision>("PlayerVision");
+		var crops = GameScene.Inactive<CropManager>("CropManager");
+		SceneData.Set(crops, "m_tCellAreaMarkersParent", crops.transform);
+
+		var prefab = SceneData.CreatePrefab("Bucket");
+		prefab.AddComponent<BoxCollider>();
+		prefab.AddComponent<Rigidbody>();
+		var contents = new GameObject("Contents", typeof(Animator));
+		contents.transform.SetParent(prefab.transform);
+		var bucket = prefab.AddComponent<Bucket>();
+		SceneData.Set(bucket, "m_tContentsParent", contents.transform);
+		SceneData.Set(bucket, "m_tContentsParentEmpty", contents.transform);
+		var data = SceneData.CreateAsset<ItemData>("Bucket", d => SceneData.Set(d, "_itemPrefab", bucket));
+		SceneData.Set(bucket, "_itemData", data);
+		Engine.RegisterResource("Various/Bucket/BucketContents_Milk", SceneData.CreatePrefab("BucketContents_Milk"));
+		Engine.RegisterResource("Various/Bucket/SplashFX_Milk", SceneData.CreatePrefab("SplashFX_Milk").AddComponent<ParticleSystem>().gameObject);
+
+		var preset = ScriptableObject.CreateInstance<MilkingCowActivityPreset>();
+		preset.Bucket = prefab;
+		preset.UI = SceneData.CreatePrefab("MilkingUI");
+		foreach (string side in new[] { "BackGroundLeft", "BackGroundRight" })
+		{
+			var bar = new GameObject(side);
+			bar.transform.SetParent(preset.UI.transform);
+			new GameObject("Image", typeof(UnityEngine.UI.Image)).transform.SetParent(bar.transform);
+		}
+		GameScene.Player.ActivityPresetsByActivityType[typeof(MilkingCowActivity)] = preset;
+		return data;
+	}
+
+	static AnimalPen Pen(AIAnimal2_0 animal)
 	{
 		var go = new GameObject("AnimalPen", typeof(Rigidbody), typeof(HingeJoint));
 		go.SetActive(false);
 		go.AddComponent<Door>();
 		var bed = new GameObject("Bed");
 		bed.transform.SetParent(go.transform);
-		SceneData.Set(bed.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { animal });
+		SceneData.Set(bed.AddComponent<PlaceToSleep>(), "_typeOfAnimalPrefab", new[] { animal.gameObject });
 		var pen = go.AddComponent<AnimalPen>();
 		SceneData.Set(pen, "_placeToSleep", bed.GetComponent<PlaceToSleep>());
 		SceneData.Set(pen, "_returnPoint", go.transform);
@@ -182,7 +243,7 @@ public class AnimalTests
 		var setup = new GameObject("AnimalShopSetup").AddComponent<AnimalShopSetup>();
 		foreach (string objects in new[] { "m_TraderNPCs", "m_InternalLights", "m_ExternalLights" })
 			SceneData.Set(setup, objects, new GameObject[0]);
-		SceneData.Set(GUIManager.Instance, "_guiShop", Asleep<GUIShop>());
+		SceneData.Set(GUIManager.Instance, "_guiShop", GameScene.Inactive<GUIShop>("GUIShop"));
 		SceneData.Set(shop, "m_Setup", setup);
 		go.SetActive(true);
 		Engine.Run(1);
@@ -253,20 +314,17 @@ public class AnimalTests
 	static AnimalsManager Farm(params GameObject[] homeAnimals)
 	{
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
-		InfoAmountItemsInventory.Instance = Asleep<InfoAmountItemsInventory>();
-		SceneData.Set(GameScene.Player, "m_MoneySounds", new AudioClip[1]);
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
+		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new AudioClip[1]);
 		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
-		GUICharacterStates.Instance = Asleep<GUICharacterStates>();
-		SceneData.Set(GUICharacterStates.Instance, "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
+		SceneData.Set(GameScene.Inactive<GUICharacterStates>("GUICharacterStates"), "m_Template", new GameObject("StateIcon", typeof(UnityEngine.UI.Image)));
 		var states = new GameObject("KazioStates");
 		states.SetActive(false);
 		states.AddComponent<CharacterState_LeadingHorse>();
 		states.AddComponent<KazioStates>();
 		states.SetActive(true);
-		var market = new GameObject("MarketManager");
-		market.SetActive(false);
-		MarketManager.Instance = market.AddComponent<MarketManager>();
+		GameScene.Inactive<MarketManager>("MarketManager");
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 		{
@@ -280,7 +338,14 @@ public class AnimalTests
 		paths.SetActive(true);
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
-		SceneData.Set(GUIManager.Instance, "_guiTwitter", Asleep<GUITwitter>());
+		GameScene.Inactive<AchievementsManager>("AchievementsManager");
+		var progress = new GameObject("ProgressBar");
+		progress.SetActive(false);
+		SceneData.Set(progress.AddComponent<GUIProgressBar>(), "_background", progress.AddComponent<UnityEngine.UI.Image>());
+		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountImage", new GameObject("Fill").AddComponent<UnityEngine.UI.Image>());
+		SceneData.Set(progress.GetComponent<GUIProgressBar>(), "_fillAmountText", progress.AddComponent<UnityEngine.UI.Text>());
+		progress.SetActive(true);
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", GameScene.Inactive<GUITwitter>("GUITwitter"));
 		GameScene.Player.gameObject.AddComponent<Physiology>();
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
@@ -307,13 +372,5 @@ public class AnimalTests
 		prefab.SetActive(false);
 		prefab.AddComponent<AIBoarV2>();
 		return prefab;
-	}
-
-	// A window whose Awake needs far more of the scene than these jobs use: asleep, registered by the caller.
-	static T Asleep<T>() where T : Component
-	{
-		var go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		return go.AddComponent<T>();
 	}
 }
