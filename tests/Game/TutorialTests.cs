@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -82,5 +83,176 @@ public class TutorialTests
 		knowledge.TryToShowTopic("Workshop");
 		Assert.False(knowledge.IsOpened);
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The game manager with its eight day directors, asleep until their day; the first, the opening
+	// day, with what it puts in place: the player's start, the house storage and fridge, the pig, the
+	// barn, and the camera's dolly ride whose stops tell the intro story.
+	static ZeroDayDirector Directors()
+	{
+		PhysiologyTests.Body();
+		MarketTests.Filled(GUIManager.Instance.Map);
+		SceneData.Set(GUIManager.Instance, "_inventory", MarketTests.Filled(MarketTests.Asleep<GUIInventory>()));
+		// The player's walking and inverse-kinematics parts, which a new day resets.
+		Player player = GameScene.Player;
+		player.gameObject.SetActive(false);
+		var walking = player.gameObject.AddComponent<InputBasedMovementController>();
+		walking.enabled = false;
+		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+		SceneData.Set(player, "InputBasedMovementController", walking);
+		player.FinalIkInteractionSystem = player.gameObject.AddComponent<RootMotion.FinalIK.InteractionSystem>();
+		player.FinalIkGrounder = player.gameObject.AddComponent<RootMotion.FinalIK.Grounder>();
+		player.gameObject.SetActive(true);
+		var puppet = new GameObject("Puppet");
+		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.AddComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.AddComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		// The camera's target and dolly ride as the asleep camera controller would find them on waking
+		// (its ride runs nowhere here: the test calls its stops), the intro's camera profile, the date
+		// card, and the windows the game manager hooks.
+		var target = new GameObject("CameraTarget").AddComponent<CameraTarget>();
+		SceneData.Set(target, "_follow", GameScene.Player.transform);
+		SceneData.Set(CameraController.Instance, "_target", target);
+		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
+		Engine.RegisterResource("CameraProfiles/Sleeping", SceneData.CreateAsset<CameraProfile>("Sleeping", null));
+		var printer = MarketTests.Filled(MarketTests.Asleep<DatePrinter>());
+		SceneData.Set(printer, "m_Dates", new[] { new GameObject("Day0").AddComponent<CanvasGroup>(), new GameObject("Day1").AddComponent<CanvasGroup>() });
+		SceneData.Set(GUIManager.Instance, "_datePrinter", printer);
+		printer.gameObject.SetActive(true);
+		SceneData.Set(GUIManager.Instance, "_mainMenu", MarketTests.Asleep<GUIMainMenu>());
+		SceneData.Set(GUIManager.Instance, "_thankYou", MarketTests.Asleep<GUIThankYou>());
+
+		var go = new GameObject("GameManager");
+		go.SetActive(false);
+		var types = new[] { typeof(ZeroDayDirector), typeof(TutorialDayDirector), typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector), typeof(SixthDayDirector) };
+		var fields = new[] { "_day00", "_dayTutorial", "_day01", "_day02", "_day03", "_day04", "_day05", "_day06" };
+		var manager = go.AddComponent<GameManager>();
+		for (int i = 0; i < types.Length; i++)
+		{
+			var day = new GameObject(types[i].Name);
+			day.SetActive(false);
+			day.transform.SetParent(go.transform, false);
+			SceneData.Set(manager, fields[i], day.AddComponent(types[i]));
+		}
+		var zero = manager.Day00;
+		SceneData.Set(zero, "playerStartingPosition", new GameObject("PlayerStart").transform);
+		SceneData.Set(zero, "pigStartingPosition", new GameObject("PigStart").transform);
+		SceneData.Set(zero, "m_ItemsToEQ", new Ingredient[0]);
+		SceneData.Set(zero, "m_ItemsToStorage", new Ingredient[0]);
+		SceneData.Set(zero, "_fridge", GameScene.NewItem(GameScene.Kind("Fridge", d => SceneData.Set(d, "_isContainter", true))));
+		SceneData.Set(zero, "m_HouseStorage", GameScene.NewItem(GameScene.Kind("Storage", d => SceneData.Set(d, "_isContainter", true))));
+		SceneData.Set(zero, "_aiFluffy", Pig());
+		SceneData.Set(zero, "barn", MarketTests.Asleep<BarnManager>());
+		var crops = GameScene.Inactive<CropManager>("CropManager");
+		SceneData.Set(crops, "m_Datas", new CropData[0]);
+		SceneData.Set(crops, "m_FieldProjectors", new FieldProjector[0]);
+		// What the title scene leaves behind: its preloader, which the new game removes.
+		GameScene.Inactive<Preloader>("Preloader");
+		typeof(GameManager).GetProperty("Instance").SetValue(null, null);
+		return zero;
+	}
+
+	// Fluffy the pig, alive in the farm as the animals are.
+	static AIFluffy Pig()
+	{
+		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
+		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
+		var animals = new GameObject("AnimalsManager");
+		animals.SetActive(false);
+		new GameObject("HomePosition").transform.SetParent(animals.transform);
+		var manager = animals.AddComponent<AnimalsManager>();
+		foreach (string pool in new[] { "Boar", "Crow", "Stag", "Doe", "Fox" })
+		{
+			var t = new GameObject(pool).transform;
+			t.SetParent(animals.transform);
+			SceneData.Set(manager, "_bufor" + pool, t);
+		}
+		var wild = new List<AnimalsManager.AnimalInfoPossibleToSpawn>();
+		foreach (string pool in new[] { "boar", "crow", "stag", "doe", "fox" })
+			wild.Add(new AnimalsManager.AnimalInfoPossibleToSpawn { NameOfAnimal = pool, GameObjectAnimal = Wild(pool) });
+		SceneData.Set(manager, "_animalsPossibleSpawn", wild);
+		SceneData.Set(manager, "_specialAnimalPrefabs", new[] { Wild("BoarWhite"), Wild("DeerStagWhite"), Wild("FoxWhite") });
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
+		animals.SetActive(true);
+
+		var go = new GameObject("Fluffy");
+		go.SetActive(false);
+		go.AddComponent<Animator>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<AudioSource>();
+		go.AddComponent<Pathfinding.Seeker>();
+		SceneData.Set(go.AddComponent<CustomAIPath>(), "_pointRaycast", go.transform);
+		SceneData.Set(go.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
+		var debug = new GameObject("DebugState");
+		debug.transform.SetParent(go.transform);
+		debug.SetActive(false);
+		debug.AddComponent<DebugAnimalState>();
+		var health = go.AddComponent<AIHealth>();
+		SceneData.Set(health, "_maxHP", 100);
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var body = new GameObject(part.Name);
+			body.transform.SetParent(go.transform);
+			body.AddComponent<BoxCollider>();
+			var bodyPart = body.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", body.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		var pig = go.AddComponent<AIFluffy>();
+		SceneData.Set(pig, "_dirtLevelMaterial", new object[0]);
+		SceneData.Set(pig, "_nameOfAnimal", "Fluffy");
+		SceneData.Set(pig, "_favouriteFood", new ItemData[0]);
+		SceneData.Set(pig, "_isSmall", true);
+		go.SetActive(true);
+		return pig;
+	}
+
+	// The wild animals' pools are filled at the start; they stay asleep in them.
+	static GameObject Wild(string name)
+	{
+		var prefab = SceneData.CreatePrefab(name);
+		prefab.SetActive(false);
+		prefab.AddComponent<AIBoarV2>();
+		return prefab;
+	}
+
+	// A new game with the introduction on starts the opening day: its date, quests and map locked, the
+	// date card, then the camera's ride whose stops tell the intro story; at its end the days move on
+	// to the tutorial day. Refused: Space does not skip the intro while its button is hidden.
+	[Fact]
+	public void TheIntroductionRunsTheDaysFromDayZero()
+	{
+		GameScene.Open();
+		ZeroDayDirector zero = Directors();
+		GameManager.ms_iMode = GameManager.Mode.AutostartTutorial;
+		try
+		{
+			zero.transform.parent.gameObject.SetActive(true);
+			GameScene.Frames(30);
+			GameManager days = GameManager.Instance;
+			Assert.True(zero.gameObject.activeSelf);
+			Assert.Equal(new DateTime(1954, 5, 20, 12, 0, 0), GameScene.Time.CurrentDate, TimeSpan.FromMinutes(1));
+			Assert.True(QuestManager.Instance.IsLocked());
+
+			GameScene.Frames(400);
+			Input.TapKey(KeyCode.Space);
+			GameScene.Frames(1);
+			Assert.True(zero.gameObject.activeSelf);
+			var dolly = CameraController.Instance.GetComponent<CameraDollyEffect>();
+			Assert.NotNull(dolly.OnCamPositionChanged);
+			dolly.OnCamPositionChanged();
+			Assert.False(zero.gameObject.activeSelf);
+			Assert.False(days.DayTutorial.gameObject.activeSelf);
+			Assert.Equal(1, SceneData.Get(DatePrinter.Instance, "m_iDayID"));
+			Assert.Empty(Engine.Exceptions);
+		}
+		finally
+		{
+			GameManager.ms_iMode = GameManager.Mode.Default;
+		}
 	}
 }
