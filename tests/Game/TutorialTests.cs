@@ -85,10 +85,9 @@ public class TutorialTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// The game manager with its eight day directors, asleep until their day; the first, the opening
-	// day, with what it puts in place: the player's start, the house storage and fridge, the pig, the
-	// barn, and the camera's dolly ride whose stops tell the intro story.
-	static ZeroDayDirector Directors()
+	// The game manager with its eight day directors, asleep until their day, and what the opening day
+	// and the free-roam day put in place; the player's body, walking and ragdoll that a day resets.
+	static GameManager Directors()
 	{
 		PhysiologyTests.Body();
 		MarketTests.Filled(GUIManager.Instance.Map);
@@ -115,7 +114,10 @@ public class TutorialTests
 		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
 		Engine.RegisterResource("CameraProfiles/Sleeping", SceneData.CreateAsset<CameraProfile>("Sleeping", null));
 		var printer = MarketTests.Filled(MarketTests.Asleep<DatePrinter>());
-		SceneData.Set(printer, "m_Dates", new[] { new GameObject("Day0").AddComponent<CanvasGroup>(), new GameObject("Day1").AddComponent<CanvasGroup>() });
+		var dates = new CanvasGroup[9];
+		for (int i = 0; i < dates.Length; i++)
+			dates[i] = new GameObject("Day" + i).AddComponent<CanvasGroup>();
+		SceneData.Set(printer, "m_Dates", dates);
 		SceneData.Set(GUIManager.Instance, "_datePrinter", printer);
 		printer.gameObject.SetActive(true);
 		SceneData.Set(GUIManager.Instance, "_mainMenu", MarketTests.Asleep<GUIMainMenu>());
@@ -133,22 +135,45 @@ public class TutorialTests
 			day.transform.SetParent(go.transform, false);
 			SceneData.Set(manager, fields[i], day.AddComponent(types[i]));
 		}
-		var zero = manager.Day00;
-		SceneData.Set(zero, "playerStartingPosition", new GameObject("PlayerStart").transform);
-		SceneData.Set(zero, "pigStartingPosition", new GameObject("PigStart").transform);
-		SceneData.Set(zero, "m_ItemsToEQ", new Ingredient[0]);
-		SceneData.Set(zero, "m_ItemsToStorage", new Ingredient[0]);
-		SceneData.Set(zero, "_fridge", GameScene.NewItem(GameScene.Kind("Fridge", d => SceneData.Set(d, "_isContainter", true))));
-		SceneData.Set(zero, "m_HouseStorage", GameScene.NewItem(GameScene.Kind("Storage", d => SceneData.Set(d, "_isContainter", true))));
-		SceneData.Set(zero, "_aiFluffy", Pig());
-		SceneData.Set(zero, "barn", MarketTests.Asleep<BarnManager>());
+		// What every day puts in place: the player's start, the house storage and fridge, the pig and
+		// the barn; the free-roam day also its field, terrain and loose items, the bed chest and the
+		// crate of seeds.
+		var pig = Pig();
+		var barn = MarketTests.Asleep<BarnManager>();
+		foreach (DayDirector day in new DayDirector[] { manager.Day00, manager.Day05 })
+		{
+			SceneData.Set(day, "playerStartingPosition", new GameObject("PlayerStart").transform);
+			SceneData.Set(day, "pigStartingPosition", new GameObject("PigStart").transform);
+			SceneData.Set(day, "m_ItemsToEQ", new Ingredient[0]);
+			SceneData.Set(day, "m_ItemsToStorage", new Ingredient[0]);
+			SceneData.Set(day, "_fridge", GameScene.NewItem(GameScene.Kind("Fridge" + day.name, d => SceneData.Set(d, "_isContainter", true))));
+			SceneData.Set(day, "m_HouseStorage", GameScene.NewItem(GameScene.Kind("Storage" + day.name, d => SceneData.Set(d, "_isContainter", true))));
+			SceneData.Set(day, "_aiFluffy", pig);
+			SceneData.Set(day, "barn", barn);
+		}
+		FifthDayDirector free = manager.Day05;
+		foreach (string part in new[] { "m_StartingItems", "m_FieldMask", "_demoInvisWalls" })
+			SceneData.Set(free, part, new GameObject(part));
+		var field = new GameObject("FieldModifier");
+		field.AddComponent<BoxCollider>();
+		SceneData.Set(free, "m_FieldModifier", field.AddComponent<FieldModifier>());
+		SceneData.Set(field.GetComponent<FieldModifier>(), "m_iActions", new FieldModifier.Action[0]);
+		new GameObject("TerrainManager").AddComponent<TerrainManager>();
+		new GameObject("AstarPath").AddComponent<AstarPath>();
+		SceneData.Set(manager.DayTutorial, "_placesToSleep", new PlaceToSleep[0]);
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", MarketTests.Asleep<GUIBuilding>());
+		GameScene.Player.gameObject.SetActive(false);
+		var alcoholism = GameScene.Player.gameObject.AddComponent<Alcoholism>();
+		foreach (string curve in new[] { "m_cNeedToDrinkOverIntensity", "m_cLiverDamageOveralcoholLevel" })
+			SceneData.Set(alcoholism, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		GameScene.Player.gameObject.SetActive(true);
 		var crops = GameScene.Inactive<CropManager>("CropManager");
 		SceneData.Set(crops, "m_Datas", new CropData[0]);
 		SceneData.Set(crops, "m_FieldProjectors", new FieldProjector[0]);
 		// What the title scene leaves behind: its preloader, which the new game removes.
 		GameScene.Inactive<Preloader>("Preloader");
 		typeof(GameManager).GetProperty("Instance").SetValue(null, null);
-		return zero;
+		return manager;
 	}
 
 	// Fluffy the pig, alive in the farm as the animals are.
@@ -227,7 +252,7 @@ public class TutorialTests
 	public void TheIntroductionRunsTheDaysFromDayZero()
 	{
 		GameScene.Open();
-		ZeroDayDirector zero = Directors();
+		ZeroDayDirector zero = Directors().Day00;
 		GameManager.ms_iMode = GameManager.Mode.AutostartTutorial;
 		try
 		{
@@ -248,6 +273,30 @@ public class TutorialTests
 			Assert.False(zero.gameObject.activeSelf);
 			Assert.False(days.DayTutorial.gameObject.activeSelf);
 			Assert.Equal(1, SceneData.Get(DatePrinter.Instance, "m_iDayID"));
+			Assert.Empty(Engine.Exceptions);
+		}
+		finally
+		{
+			GameManager.ms_iMode = GameManager.Mode.Default;
+		}
+	}
+
+	// With the introduction off a new game starts at the free-roam day: its date and checkpoint, while
+	// the opening and tutorial days stay idle.
+	[Fact]
+	public void WithoutTheIntroductionTheOpeningDaysStayIdle()
+	{
+		GameScene.Open();
+		GameManager days = Directors();
+		GameManager.ms_iMode = GameManager.Mode.AutostartNewGame;
+		try
+		{
+			days.gameObject.SetActive(true);
+			GameScene.Frames(30);
+			Assert.True(days.Day05.gameObject.activeSelf);
+			Assert.False(days.Day00.gameObject.activeSelf || days.DayTutorial.gameObject.activeSelf);
+			Assert.Equal(new DateTime(1946, 6, 1, 6, 0, 0), GameScene.Time.CurrentDate, TimeSpan.FromMinutes(1));
+			Assert.Equal(Checkpoint.None, days.CurrentCheckpoint);
 			Assert.Empty(Engine.Exceptions);
 		}
 		finally
