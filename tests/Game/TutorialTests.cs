@@ -136,8 +136,8 @@ public class TutorialTests
 			SceneData.Set(manager, fields[i], day.AddComponent(types[i]));
 		}
 		// What every day puts in place: the player's start, the house storage and fridge, the pig and
-		// the barn; the free-roam day also its field, terrain and loose items, the bed chest and the
-		// crate of seeds.
+		// the barn; the free-roam day also its field, terrain and loose items, the sleeping places
+		// and the windows and parts it unlocks.
 		var pig = Pig();
 		var barn = MarketTests.Asleep<BarnManager>();
 		foreach (DayDirector day in new DayDirector[] { manager.Day00, manager.Day05 })
@@ -172,6 +172,7 @@ public class TutorialTests
 		SceneData.Set(crops, "m_FieldProjectors", new FieldProjector[0]);
 		// What the title scene leaves behind: its preloader, which the new game removes.
 		GameScene.Inactive<Preloader>("Preloader");
+		// This game manager, not the common scene's asleep one, is the scene's.
 		typeof(GameManager).GetProperty("Instance").SetValue(null, null);
 		return manager;
 	}
