@@ -13,10 +13,18 @@ static class Launch
 	public const string Menu = "Preloader/Canvas/MainMenu/";
 	public const string SaveList = Menu + "LoadGame/List/Viewport/Content";
 
+	// The data folders of this test run, under one folder that goes when the run ends.
+	static readonly string ms_sRunFolder = Path.Combine(Path.GetTempPath(), "rules-tests-" + Guid.NewGuid().ToString("N"));
+
+	static Launch()
+	{
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => { if (Directory.Exists(ms_sRunFolder)) Directory.Delete(ms_sRunFolder, true); };
+	}
+
 	public static void FirstRun()
 	{
 		Engine.Reset();
-		Environment.SetEnvironmentVariable(Application.DataFolderVariable, Path.Combine(Path.GetTempPath(), "rules-tests-" + Guid.NewGuid().ToString("N")));
+		Environment.SetEnvironmentVariable(Application.DataFolderVariable, Path.Combine(ms_sRunFolder, Guid.NewGuid().ToString("N")));
 		SaveSystemGame.Clear();
 		NextRun();
 	}
