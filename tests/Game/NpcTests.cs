@@ -1,0 +1,201 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+public class NpcTests
+{
+	// A villager with the gifts she likes and their worth, her AI parts as her prefab holds them.
+	static AINPC Villager(string name, params Ingredient[] gifts)
+	{
+		Engine.RegisterResource("NPCProperties/Default", SceneData.CreateAsset<NPCPropertiesScriptableObject>("Default", p =>
+		{
+			p.TurnRateCurve = new AnimationCurve(new Keyframe(0f, 90f));
+			p.RequiredDistance = 0.5f;
+		}));
+		var go = new GameObject(name);
+		go.SetActive(false);
+		go.AddComponent<CapsuleCollider>();
+		var debug = new GameObject("DebugState");
+		debug.transform.SetParent(go.transform, false);
+		debug.SetActive(false);
+		debug.AddComponent<DebugAnimalState>();
+		go.AddComponent<Animator>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<Pathfinding.Seeker>();
+		SceneData.Set(go.AddComponent<RMCustomAIPath>(), "_pointRaycast", go.transform);
+		var health = go.AddComponent<AIHealth>();
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var body = new GameObject(part.Name);
+			body.transform.SetParent(go.transform, false);
+			body.AddComponent<BoxCollider>();
+			var bodyPart = body.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", body.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		SceneData.Set(go.AddComponent<NPCLookAtPlayer>(), "m_tHead", go.transform.Find("HeadAnimal"));
+		go.AddComponent<BodyConnect>().enabled = false;
+		var voice = go.AddComponent<NPCSpeakingAbility>();
+		SceneData.Set(voice, "m_asMouth", go.AddComponent<AudioSource>());
+		SceneData.Set(voice, "m_acMumbles", new AudioClip[1]);
+		SceneData.Set(voice, "m_acMumblesShort", new AudioClip[1]);
+		var npc = go.AddComponent<AINPC>();
+		SceneData.Set(npc, "m_PotentialGifts", gifts);
+		return npc;
+	}
+
+	// The conversation window, opened for the villager as the player's talk opens it.
+	static void Talk(AINPC npc)
+	{
+		var window = MarketTests.Filled(MarketTests.Asleep<GUINPCInteraction>());
+		window.gameObject.AddComponent<ControllerNavigation>();
+		window.gameObject.AddComponent<RectTransform>();
+		var button = SceneData.CreatePrefab("ListButton");
+		button.AddComponent<Button>();
+		foreach (string state in new[] { "Normal", "Highlighted" })
+		{
+			var part = new GameObject(state);
+			part.transform.SetParent(button.transform, false);
+			new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(part.transform, false);
+		}
+		SceneData.Set(window, "m_ListButtonPrefab", button);
+		SceneData.Set(GameScene.Inactive<RaceManager>("RaceManager"), "m_AllRaces", new Race[0]);
+		SceneData.Set(GUIManager.Instance, "_guiNPCInteraction", window);
+		GUIRacing.Instance = MarketTests.Filled(MarketTests.Asleep<GUIRacing>());
+		window.StartInit();
+		GUIManager.Instance.OpenNPCInteractionsWindow(npc);
+	}
+
+	// The wife's household as the scene holds it: her spots by the house, the pantry her fuel chore
+	// fills, the NPC buffer that names her and the messages her chores send.
+	static Item Household(AINPC wife, ItemData fuel)
+	{
+		var buffer = MarketTests.Asleep<NPCDelayedBuffer>();
+		NPCDelayedBuffer.Instance = buffer;
+		SceneData.Set(buffer, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = wife.gameObject, NPCName = "Maria" } });
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", MarketTests.Filled(MarketTests.Asleep<GUITwitter>()));
+		SceneData.Set(GUIManager.Instance.GUITwitter, "_categoriesSprites", new GUITwitter.CategorySprite[0]);
+		var home = new GameObject("HomePosition");
+		SceneData.Set(GameScene.Inactive<AnimalsManager>("AnimalsManager"), "_homePosition", home.transform);
+		var crops = GameScene.Inactive<CropManager>("CropManager");
+		SceneData.Set(crops, "m_tGrowingParent", crops.transform);
+		GameScene.Inactive<AchievementCounter>("AchievementCounter");
+		new GameObject("NPCManager").AddComponent<NPCManager>();
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new System.Collections.Generic.List<AStarGraphMask.GraphCordinatesAndMask>();
+
+		var go = new GameObject("WifeManager");
+		go.SetActive(false);
+		var manager = go.AddComponent<WifeManager>();
+		foreach (string spots in new[] { "_positionsWifeOutside", "_positionsWifeInside" })
+		{
+			var root = new GameObject(spots);
+			new GameObject("Spot").transform.SetParent(root.transform, false);
+			SceneData.Set(manager, spots, root.transform);
+		}
+		var pantry = GameScene.NewItem(GameScene.Kind("Pantry", d => SceneData.Set(d, "_isContainter", true)));
+		SceneData.Set(manager, "_storage", pantry);
+		go.SetActive(true);
+		var task = new GameObject("FuelPantryTask").AddComponent<FuelPantryTask>();
+		task.transform.SetParent(wife.transform, false);
+		SceneData.Set(wife, "_tasksForWife", new TaskWife[] { task });
+		return pantry;
+	}
+
+	// What a fist fight brings in: the player's fighting model and the villager's fight moves (the
+	// activity's preset), the camera's shaker and its punch presets, the fight bar, the player's body
+	// parts the model copies, and the bar that may hold the villager.
+	static void FightScene(AINPC npc)
+	{
+		PhysiologyTests.Body();
+		GameScene.Player.gameObject.SetActive(false);
+		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>().enabled = false;
+		GameScene.Player.gameObject.SetActive(true);
+		var body = new GameObject("Body");
+		foreach (string part in new[] { "Tank_top", "Underwear_bottoms" })
+			new GameObject(part).transform.SetParent(body.transform, false);
+		SceneData.Set(GameScene.Player.Clothing, "m_tBodyParent", body.transform);
+		var model = SceneData.CreatePrefab("KazekFighting");
+		model.AddComponent<Animator>();
+		model.AddComponent<FightAnimatorEventHandler>();
+		foreach (string part in new[] { "Tank_top", "Underwear_Bottoms" })
+			new GameObject(part).transform.SetParent(model.transform, false);
+		npc.gameObject.AddComponent<FightAnimatorEventHandler>().enabled = false;
+		GameScene.Player.ActivityPresetsByActivityType[typeof(FightActivity)] = SceneData.CreateAsset<FightActivityPreset>("Fight", p =>
+		{
+			p.KazekFightingModel = model;
+			p.SuccessPunch = new System.Collections.Generic.List<AudioClip>();
+			p.FailPunch = new System.Collections.Generic.List<AudioClip>();
+		});
+		CameraController.Instance.gameObject.AddComponent<MilkShake.Shaker>();
+		var other = SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c =>
+		{
+			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFight", null));
+			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFightSmall", null));
+		});
+		SceneData.Set(SaveFileManager.Instance.LoadAssetsFromResource, "_other", other);
+		var fightBar = MarketTests.Filled(MarketTests.Asleep<GUIFight>());
+		SceneData.Set(GUIManager.Instance, "GUIFight", fightBar);
+		GameScene.Inactive<BarManager>("BarManager");
+	}
+
+	// Gifts the villager likes raise relations by their worth and leave the backpack, moving her up the
+	// bands; a gift not carried changes nothing. Married, her morning chore is done after its hours,
+	// its yield by her relations; a fight with her lowers them.
+	[Fact]
+	public void GiftsFightsAndTasksMoveRelations()
+	{
+		GameScene.Open();
+		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
+		var flowers = GameScene.Kind("Flowers");
+		var brandy = GameScene.Kind("Brandy");
+		AINPC npc = Villager("Maria_PGR", new Ingredient(flowers, 40f), new Ingredient(brandy, 15f));
+		npc.gameObject.SetActive(true);
+		Talk(npc);
+		Assert.Equal(AINPC.PlayerRelationsLevel.Neutral, npc.GetPlayerRelationsLevel());
+
+		npc.OnGiftFromPlayer(flowers);
+		Assert.Equal(0, npc.PlayerRelations);
+		GameScene.Backpack.AddItemsFromData(flowers, 2);
+		GameScene.Backpack.AddItemsFromData(brandy, 1);
+		npc.OnGiftFromPlayer(flowers);
+		Assert.Equal(40, npc.PlayerRelations);
+		Assert.Equal(AINPC.PlayerRelationsLevel.Friendly, npc.GetPlayerRelationsLevel());
+		npc.OnGiftFromPlayer(flowers);
+		npc.OnGiftFromPlayer(brandy);
+		Assert.Equal(95, npc.PlayerRelations);
+		Assert.Equal(AINPC.PlayerRelationsLevel.Cordial, npc.GetPlayerRelationsLevel());
+		Assert.Equal(0, GameScene.Inventory.GetNumberOfItems(flowers) + GameScene.Inventory.GetNumberOfItems(brandy));
+
+		// Married, she does her morning chore after the hours it takes: 50 fuel, 65 when relations are cordial.
+		var fuel = GameScene.Kind("Fuel");
+		Item pantry = Household(npc, fuel);
+		GameScene.Frames(2);
+		npc.MakeWife();
+		GameScene.Time.BlockTimePeriods(true);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddHours(29));
+		GameScene.Time.SetTimePassMode(TimePassMode.Sleeping);
+		while (GameScene.Time.CurrentDate.Hour < 6)
+			GameScene.Frames(1);
+		Assert.Equal(0, pantry.ItemContainer.GetNumberOfItems(fuel));
+		while (GameScene.Time.CurrentDate.Hour < 7)
+			GameScene.Frames(1);
+		Assert.Equal(65, pantry.ItemContainer.GetNumberOfItems(fuel));
+		Assert.Empty(Engine.Exceptions);
+
+		// A fight picked with her lowers relations by her reaction to it (25): cordial to friendly. (The
+		// fight moves the camera under its own point, which wakes the common scene's asleep camera
+		// controller; what that needs is none of this job's.)
+		FightScene(npc);
+		int before = npc.PlayerRelations;
+		GameScene.Player.OnInteraction(new Interaction("NPC_Fight", typeof(FightActivity), npc.gameObject));
+		Assert.IsType<FightActivity>(GameScene.Player.CurrentActivity);
+		Assert.Equal(before - 25, npc.PlayerRelations);
+		Assert.Equal(AINPC.PlayerRelationsLevel.Friendly, npc.GetPlayerRelationsLevel());
+	}
+}
