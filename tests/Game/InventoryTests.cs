@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 // Row 8: items picked up from the world into the backpack, moved to a chest and dropped.
@@ -16,7 +15,6 @@ public class InventoryTests
 	public void PickStackMoveAndDrop()
 	{
 		GameScene.Open();
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
 		var apple = GameScene.Kind("Apple", d => SceneData.Set(d, "_isConsumable", true));
 		var axe = GameScene.Kind("Axe", d => SceneData.Set(d, "_isStackable", false));
 		var bale = GameScene.Kind("HayBale", d => SceneData.Set(d, "_size", 198f));
@@ -36,7 +34,7 @@ public class InventoryTests
 		Pick(world[3]);
 		Assert.Equal(0, backpack.GetNumberOfItems(bale));
 		Assert.Equal(Item.ItemState.STATIC, world[3].CurrentItemState);
-		Assert.StartsWith("?Inventory_NoSpaceLeft_", Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
+		Assert.StartsWith("?Inventory_NoSpaceLeft_", GameScene.Said);
 
 		// One apple into the chest, as a drag between the windows moves it; the axe dropped.
 		Item stored = backpack.GetItemByData(apple);
