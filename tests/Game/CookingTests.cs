@@ -131,7 +131,6 @@ public class CookingTests
 				Window<GUIAnimalsFoodContainer>(canvas, "AnimalFoodContainer"), Window<GUIItemContextMenu>(canvas, "ItemContextMenu"),
 			};
 			Label((GameObject)SceneData.Get(windows[0], "m_CarriedWeight"), "Stats");
-			InteractionTests.Body();
 			GameScene.Inactive<MoralitySystem>("MoralitySystem");
 			GUIItemContextMenu.Instance = (GUIItemContextMenu)windows[4];
 			GUIItemGrabber.Instance = Window<GUIItemGrabber>(canvas, "ItemGrabber");

@@ -20,21 +20,8 @@ public class InteractionTests
 		gui.OnInteractionSelected(gui.CurrentInteractions[index]);
 	}
 
-	// What the common scene leaves off the player, set as the player finds them on waking: its
-	// physiology, and its walking, which needs the ragdoll (here only whether it is on is read).
-	internal static void Body()
-	{
-		Player player = GameScene.Player;
-		player.gameObject.SetActive(false);
-		var walking = player.gameObject.AddComponent<InputBasedMovementController>();
-		walking.enabled = false;
-		SceneData.Set(player, "Physiology", player.gameObject.AddComponent<Physiology>());
-		player.gameObject.SetActive(true);
-		SceneData.Set(player, "InputBasedMovementController", walking);
-	}
-
-	// The bed with its entrance, and what sleeping goes through: the window that asks how long, the
-	// progress bar, the dream hints and the player's physiology and movement.
+	// The bed with its entrance, and what sleeping goes through beyond the common scene: the window
+	// that asks how long and the dream hints.
 	static Bed NewBed()
 	{
 		var bed = new GameObject("Bed").AddComponent<Bed>();
@@ -61,19 +48,10 @@ public class InteractionTests
 		SceneData.Set(GameManager.Instance, "_day01", days.AddComponent<FirstDayDirector>());
 		SceneData.Set(GameManager.Instance, "_day02", days.AddComponent<SecondDayDirector>());
 
-		var bar = new GameObject("ProgressBar");
-		bar.SetActive(false);
-		var progress = bar.AddComponent<GUIProgressBar>();
-		SceneData.Set(progress, "_background", new GameObject("Background").AddComponent<Image>());
-		SceneData.Set(progress, "_fillAmountImage", new GameObject("Fill").AddComponent<Image>());
-		SceneData.Set(progress, "_fillAmountText", new GameObject("Text").AddComponent<Text>());
-		bar.SetActive(true);
 		var physiologyBars = new GameObject("PhysiologyAndHealth");
 		physiologyBars.SetActive(false);
 		SceneData.Set(physiologyBars.AddComponent<GUIPhysiology>(), "m_DreamHints", new TextMeshProUGUI[0]);
 		SceneData.Set(GUIManager.Instance, "_guiPhysiologyAndHealth", physiologyBars);
-
-		Body();
 
 		// The ragdoll that a teleport moves, and the effect the asleep camera controller would have
 		// found on waking.
@@ -111,6 +89,6 @@ public class InteractionTests
 		Choose(0);
 		GameScene.Frames(1);
 		Assert.False(GameScene.Player.CurrentActivity);
-		Assert.Equal(LocalizedTexts.Get("Bed_NotYours"), Object.FindObjectOfType<DialoguePrinter>().GetComponentInChildren<Text>().text);
+		Assert.Equal(LocalizedTexts.Get("Bed_NotYours"), GameScene.Said);
 	}
 }
