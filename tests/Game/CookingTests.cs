@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using FLProject;
 using TMPro;
 using UnityEngine;
@@ -47,7 +46,7 @@ public class CookingTests
 
 		// One potato short: the player says it can't be done, and nothing is taken or made.
 		Scene.Choose("Salad");
-		Assert.Equal(LocalizedTexts.Get("CookingNotPossible"), Scene.Said);
+		Assert.Equal(LocalizedTexts.Get("CookingNotPossible"), GameScene.Said);
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(potato));
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(salad));
 
@@ -73,11 +72,8 @@ public class CookingTests
 	// wipe closes or posts to, the vehicles the wipe asks, and a gamepad in use.
 	static class Scene
 	{
-		public static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
-
 		public static void Open()
 		{
-			new GameObject("EventSystem").AddComponent<EventSystem>();
 			SceneData.Set(ControllerSupport.Instance, "m_bActive", true);
 			Station<Kitchen>("Kitchen");
 			new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
@@ -86,31 +82,31 @@ public class CookingTests
 			var canvas = UnityEngine.Object.FindObjectOfType<Canvas>().gameObject;
 			var kitchen = Window<GUIKitchen>(canvas, "Kitchen", go =>
 			{
-				var main = Child(go, "Main");
+				var main = GameScene.UIChild(go, "Main");
 				for (int i = 1; i <= 4; i++)
 				{
-					var slot = Child(main, "HotSlot" + i);
-					Child(slot, "Cook");
-					Child(slot, "TakeOff");
+					var slot = GameScene.UIChild(main, "HotSlot" + i);
+					GameScene.UIChild(slot, "Cook");
+					GameScene.UIChild(slot, "TakeOff");
 					Label(slot, "CookingStats");
-					Label(Child(slot, "TopBar"), "Label");
+					Label(GameScene.UIChild(slot, "TopBar"), "Label");
 				}
-				var cold = Child(main, "ColdSlot");
-				Child(cold, "PrepareCold");
-				Child(cold, "TakeOff");
+				var cold = GameScene.UIChild(main, "ColdSlot");
+				GameScene.UIChild(cold, "PrepareCold");
+				GameScene.UIChild(cold, "TakeOff");
 				Label(cold, "CookingStats");
-				var selection = Child(go, "RecipeSelection");
-				var info = Child(selection, "Info");
+				var selection = GameScene.UIChild(go, "RecipeSelection");
+				var info = GameScene.UIChild(selection, "Info");
 				foreach (var name in new[] { "Name", "Description", "PrepTimeVal" })
 					Label(info, name);
-				var requirements = Child(info, "Requirements");
+				var requirements = GameScene.UIChild(info, "Requirements");
 				foreach (var name in new[] { "StoveMustBurn", "WaterRequired", "Locked", "Ingredient0", "Ingredient1" })
 					Label(requirements, name);
 				var button = SceneData.CreatePrefab("RecipeButton");
 				button.AddComponent<Button>();
 				button.AddComponent<GUIRecipeSlot>();
-				Label(Child(button, "Highlighted"), "Text");
-				Label(Child(button, "Normal"), "Text");
+				Label(GameScene.UIChild(button, "Highlighted"), "Text");
+				Label(GameScene.UIChild(button, "Normal"), "Text");
 				return new Dictionary<string, object> { { "m_Main", main }, { "m_RecipeSelection", selection }, { "m_RecipeButtonPrefab", button } };
 			});
 			var windows = new GUIWindow[]
@@ -118,12 +114,12 @@ public class CookingTests
 				Window<GUIInventory>(canvas, "Inventory", go =>
 				{
 					var slot = SceneData.CreatePrefab("ItemSlot");
-					var options = new[] { Child(go, "Option0"), Child(go, "Option1") };
+					var options = new[] { GameScene.UIChild(go, "Option0"), GameScene.UIChild(go, "Option1") };
 					foreach (var option in options)
 						option.AddComponent<Button>();
 					return new Dictionary<string, object>
 					{
-						{ "_gUIItemSlotPrefab", Slot(slot.AddComponent<GUIItemSlot>()) }, { "m_OptionButtons", options },
+						{ "_gUIItemSlotPrefab", GameScene.Fill(slot.AddComponent<GUIItemSlot>()) }, { "m_OptionButtons", options },
 						{ "m_QuickBarSlots", new GUIQuickItemSlot[0] }, { "m_MainElements", new GameObject[0] },
 						{ "m_TakeAllKeys", new TextMeshProUGUI[0] }, { "m_TakeAllButtons", new TextMeshProUGUI[0] },
 					};
@@ -147,9 +143,9 @@ public class CookingTests
 			((List<GUIWindow>)SceneData.Get(gui, "_allWindows")).AddRange(windows);
 			foreach (var w in windows)
 				w.StartInit();
-			var news = Child(canvas, "Twitter").AddComponent<GUITwitter>();
+			var news = GameScene.UIChild(canvas, "Twitter").AddComponent<GUITwitter>();
 			SceneData.Set(news, "_categoriesSprites", new GUITwitter.CategorySprite[0]);
-			Fill(news);
+			GameScene.Fill(news, 2);
 			SceneData.Set(gui, "_guiTwitter", news);
 		}
 
@@ -158,12 +154,12 @@ public class CookingTests
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
-			var cold = Child(go, "ColdSlot");
+			var cold = GameScene.UIChild(go, "ColdSlot");
 			cold.AddComponent<AudioSource>();
 			cold.AddComponent<CraftingSlot>();
-			Child(go, "ChimneySmokeFX").AddComponent<ParticleSystem>();
-			Child(go, "StoveSlotsLight").AddComponent<Light>();
-			SceneData.Set(go.AddComponent<Stove>(), "m_FireLight", Child(go, "FireLight").AddComponent<Light>());
+			GameScene.UIChild(go, "ChimneySmokeFX").AddComponent<ParticleSystem>();
+			GameScene.UIChild(go, "StoveSlotsLight").AddComponent<Light>();
+			SceneData.Set(go.AddComponent<Stove>(), "m_FireLight", GameScene.UIChild(go, "FireLight").AddComponent<Light>());
 			var station = go.AddComponent<T>();
 			SceneData.Set(station, "m_Slots", new CraftingSlot[0]);
 			go.SetActive(true);
@@ -185,61 +181,20 @@ public class CookingTests
 
 		static T Window<T>(GameObject canvas, string name, Func<GameObject, Dictionary<string, object>> layout = null) where T : MonoBehaviour
 		{
-			var go = Child(canvas, name);
+			var go = GameScene.UIChild(canvas, name);
 			go.SetActive(false);
 			go.AddComponent<ControllerNavigation>();
 			var window = go.AddComponent<T>();
 			if (layout != null)
 				foreach (var field in layout(go))
 					SceneData.Set(window, field.Key, field.Value);
-			Fill(window);
+			GameScene.Fill(window, 2);
 			return window;
-		}
-
-		// A script's unset serialized references, each to a child of its own (scripts asleep until
-		// their window opens them), filled in turn when one of the game's (two levels down).
-		static void Fill(MonoBehaviour ui, int depth = 2)
-		{
-			for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-				foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-				{
-					if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
-						continue;
-					if (field.FieldType == typeof(GameObject))
-						field.SetValue(ui, Child(ui.gameObject, field.Name));
-					else if (typeof(Component).IsAssignableFrom(field.FieldType))
-					{
-						var child = Child(ui.gameObject, field.Name);
-						child.SetActive(!typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) || typeof(Graphic).IsAssignableFrom(field.FieldType));
-						var part = child.AddComponent(field.FieldType);
-						field.SetValue(ui, part);
-						if (part is GUIItemSlot slot)
-							Slot(slot);
-						else if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth > 0)
-							Fill(mb, depth - 1);
-					}
-				}
-		}
-
-		// An item slot is a button the gamepad can select.
-		static GUIItemSlot Slot(GUIItemSlot slot)
-		{
-			slot.gameObject.AddComponent<Button>();
-			slot.gameObject.AddComponent<ControllerNavigationElement>();
-			Fill(slot, 0);
-			return slot;
 		}
 
 		static void Label(GameObject parent, string name)
 		{
-			Child(parent, name).AddComponent<TextMeshProUGUI>();
-		}
-
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name, typeof(RectTransform));
-			go.transform.SetParent(parent.transform, false);
-			return go;
+			GameScene.UIChild(parent, name).AddComponent<TextMeshProUGUI>();
 		}
 	}
 }
