@@ -22,17 +22,17 @@ public class FishingTests
 		// Refused: the cast's ground probes find no water ahead.
 		rod.Use();
 		rod.gameObject.SendMessage("ThrowHook", SendMessageOptions.RequireReceiver);
-		Assert.Equal(LocalizedTexts.Get("Fishing_NoWaterInRange"), Said);
+		Assert.Equal(LocalizedTexts.Get("Fishing_NoWaterInRange"), GameScene.Said);
 
 		// A cast over water: the hook lands on the river 20 m ahead, on the fishing spot.
 		SceneData.Set(rod, "_stateFishingRod", "fishing");
-		SceneData.Set(rod, "_particleSystemWaterTrail", Child(rod.gameObject, "WaterTrail").AddComponent<ParticleSystem>());
+		SceneData.Set(rod, "_particleSystemWaterTrail", GameScene.UIChild(rod.gameObject, "WaterTrail").AddComponent<ParticleSystem>());
 		var hook = rod.GetComponentInChildren<Hook>();
 		hook.transform.SetParent(null);
 		hook.transform.position = new Vector3(0f, 0f, 20f);
 		rod.WaterFishing = river;
 		rod.ActivateCatchFishCouroutine();
-		Assert.Equal(LocalizedTexts.Get("Fishing_Spot"), Said);
+		Assert.Equal(LocalizedTexts.Get("Fishing_Spot"), GameScene.Said);
 		GameScene.Frames(9 * 60);
 		Assert.NotNull(rod.CurrentFishObject);
 
@@ -54,8 +54,8 @@ public class FishingTests
 		var places = go.AddComponent<PlacesBetterFishingManager>();
 		var positions = Enumerable.Range(0, 12).Select(i => i == 0 ? first : new Vector2(500f + i * 30f, 500f));
 		SceneData.Set(places, "_dataFile", new TextAsset(JsonUtility.ToJson(new PlacesBetterFishingManager.PlacesData { Positions = positions.ToArray() })));
-		SceneData.Set(places, "_parentForVisFishingSpots", Child(go, "Spots").transform);
-		SceneData.Set(places, "_randomTreasureParent", Child(go, "Treasures").transform);
+		SceneData.Set(places, "_parentForVisFishingSpots", GameScene.UIChild(go, "Spots").transform);
+		SceneData.Set(places, "_randomTreasureParent", GameScene.UIChild(go, "Treasures").transform);
 		SceneData.Set(places, "_visFishSpotPref", SceneData.CreatePrefab("FishSpot"));
 		var treasure = SceneData.CreatePrefab("Treasure").AddComponent<WaterRandomTreasure>();
 		SceneData.Set(treasure, "_rigidbody", treasure.gameObject.AddComponent<Rigidbody>());
@@ -69,7 +69,7 @@ public class FishingTests
 	{
 		var prefab = SceneData.CreatePrefab(kind.name);
 		prefab.AddComponent<Animator>();
-		var body = Child(prefab, "Body").AddComponent<SkinnedMeshRenderer>();
+		var body = GameScene.UIChild(prefab, "Body").AddComponent<SkinnedMeshRenderer>();
 		body.sharedMaterial = new Material((Shader)null);
 		var fish = prefab.AddComponent<Fish>();
 		SceneData.Set(fish, "_skinnedMeshRenderer", body);
@@ -99,20 +99,20 @@ public class FishingTests
 		var prefab = SceneData.CreatePrefab("FishingRod");
 		prefab.AddComponent<Animator>();
 		var rod = prefab.AddComponent<FishingRod>();
-		var hook = Child(prefab, "Hook").AddComponent<Hook>();
+		var hook = GameScene.UIChild(prefab, "Hook").AddComponent<Hook>();
 		SceneData.Set(hook, "_rigidBody", hook.gameObject.AddComponent<Rigidbody>());
 		SceneData.Set(hook, "_parent", prefab.transform);
-		var rope = Child(prefab, "Rope").AddComponent<Rope>();
+		var rope = GameScene.UIChild(prefab, "Rope").AddComponent<Rope>();
 		foreach (string end in new[] { "_fishingRodStart", "_fishingRodEnd", "_ropeStart", "_ropeEnd", "_ropeMid" })
-			SceneData.Set(rope, end, Child(rope.gameObject, end).transform);
-		var line = Child(rope.gameObject, "Line").AddComponent<SkinnedMeshRenderer>();
+			SceneData.Set(rope, end, GameScene.UIChild(rope.gameObject, end).transform);
+		var line = GameScene.UIChild(rope.gameObject, "Line").AddComponent<SkinnedMeshRenderer>();
 		line.sharedMaterial = new Material((Shader)null);
 		SceneData.Set(rope, "_meshRendererRope", line);
 		SceneData.Set(rod, "_hook", hook);
 		SceneData.Set(rod, "_rope", rope);
-		SceneData.Set(rod, "_animatorBlendFishingRod", Child(prefab, "Blend").AddComponent<Animator>());
+		SceneData.Set(rod, "_animatorBlendFishingRod", GameScene.UIChild(prefab, "Blend").AddComponent<Animator>());
 		foreach (string part in new[] { "_pickUpNet", "_bend", "_reel" })
-			SceneData.Set(rod, part, Child(prefab, part).transform);
+			SceneData.Set(rod, part, GameScene.UIChild(prefab, part).transform);
 		SceneData.Set(rod, "m_FishSplashPrefab", SceneData.CreatePrefab("FishSplash"));
 		SceneData.Set(rod, "_fishCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f)));
 		var data = SceneData.CreateAsset<ItemData>("FishingRod", d => SceneData.Set(d, "_itemPrefab", rod));

@@ -39,7 +39,7 @@ public class ForagingTests
 			var empty = Offered(bush);
 			Assert.Null(empty.ActivityType);
 			empty.Action();
-			Assert.Equal(LocalizedTexts.Get("Default_Harvest_Info"), Said);
+			Assert.Equal(LocalizedTexts.Get("Default_Harvest_Info"), GameScene.Said);
 			Assert.Equal(2, GameScene.Inventory.GetNumberOfItems(bush.ItemData));
 		}
 		Assert.Equal(2, GameScene.Inventory.GetNumberOfItems(berry));
@@ -81,7 +81,7 @@ public class ForagingTests
 		var shut = Offered(chest);
 		Assert.Null(shut.ActivityType);
 		shut.Action();
-		Assert.Equal(LocalizedTexts.Get("Require_Crowbar"), Said);
+		Assert.Equal(LocalizedTexts.Get("Require_Crowbar"), GameScene.Said);
 
 		// The world grid: the forest cell holds the summer goods of its biom, the field cells none;
 		// waking in a new season takes the autumn goods in their place.

@@ -34,7 +34,7 @@ public class HuntingTests
 		// Refused: a second after, the empty rifle does not fire, the player says he is out of ammunition.
 		GameScene.Frames(70);
 		gun.Use();
-		Assert.Equal(LocalizedTexts.Get("OutOfAmmo"), Said);
+		Assert.Equal(LocalizedTexts.Get("OutOfAmmo"), GameScene.Said);
 
 		// The carcass on the bench: the work runs its hour of game time, then the meat and the skin are in the backpack.
 		bench.ForceUsingAnimalDead(deer.GetComponent<AnimalDead>());
@@ -63,8 +63,6 @@ public class HuntingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	internal static string Said => ((Text)SceneData.Get(DialoguePrinter.Instance, "_text")).text;
-
 	// The wild: the world grid of 4 x 4 cells with a forest in its far corner, out of the player's
 	// reach, what animals live by (health, time slicing, paths), and the animals manager with its
 	// pools (in a holder asleep) and the deer among them.
@@ -74,7 +72,6 @@ public class HuntingTests
 		var cells = Enumerable.Repeat(meadow, 16).ToArray();
 		cells[15] = forest;
 		ForagingTests.World(cells);
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
 		var paths = new GameObject("AStarPathManager");
 		paths.SetActive(false);
@@ -83,19 +80,19 @@ public class HuntingTests
 		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
-			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), Asleep(days[i]));
+			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), GameScene.Asleep(days[i].Name).AddComponent(days[i]));
 		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new MoralityAction[0]);
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
-		Child(go, "HomePosition");
-		var pools = Child(go, "Pools");
+		GameScene.UIChild(go, "HomePosition");
+		var pools = GameScene.UIChild(go, "Pools");
 		pools.SetActive(false);
 		var manager = go.AddComponent<AnimalsManager>();
 		var wild = new List<AnimalsManager.AnimalInfoPossibleToSpawn>();
 		foreach (string pool in new[] { "boar", "crow", "stag", "doe", "fox" })
 		{
-			SceneData.Set(manager, "_bufor" + char.ToUpper(pool[0]) + pool.Substring(1), Child(pools, pool).transform);
+			SceneData.Set(manager, "_bufor" + char.ToUpper(pool[0]) + pool.Substring(1), GameScene.UIChild(pools, pool).transform);
 			wild.Add(new AnimalsManager.AnimalInfoPossibleToSpawn { NameOfAnimal = pool, GameObjectAnimal = pool == "stag" ? deer : Other(pool) });
 		}
 		SceneData.Set(manager, "_animalsPossibleSpawn", wild);
@@ -121,7 +118,7 @@ public class HuntingTests
 		prefab.AddComponent<AudioSource>();
 		prefab.AddComponent<Pathfinding.Seeker>();
 		SceneData.Set(prefab.AddComponent<CustomAIPath>(), "_pointRaycast", prefab.transform);
-		Child(prefab, "DebugState").AddComponent<DebugAnimalState>().gameObject.SetActive(false);
+		GameScene.UIChild(prefab, "DebugState").AddComponent<DebugAnimalState>().gameObject.SetActive(false);
 		var dead = prefab.AddComponent<AnimalDead>();
 		dead.DeadItemData = carcass;
 		SceneData.Set(dead, "m_Loot", new Ingredient[0]);
@@ -129,7 +126,7 @@ public class HuntingTests
 		SceneData.Set(health, "_maxHP", 100);
 		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
 		{
-			var go = Child(prefab, part.Name);
+			var go = GameScene.UIChild(prefab, part.Name);
 			go.AddComponent<BoxCollider>();
 			var bodyPart = go.AddComponent(part);
 			SceneData.Set(bodyPart, "_animalDamage", go.AddComponent<AnimalDamage>());
@@ -178,7 +175,7 @@ public class HuntingTests
 		SceneData.Set(gun, "_itemData", data);
 		SceneData.Set(gun, "_startsLoaded", true);
 		SceneData.Set(gun, "_ammunitionItem", ammunition);
-		SceneData.Set(gun, "_muzzleFlashEffect", Child(prefab, "MuzzleFlash").AddComponent<ParticleSystem>().gameObject);
+		SceneData.Set(gun, "_muzzleFlashEffect", GameScene.UIChild(prefab, "MuzzleFlash").AddComponent<ParticleSystem>().gameObject);
 		SceneData.Set(gun, "_recoilCurve", new AnimationCurve(new Keyframe(0f, 1f)));
 		return data;
 	}
@@ -194,48 +191,36 @@ public class HuntingTests
 		}));
 		var go = new GameObject("SlaughterBench");
 		go.SetActive(false);
-		var table = Child(go, "Table");
+		var table = GameScene.UIChild(go, "Table");
 		table.AddComponent<AudioSource>();
 		var bench = go.AddComponent<SlaughterBench>();
 		SceneData.Set(bench, "m_Slots", new[] { table.AddComponent<CraftingSlot>() });
-		SceneData.Set(bench, "m_tCamPoints", new[] { Child(go, "CamPoint").transform });
+		SceneData.Set(bench, "m_tCamPoints", new[] { GameScene.UIChild(go, "CamPoint").transform });
 		go.SetActive(true);
 		return bench;
 	}
 
 	// What hunting and fishing go through beyond the common scene: the knowledge base (its hints
-	// off), the item grabber, the walking controller, the rifle's crosshair, and the inventory and
-	// slaughter windows.
+	// off), the item grabber, the rifle's crosshair, and the inventory and slaughter windows.
 	internal static void Hud()
 	{
-		GUIKnowledgeBase.Instance = Asleep<GUIKnowledgeBase>();
+		GUIKnowledgeBase.Instance = GameScene.Asleep<GUIKnowledgeBase>();
 		SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
-		GUIItemContextMenu.Instance = Asleep<GUIItemContextMenu>();
-		new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-		// The walking controller needs the ragdoll, and the needs run on their own: what hunting
-		// reads is whether the player runs or sleeps.
-		GameScene.Player.gameObject.SetActive(false);
-		var walking = GameScene.Player.gameObject.AddComponent<InputBasedMovementController>();
-		var physiology = GameScene.Player.gameObject.AddComponent<Physiology>();
-		walking.enabled = physiology.enabled = false;
-		GameScene.Player.gameObject.SetActive(true);
-		SceneData.Set(GameScene.Player, "InputBasedMovementController", walking);
-		SceneData.Set(GameScene.Player, "Physiology", physiology);
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
+		GUIItemContextMenu.Instance = GameScene.Asleep<GUIItemContextMenu>();
 		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
 		var gui = GUIManager.Instance;
 		var canvas = GUIInteractions.Instance.transform.parent.gameObject;
-		var grabber = Fill(Asleep<GUIItemGrabber>());
+		var grabber = Fill(GameScene.Asleep<GUIItemGrabber>());
 		grabber.transform.SetParent(canvas.transform);
 		grabber.gameObject.SetActive(true);
-		var crosshair = Fill(Child(canvas, "Crosshair").AddComponent<GUICrosshairGun>());
+		var crosshair = Fill(GameScene.UIChild(canvas, "Crosshair").AddComponent<GUICrosshairGun>());
 		foreach (string arm in new[] { "_top", "_right", "_down", "_left" })
 			((Component)SceneData.Get(crosshair, arm)).gameObject.AddComponent<Image>();
 		crosshair.StartInit();
 		SceneData.Set(gui, "_guiCrosshairGun", crosshair);
 		var windows = new GUIWindow[] { Window<GUIInventory>(canvas, "Inventory"), Window<GUISlaughter>(canvas, "Slaughter"), Window<GUIAmountSlider>(canvas, "AmountSlider", false), Window<GUIShop>(canvas, "Shop", false) };
 		SceneData.Set(gui, "_gUIItemContextMenu", GUIItemContextMenu.Instance);
-		SceneData.Set(windows[0], "m_OptionButtons", new[] { Child(windows[0].gameObject, "Option0"), Child(windows[0].gameObject, "Option1") }.Select(o => o.AddComponent<Button>().gameObject).ToArray());
+		SceneData.Set(windows[0], "m_OptionButtons", new[] { GameScene.UIChild(windows[0].gameObject, "Option0"), GameScene.UIChild(windows[0].gameObject, "Option1") }.Select(o => o.AddComponent<Button>().gameObject).ToArray());
 		SceneData.Set(gui, "_inventory", windows[0]);
 		SceneData.Set(gui, "_guiSlaughter", windows[1]);
 		SceneData.Set(gui, "_guiAmountSlider", windows[2]);
@@ -243,24 +228,24 @@ public class HuntingTests
 		((List<GUIWindow>)SceneData.Get(gui, "_allWindows")).AddRange(windows);
 		foreach (var panel in new[] { "m_ReadyToWork", "m_Progress" })
 		{
-			var results = Child((GameObject)SceneData.Get(windows[1], panel), "Results");
-			Child(Child(results, "TopBar"), "Label").AddComponent<TextMeshProUGUI>();
-			Child(results, "FabTimeValue").AddComponent<TextMeshProUGUI>();
-			Child(results, "Cancel").AddComponent<ControllerNavigationElement>();
-			Child(results, "Resume").AddComponent<ControllerNavigationElement>();
-			var items = Child(results, "Items");
+			var results = GameScene.UIChild((GameObject)SceneData.Get(windows[1], panel), "Results");
+			GameScene.UIChild(GameScene.UIChild(results, "TopBar"), "Label").AddComponent<TextMeshProUGUI>();
+			GameScene.UIChild(results, "FabTimeValue").AddComponent<TextMeshProUGUI>();
+			GameScene.UIChild(results, "Cancel").AddComponent<ControllerNavigationElement>();
+			GameScene.UIChild(results, "Resume").AddComponent<ControllerNavigationElement>();
+			var items = GameScene.UIChild(results, "Items");
 			for (int i = 0; i < 2; i++)
 			{
-				var item = Child(items, "Item" + i);
-				Child(item, "Icon").AddComponent<Image>();
-				Child(item, "Amount").AddComponent<TextMeshProUGUI>();
+				var item = GameScene.UIChild(items, "Item" + i);
+				GameScene.UIChild(item, "Icon").AddComponent<Image>();
+				GameScene.UIChild(item, "Amount").AddComponent<TextMeshProUGUI>();
 			}
 		}
 	}
 
 	static T Window<T>(GameObject canvas, string name, bool fill = true) where T : GUIWindow
 	{
-		var go = Child(canvas, name);
+		var go = GameScene.UIChild(canvas, name);
 		go.SetActive(false);
 		go.AddComponent<ControllerNavigation>();
 		var window = go.AddComponent<T>();
@@ -280,33 +265,17 @@ public class HuntingTests
 				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
 					continue;
 				if (field.FieldType == typeof(GameObject))
-					field.SetValue(ui, Child(ui.gameObject, field.Name));
+					field.SetValue(ui, GameScene.UIChild(ui.gameObject, field.Name));
 				else if (field.FieldType.IsArray)
 					field.SetValue(ui, Array.CreateInstance(field.FieldType.GetElementType(), 0));
 				else if (typeof(Component).IsAssignableFrom(field.FieldType))
 				{
-					var part = Child(ui.gameObject, field.Name).AddComponent(field.FieldType);
+					var part = GameScene.UIChild(ui.gameObject, field.Name).AddComponent(field.FieldType);
 					field.SetValue(ui, part);
 					if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth > 0)
 						Fill(mb, depth - 1);
 				}
 			}
 		return ui;
-	}
-
-	internal static T Asleep<T>() where T : Component => (T)Asleep(typeof(T));
-
-	static Component Asleep(Type type)
-	{
-		var go = new GameObject(type.Name);
-		go.SetActive(false);
-		return go.AddComponent(type);
-	}
-
-	internal static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name, typeof(RectTransform));
-		go.transform.SetParent(parent.transform, false);
-		return go;
 	}
 }
