@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -210,10 +208,10 @@ public class HuntingTests
 		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
 		var gui = GUIManager.Instance;
 		var canvas = GUIInteractions.Instance.transform.parent.gameObject;
-		var grabber = Fill(GameScene.Asleep<GUIItemGrabber>());
+		var grabber = GameScene.Fill(GameScene.Asleep<GUIItemGrabber>(), 2);
 		grabber.transform.SetParent(canvas.transform);
 		grabber.gameObject.SetActive(true);
-		var crosshair = Fill(GameScene.UIChild(canvas, "Crosshair").AddComponent<GUICrosshairGun>());
+		var crosshair = GameScene.Fill(GameScene.UIChild(canvas, "Crosshair").AddComponent<GUICrosshairGun>(), 2);
 		foreach (string arm in new[] { "_top", "_right", "_down", "_left" })
 			((Component)SceneData.Get(crosshair, arm)).gameObject.AddComponent<Image>();
 		crosshair.StartInit();
@@ -250,32 +248,8 @@ public class HuntingTests
 		go.AddComponent<ControllerNavigation>();
 		var window = go.AddComponent<T>();
 		if (fill)
-			Fill(window, 1);
+			GameScene.Fill(window, 1);
 		window.StartInit();
 		return window;
-	}
-
-	// A UI script's unset serialized references, each to a child of its own, the game's own scripts
-	// filled in turn, and its arrays empty.
-	internal static T Fill<T>(T ui, int depth = 2) where T : MonoBehaviour
-	{
-		for (Type t = ui.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-			{
-				if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(ui) != null)
-					continue;
-				if (field.FieldType == typeof(GameObject))
-					field.SetValue(ui, GameScene.UIChild(ui.gameObject, field.Name));
-				else if (field.FieldType.IsArray)
-					field.SetValue(ui, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-				else if (typeof(Component).IsAssignableFrom(field.FieldType))
-				{
-					var part = GameScene.UIChild(ui.gameObject, field.Name).AddComponent(field.FieldType);
-					field.SetValue(ui, part);
-					if (part is MonoBehaviour mb && field.FieldType.Assembly == typeof(Player).Assembly && depth > 0)
-						Fill(mb, depth - 1);
-				}
-			}
-		return ui;
 	}
 }
