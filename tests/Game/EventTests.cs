@@ -5,14 +5,6 @@ using Xunit;
 
 public class EventTests
 {
-	static GameObject Child(GameObject parent, string name, bool active)
-	{
-		var go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.SetActive(active);
-		return go;
-	}
-
 	// A thunder strike by date (11:00:10) flashes its light and shows its effect when the clock passes
 	// its hour, the light off after 0.1 s, the effect after 1 s; before the hour nothing fires. A seasonal
 	// event of June, 18:00 to 20:59, starts at its hourly check within them and ends after them.
@@ -25,7 +17,8 @@ public class EventTests
 		var go = new GameObject("ThunderStrike");
 		go.SetActive(false);
 		var thunder = go.AddComponent<ThunderStrikeEvent>();
-		GameObject effect = Child(go, "Effect", true), light = Child(go, "Light", false);
+		GameObject effect = GameScene.Child(go, "Effect"), light = GameScene.Child(go, "Light");
+		light.SetActive(false);
 		SceneData.Set(thunder, "_thunderStrikeEffect", effect);
 		SceneData.Set(thunder, "_light", light);
 		SceneData.Set(thunder, "_thunderStrikeAudio", go.AddComponent<AudioSource>());
