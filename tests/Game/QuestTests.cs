@@ -31,8 +31,8 @@ public class QuestTests
 		new GameObject("Highlighted").AddComponent<CanvasGroup>().transform.SetParent(offset.transform, false);
 		var title = new GameObject("Normal").AddComponent<TextMeshProUGUI>();
 		title.transform.SetParent(offset.transform, false);
-		SceneData.Set(MarketTests.Filled(line.AddComponent<GUIQuestLogLine>()), "m_Names", new[] { title });
-		var log = MarketTests.Filled(MarketTests.Asleep<GUIQuestLog>());
+		SceneData.Set(GameScene.Fill(line.AddComponent<GUIQuestLogLine>()), "m_Names", new[] { title });
+		var log = GameScene.Fill(GameScene.Asleep<GUIQuestLog>());
 		SceneData.Set(log, "m_QuestLogLinePrefab", line);
 		SceneData.Set(GUIManager.Instance, "_guiQuestLog", log);
 	}
@@ -44,9 +44,7 @@ public class QuestTests
 	public void NewGameQuestsCompleteOnTheirEventsAndPay()
 	{
 		GameScene.Open();
-		SceneData.Set(GameScene.Inventory, "m_RandomUseSounds", new[] { new AudioClip() });
 		GameManager.Instance.CurrentCheckpoint = Checkpoint.Cutscene_EndOfTutorial;
-		GameScene.Inactive<GUIQuestNotifier>("QuestNotifier");
 		QuestLog();
 		var apple = GameScene.Kind("Apple");
 
