@@ -49,7 +49,7 @@ public class NpcTests
 	// The conversation window, opened for the villager as the player's talk opens it.
 	static void Talk(AINPC npc)
 	{
-		var window = MarketTests.Filled(MarketTests.Asleep<GUINPCInteraction>());
+		var window = GameScene.Fill(GameScene.Asleep<GUINPCInteraction>());
 		window.gameObject.AddComponent<ControllerNavigation>();
 		window.gameObject.AddComponent<RectTransform>();
 		var button = SceneData.CreatePrefab("ListButton");
@@ -63,7 +63,7 @@ public class NpcTests
 		SceneData.Set(window, "m_ListButtonPrefab", button);
 		SceneData.Set(GameScene.Inactive<RaceManager>("RaceManager"), "m_AllRaces", new Race[0]);
 		SceneData.Set(GUIManager.Instance, "_guiNPCInteraction", window);
-		GUIRacing.Instance = MarketTests.Filled(MarketTests.Asleep<GUIRacing>());
+		GUIRacing.Instance = GameScene.Fill(GameScene.Asleep<GUIRacing>());
 		window.StartInit();
 		GUIManager.Instance.OpenNPCInteractionsWindow(npc);
 	}
@@ -72,10 +72,10 @@ public class NpcTests
 	// fills, the NPC buffer that names her and the messages her chores send.
 	static Item Household(AINPC wife, ItemData fuel)
 	{
-		var buffer = MarketTests.Asleep<NPCDelayedBuffer>();
+		var buffer = GameScene.Asleep<NPCDelayedBuffer>();
 		NPCDelayedBuffer.Instance = buffer;
 		SceneData.Set(buffer, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = wife.gameObject, NPCName = "Maria" } });
-		SceneData.Set(GUIManager.Instance, "_guiTwitter", MarketTests.Filled(MarketTests.Asleep<GUITwitter>()));
+		SceneData.Set(GUIManager.Instance, "_guiTwitter", GameScene.Fill(GameScene.Asleep<GUITwitter>()));
 		SceneData.Set(GUIManager.Instance.GUITwitter, "_categoriesSprites", new GUITwitter.CategorySprite[0]);
 		var home = new GameObject("HomePosition");
 		SceneData.Set(GameScene.Inactive<AnimalsManager>("AnimalsManager"), "_homePosition", home.transform);
@@ -113,9 +113,6 @@ public class NpcTests
 	static void FightScene(AINPC npc)
 	{
 		PhysiologyTests.Body();
-		GameScene.Player.gameObject.SetActive(false);
-		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>().enabled = false;
-		GameScene.Player.gameObject.SetActive(true);
 		var body = new GameObject("Body");
 		foreach (string part in new[] { "Tank_top", "Underwear_bottoms" })
 			new GameObject(part).transform.SetParent(body.transform, false);
@@ -139,7 +136,7 @@ public class NpcTests
 			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFightSmall", null));
 		});
 		SceneData.Set(SaveFileManager.Instance.LoadAssetsFromResource, "_other", other);
-		var fightBar = MarketTests.Filled(MarketTests.Asleep<GUIFight>());
+		var fightBar = GameScene.Fill(GameScene.Asleep<GUIFight>());
 		SceneData.Set(GUIManager.Instance, "GUIFight", fightBar);
 		GameScene.Inactive<BarManager>("BarManager");
 	}
@@ -151,7 +148,6 @@ public class NpcTests
 	public void GiftsFightsAndTasksMoveRelations()
 	{
 		GameScene.Open();
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		var flowers = GameScene.Kind("Flowers");
 		var brandy = GameScene.Kind("Brandy");
 		AINPC npc = Villager("Maria_PGR", new Ingredient(flowers, 40f), new Ingredient(brandy, 15f));
