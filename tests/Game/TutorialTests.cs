@@ -19,7 +19,7 @@ public class TutorialTests
 			layout.transform.SetParent(go.transform, false);
 			SceneData.Set(layout, "_animators", new List<Animator>());
 		}
-		var panel = MarketTests.Filled(go.AddComponent<TutorialGUI>());
+		var panel = GameScene.Fill(go.AddComponent<TutorialGUI>());
 		go.SetActive(true);
 		new GameObject("TutorialManager").AddComponent<TutorialManager>();
 		return panel;
@@ -38,8 +38,8 @@ public class TutorialTests
 		go.SetActive(false);
 		go.AddComponent<CanvasGroup>();
 		go.AddComponent<ControllerNavigation>();
-		var window = MarketTests.Filled(go.AddComponent<GUIKnowledgeBase>());
-		MarketTests.Filled((TutorialLayoutSlides)SceneData.Get(window, "m_SlideLayout"));
+		var window = GameScene.Fill(go.AddComponent<GUIKnowledgeBase>());
+		GameScene.Fill((TutorialLayoutSlides)SceneData.Get(window, "m_SlideLayout"));
 		SceneData.Set(window, "m_ListButtonPrefab", button);
 		window.Init();
 		return window;
@@ -52,9 +52,6 @@ public class TutorialTests
 	public void StepsAdvanceOnTheirEventsAndTopicsUnlock()
 	{
 		GameScene.Open();
-		GameScene.Player.gameObject.SetActive(false);
-		GameScene.Player.gameObject.AddComponent<InputBasedMovementController>().enabled = false;
-		GameScene.Player.gameObject.SetActive(true);
 		TutorialGUI panel = TutorialPanel("WelcomeScreen", "Mouse");
 		GameScene.Frames(1);
 		var steps = new Queue<TutorialManager.TutorialConditionInfo>();
@@ -90,38 +87,32 @@ public class TutorialTests
 	static GameManager Directors()
 	{
 		PhysiologyTests.Body();
-		MarketTests.Filled(GUIManager.Instance.Map);
-		SceneData.Set(GUIManager.Instance, "_inventory", MarketTests.Filled(MarketTests.Asleep<GUIInventory>()));
-		// The player's walking and inverse-kinematics parts, which a new day resets.
+		GameScene.Fill(GUIManager.Instance.Map);
+		SceneData.Set(GUIManager.Instance, "_inventory", GameScene.Fill(GameScene.Asleep<GUIInventory>()));
+		// The walking's camera point and the player's inverse-kinematics parts, which a new day resets.
 		Player player = GameScene.Player;
+		SceneData.Set(player.InputBasedMovementController, "m_tCameraFollow", new GameObject("CameraFollow").transform);
 		player.gameObject.SetActive(false);
-		var walking = player.gameObject.AddComponent<InputBasedMovementController>();
-		walking.enabled = false;
-		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
-		SceneData.Set(player, "InputBasedMovementController", walking);
 		player.FinalIkInteractionSystem = player.gameObject.AddComponent<RootMotion.FinalIK.InteractionSystem>();
 		player.FinalIkGrounder = player.gameObject.AddComponent<RootMotion.FinalIK.Grounder>();
 		player.gameObject.SetActive(true);
 		var puppet = new GameObject("Puppet");
 		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.AddComponent<RootMotion.Dynamics.PuppetMaster>());
 		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.AddComponent<RootMotion.Dynamics.BehaviourPuppet>());
-		// The camera's target and dolly ride as the asleep camera controller would find them on waking
-		// (its ride runs nowhere here: the test calls its stops), the intro's camera profile, the date
-		// card, and the windows the game manager hooks.
-		var target = new GameObject("CameraTarget").AddComponent<CameraTarget>();
-		SceneData.Set(target, "_follow", GameScene.Player.transform);
-		SceneData.Set(CameraController.Instance, "_target", target);
+		// The camera's dolly ride as the asleep camera controller would find it on waking (its ride runs
+		// nowhere here: the test calls its stops), the intro's camera profile, the date card, and the
+		// windows the game manager hooks.
 		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
 		Engine.RegisterResource("CameraProfiles/Sleeping", SceneData.CreateAsset<CameraProfile>("Sleeping", null));
-		var printer = MarketTests.Filled(MarketTests.Asleep<DatePrinter>());
+		var printer = GameScene.Fill(GameScene.Asleep<DatePrinter>());
 		var dates = new CanvasGroup[9];
 		for (int i = 0; i < dates.Length; i++)
 			dates[i] = new GameObject("Day" + i).AddComponent<CanvasGroup>();
 		SceneData.Set(printer, "m_Dates", dates);
 		SceneData.Set(GUIManager.Instance, "_datePrinter", printer);
 		printer.gameObject.SetActive(true);
-		SceneData.Set(GUIManager.Instance, "_mainMenu", MarketTests.Asleep<GUIMainMenu>());
-		SceneData.Set(GUIManager.Instance, "_thankYou", MarketTests.Asleep<GUIThankYou>());
+		SceneData.Set(GUIManager.Instance, "_mainMenu", GameScene.Asleep<GUIMainMenu>());
+		SceneData.Set(GUIManager.Instance, "_thankYou", GameScene.Asleep<GUIThankYou>());
 
 		var go = new GameObject("GameManager");
 		go.SetActive(false);
@@ -139,7 +130,7 @@ public class TutorialTests
 		// the barn; the free-roam day also its field, terrain and loose items, the sleeping places
 		// and the windows and parts it unlocks.
 		var pig = Pig();
-		var barn = MarketTests.Asleep<BarnManager>();
+		var barn = GameScene.Asleep<BarnManager>();
 		foreach (DayDirector day in new DayDirector[] { manager.Day00, manager.Day05 })
 		{
 			SceneData.Set(day, "playerStartingPosition", new GameObject("PlayerStart").transform);
@@ -161,7 +152,7 @@ public class TutorialTests
 		new GameObject("TerrainManager").AddComponent<TerrainManager>();
 		new GameObject("AstarPath").AddComponent<AstarPath>();
 		SceneData.Set(manager.DayTutorial, "_placesToSleep", new PlaceToSleep[0]);
-		SceneData.Set(GUIManager.Instance, "_guiBuilding", MarketTests.Asleep<GUIBuilding>());
+		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Asleep<GUIBuilding>());
 		GameScene.Player.gameObject.SetActive(false);
 		var alcoholism = GameScene.Player.gameObject.AddComponent<Alcoholism>();
 		foreach (string curve in new[] { "m_cNeedToDrinkOverIntensity", "m_cLiverDamageOveralcoholLevel" })
@@ -180,7 +171,6 @@ public class TutorialTests
 	// Fluffy the pig, alive in the farm as the animals are.
 	static AIFluffy Pig()
 	{
-		new GameObject("AIHealthManager").AddComponent<AIHealthManager>();
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
 		var paths = new GameObject("AStarPathManager");
 		paths.SetActive(false);
