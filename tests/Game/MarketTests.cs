@@ -39,10 +39,6 @@ public class MarketTests
 		return shop;
 	}
 
-	// What the files still being written call; GameScene.Asleep and GameScene.Fill are the helpers.
-	internal static T Asleep<T>() where T : Component => GameScene.Asleep<T>();
-	internal static T Filled<T>(T ui) where T : MonoBehaviour => GameScene.Fill(ui);
-
 	// Selling pays the market price and buying costs it plus the base price; many sold of one good
 	// lower its price at the next period. Refused: no money, nothing affordable.
 	[Fact]
