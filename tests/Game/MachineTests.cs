@@ -15,7 +15,6 @@ public class MachineTests
 		Machines.Driving();
 		ItemData fuel = GameScene.Kind("Fuel"), bolts = GameScene.Kind("Bolts");
 		Tractor tractor = Machines.Tractor(GameScene.Asleep("Tractor"), fuel);
-		SceneData.Set(tractor, "m_bOldTractorQuest", false);
 		GameObject engine = Machines.Repairable(tractor.gameObject, bolts, 2);
 		tractor.gameObject.SetActive(true);
 		GameScene.Frames(2);
