@@ -119,13 +119,8 @@ public class AnimalTests
 	// gives the empty bucket to hold.
 	static ItemData MilkingScene()
 	{
-		var puppet = new GameObject("Puppet", typeof(RootMotion.Dynamics.PuppetMaster), typeof(RootMotion.Dynamics.BehaviourPuppet));
-		puppet.transform.SetParent(GameScene.Player.transform);
-		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.GetComponent<RootMotion.Dynamics.PuppetMaster>());
-		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.GetComponent<RootMotion.Dynamics.BehaviourPuppet>());
-		var walking = GameScene.Player.InputBasedMovementController;
-		SceneData.Set(walking, "m_tCameraFollow", new GameObject("CameraFollow").transform);
-		walking.enabled = true;
+		GameScene.Ragdoll();
+		GameScene.Player.InputBasedMovementController.enabled = true;
 		SceneData.Set(GUIManager.Instance, "_guiMap", GameScene.Inactive<GUIMap>("GUIMap"));
 		SceneData.Set(GUIManager.Instance, "_guiBuilding", GameScene.Inactive<GUIBuilding>("GUIBuilding"));
 		var crops = GameScene.Inactive<CropManager>("CropManager");

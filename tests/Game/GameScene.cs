@@ -208,6 +208,17 @@ static class GameScene
 		Engine.Run(frames);
 	}
 
+	// The player's ragdoll (the puppet and its behaviour) and the point the camera follows, which the
+	// walking takes up when a job wakes it.
+	public static void Ragdoll()
+	{
+		var puppet = new GameObject("Puppet");
+		puppet.transform.SetParent(Player.transform);
+		SceneData.Set(Player, "_puppetMaster", puppet.AddComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(Player, "_puppetBehaviour", puppet.AddComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		SceneData.Set(Player.InputBasedMovementController, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+	}
+
 	static void BuildPlayer(GameObject go)
 	{
 		go.AddComponent<Animator>();

@@ -53,9 +53,9 @@ public class InteractionTests
 		SceneData.Set(physiologyBars.AddComponent<GUIPhysiology>(), "m_DreamHints", new TextMeshProUGUI[0]);
 		SceneData.Set(GUIManager.Instance, "_guiPhysiologyAndHealth", physiologyBars);
 
-		// The ragdoll that a teleport moves, and the effect the asleep camera controller would have
-		// found on waking.
-		SceneData.Set(GameScene.Player, "_puppetMaster", new GameObject("Puppet").AddComponent<RootMotion.Dynamics.PuppetMaster>());
+		// The ragdoll that a teleport moves and the walking wakes with, and the effect the asleep camera
+		// controller would have found on waking.
+		GameScene.Ragdoll();
 		SceneData.Set(CameraController.Instance, "_cameraDollyEffect", CameraController.Instance.gameObject.AddComponent<CameraDollyEffect>());
 		return bed;
 	}

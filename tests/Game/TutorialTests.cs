@@ -89,16 +89,13 @@ public class TutorialTests
 		PhysiologyTests.Body();
 		GameScene.Fill(GUIManager.Instance.Map);
 		SceneData.Set(GUIManager.Instance, "_inventory", GameScene.Fill(GameScene.Asleep<GUIInventory>()));
-		// The walking's camera point and the player's inverse-kinematics parts, which a new day resets.
+		// The player's ragdoll, the walking's camera point and inverse-kinematics parts, which a new day resets.
 		Player player = GameScene.Player;
-		SceneData.Set(player.InputBasedMovementController, "m_tCameraFollow", new GameObject("CameraFollow").transform);
+		GameScene.Ragdoll();
 		player.gameObject.SetActive(false);
 		player.FinalIkInteractionSystem = player.gameObject.AddComponent<RootMotion.FinalIK.InteractionSystem>();
 		player.FinalIkGrounder = player.gameObject.AddComponent<RootMotion.FinalIK.Grounder>();
 		player.gameObject.SetActive(true);
-		var puppet = new GameObject("Puppet");
-		SceneData.Set(GameScene.Player, "_puppetMaster", puppet.AddComponent<RootMotion.Dynamics.PuppetMaster>());
-		SceneData.Set(GameScene.Player, "_puppetBehaviour", puppet.AddComponent<RootMotion.Dynamics.BehaviourPuppet>());
 		// The camera's dolly ride as the asleep camera controller would find it on waking (its ride runs
 		// nowhere here: the test calls its stops), the intro's camera profile, the date card, and the
 		// windows the game manager hooks.
