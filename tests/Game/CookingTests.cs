@@ -140,6 +140,8 @@ public class CookingTests
 			SceneData.Set(gui, "_guiKitchen", windows[1]);
 			SceneData.Set(gui, "_guiContainerWindow", windows[2]);
 			SceneData.Set(gui, "_guiAnimalFoodContainer", windows[3]);
+			// The item-info panel the inventory shows is a window of its own, which the manager starts too.
+			windows = new List<GUIWindow>(windows) { (GUIWindow)SceneData.Get(windows[0], "_guiItemInfo") }.ToArray();
 			((List<GUIWindow>)SceneData.Get(gui, "_allWindows")).AddRange(windows);
 			foreach (var w in windows)
 				w.StartInit();
