@@ -184,6 +184,8 @@ static class GameScene
 		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
 		var projector = field.AddComponent<FieldProjector>();
 		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		// The terrain below the field, which a cast down from its corner finds.
+		SceneData.Set(projector, "m_Terrain", new GameObject("Terrain").AddComponent<Terrain>());
 		new GameObject("GrowingPlants").transform.SetParent(go.transform);
 		var crops = go.AddComponent<CropManager>();
 		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
