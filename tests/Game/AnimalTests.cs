@@ -308,7 +308,6 @@ public class AnimalTests
 	static AnimalsManager Farm(params GameObject[] homeAnimals)
 	{
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", c => c.ListOfPrefabs.AddRange(homeAnimals)));
-		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
 		new GameObject("TimeSlicerAnimals").AddComponent<TimeSlicerAnimals>();
 		var states = new GameObject("KazioStates");
 		states.SetActive(false);

@@ -136,6 +136,8 @@ static class GameScene
 		foreach (var root in ms_Roots)
 			root.SetActive(true);
 		SaveFileManager.Instance.ItemDatas.Add(Inventory.Backpack.ItemData);
+		// The other prefabs the save system hands out: the gunk an animal leaves.
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
 		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, true);
 		Engine.Run(1);
 		// Registered once the player's start has applied the settings, which would need the

@@ -79,7 +79,7 @@ public class HuntingTests
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), GameScene.Asleep(days[i].Name).AddComponent(days[i]));
-		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new MoralityAction[0]);
+		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new[] { new MoralityAction { m_iType = MoralityActionType.KillAnimalWithTrap, m_iInfluence = -1 } });
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
