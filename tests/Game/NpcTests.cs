@@ -129,7 +129,10 @@ public class NpcTests
 			p.SuccessPunch = new System.Collections.Generic.List<AudioClip>();
 			p.FailPunch = new System.Collections.Generic.List<AudioClip>();
 		});
+		// The camera the fight moves into the scene wakes there: its crosshair and the intro's ride points.
 		CameraController.Instance.gameObject.AddComponent<MilkShake.Shaker>();
+		SceneData.Set(CameraController.Instance, "_crosshair", new GameObject("Crosshair"));
+		new GameObject("IntroStoryCamPoints");
 		var other = SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c =>
 		{
 			c.ListShakePresets.Add(SceneData.CreateAsset<MilkShake.ShakePreset>("PunchFight", null));
