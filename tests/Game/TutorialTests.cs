@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -20,6 +21,10 @@ public class TutorialTests
 			SceneData.Set(layout, "_animators", new List<Animator>());
 		}
 		var panel = GameScene.Fill(go.AddComponent<TutorialGUI>());
+		// The labels the panel shows sit in its layouts.
+		foreach (Transform child in go.transform.Cast<Transform>().ToArray())
+			if (!child.GetComponent<TutorialLayout>())
+				child.SetParent(go.transform.GetChild(0), false);
 		go.SetActive(true);
 		new GameObject("TutorialManager").AddComponent<TutorialManager>();
 		return panel;
