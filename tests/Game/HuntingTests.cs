@@ -206,6 +206,8 @@ public class HuntingTests
 		SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
 		GUIItemContextMenu.Instance = GameScene.Asleep<GUIItemContextMenu>();
 		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
+		// The first-person profile the camera goes back to when the gun is put away.
+		SceneData.Set(CameraController.Instance, "_fpp", ScriptableObject.CreateInstance<CameraProfile>());
 		var gui = GUIManager.Instance;
 		var canvas = GUIInteractions.Instance.transform.parent.gameObject;
 		var grabber = GameScene.Fill(GameScene.Asleep<GUIItemGrabber>(), 2);
