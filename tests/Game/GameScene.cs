@@ -30,10 +30,11 @@ static class GameScene
 	{
 		Launch.FirstRun();
 		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, false);
-		// What the title scene leaves to the game scene: its controller support, Steam, the settings
+		// What the title scene leaves to the game scene: its controller support, Steam, the quit manager, the settings
 		// and the version.
 		Inactive<ControllerSupport>("ControllerSupport");
 		new GameObject("SteamManager").AddComponent<SteamManager>();
+		new GameObject("QuitManager").AddComponent<QuitManager>();
 		new Settings();
 		Version.Instance = new Version(JsonUtility.FromJson<Version.VersionData>(Resources.Load<TextAsset>("VersionData").text), "", Version.VersionID.Steam);
 		ms_Roots.Clear();

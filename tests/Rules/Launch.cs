@@ -42,6 +42,7 @@ static class Launch
 		GameManager.ms_iMode = GameManager.Mode.Default;
 		GameManager.ms_sSelectedSavefileName = "";
 		CustomModeManager.CustomModeActivated = false;
+		QuitManager.SetIsApplicationQuitting = false;
 	}
 
 	public static void ToMenu()

@@ -85,6 +85,8 @@ namespace UnityEngine.StandIn
 
 		public static void Reset()
 		{
+			// The last run ends as a program does: its scripts hear of the quit before the scene is torn down.
+			if (!QuitRequested) LifeCycle.ApplicationQuit();
 			World.DestroyAll();
 			LifeCycle.Clear();
 			Coroutines.Clear();
