@@ -30,10 +30,11 @@ static class GameScene
 	{
 		Launch.FirstRun();
 		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, false);
-		// What the title scene leaves to the game scene: its controller support, Steam, the settings
+		// What the title scene leaves to the game scene: its controller support, Steam, the quit manager, the settings
 		// and the version.
 		Inactive<ControllerSupport>("ControllerSupport");
 		new GameObject("SteamManager").AddComponent<SteamManager>();
+		new GameObject("QuitManager").AddComponent<QuitManager>();
 		new Settings();
 		Version.Instance = new Version(JsonUtility.FromJson<Version.VersionData>(Resources.Load<TextAsset>("VersionData").text), "", Version.VersionID.Steam);
 		ms_Roots.Clear();
@@ -136,6 +137,8 @@ static class GameScene
 		foreach (var root in ms_Roots)
 			root.SetActive(true);
 		SaveFileManager.Instance.ItemDatas.Add(Inventory.Backpack.ItemData);
+		// The other prefabs the save system hands out: the gunk an animal leaves.
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Other", c => c.ListOfPrefabs.Add(SceneData.CreatePrefab("Gunk"))));
 		Engine.RunInitializeOnLoadMethods(typeof(Player).Assembly, true);
 		Engine.Run(1);
 		// Registered once the player's start has applied the settings, which would need the
@@ -184,6 +187,8 @@ static class GameScene
 		field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
 		var projector = field.AddComponent<FieldProjector>();
 		SceneData.Set(projector, "m_iSowCropsChance", 0);
+		// The terrain below the field, which a cast down from its corner finds.
+		SceneData.Set(projector, "m_Terrain", new GameObject("Terrain").AddComponent<Terrain>());
 		new GameObject("GrowingPlants").transform.SetParent(go.transform);
 		var crops = go.AddComponent<CropManager>();
 		var marker = SceneData.CreatePrefab("CellAreaMarker").AddComponent<CropCellMarker>();
@@ -206,6 +211,17 @@ static class GameScene
 	public static void Frames(int frames)
 	{
 		Engine.Run(frames);
+	}
+
+	// The player's ragdoll (the puppet and its behaviour) and the point the camera follows, which the
+	// walking takes up when a job wakes it.
+	public static void Ragdoll()
+	{
+		var puppet = new GameObject("Puppet");
+		puppet.transform.SetParent(Player.transform);
+		SceneData.Set(Player, "_puppetMaster", puppet.AddComponent<RootMotion.Dynamics.PuppetMaster>());
+		SceneData.Set(Player, "_puppetBehaviour", puppet.AddComponent<RootMotion.Dynamics.BehaviourPuppet>());
+		SceneData.Set(Player.InputBasedMovementController, "m_tCameraFollow", new GameObject("CameraFollow").transform);
 	}
 
 	static void BuildPlayer(GameObject go)

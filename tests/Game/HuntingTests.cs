@@ -79,7 +79,7 @@ public class HuntingTests
 		var days = new[] { typeof(FirstDayDirector), typeof(SecondDayDirector), typeof(ThirdDayDirector), typeof(FourthDayDirector), typeof(FifthDayDirector) };
 		for (int i = 0; i < days.Length; i++)
 			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), GameScene.Asleep(days[i].Name).AddComponent(days[i]));
-		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new MoralityAction[0]);
+		SceneData.Set(GameScene.Player.gameObject.AddComponent<MoralitySystem>(), "m_AllActions", new[] { new MoralityAction { m_iType = MoralityActionType.KillAnimalWithTrap, m_iInfluence = -1 } });
 		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Home Animals", null));
 		var go = new GameObject("AnimalsManager");
 		go.SetActive(false);
@@ -206,6 +206,8 @@ public class HuntingTests
 		SceneData.Set(GUIKnowledgeBase.Instance, "m_bStopShowing", true);
 		GUIItemContextMenu.Instance = GameScene.Asleep<GUIItemContextMenu>();
 		Engine.RegisterResource("CameraProfiles/GunFPP", ScriptableObject.CreateInstance<CameraProfile>());
+		// The first-person profile the camera goes back to when the gun is put away.
+		SceneData.Set(CameraController.Instance, "_fpp", ScriptableObject.CreateInstance<CameraProfile>());
 		var gui = GUIManager.Instance;
 		var canvas = GUIInteractions.Instance.transform.parent.gameObject;
 		var grabber = GameScene.Fill(GameScene.Asleep<GUIItemGrabber>(), 2);
