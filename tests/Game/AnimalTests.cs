@@ -263,33 +263,8 @@ public class AnimalTests
 	static GameObject Animal<T>(string name, AIBasic.Sex sex, ItemData food, bool small = true) where T : AIAnimal2_0
 	{
 		var prefab = SceneData.CreatePrefab(name);
-		prefab.AddComponent<Animator>();
-		prefab.AddComponent<Rigidbody>();
-		prefab.AddComponent<AudioSource>();
-		prefab.AddComponent<Pathfinding.Seeker>();
-		SceneData.Set(prefab.AddComponent<CustomAIPath>(), "_pointRaycast", prefab.transform);
-		SceneData.Set(prefab.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
-		var debug = new GameObject("DebugState");
-		debug.transform.SetParent(prefab.transform);
-		debug.SetActive(false);
-		debug.AddComponent<DebugAnimalState>();
-		var health = prefab.AddComponent<AIHealth>();
-		SceneData.Set(health, "_maxHP", 100);
-		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
-		{
-			var go = new GameObject(part.Name);
-			go.transform.SetParent(prefab.transform);
-			go.AddComponent<BoxCollider>();
-			var bodyPart = go.AddComponent(part);
-			SceneData.Set(bodyPart, "_animalDamage", go.AddComponent<AnimalDamage>());
-			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
-		}
-		var animal = prefab.AddComponent<T>();
+		var animal = Body<T>(prefab, name, new[] { food }, small);
 		SceneData.Set(animal, "_sex", sex);
-		SceneData.Set(animal, "_dirtLevelMaterial", new object[0]);
-		SceneData.Set(animal, "_nameOfAnimal", name);
-		SceneData.Set(animal, "_favouriteFood", new[] { food });
-		SceneData.Set(animal, "_isSmall", small);
 		if (!small)
 		{
 			var stimpack = new GameObject("Stimpack", typeof(ParticleSystem));
@@ -302,6 +277,38 @@ public class AnimalTests
 			SceneData.Set(animal, "_stimpackParticles", stimpack.GetComponent<StimpackParticles>());
 		}
 		return prefab;
+	}
+
+	// An animal's parts on its object: movement, path, health with its body parts, and its script.
+	internal static T Body<T>(GameObject go, string name, ItemData[] food, bool small = true) where T : AIAnimal2_0
+	{
+		go.AddComponent<Animator>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<AudioSource>();
+		go.AddComponent<Pathfinding.Seeker>();
+		SceneData.Set(go.AddComponent<CustomAIPath>(), "_pointRaycast", go.transform);
+		SceneData.Set(go.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
+		var debug = new GameObject("DebugState");
+		debug.transform.SetParent(go.transform);
+		debug.SetActive(false);
+		debug.AddComponent<DebugAnimalState>();
+		var health = go.AddComponent<AIHealth>();
+		SceneData.Set(health, "_maxHP", 100);
+		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
+		{
+			var child = new GameObject(part.Name);
+			child.transform.SetParent(go.transform);
+			child.AddComponent<BoxCollider>();
+			var bodyPart = child.AddComponent(part);
+			SceneData.Set(bodyPart, "_animalDamage", child.AddComponent<AnimalDamage>());
+			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
+		}
+		var animal = go.AddComponent<T>();
+		SceneData.Set(animal, "_dirtLevelMaterial", new object[0]);
+		SceneData.Set(animal, "_nameOfAnimal", name);
+		SceneData.Set(animal, "_favouriteFood", food);
+		SceneData.Set(animal, "_isSmall", small);
+		return animal;
 	}
 
 	// What the farm holds for its animals: the managers, the wild animals' pools and the save categories.

@@ -199,32 +199,7 @@ public class TutorialTests
 
 		var go = new GameObject("Fluffy");
 		go.SetActive(false);
-		go.AddComponent<Animator>();
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<AudioSource>();
-		go.AddComponent<Pathfinding.Seeker>();
-		SceneData.Set(go.AddComponent<CustomAIPath>(), "_pointRaycast", go.transform);
-		SceneData.Set(go.AddComponent<AnimalDead>(), "m_Loot", new Ingredient[0]);
-		var debug = new GameObject("DebugState");
-		debug.transform.SetParent(go.transform);
-		debug.SetActive(false);
-		debug.AddComponent<DebugAnimalState>();
-		var health = go.AddComponent<AIHealth>();
-		SceneData.Set(health, "_maxHP", 100);
-		foreach (var part in new[] { typeof(HeadAnimal), typeof(TorsoAnimal), typeof(LegsAnimal) })
-		{
-			var body = new GameObject(part.Name);
-			body.transform.SetParent(go.transform);
-			body.AddComponent<BoxCollider>();
-			var bodyPart = body.AddComponent(part);
-			SceneData.Set(bodyPart, "_animalDamage", body.AddComponent<AnimalDamage>());
-			SceneData.Set(health, "_" + part.Name.Replace("Animal", "").ToLower(), bodyPart);
-		}
-		var pig = go.AddComponent<AIFluffy>();
-		SceneData.Set(pig, "_dirtLevelMaterial", new object[0]);
-		SceneData.Set(pig, "_nameOfAnimal", "Fluffy");
-		SceneData.Set(pig, "_favouriteFood", new ItemData[0]);
-		SceneData.Set(pig, "_isSmall", true);
+		var pig = AnimalTests.Body<AIFluffy>(go, "Fluffy", new ItemData[0]);
 		go.SetActive(true);
 		return pig;
 	}
