@@ -281,7 +281,7 @@ public class Shovel : Item
     /// <summary>
     /// Finds a vegetation instance on the choppable layer around the shovel. The search stops at
     /// the first instance that is not of type Objects or LargeObjects and reports null for it, so
-    /// only those two types are struck; otherwise the last inspected collider decides.
+    /// only those two types are struck; otherwise the first struck instance found is reported.
     /// </summary>
     void CheckForVegeStudioObject(out VegetationItemInstanceInfo vsInfo)
     {
@@ -304,6 +304,11 @@ public class Shovel : Item
                      vsInfo.VegetationType != VegetationType.LargeObjects)
             {
                 vsInfo = null;
+                return;
+            }
+
+            if (vsInfo != null)
+            {
                 return;
             }
         }
