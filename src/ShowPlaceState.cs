@@ -146,9 +146,9 @@ public class ShowPlaceState : BaseState
             Vector3 dirToPlayer = _player.transform.position;
             dirToPlayer.y = transform.position.y;
             Vector3 dirToPlayerNormalized = (dirToPlayer - transform.position).normalized;
-            // This dots the animal's world position, not a direction, with the player direction,
-            // so its sign depends on where in the world the animal is.
-            float dirToPlayerFromObjDot = Vector3.Dot(transform.position, dirToPlayerNormalized);
+            // This dots the animal's facing direction with the player direction, so a negative
+            // value means the player is behind it.
+            float dirToPlayerFromObjDot = Vector3.Dot(transform.forward, dirToPlayerNormalized);
 
             if (playerDistance > 6f && dirToPlayerFromObjDot < 0f)
                 _setOnAnimalCustomAIPathSpeed = _aIAnimal.WalkingSpeed;
@@ -170,7 +170,7 @@ public class ShowPlaceState : BaseState
                         _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
                     }
                 }
-                else if(playerDistance > _distanceBetweenWaitForPlayer && playerDistance < 20f)
+                else if(playerDistance > _distanceBetweenWaitForPlayer && playerDistance <= _distanceBetweenGoToPlayer)
                 {
                     _customAIPath.CanMove = false;
                     if (_customAIPath.CustomAnimationControl)
