@@ -532,12 +532,13 @@ public class SlaughterBench : CraftingStation, IInteractive, ITimeHasChangedList
     public void LoadInformation(string info)
     {
         string[] data = info.Split(':');
-        m_iMode = (Mode)int.Parse(data[0]);
         // "0" in place of a name means no animal was saved.
         if (data[1] != "0")
         {
             SetupCurrentAnimalFromData(data[1], data[2] == "1");
         }
+        // Set after the animal, whose placing leaves the bench ReadyToWork.
+        m_iMode = (Mode)int.Parse(data[0]);
 
         // Slot data only exists if an animal was restored above, because m_CurrentSlot is set by
         // OnAnimalPlaced.
@@ -585,7 +586,7 @@ public class SlaughterBench : CraftingStation, IInteractive, ITimeHasChangedList
         if (dead == null) { return; }
 
         
-        // OnAnimalPlaced below sets ReadyToWork, so the mode forced here does not last.
+        // OnAnimalPlaced below sets ReadyToWork; LoadInformation then sets the saved mode.
         m_iMode = Mode.OnHold;
 
 
