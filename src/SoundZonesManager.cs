@@ -182,9 +182,28 @@ public class SoundZonesManager : MonoBehaviour
             }
             else
             {
-                // Only the current zone reference goes back to the previous zone; the targets and
-                // speeds stay those of the last zone entered.
+                // The previous zone becomes current again and its targets and speeds are restored.
                 _currentAudioZone = _activeAudioZones[_numberOfActiveZones - 1];
+                _targetWindSound = _currentAudioZone.GetWindSound;
+                _speedChangeWindSound = _currentAudioZone.GetSpeedChangeWind;
+                _targetAmbient = _currentAudioZone.GetAmbient;
+                _speedChangeAmbient = _currentAudioZone.GetSpeedChangeAmbient;
+                _targetWeatherSound = _currentAudioZone.GetWeatherSound;
+                _speedChangeWeatherSound = _currentAudioZone.GetSpeedChangeWeatherSound;
+                _speedChangeOverrideAudio = _currentAudioZone.GetOverrideAudioChange;
+                if (_currentAudioZone.GetAudioOverride != null)
+                {
+                    if (_additionalAmbient.clip != _currentAudioZone.GetAudioOverride || !_additionalAmbient.isPlaying)
+                    {
+                        _additionalAmbient.clip = _currentAudioZone.GetAudioOverride;
+                        _additionalAmbient.Play();
+                    }
+                    _targetOverrideAudio = _currentAudioZone.GetOverrideAudioVolume;
+                }
+                else
+                {
+                    _targetOverrideAudio = _defaultTargetOverrideAudioVolume;
+                }
             }
         }
     }
