@@ -26,6 +26,7 @@ public class SpecialEventChristmas : SpecialEvent
 
     private int m_iDecoBoxPointID = -1;
     private bool m_bConnectedToQM = false;
+    private Item m_DecoBoxClone = null;
 
     protected override void Awake()
     {
@@ -162,12 +163,18 @@ public class SpecialEventChristmas : SpecialEvent
     }
     private void ActivateDecoBox(bool b, Transform spot)
     {
-        // The template is only toggled. A fresh clone is spawned at the spot, so spot must be
-        // non-null when b is true.
+        // The template is only toggled and the last clone removed unless it was picked up. A fresh
+        // clone is spawned at the spot, so spot must be non-null when b is true.
         m_DecoBox.gameObject.SetActive(b);
+        if (m_DecoBoxClone != null && m_DecoBoxClone.transform.parent == transform)
+        {
+            Destroy(m_DecoBoxClone.gameObject);
+            m_DecoBoxClone = null;
+        }
         if (b)
         {
             Item deco = Instantiate(m_DecoBox.ItemData.ItemPrefab);
+            m_DecoBoxClone = deco;
             deco.Initialize(Item.ItemState.STATIC);
             deco.transform.position = spot.position;
             deco.transform.rotation = spot.rotation;
