@@ -154,7 +154,13 @@ public class SteamCloud : MonoBehaviour
                         int sizeToRead = Steamworks.SteamRemoteStorage.GetFileSize(name);
                         byte[] tempFileBytes = new byte[sizeToRead];
 
-                        Steamworks.SteamRemoteStorage.FileRead(name, tempFileBytes, sizeToRead);
+                        int bytesRead = Steamworks.SteamRemoteStorage.FileRead(name, tempFileBytes, sizeToRead);
+                        if (bytesRead != sizeToRead)
+                        {
+                            Debug.LogError("Cant read file from cloud: " + name);
+                            _loadedFromCloud = false;
+                            continue;
+                        }
 
                         Debug.Log("Length of bytes array: " + tempFileBytes.Length);
                         File.WriteAllBytes(SaveSystemGame.Path + "/" + name, tempFileBytes);
