@@ -30,6 +30,7 @@ public class StorkLandState : BaseState
             return;
         }
 
+        _placeToLand = nestPos;
         // searching for place to land
         for (int i = 0; i < _numberOfIterationsSearchPlace; i++)
         {
