@@ -90,7 +90,7 @@ public class StorkNest : MonoBehaviour, ISaveObject, IOnPlayerSleepListener
             }
         }
         // if storks flew away
-        else
+        else if (!_storkIsDead)
         {
             // The stork is created before hiding so FlyAway never runs on null.
             if (!_aiStork)
