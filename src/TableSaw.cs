@@ -480,7 +480,8 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 			string[] array = m_sPostLoadLogID.Split(new string[1] { "woodW" }, System.StringSplitOptions.None);
 			int num = Utils.StringToInt(array[0]);
 			int num2 = Utils.StringToInt(array[1]);
-			TreeCutDown component2 = SaveFileManager.Instance.GetSaveObjectByID(num).GetComponent<TreeCutDown>();
+			Component saveObjectByID2 = SaveFileManager.Instance.GetSaveObjectByID(num);
+			TreeCutDown component2 = (saveObjectByID2 != null) ? saveObjectByID2.GetComponent<TreeCutDown>() : null;
 			if (component2 != null)
 			{
 				WoodworkItem woodWorkItemByID = component2.GetWoodWorkItemByID(num2);
