@@ -123,6 +123,11 @@ public class TextParser
             sToken[iTokenLen] = m_Buffer[i];
             iTokenLen++;
         }
+
+        if (iTokenLen > 0)
+        {
+            m_Tokens.Add(new string(sToken, 0, iTokenLen));
+        }
     }
 
     public bool Next()
