@@ -177,7 +177,7 @@ public class ThresherHorseDrivingActivity : Activity
         // direction (negative dot product).
         if (Player.Instance.IsAtBorder())
         {
-            if (Vector3.Dot(m_HorseContainer.transform.forward, Player.Instance.GetBorderDir()) < 0f)
+            if (Vector3.Dot(m_MAnimal.transform.forward, Player.Instance.GetBorderDir()) < 0f)
             {
                 if (vAxis.y > 0f)
                     vAxis.y = 0f;
@@ -269,11 +269,13 @@ public class ThresherHorseDrivingActivity : Activity
     /// </summary>
     public override void EndActivity()
     {
+        m_HorseContainer = null;
         FinalIkInteractionSystem.ResumeAll();
         GetComponent<InputBasedMovementController>().enabled = true;
         _mainCamera.GetComponent<CameraController>().ResetToDefault();
         _playerRigidBody.drag = 0;
-        m_MAnimal.StopMoving();
+        if (m_MAnimal)
+            m_MAnimal.StopMoving();
         m_Thresher.SetWheelsActive(false);
         GUIManager.Instance.Inventory.LockSleepHere = false;
         GUIManager.Instance.Inventory.ShowEquippedSlot(true);
