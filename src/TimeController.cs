@@ -395,8 +395,8 @@ public class TimeController : MonoBehaviour
 
     public void SetCurrentDate(DateTime newDateTime)
     {
-        // The jump goes through AddTime so listeners fire; a jump of over two days skips the
-        // period change, and going backwards gives a negative span.
+        // The jump goes through AddTime so listeners fire; a jump back or of over two days skips
+        // the period change.
         var timePassed = newDateTime - CurrentDate;
         AddTime(timePassed.TotalSeconds);
 
@@ -510,9 +510,9 @@ public class TimeController : MonoBehaviour
             return;
         }
 
-        // Jumps over two days, such as setting the date, skip the period change; at most one
-        // period is stepped per call, even across two midnights.
-        if(DeltaTimeSpan.TotalDays > 2)
+        // Jumps back or over two days, such as setting the date, skip the period change; at most
+        // one period is stepped per call, even across two midnights.
+        if(DeltaTimeSpan.TotalDays > 2 || DeltaTimeSpan.Ticks < 0)
         {
             Debug.Log("That is a BIG time jump. Probably date setting. Ignoring.");
             return;
@@ -588,7 +588,10 @@ public class TimeController : MonoBehaviour
         // Seconds pass through unchanged; only hour and minute are remapped.
         dt = new DateTime(dt.Year, dt.Month, dt.Day, h, m, dt.Second);
         DateInWM = dt;
-        WeatherMakerDayNightCycleManagerScript.Instance.DateTime = dt;
+        if (WeatherMakerDayNightCycleManagerScript.Instance)
+        {
+            WeatherMakerDayNightCycleManagerScript.Instance.DateTime = dt;
+        }
     }
 
     private DateTime GetSoonestTimeLapseTargetDate()
