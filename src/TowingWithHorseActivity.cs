@@ -328,6 +328,10 @@ public class TowingWithHorseActivity : Activity
     /// </summary>
     public override void EndActivity()
     {
+        m_Horse = null;
+        if (m_TowedObject != null)
+            m_TowedObject.OnDestroyed -= OnTowedObjectDestroyed;
+
         FinalIkInteractionSystem.ResumeAll();
 
         InputBasedMovementController.enabled = true;
