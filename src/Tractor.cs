@@ -378,7 +378,7 @@ public class Tractor: MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObje
     {
         if (m_bAvailable)
         {
-            if (m_Repairable.IsRepaired)
+            if (m_Repairable == null || m_Repairable.IsRepaired)
             {
                 list.Add(new Interaction("Use", typeof(TractorDrivingActivity), gameObject));
                 list.Add(new Interaction("AddFuel", null, gameObject, AddFuelFromPlayer));
@@ -1069,7 +1069,7 @@ public class Tractor: MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObje
 
 
 
-        if(info.Contains("Color>"))
+        if(info.Contains("Color>") && _paints.Count > 0)
         {
             string[] PaintInfo = Utils.ExtractString(info, "Color>", "<Color").Split('&');
 
