@@ -58,6 +58,10 @@ public class TrailerTest : MonoBehaviour, ISaveObject, IPrePostSave
 		}
 		else if (isItem)
 		{
+			if (item.IgnoreSave)
+			{
+				return;
+			}
 			_idsOfObjects.Add(item.SaveID.ToString());
 			item.transform.SetParent(_objectsHolder);
 		}
@@ -69,7 +73,7 @@ public class TrailerTest : MonoBehaviour, ISaveObject, IPrePostSave
 	}
 
 	/// <summary>
-	/// Only plain items are removed on exit; stacks and timber stay listed.
+	/// Items, stacks and timber pieces are removed on exit and reparented to the dynamics holder.
 	/// </summary>
 	private void OnTriggerExit(Collider other)
 	{
@@ -77,11 +81,24 @@ public class TrailerTest : MonoBehaviour, ISaveObject, IPrePostSave
 		{
 			return;
 		}
+		var woodWorkItem = other.GetComponent<WoodworkItem>();
+		if (woodWorkItem != null)
+		{
+			_idsOfObjects.Remove(woodWorkItem.TreeCutDown.SaveID.ToString() + _woodWorkDivider + woodWorkItem.IDWoodWorkItem);
+			woodWorkItem.transform.SetParent(DynamicsHolder.Instance.transform);
+			return;
+		}
 		var item = other.gameObject.GetComponent<Item>();
 		if (item != null && !item.IgnoreSave)
 		{
 			_idsOfObjects.Remove(item.SaveID.ToString());
 			item.transform.SetParent(DynamicsHolder.Instance.transform);
+		}
+		var itemStack = other.gameObject.GetComponent<ItemStack>();
+		if (item == null && itemStack != null)
+		{
+			_idsOfObjects.Remove(itemStack.SaveID.ToString());
+			itemStack.transform.SetParent(DynamicsHolder.Instance.transform);
 		}
 	}
 
