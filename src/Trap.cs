@@ -278,6 +278,7 @@ public class Trap : Item, IOnPlayerSleepListener
         _isActive = true;
         _clavsAnimator.SetBool(_isClosedBoolAnimator, false);
         RecalculateOtherTraps();
+        RandomizeTimerToGetAnimal();
         // Switching to STATIC precedes enabling the trigger so the trap is armed in place and not
         // held.
         Initialize(ItemState.STATIC);
