@@ -345,6 +345,9 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
                     float handSaw = Utils.GetFloat(splitEnd[13]);
                     mainwwi.SetEffects(axe, handSaw);
                 }
+
+                GetComponent<Collider>().enabled = false;
+                Destroy(_partOfTreeToFall.gameObject);
                 break;
         }
     }
@@ -651,7 +654,7 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
                     {
                         Vector3 cut = transform.position;
                         cut.y = playerTransform.position.y;
-                        _firstHitDirection = (playerTransform.position - cut).normalized; //cut position - playerPos
+                        _firstHitDirection = (cut - playerTransform.position).normalized; //cut position - playerPos
                     }
 
                     break;
@@ -1043,14 +1046,15 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
     {
         string[] split = info.Split(new char[] { '&' });
 
-        int enumInt = Utils.StringToInt(split[0]);
-        SetTreeState((StateOfTree)enumInt, split[1]);
-
-        // Older strings without the root flag still load.
+        // Older strings without the root flag still load. The root goes first, so the colliders
+        // that the state turns off stay off.
         if (split.Length == 3)
         {
             SetRootVisible(bool.Parse(split[2]));
         }
+
+        int enumInt = Utils.StringToInt(split[0]);
+        SetTreeState((StateOfTree)enumInt, split[1]);
 
         return null;
     }
