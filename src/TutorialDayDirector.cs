@@ -119,8 +119,7 @@ public class TutorialDayDirector : DayDirector, IOnPlayerSleepListener
         // The horse is placed in the pen here, and OnDisable clears every pen again.
         _animalPen.SetArtificialAnimal(AIHorse);
 
-        // This handler is never removed in OnDisable, so re-enabling the director adds it a second
-        // time.
+        // This handler is removed again in OnDisable.
         MultiSceneManager.Instance.OnDelayedLodingDoneEvent += OnDelayedLodingDone;
 
         Player.Instance.GetComponent<Alcoholism>().enabled = false;
@@ -175,6 +174,7 @@ public class TutorialDayDirector : DayDirector, IOnPlayerSleepListener
     {
         base.OnDisable();
         CancelInvoke();
+        MultiSceneManager.Instance.OnDelayedLodingDoneEvent -= OnDelayedLodingDone;
 
         _tutorialManager.gameObject.SetActive(false);
         ActivatePileOfItems(true);
