@@ -141,7 +141,8 @@ public class WaterFishing : MonoBehaviour, IOnPlayerSleepListener
                 keys[i] = keys[i - 1] + _fish[i].Probability / newBase;
             }
 
-            _fishAndProbability.Add(keys[i], _fish[i]);
+            if (_fish[i].Probability > 0f)
+                _fishAndProbability.Add(keys[i], _fish[i]);
         }
     }
 
