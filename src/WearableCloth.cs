@@ -19,7 +19,7 @@ public class WearableCloth : Item, IPickUp
 		base.Awake();
         // Collects colliders from every child, including the inactive one, so both toggle methods
         // can flip them all at once.
-        _colliders = GetComponentsInChildren<Collider>();
+        _colliders = GetComponentsInChildren<Collider>(true);
 	}
 
 	public ItemData PickUp()
