@@ -31,6 +31,8 @@ public class WoodworkItem : Item
 
     public override bool IgnoreSave { get; set; } = true;
 
+    private bool m_bScaledOnEnable = false;
+
     protected override void Awake()
     {
     }
@@ -41,12 +43,16 @@ public class WoodworkItem : Item
     }
 
     /// <summary>
-    /// Scaling here rather than in Awake means every enable multiplies the scale again: two enables
-    /// with 0.5 give 0.25.
+    /// Scaling and base Awake run only on the first enable, so later enables keep the scale as it is.
     /// </summary>
     private void OnEnable()
     {
         // Player pickupeble travels through disables, if we're using enable we may end up with scale^2
+        if (m_bScaledOnEnable)
+        {
+            return;
+        }
+        m_bScaledOnEnable = true;
         base.Awake();
         transform.localScale *= m_fScaleOnEnable;
     }
