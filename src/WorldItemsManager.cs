@@ -627,6 +627,9 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
     public void ButtonSaveProcedure()
     {
         SaveMode = Mode.Save;
+        ResetPlayerPosition();
+        Grid.Clear();
+        _points.Clear();
         // Reruns Awake and Start to rebuild with Save mode; Awake makes a new grid, new debug
         // objects and a new item buffer each time it runs.
         Awake();
@@ -874,7 +877,11 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
 
             // Texture names are matched by substring in this order, so a name with both "Mossy"
             // and "Grass" gives Forest.
-            if (textureMax.Contains("Mossy"))
+            if (textureMax == null)
+            {
+                Grid[i].TypeOfBiom = GetBiomByName("NULL");
+            }
+            else if (textureMax.Contains("Mossy"))
             {
                 Grid[i].TypeOfBiom = GetBiomByName("Forest");
             }
@@ -1195,6 +1202,10 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
 
                 Debug.Log("Build Mode activated");
                 string pathBuild = Application.streamingAssetsPath + "/ItemGridSave/itemGrid.farmer";
+                if (!File.Exists(pathBuild))
+                {
+                    return null;
+                }
                 Debug.Log("Load grid from file: " + pathBuild);
                 BinaryFormatter formatterBuild = new BinaryFormatter();
                 formatterBuild.Binder = new SerializationBinderFromUnityToFL("FLProject");
