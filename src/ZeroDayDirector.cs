@@ -56,12 +56,14 @@ public class ZeroDayDirector : DayDirector
 	}
 
 	/// <summary>
-	/// Removes only the handlers added in autostart mode; handlers added by a direct InitStory call
-	/// stay subscribed.
+	/// Removes the loading handler, and the others only in autostart mode; handlers added by a
+	/// direct InitStory call stay subscribed.
 	/// </summary>
 	protected override void OnDisable()
 	{
 		base.OnDisable();
+		MultiSceneManager multiSceneManager = MultiSceneManager.Instance;
+		multiSceneManager.OnDelayedLodingDoneEvent = (Action)Delegate.Remove(multiSceneManager.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
 		if (GameManager.ms_iMode == GameManager.Mode.AutostartTutorial)
 		{
 			CameraDollyEffect component = ((Component)CameraController.Instance).GetComponent<CameraDollyEffect>();
@@ -94,6 +96,7 @@ public class ZeroDayDirector : DayDirector
 	public void InitStory(bool isAutostart = false)
 	{
 		Debug.Log("Init story");
+		m_iIntroStoryPhase = -1;
 		InitIntroStory();
 		if (isAutostart)
 		{
