@@ -208,8 +208,8 @@ public class Towable : MonoBehaviour, IInteractive
 		}
 
 		SpringJoint[] towingWithSpringJoints = tractor.GetComponents<SpringJoint>();
-		// A tractor takes up to three joints; the count already present selects the centre, left
-		// or right rear anchor.
+		// A tractor takes up to three joints; the first of the centre, left or right rear anchors
+		// not already in use is selected.
 		if(towingWithSpringJoints.Length >= 3)
 		{
 			Debug.Log("Tractor pulls 3 things already!");
@@ -218,15 +218,20 @@ public class Towable : MonoBehaviour, IInteractive
 
 		m_SJoint = tractor.gameObject.AddComponent<SpringJoint>();
 		m_SJoint.autoConfigureConnectedAnchor = false;
-		if(towingWithSpringJoints.Length == 0)
+		Vector3[] vAnchors = { new Vector3( 0, 0.4f, -2f ), new Vector3( -0.5f, 0.4f, -2f ), new Vector3( 0.5f, 0.4f, -2f ) };
+		foreach( Vector3 vAnchor in vAnchors )
 		{
-			m_SJoint.anchor = new Vector3( 0, 0.4f, -2f );
-		} else if (towingWithSpringJoints.Length == 1)
-		{
-			m_SJoint.anchor = new Vector3( -0.5f, 0.4f, -2f );
-		} else
-		{
-			m_SJoint.anchor = new Vector3( 0.5f, 0.4f, -2f );
+			bool bUsed = false;
+			foreach( SpringJoint sj in towingWithSpringJoints )
+			{
+				if(sj.anchor == vAnchor)
+					bUsed = true;
+			}
+			if(!bUsed)
+			{
+				m_SJoint.anchor = vAnchor;
+				break;
+			}
 		}
 		m_SJoint.connectedBody = GetComponent<Rigidbody>();
 		m_SJoint.connectedAnchor = tConnection.localPosition;
