@@ -150,6 +150,90 @@ public class MachineTests
 		Assert.Equal(0, stack.GetItemsCount());
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A tractor with no repairable parts and no paints (issue 23): it is offered for driving, and its
+	// save loads back past the empty paint block to its toggled parts.
+	[Fact]
+	public void TractorWithoutRepairsOrPaintsIsDrivenAndLoadsItsSave()
+	{
+		GameScene.Open();
+		Tractor tractor = Machines.Tractor(GameScene.Asleep("Tractor"), GameScene.Kind("Fuel"));
+		var part = GameScene.Child(tractor.gameObject, "Roof").AddComponent<VehicleToggleablePart>();
+		Machines.Wire(part);
+		SceneData.Set(tractor, "m_ToggleableParts", new[] { part });
+		tractor.gameObject.SetActive(true);
+		GameScene.Frames(2);
+
+		var interactions = new List<Interaction>();
+		tractor.GetInteractions(interactions);
+		Assert.Equal(typeof(TractorDrivingActivity), interactions.Find(i => i.Name == "Use").ActivityType);
+
+		part.Set(false);
+		string save = tractor.GiveAdditionalInfoSave();
+		part.Set(true);
+		tractor.ReadAdditionaInfoFromSave(save);
+		Assert.False(part.IsOn());
+	}
+
+	// Three loads hitched behind a tractor, the centre one unhitched, then a fourth hitched: it takes
+	// the free centre anchor, not one in use (issue 23).
+	[Fact]
+	public void TractorHitchesANewLoadOnTheFreedAnchor()
+	{
+		GameScene.Open();
+		Tractor tractor = Machines.Tractor(GameScene.Asleep("Tractor"), GameScene.Kind("Fuel"));
+		GameScene.Child(tractor.gameObject, "RearConnectorPoint");
+		tractor.gameObject.SetActive(true);
+		Engine.RegisterResource("Various/Connections/Connection_LeatherStipes", Machines.Strap());
+		var loads = new Towable[4];
+		for (int i = 0; i < loads.Length; i++)
+			loads[i] = Machines.Load("Load" + i);
+		GameScene.Frames(1);
+
+		// What the Connect interaction's search around each load finds: the tractor.
+		for (int i = 0; i < 3; i++)
+			Assert.True(loads[i].TryToConnectTo(tractor, loads[i].GetFreeConnectPoint()));
+		var interactions = new List<Interaction>();
+		loads[0].GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Disconnect"));
+		GameScene.Frames(1);
+		Assert.True(loads[3].TryToConnectTo(tractor, loads[3].GetFreeConnectPoint()));
+
+		SpringJoint[] joints = tractor.GetComponents<SpringJoint>();
+		Assert.Equal(new Vector3(0f, 0.4f, -2f), Array.Find(joints, j => j.connectedBody.gameObject == loads[3].gameObject).anchor);
+		Assert.Equal(3, new HashSet<Vector3>(Array.ConvertAll(joints, j => j.anchor)).Count);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// Loads dropped on a trailer (issue 23): an item that saving ignores is not listed, and a stack
+	// taken off again is neither listed nor carried.
+	[Fact]
+	public void TrailerListsOnlySavedLoadsThatStayOnIt()
+	{
+		GameScene.Open();
+		new GameObject("ItemStackManager").AddComponent<ItemStackManager>();
+		ItemData log = GameScene.Kind("Log", d => d.ItemPrefab.gameObject.AddComponent<BoxCollider>());
+		var trailer = GameScene.Asleep("Trailer").AddComponent<TrailerTest>();
+		Machines.Wire(trailer);
+		trailer.gameObject.SetActive(true);
+		Item kept = GameScene.NewItem(log), ignored = GameScene.NewItem(log);
+		ignored.IgnoreSave = true;
+		var stackObject = GameScene.Asleep("Stack");
+		stackObject.AddComponent<BoxCollider>();
+		var stack = stackObject.AddComponent<ItemStack>();
+		SceneData.Set(stack, "_storedItemData", log);
+		SceneData.Set(stack, "_itemsStartCount", 2);
+		stackObject.SetActive(true);
+		GameScene.Frames(2);
+
+		// What their falls into and out of the trailer's trigger lead to.
+		foreach (Component load in new Component[] { kept, ignored, stack })
+			trailer.gameObject.SendMessage("OnTriggerEnter", load.GetComponent<Collider>());
+		trailer.gameObject.SendMessage("OnTriggerExit", stack.Collider);
+		Assert.Equal(kept.SaveID.ToString(), trailer.GiveAdditionalInfoSave());
+		Assert.Same(DynamicsHolder.Instance.transform, stack.transform.parent);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
 
 // What the game scene holds for the machines, built as the engine would load it.
@@ -212,6 +296,35 @@ static class Machines
 		GameScene.Player.transform.position = tractor.transform.position + Vector3.right * 2f;
 		go.SetActive(true);
 		return seeder;
+	}
+
+	// A load the player can hitch, with a connect point at each end.
+	public static Towable Load(string name)
+	{
+		var go = GameScene.Asleep(name);
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<BoxCollider>();
+		var load = go.AddComponent<Towable>();
+		SceneData.Set(load, "m_tConnectPoints", new[] { GameScene.Child(go, "Front").transform, GameScene.Child(go, "Back").transform });
+		go.SetActive(true);
+		return load;
+	}
+
+	// The strap prefab drawn between a load and its puller: two stripes with their points.
+	public static GameObject Strap()
+	{
+		var prefab = SceneData.CreatePrefab("Connection_LeatherStipes");
+		var strap = prefab.AddComponent<ConnectionVisualizer>();
+		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
+		{
+			var stripe = GameScene.Child(prefab, side);
+			foreach (string point in new[] { "Stripe_Start", "Stripe_Target", "Stripe_Mid" })
+				GameScene.Child(stripe, point);
+			SceneData.Set(strap, side, stripe.transform);
+		}
+		SceneData.Set(strap, "m_StripeHangCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(strap, "m_StripeBendCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+		return prefab;
 	}
 
 	// A wrench as its prefab holds it, lying in the world.
