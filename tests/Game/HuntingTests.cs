@@ -61,6 +61,69 @@ public class HuntingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A trap in the forest set with no bait catches after the months; set again on the spot, still
+	// with no bait, it waits afresh instead of catching the next morning.
+	[Fact]
+	public void TrapSetAgainAfterACatchWaitsAgain()
+	{
+		GameScene.Open();
+		Hud();
+		var animals = Wild(Deer(GameScene.Kind("DeadDeer"), GameScene.Kind("Apple")));
+		// A forest where only deer are to be had.
+		animals.AnimalsPossibleSpawn.RemoveAll(a => a.NameOfAnimal != "stag");
+		GameScene.Frames(10);
+		var trap = Trap(new Vector3(150f, 0f, 150f), null);
+		GameScene.Time.ForceTimePeriodChange(4);
+		trap.OnGetUp();
+		Assert.False(trap.GetIsActive);
+		trap.SetTrap();
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.AddDays(1));
+		trap.OnGetUp();
+		Assert.True(trap.GetIsActive);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<AIDeer>());
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// Work on the bench broken off (the windows closed) is on hold; saved and loaded, the bench is on
+	// hold again, keeps the carcass, and resumed gives the meat.
+	[Fact]
+	public void SlaughterOnHoldIsLoadedOnHold()
+	{
+		GameScene.Open();
+		Hud();
+		ItemData carcass = GameScene.Kind("DeadDeer"), meat = GameScene.Kind("Venison"), skin = GameScene.Kind("DeerSkin");
+		GameObject deerPrefab = Deer(carcass, GameScene.Kind("Apple"));
+		Wild(deerPrefab);
+		// The save system's categories the bench finds the loaded carcass and its animal in.
+		var categories = SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory;
+		categories.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Forest Animals", c => c.ListOfPrefabs.Add(deerPrefab)));
+		categories.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Dead Animals", c => c.ListOfPrefabs.Add(carcass.ItemPrefab.gameObject)));
+		var deer = UnityEngine.Object.Instantiate(deerPrefab, new Vector3(0f, 0f, 30f), Quaternion.identity);
+		var bench = Bench(carcass, meat, skin);
+		GameScene.Frames(2);
+		bench.ForceUsingAnimalDead(deer.GetComponent<AnimalDead>());
+		bench.OnBegin();
+		GameScene.Frames(30);
+		GUIManager.Instance.CloseAllWindows();
+		Assert.Equal(SlaughterBench.Mode.OnHold, bench.CurrentMode);
+
+		var loaded = Bench(carcass, meat, skin);
+		GameScene.Frames(1);
+		loaded.LoadInformation(bench.SaveInformation());
+		Assert.Equal(SlaughterBench.Mode.OnHold, loaded.CurrentMode);
+		var use = new List<Interaction>();
+		loaded.GetInteractions(use);
+		GameScene.Player.OnInteraction(Assert.Single(use));
+		GUIManager.Instance.CloseAllWindows();
+		Assert.NotNull(loaded.CurrentAnimal);
+		GameScene.Player.OnInteraction(use[0]);
+		loaded.OnResume();
+		GameScene.Frames(600);
+		Assert.Equal(SlaughterBench.Mode.Empty, loaded.CurrentMode);
+		Assert.Equal(4, GameScene.Inventory.GetNumberOfItems(meat));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The wild: the world grid of 4 x 4 cells with a forest in its far corner, out of the player's
 	// reach, what animals live by (health, time slicing, paths), and the animals manager with its
 	// pools (in a holder asleep) and the deer among them.
@@ -138,7 +201,8 @@ public class HuntingTests
 		return prefab;
 	}
 
-	// A trap set at a spot and baited, as the player's setting and the trap window's bait slot do.
+	// A trap set at a spot and baited (if a bait is given), as the player's setting and the trap
+	// window's bait slot do.
 	static Trap Trap(Vector3 at, ItemData bait)
 	{
 		var prefab = SceneData.CreatePrefab("HuntingTrap");
@@ -156,6 +220,8 @@ public class HuntingTests
 		trap = UnityEngine.Object.Instantiate(trap, at, Quaternion.identity);
 		GameScene.Frames(1);
 		trap.SetTrap();
+		if (bait == null)
+			return trap;
 		var food = GameScene.NewItem(bait);
 		trap.ItemContainer.AddItem(food);
 		trap.SetBait(food);
@@ -220,6 +286,7 @@ public class HuntingTests
 		SceneData.Set(gui, "_guiCrosshairGun", crosshair);
 		var windows = new GUIWindow[] { Window<GUIInventory>(canvas, "Inventory"), Window<GUISlaughter>(canvas, "Slaughter"), Window<GUIAmountSlider>(canvas, "AmountSlider", false), Window<GUIShop>(canvas, "Shop", false) };
 		SceneData.Set(gui, "_gUIItemContextMenu", GUIItemContextMenu.Instance);
+		GameScene.UIChild((GameObject)SceneData.Get(windows[0], "m_CarriedWeight"), "Stats").AddComponent<TextMeshProUGUI>();
 		SceneData.Set(windows[0], "m_OptionButtons", new[] { GameScene.UIChild(windows[0].gameObject, "Option0"), GameScene.UIChild(windows[0].gameObject, "Option1") }.Select(o => o.AddComponent<Button>().gameObject).ToArray());
 		SceneData.Set(gui, "_inventory", windows[0]);
 		SceneData.Set(gui, "_guiSlaughter", windows[1]);
