@@ -99,6 +99,32 @@ public class AnimalTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A nest's stork that died stays dead: waking in autumn and again in spring, no new stork comes
+	// to the nest.
+	[Fact]
+	public void DeadStorkDoesNotComeBack()
+	{
+		GameScene.Open();
+		var prefab = SceneData.CreatePrefab("Stork");
+		Body<AIStork>(prefab, "Stork", new ItemData[0]);
+		SaveFileManager.Instance.LoadAssetsFromResource.PrefabsLoadByCategory.Add(SceneData.CreateAsset<PrefabsLoadByCategory>("Forest Animals", c => c.ListOfPrefabs.Add(prefab)));
+		// What a flying animal goes by: the height map (none shipped) and the path managers.
+		new GameObject("TerrainHeightMapManager").AddComponent<TerrainHeightMapManager>();
+		Paths();
+		new GameObject("StorkNest").AddComponent<StorkNest>();
+		Engine.Run(2);
+		var stork = Assert.Single(Object.FindObjectsOfType<AIStork>());
+		stork.GetComponent<AIHealth>().Kill();
+		// The player wakes in October, then in April of the year after.
+		foreach (var (period, year) in new[] { (9, 1950), (3, 1951) })
+		{
+			GameScene.Time.SetTimePeriod(period, 7, year);
+			Sleep(0);
+		}
+		Assert.Same(stork, Assert.Single(Object.FindObjectsOfType<AIStork>()));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static AICowV2_0 Cow(ItemData food, ItemData milk)
 	{
 		var cow = Object.Instantiate(Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, food, false)).GetComponent<AICowV2_0>();
@@ -329,11 +355,7 @@ public class AnimalTests
 			day.SetActive(false);
 			SceneData.Set(GameManager.Instance, "_day0" + (i + 1), day.AddComponent(days[i]));
 		}
-		var paths = new GameObject("AStarPathManager");
-		paths.SetActive(false);
-		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
-		paths.SetActive(true);
-		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
+		Paths();
 		new GameObject("AnimalsDiseaseManager").AddComponent<AnimalsDiseaseManager>();
 		SceneData.Set(GUIManager.Instance, "_guiTwitter", GameScene.Inactive<GUITwitter>("GUITwitter"));
 		GameScene.Player.Physiology.enabled = true;
@@ -353,6 +375,16 @@ public class AnimalTests
 		SceneData.Set(manager, "_specialAnimalPrefabs", new[] { Wild("BoarWhite"), Wild("DeerStagWhite"), Wild("FoxWhite") });
 		go.SetActive(true);
 		return manager;
+	}
+
+	// The path manager and the graph mask the animals' paths use.
+	static void Paths()
+	{
+		var paths = new GameObject("AStarPathManager");
+		paths.SetActive(false);
+		SceneData.Set(paths.AddComponent<AStarPathManager>(), "_animalStuckHandler", paths.AddComponent<AnimalsStuckHandler>());
+		paths.SetActive(true);
+		new GameObject("AStarGraphMask").AddComponent<AStarGraphMask>().Graphs = new List<AStarGraphMask.GraphCordinatesAndMask>();
 	}
 
 	// The wild animals' pools are filled at the start; they stay asleep in them here.
