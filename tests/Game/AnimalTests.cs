@@ -125,6 +125,23 @@ public class AnimalTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Fluffy showing the player a place on day 3 stops and waits for a player who falls 21 units
+	// behind, rather than going on to the place.
+	[Fact]
+	public void FluffyWaitsForAPlayerFallingBehind()
+	{
+		GameScene.Open();
+		var fluffy = Object.Instantiate(Animal<AIFluffy>("Fluffy", AIBasic.Sex.Female, GameScene.Kind("Grain"))).GetComponent<AIFluffy>();
+		Farm();
+		Engine.Run(5);
+		fluffy.Day3Special(true);
+		fluffy.SetPointOfInterest(new Vector3(0f, 0f, 100f));
+		GameScene.Player.transform.position = new Vector3(0f, 0f, -21f);
+		Engine.Run(60);
+		Assert.False(fluffy.GetComponent<CustomAIPath>().CanMove);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static AICowV2_0 Cow(ItemData food, ItemData milk)
 	{
 		var cow = Object.Instantiate(Animal<AICowV2_0>("Cow", AIBasic.Sex.Female, food, false)).GetComponent<AICowV2_0>();
