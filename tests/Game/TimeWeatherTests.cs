@@ -48,4 +48,18 @@ public class TimeWeatherTests
 		Assert.Equal(11, time.CurrentTimePeriodID);
 		Assert.Equal(new DateTime(1950, 12, 1), time.CurrentDate.Date);
 	}
+
+	// The date set back a day with periods unblocked stays as set, in its period.
+	[Fact]
+	public void DateSetBackKeepsItsPeriod()
+	{
+		GameScene.Open();
+		TimeController time = GameScene.Time;
+		time.BlockTimePeriods(false);
+		time.SetTimePeriod(5, 10, 1950);
+		time.SetCurrentDate(new DateTime(1950, 5, 31, 22, 0, 0));
+		Assert.Equal(5, time.CurrentTimePeriodID);
+		Assert.Equal(new DateTime(1950, 5, 31, 22, 0, 0), time.CurrentDate);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
