@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -55,6 +56,52 @@ public class EventTests
 		Assert.Equal("0:0", until(18));
 		Assert.Equal("1:0", until(21));
 		Assert.Equal("0:0", until(22));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The winter event in December puts its deco box at its spot. A box picked up stays the player's
+	// when the find quest completes; one left lying goes when the event ends, so none piles up.
+	[Fact]
+	public void ChristmasDecoBoxLeftLyingGoesWithTheEvent()
+	{
+		GameScene.Open();
+		TimeController time = GameScene.Time;
+		ItemData deco = GameScene.Kind("DecoBox"), gift = GameScene.Kind("Gift");
+		GameObject go = GameScene.Asleep("Christmas");
+		var christmas = go.AddComponent<SpecialEventChristmas>();
+		SceneData.Set(christmas, "m_TimePeriods", new[] { GameScene.Periods[11] });
+		SceneData.Set(christmas, "m_DecoBox", GameScene.NewItem(deco));
+		var tree = GameScene.Child(go, "Tree").AddComponent<ChristmasTreeDecoratable>();
+		SceneData.Set(tree, "m_Decorations", new GameObject[0]);
+		SceneData.Set(christmas, "m_DecoratableTree", tree);
+		SceneData.Set(christmas, "m_IlluminatedTree", GameScene.Child(go, "Lights"));
+		var chest = GameScene.Child(go, "Chest").AddComponent<ChristmasChest>();
+		SceneData.Set(chest, "_itemData", GameScene.Kind("Chest", d => SceneData.Set(d, "_isContainter", true)));
+		SceneData.Set(christmas, "m_ChristmasChest", chest);
+		GameObject spots = GameScene.Child(go, "Spots");
+		GameScene.Child(spots, "Spot");
+		SceneData.Set(christmas, "m_tDecorationBoxRoot", spots.transform);
+		SceneData.Set(christmas, "m_GiftPool", new[] { new Ingredient(gift, 1f) });
+		SceneData.Set(christmas, "m_AdditionalPool", new[] { new Ingredient(gift, 1f) });
+		SceneData.Set(christmas, "m_iGiftCount", 1);
+		go.SetActive(true);
+		GameScene.Frames(1);
+		Func<Item> box = () => go.GetComponentsInChildren<Item>().FirstOrDefault(i => i.ItemData == deco);
+
+		time.SetTimePeriod(11, 10, 1950);
+		Item picked = box();
+		GameScene.Inventory.AddItemToInventory(picked);
+		QuestManager.Instance.OnQuestCompleted(new GameObject("ChristmasLights_Find").AddComponent<Quest>());
+		GameScene.Frames(1);
+		Assert.True(picked && GameScene.Inventory.HasItem(deco, 1));
+
+		time.SetTimePeriod(0, 10, 1951);
+		time.SetTimePeriod(11, 10, 1951);
+		Item lying = box();
+		Assert.True(lying && lying != picked);
+		time.SetTimePeriod(0, 10, 1952);
+		GameScene.Frames(1);
+		Assert.False(lying);
 		Assert.Empty(Engine.Exceptions);
 	}
 }
