@@ -133,7 +133,7 @@ public class TutorialTests
 		// and the windows and parts it unlocks.
 		var pig = Pig();
 		var barn = GameScene.Asleep<BarnManager>();
-		foreach (DayDirector day in new DayDirector[] { manager.Day00, manager.Day05 })
+		foreach (DayDirector day in new DayDirector[] { manager.Day00, manager.DayTutorial, manager.Day05 })
 		{
 			SceneData.Set(day, "playerStartingPosition", new GameObject("PlayerStart").transform);
 			SceneData.Set(day, "pigStartingPosition", new GameObject("PigStart").transform);
@@ -265,6 +265,80 @@ public class TutorialTests
 			Assert.False(days.Day00.gameObject.activeSelf || days.DayTutorial.gameObject.activeSelf);
 			Assert.Equal(new DateTime(1946, 6, 1, 6, 0, 0), GameScene.Time.CurrentDate, TimeSpan.FromMinutes(1));
 			Assert.Equal(Checkpoint.None, days.CurrentCheckpoint);
+			Assert.Empty(Engine.Exceptions);
+		}
+		finally
+		{
+			GameManager.ms_iMode = GameManager.Mode.Default;
+		}
+	}
+
+	// The tutorial day's own parts: its lesson manager and panel, the horse in its pen, the field it
+	// plows.
+	static void TutorialDay(TutorialDayDirector day)
+	{
+		TutorialPanel("WelcomeScreen");
+		SceneData.Set(day, "_tutorialManager", TutorialManager.Instance);
+		var horse = GameScene.Asleep("Horse");
+		horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
+		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
+		var stimpack = GameScene.Child(horse, "Stimpack").AddComponent<StimpackParticles>();
+		var fog = stimpack.gameObject.AddComponent<ParticleSystemRenderer>();
+		fog.sharedMaterial = new Material((Shader)null);
+		stimpack.gameObject.AddComponent<ParticleSystem>();
+		SceneData.Set(stimpack, "_particleRenderer", fog);
+		SceneData.Set(ai, "_stimpackParticles", stimpack);
+		SceneData.Set(day, "AIHorse", ai);
+		horse.SetActive(true);
+		// The player's states, leading the horse among them.
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var pen = GameScene.Asleep("AnimalPen");
+		pen.AddComponent<BoxCollider>();
+		var bed = GameScene.Child(pen, "Bed").AddComponent<PlaceToSleep>();
+		SceneData.Set(bed, "_typeOfAnimalPrefab", new[] { horse });
+		var stall = pen.AddComponent<AnimalPen>();
+		SceneData.Set(stall, "_placeToSleep", bed);
+		SceneData.Set(stall, "_returnPoint", pen.transform);
+		SceneData.Set(stall, "_stayPoint", pen.transform);
+		SceneData.Set(day, "_animalPen", stall);
+		SceneData.Set(day, "_allAnimalPens", new[] { stall });
+		foreach (string doors in new[] { "_barnDoors", "_houseDoors", "_fenceDoors" })
+			SceneData.Set(day, doors, new Door[0]);
+		var field = new GameObject("TutorialField");
+		field.AddComponent<BoxCollider>();
+		SceneData.Set(day, "m_FieldModifier", field.AddComponent<FieldModifier>());
+		SceneData.Set(field.GetComponent<FieldModifier>(), "m_iActions", new FieldModifier.Action[0]);
+	}
+
+	// A delayed load that finishes after the opening days have ended touches neither: the intro's skip
+	// button stays hidden and the item stacks stay usable.
+	[Fact]
+	public void ALateDelayedLoadLeavesTheEndedOpeningDays()
+	{
+		GameScene.Open();
+		GameManager days = Directors();
+		TutorialDay(days.DayTutorial);
+		// A stack of the farm's, kept when emptied, with the manager that checks stacks.
+		new GameObject("ItemStackManager").AddComponent<ItemStackManager>();
+		var stack = GameScene.Asleep<ItemStack>();
+		SceneData.Set(stack, "m_bPermanent", true);
+		stack.gameObject.SetActive(true);
+		GameManager.ms_iMode = GameManager.Mode.AutostartTutorial;
+		try
+		{
+			days.gameObject.SetActive(true);
+			GameScene.Frames(430);
+			CameraController.Instance.GetComponent<CameraDollyEffect>().OnCamPositionChanged();
+			GameScene.Frames(30);
+			Assert.True(days.DayTutorial.gameObject.activeSelf);
+			Assert.False(stack.ReturnInteraction);
+			days.DayTutorial.OnSleep(true);
+			MultiSceneManager.Instance.OnDelayedLodingDoneEvent?.Invoke();
+			Assert.True(stack.ReturnInteraction);
+			Assert.False(GUIInteractions.Instance.IsSpaceActionSet());
 			Assert.Empty(Engine.Exceptions);
 		}
 		finally
