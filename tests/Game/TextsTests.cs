@@ -34,4 +34,24 @@ public class TextsTests
 			LocalizedTexts.SetLanguage("EN");
 		}
 	}
+
+	// A file whose last value is not followed by an end of line still gives that value.
+	[Fact]
+	public void TheLastValueOfAFileWithoutALineEndIsRead()
+	{
+		GameScene.Open();
+		Engine.RegisterResource("Data/Localized/T2/Texts", new TextAsset("Potato Spud"));
+		foreach (var file in new[] { "Items", "Tutorials", "DreamHints", "Quests", "NPC", "DLC_1", "DLC_2" })
+			Engine.RegisterResource("Data/Localized/T2/" + file, new TextAsset(""));
+		try
+		{
+			LocalizedTexts.SetLanguage("T2");
+
+			Assert.Equal("Spud", LocalizedTexts.Get("Potato"));
+		}
+		finally
+		{
+			LocalizedTexts.SetLanguage("EN");
+		}
+	}
 }
