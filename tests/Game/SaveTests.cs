@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -58,6 +59,40 @@ public class SaveTests
 		Assert.Empty(Directory.GetFiles(SaveSystemGame.Path));
 		Assert.Equal(1080f, (float)SceneData.Get(saves, "_timeAutoSave"), 0.1f);
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The world items grid on a first start with no grid file: the cells are read from the terrain
+	// (none is hit here, so each gets the NULL biom) and the grid file is written; the save button
+	// builds the same grid again.
+	[Fact]
+	public void AMissingWorldGridIsGeneratedAndSaved()
+	{
+		GameScene.Open();
+		ForagingTests.Biom("NULL");
+		// The grid file's path is fixed when the class is first used, maybe in an earlier test's folder.
+		string file = (string)typeof(WorldItemsManager.SaveSystemGrid).GetField("_path", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.Delete(file);
+		var go = new GameObject("WorldItemsManager");
+		go.SetActive(false);
+		var world = go.AddComponent<WorldItemsManager>();
+		SceneData.Set(world, "_densityOfGrid", 2);
+		SceneData.Set(world, "_origin", 100f);
+		SceneData.Set(world, "_isDebugOn", false);
+		SceneData.Set(world, "_currentCellDebugPrefab", SceneData.CreatePrefab("CurrentCell"));
+		SceneData.Set(world, "_neighboursPrefab", SceneData.CreatePrefab("Neighbour"));
+		SceneData.Set(world, "_itemsHandler", GameScene.Child(go, "Items").transform);
+		SceneData.Set(world, "_playerExample", GameScene.Player.transform);
+		go.SetActive(true);
+		GameScene.Frames(2);
+
+		Assert.True(File.Exists(file));
+		Assert.All(world.Grid, cell => Assert.Equal("NULL", cell.TypeOfBiom.name));
+		Assert.Empty(Engine.Exceptions);
+
+		world.ButtonSaveProcedure();
+		Assert.Equal(4, world.Grid.Count);
+		Assert.Same(world.Grid[1], world.Grid[0].NeighbourCells[4]);
 	}
 
 	// What saving and loading pass through besides the common part: the player's body, the title
