@@ -97,6 +97,31 @@ public class ForagingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// The player south of a tree chops it: the trunk is pushed north, away from them. Felled into logs
+	// and saved, the tree loads as it was left: no trunk and no collider of the standing tree.
+	[Fact]
+	public void ATreeFallsAwayFromThePlayerAndLoadsFelled()
+	{
+		GameScene.Open();
+		var tree = Tree(new Vector3(0f, 0f, 2f));
+		foreach (var notch in new[] { -0.1f, 0.1f })
+			tree.Chop(new Vector3(notch, 1f, 1.7f));
+		GameScene.Frames(40);
+		Assert.True(tree.PartToFallRigidbody.velocity.z > 0f);
+		foreach (var joint in UnityEngine.Object.FindObjectsOfType<ConnectionTree>())
+			foreach (Transform part in joint.transform)
+				joint.ChopPart(part.position);
+		GameScene.Frames(1);
+
+		var loaded = Tree(new Vector3(10f, 0f, 2f));
+		GameScene.Frames(1);
+		loaded.ReadAdditionaInfoFromSave(tree.GiveAdditionalInfoSave());
+		GameScene.Frames(1);
+		Assert.True(loaded.PartToFallRigidbody == null);
+		Assert.False(loaded.GetComponent<Collider>().enabled);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	public static BiomCellScriptableObject Biom(string name, params (TimePeriodPreset.Season season, GameObject prefab)[] goods)
 	{
 		var biom = SceneData.CreateAsset<BiomCellScriptableObject>(name, b =>
@@ -184,7 +209,10 @@ public class ForagingTests
 	{
 		var log = Part(trunk, "Log", Vector3.zero);
 		log.AddComponent<BoxCollider>();
-		SceneData.Set(log.AddComponent<WoodworkItem>(), "_itemData", wood);
+		var woodwork = log.AddComponent<WoodworkItem>();
+		SceneData.Set(woodwork, "_itemData", wood);
+		SceneData.Set(woodwork, "m_AxeEffect", new Ingredient(wood, 2));
+		SceneData.Set(woodwork, "m_HandsawEffect", new Ingredient(wood, 2));
 		return log;
 	}
 
