@@ -15,7 +15,7 @@ public class FishingTests
 		Hud();
 		Spots(new Vector2(0f, 20f));
 		ItemData perch = GameScene.Kind("Perch");
-		var river = River(Fish(perch));
+		var river = River((Fish(perch), 1f));
 		var rod = (FishingRod)GameScene.Inventory.Equip(Rod());
 		GameScene.Frames(2);
 
@@ -43,6 +43,18 @@ public class FishingTests
 		Input.ReleaseKey(KeyCode.Mouse0);
 		Assert.Equal(1, GameScene.Inventory.GetNumberOfItems(perch));
 		Assert.Equal(9, river.AmountOfFishWater);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// Fish of the list that weigh nothing (two of them, before the perch) are never caught, and the
+	// perch after them still is.
+	[Fact]
+	public void FishWithoutWeightLeaveTheRestOfTheRiver()
+	{
+		GameScene.Open();
+		ItemData perch = GameScene.Kind("Perch");
+		var river = River((Fish(GameScene.Kind("Pike")), 0f), (Fish(GameScene.Kind("Eel")), 0f), (Fish(perch), 1f));
+		Assert.Equal(perch, river.GetRandomFish().GetComponent<Fish>().ItemData);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -79,15 +91,19 @@ public class FishingTests
 		return prefab;
 	}
 
-	static WaterFishing River(GameObject fish)
+	// A river with its list of fish, each with its weight.
+	static WaterFishing River(params (GameObject fish, float weight)[] fish)
 	{
 		var go = new GameObject("River");
 		go.SetActive(false);
 		var river = go.AddComponent<WaterFishing>();
-		var chance = new RandomObjectProbbability();
-		SceneData.Set(chance, "_fishPrefab", fish);
-		SceneData.Set(chance, "_probability", 1f);
-		SceneData.Set(river, "_fish", new[] { chance });
+		SceneData.Set(river, "_fish", fish.Select(f =>
+		{
+			var chance = new RandomObjectProbbability();
+			SceneData.Set(chance, "_fishPrefab", f.fish);
+			SceneData.Set(chance, "_probability", f.weight);
+			return chance;
+		}).ToArray());
 		SceneData.Set(river, "_randomItemsInBag", new Ingredient[0]);
 		go.SetActive(true);
 		return river;
