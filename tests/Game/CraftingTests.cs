@@ -64,6 +64,28 @@ public class CraftingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A table saw saved while it cut a log of a tree that the load no longer finds: the load goes on
+	// and the saw holds no log.
+	[Fact]
+	public void ATableSawLoadsWithoutTheTreeOfItsLog()
+	{
+		GameScene.Open();
+		var go = new GameObject("TableSaw");
+		go.SetActive(false);
+		go.AddComponent<EnginePropelledMachine>();
+		var saw = go.AddComponent<TableSaw>();
+		SceneData.Set(saw, "_itemData", GameScene.Kind("TableSaw"));
+		SceneData.Set(saw, "m_tWorkingParticlesParent", go.transform);
+		SceneData.Set(saw, "m_AudioSourceLoop", go.AddComponent<AudioSource>());
+		go.SetActive(true);
+		GameScene.Frames(1);
+		saw.ReadAdditionaInfoFromSave("Basic>0:0:0|0:0:0:1<BasicConn>0<ConnWork>7woodW2|0|1|0.5|1|0:0:0|0:0:0:1|0:0:0|0:0:0|<Work");
+		saw.PostLoad();
+		GameScene.Frames(1);
+		Assert.Null(SceneData.Get(saw, "m_CurrentWWI"));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The gamepad's selection on the recipe's button, a frame for the window to read it, then the
 	// confirm button.
 	static void Craft(string recipe)
