@@ -138,8 +138,7 @@ public class Axe : Item
         foreach (var collider in hitColliders)
         {
             GameObject go = collider.gameObject;
-            // Any non-tree vegetation hit cancels the whole search, even if a tree was found
-            // earlier in the array.
+            // A non-tree vegetation hit before a tree cancels the search; the first tree found is struck.
             vsInfo = go.GetComponentInParent<VegetationItemInstanceInfo>();
             if (vsInfo == null)
             {
@@ -148,6 +147,11 @@ public class Axe : Item
             if (vsInfo != null && vsInfo.VegetationType != AwesomeTechnologies.VegetationSystem.VegetationType.Tree)
             {
                 vsInfo = null;
+                return;
+            }
+
+            if (vsInfo != null)
+            {
                 return;
             }
         }
