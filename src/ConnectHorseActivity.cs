@@ -421,6 +421,7 @@ public class ConnectHorseActivity : Activity
 
    public override void EndActivity()
    {
+      _horse = null;
       FinalIkInteractionSystem.ResumeAll();
 
       StopPlowing();

@@ -208,11 +208,13 @@ public class CulativatorHorseDrivingActivity : Activity
 
   public override void EndActivity()
   {
+    _horse = null;
     FinalIkInteractionSystem.ResumeAll();
     GetComponent<InputBasedMovementController>().enabled = true;
     _mainCamera.GetComponent<CameraController>().ResetToDefault();
     _playerRigidBody.drag = 0.0f;
-    m_MAnimal.StopMoving();
+    if (m_MAnimal)
+      m_MAnimal.StopMoving();
     m_Cultivator.SetActive(false, null);
     GUIManager.Instance.Inventory.LockSleepHere = false;
     GUIManager.Instance.Inventory.ShowEquippedSlot(true);

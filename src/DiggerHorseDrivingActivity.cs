@@ -279,12 +279,14 @@ public class DiggerHorseDrivingActivity : Activity
 
     public override void EndActivity()
     {
+        _horse = null;
         FinalIkInteractionSystem.ResumeAll();
         m_Digger.SetCollectorDown(false);
         GetComponent<InputBasedMovementController>().enabled = true;
         _mainCamera.GetComponent<CameraController>().ResetToDefault();
         _playerRigidBody.drag = 0f;
-        m_MAnimal.StopMoving();
+        if (m_MAnimal)
+            m_MAnimal.StopMoving();
         m_Digger.SetActive(false, null);
         GUIManager.Instance.Inventory.LockSleepHere = false;
         GUIManager.Instance.Inventory.ShowEquippedSlot(true);

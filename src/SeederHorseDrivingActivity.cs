@@ -315,6 +315,7 @@ public class SeederHorseDrivingActivity : Activity
 
     public override void EndActivity()
     {
+        _horse = null;
         FinalIkInteractionSystem.ResumeAll();
         m_Seeder.SetSeederDown(false);
 
@@ -322,7 +323,8 @@ public class SeederHorseDrivingActivity : Activity
         _mainCamera.GetComponent<CameraController>().ResetToDefault();
 
         _playerRigidBody.drag = 0.0f;
-        m_MAnimal.StopMoving();
+        if (m_MAnimal)
+            m_MAnimal.StopMoving();
 
         m_Seeder.SetActive(false, null);
 
