@@ -461,7 +461,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		if (deltaTimeSpan.TotalHours > 0.0 && deltaTimeSpan.TotalHours < 1.0)
 		{
 			float num = m_fDayTemperature;
-			if (WeatherMakerUtils.IsNight(WeatherMakerDayNightCycleManagerScript.Instance))
+			if (WeatherMakerDayNightCycleManagerScript.Instance && WeatherMakerUtils.IsNight(WeatherMakerDayNightCycleManagerScript.Instance))
 			{
 				num = m_fNightTemperature;
 			}
