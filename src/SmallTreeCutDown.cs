@@ -249,6 +249,9 @@ public class SmallTreeCutDown : TreeCutDown, IInteractive
 
                     woodworkItem.SetEffects(minRange, maxRange);
                 }
+
+                GetComponent<Collider>().enabled = false;
+                Destroy(_partOfTreeToFall.gameObject);
                 break;
         }
     }
