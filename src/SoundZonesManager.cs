@@ -129,6 +129,13 @@ public class SoundZonesManager : MonoBehaviour
     /// </summary>
     public void ActivateAudioZone(AudioZone az)
     {
+        SetCurrentAudioZone(az, true);
+
+        _activeAudioZones[_numberOfActiveZones] = az;
+        _numberOfActiveZones++;
+    }
+    private void SetCurrentAudioZone(AudioZone az, bool entered)
+    {
         _currentAudioZone = az;
         _targetWindSound = az.GetWindSound;
         _speedChangeWindSound = az.GetSpeedChangeWind;
@@ -140,18 +147,19 @@ public class SoundZonesManager : MonoBehaviour
 
         if (az.GetAudioOverride != null)
         {
-            // The override clip restarts from the beginning every time such a zone is entered.
-            _additionalAmbient.clip = az.GetAudioOverride;
-            _additionalAmbient.Play();
+            // The override clip restarts from the beginning every time such a zone is entered;
+            // going back to a zone restarts it only where another clip plays.
+            if (entered || _additionalAmbient.clip != az.GetAudioOverride || !_additionalAmbient.isPlaying)
+            {
+                _additionalAmbient.clip = az.GetAudioOverride;
+                _additionalAmbient.Play();
+            }
             _targetOverrideAudio = az.GetOverrideAudioVolume;
         }
         else
         {
             _targetOverrideAudio = _defaultTargetOverrideAudioVolume;
         }
-
-        _activeAudioZones[_numberOfActiveZones] = az;
-        _numberOfActiveZones++;
     }
     public void DeactivateAudioZone(AudioZone az)
     {
@@ -183,27 +191,7 @@ public class SoundZonesManager : MonoBehaviour
             else
             {
                 // The previous zone becomes current again and its targets and speeds are restored.
-                _currentAudioZone = _activeAudioZones[_numberOfActiveZones - 1];
-                _targetWindSound = _currentAudioZone.GetWindSound;
-                _speedChangeWindSound = _currentAudioZone.GetSpeedChangeWind;
-                _targetAmbient = _currentAudioZone.GetAmbient;
-                _speedChangeAmbient = _currentAudioZone.GetSpeedChangeAmbient;
-                _targetWeatherSound = _currentAudioZone.GetWeatherSound;
-                _speedChangeWeatherSound = _currentAudioZone.GetSpeedChangeWeatherSound;
-                _speedChangeOverrideAudio = _currentAudioZone.GetOverrideAudioChange;
-                if (_currentAudioZone.GetAudioOverride != null)
-                {
-                    if (_additionalAmbient.clip != _currentAudioZone.GetAudioOverride || !_additionalAmbient.isPlaying)
-                    {
-                        _additionalAmbient.clip = _currentAudioZone.GetAudioOverride;
-                        _additionalAmbient.Play();
-                    }
-                    _targetOverrideAudio = _currentAudioZone.GetOverrideAudioVolume;
-                }
-                else
-                {
-                    _targetOverrideAudio = _defaultTargetOverrideAudioVolume;
-                }
+                SetCurrentAudioZone(_activeAudioZones[_numberOfActiveZones - 1], false);
             }
         }
     }
