@@ -10,7 +10,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Row 31: the title scene's bug reporter sends a report to the feedback server's replacement on this machine.
+// The title scene's bug reporter sends a report to the feedback server's replacement on this machine.
 public class BugReportTests : IDisposable
 {
 	const string Main = "BugReporter/Canvas/Main/";

@@ -8,7 +8,7 @@ using Xunit;
 
 public class CheatsTests
 {
-	// Row 5: the console's "Cheats" button opens the categories console, which builds a button per
+	// The console's "Cheats" button opens the categories console, which builds a button per
 	// action of every category; the Time category's AddHour moves the clock one hour.
 	[Fact]
 	public void CategoriesConsoleBuildsEachActionAndAddHourMovesTheClock()

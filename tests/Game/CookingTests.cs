@@ -8,7 +8,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Row 10: a recipe cooked at an outdoor kitchen from the backpack, and food rotting at a new period.
+// A recipe cooked at an outdoor kitchen from the backpack, and food rotting at a new period.
 public class CookingTests
 {
 	// The salad takes two potatoes and either oil; the player has the second oil.

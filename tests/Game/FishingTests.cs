@@ -4,7 +4,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using static HuntingTests;
 
-// Row 23: a cast off water is refused; a cast on a fishing spot of the river bites after its wait,
+// A cast off water is refused; a cast on a fishing spot of the river bites after its wait,
 // and reeling in with the mouse held puts the fish in the backpack and lowers the river's stock.
 public class FishingTests
 {

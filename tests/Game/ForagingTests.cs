@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using static HuntingTests;
 
-// Row 24: bushes harvested and grown back, a tree chopped into logs, loot crates, and the world
+// Bushes harvested and grown back, a tree chopped into logs, loot crates, and the world
 // items spawned by biome and refreshed by season.
 public class ForagingTests
 {

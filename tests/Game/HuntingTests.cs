@@ -6,7 +6,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Row 22: a deer shot and slaughtered into meat and skin; two baited traps, the one in the forest
+// A deer shot and slaughtered into meat and skin; two baited traps, the one in the forest
 // catches its animal after the days and the wake-up, the one in the meadow nothing.
 public class HuntingTests
 {

@@ -5,7 +5,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-// Row 9: what a look offers, and the activity the choice starts and ends.
+// What a look offers, and the activity the choice starts and ends.
 public class InteractionTests
 {
 	static string[] Offered(GameObject looked)

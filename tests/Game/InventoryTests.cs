@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Row 8: items picked up from the world into the backpack, moved to a chest and dropped.
+// Items picked up from the world into the backpack, moved to a chest and dropped.
 public class InventoryTests
 {
 	static void Pick(Item item)

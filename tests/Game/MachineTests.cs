@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Row 20 of JOBS.md: machines and vehicles.
+// Machines and vehicles.
 public class MachineTests
 {
 	[Fact]
@@ -85,7 +85,7 @@ public class MachineTests
 	}
 
 	// Five potatoes loaded on a cart (four on its stack's places, one over them) sell for five at a
-	// shop (issue 13, item 1).
+	// shop.
 	[Fact]
 	public void CartSellsEachCarriedPotatoOnce()
 	{
@@ -151,7 +151,7 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A tractor with no repairable parts and no paints (issue 23): it is offered for driving, and its
+	// A tractor with no repairable parts and no paints: it is offered for driving, and its
 	// save loads back past the empty paint block to its toggled parts.
 	[Fact]
 	public void TractorWithoutRepairsOrPaintsIsDrivenAndLoadsItsSave()
@@ -176,7 +176,7 @@ public class MachineTests
 	}
 
 	// Three loads hitched behind a tractor, the centre one unhitched, then a fourth hitched: it takes
-	// the free centre anchor, not one in use (issue 23).
+	// the free centre anchor, not one in use.
 	[Fact]
 	public void TractorHitchesANewLoadOnTheFreedAnchor()
 	{
@@ -205,7 +205,7 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Loads dropped on a trailer (issue 23): an item that saving ignores is not listed, and a stack
+	// Loads dropped on a trailer: an item that saving ignores is not listed, and a stack
 	// taken off again is neither listed nor carried.
 	[Fact]
 	public void TrailerListsOnlySavedLoadsThatStayOnIt()

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Row 18 of JOBS.md: races, a tractor race against a villager from the NPC pool.
+// Races, a tractor race against a villager from the NPC pool.
 public class RaceTests
 {
 	ItemData m_Cup, m_Medal;
@@ -43,7 +43,7 @@ public class RaceTests
 		Assert.False(race.IsUnderway());
 	}
 
-	// With no money reward every item reward is still given (issue 13, item 3).
+	// With no money reward every item reward is still given.
 	[Fact]
 	public void RaceWithoutMoneyRewardGivesEveryItem()
 	{

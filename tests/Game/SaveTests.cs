@@ -7,7 +7,7 @@ using WeatherType = WeatherForecast.WeatherType;
 
 public class SaveTests
 {
-	// Row 3: a save written in the game brings back, through the load the scene's start runs for a
+	// A save written in the game brings back, through the load the scene's start runs for a
 	// selected save, the date, period, weather, money, a backpack item and a manager's string (the
 	// income); the autosave is written when its timer runs out, but put off while an activity runs.
 	[Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 public class TextsTests
 {
-	// Row 4: a locale's files load in order with Common last; each file's keys are found, the first
+	// A locale's files load in order with Common last; each file's keys are found, the first
 	// file's value wins a duplicate, and the hero's lines print the text of their key.
 	[Fact]
 	public void SetLanguageReadsEachFileAndTheFirstWinsADuplicate()
