@@ -92,20 +92,20 @@ namespace UnityEngine.StandIn
 		{
 			if (value == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
 			if (type.IsInstanceOfType(value)) return value;
-			if (type.IsArray && value is IEnumerable seq && !(value is string))
+			if (type.IsArray && value is IEnumerable arraySource && !(value is string))
 			{
 				Type et = type.GetElementType();
 				var items = new List<object>();
-				foreach (object o in seq) items.Add(Convert(o, et));
+				foreach (object o in arraySource) items.Add(Convert(o, et));
 				Array arr = Array.CreateInstance(et, items.Count);
 				for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i);
 				return arr;
 			}
-			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && value is IEnumerable seq2 && !(value is string))
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && value is IEnumerable listSource && !(value is string))
 			{
 				Type et = type.GetGenericArguments()[0];
 				var list = (IList)Activator.CreateInstance(type);
-				foreach (object o in seq2) list.Add(Convert(o, et));
+				foreach (object o in listSource) list.Add(Convert(o, et));
 				return list;
 			}
 			if (type.IsEnum)
