@@ -317,19 +317,19 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 		_head.SetPhysicMaterial(physicMaterial);
 		_torso.SetPhysicMaterial(physicMaterial);
 		_legs.SetPhysicMaterial(physicMaterial);
-		AnimalDead component = GetComponent<AnimalDead>();
-		if (component != null)
+		AnimalDead animalDead = GetComponent<AnimalDead>();
+		if (animalDead != null)
 		{
-			component.Activate();
+			animalDead.Activate();
 		}
 		if (_aiBasic is AIAnimal2_0)
 		{
-			AIAnimal2_0 obj = _aiBasic as AIAnimal2_0;
-			if (obj.AnimalPlace != null)
+			AIAnimal2_0 animal = _aiBasic as AIAnimal2_0;
+			if (animal.AnimalPlace != null)
 			{
-				obj.AnimalPlace.AnimalDeadCallback();
+				animal.AnimalPlace.AnimalDeadCallback();
 			}
-			obj.DropHat();
+			animal.DropHat();
 		}
 	}
 
@@ -500,16 +500,16 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 	{
 		if (!(TimeController.Instance == null))
 		{
-			int num = Mathf.RoundToInt((float)((TimeController.Instance.CurrentDate - LastHPRegenTime).TotalDays / 30.0));
-			num = Mathf.Clamp(num, 0, 9999);
-			ChangeHP(num * 4);
+			int regenSteps = Mathf.RoundToInt((float)((TimeController.Instance.CurrentDate - LastHPRegenTime).TotalDays / 30.0));
+			regenSteps = Mathf.Clamp(regenSteps, 0, 9999);
+			ChangeHP(regenSteps * 4);
 			if (_isImmortal && _hp >= _maxHP)
 			{
 				GetComponent<AINPC>()?.SetBeaten(false);
 			}
 			// The timestamp moves only when a step was applied, so short intervals add up until a
 			// step rounds to one; rounding up at 15 days credits the whole 30.
-			if (num > 0)
+			if (regenSteps > 0)
 			{
 				LastHPRegenTime = TimeController.Instance.CurrentDate;
 			}
@@ -546,36 +546,36 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 
 	public static float CalculateHunger(float hunger, float seconds, float maxHunger, bool bFromGroundEater)
 	{
-		float num = hunger;
+		float newHunger = hunger;
 		if (bFromGroundEater)
 		{
 			TimePeriodPreset.Season periodSeason = TimeController.Instance.CurrentTimePeriod.PeriodSeason;
 			// Per second hunger grows by 8E-06 of max, so a full bar takes about 125000 s, roughly
 			// 35 hours. Ground eaters in winter or summer gain at 0.3 of that.
-			num += seconds * 8E-06f * maxHunger * ((periodSeason == TimePeriodPreset.Season.WINTER || periodSeason == TimePeriodPreset.Season.SUMMER) ? 0.3f : 1f);
+			newHunger += seconds * MultiOfHunger * maxHunger * ((periodSeason == TimePeriodPreset.Season.WINTER || periodSeason == TimePeriodPreset.Season.SUMMER) ? 0.3f : 1f);
 		}
 		else
 		{
-			num += seconds * 8E-06f * maxHunger;
+			newHunger += seconds * MultiOfHunger * maxHunger;
 		}
-		num = Mathf.Clamp(num, 0f, maxHunger);
-		return num;
+		newHunger = Mathf.Clamp(newHunger, 0f, maxHunger);
+		return newHunger;
 	}
 
 	public static float CalculateFatness(float fatness, float seconds, float hunger, float maxHunger, float pointOfBeingStuffed)
 	{
-		float num = fatness;
+		float newFatness = fatness;
 		// Fatness rises 0.0003 per second while stuffed, falls twice as fast while starving, and
 		// holds between; it stays within 0 to 100.
 		if (IsStuffed(hunger, pointOfBeingStuffed))
 		{
-			num += seconds * 0.0003f;
+			newFatness += seconds * _multiOfFatness;
 		}
 		else if (IsStarving(hunger, maxHunger))
 		{
-			num -= seconds * 0.0003f * 2f;
+			newFatness -= seconds * _multiOfFatness * 2f;
 		}
-		num = Mathf.Clamp(num, 0f, 100f);
-		return num;
+		newFatness = Mathf.Clamp(newFatness, 0f, MaxFatness);
+		return newFatness;
 	}
 }

@@ -163,10 +163,10 @@ public class Axe : Item
     #region Check Collision
     private void CheckCollision(bool bFX, ChopDirection chopDir)
     {
-        Collider[] array = null;
-        // array is used below even when nothing was damaged, so DealDamageToAI must always fill
+        Collider[] hitColliders = null;
+        // hitColliders is used below even when nothing was damaged, so DealDamageToAI must always fill
         // it.
-        if (_damageDealer.DealDamageToAI(out array, true))
+        if (_damageDealer.DealDamageToAI(out hitColliders, true))
         {
             GameObject fx = GameObject.Instantiate<GameObject>(m_FleshHitFX);
             fx.transform.position = _blade.position;
@@ -182,7 +182,7 @@ public class Axe : Item
 
         // The first branch, connection tree or small planter tree hit ends the loop, so only one
         // of them is chopped per strike.
-        foreach (Collider objectCollider in array)
+        foreach (Collider objectCollider in hitColliders)
         {
             BranchOnTree branchOnTree = objectCollider.GetComponent<BranchOnTree>();
             if (branchOnTree && branchOnTree.enabled && branchOnTree.gameObject.activeSelf)

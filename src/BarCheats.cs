@@ -88,11 +88,11 @@ public class BarCheats : CheatCategory
     {
         Quest quest = QuestManager.Instance.GetQuestByName("Bar");
 
-        int num = quest.GetSubQuestCount();
+        int subQuestCount = quest.GetSubQuestCount();
 
         // Completes only the first sub-quest that is started but not yet completed. Call again to
         // move on to the next step.
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < subQuestCount; i++)
         {
             Quest subQuest = quest.GetSubQuest(i);
 

@@ -33,7 +33,7 @@ public class CharacterState_CraveAlcohol : CharacterState
 			return;
 		}
 		TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float deltaSeconds = (float)deltaTimeSpan.TotalSeconds;
 		base.TimeHasChanged(date);
 		if (IsActive)
 		{
@@ -58,7 +58,7 @@ public class CharacterState_CraveAlcohol : CharacterState
 			if (!m_csApathy.IsActive)
 			{
 				// Counted in hours; the game seconds are divided by 3600.
-				m_fApathyTimer += num / 3600f;
+				m_fApathyTimer += deltaSeconds / 3600f;
 				if (m_fApathyTimer >= m_fHoursToApathy)
 				{
 					m_csApathy.OnStarted();
@@ -103,10 +103,10 @@ public class CharacterState_CraveAlcohol : CharacterState
 	public override string GetInfo()
 	{
 		// Rounded up, so 0.2 hours remaining still shows as 1 hour.
-		int num = Mathf.CeilToInt(m_fHoursToApathy - m_fApathyTimer);
-		if (num > 0 && !m_csApathy.IsActive)
+		int hoursLeft = Mathf.CeilToInt(m_fHoursToApathy - m_fApathyTimer);
+		if (hoursLeft > 0 && !m_csApathy.IsActive)
 		{
-			return LocalizedTexts.Get("Apathy") + " " + LocalizedTexts.Get("In") + ": " + num + " " + ((num > 1) ? LocalizedTexts.Get("Hours") : LocalizedTexts.Get("Hour"));
+			return LocalizedTexts.Get("Apathy") + " " + LocalizedTexts.Get("In") + ": " + hoursLeft + " " + ((hoursLeft > 1) ? LocalizedTexts.Get("Hours") : LocalizedTexts.Get("Hour"));
 		}
 		return "";
 	}

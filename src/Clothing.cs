@@ -59,11 +59,11 @@ public class Clothing : MonoBehaviour
 
 	public bool IsSpaceToActivate()
 	{
-		Transform transform = CameraController.Instance.transform;
+		Transform cameraTransform = CameraController.Instance.transform;
 		// The sphere is centred halfway back toward the preview camera position and is just over
 		// half the camera distance across, so it covers the whole space between the player and the
 		// camera.
-		return Physics.OverlapSphere(transform.position - 0.5f * transform.forward * m_CamProfile.Distance, 0.51f * m_CamProfile.Distance, m_FreeSpaceLayerMask.value, QueryTriggerInteraction.Ignore).Length == 0;
+		return Physics.OverlapSphere(cameraTransform.position - 0.5f * cameraTransform.forward * m_CamProfile.Distance, 0.51f * m_CamProfile.Distance, m_FreeSpaceLayerMask.value, QueryTriggerInteraction.Ignore).Length == 0;
 	}
 
 	public void SetActive(bool b)
@@ -133,9 +133,9 @@ public class Clothing : MonoBehaviour
 			return false;
 		}
 		ClothingItem clothingItem = (ClothingItem)item;
-		ClothingItem.Mode getMode = clothingItem.GetMode;
+		ClothingItem.Mode mode = clothingItem.GetMode;
 		// When dropped on a GUI slot, the slot's parent must be named after this item's mode.
-		if (slot != null && slot.transform.parent.name != string.Concat(getMode))
+		if (slot != null && slot.transform.parent.name != string.Concat(mode))
 		{
 			return false;
 		}
@@ -145,35 +145,35 @@ public class Clothing : MonoBehaviour
 			Player.Instance.SpeakAbility.Speak("WillNotWearFemaleClothes");
 			return false;
 		}
-		if ((bool)m_Clothes[(int)getMode])
+		if ((bool)m_Clothes[(int)mode])
 		{
-			TakeOff(m_Clothes[(int)getMode]);
+			TakeOff(m_Clothes[(int)mode]);
 			if (sourceContainer != null)
 			{
 				// The replaced item goes back to the source container before its object is
 				// destroyed.
-				sourceContainer.AddItemFromData(m_Clothes[(int)getMode].ItemData);
+				sourceContainer.AddItemFromData(m_Clothes[(int)mode].ItemData);
 			}
-			Object.Destroy(m_Clothes[(int)getMode].gameObject);
-			m_Clothes[(int)getMode] = null;
+			Object.Destroy(m_Clothes[(int)mode].gameObject);
+			m_Clothes[(int)mode] = null;
 		}
 		// The worn item is a new instance of the prefab, not the item passed in, so the caller
 		// still owns the original.
-		m_Clothes[(int)getMode] = Object.Instantiate(item.ItemData.ItemPrefab) as ClothingItem;
-		m_Clothes[(int)getMode].OnStored(base.transform);
+		m_Clothes[(int)mode] = Object.Instantiate(item.ItemData.ItemPrefab) as ClothingItem;
+		m_Clothes[(int)mode].OnStored(base.transform);
 		if (clothingItem.GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
-			Transform transform = EnableInModel(m_sNamesInModel[(int)getMode], bEnable: true);
-			if ((bool)transform)
+			Transform modelPart = EnableInModel(m_sNamesInModel[(int)mode], bEnable: true);
+			if ((bool)modelPart)
 			{
 				// When the model has no part with this name, the item is stored but nothing is
 				// shown for it.
-				PutOn(clothingItem, transform);
+				PutOn(clothingItem, modelPart);
 			}
 		}
 		else
 		{
-			EnableInModel(m_sNamesInModel[(int)getMode], bEnable: false);
+			EnableInModel(m_sNamesInModel[(int)mode], bEnable: false);
 			PutOn(clothingItem, m_tBodyParent);
 		}
 		return true;
@@ -181,12 +181,12 @@ public class Clothing : MonoBehaviour
 
 	private Transform EnableInModel(string sPartName, bool bEnable)
 	{
-		Transform transform = Utils.FindTransform(m_tBodyParent, sPartName);
-		if ((bool)transform)
+		Transform modelPart = Utils.FindTransform(m_tBodyParent, sPartName);
+		if ((bool)modelPart)
 		{
-			transform.gameObject.SetActive(bEnable);
+			modelPart.gameObject.SetActive(bEnable);
 		}
-		return transform;
+		return modelPart;
 	}
 
 	public void PutOn(ClothingItem ci, Transform tModelPart)
@@ -197,18 +197,18 @@ public class Clothing : MonoBehaviour
 		}
 		else if (ci.GetApplyMode == ClothingItem.ApplyMode.SpawnAndParentAsset)
 		{
-			Transform transform = Utils.FindTransform(tModelPart, ci.ParentBoneName);
-			if ((bool)transform)
+			Transform parentBone = Utils.FindTransform(tModelPart, ci.ParentBoneName);
+			if ((bool)parentBone)
 			{
-				int getMode = (int)ci.GetMode;
-				m_CurrentPrefabs[getMode] = ci.SetupPrefab(transform);
+				int slotIndex = (int)ci.GetMode;
+				m_CurrentPrefabs[slotIndex] = ci.SetupPrefab(parentBone);
 			}
 		}
 		else if (ci.GetApplyMode == ClothingItem.ApplyMode.SpawnBoneMappedAsset)
 		{
-			int getMode2 = (int)ci.GetMode;
-			m_CurrentPrefabs[getMode2] = ci.SetupPrefab(m_tBodyParent);
-			m_CurrentPrefabs[getMode2].GetComponent<BoneMapper>().Init();
+			int slotIndex = (int)ci.GetMode;
+			m_CurrentPrefabs[slotIndex] = ci.SetupPrefab(m_tBodyParent);
+			m_CurrentPrefabs[slotIndex].GetComponent<BoneMapper>().Init();
 		}
 		// Underwear and insulation are refreshed after every change, so both always match the
 		// current slots.
@@ -232,10 +232,10 @@ public class Clothing : MonoBehaviour
 		m_Clothes[(int)slot].OnStored(base.transform);
 		if (m_Clothes[(int)slot].GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
-			Transform transform = EnableInModel(m_sNamesInModel[(int)slot], bEnable: true);
-			if ((bool)transform)
+			Transform modelPart = EnableInModel(m_sNamesInModel[(int)slot], bEnable: true);
+			if ((bool)modelPart)
 			{
-				PutOn(m_Clothes[(int)slot], transform);
+				PutOn(m_Clothes[(int)slot], modelPart);
 			}
 		}
 		else
@@ -247,23 +247,23 @@ public class Clothing : MonoBehaviour
 
 	public void DestroyItemAt(ClothingItem.Mode slot)
 	{
-		int num = (int)slot;
-		if ((bool)m_Clothes[num])
+		int slotIndex = (int)slot;
+		if ((bool)m_Clothes[slotIndex])
 		{
-			TakeOff(m_Clothes[num]);
-			Object.Destroy(m_Clothes[num].gameObject);
-			m_Clothes[num] = null;
+			TakeOff(m_Clothes[slotIndex]);
+			Object.Destroy(m_Clothes[slotIndex].gameObject);
+			m_Clothes[slotIndex] = null;
 		}
 		RefreshInsulation();
 	}
 
 	public void TakeOff(ClothingItem ci)
 	{
-		int getMode = (int)ci.GetMode;
-		if ((bool)m_CurrentPrefabs[getMode])
+		int slotIndex = (int)ci.GetMode;
+		if ((bool)m_CurrentPrefabs[slotIndex])
 		{
-			Object.Destroy(m_CurrentPrefabs[getMode]);
-			m_CurrentPrefabs[getMode] = null;
+			Object.Destroy(m_CurrentPrefabs[slotIndex]);
+			m_CurrentPrefabs[slotIndex] = null;
 		}
 		RefreshInsulation();
 	}
@@ -287,25 +287,25 @@ public class Clothing : MonoBehaviour
 
 	private void RefreshUnderwear()
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool hideTankTop = false;
+		bool hideUnderwear = false;
 		for (int i = 0; i < m_Clothes.Length; i++)
 		{
 			if ((bool)m_Clothes[i])
 			{
 				if (m_Clothes[i].TurnOffTankTop)
 				{
-					flag = true;
+					hideTankTop = true;
 				}
 				if (m_Clothes[i].TurnOffUnderwear)
 				{
-					flag2 = true;
+					hideUnderwear = true;
 				}
 			}
 		}
 		// Each undergarment is hidden when any worn item asks for it to be turned off.
-		EnableInModel("Tank_top", !flag);
-		EnableInModel("Underwear_bottoms", !flag2);
+		EnableInModel("Tank_top", !hideTankTop);
+		EnableInModel("Underwear_bottoms", !hideUnderwear);
 	}
 
 	public float GetInsulationNorm()
@@ -330,27 +330,27 @@ public class Clothing : MonoBehaviour
 		{
 			if (m_Clothes[i] != null)
 			{
-				GameObject gameObject = m_Clothes[i].SetupPrefab(model.transform);
-				gameObject.GetComponent<BoneMapper>().Init();
-				m_ExternalModels.Add(gameObject);
+				GameObject externalModel = m_Clothes[i].SetupPrefab(model.transform);
+				externalModel.GetComponent<BoneMapper>().Init();
+				m_ExternalModels.Add(externalModel);
 			}
 		}
-		KazekFightBodyConnect component = model.GetComponent<KazekFightBodyConnect>();
-		if ((bool)component)
+		KazekFightBodyConnect fightBodyConnect = model.GetComponent<KazekFightBodyConnect>();
+		if ((bool)fightBodyConnect)
 		{
-			Transform transform = Utils.FindTransform(m_tBodyParent, "Tank_top");
-			component.TankTop = transform.gameObject.activeSelf;
-			transform = Utils.FindTransform(m_tBodyParent, "Underwear_bottoms");
-			component.Underwear = transform.gameObject.activeSelf;
+			Transform bodyPart = Utils.FindTransform(m_tBodyParent, "Tank_top");
+			fightBodyConnect.TankTop = bodyPart.gameObject.activeSelf;
+			bodyPart = Utils.FindTransform(m_tBodyParent, "Underwear_bottoms");
+			fightBodyConnect.Underwear = bodyPart.gameObject.activeSelf;
 		}
 		else
 		{
-			Transform transform2 = Utils.FindTransform(m_tBodyParent, "Tank_top");
-			Utils.FindTransform(model.transform, "Tank_top").gameObject.SetActive(transform2.gameObject.activeSelf);
-			transform2 = Utils.FindTransform(m_tBodyParent, "Underwear_bottoms");
+			Transform bodyPart = Utils.FindTransform(m_tBodyParent, "Tank_top");
+			Utils.FindTransform(model.transform, "Tank_top").gameObject.SetActive(bodyPart.gameObject.activeSelf);
+			bodyPart = Utils.FindTransform(m_tBodyParent, "Underwear_bottoms");
 			// On the external model the bottoms part is looked up as "Underwear_Bottoms", with a
 			// capital B.
-			Utils.FindTransform(model.transform, "Underwear_Bottoms").gameObject.SetActive(transform2.gameObject.activeSelf);
+			Utils.FindTransform(model.transform, "Underwear_Bottoms").gameObject.SetActive(bodyPart.gameObject.activeSelf);
 		}
 	}
 
