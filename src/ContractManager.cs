@@ -395,14 +395,13 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		List<Item> looseItems = new List<Item>();
 		List<ItemStack> itemStacks = new List<ItemStack>();
 		List<DynamicItemStack> dynamicStacks = new List<DynamicItemStack>();
-		Collider[] array = colliders;
-		foreach (Collider collider in array)
+		foreach (Collider collider in colliders)
 		{
-			GameObject gameObject = collider.gameObject;
-			AIAnimal2_0 animal = gameObject.GetComponent<AIAnimal2_0>();
-			Item looseItem = gameObject.GetComponent<Item>();
-			ItemStack itemStack = gameObject.GetComponent<ItemStack>();
-			DynamicItemStack dynamicStack = gameObject.GetComponent<DynamicItemStack>();
+			GameObject colliderObject = collider.gameObject;
+			AIAnimal2_0 animal = colliderObject.GetComponent<AIAnimal2_0>();
+			Item looseItem = colliderObject.GetComponent<Item>();
+			ItemStack itemStack = colliderObject.GetComponent<ItemStack>();
+			DynamicItemStack dynamicStack = colliderObject.GetComponent<DynamicItemStack>();
 			// Each collider is counted as at most one kind; an animal takes precedence over an
 			// item component on the same object.
 			if ((bool)animal)

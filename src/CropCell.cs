@@ -853,9 +853,9 @@ public class CropCell
                 GrowingPlantObject gpo = CropManager.GetInstance().GetGrowingPlantObjectByName(split1[1]);
                 if (gpo != null)
                 {
-                    GameObject obj = GameObject.Instantiate(gpo.gameObject);
-                    obj.name = gpo.name;
-                    m_GrowingPlant = obj.GetComponent<GrowingPlantObject>();
+                    GameObject plantObject = GameObject.Instantiate(gpo.gameObject);
+                    plantObject.name = gpo.name;
+                    m_GrowingPlant = plantObject.GetComponent<GrowingPlantObject>();
                     m_GrowingPlant.SetAt(this);
                     m_GrowingPlant.Randomize();
                     m_GrowingPlant.transform.SetParent(CropManager.GetInstance().GetGrowingParent()); //trick to enforce future load

@@ -66,15 +66,15 @@ public class FieldModifier : MonoBehaviour
         }
 
         // Cut needs ref arguments; the objects it writes back here are dropped.
-        GameObject go = null;//dummy
-        GameObject go2 = null; //dummy
+        GameObject spawnPrefab = null;//dummy
+        GameObject fxPrefab = null; //dummy
 
         foreach (CropCell cc in m_Cells)
         {
             switch (action)
             {
                 case Action.Cut:
-                    cc.OnCropsCutDown(ref go, ref go2);
+                    cc.OnCropsCutDown(ref spawnPrefab, ref fxPrefab);
                     break;
                 case Action.Plow:
                     cc.OnPlowed();

@@ -47,15 +47,14 @@ public class FireEffectBuilding : FireEffect
 		_speed = 0.2f;
 		// The wall tint alpha follows the same lerp, so the scorch fades in with the flames.
 		_shaderColor.a = _lerpValue;
-		GameObject[] fireEffects = _fireEffects;
-		foreach (GameObject gameObject in fireEffects)
+		foreach (GameObject fireEffect in _fireEffects)
 		{
 			// The emission structs are re-fetched per effect; assigning to a struct copy still
 			// drives that particle system, since the module wraps it.
-			_fireEmission = gameObject.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
-			_glowEmission = gameObject.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
-			gameObject.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
-			_light = gameObject.transform.Find("Light").GetComponent<Light>();
+			_fireEmission = fireEffect.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
+			_glowEmission = fireEffect.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
+			fireEffect.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
+			_light = fireEffect.transform.Find("Light").GetComponent<Light>();
 			_fireEmission.rateOverTime = Mathf.Lerp(0f, _staringEmissionFire, _lerpValue);
 			_glowEmission.rateOverTime = Mathf.Lerp(0f, _startingEmissionGlow, _lerpValue);
 			_light.range = Mathf.Lerp(0f, _startingLight, _lerpValue);
@@ -72,13 +71,12 @@ public class FireEffectBuilding : FireEffect
 		// Dying down is 30 times faster than flaring up.
 		_speed = 6f;
 		_shaderColor.a = _lerpValue;
-		GameObject[] fireEffects = _fireEffects;
-		foreach (GameObject gameObject in fireEffects)
+		foreach (GameObject fireEffect in _fireEffects)
 		{
-			_fireEmission = gameObject.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
-			_glowEmission = gameObject.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
-			gameObject.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
-			_light = gameObject.transform.Find("Light").GetComponent<Light>();
+			_fireEmission = fireEffect.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
+			_glowEmission = fireEffect.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
+			fireEffect.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
+			_light = fireEffect.transform.Find("Light").GetComponent<Light>();
 			_fireEmission.rateOverTime = Mathf.Lerp(0f, _staringEmissionFire, _lerpValue);
 			_glowEmission.rateOverTime = Mathf.Lerp(0f, _startingEmissionGlow, _lerpValue);
 			_light.range = Mathf.Lerp(0f, _startingLight, _lerpValue);
@@ -93,18 +91,17 @@ public class FireEffectBuilding : FireEffect
 	protected override void FireReset()
 	{
 		base.FireReset();
-		GameObject[] fireEffects = _fireEffects;
-		foreach (GameObject gameObject in fireEffects)
+		foreach (GameObject fireEffect in _fireEffects)
 		{
-			gameObject.transform.Find("Fire").GetComponent<ParticleSystem>().Clear();
-			gameObject.transform.Find("Glow").GetComponent<ParticleSystem>().Clear();
-			ParticleSystem.EmissionModule emission = gameObject.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
-			emission.rateOverTime = 0f;
-			ParticleSystem.EmissionModule emission2 = gameObject.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
-			emission2.rateOverTime = 0f;
+			fireEffect.transform.Find("Fire").GetComponent<ParticleSystem>().Clear();
+			fireEffect.transform.Find("Glow").GetComponent<ParticleSystem>().Clear();
+			ParticleSystem.EmissionModule fireEmission = fireEffect.transform.Find("Fire").GetComponent<ParticleSystem>().emission;
+			fireEmission.rateOverTime = 0f;
+			ParticleSystem.EmissionModule glowEmission = fireEffect.transform.Find("Glow").GetComponent<ParticleSystem>().emission;
+			glowEmission.rateOverTime = 0f;
 			_shaderColor.a = 0f;
-			gameObject.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
-			gameObject.transform.gameObject.SetActive(value: false);
+			fireEffect.transform.Find("WallBase").GetComponent<MeshRenderer>().material.SetColor("_TintColor", _shaderColor);
+			fireEffect.transform.gameObject.SetActive(value: false);
 		}
 	}
 }
