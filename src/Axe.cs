@@ -242,7 +242,7 @@ public class Axe : Item
           
            
             TreeCutDown treeCutDown = objectCollider.GetComponent<TreeCutDown>();
-            if ((bool)treeCutDown)
+            if (treeCutDown)
             {
                 if (chopDir == ChopDirection.Vertical)
                 {
@@ -261,7 +261,7 @@ public class Axe : Item
             }
 
             AxeChopExplainer acc = objectCollider.GetComponent<AxeChopExplainer>();
-            if ((bool)acc)
+            if (acc)
             {
                 Player.Instance.SpeakAbility.Speak(acc.GetCommentID());
             }
@@ -269,7 +269,7 @@ public class Axe : Item
     }
     void CheckForWoodworkItem(bool bFX, ChopDirection chopDir)
     {
-        if ((bool)CameraController.Instance.AimedAt)
+        if (CameraController.Instance.AimedAt)
         {
             WoodworkItem wi = CameraController.Instance.AimedAt.GetComponent<WoodworkItem>();
             if (wi == null)
@@ -310,7 +310,7 @@ public class Axe : Item
                 if (wi.CanBeDestroyed)
                 {
                     _axeHoldingBehaviour = Player.Instance.GetComponent<AxeHoldingBehaviour>();
-                    if ((bool)_axeHoldingBehaviour)
+                    if (_axeHoldingBehaviour)
                     {
                         _axeHoldingBehaviour.OnGameObjectStruck(wi.gameObject);
                     }

@@ -1827,15 +1827,15 @@ public class Cart : Vehicle, IInteractive, IJointConnectee, ISlotSnapper, ISaveO
 
         if (m_InteractiveParts != null && m_InteractiveParts.Length > 0 && info.Contains("Ints>"))
         {
-            string info2 = (Utils.ExtractString(info, "Ints>", "<Ints"));
+            string interactiveInfo = Utils.ExtractString(info, "Ints>", "<Ints");
             string[] interactiveVals;
-            if(info2.Contains("&"))
+            if(interactiveInfo.Contains("&"))
             {
-                interactiveVals = info2.Split('&');
+                interactiveVals = interactiveInfo.Split('&');
             }
             else
             {
-                interactiveVals = new string[1] { info2 };
+                interactiveVals = new string[1] { interactiveInfo };
             }
             // The interactive part values are matched to m_InteractiveParts by index, in the same
             // order they were written.

@@ -51,7 +51,7 @@ public class ChopLogToUseful : MonoBehaviour, IInteractive {
 
         GameObject itemInHands = Player.Instance.Inventory.AdditionalItemHolder.ObjectBeingHeld;
 
-        bool isHoldingAxe = (bool)Player.Instance.GetComponent<AxeHoldingBehaviour>();
+        bool isHoldingAxe = Player.Instance.GetComponent<AxeHoldingBehaviour>();
         bool containsLogs = Player.Instance.GetComponent<Inventory>().GetNumberOfItemsInBackpack(_smallLogItemData) > 0;
         // Null-safe: an empty hand gives false without calling GetComponent.
         bool containsPoultry = itemInHands && itemInHands.GetComponent<AIChickenV2>() ? true : false;

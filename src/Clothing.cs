@@ -106,7 +106,7 @@ public class Clothing : MonoBehaviour
 		{
 			if (m_Clothes[(int)mode] == item)
 			{
-				if ((bool)m_Clothes[(int)mode])
+				if (m_Clothes[(int)mode])
 				{
 					TakeOff(m_Clothes[(int)mode]);
 				}
@@ -145,7 +145,7 @@ public class Clothing : MonoBehaviour
 			Player.Instance.SpeakAbility.Speak("WillNotWearFemaleClothes");
 			return false;
 		}
-		if ((bool)m_Clothes[(int)mode])
+		if (m_Clothes[(int)mode])
 		{
 			TakeOff(m_Clothes[(int)mode]);
 			if (sourceContainer != null)
@@ -164,7 +164,7 @@ public class Clothing : MonoBehaviour
 		if (clothingItem.GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
 			Transform modelPart = EnableInModel(m_sNamesInModel[(int)mode], bEnable: true);
-			if ((bool)modelPart)
+			if (modelPart)
 			{
 				// When the model has no part with this name, the item is stored but nothing is
 				// shown for it.
@@ -182,7 +182,7 @@ public class Clothing : MonoBehaviour
 	private Transform EnableInModel(string sPartName, bool bEnable)
 	{
 		Transform modelPart = Utils.FindTransform(m_tBodyParent, sPartName);
-		if ((bool)modelPart)
+		if (modelPart)
 		{
 			modelPart.gameObject.SetActive(bEnable);
 		}
@@ -198,7 +198,7 @@ public class Clothing : MonoBehaviour
 		else if (ci.GetApplyMode == ClothingItem.ApplyMode.SpawnAndParentAsset)
 		{
 			Transform parentBone = Utils.FindTransform(tModelPart, ci.ParentBoneName);
-			if ((bool)parentBone)
+			if (parentBone)
 			{
 				int slotIndex = (int)ci.GetMode;
 				m_CurrentPrefabs[slotIndex] = ci.SetupPrefab(parentBone);
@@ -222,7 +222,7 @@ public class Clothing : MonoBehaviour
 	/// </summary>
 	public void PutOn(ClothingItem.Mode slot, ItemData itemData)
 	{
-		if ((bool)m_Clothes[(int)slot])
+		if (m_Clothes[(int)slot])
 		{
 			TakeOff(m_Clothes[(int)slot]);
 			Object.Destroy(m_Clothes[(int)slot].gameObject);
@@ -233,7 +233,7 @@ public class Clothing : MonoBehaviour
 		if (m_Clothes[(int)slot].GetApplyMode == ClothingItem.ApplyMode.ReplaceMaterial)
 		{
 			Transform modelPart = EnableInModel(m_sNamesInModel[(int)slot], bEnable: true);
-			if ((bool)modelPart)
+			if (modelPart)
 			{
 				PutOn(m_Clothes[(int)slot], modelPart);
 			}
@@ -248,7 +248,7 @@ public class Clothing : MonoBehaviour
 	public void DestroyItemAt(ClothingItem.Mode slot)
 	{
 		int slotIndex = (int)slot;
-		if ((bool)m_Clothes[slotIndex])
+		if (m_Clothes[slotIndex])
 		{
 			TakeOff(m_Clothes[slotIndex]);
 			Object.Destroy(m_Clothes[slotIndex].gameObject);
@@ -260,7 +260,7 @@ public class Clothing : MonoBehaviour
 	public void TakeOff(ClothingItem ci)
 	{
 		int slotIndex = (int)ci.GetMode;
-		if ((bool)m_CurrentPrefabs[slotIndex])
+		if (m_CurrentPrefabs[slotIndex])
 		{
 			Object.Destroy(m_CurrentPrefabs[slotIndex]);
 			m_CurrentPrefabs[slotIndex] = null;
@@ -273,7 +273,7 @@ public class Clothing : MonoBehaviour
 		m_fInsulation = 0f;
 		for (int i = 0; i < m_Clothes.Length; i++)
 		{
-			if ((bool)m_Clothes[i])
+			if (m_Clothes[i])
 			{
 				m_fInsulation += m_Clothes[i].Insulation;
 			}
@@ -291,7 +291,7 @@ public class Clothing : MonoBehaviour
 		bool hideUnderwear = false;
 		for (int i = 0; i < m_Clothes.Length; i++)
 		{
-			if ((bool)m_Clothes[i])
+			if (m_Clothes[i])
 			{
 				if (m_Clothes[i].TurnOffTankTop)
 				{
@@ -336,7 +336,7 @@ public class Clothing : MonoBehaviour
 			}
 		}
 		KazekFightBodyConnect fightBodyConnect = model.GetComponent<KazekFightBodyConnect>();
-		if ((bool)fightBodyConnect)
+		if (fightBodyConnect)
 		{
 			Transform bodyPart = Utils.FindTransform(m_tBodyParent, "Tank_top");
 			fightBodyConnect.TankTop = bodyPart.gameObject.activeSelf;

@@ -404,19 +404,19 @@ public class ContractManager : MonoBehaviour, ISaveManager
 			DynamicItemStack dynamicStack = colliderObject.GetComponent<DynamicItemStack>();
 			// Each collider is counted as at most one kind; an animal takes precedence over an
 			// item component on the same object.
-			if ((bool)animal)
+			if (animal)
 			{
 				animals.Add(animal);
 			}
-			else if ((bool)looseItem)
+			else if (looseItem)
 			{
 				looseItems.Add(looseItem);
 			}
-			else if ((bool)itemStack)
+			else if (itemStack)
 			{
 				itemStacks.Add(itemStack);
 			}
-			else if ((bool)dynamicStack)
+			else if (dynamicStack)
 			{
 				dynamicStacks.Add(dynamicStack);
 			}
@@ -433,12 +433,12 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		{
 			LivestockTradeItem livestockItem = demand.Item1.ItemPrefab.GetComponent<LivestockTradeItem>();
 			AIAnimal2_0 requiredAnimal = null;
-			if ((bool)livestockItem)
+			if (livestockItem)
 			{
 				requiredAnimal = livestockItem.AnimalSpawnPrefab.GetComponent<AIAnimal2_0>();
 			}
 			int foundAnimals = 0;
-			if ((bool)requiredAnimal)
+			if (requiredAnimal)
 			{
 				foreach (AIAnimal2_0 animal in animals)
 				{

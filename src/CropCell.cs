@@ -763,22 +763,22 @@ public class CropCell
     /// <summary>
     /// Unknown strings return _MAX, which is not a real state.
     /// </summary>
-    private static State StateFromString(string str)
+    private static State StateFromString(string stateName)
     {
         for (State state = State.Barren; state < State._MAX; ++state)
         {
-            if (state.ToString() == str)
+            if (state.ToString() == stateName)
                 return state;
         }
 
         return State._MAX;
     }
 
-    private static GrowthType GrowthTypeFromString(string str)
+    private static GrowthType GrowthTypeFromString(string growthTypeName)
     {
         for (GrowthType type = GrowthType.None; type < GrowthType._MAX; ++type)
         {
-            if (type.ToString() == str)
+            if (type.ToString() == growthTypeName)
                 return type;
         }
 
