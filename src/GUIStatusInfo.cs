@@ -72,70 +72,59 @@ public class GUIStatusInfo : MonoBehaviour
 		m_Info.text = LocalizedTexts.Get("AnimalFeeding_State") + ": ";
 		if (ah.IsStarving())
 		{
-			TextMeshProUGUI info = m_Info;
-			info.text += LocalizedTexts.Get("AnimalFeeding_Starving");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Starving");
 		}
 		else if (ah.IsHungry())
 		{
-			TextMeshProUGUI info2 = m_Info;
-			info2.text += LocalizedTexts.Get("AnimalFeeding_Hungry");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Hungry");
 		}
 		else
 		{
-			TextMeshProUGUI info3 = m_Info;
-			info3.text += LocalizedTexts.Get("AnimalFeeding_Average");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Average");
 		}
-		TextMeshProUGUI info4 = m_Info;
-		info4.text += "<br>";
+		m_Info.text += "<br>";
 		// The AIAnimal2_0 component is used without a null check, so this overload expects it on
 		// the same object as AnimalHealth.
-		AIAnimal2_0 component = ah.GetComponent<AIAnimal2_0>();
-		AIHorseV2_0 component2 = ah.GetComponent<AIHorseV2_0>();
-		TextMeshProUGUI info5 = m_Info;
-		info5.text = info5.text + LocalizedTexts.Get("Animal_Fatness") + ": " + (int)ah.GetFatness + "%";
+		AIAnimal2_0 animal = ah.GetComponent<AIAnimal2_0>();
+		AIHorseV2_0 horse = ah.GetComponent<AIHorseV2_0>();
+		m_Info.text = m_Info.text + LocalizedTexts.Get("Animal_Fatness") + ": " + (int)ah.GetFatness + "%";
 		// Pregnancy lines are skipped for males, young animals, and once recovery time has reached
 		// 1 or more.
-		if (component.GetSex == AIBasic.Sex.Female && !component.IsChild && !(component.GetRecoveryTimePreg >= 1f))
+		if (animal.GetSex == AIBasic.Sex.Female && !animal.IsChild && !(animal.GetRecoveryTimePreg >= 1f))
 		{
-			if (component.GetIsPregnant)
+			if (animal.GetIsPregnant)
 			{
-				TextMeshProUGUI info6 = m_Info;
-				info6.text += "<br>";
-				string text = LocalizedTexts.Get("Animal_Pregnant");
-				string text2 = LocalizedTexts.Get("Months");
+				m_Info.text += "<br>";
+				string pregnantLabel = LocalizedTexts.Get("Animal_Pregnant");
+				string monthsLabel = LocalizedTexts.Get("Months");
 				// The month counts are floored: 2.9 shows as 2.
-				int num = Mathf.FloorToInt(component.GetPregnantTimeInverted);
-				TextMeshProUGUI info7 = m_Info;
-				info7.text += $"{text} ({num} {text2})";
+				int pregnantMonths = Mathf.FloorToInt(animal.GetPregnantTimeInverted);
+				m_Info.text += $"{pregnantLabel} ({pregnantMonths} {monthsLabel})";
 			}
-			else if (component.GetRecoveryTimePreg > 0f)
+			else if (animal.GetRecoveryTimePreg > 0f)
 			{
-				TextMeshProUGUI info8 = m_Info;
-				info8.text += "<br>";
-				int num2 = Mathf.FloorToInt(component.GetRecoveryTimePregInverted);
-				string text3 = LocalizedTexts.Get("Months");
-				string text4 = LocalizedTexts.Get("Animal_PregnantRecovery");
-				TextMeshProUGUI info9 = m_Info;
-				info9.text += $"{text4} ({num2} {text3})";
+				m_Info.text += "<br>";
+				int recoveryMonths = Mathf.FloorToInt(animal.GetRecoveryTimePregInverted);
+				string monthsLabel = LocalizedTexts.Get("Months");
+				string recoveryLabel = LocalizedTexts.Get("Animal_PregnantRecovery");
+				m_Info.text += $"{recoveryLabel} ({recoveryMonths} {monthsLabel})";
 			}
 		}
-		if (!component.GetTimeResistance)
+		if (!animal.GetTimeResistance)
 		{
-			TextMeshProUGUI info10 = m_Info;
-			info10.text += "<br>";
-			string text5 = LocalizedTexts.Get("Months");
-			int num3 = Mathf.FloorToInt(component.GetCurrentLifeExpectancy);
+			m_Info.text += "<br>";
+			string monthsLabel = LocalizedTexts.Get("Months");
+			int lifeMonths = Mathf.FloorToInt(animal.GetCurrentLifeExpectancy);
 			// Only the line break is added when animals do not die in this mode, leaving an empty
 			// line.
 			if (CustomModeManager.Instance.GetAnimalsDying)
 			{
-				TextMeshProUGUI info11 = m_Info;
-				info11.text += $"{LocalizedTexts.Get("Life_Expectancy")} {num3} {text5}";
+				m_Info.text += $"{LocalizedTexts.Get("Life_Expectancy")} {lifeMonths} {monthsLabel}";
 			}
 		}
-		if ((bool)component2)
+		if (horse)
 		{
-			if (component2.GetShod)
+			if (horse.GetShod)
 			{
 				_shoeIcon.SetActive(value: true);
 			}
@@ -148,7 +137,7 @@ public class GUIStatusInfo : MonoBehaviour
 		{
 			_shoeIcon.SetActive(value: false);
 		}
-		if (component.Mode == AIAnimal2_0.SystemMode.Tied)
+		if (animal.Mode == AIAnimal2_0.SystemMode.Tied)
 		{
 			_tiedIcon.SetActive(value: true);
 		}
@@ -156,7 +145,7 @@ public class GUIStatusInfo : MonoBehaviour
 		{
 			_tiedIcon.SetActive(value: false);
 		}
-		if (component.GetSick)
+		if (animal.GetSick)
 		{
 			_disease.SetActive(value: true);
 		}
@@ -164,20 +153,20 @@ public class GUIStatusInfo : MonoBehaviour
 		{
 			_disease.SetActive(value: false);
 		}
-		m_Name.text = component.GetPersonalName;
+		m_Name.text = animal.GetPersonalName;
 		// Animals without a personal name fall back to the localized name of their dead item, when
 		// an AnimalDead component exists.
 		if (string.IsNullOrEmpty(m_Name.text))
 		{
-			AnimalDead component3 = ah.GetComponent<AnimalDead>();
-			if (component3 != null)
+			AnimalDead animalDead = ah.GetComponent<AnimalDead>();
+			if (animalDead != null)
 			{
-				m_Name.text = LocalizedTexts.Get(component3.DeadItemData.name);
+				m_Name.text = LocalizedTexts.Get(animalDead.DeadItemData.name);
 			}
 		}
-		m_SexFemale.SetActive(component.GetSex == AIBasic.Sex.Female);
-		m_SexMale.SetActive(component.GetSex == AIBasic.Sex.Male);
-		m_BeingLed.SetActive(component.Mode == AIAnimal2_0.SystemMode.FollowPlayer);
+		m_SexFemale.SetActive(animal.GetSex == AIBasic.Sex.Female);
+		m_SexMale.SetActive(animal.GetSex == AIBasic.Sex.Male);
+		m_BeingLed.SetActive(animal.Mode == AIAnimal2_0.SystemMode.FollowPlayer);
 	}
 
 	public void Setup(AnimalCage ac)
@@ -185,66 +174,53 @@ public class GUIStatusInfo : MonoBehaviour
 		Show(b: true);
 		// Cage data has no live animal, so sex and the hunger threshold come from the spawn
 		// prefab.
-		AIAnimal2_0 component = ac.SpawnPrefab.GetComponent<AIAnimal2_0>();
+		AIAnimal2_0 animal = ac.SpawnPrefab.GetComponent<AIAnimal2_0>();
 		m_Info.text = LocalizedTexts.Get("AnimalFeeding_State") + ": ";
 		if (AIHealth.IsStarving(ac.GetHunger, ac.GetMaxHunger))
 		{
-			TextMeshProUGUI info = m_Info;
-			info.text += LocalizedTexts.Get("AnimalFeeding_Starving");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Starving");
 		}
-		else if (AIHealth.IsHungry(ac.GetHunger, component.GetComponent<AIHealth>().PointOfBeingHungry))
+		else if (AIHealth.IsHungry(ac.GetHunger, animal.GetComponent<AIHealth>().PointOfBeingHungry))
 		{
-			TextMeshProUGUI info2 = m_Info;
-			info2.text += LocalizedTexts.Get("AnimalFeeding_Hungry");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Hungry");
 		}
 		else
 		{
-			TextMeshProUGUI info3 = m_Info;
-			info3.text += LocalizedTexts.Get("AnimalFeeding_Average");
+			m_Info.text += LocalizedTexts.Get("AnimalFeeding_Average");
 		}
-		TextMeshProUGUI info4 = m_Info;
-		info4.text += "<br>";
-		TextMeshProUGUI info5 = m_Info;
-		info5.text = info5.text + LocalizedTexts.Get("Animal_Fatness") + ": " + (int)ac.GetFatness + "%";
-		if (component.GetSex == AIBasic.Sex.Female && !(ac.RecoveryTimePreg >= 1f))
+		m_Info.text += "<br>";
+		m_Info.text = m_Info.text + LocalizedTexts.Get("Animal_Fatness") + ": " + (int)ac.GetFatness + "%";
+		if (animal.GetSex == AIBasic.Sex.Female && !(ac.RecoveryTimePreg >= 1f))
 		{
 			if (ac.IsPregnant)
 			{
-				TextMeshProUGUI info6 = m_Info;
-				info6.text += "<br>";
-				string text = LocalizedTexts.Get("Animal_Pregnant");
-				string text2 = LocalizedTexts.Get("Months");
-				int num = Mathf.FloorToInt(ac.GetPregnantTimeInverted);
-				TextMeshProUGUI info7 = m_Info;
-				info7.text += $"{text} ({num} {text2})";
+				m_Info.text += "<br>";
+				string pregnantLabel = LocalizedTexts.Get("Animal_Pregnant");
+				string monthsLabel = LocalizedTexts.Get("Months");
+				int pregnantMonths = Mathf.FloorToInt(ac.GetPregnantTimeInverted);
+				m_Info.text += $"{pregnantLabel} ({pregnantMonths} {monthsLabel})";
 				// Cage text always ends with a line break before life expectancy, whichever branch
 				// runs.
-				TextMeshProUGUI info8 = m_Info;
-				info8.text += "<br>";
+				m_Info.text += "<br>";
 			}
 			else if (ac.RecoveryTimePreg > 0f)
 			{
-				TextMeshProUGUI info9 = m_Info;
-				info9.text += "<br>";
-				int num2 = Mathf.FloorToInt(ac.GetRecoveryTimePregInverted);
-				string text3 = LocalizedTexts.Get("Months");
-				string text4 = LocalizedTexts.Get("Animal_PregnantRecovery");
-				TextMeshProUGUI info10 = m_Info;
-				info10.text += $"{text4} ({num2} {text3})";
-				TextMeshProUGUI info11 = m_Info;
-				info11.text += "<br>";
+				m_Info.text += "<br>";
+				int recoveryMonths = Mathf.FloorToInt(ac.GetRecoveryTimePregInverted);
+				string monthsLabel = LocalizedTexts.Get("Months");
+				string recoveryLabel = LocalizedTexts.Get("Animal_PregnantRecovery");
+				m_Info.text += $"{recoveryLabel} ({recoveryMonths} {monthsLabel})";
+				m_Info.text += "<br>";
 			}
 		}
 		else
 		{
-			TextMeshProUGUI info12 = m_Info;
-			info12.text += "<br>";
+			m_Info.text += "<br>";
 		}
-		TextMeshProUGUI info13 = m_Info;
-		info13.text = info13.text + LocalizedTexts.Get("Life_Expectancy") + " " + Mathf.FloorToInt(ac.GetCurrentLifeExp) + " " + LocalizedTexts.Get("Months");
+		m_Info.text = m_Info.text + LocalizedTexts.Get("Life_Expectancy") + " " + Mathf.FloorToInt(ac.GetCurrentLifeExp) + " " + LocalizedTexts.Get("Months");
 		m_Name.text = LocalizedTexts.Get(ac.GetNameOfAnimalForInfo);
-		m_SexFemale.SetActive(component.GetSex == AIBasic.Sex.Female);
-		m_SexMale.SetActive(component.GetSex == AIBasic.Sex.Male);
+		m_SexFemale.SetActive(animal.GetSex == AIBasic.Sex.Female);
+		m_SexMale.SetActive(animal.GetSex == AIBasic.Sex.Male);
 		// Caged animals cannot be shod, tied or led, so those icons are always off.
 		_shoeIcon.SetActive(value: false);
 		_tiedIcon.SetActive(value: false);

@@ -361,9 +361,9 @@ public class GUITeklaFind : GUIWindow
         
         // The int overload of Random.Range excludes the upper bound, so this picks one of the keys
         // Shop_CannotAfford_1 to Shop_CannotAfford_4.
-        int num = Random.Range(1, 5);
+        int messageNumber = Random.Range(1, 5);
         CheckTeklaAI();
-        _tekla.SpeakAblity.Speak(LocalizedTexts.Get($"Shop_CannotAfford_{num}"));
+        _tekla.SpeakAblity.Speak(LocalizedTexts.Get($"Shop_CannotAfford_{messageNumber}"));
         
         return false;
     }

@@ -23,7 +23,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 
 	public override void Update()
 	{
-		if ((bool)CameraController.Instance.AimedAt)
+		if (CameraController.Instance.AimedAt)
 		{
 			_buildingRepairElement = CameraController.Instance.AimedAt.GetComponent<BuildingRepairElement>();
 		}
@@ -32,7 +32,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 			_buildingRepairElement = null;
 		}
 		// The repair prompt is hidden while a BuildingActivity is already running on this object.
-		if ((bool)_buildingRepairElement && !_buildingRepairElement.Repaired && !base.GetComponent<BuildingActivity>())
+		if (_buildingRepairElement && !_buildingRepairElement.Repaired && !base.GetComponent<BuildingActivity>())
 		{
 			GUIInteractions.Instance.ShowLMBAction(true);
 			GUIInteractions.Instance.SetupLMBAction("Repair_building");
@@ -45,7 +45,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 		// comes straight away.
 		_timeLeftToTalk -= Time.deltaTime;
 		base.Update();
-		if (Item.IsReadyToUse() && !GUIManager.Instance.IsAnyWindowOpened && SettingsControls.Instance.IsInputAction(SettingsControls.InputAction.UseItem) && !(bool)Player.Instance.GetComponent<BuildingActivity>())
+		if (Item.IsReadyToUse() && !GUIManager.Instance.IsAnyWindowOpened && SettingsControls.Instance.IsInputAction(SettingsControls.InputAction.UseItem) && !Player.Instance.GetComponent<BuildingActivity>())
 		{
 			OnItemUsed();
 		}
@@ -90,7 +90,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 				missingItem = requiment.Item;
 			}
 		}
-		if ((bool)availableItem)
+		if (availableItem)
 		{
 			// Shows one unit taken from the inventory, before the repair itself is applied.
 			_infoAmountItemsInventory.RefreshNumberOfItems(availableItem.Icon, 1, false);

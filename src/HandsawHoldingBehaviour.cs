@@ -31,7 +31,7 @@ public class HandsawHoldingBehaviour : ItemHoldingBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)_guiProgressBar)
+		if (_guiProgressBar)
 		{
 			_guiProgressBar.ProgressMode = GUIProgressBar.Mode.FadeOut;
 		}

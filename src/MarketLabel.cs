@@ -71,39 +71,39 @@ public class MarketLabel : MonoBehaviour
 		{
 			if (arrowIndex == -2)
 			{
-				((Component)_arrows[0]).gameObject.SetActive(true);
-				((Component)_arrows[1]).gameObject.SetActive(true);
+				_arrows[0].gameObject.SetActive(true);
+				_arrows[1].gameObject.SetActive(true);
 			}
 			else if (arrowIndex == -1)
 			{
-				((Component)_arrows[1]).gameObject.SetActive(false);
+				_arrows[1].gameObject.SetActive(false);
 			}
 			_arrowRects[0].rotation = _rotationDown;
 			_arrowRects[1].rotation = _rotationDown;
 			// The second arrow sits 13 units below the first when pointing down and 13 above when
 			// pointing up, so they stack along the direction.
 			_arrowRects[1].localPosition = new Vector3(_arrowRects[1].localPosition.x, -13f, _arrowRects[1].localPosition.z);
-			((Graphic)_arrows[0]).color = _arrowRedColor1;
-			((Graphic)_arrows[1]).color = _arrowRedColor2;
-			((Graphic)_background).color = _backgroundRed;
+			_arrows[0].color = _arrowRedColor1;
+			_arrows[1].color = _arrowRedColor2;
+			_background.color = _backgroundRed;
 		}
 		else
 		{
 			if (arrowIndex == 2)
 			{
-				((Component)_arrows[0]).gameObject.SetActive(true);
-				((Component)_arrows[1]).gameObject.SetActive(true);
+				_arrows[0].gameObject.SetActive(true);
+				_arrows[1].gameObject.SetActive(true);
 			}
 			else if (arrowIndex == 1)
 			{
-				((Component)_arrows[1]).gameObject.SetActive(false);
+				_arrows[1].gameObject.SetActive(false);
 			}
 			_arrowRects[0].rotation = _rotationUp;
 			_arrowRects[1].rotation = _rotationUp;
 			_arrowRects[1].localPosition = new Vector3(_arrowRects[1].localPosition.x, 13f, _arrowRects[1].localPosition.z);
-			((Graphic)_arrows[0]).color = _arrowGreenColor1;
-			((Graphic)_arrows[1]).color = _arrowGreenColor2;
-			((Graphic)_background).color = _backgroundGreen;
+			_arrows[0].color = _arrowGreenColor1;
+			_arrows[1].color = _arrowGreenColor2;
+			_background.color = _backgroundGreen;
 		}
 	}
 
@@ -115,24 +115,24 @@ public class MarketLabel : MonoBehaviour
 	{
 		if (impact > 0f)
 		{
-			((Component)_bar).gameObject.SetActive(true);
+			_bar.gameObject.SetActive(true);
 			_progress.fillAmount = impact;
 			if (impact > 0.75f)
 			{
-				((Graphic)_progress).color = new Color(0.8f, 0f, 0f, 1f);
+				_progress.color = new Color(0.8f, 0f, 0f, 1f);
 			}
 			else if (impact > 0.5f)
 			{
-				((Graphic)_progress).color = new Color(0.8f, 0.8f, 0f, 1f);
+				_progress.color = new Color(0.8f, 0.8f, 0f, 1f);
 			}
 			else
 			{
-				((Graphic)_progress).color = Color.white;
+				_progress.color = Color.white;
 			}
 		}
 		else
 		{
-			((Component)_bar).gameObject.SetActive(false);
+			_bar.gameObject.SetActive(false);
 		}
 	}
 }
