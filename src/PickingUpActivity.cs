@@ -12,49 +12,49 @@ public class PickingUpActivity : Activity
 			EndActivity();
 			return;
 		}
-		Item component = interaction.InteractionTarget.GetComponent<Item>();
-		if ((bool)component && component.ItemData.HasPickupRestrictions)
+		Item item = interaction.InteractionTarget.GetComponent<Item>();
+		if (item && item.ItemData.HasPickupRestrictions)
 		{
-			SpeakAbility.Speak(component.ItemData.FailToPickupReasonTextID);
+			SpeakAbility.Speak(item.ItemData.FailToPickupReasonTextID);
 			EndActivity();
 			return;
 		}
-		if ((bool)component)
+		if (item)
 		{
 			// Mass is checked first, then backpack space. Either failure leaves the item in the
 			// world untouched.
-			if (component.ItemData.Mass <= Inventory.MaxMassToPickUp)
+			if (item.ItemData.Mass <= Inventory.MaxMassToPickUp)
 			{
-				if (Inventory.Backpack.ItemContainer.GetMaxItemCountToReceive(component.ItemData) > 0)
+				if (Inventory.Backpack.ItemContainer.GetMaxItemCountToReceive(item.ItemData) > 0)
 				{
-					ISlotSnapper componentInParent = component.GetComponentInParent<ISlotSnapper>();
-					if (componentInParent != null)
+					ISlotSnapper slotSnapper = item.GetComponentInParent<ISlotSnapper>();
+					if (slotSnapper != null)
 					{
 						// The item is detached from any snapping slot before it leaves the scene
 						// object.
-						componentInParent.OnObjectRemoved(component.gameObject);
+						slotSnapper.OnObjectRemoved(item.gameObject);
 					}
-					ItemContainer itemContainer = component.ItemContainer;
+					ItemContainer itemContainer = item.ItemContainer;
 					// A picked-up container is emptied into the inventory before the container
 					// itself is added, so its contents are not carried inside it.
 					if (itemContainer != null && itemContainer.ContainedItems != null)
 					{
 						foreach (KeyValuePair<Item, int> containedItem in itemContainer.ContainedItems)
 						{
-							ItemData key = containedItem.Key.ItemData;
-							int value = containedItem.Value;
-							Inventory.AddItemsToInventory(key, value);
+							ItemData containedItemData = containedItem.Key.ItemData;
+							int containedCount = containedItem.Value;
+							Inventory.AddItemsToInventory(containedItemData, containedCount);
 						}
 						itemContainer.RemoveAllItems();
 					}
-					if (component.HasMultipleContainers)
+					if (item.HasMultipleContainers)
 					{
-						component.EmptyMultipleContainersWhenPickUp();
+						item.EmptyMultipleContainersWhenPickUp();
 					}
-					Inventory.AddItemToInventory(component);
+					Inventory.AddItemToInventory(item);
 					Inventory.PlayRandomSound();
 					GUIManager.Instance.RefreshAllWindows();
-					QuestManager.Instance.OnPlayerBoughtItem(component.ItemData, 1);
+					QuestManager.Instance.OnPlayerBoughtItem(item.ItemData, 1);
 				}
 				else
 				{
@@ -73,14 +73,14 @@ public class PickingUpActivity : Activity
 		{
 			// Takes the next package, capped by the backpack's free capacity. Zero means there is
 			// no room.
-			int num = Mathf.Clamp(itemStack.GetNumberOfItemsInNextPackage(), 0, Inventory.Backpack.ItemContainer.GetMaxItemCountToReceive(itemStack.StoredItemData));
-			if (num > 0)
+			int pickedCount = Mathf.Clamp(itemStack.GetNumberOfItemsInNextPackage(), 0, Inventory.Backpack.ItemContainer.GetMaxItemCountToReceive(itemStack.StoredItemData));
+			if (pickedCount > 0)
 			{
-				Inventory.AddItemsToInventory(itemStack.StoredItemData, num);
+				Inventory.AddItemsToInventory(itemStack.StoredItemData, pickedCount);
 				Inventory.PlayRandomSound();
-				QuestManager.Instance.OnPlayerBoughtItem(itemStack.StoredItemData, num);
-				itemStack.RemoveItems(num);
-				InfoAmountItemsInventory.Instance.RefreshNumberOfItems(itemStack.StoredItemData.Icon, num);
+				QuestManager.Instance.OnPlayerBoughtItem(itemStack.StoredItemData, pickedCount);
+				itemStack.RemoveItems(pickedCount);
+				InfoAmountItemsInventory.Instance.RefreshNumberOfItems(itemStack.StoredItemData.Icon, pickedCount);
 			}
 			else
 			{

@@ -86,10 +86,10 @@ public class SeasonFoodManager : MonoBehaviour, ISaveManager
         GUIManager.Instance.GUIAnimalFoodContainer.Close();
         GUIManager.Instance.GUIContainerWindow.Close();
 
-            int num = Wipe();
+            int wipedCount = Wipe();
             Utils.DebugGreen("SeasonFoodManager: checking food");
 
-            GUIManager.Instance.GUITwitter.ShowMessageWithDelay((LocalizedTexts.Get("Season_Food_Wipe")) + ":" + num.ToString(), "SeasonFood", _timeDelay);
+            GUIManager.Instance.GUITwitter.ShowMessageWithDelay((LocalizedTexts.Get("Season_Food_Wipe")) + ":" + wipedCount.ToString(), "SeasonFood", _timeDelay);
     }
 
     /// <summary>

@@ -66,7 +66,7 @@ public class SettingsAudio
 	private void InitInternal()
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load(m_sInternalPath);
-		if ((bool)textAsset)
+		if (textAsset)
 		{
 			SettingsAudioData data = JsonUtility.FromJson<SettingsAudioData>(textAsset.text);
 			Load(data);

@@ -106,13 +106,13 @@ public class TractorDrivingActivity : Activity
 
         FinalIkGrounder.enabled = false;
 
-        FullBodyBipedIK component = GetComponent<FullBodyBipedIK>();
+        FullBodyBipedIK bipedIK = GetComponent<FullBodyBipedIK>();
         // Chain indices 1–4 are the FBBIK limb chains. The first two are fully bent-constrained,
         // and the last two are set to a quarter.
-        component.solver.chain[1].bendConstraint.weight = 1f;
-        component.solver.chain[2].bendConstraint.weight = 1f;
-        component.solver.chain[3].bendConstraint.weight = 0.25f;
-        component.solver.chain[4].bendConstraint.weight = 0.25f;
+        bipedIK.solver.chain[1].bendConstraint.weight = 1f;
+        bipedIK.solver.chain[2].bendConstraint.weight = 1f;
+        bipedIK.solver.chain[3].bendConstraint.weight = 0.25f;
+        bipedIK.solver.chain[4].bendConstraint.weight = 0.25f;
     }
     
     public override void EndActivity()

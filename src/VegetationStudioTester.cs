@@ -68,7 +68,7 @@ public class VegetationStudioTester : MonoBehaviour
         TimeController.Instance.OnTimeChanged += OnTimeChanged;
     }
 
-    void OnTimeChanged(TimeSpan obj)
+    void OnTimeChanged(TimeSpan deltaTimeSpan)
     {
         // Updates at most once per in-game calendar day, comparing both day of year and year so
         // the same day number in another year still triggers.
