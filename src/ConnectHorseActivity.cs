@@ -57,15 +57,15 @@ public class ConnectHorseActivity : Activity
       Collider[] overlappingColliders = Physics.OverlapSphere(m_Plow.transform.position,
       _radiusHorseDetection);
 
-      AIHorseV2_0 aIHorseV2_0 = null;
+      AIHorseV2_0 horseAI = null;
       foreach (Collider col in overlappingColliders)
       {
-         aIHorseV2_0 = col.gameObject.GetComponentInParent<AIHorseV2_0>();
+         horseAI = col.gameObject.GetComponentInParent<AIHorseV2_0>();
 
-         if (aIHorseV2_0 != null && !aIHorseV2_0.IsChild)
+         if (horseAI != null && !horseAI.IsChild)
          {
-            _horse = aIHorseV2_0.gameObject;
-            Debug.Log("Found horse: '" + aIHorseV2_0.name + "'");
+            _horse = horseAI.gameObject;
+            Debug.Log("Found horse: '" + horseAI.name + "'");
             break;
          }
       }
