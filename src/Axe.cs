@@ -163,10 +163,10 @@ public class Axe : Item
     #region Check Collision
     private void CheckCollision(bool bFX, ChopDirection chopDir)
     {
-        Collider[] array = null;
-        // array is used below even when nothing was damaged, so DealDamageToAI must always fill
+        Collider[] hitColliders = null;
+        // hitColliders is used below even when nothing was damaged, so DealDamageToAI must always fill
         // it.
-        if (_damageDealer.DealDamageToAI(out array, true))
+        if (_damageDealer.DealDamageToAI(out hitColliders, true))
         {
             GameObject fx = GameObject.Instantiate<GameObject>(m_FleshHitFX);
             fx.transform.position = _blade.position;
@@ -182,7 +182,7 @@ public class Axe : Item
 
         // The first branch, connection tree or small planter tree hit ends the loop, so only one
         // of them is chopped per strike.
-        foreach (Collider objectCollider in array)
+        foreach (Collider objectCollider in hitColliders)
         {
             BranchOnTree branchOnTree = objectCollider.GetComponent<BranchOnTree>();
             if (branchOnTree && branchOnTree.enabled && branchOnTree.gameObject.activeSelf)
@@ -242,7 +242,7 @@ public class Axe : Item
           
            
             TreeCutDown treeCutDown = objectCollider.GetComponent<TreeCutDown>();
-            if ((bool)treeCutDown)
+            if (treeCutDown)
             {
                 if (chopDir == ChopDirection.Vertical)
                 {
@@ -261,7 +261,7 @@ public class Axe : Item
             }
 
             AxeChopExplainer acc = objectCollider.GetComponent<AxeChopExplainer>();
-            if ((bool)acc)
+            if (acc)
             {
                 Player.Instance.SpeakAbility.Speak(acc.GetCommentID());
             }
@@ -269,7 +269,7 @@ public class Axe : Item
     }
     void CheckForWoodworkItem(bool bFX, ChopDirection chopDir)
     {
-        if ((bool)CameraController.Instance.AimedAt)
+        if (CameraController.Instance.AimedAt)
         {
             WoodworkItem wi = CameraController.Instance.AimedAt.GetComponent<WoodworkItem>();
             if (wi == null)
@@ -310,7 +310,7 @@ public class Axe : Item
                 if (wi.CanBeDestroyed)
                 {
                     _axeHoldingBehaviour = Player.Instance.GetComponent<AxeHoldingBehaviour>();
-                    if ((bool)_axeHoldingBehaviour)
+                    if (_axeHoldingBehaviour)
                     {
                         _axeHoldingBehaviour.OnGameObjectStruck(wi.gameObject);
                     }

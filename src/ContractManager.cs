@@ -395,29 +395,28 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		List<Item> looseItems = new List<Item>();
 		List<ItemStack> itemStacks = new List<ItemStack>();
 		List<DynamicItemStack> dynamicStacks = new List<DynamicItemStack>();
-		Collider[] array = colliders;
-		foreach (Collider collider in array)
+		foreach (Collider collider in colliders)
 		{
-			GameObject gameObject = collider.gameObject;
-			AIAnimal2_0 animal = gameObject.GetComponent<AIAnimal2_0>();
-			Item looseItem = gameObject.GetComponent<Item>();
-			ItemStack itemStack = gameObject.GetComponent<ItemStack>();
-			DynamicItemStack dynamicStack = gameObject.GetComponent<DynamicItemStack>();
+			GameObject colliderObject = collider.gameObject;
+			AIAnimal2_0 animal = colliderObject.GetComponent<AIAnimal2_0>();
+			Item looseItem = colliderObject.GetComponent<Item>();
+			ItemStack itemStack = colliderObject.GetComponent<ItemStack>();
+			DynamicItemStack dynamicStack = colliderObject.GetComponent<DynamicItemStack>();
 			// Each collider is counted as at most one kind; an animal takes precedence over an
 			// item component on the same object.
-			if ((bool)animal)
+			if (animal)
 			{
 				animals.Add(animal);
 			}
-			else if ((bool)looseItem)
+			else if (looseItem)
 			{
 				looseItems.Add(looseItem);
 			}
-			else if ((bool)itemStack)
+			else if (itemStack)
 			{
 				itemStacks.Add(itemStack);
 			}
-			else if ((bool)dynamicStack)
+			else if (dynamicStack)
 			{
 				dynamicStacks.Add(dynamicStack);
 			}
@@ -434,12 +433,12 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		{
 			LivestockTradeItem livestockItem = demand.Item1.ItemPrefab.GetComponent<LivestockTradeItem>();
 			AIAnimal2_0 requiredAnimal = null;
-			if ((bool)livestockItem)
+			if (livestockItem)
 			{
 				requiredAnimal = livestockItem.AnimalSpawnPrefab.GetComponent<AIAnimal2_0>();
 			}
 			int foundAnimals = 0;
-			if ((bool)requiredAnimal)
+			if (requiredAnimal)
 			{
 				foreach (AIAnimal2_0 animal in animals)
 				{
