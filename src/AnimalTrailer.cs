@@ -791,10 +791,10 @@ public class AnimalTrailer : Vehicle, IInteractive, IJointConnectee, ISaveObject
     {
         if (m_iTractorID != 0)
         {
-            var val = SaveFileManager.Instance.GetSaveObjectByID(m_iTractorID);
-            if (val != null)
+            var savedTractor = SaveFileManager.Instance.GetSaveObjectByID(m_iTractorID);
+            if (savedTractor != null)
             {
-                Tractor tr = val.gameObject.GetComponent<Tractor>();
+                Tractor tr = savedTractor.gameObject.GetComponent<Tractor>();
                 if (tr != null)
                 {
                     // Goes through the same check as a manual hitch, so a tractor no longer facing
@@ -806,10 +806,10 @@ public class AnimalTrailer : Vehicle, IInteractive, IJointConnectee, ISaveObject
 
         for (int i = 0; i < m_iAnimalIDs.Count; i++)
         {
-            var val = SaveFileManager.Instance.GetSaveObjectByID(m_iAnimalIDs[i]);
-            if (val != null)
+            var savedAnimal = SaveFileManager.Instance.GetSaveObjectByID(m_iAnimalIDs[i]);
+            if (savedAnimal != null)
             {
-                AIAnimal2_0 ai = val.gameObject.GetComponent<AIAnimal2_0>();
+                AIAnimal2_0 ai = savedAnimal.gameObject.GetComponent<AIAnimal2_0>();
                 if (ai != null)
                 {
                     AddAnimal(ai);

@@ -129,8 +129,8 @@ public class AnimalsStuckHandler : BufferManager
         _debug = null;
         foreach (var animalInfo in _queue)
         {
-            var transform = animalInfo.AnimalCustomAIPath.GetComponent<Transform>();
-            _debug += $"name of Animal : {transform.name}, transform inst ID: {transform.GetInstanceID()}, " +
+            var animalTransform = animalInfo.AnimalCustomAIPath.GetComponent<Transform>();
+            _debug += $"name of Animal : {animalTransform.name}, transform inst ID: {animalTransform.GetInstanceID()}, " +
                       $"pathQ: {animalInfo.TeleportQueue}, Pos: {animalInfo.PosWhenNeedHelp} \n";
         }
     }

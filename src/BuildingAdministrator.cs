@@ -250,10 +250,10 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
             if (v.Building is ShedBuilding shed)
             {
                 var buildPlace = shed.GetBuildPlaceToActivate.GetComponentsInChildren<BuildPlace>();
-                foreach (var v3 in buildPlace)
+                foreach (var place in buildPlace)
                 {
-                    if (v3.GetBuildPlace)
-                        v3.gameObject.layer = (int)LayersEnum.OutlineTheObject;
+                    if (place.GetBuildPlace)
+                        place.gameObject.layer = (int)LayersEnum.OutlineTheObject;
                 }
             }
         }
@@ -262,10 +262,10 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
             if (v.Building is ShedBuilding shed)
             {
                 var buildPlace = shed.GetBuildPlaceToActivate.GetComponentsInChildren<BuildPlace>();
-                foreach (var v3 in buildPlace)
+                foreach (var place in buildPlace)
                 {
-                    if (v3.GetBuildPlace)
-                        v3.gameObject.layer = (int)LayersEnum.OutlineTheObject;
+                    if (place.GetBuildPlace)
+                        place.gameObject.layer = (int)LayersEnum.OutlineTheObject;
                 }
             }
         }
@@ -277,10 +277,10 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
             if (v.Building is ShedBuilding shed)
             {
                 var buildPlace = shed.GetBuildPlaceToActivate.GetComponentsInChildren<BuildPlace>();
-                foreach (var v3 in buildPlace)
+                foreach (var place in buildPlace)
                 {
-                    if (v3.GetBuildPlace)
-                        v3.gameObject.layer = (int)LayersEnum.DefaultLayer;
+                    if (place.GetBuildPlace)
+                        place.gameObject.layer = (int)LayersEnum.DefaultLayer;
                 }
             }
         }
@@ -289,10 +289,10 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
             if (v.Building is ShedBuilding shed)
             {
                 var buildPlace = shed.GetBuildPlaceToActivate.GetComponentsInChildren<BuildPlace>();
-                foreach (var v3 in buildPlace)
+                foreach (var place in buildPlace)
                 {
-                    if (v3.GetBuildPlace)
-                        v3.gameObject.layer = (int)LayersEnum.DefaultLayer;
+                    if (place.GetBuildPlace)
+                        place.gameObject.layer = (int)LayersEnum.DefaultLayer;
                 }
             }
         }

@@ -265,20 +265,20 @@ public class CarryingActivity : Activity
         }
     }
 
-    private void AddCarriedObject(GameObject obj)
+    private void AddCarriedObject(GameObject carriedObject)
     {
-        if ((object) obj == null)
+        if ((object) carriedObject == null)
         {
             return;
         }
 
         // Objects without a Rigidbody are ignored, because carrying depends on forces.
-        if (!(obj.GetComponent<Rigidbody>() is var rb) || (object) rb == null)
+        if (!(carriedObject.GetComponent<Rigidbody>() is var rb) || (object) rb == null)
         {
             return;
         }
 
-        m_CarriedObjects.Add(obj);
+        m_CarriedObjects.Add(carriedObject);
         m_CarriedItemRBs.Add(rb);
 
         rb.useGravity = false;
@@ -294,8 +294,8 @@ public class CarryingActivity : Activity
         rb.angularDrag = 20f;
         rb.mass = 10f;
 
-        Item item = obj.GetComponent<Item>();
-        ItemStack itemStack = obj.GetComponent<ItemStack>();
+        Item item = carriedObject.GetComponent<Item>();
+        ItemStack itemStack = carriedObject.GetComponent<ItemStack>();
 
         if (item != null)
         {
@@ -307,7 +307,7 @@ public class CarryingActivity : Activity
             m_fTotalCarriedSize += m_fMaxCarriedSize;
         }
 
-        BoxCollider boxCollider = obj.GetComponent<BoxCollider>();
+        BoxCollider boxCollider = carriedObject.GetComponent<BoxCollider>();
         if (boxCollider != null)
         {
             // A box's size.z, scaled by 0.6, goes in x, and its size.x in z, which is the side
@@ -320,12 +320,12 @@ public class CarryingActivity : Activity
         }
 
         // Moved to the Character layer while carried; OnDrop moves it to the Item layer.
-        obj.layer = LayerMask.NameToLayer("Character");
+        carriedObject.layer = LayerMask.NameToLayer("Character");
 
-        ISlotSnapper snapper = obj.GetComponentInParent<ISlotSnapper>();
+        ISlotSnapper snapper = carriedObject.GetComponentInParent<ISlotSnapper>();
         if (snapper != null)
         {
-            snapper.OnObjectRemoved(obj);
+            snapper.OnObjectRemoved(carriedObject);
         }
 
         if (item != null)

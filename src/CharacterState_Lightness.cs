@@ -14,17 +14,17 @@ public class CharacterState_Lightness : CharacterState
 	public override void Start()
 	{
 		base.Start();
-		TimeController instance = TimeController.Instance;
-		instance.OnNewTimePeriod = (Action)Delegate.Combine(instance.OnNewTimePeriod, new Action(OnNewTimePeriod));
+		TimeController timeController = TimeController.Instance;
+		timeController.OnNewTimePeriod = (Action)Delegate.Combine(timeController.OnNewTimePeriod, new Action(OnNewTimePeriod));
 	}
 	public override void TimeHasChanged(DateTime date)
 	{
 		TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float elapsedSeconds = (float)deltaTimeSpan.TotalSeconds;
 		base.TimeHasChanged(date);
 		if (IsActive)
 		{
-			m_fDurationTimer -= num;
+			m_fDurationTimer -= elapsedSeconds;
 			if (m_fDurationTimer <= 0f)
 			{
 				OnEnded();

@@ -60,14 +60,14 @@ public class CollisionHeatMapManager : MonoBehaviour {
     /// Inclusive of both corner cells; start must be the lower corner on each axis or nothing is
     /// set.
     /// </summary>
-    public void SetDataFromRectancle(Vector2 start, Vector2 end, float val) {
+    public void SetDataFromRectancle(Vector2 start, Vector2 end, float heatValue) {
 
         Vector2Int startPos = ChangeToGridResolution(start);
         Vector2Int endPos = ChangeToGridResolution(end);
 
         for (int i = startPos.x; i < endPos.x + 1; i++) {
             for (int j = startPos.y; j < endPos.y + 1; j++) {
-                _heatDatas[i, j].SetHeatValue = val;
+                _heatDatas[i, j].SetHeatValue = heatValue;
             }
         }
 
@@ -141,12 +141,12 @@ public class CollisionHeatMapManager : MonoBehaviour {
         for (int i = 0; i < _gridResolution; i++) {
             for (int j = 0; j < _gridResolution; j++) {
 
-                float val = _heatDatas[i, j].GetHeatValue;
+                float heatValue = _heatDatas[i, j].GetHeatValue;
 
                 // Row-major by j so grid x maps to texture x.
                 int idx = j * _gridResolution + i;
 
-                _colorsForTexture[idx] = new Color(val, 0f, 0f, 0.2f);
+                _colorsForTexture[idx] = new Color(heatValue, 0f, 0f, 0.2f);
 
             }
 

@@ -28,7 +28,7 @@ public struct Contract
 		AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 		// With a current wife whose name contains "Maria", the paid reward is 20% higher; saves
 		// store the bonused value.
-		if ((bool)currentWife && currentWife.name.Contains("Maria"))
+		if (currentWife && currentWife.name.Contains("Maria"))
 		{
 			return Mathf.CeilToInt((float)_reward * 1.2f);
 		}

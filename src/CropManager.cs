@@ -1233,10 +1233,10 @@ public class CropManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 
 		foreach(Transform t in m_tGrowingParent)
 		{
-			GrowingPlantObject go = t.GetComponent<GrowingPlantObject>();
-			if(go)
+			GrowingPlantObject plant = t.GetComponent<GrowingPlantObject>();
+			if(plant)
 			{
-				laReturn.Add(go);
+				laReturn.Add(plant);
 			}
 		}
 
