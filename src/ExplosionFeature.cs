@@ -80,14 +80,14 @@ public class ExplosionFeature : MonoBehaviour
                 }
                 else
                 {
-                    var obj = collider.gameObject;
+                    var hitObject = collider.gameObject;
                     // The instance info may sit on a parent or on the collider itself, so both are
                     // checked.
-                    var VSI = obj.GetComponentInParent<VegetationItemInstanceInfo>();
+                    var VSI = hitObject.GetComponentInParent<VegetationItemInstanceInfo>();
 
                     if (VSI == null)
                     {
-                        VSI = obj.GetComponent<VegetationItemInstanceInfo>();
+                        VSI = hitObject.GetComponent<VegetationItemInstanceInfo>();
                     }
 
                     if (VSI != null && VSI.VegetationType == AwesomeTechnologies.VegetationSystem.VegetationType.Tree)

@@ -74,7 +74,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 	{
 		// Clears the shared menu's cancel callback only if it still points at this slot, so
 		// another slot's callback is left untouched.
-		if ((bool)_gUIItemContextMenu && _gUIItemContextMenu.OnCancelledEvent == new System.Action(OnContextMenuClosed))
+		if (_gUIItemContextMenu && _gUIItemContextMenu.OnCancelledEvent == new System.Action(OnContextMenuClosed))
 		{
 			_gUIItemContextMenu.OnCancelledEvent = null;
 		}
@@ -166,20 +166,20 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 		// OnContextMenuClosed resumes it.
 		if (_gUIItemContextMenu.IsOpened)
 		{
-			ControllerNavigation componentInParent = GetComponentInParent<ControllerNavigation>();
-			if (componentInParent != null)
+			ControllerNavigation navigation = GetComponentInParent<ControllerNavigation>();
+			if (navigation != null)
 			{
-				componentInParent.OnDeactivated();
+				navigation.OnDeactivated();
 			}
 		}
 	}
 
 	private void OnContextMenuClosed()
 	{
-		ControllerNavigation componentInParent = GetComponentInParent<ControllerNavigation>();
-		if (componentInParent != null)
+		ControllerNavigation navigation = GetComponentInParent<ControllerNavigation>();
+		if (navigation != null)
 		{
-			componentInParent.OnReactivated();
+			navigation.OnReactivated();
 		}
 	}
 
@@ -201,18 +201,18 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 			if (numberOfItemsInBackpack == 1)
 			{
 				Player.Instance.Inventory.Equip(_item);
-				GUIContainerWindow componentInParent = GetComponentInParent<GUIContainerWindow>();
-				if ((bool)componentInParent)
+				GUIContainerWindow containerWindow = GetComponentInParent<GUIContainerWindow>();
+				if (containerWindow)
 				{
-					componentInParent.ItemContainer.RemoveItem(_item, 1, true);
+					containerWindow.ItemContainer.RemoveItem(_item, 1, true);
 				}
 				else
 				{
 					Player.Instance.Inventory.RemoveItem(_item, 1, true);
 				}
-				if ((bool)componentInParent)
+				if (containerWindow)
 				{
-					componentInParent.Refresh();
+					containerWindow.Refresh();
 				}
 			}
 			else if (numberOfItemsInBackpack > 1)
@@ -221,18 +221,18 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 				// the stack.
 				Item item = Object.Instantiate(_item.ItemData.ItemPrefab);
 				Player.Instance.Inventory.Equip(item);
-				GUIContainerWindow componentInParent2 = GetComponentInParent<GUIContainerWindow>();
-				if ((bool)componentInParent2)
+				GUIContainerWindow containerWindow = GetComponentInParent<GUIContainerWindow>();
+				if (containerWindow)
 				{
-					componentInParent2.ItemContainer.RemoveItem(_item, 1, true);
+					containerWindow.ItemContainer.RemoveItem(_item, 1, true);
 				}
 				else
 				{
 					Player.Instance.Inventory.RemoveItem(_item, 1, true);
 				}
-				if ((bool)componentInParent2)
+				if (containerWindow)
 				{
-					componentInParent2.Refresh();
+					containerWindow.Refresh();
 				}
 			}
 			else
@@ -243,18 +243,18 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 		else
 		{
 			Player.Instance.Inventory.Equip(_item);
-			GUIContainerWindow componentInParent3 = GetComponentInParent<GUIContainerWindow>();
-			if ((bool)componentInParent3)
+			GUIContainerWindow containerWindow = GetComponentInParent<GUIContainerWindow>();
+			if (containerWindow)
 			{
-				componentInParent3.ItemContainer.RemoveItem(_item, 1, true);
+				containerWindow.ItemContainer.RemoveItem(_item, 1, true);
 			}
 			else
 			{
 				Player.Instance.Inventory.RemoveItem(_item, 1, true);
 			}
-			if ((bool)componentInParent3)
+			if (containerWindow)
 			{
-				componentInParent3.Refresh();
+				containerWindow.Refresh();
 			}
 		}
 		// Navigation is resumed by hand because choosing an action does not go through the cancel
@@ -300,21 +300,21 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 	{
 		int countMultiplied = GetCountMultiplied();
 		_ = Player.Instance.Inventory;
-		GUIContainerWindow componentInParent = GetComponentInParent<GUIContainerWindow>();
-		if ((bool)componentInParent)
+		GUIContainerWindow containerWindow = GetComponentInParent<GUIContainerWindow>();
+		if (containerWindow)
 		{
 			// Inventory.Consume gets the count, then the same count is removed from the player's
 			// inventory or from the open container.
 			Player.Instance.Inventory.Consume(_item, countMultiplied);
-			if (Player.Instance.Inventory.IsMyItemContainer(componentInParent.ItemContainer))
+			if (Player.Instance.Inventory.IsMyItemContainer(containerWindow.ItemContainer))
 			{
 				Player.Instance.Inventory.RemoveItem(_item, countMultiplied, false);
 			}
-			else if (componentInParent.ItemContainer != null)
+			else if (containerWindow.ItemContainer != null)
 			{
-				componentInParent.ItemContainer.RemoveItem(_item, countMultiplied);
+				containerWindow.ItemContainer.RemoveItem(_item, countMultiplied);
 			}
-			componentInParent.Refresh();
+			containerWindow.Refresh();
 			QuestManager.Instance.OnPlayerGotRidOfItem(_item.ItemData);
 		}
 		else if (SingleSlotItem != null)
@@ -353,10 +353,10 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 		// Dropping is ignored while the player has a current activity.
 		if (!(Player.Instance.CurrentActivity != null))
 		{
-			ControllerNavigation componentInParent = GetComponentInParent<ControllerNavigation>();
-			if (componentInParent != null)
+			ControllerNavigation navigation = GetComponentInParent<ControllerNavigation>();
+			if (navigation != null)
 			{
-				componentInParent.OnDeactivated();
+				navigation.OnDeactivated();
 			}
 			ControllerSupport.Instance.SetDPadBlockedForFocus(false);
 			GUIItemGrabber.Instance.ForceDropItemFromEQ(this);
@@ -372,35 +372,35 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 		else
 		{
 			Inventory inventory = Player.Instance.Inventory;
-			GUIContainerWindow componentInParent = GetComponentInParent<GUIContainerWindow>();
+			GUIContainerWindow containerWindow = GetComponentInParent<GUIContainerWindow>();
 			// An equipped item is deleted as a whole; the stack multiplier applies only to
 			// unequipped items.
 			if (inventory.IsItemEquipped(_item))
 			{
 				ItemData itemData = _item.ItemData;
 				inventory.DeleteEquippedItem();
-				if (componentInParent != null)
+				if (containerWindow != null)
 				{
-					componentInParent.Refresh();
+					containerWindow.Refresh();
 				}
 				QuestManager.Instance.OnPlayerGotRidOfItem(itemData);
 			}
 			else
 			{
 				int countMultiplied = GetCountMultiplied();
-				ItemData itemData2 = Item.ItemData;
+				ItemData itemData = Item.ItemData;
 				inventory.RemoveItem(Item, countMultiplied, false);
 				// The count is removed from the player's inventory first, then again from a
 				// foreign open container.
-				if (componentInParent != null && componentInParent.ItemContainer != null && !Player.Instance.Inventory.IsMyItemContainer(componentInParent.ItemContainer))
+				if (containerWindow != null && containerWindow.ItemContainer != null && !Player.Instance.Inventory.IsMyItemContainer(containerWindow.ItemContainer))
 				{
-					componentInParent.ItemContainer.RemoveItem(_item, countMultiplied);
+					containerWindow.ItemContainer.RemoveItem(_item, countMultiplied);
 				}
-				if (componentInParent != null)
+				if (containerWindow != null)
 				{
-					componentInParent.Refresh();
+					containerWindow.Refresh();
 				}
-				QuestManager.Instance.OnPlayerGotRidOfItem(itemData2);
+				QuestManager.Instance.OnPlayerGotRidOfItem(itemData);
 			}
 		}
 		if (_gUIItemContextMenu.IsOpened)

@@ -58,7 +58,7 @@ public class GUIMushroomFarm : GUIWindow, IControllerNavigationWindow
     {
         base.Close();
         // ControllerSupport may already be destroyed when Close runs during teardown.
-        if ((bool)ControllerSupport.Instance)
+        if (ControllerSupport.Instance)
         {
             ControllerSupport.Instance.OnCancelActionEvent -= OnGamepadCancel;
         }

@@ -212,8 +212,8 @@ public class GUIThresher : SingleSlotItem, IControllerNavigationWindow
 				container.AddItemsFromData(item.ItemData, numberOfItems);
 			} else {
 				container.RemoveAllItems();
-				int num = numberOfItems + firstItemNumber;
-				container.AddItemsFromData(item.ItemData, num);
+				int combinedCount = numberOfItems + firstItemNumber;
+				container.AddItemsFromData(item.ItemData, combinedCount);
 			}
         } else {
             container.RemoveAllItems();

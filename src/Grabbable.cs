@@ -33,20 +33,20 @@ public class Grabbable : MonoBehaviour
 		// it follows the hand only.
 		Debug.Log("Grabbable.Grab(" + grabber.name + ")");
 		m_bGrabbed = true;
-		Rigidbody component = GetComponent<Rigidbody>();
-		component.isKinematic = true;
-		component.useGravity = false;
+		Rigidbody body = GetComponent<Rigidbody>();
+		body.isKinematic = true;
+		body.useGravity = false;
 		GetComponent<Collider>().enabled = false;
-		CharacterAnimation component2 = GetComponent<CharacterAnimation>();
-		if (component2 != null)
+		CharacterAnimation characterAnimation = GetComponent<CharacterAnimation>();
+		if (characterAnimation != null)
 		{
-			component2.SetTrigger("Grabbed");
-			component2.m_bAutoIdleCalls = false;
+			characterAnimation.SetTrigger("Grabbed");
+			characterAnimation.m_bAutoIdleCalls = false;
 		}
-		Character component3 = GetComponent<Character>();
-		if (component3 != null)
+		Character character = GetComponent<Character>();
+		if (character != null)
 		{
-			component3.enabled = false;
+			character.enabled = false;
 		}
 		Transform parent = Utils.FindTransform(grabber.transform, "LeftHandItem");
 		// When no hand part is found, the parent is set to null instead.
@@ -58,20 +58,20 @@ public class Grabbable : MonoBehaviour
 	public void Release()
 	{
 		m_bGrabbed = false;
-		Rigidbody component = GetComponent<Rigidbody>();
-		component.isKinematic = false;
-		component.useGravity = true;
+		Rigidbody body = GetComponent<Rigidbody>();
+		body.isKinematic = false;
+		body.useGravity = true;
 		GetComponent<Collider>().enabled = enabled;
-		CharacterAnimation component2 = GetComponent<CharacterAnimation>();
-		if (component2 != null)
+		CharacterAnimation characterAnimation = GetComponent<CharacterAnimation>();
+		if (characterAnimation != null)
 		{
-			component2.SetTrigger("Idle");
-			component2.m_bAutoIdleCalls = true;
+			characterAnimation.SetTrigger("Idle");
+			characterAnimation.m_bAutoIdleCalls = true;
 		}
-		Character component3 = GetComponent<Character>();
-		if (component3 != null)
+		Character character = GetComponent<Character>();
+		if (character != null)
 		{
-			component3.enabled = true;
+			character.enabled = true;
 		}
 		base.transform.parent = null;
 		// On release the rotation is reset to world zero. Because the object now has no parent,

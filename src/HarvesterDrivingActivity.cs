@@ -78,11 +78,11 @@ public class HarvesterDrivingActivity : Activity
 		PuppetMaster.SwitchToDisabledMode();
 		FinalIkInteractionSystem.ResumeAll();
 		GUIInteractions.Instance.ClearInteractions("RidingHarv 1");
-		if ((bool)GUIHarvester.Instance)
+		if (GUIHarvester.Instance)
 		{
 			GUIHarvester.Instance.Show(false);
 		}
-		if ((bool)GUIManager.Instance.Inventory)
+		if (GUIManager.Instance.Inventory)
 		{
 			GUIManager.Instance.Inventory.LockSleepHere = false;
 			GUIManager.Instance.Inventory.ShowEquippedSlot(true);
@@ -91,12 +91,12 @@ public class HarvesterDrivingActivity : Activity
 		// collisions are restored.
 		for (int i = 0; i < _harvesterColls.Length; i++)
 		{
-			if ((bool)_harvesterColls[i])
+			if (_harvesterColls[i])
 			{
 				Physics.IgnoreCollision(_harvesterColls[i], base.Collider, ignore: false);
 			}
 		}
-		if ((bool)GUIFarmingMachine.Instance)
+		if (GUIFarmingMachine.Instance)
 		{
 			GUIFarmingMachine.Instance.Clear();
 		}

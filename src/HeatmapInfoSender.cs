@@ -30,17 +30,17 @@ public class HeatmapInfoSender : MonoBehaviour
     /// The single yielded frame gives Start a chance to fetch the manager instance before the
     /// rectangle is written.
     /// </summary>
-    private IEnumerator DelayedSetDataForHeatmap(float data)
+    private IEnumerator DelayedSetDataForHeatmap(float heatValue)
     {
         if (!_collHeatMapManager)
         {
             yield return 0;
         }
 
-        SetDataForHeatmap(data);
+        SetDataForHeatmap(heatValue);
     }
 
-    private void SetDataForHeatmap(float data)
+    private void SetDataForHeatmap(float heatValue)
     {
         //Rectangle center
         Vector2 rectCenter = new Vector2(transform.position.x, transform.position.z);
@@ -53,33 +53,33 @@ public class HeatmapInfoSender : MonoBehaviour
         Vector2 size = new Vector2(_size.x * transform.localScale.x, _size.y * transform.localScale.z);
 
         //calculate rect based on size, center
-        Vector2 size2 = -(size / 2f);
-        Vector2 size1 = size / 2f;
+        Vector2 rectMin = -(size / 2f);
+        Vector2 rectMax = size / 2f;
 
         //Apply rotation to size
-        size2 = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * size2);
-        size1 = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * size1);
+        rectMin = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * rectMin);
+        rectMax = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * rectMax);
 
         //Add rectangle center
-        size2 += rectCenter;
-        size1 += rectCenter;
+        rectMin += rectCenter;
+        rectMax += rectCenter;
 
-        //swap if size2 is greater than size1 on any axis
-        if (size2.x > size1.x)
+        //swap if rectMin is greater than rectMax on any axis
+        if (rectMin.x > rectMax.x)
         {
-            float t = size1.x;
-            size1.x = size2.x;
-            size2.x = t;
+            float t = rectMax.x;
+            rectMax.x = rectMin.x;
+            rectMin.x = t;
         }
 
-        if (size2.y > size1.y)
+        if (rectMin.y > rectMax.y)
         {
-            float t = size1.y;
-            size1.y = size2.y;
-            size2.y = t;
+            float t = rectMax.y;
+            rectMax.y = rectMin.y;
+            rectMin.y = t;
         }
 
-        _collHeatMapManager.SetDataFromRectancle(size2, size1, data);
+        _collHeatMapManager.SetDataFromRectancle(rectMin, rectMax, heatValue);
     }
 
     public void AddField()

@@ -860,20 +860,20 @@ public class Item : MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObject
     {
         // Stays null for an item that is neither a container nor breakable. For a container that
         // can break the result reads like "contents<level>2<broke>5".
-        string text = null;
+        string saveString = null;
         if (this._itemData.IsContainer)
         {
             // The container is created first if needed, so an item that was never opened still
             // saves its default contents.
             GenerateContainer();
-            text = this.ItemContainer.GetContentInfoInString();
-            text += LevelSplit + _currentContainerLvl;
+            saveString = this.ItemContainer.GetContentInfoInString();
+            saveString += LevelSplit + _currentContainerLvl;
         }
         if (this.ItemData.CanBeBroken)
         {
-            text += BrokeSplit + m_iUseCount;
+            saveString += BrokeSplit + m_iUseCount;
         }
-        return text;
+        return saveString;
     }
 
     #region ISaveObject implementation
