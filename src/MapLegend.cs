@@ -22,10 +22,10 @@ public class MapLegend : MonoBehaviour, ISaveManager
 	/// </summary>
 	public void LoadInformation(string info)
 	{
-		string[] array = info.Split('|');
-		for (int i = 0; i < array.Length - 1; i++)
+		string[] labelStates = info.Split('|');
+		for (int i = 0; i < labelStates.Length - 1; i++)
 		{
-			_legendLabels[i].GetSwitchManager.isOn = bool.Parse(array[i]);
+			_legendLabels[i].GetSwitchManager.isOn = bool.Parse(labelStates[i]);
 		}
 	}
 
@@ -38,12 +38,12 @@ public class MapLegend : MonoBehaviour, ISaveManager
 	/// </summary>
 	public string SaveInformation()
 	{
-		string text = "";
+		string saveString = "";
 		for (int i = 0; i < _legendLabels.Length; i++)
 		{
-			text = text + _legendLabels[i].GetSwitchManager.isOn + "|";
+			saveString = saveString + _legendLabels[i].GetSwitchManager.isOn + "|";
 		}
-		return text;
+		return saveString;
 	}
 
 	/// <summary>
@@ -54,8 +54,8 @@ public class MapLegend : MonoBehaviour, ISaveManager
 	{
 		for (int i = 0; i < _legendLabels.Length; i++)
 		{
-			ControllerNavigationElement component = ((Component)_legendLabels[i]).GetComponent<ControllerNavigationElement>();
-			_legendLabels[i].SetLabelColor(component.IsSelected() ? m_cSelectedColor : m_cDefaultColor);
+			ControllerNavigationElement navigationElement = _legendLabels[i].GetComponent<ControllerNavigationElement>();
+			_legendLabels[i].SetLabelColor(navigationElement.IsSelected() ? m_cSelectedColor : m_cDefaultColor);
 		}
 	}
 
@@ -66,7 +66,7 @@ public class MapLegend : MonoBehaviour, ISaveManager
 	{
 		for (int i = 0; i < _legendLabels.Length; i++)
 		{
-			if (((Component)_legendLabels[i]).GetComponent<ControllerNavigationElement>().IsSelected())
+			if (_legendLabels[i].GetComponent<ControllerNavigationElement>().IsSelected())
 			{
 				_legendLabels[i].GetSwitchManager.AnimateSwitch();
 				break;

@@ -27,10 +27,10 @@ public class MarketManagerDebug : MonoBehaviour
 		_products = prod;
 		foreach (ProductData product in _products)
 		{
-			GameObject obj = Object.Instantiate<GameObject>(_elePref);
-			obj.transform.parent = _listTransform;
-			obj.GetComponent<RectTransform>().localPosition = Vector3.zero;
-			obj.transform.localScale = Vector3.one;
+			GameObject row = Object.Instantiate<GameObject>(_elePref);
+			row.transform.parent = _listTransform;
+			row.GetComponent<RectTransform>().localPosition = Vector3.zero;
+			row.transform.localScale = Vector3.one;
 		}
 		_peaksCounters = new int[_products.Count];
 	}
@@ -41,34 +41,34 @@ public class MarketManagerDebug : MonoBehaviour
 		{
 			Transform child = _listTransform.GetChild(i);
 			ProductData productData = _products[i];
-			Text component = ((Component)child.GetChild(0)).GetComponent<Text>();
-			Text component2 = ((Component)child.GetChild(1)).GetComponent<Text>();
-			Text component3 = ((Component)child.GetChild(2)).GetComponent<Text>();
-			Text component4 = ((Component)child.GetChild(3)).GetComponent<Text>();
-			Text component5 = ((Component)child.GetChild(4)).GetComponent<Text>();
-			Text component6 = ((Component)child.GetChild(5)).GetComponent<Text>();
-			component.text = productData.GetItemData.Name;
-			component2.text = productData.GetItemData.Price.ToString();
+			Text nameText = child.GetChild(0).GetComponent<Text>();
+			Text basePriceText = child.GetChild(1).GetComponent<Text>();
+			Text currentPriceText = child.GetChild(2).GetComponent<Text>();
+			Text playerPriceText = child.GetChild(3).GetComponent<Text>();
+			Text peaksText = child.GetChild(4).GetComponent<Text>();
+			Text seasonImpactText = child.GetChild(5).GetComponent<Text>();
+			nameText.text = productData.GetItemData.Name;
+			basePriceText.text = productData.GetItemData.Price.ToString();
 			float currPrice = productData.GetCurrPrice;
-			float num = productData.GetItemData.Price;
-			float num2 = currPrice / num;
+			float basePrice = productData.GetItemData.Price;
+			float priceRatio = currPrice / basePrice;
 			// Counts refreshes where price exceeds 140% of base, e.g. 150 on base 100.
-			if (num2 > 1.4f)
+			if (priceRatio > 1.4f)
 			{
 				_peaksCounters[i]++;
-				component5.text = _peaksCounters[i].ToString();
+				peaksText.text = _peaksCounters[i].ToString();
 			}
-			if (num2 < 1f)
+			if (priceRatio < 1f)
 			{
-				((Graphic)component3).color = Color.red;
+				currentPriceText.color = Color.red;
 			}
 			else
 			{
-				((Graphic)component3).color = Color.green;
+				currentPriceText.color = Color.green;
 			}
-			component3.text = currPrice.ToString();
-			component4.text = productData.GetPriceWithPlayerModAsInt.ToString();
-			component6.text = productData.GetImpactFromLastSeason.ToString();
+			currentPriceText.text = currPrice.ToString();
+			playerPriceText.text = productData.GetPriceWithPlayerModAsInt.ToString();
+			seasonImpactText.text = productData.GetImpactFromLastSeason.ToString();
 		}
 	}
 }

@@ -86,11 +86,11 @@ public class MushroomFarm : MonoBehaviour, IInteractive, ITimeHasChangedListener
             TimePeriodPreset.Season season = TimeController.Instance.CurrentTimePeriod.PeriodSeason;
             if (season == TimePeriodPreset.Season.SPRING || season == TimePeriodPreset.Season.SUMMER || season == TimePeriodPreset.Season.AUTUMN)
             {
-                float num = diff * _timeMulti;
-                _timeToHarvest += num;
+                float growth = diff * _timeMulti;
+                _timeToHarvest += growth;
                 // Manure drains at 0.99 of growth. A full load of 1 grows one full crop and leaves
                 // 0.01.
-                _amountOfManure -= num * 0.990000009536743f;
+                _amountOfManure -= growth * 0.990000009536743f;
             }
         }
         // Both values stay in 0..1. The crop is ready exactly when growth reaches 1.
@@ -147,10 +147,10 @@ public class MushroomFarm : MonoBehaviour, IInteractive, ITimeHasChangedListener
     private void RefreshVis()
     {
         // Mushroom models scale with growth, from 0 up to full size.
-        Vector3 vec3 = new Vector3(_timeToHarvest, _timeToHarvest, _timeToHarvest);
-        foreach (Transform transform in _mushroomsTransforms)
+        Vector3 mushroomScale = new Vector3(_timeToHarvest, _timeToHarvest, _timeToHarvest);
+        foreach (Transform mushroom in _mushroomsTransforms)
         {
-            transform.localScale = vec3;
+            mushroom.localScale = mushroomScale;
         }
     }
     #region Sleep

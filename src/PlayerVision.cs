@@ -85,39 +85,39 @@ public class PlayerVision : MonoBehaviour
 		// Both sphere queries include trigger colliders, so trigger-only volumes are found too.
 		foreach (Collider collider in Physics.OverlapSphere(CameraController.Instance.transform.position, this.m_fRepairsDetectionRadius, this.m_RepairMask, QueryTriggerInteraction.Collide))
 		{
-			GameObject gameObject = null;
-			BuildingRepairElement component = collider.GetComponent<BuildingRepairElement>();
-			if (component == null)
+			GameObject repairTarget = null;
+			BuildingRepairElement repairElement = collider.GetComponent<BuildingRepairElement>();
+			if (repairElement == null)
 			{
-				component = collider.GetComponentInParent<BuildingRepairElement>();
+				repairElement = collider.GetComponentInParent<BuildingRepairElement>();
 			}
-			if (component != null)
+			if (repairElement != null)
 			{
-				if (!component.Repaired)
+				if (!repairElement.Repaired)
 				{
-					gameObject = component.gameObject;
+					repairTarget = repairElement.gameObject;
 				}
 			}
-			BuildingManager component2 = collider.GetComponent<BuildingManager>();
-			if (component2 == null)
+			BuildingManager building = collider.GetComponent<BuildingManager>();
+			if (building == null)
 			{
-				component2 = collider.GetComponentInParent<BuildingManager>();
+				building = collider.GetComponentInParent<BuildingManager>();
 			}
 			// When a collider belongs to both an unrepaired repair element and an unrepaired
 			// building, the building wins because it is checked second.
-			if (component2 != null)
+			if (building != null)
 			{
-				if (!component2.Repaired)
+				if (!building.Repaired)
 				{
-					gameObject = component2.gameObject;
+					repairTarget = building.gameObject;
 				}
 			}
-			if (gameObject != null)
+			if (repairTarget != null)
 			{
-				Outline outline = gameObject.GetComponent<Outline>();
+				Outline outline = repairTarget.GetComponent<Outline>();
 				if (!outline)
 				{
-					outline = gameObject.AddComponent<Outline>();
+					outline = repairTarget.AddComponent<Outline>();
 				}
 				// Permanent outlines are left as they are, so a lasting highlight keeps its colour
 				// and is not destroyed by the fade.
@@ -131,208 +131,208 @@ public class PlayerVision : MonoBehaviour
 				}
 			}
 		}
-		foreach (Collider collider2 in Physics.OverlapSphere(CameraController.Instance.transform.position, this.m_fItemsDetectionRadius, this.m_ItemMask, QueryTriggerInteraction.Collide))
+		foreach (Collider itemCollider in Physics.OverlapSphere(CameraController.Instance.transform.position, this.m_fItemsDetectionRadius, this.m_ItemMask, QueryTriggerInteraction.Collide))
 		{
-			GameObject gameObject2 = null;
-			AIAnimal2_0 component3 = null;
-			Vehicle component4 = collider2.GetComponent<Vehicle>();
-			Plow component5 = collider2.GetComponent<Plow>();
-			SmallCart component6 = collider2.GetComponent<SmallCart>();
+			GameObject itemTarget = null;
+			AIAnimal2_0 animal = null;
+			Vehicle vehicle = itemCollider.GetComponent<Vehicle>();
+			Plow plow = itemCollider.GetComponent<Plow>();
+			SmallCart smallCart = itemCollider.GetComponent<SmallCart>();
 			// Vehicles, plows and carts are picked from any collider. The trigger and solid
 			// branches below can still override this choice.
-			if (component5 || component4 || component6)
+			if (plow || vehicle || smallCart)
 			{
-				gameObject2 = collider2.gameObject;
+				itemTarget = itemCollider.gameObject;
 			}
 			// Trigger colliders and solid colliders look for different sets of components. Within
 			// each branch, a later unconditional match overrides an earlier one, while the
 			// null-guarded checks act only as fallbacks.
-			if (collider2.isTrigger)
+			if (itemCollider.isTrigger)
 			{
-				FlailableItem flailableItem = collider2.GetComponent<FlailableItem>();
+				FlailableItem flailableItem = itemCollider.GetComponent<FlailableItem>();
 				if (flailableItem == null)
 				{
-					flailableItem = collider2.GetComponentInParent<FlailableItem>();
+					flailableItem = itemCollider.GetComponentInParent<FlailableItem>();
 				}
 				if (flailableItem != null)
 				{
-					gameObject2 = flailableItem.gameObject;
+					itemTarget = flailableItem.gameObject;
 				}
-				Gunk component7 = collider2.GetComponent<Gunk>();
-				if (component7 != null)
+				Gunk gunk = itemCollider.GetComponent<Gunk>();
+				if (gunk != null)
 				{
-					gameObject2 = component7.gameObject;
+					itemTarget = gunk.gameObject;
 				}
-				Trap component8 = collider2.GetComponent<Trap>();
-				if (component8 != null)
+				Trap trap = itemCollider.GetComponent<Trap>();
+				if (trap != null)
 				{
-					gameObject2 = component8.gameObject;
+					itemTarget = trap.gameObject;
 				}
-				component3 = collider2.GetComponent<AIAnimal2_0>();
-				if (component3 == null)
+				animal = itemCollider.GetComponent<AIAnimal2_0>();
+				if (animal == null)
 				{
-					component3 = collider2.GetComponentInParent<AIAnimal2_0>();
+					animal = itemCollider.GetComponentInParent<AIAnimal2_0>();
 				}
 				// On trigger colliders, wild animals are never outlined.
-				if (component3 != null && !component3.IsWild)
+				if (animal != null && !animal.IsWild)
 				{
-					gameObject2 = component3.gameObject;
+					itemTarget = animal.gameObject;
 				}
-				HarvestAble harvestAble = collider2.GetComponent<HarvestAble>();
+				HarvestAble harvestAble = itemCollider.GetComponent<HarvestAble>();
 				if (harvestAble == null)
 				{
-					harvestAble = collider2.GetComponentInParent<HarvestAble>();
+					harvestAble = itemCollider.GetComponentInParent<HarvestAble>();
 				}
 				if (harvestAble != null)
 				{
-					gameObject2 = harvestAble.gameObject;
+					itemTarget = harvestAble.gameObject;
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					Motorcycle motorcycle = collider2.GetComponent<Motorcycle>();
+					Motorcycle motorcycle = itemCollider.GetComponent<Motorcycle>();
 					if (motorcycle == null)
 					{
-						motorcycle = collider2.GetComponentInParent<Motorcycle>();
+						motorcycle = itemCollider.GetComponentInParent<Motorcycle>();
 					}
 					if (motorcycle != null)
 					{
-						gameObject2 = motorcycle.gameObject;
+						itemTarget = motorcycle.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					Tractor tractor = collider2.GetComponent<Tractor>();
+					Tractor tractor = itemCollider.GetComponent<Tractor>();
 					if (tractor == null)
 					{
-						tractor = collider2.GetComponentInParent<Tractor>();
+						tractor = itemCollider.GetComponentInParent<Tractor>();
 					}
 					if (tractor != null)
 					{
-						gameObject2 = tractor.gameObject;
+						itemTarget = tractor.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					ParentsGrave component9 = collider2.GetComponent<ParentsGrave>();
-					if (component9 != null)
+					ParentsGrave parentsGrave = itemCollider.GetComponent<ParentsGrave>();
+					if (parentsGrave != null)
 					{
-						gameObject2 = component9.gameObject;
+						itemTarget = parentsGrave.gameObject;
 					}
 				}
 			}
 			else
 			{
-				Item item = collider2.GetComponent<Item>();
+				Item item = itemCollider.GetComponent<Item>();
 				if (item == null)
 				{
-					item = collider2.GetComponentInParent<Item>();
+					item = itemCollider.GetComponentInParent<Item>();
 				}
 				if (item != null)
 				{
-					gameObject2 = item.gameObject;
+					itemTarget = item.gameObject;
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					Bike bike = collider2.GetComponent<Bike>();
+					Bike bike = itemCollider.GetComponent<Bike>();
 					if (bike == null)
 					{
-						bike = collider2.GetComponentInParent<Bike>();
+						bike = itemCollider.GetComponentInParent<Bike>();
 					}
 					if (bike != null)
 					{
-						gameObject2 = bike.gameObject;
+						itemTarget = bike.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					component3 = collider2.GetComponent<AIAnimal2_0>();
-					if (component3 == null)
+					animal = itemCollider.GetComponent<AIAnimal2_0>();
+					if (animal == null)
 					{
-						component3 = collider2.GetComponentInParent<AIAnimal2_0>();
+						animal = itemCollider.GetComponentInParent<AIAnimal2_0>();
 					}
-					if (component3 != null)
+					if (animal != null)
 					{
 						// On solid colliders, a wild animal is outlined only when it is dead.
-						if (!component3.IsWild || component3.GetHealth.StateHealth == AIHealth.HealthState.Dead)
+						if (!animal.IsWild || animal.GetHealth.StateHealth == AIHealth.HealthState.Dead)
 						{
-							gameObject2 = component3.gameObject;
+							itemTarget = animal.gameObject;
 						}
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					ItemStack itemStack = collider2.GetComponent<ItemStack>();
+					ItemStack itemStack = itemCollider.GetComponent<ItemStack>();
 					if (itemStack == null)
 					{
-						itemStack = collider2.GetComponentInParent<ItemStack>();
+						itemStack = itemCollider.GetComponentInParent<ItemStack>();
 					}
 					if (itemStack != null)
 					{
-						gameObject2 = itemStack.gameObject;
+						itemTarget = itemStack.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					PileOfItems pileOfItems = collider2.GetComponent<PileOfItems>();
+					PileOfItems pileOfItems = itemCollider.GetComponent<PileOfItems>();
 					if (pileOfItems == null)
 					{
-						pileOfItems = collider2.GetComponentInParent<PileOfItems>();
+						pileOfItems = itemCollider.GetComponentInParent<PileOfItems>();
 					}
 					if (pileOfItems != null)
 					{
-						gameObject2 = pileOfItems.gameObject;
+						itemTarget = pileOfItems.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					Ladder ladder = collider2.GetComponent<Ladder>();
+					Ladder ladder = itemCollider.GetComponent<Ladder>();
 					if (ladder == null)
 					{
-						ladder = collider2.GetComponentInParent<Ladder>();
+						ladder = itemCollider.GetComponentInParent<Ladder>();
 					}
 					if (ladder != null)
 					{
-						gameObject2 = ladder.gameObject;
+						itemTarget = ladder.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (itemTarget == null)
 				{
-					Door door = collider2.GetComponent<Door>();
+					Door door = itemCollider.GetComponent<Door>();
 					if (door == null)
 					{
-						door = collider2.GetComponentInParent<Door>();
+						door = itemCollider.GetComponentInParent<Door>();
 					}
 					if (door != null)
 					{
-						gameObject2 = door.gameObject;
+						itemTarget = door.gameObject;
 					}
 				}
 			}
-			if (gameObject2 != null)
+			if (itemTarget != null)
 			{
-				Outline outline2 = gameObject2.gameObject.GetComponent<Outline>();
-				if (!outline2)
+				Outline itemOutline = itemTarget.gameObject.GetComponent<Outline>();
+				if (!itemOutline)
 				{
-					outline2 = gameObject2.gameObject.AddComponent<Outline>();
+					itemOutline = itemTarget.gameObject.AddComponent<Outline>();
 				}
-				if (!outline2.GetPerma)
+				if (!itemOutline.GetPerma)
 				{
-					// component3 can be set even when the outlined object is something else, for
+					// animal can be set even when the outlined object is something else, for
 					// example a wild animal that was found but skipped. In that case the colour
 					// from the last use of a reused Outline is kept.
-					if (component3 == null)
+					if (animal == null)
 					{
-						outline2.OutlineColor = m_ItemOutlineColor;
+						itemOutline.OutlineColor = m_ItemOutlineColor;
 					}
-					else if (component3.GetIsDeathNear)
+					else if (animal.GetIsDeathNear)
 					{
 						// Animals near death are shown in red in place of the item colour.
-						outline2.OutlineColor = Color.red;
+						itemOutline.OutlineColor = Color.red;
 					}
-					outline2.OutlineMode = m_ItemOutlineMode;
-					outline2.OutlineWidth = m_ItemOutlineWidth;
-					outline2.ForceUpdateMaterials();
-					outline2.FadeoutAndAutodestruct(m_fFadeOutRate);
+					itemOutline.OutlineMode = m_ItemOutlineMode;
+					itemOutline.OutlineWidth = m_ItemOutlineWidth;
+					itemOutline.ForceUpdateMaterials();
+					itemOutline.FadeoutAndAutodestruct(m_fFadeOutRate);
 				}
 			}
 		}

@@ -48,7 +48,7 @@ public class QuestCooking : Quest
 
     {
 
-        string str = "";
+        string stats = "";
 
 
 
@@ -56,7 +56,7 @@ public class QuestCooking : Quest
 
         {
 
-            str += LocalizedTexts.Get(m_MyData.GetItemToCollect(i)._itemData.name) + "  " + 
+            stats += LocalizedTexts.Get(m_MyData.GetItemToCollect(i)._itemData.name) + "  " + 
 
                     (m_bMealChecks[i] ? "1" : "0")  + " / " + 
 
@@ -66,7 +66,7 @@ public class QuestCooking : Quest
 
 
 
-        return str;
+        return stats;
 
     }
 
@@ -78,7 +78,7 @@ public class QuestCooking : Quest
 
     {
 
-        string str = base.GetSaveData() + ":";
+        string saveString = base.GetSaveData() + ":";
 
 
 
@@ -86,7 +86,7 @@ public class QuestCooking : Quest
 
         {
 
-            str += m_bMealChecks[i] ? "1" : "0";
+            saveString += m_bMealChecks[i] ? "1" : "0";
 
 
 
@@ -94,7 +94,7 @@ public class QuestCooking : Quest
 
             {
 
-                str += ":";
+                saveString += ":";
 
             }
 
@@ -102,7 +102,7 @@ public class QuestCooking : Quest
 
 
 
-        return str;
+        return saveString;
 
     }
 

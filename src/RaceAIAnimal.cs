@@ -168,8 +168,8 @@ public class RaceAIAnimal : RaceAI
 
             // Sideways slip is measured along the animal's right axis and pushed back, so the body
             // moves where it faces rather than drifting.
-            float f2 = Vector3.Dot(vv.normalized, hippoRight.normalized) * vv.magnitude;
-            m_AnimalRB.AddForce(-hippoRight.normalized * f2 * 100f);
+            float sideSlip = Vector3.Dot(vv.normalized, hippoRight.normalized) * vv.magnitude;
+            m_AnimalRB.AddForce(-hippoRight.normalized * sideSlip * 100f);
 
             if (m_bJump)
             {

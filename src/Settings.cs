@@ -63,7 +63,7 @@ public class Settings
     private void InitInternal()
     {
         TextAsset textAsset = (TextAsset)Resources.Load(m_sInternalPath);
-        if ((bool)textAsset)
+        if (textAsset)
         {
             SettingsData sd = JsonUtility.FromJson<SettingsData>(textAsset.text);
             Load(sd);

@@ -217,9 +217,9 @@ public class SpecialEventHaloween : SpecialEvent
                 }    
                     
                 // Loaded names are appended to whatever the list already holds.
-                foreach (string s2 in saAwarded)
+                foreach (string awardedItem in saAwarded)
                 {
-                    m_sItemsAlreadyAwarded.Add(s2);
+                    m_sItemsAlreadyAwarded.Add(awardedItem);
                 }
             }
         }

@@ -112,28 +112,28 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
 
     public void ShowMarkers()
     {
-        foreach (Transform transform in this._activatedParent)
+        foreach (Transform marker in this._activatedParent)
         {
-            transform.gameObject.SetActive(true);
+            marker.gameObject.SetActive(true);
         }
     }
 
     public void HideMarkers()
     {
-        foreach (Transform transform in this._activatedParent)
+        foreach (Transform marker in this._activatedParent)
         {
-            transform.gameObject.SetActive(false);
+            marker.gameObject.SetActive(false);
         }
     }
 
     private void ShowAnimals(string nameBind)
     {
         Type type = null;
-        foreach (KeyValuePair<Type, string> current in this._teklaFind.GetTypeAndNameAnimal)
+        foreach (KeyValuePair<Type, string> entry in this._teklaFind.GetTypeAndNameAnimal)
         {
-            if (current.Value == nameBind)
+            if (entry.Value == nameBind)
             {
-                type = current.Key;
+                type = entry.Key;
                 break;
             }
         }
@@ -143,17 +143,17 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
             return;
         }
         // Only objects active in the hierarchy get a marker.
-        List<GameObject> list = AnimalsManager.Instance.GetAnimalActiveLists[type];
-        List<GameObject> list2 = new List<GameObject>();
-        foreach (GameObject animal in list)
+        List<GameObject> allAnimals = AnimalsManager.Instance.GetAnimalActiveLists[type];
+        List<GameObject> activeAnimals = new List<GameObject>();
+        foreach (GameObject animal in allAnimals)
         {
             if (animal.activeSelf)
             {
-                list2.Add(animal);
+                activeAnimals.Add(animal);
             }
         }
         GUIMap map = GUIManager.Instance.Map;
-        foreach (GameObject animal in list2)
+        foreach (GameObject animal in activeAnimals)
         {
             RectTransform marker = this.GetMarker(animal.name);
             marker.anchoredPosition = map.WorldPosToMapPos(animal.transform.position);
@@ -163,11 +163,11 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
     private void ShowVehicles(string nameBind)
     {
         Type type = null;
-        foreach (KeyValuePair<Type, string> current in this._teklaFind.GetTypeAndNameVehicles)
+        foreach (KeyValuePair<Type, string> entry in this._teklaFind.GetTypeAndNameVehicles)
         {
-            if (current.Value == nameBind)
+            if (entry.Value == nameBind)
             {
-                type = current.Key;
+                type = entry.Key;
                 break;
             }
         }
@@ -178,9 +178,9 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
         }
         // FindObjectsOfType skips inactive objects. The found type must derive from MonoBehaviour,
         // or the cast in the loop throws.
-        UnityEngine.Object[] array = UnityEngine.Object.FindObjectsOfType(type);
+        UnityEngine.Object[] foundVehicles = UnityEngine.Object.FindObjectsOfType(type);
         GUIMap map = GUIManager.Instance.Map;
-        foreach (MonoBehaviour monoBehaviour in array)
+        foreach (MonoBehaviour monoBehaviour in foundVehicles)
         {
             RectTransform marker = this.GetMarker(monoBehaviour.name);
             marker.anchoredPosition = map.WorldPosToMapPos(monoBehaviour.transform.position);
@@ -219,20 +219,20 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
 
     private void HideAllMarkers()
     {
-        foreach (RectTransform current in this._listOfMarkers)
+        foreach (RectTransform marker in this._listOfMarkers)
         {
-            this.ReturnMarker(current);
+            this.ReturnMarker(marker);
         }
     }
 
     private RectTransform CreateNewMarker(string sObjectName)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._iconPrefab);
-        gameObject.name = sObjectName;
-        gameObject.transform.SetParent(this._activatedParent);
-        RectTransform component = gameObject.GetComponent<RectTransform>();
-        this._listOfMarkers.Add(component);
-        return component;
+        GameObject markerObject = UnityEngine.Object.Instantiate<GameObject>(this._iconPrefab);
+        markerObject.name = sObjectName;
+        markerObject.transform.SetParent(this._activatedParent);
+        RectTransform marker = markerObject.GetComponent<RectTransform>();
+        this._listOfMarkers.Add(marker);
+        return marker;
     }
 
     public void RefreshTimeLastService()
@@ -246,8 +246,8 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
         TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
         // One game second takes away 1.3e-5, so going from 1 to below 0.01 takes about 76,150 game
         // seconds, or about 21 game hours.
-        float num = (float)deltaTimeSpan.TotalSeconds * 1.3E-05f;
-        this._timeFromLastService -= num;
+        float serviceDecay = (float)deltaTimeSpan.TotalSeconds * 1.3E-05f;
+        this._timeFromLastService -= serviceDecay;
         // This is checked before the clamp, so a step that overshoots below 0 still counts as
         // expired.
         if (this._currentType != TeklaMarkers.TypeOfObjects.none && this.GetIsServiceAvaible)
@@ -266,13 +266,13 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
 
     public string SaveInformation()
     {
-        int num = (int)this._currentType;
+        int typeIndex = (int)this._currentType;
         // The format is "timer&type&nameBind". A null nameBind is saved as an empty string.
         return string.Concat(new string[]
         {
             this._timeFromLastService.ToString(),
             "&",
-            num.ToString(),
+            typeIndex.ToString(),
             "&",
             this._nameBind
         });
@@ -281,13 +281,13 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
     public void LoadInformation(string info)
     {
         // The bind name must not hold '&'. On load only the third field is kept.
-        string[] array = info.Split(new char[]
+        string[] fields = info.Split(new char[]
         {
             '&'
         });
-        this._timeFromLastService = Utils.GetFloat(array[0]);
-        this._currentType = (TeklaMarkers.TypeOfObjects)Utils.GetInt(array[1]);
-        this._nameBind = array[2];
+        this._timeFromLastService = Utils.GetFloat(fields[0]);
+        this._currentType = (TeklaMarkers.TypeOfObjects)Utils.GetInt(fields[1]);
+        this._nameBind = fields[2];
     }
 
     public void PostLoad()
