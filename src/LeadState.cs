@@ -51,12 +51,12 @@ public class LeadState : BaseState
         _aIAnimal.SetPosToMoveAround();
     }
 
-    private bool CheckDistance(float f)
+    private bool CheckDistance(float maxDistance)
     {
-        bool b = false;
-        if (Vector3.Distance(transform.position, Player.Instance.transform.position) > f)
-            b = true;
-        return b;
+        bool isTooFar = false;
+        if (Vector3.Distance(transform.position, Player.Instance.transform.position) > maxDistance)
+            isTooFar = true;
+        return isTooFar;
     }
 
     private void MoveTowardsPlayer(float speed)
