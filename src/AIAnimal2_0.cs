@@ -758,10 +758,10 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
     /// Adds without clamping, so the dose can exceed 3 until the next SetStimpackDose call clamps
     /// it.
     /// </summary>
-    public void TakeBoostFromStimpanks(float val = 1)
+    public void TakeBoostFromStimpanks(float dose = 1)
     {
         Debug.Log("Take boost from steroids: " + transform.name);
-        _doseOfSteroids += val;
+        _doseOfSteroids += dose;
         _stimpackParticles.SetColorBasedOnDose(_doseOfSteroids);
     }
 

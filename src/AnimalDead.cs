@@ -66,10 +66,10 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		{
 			return;
 		}
-		AIAnimal2_0 component = GetComponent<AIAnimal2_0>();
-		if (component != null)
+		AIAnimal2_0 aiAnimal = GetComponent<AIAnimal2_0>();
+		if (aiAnimal != null)
 		{
-			PrefabAnimalName = component.NameOfAnimal;
+			PrefabAnimalName = aiAnimal.NameOfAnimal;
 		}
 	}
 
@@ -128,20 +128,20 @@ public class AnimalDead : MonoBehaviour, IInteractive
 	/// </summary>
 	public void MakeStarve(bool starve, string nameOfPrefabAI = null)
 	{
-		string text = (string.IsNullOrEmpty(nameOfPrefabAI) ? PrefabAnimalName : nameOfPrefabAI);
-		GameObject gameObject = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName(text, null);
+		string prefabName = (string.IsNullOrEmpty(nameOfPrefabAI) ? PrefabAnimalName : nameOfPrefabAI);
+		GameObject prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName(prefabName, null);
 		IsHungry = starve;
-		if (gameObject != null)
+		if (prefab != null)
 		{
-			AnimalDead animalDead = gameObject.GetComponent<AnimalDead>();
+			AnimalDead animalDead = prefab.GetComponent<AnimalDead>();
 			if (animalDead == null)
 			{
 				// The named prefab may be the item version of the carcass; its live prefab then
 				// supplies the loot.
-				DeadAnimalItem component = gameObject.GetComponent<DeadAnimalItem>();
-				if (component != null)
+				DeadAnimalItem deadAnimalItem = prefab.GetComponent<DeadAnimalItem>();
+				if (deadAnimalItem != null)
 				{
-					animalDead = component.AlivePrefab.GetComponent<AnimalDead>();
+					animalDead = deadAnimalItem.AlivePrefab.GetComponent<AnimalDead>();
 				}
 			}
 			if (animalDead == null)
@@ -155,7 +155,7 @@ public class AnimalDead : MonoBehaviour, IInteractive
 				Ingredient ingredient = animalDead.m_Loot[i];
 				m_Loot[i] = new Ingredient(ingredient._itemData, ingredient._fAmount);
 			}
-			PrefabAnimalName = text;
+			PrefabAnimalName = prefabName;
 			for (int j = 0; j < m_Loot.Length; j++)
 			{
 				float fAmount = animalDead.Loot[j]._fAmount;
@@ -164,7 +164,7 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		}
 		else
 		{
-			Debug.Log("Exception: prefab '" + text + "' not found");
+			Debug.Log("Exception: prefab '" + prefabName + "' not found");
 		}
 	}
 
@@ -175,10 +175,9 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		{
 			Debug.Log("Array is empty");
 		}
-		Ingredient[] loot = m_Loot;
 		// Each ingredient is added only when it fits; one that does not fit is skipped but the
 		// carcass still counts as harvested if any other was added.
-		foreach (Ingredient ingredient in loot)
+		foreach (Ingredient ingredient in m_Loot)
 		{
 			// Amounts are truncated to whole items, so a halved 3 gives 1.
 			if (inventory.Backpack.ItemContainer.IsEnoughSpaceForItems(ingredient._itemData, (int)ingredient._fAmount))
@@ -197,8 +196,8 @@ public class AnimalDead : MonoBehaviour, IInteractive
 
 	private void OnLifted()
 	{
-		GameObject gameObject = SwitchToItemNow();
-		Player.Instance.ForceSetActivity(typeof(CarryingActivity), gameObject);
+		GameObject itemObject = SwitchToItemNow();
+		Player.Instance.ForceSetActivity(typeof(CarryingActivity), itemObject);
 	}
 
 	private void ForceSlaughterBenchUse()
@@ -212,21 +211,21 @@ public class AnimalDead : MonoBehaviour, IInteractive
 
 	public GameObject SwitchToItemNow()
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(m_DeadItemData.ItemPrefab.gameObject);
-		gameObject.transform.position = base.transform.position;
-		gameObject.transform.rotation = base.transform.rotation;
-		gameObject.transform.parent = base.transform.parent;
+		GameObject itemObject = UnityEngine.Object.Instantiate(m_DeadItemData.ItemPrefab.gameObject);
+		itemObject.transform.position = base.transform.position;
+		itemObject.transform.rotation = base.transform.rotation;
+		itemObject.transform.parent = base.transform.parent;
 		// The new object gets loot and harvested state from this carcass before this one is
 		// destroyed, since CloneLoot reads from it.
-		AnimalDead animalDead = gameObject.GetComponent<AnimalDead>();
+		AnimalDead animalDead = itemObject.GetComponent<AnimalDead>();
 		if (animalDead == null)
 		{
-			animalDead = gameObject.AddComponent<AnimalDead>();
+			animalDead = itemObject.AddComponent<AnimalDead>();
 		}
 		animalDead.CloneLoot(this);
 		animalDead.Activate();
 		UnityEngine.Object.Destroy(base.gameObject);
-		return gameObject;
+		return itemObject;
 	}
 
 	private void OnPicked()
@@ -237,18 +236,18 @@ public class AnimalDead : MonoBehaviour, IInteractive
 			SpeakAbility.SpeakNoMoreSpace();
 			return;
 		}
-		Rigidbody component = GetComponent<Rigidbody>();
-		if (component != null && component.mass > inventory.MaxMassToPickUp)
+		Rigidbody body = GetComponent<Rigidbody>();
+		if (body != null && body.mass > inventory.MaxMassToPickUp)
 		{
 			Player.Instance.SpeakAbility.Speak("TooHeavyToPickUp");
 			return;
 		}
-		ISlotSnapper componentInParent = GetComponentInParent<ISlotSnapper>();
-		if (componentInParent != null)
+		ISlotSnapper slotSnapper = GetComponentInParent<ISlotSnapper>();
+		if (slotSnapper != null)
 		{
-			componentInParent.OnObjectRemoved(base.gameObject);
+			slotSnapper.OnObjectRemoved(base.gameObject);
 		}
-		Utils.DebugGreen("PICKED UP " + base.name + " " + (componentInParent != null));
+		Utils.DebugGreen("PICKED UP " + base.name + " " + (slotSnapper != null));
 		Item item = inventory.AddItemToInventory(m_DeadItemData);
 		AnimalDead animalDead = item.GetComponent<AnimalDead>();
 		if (animalDead == null)
@@ -280,15 +279,15 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		{
 			return;
 		}
-		string[] array = set.Split('&');
-		int num = array.Length;
-		m_Loot = new Ingredient[num];
-		for (int i = 0; i < num; i++)
+		string[] entries = set.Split('&');
+		int entryCount = entries.Length;
+		m_Loot = new Ingredient[entryCount];
+		for (int i = 0; i < entryCount; i++)
 		{
-			string[] array2 = array[i].Split('|');
-			ItemData itemDataByString = SaveFileManager.Instance.GetItemDataByString(array2[0]);
-			float @float = Utils.GetFloat(array2[1]);
-			m_Loot[i] = new Ingredient(itemDataByString, @float);
+			string[] parts = entries[i].Split('|');
+			ItemData itemDataByString = SaveFileManager.Instance.GetItemDataByString(parts[0]);
+			float amount = Utils.GetFloat(parts[1]);
+			m_Loot[i] = new Ingredient(itemDataByString, amount);
 		}
 	}
 
@@ -311,8 +310,7 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		{
 			return 0;
 		}
-		Ingredient[] loot = m_Loot;
-		foreach (Ingredient ingredient in loot)
+		foreach (Ingredient ingredient in m_Loot)
 		{
 			if (ingredient != null && ingredient._itemData == itemData)
 			{
@@ -329,48 +327,46 @@ public class AnimalDead : MonoBehaviour, IInteractive
 
 	public string GiveInfoForSave()
 	{
-		string text = null;
+		string saveString = null;
 		if (Loot != null)
 		{
-			text = GiveIngredientsInfo();
+			saveString = GiveIngredientsInfo();
 		}
 		// Save form is "loot^prefab|hungry|harvested^"; loot is empty when no ingredients exist.
-		text = text + "^" + PrefabAnimalName;
-		text = text + "|" + IsHungry;
-		return text + "|" + IsHarvested + "^";
+		saveString = saveString + "^" + PrefabAnimalName;
+		saveString = saveString + "|" + IsHungry;
+		return saveString + "|" + IsHarvested + "^";
 	}
 
 	public string GiveIngredientsInfo()
 	{
-		string text = null;
-		Ingredient[] loot = Loot;
-		foreach (Ingredient ingredient in loot)
+		string ingredientsInfo = null;
+		foreach (Ingredient ingredient in Loot)
 		{
 			if (ingredient != null)
 			{
-				text = text + ingredient._itemData.name + "|" + ingredient._fAmount + "&";
+				ingredientsInfo = ingredientsInfo + ingredient._itemData.name + "|" + ingredient._fAmount + "&";
 			}
 		}
-		if (text != null)
+		if (ingredientsInfo != null)
 		{
 			// Drops the trailing '&' separator.
-			text = text.Remove(text.Length - 1, 1);
+			ingredientsInfo = ingredientsInfo.Remove(ingredientsInfo.Length - 1, 1);
 		}
-		return text;
+		return ingredientsInfo;
 	}
 
 	private SlaughterBench CheckForSlaughterBench()
 	{
 		// Looks within a 2 by 2 by 4 box around the carcass, triggers included, and returns the
 		// first bench found.
-		Collider[] array = Physics.OverlapBox(base.transform.position, new Vector3(1f, 1f, 2f), base.transform.rotation, Utils.ms_iLayerMask_Placement, QueryTriggerInteraction.Collide);
-		Collider[] array2 = array;
-		foreach (Collider collider in array2)
+		Collider[] colliders = Physics.OverlapBox(base.transform.position, new Vector3(1f, 1f, 2f), base.transform.rotation, Utils.ms_iLayerMask_Placement, QueryTriggerInteraction.Collide);
+		foreach (Collider collider in colliders)
 		{
-			SlaughterBench component = collider.GetComponent<SlaughterBench>();
-			if (component != null)
+			SlaughterBench slaughterBench = collider.GetComponent<SlaughterBench>();
+			if (slaughterBench != null)
 			{
-				return component;
+				return slaughterBench;
 			}
 		}
 		return null;

@@ -39,14 +39,14 @@ public class CharacterState_WellRested : CharacterState
 	public override void TimeHasChanged(DateTime date)
 	{
 		TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float deltaSeconds = (float)deltaTimeSpan.TotalSeconds;
 		base.TimeHasChanged(date);
 		if (IsActive)
 		{
 			// The duration only counts down while awake, so sleeping does not use up the bonus.
 			if (!m_Physiology.IsSleeping)
 			{
-				m_fDurationTimer -= num;
+				m_fDurationTimer -= deltaSeconds;
 				if (m_fDurationTimer <= 0f)
 				{
 					OnEnded();

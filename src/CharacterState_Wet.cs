@@ -96,23 +96,23 @@ public class CharacterState_Wet : CharacterState
 		{
 			return;
 		}
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float deltaSeconds = (float)deltaTimeSpan.TotalSeconds;
 		if (m_fRainIntensity > 0f)
 		{
 			// Example: at rain intensity 1, wetness goes from 0 to 1 in 20 game seconds.
-			m_fWetness = Mathf.Clamp01(m_fWetness + num * m_fRainIntensity * 0.05f);
+			m_fWetness = Mathf.Clamp01(m_fWetness + deltaSeconds * m_fRainIntensity * 0.05f);
 		}
 		else
 		{
 			float currentEnviromentTemperature = m_Physiology.GetCurrentEnviromentTemperature();
 			// The curve output is divided by 240, so a curve value of 1 dries a fully wet player
 			// in 240 game seconds.
-			m_fWetness = Mathf.Clamp01(m_fWetness - num * m_cDrynessOverTemperature.Evaluate(currentEnviromentTemperature) / 240f);
+			m_fWetness = Mathf.Clamp01(m_fWetness - deltaSeconds * m_cDrynessOverTemperature.Evaluate(currentEnviromentTemperature) / 240f);
 		}
 		if (m_fWetness > 0f)
 		{
 			// Time is weighted by wetness, so at wetness 0.5 one wet hour takes two game hours.
-			m_fWetTimer += num * m_fWetness;
+			m_fWetTimer += deltaSeconds * m_fWetness;
 			if (m_fWetTimer > 3600f)
 			{
 				m_iWetHours++;
@@ -162,10 +162,10 @@ public class CharacterState_Wet : CharacterState
 
 	public override string GetInfo()
 	{
-		float num = m_iHoursActiveToGetCold - m_iWetHours;
-		if (num > 0f && !m_csCold.IsActive)
+		float hoursToCold = m_iHoursActiveToGetCold - m_iWetHours;
+		if (hoursToCold > 0f && !m_csCold.IsActive)
 		{
-			return LocalizedTexts.Get("Cold") + " " + LocalizedTexts.Get("In") + ": " + num + " " + ((num > 1f) ? LocalizedTexts.Get("Hours") : LocalizedTexts.Get("Hour"));
+			return LocalizedTexts.Get("Cold") + " " + LocalizedTexts.Get("In") + ": " + hoursToCold + " " + ((hoursToCold > 1f) ? LocalizedTexts.Get("Hours") : LocalizedTexts.Get("Hour"));
 		}
 		return "";
 	}

@@ -68,8 +68,8 @@ public class ChooseBuildingActivity : Activity
             prefabToUse = rec.Prefab;
         }
 
-        GameObject gameObject = Instantiate(prefabToUse, _activityTarget.transform);
-        ISaveObject[] saveObjects = gameObject.GetComponentsInChildren<ISaveObject>(true);
+        GameObject building = Instantiate(prefabToUse, _activityTarget.transform);
+        ISaveObject[] saveObjects = building.GetComponentsInChildren<ISaveObject>(true);
 
         // The placed building is marked not to be saved on its own, with SaveID -1, so its parts
         // are not written as separate save objects.
@@ -80,12 +80,12 @@ public class ChooseBuildingActivity : Activity
         }
 
         // Set after instancing under the target so the building matches the spot's pose exactly.
-        gameObject.transform.SetPositionAndRotation(_activityTarget.transform.position, _activityTarget.transform.rotation);
-        buildPlace.ObjectToOutline = gameObject;
+        building.transform.SetPositionAndRotation(_activityTarget.transform.position, _activityTarget.transform.rotation);
+        buildPlace.ObjectToOutline = building;
         buildPlace.SetBuildPlace = true;
-        buildPlace.SetBuildingGo = gameObject;
+        buildPlace.SetBuildingGo = building;
         buildPlace.SetRec = rec;
-        Door[] doors = gameObject.GetComponentsInChildren<Door>();
+        Door[] doors = building.GetComponentsInChildren<Door>();
         // Putting the spot on Ignore Raycast keeps it from blocking rays once it holds a building.
         buildPlace.gameObject.layer = 2; // Ignore Raycast
         buildPlace.OnBuilt();

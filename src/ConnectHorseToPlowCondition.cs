@@ -27,8 +27,8 @@ public class ConnectHorseToPlowCondition : TutorialCondition
         // Plain assignment replaces any earlier OnJoinPlow handler instead of adding to it.
         _tutorialDayDirector.AIHorse.OnJoinPlow = HorseConnectedToPlow;
         _player.SpeakAbility.Speak("Kazio_Day4_Line2");
-        string text = LocalizedTexts.Get("Obj_ConnectHorseToPlow");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Obj_ConnectHorseToPlow");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
         _tutorialDayDirector.AddOutline(_tutorialDayDirector.Plow.gameObject);
     }
 

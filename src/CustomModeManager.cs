@@ -92,17 +92,17 @@ public class CustomModeManager : MonoBehaviour, ISaveManager
         if (string.IsNullOrEmpty(info))
             return;
 
-        string[] array = info.Split('|');
+        string[] fields = info.Split('|');
 
         // Expects exactly seven '|' separated fields; fewer throws an index error and a
         // non-boolean text throws a parse error.
-        CustomModeActivated = bool.Parse(array[0]);
-        SetupTimeMulti(Utils.GetFloat(array[1]));
-        SetupAnimalsDying(bool.Parse(array[2]));
-        SetupMovementSpeedMulti(Utils.GetFloat(array[3]));
-        SetupImmortality(bool.Parse(array[4]));
-        SetupRot(bool.Parse(array[5]));
-        SetupCapacityMulti(Utils.GetFloat(array[6]));
+        CustomModeActivated = bool.Parse(fields[0]);
+        SetupTimeMulti(Utils.GetFloat(fields[1]));
+        SetupAnimalsDying(bool.Parse(fields[2]));
+        SetupMovementSpeedMulti(Utils.GetFloat(fields[3]));
+        SetupImmortality(bool.Parse(fields[4]));
+        SetupRot(bool.Parse(fields[5]));
+        SetupCapacityMulti(Utils.GetFloat(fields[6]));
     }
 
     public void PostLoad()

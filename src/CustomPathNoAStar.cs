@@ -34,9 +34,9 @@ public class CustomPathNoAStar : MonoBehaviour
     {
         // Positions are read at call time, so moved waypoints yield their current world positions.
         List<Vector3> returnList = new List<Vector3>();
-        foreach (Transform transform in transformList)
+        foreach (Transform waypoint in transformList)
         {
-            returnList.Add(transform.position);
+            returnList.Add(waypoint.position);
         }
         return returnList;
     }
