@@ -281,8 +281,8 @@ public class ElectrycitySetupObject : MonoBehaviour, IInteractive, ITimeHasChang
 
     public virtual string[] ReadAdditionaInfoFromSave(string info)
     {
-        bool b = bool.Parse(info.Split('|')[0]);
-        if (b)
+        bool wasBuilt = bool.Parse(info.Split('|')[0]);
+        if (wasBuilt)
         {
             _delayedBuildSetupFromSave = true;
         }

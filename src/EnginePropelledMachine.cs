@@ -98,20 +98,20 @@ public class EnginePropelledMachine : MonoBehaviour
 	public Transform GetClosestPlacementPoint(Vector3 vPos, out int id)
 	{
 		Transform result = null;
-		float num = 10000f;
-		int num2 = 0;
+		float closestDistance = 10000f;
+		int closestIndex = 0;
 		for (int i = 0; i < m_tEnginePlacementPoints.Length; i++)
 		{
-			Transform transform = m_tEnginePlacementPoints[i];
-			float num3 = Vector3.Distance(transform.position, vPos);
-			if (num3 < num)
+			Transform placementPoint = m_tEnginePlacementPoints[i];
+			float distance = Vector3.Distance(placementPoint.position, vPos);
+			if (distance < closestDistance)
 			{
-				num = num3;
-				result = transform;
-				num2 = i;
+				closestDistance = distance;
+				result = placementPoint;
+				closestIndex = i;
 			}
 		}
-		id = num2;
+		id = closestIndex;
 		return result;
 	}
 
@@ -137,15 +137,13 @@ public class EnginePropelledMachine : MonoBehaviour
 		{
 			m_AnimUV.enabled = true;
 		}
-		GameObject[] objectsToShowWhenPropelled = m_ObjectsToShowWhenPropelled;
-		foreach (GameObject gameObject in objectsToShowWhenPropelled)
+		foreach (GameObject propelledObject in m_ObjectsToShowWhenPropelled)
 		{
-			gameObject.SetActive(true);
+			propelledObject.SetActive(true);
 		}
-		GameObject[] objectsToShowWhenNotPropelled = m_ObjectsToShowWhenNotPropelled;
-		foreach (GameObject gameObject2 in objectsToShowWhenNotPropelled)
+		foreach (GameObject notPropelledObject in m_ObjectsToShowWhenNotPropelled)
 		{
-			gameObject2.SetActive(false);
+			notPropelledObject.SetActive(false);
 		}
 	}
 
@@ -155,15 +153,13 @@ public class EnginePropelledMachine : MonoBehaviour
 		{
 			m_AnimUV.enabled = false;
 		}
-		GameObject[] objectsToShowWhenPropelled = m_ObjectsToShowWhenPropelled;
-		foreach (GameObject gameObject in objectsToShowWhenPropelled)
+		foreach (GameObject propelledObject in m_ObjectsToShowWhenPropelled)
 		{
-			gameObject.SetActive(false);
+			propelledObject.SetActive(false);
 		}
-		GameObject[] objectsToShowWhenNotPropelled = m_ObjectsToShowWhenNotPropelled;
-		foreach (GameObject gameObject2 in objectsToShowWhenNotPropelled)
+		foreach (GameObject notPropelledObject in m_ObjectsToShowWhenNotPropelled)
 		{
-			gameObject2.SetActive(true);
+			notPropelledObject.SetActive(true);
 		}
 	}
 
@@ -180,8 +176,8 @@ public class EnginePropelledMachine : MonoBehaviour
 		}
 		else
 		{
-			Collider[] array = Physics.OverlapSphere(base.transform.position, 4f);
-			foreach (Collider collider in array)
+			Collider[] colliders = Physics.OverlapSphere(base.transform.position, 4f);
+			foreach (Collider collider in colliders)
 			{
 				enginePortable = collider.gameObject.GetComponentInParent<EnginePortable>();
 				if (enginePortable != null && !enginePortable.IsConnected() && enginePortable.transform.parent == DynamicsHolder.Instance.transform)
@@ -203,10 +199,10 @@ public class EnginePropelledMachine : MonoBehaviour
 				enginePortable.transform.rotation = closestPlacementPoint.transform.rotation;
 				// Placement points whose name contains "ight" count as the right side; that flag
 				// reverses the wheel direction when the engine's belt is used.
-				bool flag = closestPlacementPoint.name.Contains("ight");
+				bool isRightSide = closestPlacementPoint.name.Contains("ight");
 				// The engine is expected to call back OnConnectedTo, which is what sets
 				// m_CurrentEngine.
-				enginePortable.SetTarget(this, flag, m_iBeltMode == BeltMode.UseEngineBelt);
+				enginePortable.SetTarget(this, isRightSide, m_iBeltMode == BeltMode.UseEngineBelt);
 				if (m_iBeltMode == BeltMode.UseMyBelt)
 				{
 					ClearMyBelts();
@@ -224,7 +220,7 @@ public class EnginePropelledMachine : MonoBehaviour
 				}
 				else
 				{
-					m_fPropWheelDir = ((!flag) ? 1 : (-1));
+					m_fPropWheelDir = ((!isRightSide) ? 1 : (-1));
 				}
 			}
 		}
@@ -288,10 +284,9 @@ public class EnginePropelledMachine : MonoBehaviour
 	/// </summary>
 	private void ClearMyBelts()
 	{
-		Transform[] tEnginePlacementPoints = m_tEnginePlacementPoints;
-		foreach (Transform transform in tEnginePlacementPoints)
+		foreach (Transform placementPoint in m_tEnginePlacementPoints)
 		{
-			Transform child = transform.GetChild(0);
+			Transform child = placementPoint.GetChild(0);
 			if (child != null)
 			{
 				child.gameObject.SetActive(false);

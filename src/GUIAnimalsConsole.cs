@@ -48,11 +48,11 @@ public class GUIAnimalsConsole : GUIWindow
         {
             foreach (var category in _cheatCategorys)
             {
-                Transform transform = SpawnCategory(category.GetNameOfCategory);
+                Transform categoryContent = SpawnCategory(category.GetNameOfCategory);
                 // Each listener captures its own loop variable, so every button runs its own
                 // action.
                 foreach(var action in category.ReturnActions())
-                CreateButton(action.Item1, transform).onClick.AddListener(() => action.Item2.Invoke());
+                CreateButton(action.Item1, categoryContent).onClick.AddListener(() => action.Item2.Invoke());
             }
         }
     }
@@ -76,11 +76,11 @@ public class GUIAnimalsConsole : GUIWindow
         go.transform.localScale = Vector3.one;
         SimpleDropDown s = go.transform.GetChild(0).GetComponent<SimpleDropDown>();
 
-        GameObject go2 = Instantiate(_contentPrefab, _buttonListContent);
-        go2.transform.localScale = Vector3.one;
-        s.SetDropDownField = go2;
-        go2.transform.parent = _buttonListContent;
-        return go2.transform;
+        GameObject contentObject = Instantiate(_contentPrefab, _buttonListContent);
+        contentObject.transform.localScale = Vector3.one;
+        s.SetDropDownField = contentObject;
+        contentObject.transform.parent = _buttonListContent;
+        return contentObject.transform;
     }
 
     private Button CreateButton(string name, Transform parent)

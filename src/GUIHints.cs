@@ -37,10 +37,10 @@ public class GUIHints : MonoBehaviour
 		// Missing children are logged and skipped, so m_Hints may hold fewer than _MAX entries.
 		for (ID iD = ID.Intro_1; iD < ID._MAX; iD++)
 		{
-			Transform transform = base.transform.Find(string.Concat(iD));
-			if ((bool)transform)
+			Transform hintTransform = base.transform.Find(string.Concat(iD));
+			if (hintTransform)
 			{
-				m_Hints.Add(transform.gameObject);
+				m_Hints.Add(hintTransform.gameObject);
 			}
 			else
 			{
@@ -53,11 +53,11 @@ public class GUIHints : MonoBehaviour
 	{
 		foreach (GameObject hint in m_Hints)
 		{
-			Text[] componentsInChildren = hint.GetComponentsInChildren<Text>();
-			foreach (Text text in componentsInChildren)
+			Text[] hintTexts = hint.GetComponentsInChildren<Text>();
+			foreach (Text text in hintTexts)
 			{
 				// Each Text object's name is its localization key.
-				text.text = LocalizedTexts.Get(((Object)text).name);
+				text.text = LocalizedTexts.Get(text.name);
 			}
 			hint.SetActive(false);
 		}
@@ -78,7 +78,7 @@ public class GUIHints : MonoBehaviour
 
 	private void Show(bool s)
 	{
-		if ((bool)m_CurrentHint)
+		if (m_CurrentHint)
 		{
 			m_CurrentHint.SetActive(s);
 			if (!s)
@@ -86,12 +86,12 @@ public class GUIHints : MonoBehaviour
 				m_CurrentHint = null;
 				return;
 			}
-			Text[] componentsInChildren = m_CurrentHint.GetComponentsInChildren<Text>();
-			foreach (Text text in componentsInChildren)
+			Text[] hintTexts = m_CurrentHint.GetComponentsInChildren<Text>();
+			foreach (Text text in hintTexts)
 			{
 				// Text is re-localized each time a hint is shown, so a language change takes
 				// effect.
-				text.text = LocalizedTexts.Get(((Object)text).name);
+				text.text = LocalizedTexts.Get(text.name);
 			}
 		}
 	}
@@ -113,7 +113,7 @@ public class GUIHints : MonoBehaviour
 		// Any shown hint is hidden first, so only one hint is visible at a time.
 		Clear();
 		m_CurrentHint = GetHintByID(iHintID);
-		if ((bool)m_CurrentHint)
+		if (m_CurrentHint)
 		{
 			m_fTimer = m_fHintDisplayTime;
 			Show(s: true);
@@ -124,7 +124,7 @@ public class GUIHints : MonoBehaviour
 	{
 		Clear();
 		m_CurrentHint = GetHintByID(iHintID);
-		if ((bool)m_CurrentHint)
+		if (m_CurrentHint)
 		{
 			m_fTimer = fDisplayTime;
 			Show(s: true);

@@ -162,11 +162,11 @@ public class GUINPCInteraction : GUIWindow
     {
         base.StartInit();
 
-        if ((bool)GUIRacing.Instance)
+        if (GUIRacing.Instance)
         {
             GUIRacing.Instance.ShowRaceInfo(null);
         }
-        else if ((bool)GUIManager.Instance)
+        else if (GUIManager.Instance)
         {
             GUIManager.Instance.GetComponentInChildren<GUIRacing>(true).ShowRaceInfo(null);
         }        
@@ -185,17 +185,17 @@ public class GUINPCInteraction : GUIWindow
     public override void Close()
     {
         base.Close();
-        if ((bool)nl)
+        if (nl)
         {
             nl.OnDeactivated();
         }
 
-        if ((bool)GUIRacing.Instance)
+        if (GUIRacing.Instance)
         {
             GUIRacing.Instance.ShowRaceInfo(null);
         }
 
-        if ((bool)ControllerSupport.Instance)
+        if (ControllerSupport.Instance)
         {
             ControllerSupport.Instance.OnCancelActionEvent -= OnGoodbye;
             ControllerSupport.Instance.Lock(0.5f);
@@ -547,7 +547,7 @@ public class GUINPCInteraction : GUIWindow
         // interactions shows.
         Refresh();
 
-        if ((bool)ControllerSupport.Instance)
+        if (ControllerSupport.Instance)
         {
             ControllerSupport.Instance.Lock(0.25f);
         }
@@ -560,7 +560,7 @@ public class GUINPCInteraction : GUIWindow
         m_MainWindow.SetActive(true);
         m_QuestWindow.SetActive(false);
 
-        if ((bool)ControllerSupport.Instance)
+        if (ControllerSupport.Instance)
         {
             ControllerSupport.Instance.Lock(0.25f);
         }
@@ -581,7 +581,7 @@ public class GUINPCInteraction : GUIWindow
         m_QuestName.text = LocalizedTexts.Get(q.name + "_Title");
         m_QuestDesc.text = LocalizedTexts.Get(q.name + "_Desc");
 
-        if ((bool)ControllerSupport.Instance)
+        if (ControllerSupport.Instance)
         {
             ControllerSupport.Instance.Lock(0.25f);
         }

@@ -17,7 +17,7 @@ public class HighResHeightMapModel
 
     public HighResHeightMapModel()
     {
-        this.HeightMap = new float[1024, 1024];
+        this.HeightMap = new float[HighResHeightMapModel.ResOfHeighMap, HighResHeightMapModel.ResOfHeighMap];
     }
 
     public void SaveToFile()
@@ -34,12 +34,12 @@ public class HighResHeightMapModel
         pos += new Vector2(1300f, 1300f);
         // The cell size 20.3125 equals the generator's step of 2600 / 128. For example, (0, 0)
         // maps to cell [64, 64].
-        float num = 20.3125f;
-        int num2 = Mathf.FloorToInt(pos.x / num);
-        int num3 = Mathf.FloorToInt(pos.y / num);
+        float cellSize = 20.3125f;
+        int xIndex = Mathf.FloorToInt(pos.x / cellSize);
+        int zIndex = Mathf.FloorToInt(pos.y / cellSize);
         // Indices are clamped to the array bounds, so outside positions read an edge cell.
-        num2 = Mathf.Clamp(num2, 0, 1023);
-        num3 = Mathf.Clamp(num3, 0, 1023);
-        return this.HeightMap[num2, num3];
+        xIndex = Mathf.Clamp(xIndex, 0, 1023);
+        zIndex = Mathf.Clamp(zIndex, 0, 1023);
+        return this.HeightMap[xIndex, zIndex];
     }
 }

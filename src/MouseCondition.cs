@@ -47,7 +47,7 @@ public class MouseCondition : TutorialCondition
         _inputBasedMovementController.enabled = false;
         _cameraController.enabled = true;
         _player.SpeakAbility.Speak("Tutorial_look_around");
-        string text = LocalizedTexts.Get("Tutorial_objective_look_around");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_objective_look_around");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
     }
 }
