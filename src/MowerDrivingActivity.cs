@@ -67,7 +67,7 @@ public class MowerDrivingActivity : Activity
 		// Mower driving reuses the cart driving preset, so the mower has no preset of its own.
 		ActivityPreset = Player.Instance.ActivityPresetsByActivityType[typeof(CartDrivingActivity)];
 		_activityPreset = (CartDrivingActivityPreset)ActivityPreset;
-		if ((bool)_activityPreset.CustomCameraProfile)
+		if (_activityPreset.CustomCameraProfile)
 		{
 			CameraController.Instance.OverrideProfile(_activityPreset.CustomCameraProfile);
 		}
@@ -76,10 +76,10 @@ public class MowerDrivingActivity : Activity
 		m_CS = ControllerSupport.Instance;
 		// With no Mower on the target, the setup below still runs so that EndActivity can undo it
 		// symmetrically.
-		Mower component = interaction.InteractionTarget.GetComponent<Mower>();
-		if (component != null)
+		Mower mower = interaction.InteractionTarget.GetComponent<Mower>();
+		if (mower != null)
 		{
-			m_Mower = component;
+			m_Mower = mower;
 			m_Mower.SetActive(true, base.transform);
 			m_MAnimal = m_Mower.GetMAnimal();
 			m_AnimalHealth = m_MAnimal.GetComponent<AnimalHealth>();
@@ -133,7 +133,7 @@ public class MowerDrivingActivity : Activity
 
 	private void UpdateInput()
 	{
-		if ((bool)m_MAnimal)
+		if (m_MAnimal)
 		{
 			if (m_CS.IsActive())
 			{
@@ -215,7 +215,7 @@ public class MowerDrivingActivity : Activity
 		{
 			GUIInteractions.Instance.SetInteractions(m_Interactions);
 		}
-		if ((bool)m_MAnimal)
+		if (m_MAnimal)
 		{
 			// Sobering up while at top speed drops the mower back one step.
 			if (m_iSpeedID == 4 && !m_Player.IsDrunk)
@@ -309,8 +309,7 @@ public class MowerDrivingActivity : Activity
 		// A fixed push to the mower's left is added to the mower's velocity and applied to every
 		// muscle.
 		MowerVelocity = -m_Mower.transform.right * 1000f;
-		Muscle[] muscles = PuppetMaster.muscles;
-		foreach (Muscle muscle in muscles)
+		foreach (Muscle muscle in PuppetMaster.muscles)
 		{
 			muscle.rigidbody.AddForce(HorseVelocity + MowerVelocity);
 		}
@@ -401,14 +400,14 @@ public class MowerDrivingActivity : Activity
 		// The horse is moved by the same offset as the mower. After the mower turns to the
 		// target's facing, the horse is placed straight ahead of it at its old distance.
 		AIHorseV2_0 horse = Mower.Horse;
-		Vector3 position = horse.transform.position;
-		Vector3 position2 = Mower.transform.position;
+		Vector3 oldHorsePosition = horse.transform.position;
+		Vector3 oldMowerPosition = Mower.transform.position;
 		Mower.transform.position = tTarget.position;
-		Vector3 vector = Mower.transform.position - position2;
-		horse.GetComponent<MAnimal>().Teleport(position + vector);
+		Vector3 mowerShift = Mower.transform.position - oldMowerPosition;
+		horse.GetComponent<MAnimal>().Teleport(oldHorsePosition + mowerShift);
 		Mower.transform.forward = tTarget.forward;
-		Vector3 vector2 = horse.transform.position - Mower.transform.position;
-		horse.transform.position = Mower.transform.position + Mower.transform.forward * vector2.magnitude;
+		Vector3 mowerToHorse = horse.transform.position - Mower.transform.position;
+		horse.transform.position = Mower.transform.position + Mower.transform.forward * mowerToHorse.magnitude;
 		horse.transform.forward = Mower.transform.forward;
 	}
 }

@@ -16,7 +16,7 @@ public class PaintBrushHoldingBehaviour : ItemHoldingBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)_guiProgressBar)
+		if (_guiProgressBar)
 		{
 			_guiProgressBar.ProgressMode = GUIProgressBar.Mode.FadeOut;
 		}

@@ -1038,13 +1038,13 @@ public class Plow : MonoBehaviour, IInteractive, IJointConnectee, IPlow, ISaveOb
 
         {
 
-            MonoBehaviour obj = SaveFileManager.Instance.GetSaveObjectByID(m_iTargetID);
+            MonoBehaviour saveObject = SaveFileManager.Instance.GetSaveObjectByID(m_iTargetID);
 
-            if(obj != null)
+            if(saveObject != null)
 
             {
 
-                GameObject target = obj.gameObject;
+                GameObject target = saveObject.gameObject;
 
         
 

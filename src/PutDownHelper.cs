@@ -52,7 +52,7 @@ public class PutDownHelper
                 // Each of up to iStackCount stacks takes at most the prefab's capacity; the rest
                 // carries to the next stack. For example, 25 items with capacity 10 and 3 stacks
                 // give 10, 10, 5. Items beyond iStackCount times capacity stay in the source.
-                int num2 = ItemStackToPutDown.GetMaxItemCountToReceive(ItemToPutDown.ItemData);
+                int maxPerStack = ItemStackToPutDown.GetMaxItemCountToReceive(ItemToPutDown.ItemData);
                 for (int i = 0; i < iStackCount; i++)
                 {
                     ItemStack itemStack = Object.Instantiate(ItemStackToPutDown);
@@ -69,23 +69,23 @@ public class PutDownHelper
                     {
                         itemStack.transform.position += where.forward * PuttingDownActivity.ms_vOffsets2[i].x * vStackSpacing.x + Vector3.up * PuttingDownActivity.ms_vOffsets2[i].y * vStackSpacing.y + where.right * PuttingDownActivity.ms_vOffsets2[i].z * vStackSpacing.z;
                     }
-                    int num3 = num2;
-                    if (num3 > number)
+                    int countForStack = maxPerStack;
+                    if (countForStack > number)
                     {
-                        num3 = number;
+                        countForStack = number;
                     }
-                    itemStack.AddItems(ItemToPutDown.ItemData, num3);
-                    PutDownPreviousOwner.ItemContainer.RemoveItem(ItemToPutDown, num3);
-                    number -= num3;
+                    itemStack.AddItems(ItemToPutDown.ItemData, countForStack);
+                    PutDownPreviousOwner.ItemContainer.RemoveItem(ItemToPutDown, countForStack);
+                    number -= countForStack;
                     itemStack.transform.parent = DynamicsHolder.Instance.transform;
                     if (newParent != null)
                     {
                         itemStack.SetupForTransport(newParent);
                     }
                     QuestManager.Instance.OnPlayerGotRidOfItem(ItemToPutDown.ItemData);
-                    Rigidbody component = itemStack.GetComponent<Rigidbody>();
+                    Rigidbody stackBody = itemStack.GetComponent<Rigidbody>();
                     // Force is scaled by mass so heavier stacks get the same velocity change.
-                    component.AddForce(vThrowForce * component.mass);
+                    stackBody.AddForce(vThrowForce * stackBody.mass);
                     if (vThrowForce.magnitude > 0.1f)
                     {
                         itemStack.AddTemporaryCollisionReaction(3f, true, null);
@@ -172,10 +172,10 @@ public class PutDownHelper
             item.transform.SetParent(newParent, true);
             // Parented items always end up STATIC, overriding the DROPPED state set just before.
             item.Initialize(Item.ItemState.STATIC);
-            ISlotSnapper component = newParent.GetComponent<ISlotSnapper>();
-            if (component != null)
+            ISlotSnapper slotSnapper = newParent.GetComponent<ISlotSnapper>();
+            if (slotSnapper != null)
             {
-                component.OnItemPlaced(item);
+                slotSnapper.OnItemPlaced(item);
             }
         }
     }
@@ -201,10 +201,10 @@ public class PutDownHelper
             GUIItemSlot.Mode slotMode = _guiItemGrabber.GetSlotMode;
             if (slotMode == GUIItemSlot.Mode.ContainerOrVirtualItem)
             {
-                FurnishingItem component = item.GetComponent<FurnishingItem>();
-                if (component != null)
+                FurnishingItem furnishingItem = item.GetComponent<FurnishingItem>();
+                if (furnishingItem != null)
                 {
-                    Player.Instance.ForceSetActivity(typeof(FurnishingActivity), component.gameObject);
+                    Player.Instance.ForceSetActivity(typeof(FurnishingActivity), furnishingItem.gameObject);
                 }
                 else
                 {

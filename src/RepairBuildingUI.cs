@@ -46,19 +46,19 @@ public class RepairBuildingUI : MonoBehaviour
     /// </summary>
     public void UpdateList()
     {
-        BuildingRepairElement b = null;
+        BuildingRepairElement repairElement = null;
         if (_lookingAt)
         {
             if (_lookingAt.GetComponent<BuildingRepairElement>())
             {
-                b = _lookingAt.GetComponent<BuildingRepairElement>();
+                repairElement = _lookingAt.GetComponent<BuildingRepairElement>();
                 for (int i = 0; i < _requiments.Length; i++)
                 {
-                    if (i < b.Requiments.Length)
+                    if (i < repairElement.Requiments.Length)
                     {
                         _requiments[i].SetActive(true);
-                        _requiments[i].GetComponent<Text>().text = b.Requiments[i].Item.NameLocalized + "  " +
-                                                                   b.Requiments[i].Amount;
+                        _requiments[i].GetComponent<Text>().text = repairElement.Requiments[i].Item.NameLocalized + "  " +
+                                                                   repairElement.Requiments[i].Amount;
                     }
                     else
                     {

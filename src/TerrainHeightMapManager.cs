@@ -42,45 +42,45 @@ public class TerrainHeightMapManager : MonoBehaviour
         TerrainHeightMapManager.Instance = this;
         // Both files are optional. A missing file leaves its model null, and the getters then
         // return null.
-        string text = Application.dataPath + HeightMapModel.Path;
-        if (File.Exists(text))
+        string lowResPath = Application.dataPath + HeightMapModel.Path;
+        if (File.Exists(lowResPath))
         {
-            Debug.Log("Load (low res) heightMap from file: " + text);
+            Debug.Log("Load (low res) heightMap from file: " + lowResPath);
             BinaryFormatter binaryFormatter = new BinaryFormatter();
             // The same binder is used for both files. It maps the stored type names when the
             // models are read back.
             binaryFormatter.Binder = new SerializationBinderFromUnityToFL("PriraRa");
-            FileStream fileStream = new FileStream(text, FileMode.Open);
+            FileStream fileStream = new FileStream(lowResPath, FileMode.Open);
             this._lowResModel = binaryFormatter.Deserialize(fileStream) as HeightMapModel;
             fileStream.Close();
         }
-        string text2 = Application.dataPath + HighResHeightMapModel.Path;
-        if (File.Exists(text2))
+        string highResPath = Application.dataPath + HighResHeightMapModel.Path;
+        if (File.Exists(highResPath))
         {
-            Debug.Log("Load (High res) heightMap from file: " + text2);
-            BinaryFormatter binaryFormatter2 = new BinaryFormatter();
-            binaryFormatter2.Binder = new SerializationBinderFromUnityToFL("PriraRa");
-            FileStream fileStream2 = new FileStream(text2, FileMode.Open);
-            this._highResModel = binaryFormatter2.Deserialize(fileStream2) as HighResHeightMapModel;
-            fileStream2.Close();
+            Debug.Log("Load (High res) heightMap from file: " + highResPath);
+            BinaryFormatter highResFormatter = new BinaryFormatter();
+            highResFormatter.Binder = new SerializationBinderFromUnityToFL("PriraRa");
+            FileStream highResStream = new FileStream(highResPath, FileMode.Open);
+            this._highResModel = highResFormatter.Deserialize(highResStream) as HighResHeightMapModel;
+            highResStream.Close();
         }
         if (this._debugMode)
         {
-            float num = -2000f;
+            float x = -2000f;
             // The debug grid needs the low-res file to have loaded. With a 31 step over
             // -2000..2000, it makes 130 × 130 = 16,900 spheres.
-            while (num < 2000f)
+            while (x < 2000f)
             {
-                float num2 = -2000f;
-                while (num2 < 2000f)
+                float z = -2000f;
+                while (z < 2000f)
                 {
-                    float heightForPos = this._lowResModel.GetHeightForPos(new Vector2(num, num2));
+                    float heightForPos = this._lowResModel.GetHeightForPos(new Vector2(x, z));
                     GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                    sphere.transform.position = new Vector3(num, heightForPos, num2);
+                    sphere.transform.position = new Vector3(x, heightForPos, z);
                     sphere.transform.localScale = new Vector3(2f, 2f, 2f);
-                    num2 += 31f;
+                    z += 31f;
                 }
-                num += 31f;
+                x += 31f;
             }
         }
     }
@@ -88,30 +88,30 @@ public class TerrainHeightMapManager : MonoBehaviour
     public void GenerateLowResHeightMap()
     {
         HeightMapModel heightMapModel = new HeightMapModel();
-        int num = 128;
+        int resolution = HeightMapModel.ResOfHeighMap;
         // The step is 4000 / 128 = 31.25, covering -2000..2000. Cell i starts at 31.25 · i − 2000,
         // so cell 127 starts at 1968.75.
-        float num2 = 4000f / (float)num;
-        for (int i = 0; i < num; i++)
+        float step = 4000f / resolution;
+        for (int i = 0; i < resolution; i++)
         {
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < resolution; j++)
             {
-                Vector3 vector = new Vector3(num2 * (float)i - 2000f, 1000f, num2 * (float)j - 2000f);
+                Vector3 rayOrigin = new Vector3(step * i - 2000f, 1000f, step * j - 2000f);
                 if (this._debugMode)
                 {
                     if (i == 0 && j == 0)
                     {
-                        Debug.Log(string.Format("First point: {0}", vector));
+                        Debug.Log(string.Format("First point: {0}", rayOrigin));
                     }
-                    if (i == num - 1 && j == num - 1)
+                    if (i == resolution - 1 && j == resolution - 1)
                     {
-                        Debug.Log(string.Format("Last point: {0}", vector));
+                        Debug.Log(string.Format("Last point: {0}", rayOrigin));
                     }
                 }
                 RaycastHit raycastHit;
                 // The ray starts at y 1000 and reaches 2000, so it finds terrain down to y −1000.
                 // Where it misses, the cell keeps 0.
-                if (Physics.Raycast(new Ray(vector, Vector3.down), out raycastHit, 2000f, Utils.ms_iLayerMask_Terrain, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(new Ray(rayOrigin, Vector3.down), out raycastHit, 2000f, Utils.ms_iLayerMask_Terrain, QueryTriggerInteraction.Ignore))
                 {
                     heightMapModel.HeightMap[i, j] = this.FromHeightToByte(raycastHit.point.y);
                 }
@@ -123,28 +123,28 @@ public class TerrainHeightMapManager : MonoBehaviour
     public void GenerateHighRestHeightMap()
     {
         HighResHeightMapModel highResHeightMapModel = new HighResHeightMapModel();
-        int num = 128;
+        int resolution = 128;
         // The step is 2600 / 128 = 20.3125, covering -1300..1300. Only indices 0..127 of the array
         // are written, and every other cell stays 0.
-        float num2 = 2600f / (float)num;
-        for (int i = 0; i < num; i++)
+        float step = 2600f / resolution;
+        for (int i = 0; i < resolution; i++)
         {
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < resolution; j++)
             {
-                Vector3 vector = new Vector3(num2 * (float)i - 1300f, 1000f, num2 * (float)j - 1300f);
+                Vector3 rayOrigin = new Vector3(step * i - 1300f, 1000f, step * j - 1300f);
                 if (this._debugMode)
                 {
                     if (i == 0 && j == 0)
                     {
-                        Debug.Log(string.Format("First point: {0}", vector));
+                        Debug.Log(string.Format("First point: {0}", rayOrigin));
                     }
-                    if (i == num - 1 && j == num - 1)
+                    if (i == resolution - 1 && j == resolution - 1)
                     {
-                        Debug.Log(string.Format("Last point: {0}", vector));
+                        Debug.Log(string.Format("Last point: {0}", rayOrigin));
                     }
                 }
                 RaycastHit raycastHit;
-                if (Physics.Raycast(new Ray(vector, Vector3.down), out raycastHit, 2000f, Utils.ms_iLayerMask_Terrain, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(new Ray(rayOrigin, Vector3.down), out raycastHit, 2000f, Utils.ms_iLayerMask_Terrain, QueryTriggerInteraction.Ignore))
                 {
                     // The hit height is stored as a float with no loss, unlike the byte low-res
                     // map.
@@ -163,11 +163,11 @@ public class TerrainHeightMapManager : MonoBehaviour
     {
         height /= 2f;
         height = Mathf.Clamp(height, 0f, 255f);
-        byte b = (byte)height;
+        byte heightByte = (byte)height;
         if (this._debugMode)
         {
-            Debug.Log(string.Format("Float to byte result: byte: {0},float: {1}", b, height));
+            Debug.Log(string.Format("Float to byte result: byte: {0},float: {1}", heightByte, height));
         }
-        return b;
+        return heightByte;
     }
 }

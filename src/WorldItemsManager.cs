@@ -235,9 +235,9 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
                 Vector3 p = new Vector3(x, _heightOfDebug, z);
                 if (_isDebugOn)
                 {
-                    GameObject b = Instantiate(_gridPointPrefab, p, Quaternion.identity);
-                    _pointsDebug.Add(b);
-                    b.transform.parent = _pointsHandler;
+                    GameObject gridPoint = Instantiate(_gridPointPrefab, p, Quaternion.identity);
+                    _pointsDebug.Add(gridPoint);
+                    gridPoint.transform.parent = _pointsHandler;
                 }
                 _points.Add(p);
             }
@@ -463,14 +463,14 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
     private void CheckCompatibilityOfBiomDensitiesWithPositions()
     {
         //Checking if biom.Density is able to generate objects this position put not use. Position are stored forever.
-        foreach(BiomCellScriptableObject b in Bioms)
+        foreach(BiomCellScriptableObject biom in Bioms)
         {
             // Checks all four seasons, because saved positions are kept across seasons while which
             // densities apply changes with the season.
             for (int currentSeason = 0; currentSeason < 4; currentSeason++)
             {
                 int numberOfPositionsSmall = 0, numberOfPositionsBig = 0;
-                foreach (BiomCellScriptableObject.ObjectsDensity density in b.ListOfSpawn)
+                foreach (BiomCellScriptableObject.ObjectsDensity density in biom.ListOfSpawn)
                 {
                     if(Utils.CheckIfInSeasonPeriod(currentSeason, (int)density.seasonBeginning, (int)density.seasongEnding))
                     {
@@ -491,12 +491,12 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
                 // division.
                 if (numberOfPositionsSmall > PositionPerCellSMALL / 3)
                 {
-                    Debug.LogError("Seasone: " + currentSeason + " Biom: " + b.name + " too much density on small objects. Max density for small: " + (PositionPerCellSMALL / 3) + " ,we have: " + numberOfPositionsSmall);
+                    Debug.LogError("Seasone: " + currentSeason + " Biom: " + biom.name + " too much density on small objects. Max density for small: " + (PositionPerCellSMALL / 3) + " ,we have: " + numberOfPositionsSmall);
                 }
 
                 if (numberOfPositionsBig > PositionsPerCellBIG / 3)
                 {
-                    Debug.LogError("Seasone: " + currentSeason + "Biom: " + b.name + " too much density on big objects. Max density for big: " + (PositionsPerCellBIG / 3) + " ,we have: " + numberOfPositionsBig);
+                    Debug.LogError("Seasone: " + currentSeason + "Biom: " + biom.name + " too much density on big objects. Max density for big: " + (PositionsPerCellBIG / 3) + " ,we have: " + numberOfPositionsBig);
                 }
             }
         }
@@ -1192,9 +1192,9 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
                 formatterEditor.Binder = new SerializationBinderFromUnityToFL("FLProject");
                 stream = new FileStream(_path, FileMode.Open);
    
-                SaveDataGrid data2 = formatterEditor.Deserialize(stream) as SaveDataGrid;
+                SaveDataGrid data = formatterEditor.Deserialize(stream) as SaveDataGrid;
                 stream.Close();
-                return data2;
+                return data;
             }
             else
             {
