@@ -215,7 +215,7 @@ public class AlcoholMaturingJug : Item, IInteractive, ITimeHasChangedListener
 
         // Adding starter pushes maturing back by its share of the time; for example 4 of 16 units
         // on a 48 hour product take 12 hours off, never below zero.
-        m_iMaturingHours -= Mathf.CeilToInt( (fAmount / (float)m_fMaxStarterAmount) * m_iProductionTimeHours[m_iProductID] );
+        m_iMaturingHours -= Mathf.CeilToInt( (fAmount / m_fMaxStarterAmount) * m_iProductionTimeHours[m_iProductID] );
         if(m_iMaturingHours < 0)
         {
             m_iMaturingHours = 0;
@@ -241,7 +241,7 @@ public class AlcoholMaturingJug : Item, IInteractive, ITimeHasChangedListener
                 {
                     // One visual per filled share, index counted from 0; for example 8 bottles
                     // over 16 with 4 visuals shows 2 of them.
-                    iDisplayUpTo = Mathf.RoundToInt(((float)m_iBottlesToProduce / (float)m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
+                    iDisplayUpTo = Mathf.RoundToInt(((float)m_iBottlesToProduce / m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
                 }
             }
             else
@@ -252,7 +252,7 @@ public class AlcoholMaturingJug : Item, IInteractive, ITimeHasChangedListener
                 }
                 else
                 {
-                    iDisplayUpTo = Mathf.RoundToInt((m_fStarterAmount / (float)m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
+                    iDisplayUpTo = Mathf.RoundToInt((m_fStarterAmount / m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
                 }
             }
 

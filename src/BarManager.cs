@@ -436,9 +436,9 @@ public class BarManager : MonoBehaviour, ISaveManager, ITimeHasChangedListener
 	}
 
 	public BarOrderTray GiveOrderTrayTo(BarCustomer bc){
-		GameObject go = Instantiate(m_OrderTrayPrefab);
-		go.name = "OrderTray_" + bc.name;
-		BarOrderTray orderTray = go.GetComponent<BarOrderTray>();
+		GameObject orderTrayObject = Instantiate(m_OrderTrayPrefab);
+		orderTrayObject.name = "OrderTray_" + bc.name;
+		BarOrderTray orderTray = orderTrayObject.GetComponent<BarOrderTray>();
 		orderTray.AssignCustomer(bc);
 
 		// Position in front of customer

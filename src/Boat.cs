@@ -104,11 +104,11 @@ public class Boat : MonoBehaviour, ISaveObject, IInteractive
             {
                 // Looked up by name every 2 seconds until found, since the river may be loaded
                 // after the boat.
-                GameObject temp = GameObject.Find("River Polygon");
+                GameObject riverPolygon = GameObject.Find("River Polygon");
 
-                if (temp)
+                if (riverPolygon)
                 {
-                    _riverCollider = temp.GetComponent<Collider>();
+                    _riverCollider = riverPolygon.GetComponent<Collider>();
                     _foundRiver = true;
                 }
                 else

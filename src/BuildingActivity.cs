@@ -223,13 +223,13 @@ public class BuildingActivity : Activity
                     foreach (var recipe in _recipie.ReqScaffolding)
                         Inventory.RemoveItem(recipe.ItemData, recipe.number);
                     
-                    var go = Instantiate(_recipie.BuildingPrefab);
-                    go.transform.SetPositionAndRotation(_ghost.transform.position, _ghost.transform.rotation);
-                    go.transform.SetParent(BuildingAdministrator.Instance.transform);
+                    var buildingObject = Instantiate(_recipie.BuildingPrefab);
+                    buildingObject.transform.SetPositionAndRotation(_ghost.transform.position, _ghost.transform.rotation);
+                    buildingObject.transform.SetParent(BuildingAdministrator.Instance.transform);
                     // Read before the new building is set up, while _closestSnapPoint still refers
                     // to the ghost's snap point.
                     var index = _building.GetIndexOfSnapPoint(_closestSnapPoint);
-                    var building = go.GetComponent<Building>();
+                    var building = buildingObject.GetComponent<Building>();
                     building.Setup(_recipie);
                     
                     //Double snap
@@ -244,7 +244,7 @@ public class BuildingActivity : Activity
                     }
                     // The placed copy is a scaffold handed to OnScaffolding; this prefab instance
                     // itself is scheduled for removal.
-                    go.GetComponent<BuildingManager>().DestroyObjectCompletelyWithDelay();
+                    buildingObject.GetComponent<BuildingManager>().DestroyObjectCompletelyWithDelay();
 
                     Inventory.Refresh();
                 }
