@@ -46,7 +46,7 @@ public class CharacterState_Cold : CharacterState
 	public override void TimeHasChanged(DateTime date)
 	{
 		TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float deltaSeconds = (float)deltaTimeSpan.TotalSeconds;
 		base.TimeHasChanged(date);
 		if (IsActive)
 		{
@@ -54,7 +54,7 @@ public class CharacterState_Cold : CharacterState
 			{
 				// Accumulates game seconds only while pneumonia is not active; the default 3 days
 				// means 3 * 24 * 3600 = 259200 seconds.
-				m_fPneumoniaTimer += num;
+				m_fPneumoniaTimer += deltaSeconds;
 				if (m_fPneumoniaTimer >= m_fDaysToPneumonia * 3600f * 24f)
 				{
 					m_csPneumonia.OnStarted();
@@ -67,14 +67,14 @@ public class CharacterState_Cold : CharacterState
 			}
 			if (m_Physiology.BodyTemperature >= m_fBodyTemperatureToHeal)
 			{
-				float num2 = 1f;
+				float healRate = 1f;
 				// Sleeping heals four times faster: with the default 4 hours, sleeping warm ends
 				// the cold after 1 game hour.
 				if (m_Physiology.IsSleeping)
 				{
-					num2 = 4f;
+					healRate = 4f;
 				}
-				m_fHealTimer += num * num2;
+				m_fHealTimer += deltaSeconds * healRate;
 				if (m_fHealTimer >= m_fHoursToHeal * 3600f)
 				{
 					OnEnded();
@@ -84,7 +84,7 @@ public class CharacterState_Cold : CharacterState
 		}
 		else if (m_Physiology.BodyTemperature <= m_fBodyTemperatureToTrigger)
 		{
-			m_fColdTimer += num;
+			m_fColdTimer += deltaSeconds;
 			if (m_fColdTimer >= m_fHoursColdToStart * 3600f)
 			{
 				OnStarted();
@@ -93,7 +93,7 @@ public class CharacterState_Cold : CharacterState
 		else
 		{
 			// Warming up drains the cold timer at twice the rate it built up, never below zero.
-			m_fColdTimer -= num * 2f;
+			m_fColdTimer -= deltaSeconds * 2f;
 			if (m_fColdTimer < 0f)
 			{
 				m_fColdTimer = 0f;

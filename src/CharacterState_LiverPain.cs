@@ -24,12 +24,12 @@ public class CharacterState_LiverPain : CharacterState
 		{
 			if (m_Physiology.CanComplain())
 			{
-				int num = (int)m_Alcoholism.LiverDamage;
-				if (Utils.Chance((int)m_cChanceToWhine.Evaluate(num)))
+				int liverDamage = (int)m_Alcoholism.LiverDamage;
+				if (Utils.Chance((int)m_cChanceToWhine.Evaluate(liverDamage)))
 				{
 					string input = "LiverPain_";
 					// Up to 30 damage is Mild, 31 to 60 Average, above 60 Acute.
-					input = ((num > 30) ? ((num > 60) ? (input + "Acute") : (input + "Average")) : (input + "Mild"));
+					input = ((liverDamage > 30) ? ((liverDamage > 60) ? (input + "Acute") : (input + "Average")) : (input + "Mild"));
 					m_Physiology.Complain(input, UnityEngine.Random.Range(90f, 150f), 3);
 				}
 			}

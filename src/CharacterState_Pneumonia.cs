@@ -23,8 +23,8 @@ public class CharacterState_Pneumonia : CharacterState
 		m_Physiology = Player.Instance.GetComponent<Physiology>();
 		Physiology physiology = m_Physiology;
 		physiology.OnItemConsumed = (Action<Item>)Delegate.Combine(physiology.OnItemConsumed, new Action<Item>(OnItemConsumed));
-		TimeController instance = TimeController.Instance;
-		instance.OnNewTimePeriod = (Action)Delegate.Combine(instance.OnNewTimePeriod, new Action(OnNewTimePeriod));
+		TimeController timeController = TimeController.Instance;
+		timeController.OnNewTimePeriod = (Action)Delegate.Combine(timeController.OnNewTimePeriod, new Action(OnNewTimePeriod));
 	}
 	public void Update()
 	{
@@ -41,11 +41,11 @@ public class CharacterState_Pneumonia : CharacterState
 	public override void TimeHasChanged(DateTime date)
 	{
 		TimeSpan deltaTimeSpan = TimeController.Instance.DeltaTimeSpan;
-		float num = (float)deltaTimeSpan.TotalSeconds;
+		float deltaSeconds = (float)deltaTimeSpan.TotalSeconds;
 		base.TimeHasChanged(date);
 		if (IsActive)
 		{
-			m_fDayTimer += num;
+			m_fDayTimer += deltaSeconds;
 			// A day only counts while the player has no current activity; the timer keeps growing
 			// until then.
 			if (m_fDayTimer >= 86400f && Player.Instance.CurrentActivity == null)
@@ -102,8 +102,8 @@ public class CharacterState_Pneumonia : CharacterState
 	public override string GetInfo()
 	{
 		// With the default 3 days and 1 passed, shows 2 Days.
-		int num = m_iDaysToDie - m_iDays;
-		return LocalizedTexts.Get("Death") + " " + LocalizedTexts.Get("In") + ": " + num + " " + ((num > 1) ? LocalizedTexts.Get("Days") : LocalizedTexts.Get("Day"));
+		int daysLeft = m_iDaysToDie - m_iDays;
+		return LocalizedTexts.Get("Death") + " " + LocalizedTexts.Get("In") + ": " + daysLeft + " " + ((daysLeft > 1) ? LocalizedTexts.Get("Days") : LocalizedTexts.Get("Day"));
 	}
 	private void TryToCough()
 	{
