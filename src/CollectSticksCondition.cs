@@ -146,9 +146,9 @@ public class CollectSticksCondition : TutorialCondition
         // The remaining count is the goal minus what is in the backpack, so sticks already carried
         // before the step lower the number shown.
         _sticksCollected = Player.Instance.Inventory.GetNumberOfItemsInBackpack(_stickItemData);
-        string text = LocalizedTexts.Get("Tutorial_collect_sticks");
-        text = text.Replace("$sticks", $"{_sticksToCollect - _sticksCollected}");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_collect_sticks");
+        objectiveText = objectiveText.Replace("$sticks", $"{_sticksToCollect - _sticksCollected}");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
     }
 
     private void HideHostVisionInfo()

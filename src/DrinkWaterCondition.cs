@@ -55,8 +55,8 @@ public class DrinkWaterCondition : TutorialCondition
         {
             child.GetComponent<Item>().ReturnInteraction = true;
         }
-        string text = LocalizedTexts.Get("Tutorial_objective_drink_water");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_objective_drink_water");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
 
         _tutorialDayDirector.ClearOutline();
     }

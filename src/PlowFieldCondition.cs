@@ -17,7 +17,7 @@ public class PlowFieldCondition : TutorialCondition
     public override bool Condition()
     {
         float progress = FieldManager.GetInstance().m_fProgress;
-        string text = LocalizedTexts.Get("Obj_PlowTheField");
+        string objectiveText = LocalizedTexts.Get("Obj_PlowTheField");
         // Progress is a fraction; for example, 0.456 shows as 46 and is clamped to 0..100.
         int progressInt = Mathf.RoundToInt(progress * 100);
         progressInt = Mathf.Clamp(progressInt, 0, 100);
@@ -28,11 +28,11 @@ public class PlowFieldCondition : TutorialCondition
         }
         else if (progressInt != 0)
         {
-            _tutorialGUI.UpdateCurrentObjective($"{text} ({progressInt}) %");
+            _tutorialGUI.UpdateCurrentObjective($"{objectiveText} ({progressInt}) %");
         }
         else
         {
-            _tutorialGUI.UpdateCurrentObjective(text);
+            _tutorialGUI.UpdateCurrentObjective(objectiveText);
         }
 
         // The radial-menu hint appears once, after the field reports it is plowed.

@@ -23,8 +23,8 @@ public class RunMovementCondition : TutorialCondition
         base.ConditionStart();
         _inputBasedMovementController.enabled = true;
         _player.SpeakAbility.Speak("Tutorial_run_around");
-        string text = LocalizedTexts.Get("Tutorial_objective_run");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_objective_run");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
     }
 
 }
