@@ -101,7 +101,7 @@ public class FarmAnimalsCheats : CheatCategory
 			pos += Player.Instance.transform.forward * i * 0.3f;
 			// The chicken is created before the raycast, so if no terrain is hit it stays at the
 			// prefab's default position under DynamicsHolder.
-			var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+			var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 			// Casting down from y = 500 over 1000 units finds terrain between heights 500 and
 			// -500, whatever the player's own height.
 			pos.y = 500;
@@ -109,7 +109,7 @@ public class FarmAnimalsCheats : CheatCategory
 			if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 			{
 				// The 0.5 lift stops the spawned body from starting inside the ground.
-				obj.transform.position = hit.point + Vector3.up*0.5f;
+				animal.transform.position = hit.point + Vector3.up*0.5f;
 			}
 		}
 	}
@@ -125,12 +125,12 @@ public class FarmAnimalsCheats : CheatCategory
 		for (int i = 0; i < 12; i++)
 		{
 			pos += Player.Instance.transform.forward * i * 0.3f;
-			var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+			var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 			pos.y = 500;
 			RaycastHit hit;
 			if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 			{
-				obj.transform.position = hit.point + Vector3.up*0.5f;
+				animal.transform.position = hit.point + Vector3.up*0.5f;
 			}
 		}
 	}
@@ -142,7 +142,7 @@ public class FarmAnimalsCheats : CheatCategory
 	private void SpawnChicken()
 	{
 		// Throws if the item data is not found, and nothing is created in that case.
-		var obj = UnityEngine.Object.Instantiate(SaveFileManager.Instance.GetItemDataByString("LivestockChicken").ItemPrefab.gameObject, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(SaveFileManager.Instance.GetItemDataByString("LivestockChicken").ItemPrefab.gameObject, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		// Only the height is replaced, so the animal lands one unit in front of the player on the
 		// terrain below.
@@ -150,7 +150,7 @@ public class FarmAnimalsCheats : CheatCategory
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 
@@ -162,234 +162,234 @@ public class FarmAnimalsCheats : CheatCategory
 	private void SpawnCock()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Cock");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnDuck()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Duck");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnDuckMale()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("DuckMale");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnPig()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Pig");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnSow()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Sow");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnPiggy()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Piggy");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnHorse()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("HorseV7");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 
 	private void SpawnMare()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Mare");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnColt()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Colt");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnCow()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("CowV2");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 
 	private void SpawnBull()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Bull");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnCalf()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("CalfV2");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnGoat()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Goat");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnBuck()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Buck");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnGoatling()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Goatling");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnSheep()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Sheep");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnRam()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Ram");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 	
 	private void SpawnLamb()
 	{
 		var prefab = SaveFileManager.Instance.LoadAssetsFromResource.SearchPrefabBaseByName("Lamb");
-		var obj = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
+		var animal = UnityEngine.Object.Instantiate(prefab, DynamicsHolder.Instance.transform);
 		var pos = Player.Instance.transform.position + Player.Instance.transform.forward;
 		pos.y = 500;
 		RaycastHit hit;
 		if (Physics.Raycast(new Ray(pos, Vector3.down), out hit, 1000, LayerMask.GetMask("Terrain")))
 		{
-			obj.transform.position = hit.point + Vector3.up*0.5f;
+			animal.transform.position = hit.point + Vector3.up*0.5f;
 		}
 	}
 

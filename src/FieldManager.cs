@@ -85,12 +85,12 @@ public class FieldManager : MonoBehaviour
 
         RefreshAllFields();
 
-        GameObject go = GUIObjectives.Instance.GetObjectiveByID(Quests.ID.PlowTheField);
-        if (go)
+        GameObject objective = GUIObjectives.Instance.GetObjectiveByID(Quests.ID.PlowTheField);
+        if (objective)
         {
             // Shows the same scaled progress, so the percentage can read above 100.
             int iPercent = Mathf.RoundToInt(m_fProgress * 100.0f);
-            go.GetComponent<Text>().text = LocalizedTexts.Get("Obj_PlowTheField") + " (" + iPercent + "%)";
+            objective.GetComponent<Text>().text = LocalizedTexts.Get("Obj_PlowTheField") + " (" + iPercent + "%)";
         }
     }
 

@@ -198,13 +198,13 @@ namespace FLProject{
 
 					// Time advances after the visuals, so the state shown lags the time step by
 					// one tick.
-					cs.OnTimePassed((float)deltaSeconds);
+					cs.OnTimePassed(deltaSeconds);
 				}
 			}
 
 			// Cold dishes advance at 3x speed, and only while the UI is open.
 			if(m_ColdSlot && m_ColdSlot.IsBusy() && IsPlayerAtStation()){
-				m_ColdSlot.OnTimePassed((float)deltaSeconds * 3.0f);
+				m_ColdSlot.OnTimePassed(deltaSeconds * 3.0f);
 			}
 
 			var emission = m_psChimneySmoke.emission;
