@@ -797,16 +797,14 @@ public class GUIManager : MonoBehaviour
         // Each window reports its open and close to this manager, which drives the cursor lock and
         // the public window events. A window already open in the scene is initialised and then
         // closed, so every window starts hidden.
-        foreach (GUIWindow guiwindow in this._allWindows)
+        foreach (GUIWindow window in this._allWindows)
         {
-            GUIWindow guiwindow2 = guiwindow;
-            guiwindow2.OnCloseEvent = (Action)Delegate.Combine(guiwindow2.OnCloseEvent, new Action(this.OnAnyWindowClose));
-            GUIWindow guiwindow3 = guiwindow;
-            guiwindow3.OnOpenEvent = (Action)Delegate.Combine(guiwindow3.OnOpenEvent, new Action(this.OnAnyWindowOpen));
-            if (guiwindow.IsOpened)
+            window.OnCloseEvent = (Action)Delegate.Combine(window.OnCloseEvent, new Action(this.OnAnyWindowClose));
+            window.OnOpenEvent = (Action)Delegate.Combine(window.OnOpenEvent, new Action(this.OnAnyWindowOpen));
+            if (window.IsOpened)
             {
-                guiwindow.Init();
-                guiwindow.Close();
+                window.Init();
+                window.Close();
             }
         }
     }
@@ -817,9 +815,9 @@ public class GUIManager : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        foreach (GUIWindow guiwindow in this._allWindows)
+        foreach (GUIWindow window in this._allWindows)
         {
-            guiwindow.StartInit();
+            window.StartInit();
         }
         // The game-flow subscriptions, the player death hook and the delayed physiology hide only
         // happen when a GameManager exists in the scene.
@@ -833,8 +831,8 @@ public class GUIManager : MonoBehaviour
             instance3.OnMainMenu = (Action)Delegate.Combine(instance3.OnMainMenu, new Action(this.OnMainMenu));
             GameManager instance4 = GameManager.Instance;
             instance4.OnTutorialStarted = (Action)Delegate.Combine(instance4.OnTutorialStarted, new Action(this.OnNewGameStarted));
-            PlayerHealth component = Player.Instance.GetComponent<PlayerHealth>();
-            component.OnDeathEvent = (Action)Delegate.Combine(component.OnDeathEvent, new Action(this.OnPlayerDeath));
+            PlayerHealth playerHealth = Player.Instance.GetComponent<PlayerHealth>();
+            playerHealth.OnDeathEvent = (Action)Delegate.Combine(playerHealth.OnDeathEvent, new Action(this.OnPlayerDeath));
             // Hides the physiology HUD 0.2 s after start, by name through Invoke, so renaming
             // StartDelayed silently breaks this call.
             base.Invoke("StartDelayed", 0.2f);
@@ -855,8 +853,8 @@ public class GUIManager : MonoBehaviour
                 break;
         }
         // A gamepad options button goes through the same path as the Escape key.
-        ControllerSupport instance5 = ControllerSupport.Instance;
-        instance5.OnOptionsActionEvent = (Action)Delegate.Combine(instance5.OnOptionsActionEvent, new Action(this.OnEscapePressed));
+        ControllerSupport controllerSupport = ControllerSupport.Instance;
+        controllerSupport.OnOptionsActionEvent = (Action)Delegate.Combine(controllerSupport.OnOptionsActionEvent, new Action(this.OnEscapePressed));
     }
 
     /// <summary>
@@ -865,8 +863,8 @@ public class GUIManager : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        ControllerSupport instance = ControllerSupport.Instance;
-        instance.OnOptionsActionEvent = (Action)Delegate.Remove(instance.OnOptionsActionEvent, new Action(this.OnEscapePressed));
+        ControllerSupport controllerSupport = ControllerSupport.Instance;
+        controllerSupport.OnOptionsActionEvent = (Action)Delegate.Remove(controllerSupport.OnOptionsActionEvent, new Action(this.OnEscapePressed));
     }
 
     private void Update()
@@ -892,10 +890,10 @@ public class GUIManager : MonoBehaviour
         // anything that frame.
         if (SettingsControls.Instance.IsInputActionDown(SettingsControls.InputAction.EQ))
         {
-            BuildingActivity component = Player.Instance.GetComponent<BuildingActivity>();
-            if (component)
+            BuildingActivity buildingActivity = Player.Instance.GetComponent<BuildingActivity>();
+            if (buildingActivity)
             {
-                component.EndActivity();
+                buildingActivity.EndActivity();
             }
             if (this._guiMap.IsOpened)
             {
@@ -934,10 +932,10 @@ public class GUIManager : MonoBehaviour
             }
             else if (GameManager.Instance.CurrentGameState != GameState.Paused)
             {
-                BuildingActivity component2 = Player.Instance.GetComponent<BuildingActivity>();
-                if (component2)
+                BuildingActivity buildingActivity = Player.Instance.GetComponent<BuildingActivity>();
+                if (buildingActivity)
                 {
-                    component2.EndActivity();
+                    buildingActivity.EndActivity();
                 }
                 this.CloseAllWindows();
                 this._guiBuilding.Open();
@@ -1002,17 +1000,17 @@ public class GUIManager : MonoBehaviour
 
     /// <summary>
     /// The game's physiology setting overrides the request. With physiology off, the panel stays
-    /// hidden even when b is true.
+    /// hidden even when show is true.
     /// </summary>
-    public void ShowPhysiologyUI(bool b)
+    public void ShowPhysiologyUI(bool show)
     {
-        Debug.Log("Show physio UI: " + b);
-        bool flag = b;
+        Debug.Log("Show physio UI: " + show);
+        bool showPanel = show;
         if (!Settings.Instance.Game.physiology)
         {
-            flag = false;
+            showPanel = false;
         }
-        this._guiPhysiologyAndHealth.SetActive(flag);
+        this._guiPhysiologyAndHealth.SetActive(showPanel);
     }
 
     /// <summary>

@@ -447,8 +447,8 @@ public class GUIOven : GUIWindow, IControllerNavigationWindow
 		Transform t = tContent.Find( "Recipe" + iID );
 		t.gameObject.SetActive( true );
 
-		TextMeshProUGUI tmp = t.Find( "Highlighted/Text" ).GetComponent<TextMeshProUGUI>();
-		tmp.text = LocalizedTexts.Get(recipe.name);
+		TextMeshProUGUI highlightedTMP = t.Find( "Highlighted/Text" ).GetComponent<TextMeshProUGUI>();
+		highlightedTMP.text = LocalizedTexts.Get(recipe.name);
 		
 		TextMeshProUGUI normalTMP = t.Find( "Normal/Text" ).GetComponent<TextMeshProUGUI>();
 		normalTMP.text = LocalizedTexts.Get(recipe.name);
@@ -829,9 +829,9 @@ public class GUIOven : GUIWindow, IControllerNavigationWindow
 		else
 		if (selectedObject == m_RecipeBackButtonNav.gameObject)
 		{
-			GameObject go = GetFirstActiveRecipeListButton();
-			// Assumes at least one recipe button is active, otherwise go is null.
-			nl.Select(go.GetComponent<ControllerNavigationElement>());
+			GameObject firstRecipeButton = GetFirstActiveRecipeListButton();
+			// Assumes at least one recipe button is active, otherwise firstRecipeButton is null.
+			nl.Select(firstRecipeButton.GetComponent<ControllerNavigationElement>());
 			return;
 		}
 		else

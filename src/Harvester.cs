@@ -777,22 +777,22 @@ public class Harvester : MonoBehaviour, IInteractive, IVehicle, ISaveObject, IAr
             return;
         }
         Inventory inventory = Player.Instance.Inventory;
-        int num = inventory.GetNumberOfItemsInBackpack(this.m_FuelItemData);
-        if(num <= 0)
+        int fuelInBackpack = inventory.GetNumberOfItemsInBackpack(this.m_FuelItemData);
+        if(fuelInBackpack <= 0)
         {
             Player.Instance.SpeakAbility.Speak("Tractor_PlayerHasNoFuelOnHim");
             return;
         }
         // Whole litres of free space, capped at 5 per use and by what the player carries. For
         // example, 17.3 of 20 gives 20 − 18 = 2 litres.
-        int num2 = (int)this.m_fMaxFuel - Mathf.CeilToInt(this.m_fFuel);
-        if(num2 > 5)
-            num2 = 5;
-        if(num2 > num)
-            num2 = num;
-        this.m_fFuel += (float)num2;
-        inventory.RemoveItem(this.m_FuelItemData, num2);
-        InfoAmountItemsInventory.Instance.RefreshNumberOfItems(this.m_FuelItemData.Icon, num2, false);
+        int fuelToAdd = (int)this.m_fMaxFuel - Mathf.CeilToInt(this.m_fFuel);
+        if(fuelToAdd > 5)
+            fuelToAdd = 5;
+        if(fuelToAdd > fuelInBackpack)
+            fuelToAdd = fuelInBackpack;
+        this.m_fFuel += fuelToAdd;
+        inventory.RemoveItem(this.m_FuelItemData, fuelToAdd);
+        InfoAmountItemsInventory.Instance.RefreshNumberOfItems(this.m_FuelItemData.Icon, fuelToAdd, false);
         Player.Instance.SpeakAbility.GetAudioSource().PlayOneShot(this.m_acFuelTransferSound);
         QuestManager.Instance.OnQuestEvent(Quest.Event.HarvesterFueled);
     }

@@ -81,29 +81,29 @@ public class Health : MonoBehaviour
 		if (!(collision.collider.tag != "LethalCollider"))
 		{
 			Vector3 relativeVelocity = collision.relativeVelocity;
-			float num = Mathf.Abs(relativeVelocity.y);
+			float verticalSpeed = Mathf.Abs(relativeVelocity.y);
 			// Damage grows linearly between the safe speed and the deadly speed. Example: a
 			// landing at 7.5 m/s with limits of 5 and 10 gives 0.5, which is half of max HP.
-			float num2 = Mathf.Clamp01((num - m_fFallVelocitySafe) / (m_fFallVelocityDead - m_fFallVelocitySafe));
-			if (num2 > 0f)
+			float fallDamageFraction = Mathf.Clamp01((verticalSpeed - m_fFallVelocitySafe) / (m_fFallVelocityDead - m_fFallVelocitySafe));
+			if (fallDamageFraction > 0f)
 			{
-				DealDamage(DamageMode.Fall, num2 * m_fMaxHP);
+				DealDamage(DamageMode.Fall, fallDamageFraction * m_fMaxHP);
 				if (m_bLogger)
 				{
-					Debug.Log("vertical vel was: " + num + " m/s");
+					Debug.Log("vertical vel was: " + verticalSpeed + " m/s");
 				}
 			}
 			relativeVelocity.y = 0f;
-			float magnitude = relativeVelocity.magnitude;
+			float horizontalSpeed = relativeVelocity.magnitude;
 			// Horizontal impact is scaled the same way but on its own, so one collision can deal
 			// both fall damage and hit damage.
-			float num3 = Mathf.Clamp01((magnitude - m_fHitVelocitySafe) / (m_fHitVelocityDead - m_fHitVelocitySafe));
-			if (num3 > 0f)
+			float hitDamageFraction = Mathf.Clamp01((horizontalSpeed - m_fHitVelocitySafe) / (m_fHitVelocityDead - m_fHitVelocitySafe));
+			if (hitDamageFraction > 0f)
 			{
-				DealDamage(DamageMode.Hit, num3 * m_fMaxHP);
+				DealDamage(DamageMode.Hit, hitDamageFraction * m_fMaxHP);
 				if (m_bLogger)
 				{
-					Debug.Log("horizontal vel was: " + magnitude + " m/s");
+					Debug.Log("horizontal vel was: " + horizontalSpeed + " m/s");
 				}
 			}
 		}

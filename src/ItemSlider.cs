@@ -13,21 +13,20 @@ public class ItemSlider
     private Image _icon;
     private TextMeshProUGUI _text;
 
-    public ItemSlider(GUIItemGrabber gUIItemGrabber, Image icon, TextMeshProUGUI text)
+    public ItemSlider(GUIItemGrabber guiItemGrabber, Image icon, TextMeshProUGUI text)
     {
-        _guiItemGrabber = gUIItemGrabber;
+        _guiItemGrabber = guiItemGrabber;
         _icon = icon;
         _text = text;
         m_AmountSlider = GUIManager.Instance.GUIAmountSlider;
-        GUIAmountSlider gUIAmountSlider = m_AmountSlider;
+        GUIAmountSlider amountSlider = m_AmountSlider;
         // Handlers are appended and never removed, so each constructed ItemSlider adds another
         // listener to the shared slider and shop.
-        gUIAmountSlider.OnConfirmEvent = (Action)Delegate.Combine((Delegate)gUIAmountSlider.OnConfirmEvent, (Action)delegate
+        amountSlider.OnConfirmEvent = (Action)Delegate.Combine(amountSlider.OnConfirmEvent, (Action)delegate
         {
             OnConfirmAmountSlider();
         });
-        GUIAmountSlider gUIAmountSlider2 = m_AmountSlider;
-        gUIAmountSlider2.OnCancelEvent = (Action)Delegate.Combine((Delegate)gUIAmountSlider2.OnCancelEvent, (Action)delegate
+        amountSlider.OnCancelEvent = (Action)Delegate.Combine(amountSlider.OnCancelEvent, (Action)delegate
         {
             OnCancelAmountSlider();
         });
