@@ -240,15 +240,15 @@ public class PlotArea : MonoBehaviour
 	{
 		get
 		{
-			float num = 1f;
+			float priceMultiplier = 1f;
 			AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 			// A wife whose name contains "Sophia" gives a 5% discount, rounded up: 1000 becomes
 			// ceil(950) = 950, and 333 becomes ceil(316.35) = 317.
 			if (currentWife != null && currentWife.name.Contains("Sophia"))
 			{
-				num -= 0.05f;
+				priceMultiplier -= 0.05f;
 			}
-			return Mathf.CeilToInt((float)this.m_iForestryPrice * num);
+			return Mathf.CeilToInt(this.m_iForestryPrice * priceMultiplier);
 		}
 	}
 
@@ -256,13 +256,13 @@ public class PlotArea : MonoBehaviour
 	{
 		get
 		{
-			float num = 1f;
+			float priceMultiplier = 1f;
 			AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 			if (currentWife != null && currentWife.name.Contains("Sophia"))
 			{
-				num -= 0.05f;
+				priceMultiplier -= 0.05f;
 			}
-			return Mathf.CeilToInt((float)this.m_iFarmingPrice * num);
+			return Mathf.CeilToInt(this.m_iFarmingPrice * priceMultiplier);
 		}
 	}
 
@@ -270,13 +270,13 @@ public class PlotArea : MonoBehaviour
 	{
 		get
 		{
-			float num = 1f;
+			float priceMultiplier = 1f;
 			AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 			if (currentWife != null && currentWife.name.Contains("Sophia"))
 			{
-				num -= 0.05f;
+				priceMultiplier -= 0.05f;
 			}
-			return Mathf.CeilToInt((float)this.m_iBuildingPrice * num);
+			return Mathf.CeilToInt(this.m_iBuildingPrice * priceMultiplier);
 		}
 	}
 
@@ -284,13 +284,13 @@ public class PlotArea : MonoBehaviour
 	{
 		get
 		{
-			float num = 1f;
+			float priceMultiplier = 1f;
 			AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 			if (currentWife != null && currentWife.name.Contains("Sophia"))
 			{
-				num -= 0.05f;
+				priceMultiplier -= 0.05f;
 			}
-			return Mathf.CeilToInt((float)this.m_iElectricityPrice * num);
+			return Mathf.CeilToInt(this.m_iElectricityPrice * priceMultiplier);
 		}
 	}
 
@@ -298,14 +298,14 @@ public class PlotArea : MonoBehaviour
 	{
 		get
 		{
-			float num = 1f;
+			float priceMultiplier = 1f;
 			AINPC currentWife = WifeManager.Instance.GetCurrentWife;
 			if (currentWife != null && currentWife.name.Contains("Sophia"))
 			{
 				// The idle-farm discount is only 3%: 2000 becomes 1940.
-				num -= 0.03f;
+				priceMultiplier -= 0.03f;
 			}
-			return Mathf.CeilToInt((float)this._idleFarmPrice * num);
+			return Mathf.CeilToInt(this._idleFarmPrice * priceMultiplier);
 		}
 	}
 
@@ -445,40 +445,40 @@ public class PlotArea : MonoBehaviour
 		// product, efficiency, earnings and average. That is 13 fields, indices 0 to 12, and
 		// SetupFromData reads them by index. Usage is written using the current culture's float
 		// format.
-		string text = base.name + ":";
-		text = text + (this.m_bForestryUnlocked ? "1" : "0") + ":";
-		text = text + (this.m_bFarmingUnlocked ? "1" : "0") + ":";
-		text = text + (this.m_bBuildingUnlocked ? "1" : "0") + ":";
-		text = text + (this.m_bElectricityUnlocked ? "1" : "0") + ":";
-		text = text + this.ElectricityUsed + ":";
-		text = text + this.m_iMonthsNotPaid + ":";
-		text = text + (this._turnedOnByMasterSwitch ? "1" : "0") + ":";
-		text = text + (this._idleFarmUnlocked ? "1" : "0") + ":";
+		string saveString = base.name + ":";
+		saveString = saveString + (this.m_bForestryUnlocked ? "1" : "0") + ":";
+		saveString = saveString + (this.m_bFarmingUnlocked ? "1" : "0") + ":";
+		saveString = saveString + (this.m_bBuildingUnlocked ? "1" : "0") + ":";
+		saveString = saveString + (this.m_bElectricityUnlocked ? "1" : "0") + ":";
+		saveString = saveString + this.ElectricityUsed + ":";
+		saveString = saveString + this.m_iMonthsNotPaid + ":";
+		saveString = saveString + (this._turnedOnByMasterSwitch ? "1" : "0") + ":";
+		saveString = saveString + (this._idleFarmUnlocked ? "1" : "0") + ":";
 		if (this._idleFarmUnlocked)
 		{
 			ItemData currentProduct = this._idleFarmLogic.GetCurrentProduct;
 			if (currentProduct)
 			{
-				text += currentProduct.name;
+				saveString += currentProduct.name;
 			}
 			else
 			{
-				text += "None";
+				saveString += "None";
 			}
-			text += ":";
-			text = text + this._idleFarmLogic.GetEfficiency.ToString() + ":";
-			text = text + this._idleFarmLogic.GetEarnings.ToString() + ":";
-			text += this._idleFarmLogic.GetAvarageEarningAtEndOfLastYear.ToString();
+			saveString += ":";
+			saveString = saveString + this._idleFarmLogic.GetEfficiency.ToString() + ":";
+			saveString = saveString + this._idleFarmLogic.GetEarnings.ToString() + ":";
+			saveString += this._idleFarmLogic.GetAvarageEarningAtEndOfLastYear.ToString();
 		}
 		else
 		{
 			// A locked idle farm still writes four placeholders, so the field count stays at 13.
-			text += "None:";
-			text += "None:";
-			text += "None:";
-			text += "None";
+			saveString += "None:";
+			saveString += "None:";
+			saveString += "None:";
+			saveString += "None";
 		}
-		return text;
+		return saveString;
 	}
 
 	public virtual void SetupFromData(string data)
@@ -488,13 +488,13 @@ public class PlotArea : MonoBehaviour
 		{
 			data = data.Substring(0, data.Length - 1);
 		}
-		string[] array = data.Split(new char[]
+		string[] fields = data.Split(new char[]
 		{
 			':'
 		});
 		// "Plot_1" always loads fully unlocked, whatever the save says.
-		bool flag = base.name == "Plot_1";
-		if (flag)
+		bool isFirstPlot = base.name == "Plot_1";
+		if (isFirstPlot)
 		{
 			this.m_bForestryUnlocked = true;
 			this.m_bFarmingUnlocked = true;
@@ -505,51 +505,51 @@ public class PlotArea : MonoBehaviour
 		{
 			// Indices 1 to 3 are read without a length check, so data must hold at least four
 			// fields.
-			this.m_bForestryUnlocked = (array[1] == "1");
-			this.m_bFarmingUnlocked = (array[2] == "1");
-			this.m_bBuildingUnlocked = (array[3] == "1");
+			this.m_bForestryUnlocked = (fields[1] == "1");
+			this.m_bFarmingUnlocked = (fields[2] == "1");
+			this.m_bBuildingUnlocked = (fields[3] == "1");
 		}
-		if (array.Length >= 6)
+		if (fields.Length >= 6)
 		{
-			if (!flag)
+			if (!isFirstPlot)
 			{
-				this.m_bElectricityUnlocked = (array[4] == "1");
+				this.m_bElectricityUnlocked = (fields[4] == "1");
 			}
-			this.ElectricityUsed = Utils.GetFloat(array[5]);
+			this.ElectricityUsed = Utils.GetFloat(fields[5]);
 		}
 		// Each length check lets shorter, older strings load, keeping field defaults for anything
 		// missing.
-		if (array.Length >= 7)
+		if (fields.Length >= 7)
 		{
-			this.m_iMonthsNotPaid = int.Parse(array[6]);
+			this.m_iMonthsNotPaid = int.Parse(fields[6]);
 		}
-		if (array.Length >= 8)
+		if (fields.Length >= 8)
 		{
-			this._turnedOnByMasterSwitch = (array[7] == "1");
+			this._turnedOnByMasterSwitch = (fields[7] == "1");
 		}
-		if (array.Length >= 9)
+		if (fields.Length >= 9)
 		{
 			// This branch reads up to index 12 after checking only for 9 fields, so any string
 			// with 9 fields must carry all 13.
-			this._idleFarmUnlocked = (array[8] == "1");
-			if (array[9] != "None")
+			this._idleFarmUnlocked = (fields[8] == "1");
+			if (fields[9] != "None")
 			{
-				ItemData itemDataByString = SaveFileManager.Instance.GetItemDataByString(array[9]);
+				ItemData itemDataByString = SaveFileManager.Instance.GetItemDataByString(fields[9]);
 				this._idleFarmLogic.SetupProduct(itemDataByString);
 			}
-			if (array[10] != "None")
+			if (fields[10] != "None")
 			{
-				float efficiency = Utils.GetFloat(array[10]);
+				float efficiency = Utils.GetFloat(fields[10]);
 				this._idleFarmLogic.SetEfficiency = efficiency;
 			}
-			if (array[11] != "None")
+			if (fields[11] != "None")
 			{
-				int earnins = Utils.GetInt(array[11]);
+				int earnins = Utils.GetInt(fields[11]);
 				this._idleFarmLogic.SetEarnings = earnins;
 			}
-			if (array[12] != "None")
+			if (fields[12] != "None")
 			{
-				int averageEarningAtEndOfLastYear = Utils.GetInt(array[12]);
+				int averageEarningAtEndOfLastYear = Utils.GetInt(fields[12]);
 				this._idleFarmLogic.SetAvarageEarningAtEndOfLastYear = averageEarningAtEndOfLastYear;
 			}
 		}
@@ -565,21 +565,21 @@ public class PlotArea : MonoBehaviour
 		}
 		// Projectors and masks are turned off when the idle farm owns the plot, or when farming is
 		// not unlocked.
-		bool flag = this.IdleFarmUnlocked || !this.FarmingUnlocked;
-		foreach (string text in this.m_sFieldProjectorsToDeactivate)
+		bool deactivateFieldVisuals = this.IdleFarmUnlocked || !this.FarmingUnlocked;
+		foreach (string projectorName in this.m_sFieldProjectorsToDeactivate)
 		{
-			FieldProjector fieldProjector = cropManager.GetFieldProjector(text);
+			FieldProjector fieldProjector = cropManager.GetFieldProjector(projectorName);
 			if (fieldProjector != null)
 			{
-				fieldProjector.SetDeactivated(flag);
+				fieldProjector.SetDeactivated(deactivateFieldVisuals);
 			}
 		}
-		foreach (string text2 in this.m_sVSPMasksToDeactivate)
+		foreach (string maskName in this.m_sVSPMasksToDeactivate)
 		{
-			GameObject vspmask = cropManager.GetVSPMask(text2);
+			GameObject vspmask = cropManager.GetVSPMask(maskName);
 			if (vspmask != null)
 			{
-				vspmask.SetActive(!flag);
+				vspmask.SetActive(!deactivateFieldVisuals);
 			}
 		}
 	}

@@ -11,9 +11,9 @@ public class PutBaitTrapActivity : Activity
 		_trap = interaction.InteractionTarget.GetComponent<Trap>();
 		InputBasedMovementController.ForceStopMovement = true;
 		_trap.OpenUI();
-		ControllerSupport instance = ControllerSupport.Instance;
+		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// The gamepad cancel button, Escape or the EQ action closes the trap UI.
-		instance.OnCancelActionEvent = (Action)System.Delegate.Combine(instance.OnCancelActionEvent, new Action(EndActivity));
+		controllerSupport.OnCancelActionEvent = (Action)System.Delegate.Combine(controllerSupport.OnCancelActionEvent, new Action(EndActivity));
 	}
 
 	private void Update()
@@ -32,8 +32,8 @@ public class PutBaitTrapActivity : Activity
 		// singleton may already be gone.
 		if ((bool)ControllerSupport.Instance)
 		{
-			ControllerSupport instance = ControllerSupport.Instance;
-			instance.OnCancelActionEvent = (Action)System.Delegate.Remove(instance.OnCancelActionEvent, new Action(EndActivity));
+			ControllerSupport controllerSupport = ControllerSupport.Instance;
+			controllerSupport.OnCancelActionEvent = (Action)System.Delegate.Remove(controllerSupport.OnCancelActionEvent, new Action(EndActivity));
 		}
 		UnityEngine.Object.Destroy(this);
 	}

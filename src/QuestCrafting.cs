@@ -47,7 +47,7 @@ public class QuestCrafting : Quest
 
     {
 
-        string str = "";
+        string statsText = "";
 
 
 
@@ -55,7 +55,7 @@ public class QuestCrafting : Quest
 
         {
 
-            str += LocalizedTexts.Get(m_MyData.GetObjectToCraft(i)._itemData.name) + "  " +
+            statsText += LocalizedTexts.Get(m_MyData.GetObjectToCraft(i)._itemData.name) + "  " +
 
                     m_iCounters[i] + " / " +
 
@@ -65,7 +65,7 @@ public class QuestCrafting : Quest
 
 
 
-        return str;
+        return statsText;
 
     }
 
@@ -77,7 +77,7 @@ public class QuestCrafting : Quest
 
     {
 
-        string str = base.GetSaveData() + ":";
+        string saveString = base.GetSaveData() + ":";
 
 
 
@@ -85,7 +85,7 @@ public class QuestCrafting : Quest
 
         {
 
-            str += m_iCounters[i];
+            saveString += m_iCounters[i];
 
 
 
@@ -93,7 +93,7 @@ public class QuestCrafting : Quest
 
             {
 
-                str += ":";
+                saveString += ":";
 
             }
 
@@ -101,7 +101,7 @@ public class QuestCrafting : Quest
 
 
 
-        return str;
+        return saveString;
 
     }
 
