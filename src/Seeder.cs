@@ -273,21 +273,21 @@ public class Seeder : Vehicle, IInteractive, IJointConnectee, IFarmingMachine, I
     /// </summary>
     private void Process(ItemStack stack)
     {
-        List<ItemData> list = stack.ItemContainer.GetListOfItemsData();
-        for (int i = 0; i < list.Count; i++)
+        List<ItemData> stackItems = stack.ItemContainer.GetListOfItemsData();
+        for (int i = 0; i < stackItems.Count; i++)
         {
-            if (IsApplicableItem(list[i]))
+            if (IsApplicableItem(stackItems[i]))
             {
-                int iNumber = stack.GetNumberOfItems(list[i]);
+                int iNumber = stack.GetNumberOfItems(stackItems[i]);
                 if (iNumber == 0)
                 {
                     return;
                 }
 
-                if (ItemContainer.GetNumberOfItems(list[i]) > 0)
+                if (ItemContainer.GetNumberOfItems(stackItems[i]) > 0)
                 {
-                    ItemContainer.AddItemsFromData(list[i], iNumber);
-                    stack.ItemContainer.RemoveItemsByData(list[i], iNumber);
+                    ItemContainer.AddItemsFromData(stackItems[i], iNumber);
+                    stack.ItemContainer.RemoveItemsByData(stackItems[i], iNumber);
                     if (stack.ItemContainer.GetNumberOfAllItems() == 0)
                     {
                         // Unity destroys objects at the end of the frame, so stack.transform is
@@ -302,8 +302,8 @@ public class Seeder : Vehicle, IInteractive, IJointConnectee, IFarmingMachine, I
                 {
                     if (ItemContainer.GetNumberOfAllItems() == 0)
                     {
-                        ItemContainer.AddItemsFromData(list[i], iNumber);
-                        stack.ItemContainer.RemoveItemsByData(list[i], iNumber);
+                        ItemContainer.AddItemsFromData(stackItems[i], iNumber);
+                        stack.ItemContainer.RemoveItemsByData(stackItems[i], iNumber);
                         SpawnCollectFX(stack.transform.position);
 
                         if (stack.ItemContainer.GetNumberOfAllItems() == 0)
@@ -1103,8 +1103,8 @@ public class Seeder : Vehicle, IInteractive, IJointConnectee, IFarmingMachine, I
 
     public List<ItemContainer> GetItemContainers()
     {
-        List<ItemContainer> list = new List<ItemContainer>();
-        list.Add(ItemContainer);
-        return list;
+        List<ItemContainer> containers = new List<ItemContainer>();
+        containers.Add(ItemContainer);
+        return containers;
     }
 }

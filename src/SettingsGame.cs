@@ -70,8 +70,8 @@ public class SettingsGame
         if (File.Exists(m_sExternalPath + m_sExternalFilename))
         {
             StreamReader sr = new StreamReader(m_sExternalPath + m_sExternalFilename);
-            string str = sr.ReadToEnd();
-            SettingsGameData data = JsonUtility.FromJson<SettingsGameData>(str);
+            string json = sr.ReadToEnd();
+            SettingsGameData data = JsonUtility.FromJson<SettingsGameData>(json);
 
             Load(data);
 

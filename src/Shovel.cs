@@ -233,9 +233,9 @@ public class Shovel : Item
             // the time.
             if (IsGroundPlowable())
             {
-                GameObject obj = Instantiate(m_StrikeFX);
-                obj.transform.position = vHit;
-                obj.transform.Rotate(Vector3.up * UnityEngine.Random.Range(0f, 360f), Space.World);
+                GameObject strikeFx = Instantiate(m_StrikeFX);
+                strikeFx.transform.position = vHit;
+                strikeFx.transform.Rotate(Vector3.up * UnityEngine.Random.Range(0f, 360f), Space.World);
             }
             else
             {
@@ -289,15 +289,15 @@ public class Shovel : Item
             Utils.ms_iLayerMask_Choppable, QueryTriggerInteraction.Collide);
         vsInfo = null;
         
-        foreach (var VARIABLE in inSphere)
+        foreach (var hitCollider in inSphere)
         {
-            var go = VARIABLE.gameObject;
+            var hitObject = hitCollider.gameObject;
 
-            vsInfo = go.GetComponentInParent<VegetationItemInstanceInfo>();
+            vsInfo = hitObject.GetComponentInParent<VegetationItemInstanceInfo>();
 
             if (vsInfo == null)
             {
-                vsInfo = go.GetComponent<VegetationItemInstanceInfo>();
+                vsInfo = hitObject.GetComponent<VegetationItemInstanceInfo>();
             }
             
             if (vsInfo != null && vsInfo.VegetationType != VegetationType.Objects &&
@@ -323,15 +323,14 @@ public class Shovel : Item
         Collider[] inSphere = Physics.OverlapSphere(transform.position, _radius, 
             (int)m_LayerMask, QueryTriggerInteraction.Collide);
 
-        foreach (var VARIABLE in inSphere)
+        foreach (var hitCollider in inSphere)
         {
-            var go = VARIABLE;
 
-            var tree = go.GetComponent<TreeCutDown>();
+            var tree = hitCollider.GetComponent<TreeCutDown>();
 
             if (tree == null)
             {
-                tree = go.GetComponentInParent<TreeCutDown>();
+                tree = hitCollider.GetComponentInParent<TreeCutDown>();
             }
 
             if (tree && tree.TreeState != TreeCutDown.StateOfTree.End)
@@ -339,22 +338,22 @@ public class Shovel : Item
                 return tree.gameObject;
             }
             
-            var hprad = go.GetComponent<HandPlacedDestructible>();
+            var hprad = hitCollider.GetComponent<HandPlacedDestructible>();
             
             if (hprad == null)
             {
-                hprad = go.GetComponentInParent<HandPlacedDestructible>();
+                hprad = hitCollider.GetComponentInParent<HandPlacedDestructible>();
             }
             
             if(hprad != null && hprad.WasDestroyed == false){
                 return hprad.gameObject;
             }
 
-            var vvvst = go.GetComponent<VeryVeryVerySmallTree>();
+            var vvvst = hitCollider.GetComponent<VeryVeryVerySmallTree>();
 
             if (vvvst == null)
             {
-                vvvst = go.GetComponentInParent<VeryVeryVerySmallTree>();
+                vvvst = hitCollider.GetComponentInParent<VeryVeryVerySmallTree>();
             }
 
             if (vvvst != null)

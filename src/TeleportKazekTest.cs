@@ -13,8 +13,8 @@ public class TeleportKazekTest : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.Space))
         {
-            Transform transform = this._places[UnityEngine.Random.Range(0, this._places.Length)];
-            Player.Instance.Teleport(transform.position, transform.rotation);
+            Transform place = this._places[UnityEngine.Random.Range(0, this._places.Length)];
+            Player.Instance.Teleport(place.position, place.rotation);
         }
     }
 }

@@ -85,14 +85,14 @@ public class TrailOfObjects: MonoBehaviour
 
 		// Spawned pieces are reparented here so they stay in world space instead of following this
 		// object.
-		GameObject go = GameObject.Find("ProceduralGeometry");
-		if (go == null)
+		GameObject proceduralGeometry = GameObject.Find("ProceduralGeometry");
+		if (proceduralGeometry == null)
 		{
-			go = new GameObject("ProceduralGeometry");
+			proceduralGeometry = new GameObject("ProceduralGeometry");
 		}
-		if (go != null)
+		if (proceduralGeometry != null)
 		{
-			m_tWorldParent = go.transform;
+			m_tWorldParent = proceduralGeometry.transform;
 		}
 	}
 	
