@@ -361,8 +361,8 @@ public class Harvester : MonoBehaviour, IInteractive, IVehicle, ISaveObject, IAr
             if (aihealth.StateHealth == AIHealth.HealthState.Dead)
             {
                 // Assumes anything with AIHealth that can die here also has AIAnimal2_0.
-                string type = aihealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
-                QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead,type);
+                string animalName = aihealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
+                QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead,animalName);
             }
         }
     }

@@ -534,8 +534,8 @@ public class PlotArea : MonoBehaviour
 			this._idleFarmUnlocked = (fields[8] == "1");
 			if (fields[9] != "None")
 			{
-				ItemData itemDataByString = SaveFileManager.Instance.GetItemDataByString(fields[9]);
-				this._idleFarmLogic.SetupProduct(itemDataByString);
+				ItemData product = SaveFileManager.Instance.GetItemDataByString(fields[9]);
+				this._idleFarmLogic.SetupProduct(product);
 			}
 			if (fields[10] != "None")
 			{
