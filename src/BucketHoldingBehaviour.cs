@@ -33,7 +33,7 @@ public class BucketHoldingBehaviour : ItemHoldingBehaviour
 			GUIInteractions.Instance.ShowLMBAction(!Inventory.IsEquippedItemHidden);
 			return;
 		}
-		if ((bool)GUIManager.Instance && GUIManager.Instance.IsAnyWindowOpened)
+		if (GUIManager.Instance && GUIManager.Instance.IsAnyWindowOpened)
 		{
 			return;
 		}

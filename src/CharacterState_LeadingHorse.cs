@@ -36,36 +36,36 @@ public class CharacterState_LeadingHorse : CharacterState
 	}
 	private void Refresh()
 	{
-		int num = 0;
+		int ledCount = 0;
 		// Walks backwards so RemoveAt does not skip entries.
-		for (int num2 = m_LedAnimals.Count - 1; num2 >= 0; num2--)
+		for (int i = m_LedAnimals.Count - 1; i >= 0; i--)
 		{
 			// Destroyed Unity objects compare false here and are dropped.
-			if ((bool)m_LedAnimals[num2])
+			if (m_LedAnimals[i])
 			{
-				if (!m_LedAnimals[num2].gameObject.activeInHierarchy)
+				if (!m_LedAnimals[i].gameObject.activeInHierarchy)
 				{
-					m_LedAnimals.RemoveAt(num2);
+					m_LedAnimals.RemoveAt(i);
 				}
-				else if (m_LedAnimals[num2].GetHealth.StateHealth == AIHealth.HealthState.Dead)
+				else if (m_LedAnimals[i].GetHealth.StateHealth == AIHealth.HealthState.Dead)
 				{
-					m_LedAnimals.RemoveAt(num2);
+					m_LedAnimals.RemoveAt(i);
 				}
 				else
 				{
-					num++;
+					ledCount++;
 				}
 			}
 			else
 			{
-				m_LedAnimals.RemoveAt(num2);
+				m_LedAnimals.RemoveAt(i);
 			}
 		}
-		if (num == 0 && IsActive)
+		if (ledCount == 0 && IsActive)
 		{
 			OnEnded();
 		}
-		else if (num > 0 && !IsActive)
+		else if (ledCount > 0 && !IsActive)
 		{
 			OnStarted();
 		}

@@ -168,7 +168,7 @@ public class Fish : MonoBehaviour
 				_strength = _maxStrength;
 			}
 			// Recovery per second is 30% of max strength, e.g. max 3 gives 0.9 per second.
-			_finalStrenthRecovery = _maxStrength * 0.3f;
+			_finalStrenthRecovery = _maxStrength * _strengthMultiRecovery;
 		}
 		else
 		{
@@ -195,7 +195,7 @@ public class Fish : MonoBehaviour
 		}
 		if (_startAlpha)
 		{
-			_alphaValue += Time.deltaTime * 1f;
+			_alphaValue += Time.deltaTime * _speedAlpha;
 			_alphaValue = Mathf.Clamp(_alphaValue, 0f, 1f);
 			// Once fully visible, go back to Opaque so depth sorting works for the solid fish.
 			if (_alphaValue >= 1f)
@@ -227,9 +227,9 @@ public class Fish : MonoBehaviour
 	{
 		_timeLeftCheckDirection -= Time.deltaTime;
 		_timeLeftChangeVelocity -= Time.deltaTime;
-		Vector3 normalized = (_positionToGo - base.transform.position).normalized;
-		Quaternion quaternion = Quaternion.LookRotation(normalized, Vector3.up);
-		base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, quaternion, Time.deltaTime * 100f);
+		Vector3 directionToTarget = (_positionToGo - base.transform.position).normalized;
+		Quaternion targetRotation = Quaternion.LookRotation(directionToTarget, Vector3.up);
+		base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, targetRotation, Time.deltaTime * 100f);
 		if (_timeLeftCheckDirection < 0f)
 		{
 			_positionToGo = FindPositionToGo();
@@ -240,69 +240,67 @@ public class Fish : MonoBehaviour
 			_timeLeftChangeVelocity = Random.Range(1f, 3f);
 			TargetVelocity = Random.Range(_velocityFloor, _velocityCeiling);
 		}
-		Vector3 position = _player.transform.position;
-		position[1] = base.transform.position.y;
-		Vector3 normalized2 = (position - base.transform.position).normalized;
-		List<Vector3> list = new List<Vector3>();
-		Vector3[] positionsSwim = _positionsSwim;
+		Vector3 playerPosition = _player.transform.position;
+		playerPosition[1] = base.transform.position.y;
+		Vector3 directionToPlayer = (playerPosition - base.transform.position).normalized;
+		List<Vector3> nearbyPoints = new List<Vector3>();
 		// Obstacle points within 1.5 units; if any lies ahead of the current heading, the fish
 		// does not move this frame.
-		foreach (Vector3 vector in positionsSwim)
+		foreach (Vector3 swimPosition in _positionsSwim)
 		{
-			if (Vector3.Distance(base.transform.position, vector) < 1.5f)
+			if (Vector3.Distance(base.transform.position, swimPosition) < 1.5f)
 			{
-				list.Add(vector);
+				nearbyPoints.Add(swimPosition);
 			}
 		}
-		bool flag = true;
-		foreach (Vector3 item in list)
+		bool isPathClear = true;
+		foreach (Vector3 nearbyPoint in nearbyPoints)
 		{
-			Vector3 normalized3 = (item - base.transform.position).normalized;
-			if (Vector3.Dot(_currentMovementDirection, normalized3) > 0f)
+			Vector3 directionToObstacle = (nearbyPoint - base.transform.position).normalized;
+			if (Vector3.Dot(_currentMovementDirection, directionToObstacle) > 0f)
 			{
-				flag = false;
+				isPathClear = false;
 				break;
 			}
 		}
 		// Speed scales with remaining strength, e.g. target 3 at half strength gives 1.5.
-		float num = TargetVelocity * (_strength / _maxStrength);
+		float speed = TargetVelocity * (_strength / _maxStrength);
 		_desireDirecetion = (_positionToGo - base.transform.position).normalized;
-		float num2 = Vector3.Dot(_desireDirecetion, _currentMovementDirection);
+		float desireAlignment = Vector3.Dot(_desireDirecetion, _currentMovementDirection);
 		// Clamp happens before this frame's change, so strength may leave 0..max for one frame.
 		_strength = Mathf.Clamp(_strength, 0f, _maxStrength);
 		if (_fishingRod.Pull)
 		{
-			num -= _fishingRod.Strength;
+			speed -= _fishingRod.Strength;
 			// Pulling drains strength faster when the fish swims along or against its desired
 			// direction, and less when sideways.
-			_strength -= Time.deltaTime * _fishingRod.Strength * Mathf.Abs(num2);
+			_strength -= Time.deltaTime * _fishingRod.Strength * Mathf.Abs(desireAlignment);
 		}
 		else
 		{
 			_strength += Time.deltaTime * _finalStrenthRecovery;
 		}
-		if (num < 0f)
+		if (speed < 0f)
 		{
 			// When the pull outweighs the fish, it moves along the direction from itself toward
-			// the player, turned 40 degrees per unit of side pull. The speed is |num + 2|, e.g.
-			// num -1 gives 1.
-			num = Mathf.Abs(num + 2f);
-			normalized2 = Quaternion.Euler(0f, -40f * _fishingRod.SideCurrentPull, 0f) * normalized2;
-			_currentMovementDirection = normalized2;
+			// the player, turned 40 degrees per unit of side pull. The speed is |speed + 2|, e.g.
+			// speed -1 gives 1.
+			speed = Mathf.Abs(speed + _additionalVelocityWeakFish);
+			directionToPlayer = Quaternion.Euler(0f, -40f * _fishingRod.SideCurrentPull, 0f) * directionToPlayer;
+			_currentMovementDirection = directionToPlayer;
 		}
 		else
 		{
 			_currentMovementDirection = _desireDirecetion;
 		}
-		DotPullDirection = Vector3.Dot(normalized2, _desireDirecetion);
-		if (flag)
+		DotPullDirection = Vector3.Dot(directionToPlayer, _desireDirecetion);
+		if (isPathClear)
 		{
-			base.transform.position += _currentMovementDirection * Time.deltaTime * num;
+			base.transform.position += _currentMovementDirection * Time.deltaTime * speed;
 		}
-		Vector3[] positionsSwim2 = _positionsSwim;
-		foreach (Vector3 vector2 in positionsSwim2)
+		foreach (Vector3 swimPosition in _positionsSwim)
 		{
-			Debug.DrawLine(base.transform.position + _heightRaycastOffset, vector2, Color.red);
+			Debug.DrawLine(base.transform.position + _heightRaycastOffset, swimPosition, Color.red);
 		}
 		Debug.DrawLine(base.transform.position + _heightRaycastOffset, _currentMovementDirection * 10f + base.transform.position, Color.white);
 	}
@@ -313,12 +311,12 @@ public class Fish : MonoBehaviour
 	/// </summary>
 	private Vector3 FindPositionToGo()
 	{
-		float num = 360f / (float)_positionsSwim.Length;
+		float angleStep = 360f / _positionsSwim.Length;
 		for (int i = 0; i < _positionsSwim.Length; i++)
 		{
-			Vector3 vector = base.transform.forward;
-			vector = Quaternion.Euler(0f, num * (float)i, 0f) * vector;
-			Ray ray = new Ray(base.transform.position + _heightRaycastOffset, vector);
+			Vector3 rayDirection = base.transform.forward;
+			rayDirection = Quaternion.Euler(0f, angleStep * i, 0f) * rayDirection;
+			Ray ray = new Ray(base.transform.position + _heightRaycastOffset, rayDirection);
 			int layerMask = 2048;
 			float maxDistance = 15f;
 			if (Physics.Raycast(ray, out var hitInfo, maxDistance, layerMask))
@@ -327,22 +325,21 @@ public class Fish : MonoBehaviour
 			}
 			else
 			{
-				_positionsSwim[i] = base.transform.position + maxDistance * vector;
+				_positionsSwim[i] = base.transform.position + maxDistance * rayDirection;
 			}
 			// Flattened to the fish's height so the fish keeps its depth.
 			_positionsSwim[i].y = base.transform.position.y;
 		}
-		List<Vector3> list = new List<Vector3>();
-		Vector3[] positionsSwim = _positionsSwim;
-		foreach (Vector3 vector2 in positionsSwim)
+		List<Vector3> pointsInFrontOfPlayer = new List<Vector3>();
+		foreach (Vector3 swimPosition in _positionsSwim)
 		{
-			if (Vector3.Dot((vector2 - base.transform.position).normalized, _player.transform.forward) > 0f)
+			if (Vector3.Dot((swimPosition - base.transform.position).normalized, _player.transform.forward) > 0f)
 			{
-				list.Add(vector2);
+				pointsInFrontOfPlayer.Add(swimPosition);
 			}
 		}
 		// If no point lies in front of the player the list is empty, and the indexing throws.
-		int index = Random.Range(0, list.Count);
-		return list[index];
+		int index = Random.Range(0, pointsInFrontOfPlayer.Count);
+		return pointsInFrontOfPlayer[index];
 	}
 }

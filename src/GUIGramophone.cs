@@ -60,14 +60,11 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 		base.Open();
 		nl.OnDeactivated();
 		GUIManager.Instance.Inventory.NavTarget = nl;
-		ControllerSupport instance = ControllerSupport.Instance;
 		// These handlers are added on every Open and removed in Close, so Open and Close must stay
 		// paired or each press runs more than once.
-		instance.OnLeftActionEvent = (System.Action)System.Delegate.Combine(instance.OnLeftActionEvent, new System.Action(OnGamepadLeft));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnRightActionEvent = (System.Action)System.Delegate.Combine(instance2.OnRightActionEvent, new System.Action(OnGamepadRight));
-		ControllerSupport instance3 = ControllerSupport.Instance;
-		instance3.OnCancelActionEvent = (System.Action)System.Delegate.Combine(instance3.OnCancelActionEvent, new System.Action(OnGamepadCancel));
+		ControllerSupport.Instance.OnLeftActionEvent += OnGamepadLeft;
+		ControllerSupport.Instance.OnRightActionEvent += OnGamepadRight;
+		ControllerSupport.Instance.OnCancelActionEvent += OnGamepadCancel;
 	}
 
 	public override void Close()
@@ -77,12 +74,9 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 		// then.
 		if (ControllerSupport.Instance != null)
 		{
-			ControllerSupport instance = ControllerSupport.Instance;
-			instance.OnLeftActionEvent = (System.Action)System.Delegate.Remove(instance.OnLeftActionEvent, new System.Action(OnGamepadLeft));
-			ControllerSupport instance2 = ControllerSupport.Instance;
-			instance2.OnRightActionEvent = (System.Action)System.Delegate.Remove(instance2.OnRightActionEvent, new System.Action(OnGamepadRight));
-			ControllerSupport instance3 = ControllerSupport.Instance;
-			instance3.OnCancelActionEvent = (System.Action)System.Delegate.Remove(instance3.OnCancelActionEvent, new System.Action(OnGamepadCancel));
+			ControllerSupport.Instance.OnLeftActionEvent -= OnGamepadLeft;
+			ControllerSupport.Instance.OnRightActionEvent -= OnGamepadRight;
+			ControllerSupport.Instance.OnCancelActionEvent -= OnGamepadCancel;
 		}
 	}
 
@@ -106,12 +100,12 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 		{
 			ItemContainer = itemContainer;
 		}
-		if ((bool)item)
+		if (item)
 		{
-			SMDisk component = item.GetComponent<SMDisk>();
+			SMDisk disk = item.GetComponent<SMDisk>();
 			// Only SMDisk items fit here; any other item goes back to the player's inventory as
 			// one unit and its object is destroyed.
-			if (component == null)
+			if (disk == null)
 			{
 				Player.Instance.Inventory.AddItemsToInventory(item.ItemData, 1);
 				Object.Destroy(item.gameObject);
@@ -129,7 +123,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 					BackToPlayer();
 					_guiItemSlot.Initialize(item, 1);
 					ItemContainer.AddItem(item, 1);
-					_gramophone.SetDisk = component;
+					_gramophone.SetDisk = disk;
 					if (_gramophone.GetIsPlaying)
 					{
 						// A swap while playing restarts from track index 0 of the new disk.
@@ -140,13 +134,13 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 				{
 					_guiItemSlot.Initialize(item, 1);
 					ItemContainer.AddItem(item, 1);
-					_gramophone.SetDisk = component;
+					_gramophone.SetDisk = disk;
 				}
 				else
 				{
 					_guiItemSlot.Initialize(item, 1);
 				}
-				_gramophone.MakeVisRepresentation(component);
+				_gramophone.MakeVisRepresentation(disk);
 			}
 		}
 		else
@@ -162,19 +156,19 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 
 	private void RefreshButtonText()
 	{
-		string text = null;
+		string buttonTextCode = null;
 		if (_gramophone.GetIsPlaying)
 		{
-			text = "Stop";
+			buttonTextCode = "Stop";
 		}
 		else
 		{
-			text = "Play";
+			buttonTextCode = "Play";
 		}
 		// Both the highlighted and the normal label get the same code and must be reloaded to show
 		// the localized text.
-		_buttonTextHighlight.SetTextCode = text;
-		_buttonTextNormal.SetTextCode = text;
+		_buttonTextHighlight.SetTextCode = buttonTextCode;
+		_buttonTextNormal.SetTextCode = buttonTextCode;
 		_buttonTextHighlight.ReloadLanguage();
 		_buttonTextNormal.ReloadLanguage();
 	}

@@ -135,13 +135,13 @@ public class GUIInteractions : MonoBehaviour
       this.SetInteractions(this.m_TempInteractions);
     }
 
-    public void ForceSetInteractions(List<Interaction> list)
+    public void ForceSetInteractions(List<Interaction> interactions)
     {
       // Copies the caller's list, so later changes by the caller do not change what is shown or
       // run.
-      List<Interaction> list2 = new List<Interaction>();
-      list2.AddRange(list);
-      this.SetInteractions(list2);
+      List<Interaction> interactionsCopy = new List<Interaction>();
+      interactionsCopy.AddRange(interactions);
+      this.SetInteractions(interactionsCopy);
       // Both Force variants also reset the player's last-seen time. SetInteraction does not.
       Player.Instance.ResetLastTimeObjectSeen();
     }
@@ -211,10 +211,9 @@ public class GUIInteractions : MonoBehaviour
         this.m_uiDebug.text = "SetInteractions(List<Interaction>)\n";
         for (int i = 0; i < interactions.Count; i++)
         {
-          Text uiDebug = this.m_uiDebug;
-          uiDebug.text = string.Concat(new object[]
+          this.m_uiDebug.text = string.Concat(new object[]
           {
-              uiDebug.text,
+              this.m_uiDebug.text,
               i,
               ". ",
               interactions[i].Name,
@@ -266,28 +265,28 @@ public class GUIInteractions : MonoBehaviour
     /// </summary>
     private string GetHeaderLabel(GameObject interactiveObject)
     {
-      string result = "";
+      string headerLabel = "";
       if (interactiveObject.GetComponent<Item>())
       {
-        Item component = interactiveObject.GetComponent<Item>();
-        if (component != null && component.ItemData != null)
+        Item item = interactiveObject.GetComponent<Item>();
+        if (item != null && item.ItemData != null)
         {
-          result = component.ItemData.Name;
+          headerLabel = item.ItemData.Name;
         }
         else
         {
-          result = interactiveObject.name;
+          headerLabel = interactiveObject.name;
         }
       }
       else if (interactiveObject.GetComponent<ChopAble>())
       {
-        result = "Tree";
+        headerLabel = "Tree";
       }
       else
       {
-        result = interactiveObject.name;
+        headerLabel = interactiveObject.name;
       }
-      return result;
+      return headerLabel;
     }
 
     private void OnRadialInteractionSelected(Interaction selectedInteraction)
@@ -300,12 +299,12 @@ public class GUIInteractions : MonoBehaviour
       onInteractionSelected(selectedInteraction);
     }
 
-    public void SetDefaultActionStayVisible(bool b)
+    public void SetDefaultActionStayVisible(bool stayVisible)
     {
       // With this set, clearing or hiding keeps the default prompt visible instead of turning it
       // off.
-      this.m_bShowDefaultAction = b;
-      this._defaultInteraction.SetActive(b);
+      this.m_bShowDefaultAction = stayVisible;
+      this._defaultInteraction.SetActive(stayVisible);
     }
 
     public void SetupDefaultAction(string sLocStringID)
@@ -368,9 +367,9 @@ public class GUIInteractions : MonoBehaviour
       return this._SpaceAction.activeSelf;
     }
 
-    public void ShowShiftAction(bool b)
+    public void ShowShiftAction(bool show)
     {
-      this._shiftAction.SetActive(b);
+      this._shiftAction.SetActive(show);
     }
 
     public void SetupShiftAction(string stringID)
@@ -401,56 +400,56 @@ public class GUIInteractions : MonoBehaviour
       return 0;
     }
 
-    public void ShowDebug(bool b)
+    public void ShowDebug(bool show)
     {
-      this.m_uiDebug.gameObject.SetActive(b);
-      this.m_bShowDebug = b;
+      this.m_uiDebug.gameObject.SetActive(show);
+      this.m_bShowDebug = show;
     }
 
     public void RefreshBindings()
     {
-      SettingsControls instance = SettingsControls.Instance;
+      SettingsControls settingsControls = SettingsControls.Instance;
       // On gamepad each hint is a TextMeshPro sprite tag named after the platform's button, and
       // "??" marks an action with no gamepad binding. The early returns only end the method. On
       // keyboard only three labels are updated, so the use-item labels keep their last gamepad
       // text.
       if (ControllerSupport.Instance && ControllerSupport.Instance.IsActive())
       {
-        if (instance.GetBinding(SettingsControls.InputAction.Interact).m_sGamepadInput != "")
+        if (settingsControls.GetBinding(SettingsControls.InputAction.Interact).m_sGamepadInput != "")
         {
-          this._defaultInteractionKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(instance.GetBinding(SettingsControls.InputAction.Interact).m_sGamepadInput) + ">";
+          this._defaultInteractionKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(settingsControls.GetBinding(SettingsControls.InputAction.Interact).m_sGamepadInput) + ">";
         }
         else
         {
           this._defaultInteractionKey.text = "??";
         }
-        if (instance.GetBinding(SettingsControls.InputAction.InteractMore).m_sGamepadInput != "")
+        if (settingsControls.GetBinding(SettingsControls.InputAction.InteractMore).m_sGamepadInput != "")
         {
-          this._moreInteractionsKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(instance.GetBinding(SettingsControls.InputAction.InteractMore).m_sGamepadInput) + ">";
+          this._moreInteractionsKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(settingsControls.GetBinding(SettingsControls.InputAction.InteractMore).m_sGamepadInput) + ">";
         }
         else
         {
           this._moreInteractionsKey.text = "??";
         }
-        if (instance.GetBinding(SettingsControls.InputAction.UseItem).m_sGamepadInput != "")
+        if (settingsControls.GetBinding(SettingsControls.InputAction.UseItem).m_sGamepadInput != "")
         {
-          this._useItemKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(instance.GetBinding(SettingsControls.InputAction.UseItem).m_sGamepadInput) + ">";
+          this._useItemKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(settingsControls.GetBinding(SettingsControls.InputAction.UseItem).m_sGamepadInput) + ">";
         }
         else
         {
           this._useItemKey.text = "??";
         }
-        if (instance.GetBinding(SettingsControls.InputAction.UseItemAdditional).m_sGamepadInput != "")
+        if (settingsControls.GetBinding(SettingsControls.InputAction.UseItemAdditional).m_sGamepadInput != "")
         {
-          this._useMoreKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(instance.GetBinding(SettingsControls.InputAction.UseItemAdditional).m_sGamepadInput) + ">";
+          this._useMoreKey.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(settingsControls.GetBinding(SettingsControls.InputAction.UseItemAdditional).m_sGamepadInput) + ">";
         }
         else
         {
           this._useMoreKey.text = "??";
         }
-        if (instance.GetBinding(SettingsControls.InputAction.Sprint).m_sGamepadInput != "")
+        if (settingsControls.GetBinding(SettingsControls.InputAction.Sprint).m_sGamepadInput != "")
         {
-          this._shiftButton.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(instance.GetBinding(SettingsControls.InputAction.Sprint).m_sGamepadInput) + ">";
+          this._shiftButton.text = "<sprite name=" + ControllerSupportGUI.PlatformDependentButtonName(settingsControls.GetBinding(SettingsControls.InputAction.Sprint).m_sGamepadInput) + ">";
           return;
         }
         this._shiftButton.text = "??";
@@ -458,9 +457,9 @@ public class GUIInteractions : MonoBehaviour
       }
       else
       {
-        this._defaultInteractionKey.text = LocalizedTexts.NameOfKey(instance.GetBinding(SettingsControls.InputAction.Interact).m_iPrimary);
-        this._moreInteractionsKey.text = LocalizedTexts.NameOfKey(instance.GetBinding(SettingsControls.InputAction.InteractMore).m_iPrimary);
-        this._shiftKey.text = LocalizedTexts.NameOfKey(instance.GetBinding(SettingsControls.InputAction.Sprint).m_iPrimary);
+        this._defaultInteractionKey.text = LocalizedTexts.NameOfKey(settingsControls.GetBinding(SettingsControls.InputAction.Interact).m_iPrimary);
+        this._moreInteractionsKey.text = LocalizedTexts.NameOfKey(settingsControls.GetBinding(SettingsControls.InputAction.InteractMore).m_iPrimary);
+        this._shiftKey.text = LocalizedTexts.NameOfKey(settingsControls.GetBinding(SettingsControls.InputAction.Sprint).m_iPrimary);
       }
     }
 
@@ -475,10 +474,9 @@ public class GUIInteractions : MonoBehaviour
       });
       for (int i = 0; i < this._currentInteractions.Count; i++)
       {
-        Text uiDebug = this.m_uiDebug;
-        uiDebug.text = string.Concat(new object[]
+        this.m_uiDebug.text = string.Concat(new object[]
         {
-            uiDebug.text,
+            this.m_uiDebug.text,
             "\n",
             i,
             ". ",

@@ -54,7 +54,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 		}
 		// Each hit adds 1/count; with a count of 4 the fourth hit reaches 1. A count of 0 gives
 		// infinity, so the first hit digs it out.
-		m_fProgress += 1f / (float)iStrikeCountToDigOut;
+		m_fProgress += 1f / iStrikeCountToDigOut;
 		if (m_fProgress >= 1f)
 		{
 			// Digging vegetation out is done by masking the instance, not by destroying an object.
@@ -81,7 +81,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 		HandPlacedDestructible destructible = go.GetComponent<HandPlacedDestructible>();
 		// A watched destructible reacts to the watcher and resets progress instead of taking
 		// damage.
-		if ((bool)destructible && destructible.IsWatchedNow())
+		if (destructible && destructible.IsWatchedNow())
 		{
 			destructible.OnWatcherReaction();
 			m_fProgress = 0f;
@@ -106,7 +106,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 	private void OnGameObjectDestroyed(GameObject go)
 	{
 		TreeCutDown treeCutDown = go.GetComponent<TreeCutDown>();
-		if ((bool)treeCutDown)
+		if (treeCutDown)
 		{
 			// Trees that block shovelling are left untouched and fall through to no other
 			// handling.
@@ -127,16 +127,16 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 			}
 		}
 		HandPlacedDestructible destructible = go.GetComponent<HandPlacedDestructible>();
-		if ((bool)destructible)
+		if (destructible)
 		{
 			destructible.OnStruckBy(base.Item.GetComponent<Shovel>());
 		}
-		if ((bool)go.GetComponent<VeryVeryVerySmallTree>())
+		if (go.GetComponent<VeryVeryVerySmallTree>())
 		{
 			// Assumes the small tree's parent carries an AppletreeGrowing; the source item goes
 			// back to the player before the tree is removed.
 			AppletreeGrowing appletree = go.transform.parent.GetComponent<AppletreeGrowing>();
-			if ((bool)appletree.SourceItemData)
+			if (appletree.SourceItemData)
 			{
 				Player.Instance.Inventory.AddItemToInventory(appletree.SourceItemData);
 				InfoAmountItemsInventory.Instance.RefreshNumberOfItems(appletree.SourceItemData.Icon, 1, true);
@@ -147,7 +147,7 @@ public class ShovelHoldingBehaviour : ItemHoldingBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)_guiProgressBar)
+		if (_guiProgressBar)
 		{
 			_guiProgressBar.ProgressMode = GUIProgressBar.Mode.FadeOut;
 		}
