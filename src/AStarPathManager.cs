@@ -60,9 +60,9 @@ public class AStarPathManager : BufferManager
         // The animal is placed behind the highest waiting position; if nothing waits, the maximum
         // is -1 and it gets position 0.
         int maxQueueForPath = _pathCollisionQueue.Max(x => x.PathQueue);
-        var tmp = _pathCollisionQueue[indexElementWithAnimal];
-        tmp.PathQueue = maxQueueForPath + 1;
-        _pathCollisionQueue[indexElementWithAnimal] = tmp;
+        var queueInfo = _pathCollisionQueue[indexElementWithAnimal];
+        queueInfo.PathQueue = maxQueueForPath + 1;
+        _pathCollisionQueue[indexElementWithAnimal] = queueInfo;
     }
 
     private void QueuePathFindingUpdate()
@@ -126,9 +126,9 @@ public class AStarPathManager : BufferManager
             }
         }
 
-        var tmp = _pathCollisionQueue[indexElementWithAnimal];
-        tmp.CollisionDetectorQueue = maxQueueForColl + 1;
-        _pathCollisionQueue[indexElementWithAnimal] = tmp;
+        var queueInfo = _pathCollisionQueue[indexElementWithAnimal];
+        queueInfo.CollisionDetectorQueue = maxQueueForColl + 1;
+        _pathCollisionQueue[indexElementWithAnimal] = queueInfo;
 
     }
 
@@ -279,8 +279,8 @@ public class AStarPathManager : BufferManager
         _debug = null;
         foreach (AnimalQueueInfo animalQueueInfo in _pathCollisionQueue)
         {
-            Transform transform = animalQueueInfo.AnimalCustomAIPath.GetComponent<Transform>();
-            string newText = $"name of Animal : {transform.name}, transform inst ID: {transform.GetInstanceID()}, pathQ: {animalQueueInfo.PathQueue}, CollisQ: {animalQueueInfo.CollisionDetectorQueue} \n";
+            Transform animalTransform = animalQueueInfo.AnimalCustomAIPath.GetComponent<Transform>();
+            string newText = $"name of Animal : {animalTransform.name}, transform inst ID: {animalTransform.GetInstanceID()}, pathQ: {animalQueueInfo.PathQueue}, CollisQ: {animalQueueInfo.CollisionDetectorQueue} \n";
             _debug += newText;
         }
     }

@@ -56,24 +56,24 @@ public class Clock : MonoBehaviour, IInteractive, ITimeHasChangedListener
 	{
 		DateTime current = TimeController.Instance.CurrentDate;
 		int max = LocalizedTexts.GetCount("TimeCheck_");
-		string str = LocalizedTexts.Get("TimeCheck_" + UnityEngine.Random.Range(1, max + 1));
+		string spokenText = LocalizedTexts.Get("TimeCheck_" + UnityEngine.Random.Range(1, max + 1));
 
 		// Minutes below 10 are zero-padded, for example 9:05. Hours are not padded.
-		str += " " + current.Hour + ":" + (current.Minute < 10 ? "0" : "") + current.Minute;
+		spokenText += " " + current.Hour + ":" + (current.Minute < 10 ? "0" : "") + current.Minute;
 
-		Player.Instance.GetComponent<SpeakAbility>().SpeakLocalized(str, 3.0f);
+		Player.Instance.GetComponent<SpeakAbility>().SpeakLocalized(spokenText, 3.0f);
 	}
 
 	public void TimeHasChanged(DateTime current)
 	{
 		// The hour hand takes 12 hours per turn, including minutes. For example, 15:30 gives
 		// 15.5/12, about 1.29 turns, which points to half past three.
-		float timeHour = (float)(current.Hour + current.Minute / 60.0f) / 12f;
+		float timeHour = (current.Hour + current.Minute / 60.0f) / 12f;
 		// short hand
 		m_tHourHand.localEulerAngles = Vector3.zero;
 		m_tHourHand.Rotate(Vector3.forward * 360 * timeHour);
 
-		float timeMinute = (float)(current.Minute / 60.0f);
+		float timeMinute = current.Minute / 60.0f;
 		
 		m_tMinuteHand.localEulerAngles = Vector3.zero;
 		m_tMinuteHand.Rotate(Vector3.forward * 360 * timeMinute);

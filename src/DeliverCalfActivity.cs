@@ -133,16 +133,16 @@ public class DeliverCalfActivity : Activity
           _power = Mathf.Clamp(_power, 0, _maxPower);
         }
 
-        var n1 = (_power / _maxPower);
+        var powerFraction = (_power / _maxPower);
         // Groans only play in the middle band of 30% to 80% of max power, at most every 0.6 s.
-        if (n1 >= 0.3f && n1 <= 0.8f && _timeLeftPlayerSound < 0f)
+        if (powerFraction >= 0.3f && powerFraction <= 0.8f && _timeLeftPlayerSound < 0f)
           if (prevPower < _power)
           {
             _timeLeftPlayerSound = _timerPlayerSound;
             Player.Instance.AdditionalAudioSource.PlayRandomSoundOfType("groans", -11f);
           }
 
-        _cameraController.transform.rotation = Quaternion.Lerp(_cameraEndRotation, _cameraPowerRot, n1);
+        _cameraController.transform.rotation = Quaternion.Lerp(_cameraEndRotation, _cameraPowerRot, powerFraction);
 
         _calfAngriness = Mathf.Clamp01(_calfAngriness);
         // Holding pull raises angriness by 0.5 per second, so 2 seconds of holding from zero makes

@@ -485,7 +485,7 @@ public class GUIContainerWindow : GUIWindow
 		else
 		{
 			// Scroll down when selected element is at or past the threshold row
-			float valueMultiplier = (float)(columnCount / (float)GUIItemSlots.Count) * 1.7f;
+			float valueMultiplier = (columnCount / (float)GUIItemSlots.Count) * 1.7f;
 			float downValue = (currentRow - threshold) * valueMultiplier;
 			m_ItemListScrollRect.normalizedPosition = new Vector2(0, 1 - (downValue));
 		}

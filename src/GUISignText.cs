@@ -101,18 +101,18 @@ public class GUISignText : GUIWindow {
     }
 
     public void RefreshText() {
-        string str = _textMeshProInput.text;
+        string signText = _textMeshProInput.text;
 
         // These characters are stripped from the sign text before it is stored.
-        str = str.Replace("^", "");
-        str = str.Replace(";", "");
-        str = str.Replace("|", "");
-        str = str.Replace("&", "");
-        str = str.Replace(">", "");
-        str = str.Replace("<", "");
-        str = str.Replace(":", "");
+        signText = signText.Replace("^", "");
+        signText = signText.Replace(";", "");
+        signText = signText.Replace("|", "");
+        signText = signText.Replace("&", "");
+        signText = signText.Replace(">", "");
+        signText = signText.Replace("<", "");
+        signText = signText.Replace(":", "");
 
-        m_SignText.SetText(str);
+        m_SignText.SetText(signText);
     }
 
     public void Confirm() {

@@ -109,16 +109,16 @@ public class GrabberTransferring : GrabberMode
         }
         // A target backed by an ItemStack in the world has its own filter and capacity, checked
         // before the general capacity clamp below.
-        ItemStack component = newOwner.ItemContainer.GetTransform().GetComponent<ItemStack>();
-        if (component != null)
+        ItemStack targetStack = newOwner.ItemContainer.GetTransform().GetComponent<ItemStack>();
+        if (targetStack != null)
         {
-            if (!component.CanTakeItem(item.ItemData))
+            if (!targetStack.CanTakeItem(item.ItemData))
             {
                 Player.Instance.SpeakAbility.Speak("Stack_CantTakeItem");
                 _guiItemGrabber.Clear();
                 return true;
             }
-            int maxItemCountToReceive = component.ItemContainer.GetMaxItemCountToReceive(item.ItemData);
+            int maxItemCountToReceive = targetStack.ItemContainer.GetMaxItemCountToReceive(item.ItemData);
             if (duplicates > maxItemCountToReceive)
             {
                 Debug.Log("Too much, limiting: " + duplicates + " to " + maxItemCountToReceive);
@@ -168,9 +168,9 @@ public class GrabberTransferring : GrabberMode
             // so the source object stays with its owner if some remains there.
             if (item.ItemData.IsStackable && newOwner.ItemContainer.GetItemByData(item.ItemData) == null)
             {
-                Item item2 = Object.Instantiate(item.ItemData.ItemPrefab);
-                item2.name = item.name;
-                newOwner.ItemContainer.AddItem(item2, duplicates, true);
+                Item newItem = Object.Instantiate(item.ItemData.ItemPrefab);
+                newItem.name = item.name;
+                newOwner.ItemContainer.AddItem(newItem, duplicates, true);
             }
             else
             {
@@ -214,9 +214,9 @@ public class GrabberTransferring : GrabberMode
         }
         if (itemData.IsStackable && _targetOwner.ItemContainer.GetItemByData(itemData) == null)
         {
-            Item item2 = Object.Instantiate(item.ItemData.ItemPrefab);
-            item2.name = item.name;
-            _targetOwner.ItemContainer.AddItem(item2, duplicates, true);
+            Item newItem = Object.Instantiate(item.ItemData.ItemPrefab);
+            newItem.name = item.name;
+            _targetOwner.ItemContainer.AddItem(newItem, duplicates, true);
         }
         else
         {

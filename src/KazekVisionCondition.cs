@@ -31,8 +31,8 @@ public class KazekVisionCondition : TutorialCondition
     {
         base.ConditionStart();
         _player.SpeakAbility.Speak("Tutorial_Kazek_Vision");
-        string text = LocalizedTexts.Get("Tutorial_objective_use_Kazek_vision");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_objective_use_Kazek_vision");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
         TutorialDayDirector.Instance.ClearOutline();
     }
 }

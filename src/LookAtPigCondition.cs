@@ -40,8 +40,8 @@ public class LookAtPigCondition : TutorialCondition
         _pig.WakeUp();
         // The pig's point of interest is set 2 metres behind it.
         _pig.SetPointOfInterest(_pig.transform.position - _pig.transform.forward * 2f);
-        string text = LocalizedTexts.Get("Tutorial_objective_look_at_pig");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Tutorial_objective_look_at_pig");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
         TutorialDayDirector.Instance.AddOutline(_pig.gameObject);
     }
 }

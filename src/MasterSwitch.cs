@@ -44,8 +44,8 @@ public class MasterSwitch : MonoBehaviour, IInteractive
 		// works visually only.
 		if (Physics.Raycast(new Ray(base.transform.position, Vector3.down), out var hitInfo, 300f, mask))
 		{
-			GameObject gameObject = ((Component)hitInfo.collider).gameObject;
-			_plotArea = gameObject.GetComponent<PlotArea>();
+			GameObject hitObject = hitInfo.collider.gameObject;
+			_plotArea = hitObject.GetComponent<PlotArea>();
 			SyncToPlotArea();
 		}
 	}
@@ -69,7 +69,7 @@ public class MasterSwitch : MonoBehaviour, IInteractive
 		}
 		// Takes 1 second to swing between -60° and +60°.
 		_lerpValue = Mathf.Clamp01(_lerpValue);
-		_handle.transform.localRotation = Quaternion.Lerp(Quaternion.Euler(-60f, 0f, 0f), Quaternion.Euler(60f, 0f, 0f), _lerpValue);
+		_handle.transform.localRotation = Quaternion.Lerp(Quaternion.Euler(-_angle, 0f, 0f), Quaternion.Euler(_angle, 0f, 0f), _lerpValue);
 	}
 
 	public void GetInteractions(List<Interaction> list)

@@ -68,7 +68,7 @@ public class QuestCollection : Quest
 
     {
 
-        string str = "";
+        string stats = "";
 
 
 
@@ -77,13 +77,13 @@ public class QuestCollection : Quest
         {
 
             // Amounts are stored as float and shown truncated to int.
-            str += LocalizedTexts.Get(m_MyData.GetItemToCollect(i)._itemData.name) + "  " + m_iItemCounts[i] + " / " + (int)m_MyData.GetItemToCollect(i)._fAmount + "<br>";
+            stats += LocalizedTexts.Get(m_MyData.GetItemToCollect(i)._itemData.name) + "  " + m_iItemCounts[i] + " / " + (int)m_MyData.GetItemToCollect(i)._fAmount + "<br>";
 
         }
 
 
 
-        return str;
+        return stats;
 
     }
 
@@ -118,7 +118,7 @@ public class QuestCollection : Quest
     {
 
         // Appends one "check&count" pair per item after the base fields, separated by ':'.
-        string str = base.GetSaveData() + ":";
+        string saveData = base.GetSaveData() + ":";
 
 
 
@@ -126,7 +126,7 @@ public class QuestCollection : Quest
 
         {
 
-            str += (m_bItemChecks[i] ? "1" : "0") + "&" + m_iItemCounts[i];
+            saveData += (m_bItemChecks[i] ? "1" : "0") + "&" + m_iItemCounts[i];
 
 
 
@@ -134,7 +134,7 @@ public class QuestCollection : Quest
 
             {
 
-                str += ":";
+                saveData += ":";
 
             }
 
@@ -142,7 +142,7 @@ public class QuestCollection : Quest
 
 
 
-        return str;
+        return saveData;
 
     }
 

@@ -115,7 +115,7 @@ public class QuestDestruction : Quest
 
     {
 
-        string str = "";
+        string stats = "";
 
 
 
@@ -123,15 +123,15 @@ public class QuestDestruction : Quest
 
         {
 
-            str += LocalizedTexts.Get("TankWrecks") + "  " + m_iTanksDestroyed + " / " + m_iTanksToDestroy + "\n";
+            stats += LocalizedTexts.Get("TankWrecks") + "  " + m_iTanksDestroyed + " / " + m_iTanksToDestroy + "\n";
 
-            str += LocalizedTexts.Get("RuinedHouses") + "  " + m_iHousesDestroyed + " / " + m_iHousesToDestroy + "\n";
+            stats += LocalizedTexts.Get("RuinedHouses") + "  " + m_iHousesDestroyed + " / " + m_iHousesToDestroy + "\n";
 
         }
 
         
 
-        return str;
+        return stats;
 
     }
 
@@ -147,14 +147,14 @@ public class QuestDestruction : Quest
 
     {
 
-        string val = base.GetSaveData() + ":";
+        string saveData = base.GetSaveData() + ":";
 
         // Saved after the base's seven fields as tanks, houses and target flag.
-        val += m_iTanksDestroyed + ":" + m_iHousesDestroyed + ":" + (m_bTargetDestroyed ? "1" : "0");
+        saveData += m_iTanksDestroyed + ":" + m_iHousesDestroyed + ":" + (m_bTargetDestroyed ? "1" : "0");
 
 
 
-        return val;
+        return saveData;
 
     }
 

@@ -477,8 +477,8 @@ public class SettingsVisuals
         if (PlayerPrefs.HasKey(SettingsVisualData))
         {
             Debug.Log("and custom preset.");
-            string text = PlayerPrefs.GetString(SettingsVisualData);
-            FromJson(text);
+            string customJson = PlayerPrefs.GetString(SettingsVisualData);
+            FromJson(customJson);
         }
         else
         {

@@ -641,8 +641,8 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
         {
             closestObject.SetActive(false);
 
-            var obj = Instantiate(_woodChopParticlePrefab);
-            obj.transform.position = closestObject.transform.position;
+            var woodChopParticle = Instantiate(_woodChopParticlePrefab);
+            woodChopParticle.transform.position = closestObject.transform.position;
 
             foreach (var piece in _piecesCutOff)
             {
@@ -890,11 +890,11 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
     /// </summary>
     public virtual string GiveAdditionalInfoSave()
     {
-        int num = (int)TreeState;
+        int stateIndex = (int)TreeState;
         string additionalInfo;
 
 
-        string state = num.ToString() + "&";
+        string state = stateIndex.ToString() + "&";
         switch (TreeState)
         {
             case StateOfTree.Static:
@@ -916,17 +916,17 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
 
                     if (isEnabled)
                     {
-                        GameObject obj = _connections[i].GetComponent<ConnectionTree>().PartToFallOff;
+                        GameObject partToFallOff = _connections[i].GetComponent<ConnectionTree>().PartToFallOff;
 
-                        if (obj != null)
+                        if (partToFallOff != null)
                         {
-                            middle += (obj.transform.position).ToString() + "|" + (obj.transform.rotation.eulerAngles).ToString() + "|";
+                            middle += (partToFallOff.transform.position).ToString() + "|" + (partToFallOff.transform.rotation.eulerAngles).ToString() + "|";
                         }
                         else
                         {
                             // "-1" tells CheckStateChopOff that the part existed but was
                             // destroyed.
-                            string help = (-1).ToString() + "|"; //here is used -1 if obj has no position
+                            string help = (-1).ToString() + "|"; //here is used -1 if partToFallOff has no position
                             middle += help + help;
                         }
 
@@ -943,15 +943,15 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
                     con.GetNumberOffParts(out bool isEnabled);
                     if (isEnabled)
                     {
-                        GameObject obj = con.PartToFallOff;
+                        GameObject partToFallOff = con.PartToFallOff;
 
-                        if (obj == null)
+                        if (partToFallOff == null)
                         {
                             middle += "_" + "|_|";
                         }
                         else
                         {
-                            WoodworkItem wwi = obj.GetComponent<WoodworkItem>();
+                            WoodworkItem wwi = partToFallOff.GetComponent<WoodworkItem>();
                             middle += wwi.AxeEffectAmount + "|" + wwi.HandSawEffectAmount + "|";
                         }
                     }
@@ -973,9 +973,9 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
 
                     middle2 += i.ToString() + "|";
 
-                    GameObject obj = _logsToFallOff[i];
+                    GameObject logToFallOff = _logsToFallOff[i];
 
-                    if (obj == null)
+                    if (logToFallOff == null)
                     {
                         middle2 += nullstring2;
                     }
@@ -983,7 +983,7 @@ public class TreeCutDown : MonoBehaviour, ISaveObject
                     {
                         // No pipe is inserted between index and position, so the index stays in
                         // the field before it, as ChopOff expects.
-                        middle2 += obj.transform.position + "|" + obj.transform.rotation.eulerAngles + "|";
+                        middle2 += logToFallOff.transform.position + "|" + logToFallOff.transform.rotation.eulerAngles + "|";
                     }
                 }
 
