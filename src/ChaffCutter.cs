@@ -245,8 +245,8 @@ public class ChaffCutter : Item, IInteractive, ITimeHasChangedListener, IItemCon
             }
         }
 
-        GameObject newFX2 = Instantiate(m_DestroyFXDefault);
-        newFX2.transform.position = m_tFXSpawnPoint.position;
+        GameObject defaultFX = Instantiate(m_DestroyFXDefault);
+        defaultFX.transform.position = m_tFXSpawnPoint.position;
 
         m_AudioSourceLoop.PlayOneShot(m_acDestroyClips[UnityEngine.Random.Range(0, m_acDestroyClips.Length)]);
         m_fDestroyFXCooldown = 0.5f;
@@ -1014,8 +1014,8 @@ public class EnginePortableFueled : EnginePortable
         base.TurnOn();
 
         // Base TurnOn does nothing without fuel, so IsOn tells whether the start worked.
-        bool b = IsOn();
-        if(b)
+        bool bStarted = IsOn();
+        if(bStarted)
         {
             m_asMainLoop.Play();
             // Start and stop sounds are skipped while a save is loading.
@@ -1029,7 +1029,7 @@ public class EnginePortableFueled : EnginePortable
 
         {
             var emission = m_FumeFX.emission;
-            emission.enabled = b;
+            emission.enabled = bStarted;
         }
     }
 

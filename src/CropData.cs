@@ -100,7 +100,7 @@ public class CropData : MonoBehaviour
         if (m_iGrowMode == GrowMode.YearBased)
         {
             // Period IDs start at 0, so 1 is added. The year curve is keyed from 1 upward.
-            int iCurrentTimePeriod = (int)TimeController.Instance.CurrentTimePeriodID + 1; //+1 a hack for TimeController initalized to 0 :/
+            int iCurrentTimePeriod = TimeController.Instance.CurrentTimePeriodID + 1; //+1 a hack for TimeController initalized to 0 :/
             float fNewCount = m_cYearProgressCurve.Evaluate(iCurrentTimePeriod);
             // Counts as a change only when the curve moves by more than 0.1. Smaller drifts still
             // update the value but do not trigger a patch rebuild in CropCell.

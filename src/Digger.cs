@@ -739,8 +739,8 @@ public class Digger : Vehicle, IInteractive, IJointConnectee, IItemContainerOwne
         //mid
         m_StripeMidpoint_L.position = 0.5f * (m_StripeLeft.position + endPoint)
             - up *m_StripeBendCurve.Evaluate(m_fHorseAngle*m_fHorseAngularDot);
-        float l = Vector3.Distance(m_StripeLeft.position, m_StripeMidpoint_L.position) + Vector3.Distance(m_StripeMidpoint_L.position, endPoint);
-        m_StripeMidpoint_L.position += m_StripeHangeCurve.Evaluate(l) * Vector3.down;
+        float stripeLengthLeft = Vector3.Distance(m_StripeLeft.position, m_StripeMidpoint_L.position) + Vector3.Distance(m_StripeMidpoint_L.position, endPoint);
+        m_StripeMidpoint_L.position += m_StripeHangeCurve.Evaluate(stripeLengthLeft) * Vector3.down;
 
         //right
         endPoint = m_CollarConnection_R.position;
@@ -750,8 +750,8 @@ public class Digger : Vehicle, IInteractive, IJointConnectee, IItemContainerOwne
         //mid
         m_StripeMidpoint_R.position = 0.5f * (m_StripeRight.position + endPoint)
             + up * m_StripeBendCurve.Evaluate(-m_fHorseAngle * m_fHorseAngularDot);
-        float l2 = Vector3.Distance(m_StripeRight.position, m_StripeMidpoint_R.position) + Vector3.Distance(m_StripeMidpoint_R.position, endPoint);
-        m_StripeMidpoint_R.position += m_StripeHangeCurve.Evaluate(l2) * Vector3.down;
+        float stripeLengthRight = Vector3.Distance(m_StripeRight.position, m_StripeMidpoint_R.position) + Vector3.Distance(m_StripeMidpoint_R.position, endPoint);
+        m_StripeMidpoint_R.position += m_StripeHangeCurve.Evaluate(stripeLengthRight) * Vector3.down;
     }
 
     private void SetupStripes()
@@ -942,9 +942,9 @@ public class Digger : Vehicle, IInteractive, IJointConnectee, IItemContainerOwne
 
     public List<ItemContainer> GetItemContainers()
     {
-        List<ItemContainer> list = new List<ItemContainer>();
-        list.Add(ItemContainer);
-        return list;
+        List<ItemContainer> itemContainers = new List<ItemContainer>();
+        itemContainers.Add(ItemContainer);
+        return itemContainers;
     }
 
 }

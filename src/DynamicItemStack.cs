@@ -901,24 +901,24 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
             m_CombinedMeshes[lod] = new Mesh();
             m_CombinedMeshes[lod].name = name + "_mesh_" + lod;
 
-            CombineInstance[] b = new CombineInstance[allMeshList[lod].Count];
+            CombineInstance[] combineInstances = new CombineInstance[allMeshList[lod].Count];
 
             for (int i = 0; i < allMeshList[lod].Count; i++)
             {
-                b[i].mesh = allMeshList[lod][i].sharedMesh;
+                combineInstances[i].mesh = allMeshList[lod][i].sharedMesh;
                 Matrix4x4 mat = allMeshList[lod][i].transform.localToWorldMatrix;
                 // Taking the stack's world position out of the translation leaves the vertices
                 // relative to the stack. The merged object is then placed at that same position.
                 mat[0,3] = mat[0, 3] - transform.position.x;
                 mat[1, 3] = mat[1, 3] - transform.position.y;
                 mat[2, 3] = mat[2, 3] - transform.position.z;
-                b[i].transform = mat;
-                b[i].subMeshIndex = 0;
+                combineInstances[i].transform = mat;
+                combineInstances[i].subMeshIndex = 0;
             }
 
             // Passing true merges everything into one submesh and applies the per-item matrices.
             // That single submesh is what gets split up again below.
-            m_CombinedMeshes[lod].CombineMeshes(b, true, true);
+            m_CombinedMeshes[lod].CombineMeshes(combineInstances, true, true);
             m_CombinedMeshes[lod].subMeshCount = m_iMatCount;
 
             // This regroups the single merged submesh by material. With marker 36 and row IDs
@@ -1024,7 +1024,7 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
     {
         string sBack = "";
 
-        string s1 = "Basic>";
+        string sBasic = "Basic>";
 
         Dictionary<string, int> dictCountForEachItem = new Dictionary<string, int>();
 
@@ -1054,20 +1054,20 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
             }
             sData = sData.Substring(0, sData.Length - 1);
 
-            s1 += sData;
+            sBasic += sData;
         }
 
-        s1 += "<Basic";
+        sBasic += "<Basic";
 
         if (ItemContainer == null)
         {
             GenerateContainer();
         }
 
-        string s2 = "Container>" + ItemContainer.GetContentInfoInString() + "<Container";
+        string sContainer = "Container>" + ItemContainer.GetContentInfoInString() + "<Container";
 
-        sBack += s1;
-        sBack += s2;
+        sBack += sBasic;
+        sBack += sContainer;
 
         return sBack;
     }

@@ -351,14 +351,14 @@ public class FenceBuilding : Building
         var paintable = GetComponent<Paintable>();
         int childCount = _railingParent.childCount;
 
-        List<GameObject> go = new List<GameObject>();
+        List<GameObject> rails = new List<GameObject>();
         for (int i = 0; i < childCount; i++)
         {
             var child = _railingParent.GetChild(i).gameObject;
 
             if (checkRailsActive)
             {
-                if (child.activeSelf) go.Add(child);
+                if (child.activeSelf) rails.Add(child);
             }
             else
             {
@@ -367,24 +367,24 @@ public class FenceBuilding : Building
                 bool contain = child.name.Contains("Destroy");
                 if (!contain)
                 {
-                    go.Add(child);
+                    rails.Add(child);
                 }
             }
         }
 
         // The combined object is expected to have three children, one per LOD, used below.
-        GameObject o = CombineMeshFromArray(go, 3);
+        GameObject bakedRails = CombineMeshFromArray(rails, 3);
 
         Transform completeParent = transform.Find("Complete");
 
         // Old baked children are removed before the new bake is parented.
         for (var i = completeParent.childCount - 1; i >= 0; i--) Destroy(completeParent.GetChild(i).gameObject);
 
-        o.transform.SetParent(completeParent);
+        bakedRails.transform.SetParent(completeParent);
 
         for (int i = 0; i < 3; i++)
         {
-            paintable.GetRenderers[i] = (o.transform.GetChild(i).GetComponent<MeshRenderer>());
+            paintable.GetRenderers[i] = (bakedRails.transform.GetChild(i).GetComponent<MeshRenderer>());
         }
 
         paintable.RefreshPaintMaterialData();
@@ -393,11 +393,11 @@ public class FenceBuilding : Building
         {
             for (int i = 0; i < 3; i++)
             {
-                o.transform.GetChild(i).GetComponent<MeshRenderer>().enabled = false;
+                bakedRails.transform.GetChild(i).GetComponent<MeshRenderer>().enabled = false;
             }
         }
 
-        return o;
+        return bakedRails;
     }
 
     protected void DisablePole(int activeSnapPointID)

@@ -10,11 +10,11 @@ public class FoodWipeCheats : CheatCategory
 
 	public override List<(string, Action)> ReturnActions()
 	{
-		var list = new List<(string, Action)>
+		var actions = new List<(string, Action)>
 		{
 			("ForceWipeNow", ForceWipeNow),
 		};
-		return list;
+		return actions;
 	}
 
 	/// <summary>

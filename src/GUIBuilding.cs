@@ -77,20 +77,20 @@ public class GUIBuilding : GUIWindow
         _info.SetActive(false);
         foreach (var rec in _recipies)
         {
-            var tmp = Instantiate(_buttonPrefab, _content);
+            var buttonObject = Instantiate(_buttonPrefab, _content);
             // The button prefab must have Normal/Text and Highlighted/Text children holding
             // TextCodeToLabel.
-            var lowLabel = tmp.transform.Find("Normal").Find("Text").GetComponent<TextCodeToLabel>();
-            var highLabel = tmp.transform.Find("Highlighted").Find("Text").GetComponent<TextCodeToLabel>();
+            var lowLabel = buttonObject.transform.Find("Normal").Find("Text").GetComponent<TextCodeToLabel>();
+            var highLabel = buttonObject.transform.Find("Highlighted").Find("Text").GetComponent<TextCodeToLabel>();
 
             lowLabel.SetTextCode = rec.name;
             highLabel.SetTextCode = rec.name;
 
-            _buttons.Add(tmp);
-            _recButtons.Add(rec, tmp);
+            _buttons.Add(buttonObject);
+            _recButtons.Add(rec, buttonObject);
 
 
-            var button = tmp.GetComponent<BuildingButton>();
+            var button = buttonObject.GetComponent<BuildingButton>();
             button.GUIBuildings = this;
             button.Recipie = rec;
             button.Init();
@@ -99,7 +99,7 @@ public class GUIBuilding : GUIWindow
 
             // The click reads _currentBuildingRecipe, which must already be set by the button, for
             // example on hover, before the click.
-            tmp.GetComponent<Button>().onClick.AddListener(OnClickRecipie);
+            buttonObject.GetComponent<Button>().onClick.AddListener(OnClickRecipie);
         }
 
         // Category events are hooked before the default is picked, and the default must be set
@@ -213,11 +213,11 @@ public class GUIBuilding : GUIWindow
         // _reqScaff must have at least as many entries as _reqIcons.
         for (int i = 0; i < _reqIcons.Count; i++)
         {
-            Image tmp = _reqIcons[i];
-            SetupInfo(tmp, req_items, i);
+            Image icon = _reqIcons[i];
+            SetupInfo(icon, req_items, i);
 
-            tmp = _reqScaff[i];
-            SetupInfo(tmp, req_scaff, i);
+            icon = _reqScaff[i];
+            SetupInfo(icon, req_scaff, i);
         }
     }
 

@@ -13,11 +13,11 @@ public class TwitterCheats : CheatCategory
 
     public override List<(string, Action)> ReturnActions()
     {
-        List<(string, Action)> result = new List<(string, Action)>();
+        List<(string, Action)> actions = new List<(string, Action)>();
 
-        result.Add(("PushMessageToTwitter", PushMessageToTwitter));
+        actions.Add(("PushMessageToTwitter", PushMessageToTwitter));
 
-        return result;
+        return actions;
     }
 
     void PushMessageToTwitter()
