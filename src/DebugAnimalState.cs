@@ -35,9 +35,8 @@ public class DebugAnimalState : MonoBehaviour
     private void Start()
     {
         _player = Player.Instance.gameObject;
-        // Puts the panel 3 units above the parent animal; this literal matches the unused height
-        // constant above.
-        transform.localPosition = new Vector3(0, 3, 0);
+        // Puts the panel 3 units above the parent animal.
+        transform.localPosition = new Vector3(0, _heightOffset, 0);
     }
 
     private void Update()

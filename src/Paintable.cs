@@ -169,9 +169,9 @@ public class Paintable : MonoBehaviour, ISaveObject
         {
             // Cluster members get the same stroke but do not pass it on further, so there is no
             // loop.
-            foreach(Paintable obj in p_Claster)
+            foreach(Paintable clusterMember in p_Claster)
             {
-                obj.Paint(pm, true);
+                clusterMember.Paint(pm, true);
             }  
          }
        
