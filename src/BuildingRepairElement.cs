@@ -180,33 +180,33 @@ public class BuildingRepairElement : MonoBehaviour
 
     public int CheckNumberToRepair()
     {
-        int num = 0;
+        int brokenCount = 0;
         foreach ((GameObject, bool) tuple in _elementsState)
         {
             if (tuple.Item2 == false)
             {
-                num++;
+                brokenCount++;
             }
         }
 
         // An empty list also counts as completely destroyed, because zero equals zero.
-        CompletelyDestroyed = num == _elementsState.Count;
-        return num;
+        CompletelyDestroyed = brokenCount == _elementsState.Count;
+        return brokenCount;
     }
 
     public float CheckProgress()
     {
-        int num = 0;
+        int repairedCount = 0;
         foreach ((GameObject, bool) tuple in _elementsState)
         {
             if (tuple.Item2 == true)
             {
-                num++;
+                repairedCount++;
             }
         }
 
         // With no pieces this divides zero by zero and returns NaN.
-        return (float)num / (float)_elementsState.Count;
+        return (float)repairedCount / (float)_elementsState.Count;
     }
 
     /// <summary>
@@ -292,9 +292,9 @@ public class BuildingRepairElement : MonoBehaviour
             }
 
             var divider = Requiments[i].Divider > 0 ? Requiments[i].Divider : 1;
-            float num = (float) count / divider;
-            num = Mathf.CeilToInt(num);
-            var it = new Requiment(Requiments[i].Item, (int) num, null, 0);
+            float requiredAmount = (float) count / divider;
+            requiredAmount = Mathf.CeilToInt(requiredAmount);
+            var it = new Requiment(Requiments[i].Item, (int) requiredAmount, null, 0);
             elementsToDestroy[i] = it;
         }
 
@@ -535,13 +535,13 @@ public class BuildingRepairElement : MonoBehaviour
     {
         if (_repairFXGameObject == null)
         {
-            Transform transform = base.transform.parent.Find("RepairFinishedFX_BarnWall");
-            if (transform)
-                this._repairFXGameObject = transform.gameObject;
+            Transform fxTransform = base.transform.parent.Find("RepairFinishedFX_BarnWall");
+            if (fxTransform)
+                this._repairFXGameObject = fxTransform.gameObject;
             else {
-                transform = this.transform.parent.Find("RepairFinishedFX_BarnRoof");
-                if (transform)
-                    this._repairFXGameObject = transform.gameObject;
+                fxTransform = this.transform.parent.Find("RepairFinishedFX_BarnRoof");
+                if (fxTransform)
+                    this._repairFXGameObject = fxTransform.gameObject;
             }
         }
 

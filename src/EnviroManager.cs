@@ -326,11 +326,11 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		}
 		else if (m_fWetness > 0f)
 		{
-			float num = m_cDryOverTemperature.Evaluate(CurrentTemperature);
-			if (num > 0f)
+			float dryingRate = m_cDryOverTemperature.Evaluate(CurrentTemperature);
+			if (dryingRate > 0f)
 			{
 				// There is no lower clamp here, so wetness can fall below 0 by one step.
-				m_fWetness -= num * totalSeconds / (m_fZeroWetnessTimeMinutes * 60f);
+				m_fWetness -= dryingRate * totalSeconds / (m_fZeroWetnessTimeMinutes * 60f);
 			}
 		}
 		// Refreshes only on a visible change, avoiding global shader writes on every tick.
@@ -460,29 +460,29 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		// The rate is 7 degrees per game hour toward the day or night target.
 		if (deltaTimeSpan.TotalHours > 0.0 && deltaTimeSpan.TotalHours < 1.0)
 		{
-			float num = m_fDayTemperature;
+			float targetTemperature = m_fDayTemperature;
 			if (WeatherMakerDayNightCycleManagerScript.Instance && WeatherMakerUtils.IsNight(WeatherMakerDayNightCycleManagerScript.Instance))
 			{
-				num = m_fNightTemperature;
+				targetTemperature = m_fNightTemperature;
 			}
 			// A 0.2 degree dead zone stops the temperature oscillating and stops listeners being
 			// notified on every tick.
-			if (Mathf.Abs(num - m_fCurrentTemperature) > 0.2f)
+			if (Mathf.Abs(targetTemperature - m_fCurrentTemperature) > 0.2f)
 			{
-				if (m_fCurrentTemperature < num)
+				if (m_fCurrentTemperature < targetTemperature)
 				{
 					m_fCurrentTemperature += (float)deltaTimeSpan.TotalSeconds / 3600f * 7f;
-					if (m_fCurrentTemperature > num)
+					if (m_fCurrentTemperature > targetTemperature)
 					{
-						m_fCurrentTemperature = num;
+						m_fCurrentTemperature = targetTemperature;
 					}
 				}
 				else
 				{
 					m_fCurrentTemperature -= (float)deltaTimeSpan.TotalSeconds / 3600f * 7f;
-					if (m_fCurrentTemperature < num)
+					if (m_fCurrentTemperature < targetTemperature)
 					{
-						m_fCurrentTemperature = num;
+						m_fCurrentTemperature = targetTemperature;
 					}
 				}
 				OnTemperatureChanged?.Invoke();
@@ -563,12 +563,12 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 	}
 
 	/// <summary>
-	/// Writes seasonal values into each matching item's shader controller properties. num counts
+	/// Writes seasonal values into each matching item's shader controller properties. changedPropertyCount counts
 	/// the writes so materials are refreshed only when something changed.
 	/// </summary>
 	private void RefreshVegeStudio(float fYearNormalized)
 	{
-		int num = 0;
+		int changedPropertyCount = 0;
 		for (int i = 0; i < m_Infos.Count; i++)
 		{
 			VegetationItemInfoPro vegetationItemInfoPro = m_Infos[i];
@@ -581,11 +581,11 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 					if (serializedControllerProperty.PropertyName == vSGrassSetup.m_sAlphaCutoffPropertyName)
 					{
 						serializedControllerProperty.FloatValue = vSGrassSetup.GetAlphaCutoff(fYearNormalized);
-						num++;
-						bool flag = vSGrassSetup.ShouldBeDisabled(serializedControllerProperty.FloatValue);
-						if (flag != vSGrassSetup.Disabled)
+						changedPropertyCount++;
+						bool shouldBeDisabled = vSGrassSetup.ShouldBeDisabled(serializedControllerProperty.FloatValue);
+						if (shouldBeDisabled != vSGrassSetup.Disabled)
 						{
-							if (flag)
+							if (shouldBeDisabled)
 							{
 								if (!m_VGSToDisable.Contains(vSGrassSetup))
 								{
@@ -607,17 +607,17 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 					else if (serializedControllerProperty.PropertyName == "Dryness")
 					{
 						serializedControllerProperty.FloatValue = vSGrassSetup.GetDryness(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
 					else if (serializedControllerProperty.PropertyName == "HealthyColorTint" || serializedControllerProperty.PropertyName == "TintColor2")
 					{
 						serializedControllerProperty.ColorValue = vSGrassSetup.GetHealthyColor(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
 					else if (serializedControllerProperty.PropertyName == "DryColorTint" || serializedControllerProperty.PropertyName == "TintColor1")
 					{
 						serializedControllerProperty.ColorValue = vSGrassSetup.GetDryColor(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
 				}
 			}
@@ -631,41 +631,41 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 				vegetationItemInfoPro.BillboardSnowAmount = m_fSnowness * 0.8f;
 				for (int k = 0; k < vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList.Count; k++)
 				{
-					SerializedControllerProperty serializedControllerProperty2 = vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k];
-					if (serializedControllerProperty2.PropertyName == "Leafness")
+					SerializedControllerProperty treeControllerProperty = vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k];
+					if (treeControllerProperty.PropertyName == "Leafness")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = vSTreeSetup.GetLeafness(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "Flowerness")
+					else if (treeControllerProperty.PropertyName == "Flowerness")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = vSTreeSetup.GetFlowerness(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "LeafColor1")
+					else if (treeControllerProperty.PropertyName == "LeafColor1")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetLeafColor1(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "LeafColor2")
+					else if (treeControllerProperty.PropertyName == "LeafColor2")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetLeafColor2(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "FlowerColor1")
+					else if (treeControllerProperty.PropertyName == "FlowerColor1")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetFlowerColor1(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "FlowerColor2")
+					else if (treeControllerProperty.PropertyName == "FlowerColor2")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetFlowerColor2(fYearNormalized);
-						num++;
+						changedPropertyCount++;
 					}
-					else if (serializedControllerProperty2.PropertyName == "SnowAmount")
+					else if (treeControllerProperty.PropertyName == "SnowAmount")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = m_fSnowness * 0.7f;
-						num++;
+						changedPropertyCount++;
 					}
 				}
 			}
@@ -674,16 +674,16 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		{
 			m_VSP.EnvironmentSettings.SnowAmount = m_fSnowness;
 		}
-		if (num > 0)
+		if (changedPropertyCount > 0)
 		{
-			// m_VSP is dereferenced unguarded; num can be positive only when infos came from it.
+			// m_VSP is dereferenced unguarded; changedPropertyCount can be positive only when infos came from it.
 			m_VSP.RefreshMaterials();
 		}
 	}
 
 	private void RefreshVegeStudioSnowOnly()
 	{
-		int num = 0;
+		int changedPropertyCount = 0;
 		for (int i = 0; i < m_Infos.Count; i++)
 		{
 			VegetationItemInfoPro vegetationItemInfoPro = m_Infos[i];
@@ -696,7 +696,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 					if (vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[j].PropertyName == "SnowAmount")
 					{
 						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[j].FloatValue = m_fSnowness * 0.7f;
-						num++;
+						changedPropertyCount++;
 					}
 				}
 			}
@@ -704,7 +704,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		if (m_VSP != null)
 		{
 			m_VSP.EnvironmentSettings.SnowAmount = m_fSnowness;
-			if (num > 0)
+			if (changedPropertyCount > 0)
 			{
 				m_VSP.RefreshMaterials();
 			}

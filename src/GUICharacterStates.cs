@@ -115,14 +115,14 @@ public class GUICharacterStates : MonoBehaviour
 
     private void RemoveState(CharacterState state)
     {
-        foreach (var obj in m_StateUIs)
+        foreach (var stateUI in m_StateUIs)
         {
-            if (obj.name == state.name)
+            if (stateUI.name == state.name)
             {
                 // Returning right after Remove avoids continuing the foreach over a list that was
                 // just changed.
-                m_StateUIs.Remove(obj);
-                Destroy(obj);
+                m_StateUIs.Remove(stateUI);
+                Destroy(stateUI);
                 return;
             }
         }
@@ -143,9 +143,9 @@ public class GUICharacterStates : MonoBehaviour
 
             if(hitObject)
             {
-                foreach (var obj in m_StateUIs)
+                foreach (var stateUI in m_StateUIs)
                 {
-                    if(obj == hitObject)
+                    if(stateUI == hitObject)
                     {
                         m_HoveredState = hitObject;
                     }

@@ -44,8 +44,8 @@ public class GUIFullscreenModeDropdown : MonoBehaviour, IReloadLanguageListener
 			itemToAdd.itemIcon = null;
 			itemToAdd.OnItemSelection = new UnityEvent();
 			// Copies the index so each listener keeps its own value and not the final loop value.
-			int num = i;
-			itemToAdd.OnItemSelection.AddListener(() => SetFullscreenMode(num));
+			int modeIndex = i;
+			itemToAdd.OnItemSelection.AddListener(() => SetFullscreenMode(modeIndex));
 			customDropdowns.Add(itemToAdd);
 			
 			fsCounter++;

@@ -249,8 +249,8 @@ public class GUILoadGameList : MonoBehaviour, IControllerNavigationWindow
         List<GUILoadGameListButton> buttons = new List<GUILoadGameListButton>();
 
         //Step 1: create gameObjects & set savePath
-        int num = _quickAccessSave.ListOfSaveInfo.Count;
-        for (int i = 0; i < num; i++)
+        int saveCount = _quickAccessSave.ListOfSaveInfo.Count;
+        for (int i = 0; i < saveCount; i++)
         {
             GameObject button = Instantiate(m_ListButtonPrefab);
             button.transform.SetParent(m_rtList);
@@ -275,7 +275,7 @@ public class GUILoadGameList : MonoBehaviour, IControllerNavigationWindow
 
         // Height assumes 70 units per row and counts every save, including rows dropped by a
         // failed Setup.
-        m_rtList.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, num * 70);
+        m_rtList.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, saveCount * 70);
        
         //Step 2: physically sort gameObjects by most recent date
         buttons.Sort((x,y)=>
@@ -289,10 +289,10 @@ public class GUILoadGameList : MonoBehaviour, IControllerNavigationWindow
         {
             for (int j = 0; j < buttons.Count; j++)
             {
-                Transform transform = m_rtList.GetChild(j);
-                if (buttons[i].transform == transform)
+                Transform listChild = m_rtList.GetChild(j);
+                if (buttons[i].transform == listChild)
                 {
-                    transform.SetSiblingIndex(i);
+                    listChild.SetSiblingIndex(i);
                     break;
                 }
             }

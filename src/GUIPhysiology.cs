@@ -201,10 +201,10 @@ public class GUIPhysiology : MonoBehaviour
             int nHints = LocalizedTexts.GetCount("DreamHint");
             // Picks key DreamHint_0 to DreamHint_(count-1).
             int i = UnityEngine.Random.Range(0, nHints);
-            string text = LocalizedTexts.Get("DreamHint_" + i);
-            if(text.Contains("|"))
+            string hintText = LocalizedTexts.Get("DreamHint_" + i);
+            if(hintText.Contains("|"))
             {
-                string[] parts = text.Split('|');
+                string[] parts = hintText.Split('|');
                 if(parts.Length == 3)
                 {
                     // Indexes parts by hint slot, so m_DreamHints must have no more than three

@@ -31,7 +31,7 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 		Refresh();
 		// Closing waits on the bench's CanCloseUINow, so Escape or the EQ action is ignored while
 		// the bench refuses.
-		if ((Input.GetKeyDown(KeyCode.Escape) || SettingsControls.Instance.IsInputActionDown(SettingsControls.InputAction.EQ)) && (bool)m_Bench && m_Bench.CanCloseUINow())
+		if ((Input.GetKeyDown(KeyCode.Escape) || SettingsControls.Instance.IsInputActionDown(SettingsControls.InputAction.EQ)) && m_Bench && m_Bench.CanCloseUINow())
 		{
 			Close();
 		}
@@ -48,11 +48,11 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 	public override void Close()
 	{
 		base.Close();
-		if ((bool)m_Bench)
+		if (m_Bench)
 		{
 			m_Bench.OnUIClosed();
 		}
-		if ((bool)nl)
+		if (nl)
 		{
 			nl.OnDeactivated();
 		}
@@ -78,8 +78,8 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 				{
 					// Only the text before the first underscore of the recipe name is used as the
 					// localization key.
-					string[] array = currentRecipe.name.Split(new char[1] { '_' });
-					m_ReadyToWork.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(array[0]);
+					string[] nameParts = currentRecipe.name.Split(new char[1] { '_' });
+					m_ReadyToWork.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(nameParts[0]);
 					// FabricationTime is in hours; TimeToStringHM takes seconds, so 1.5 hours
 					// becomes 5400.
 					m_ReadyToWork.transform.Find("Results/FabTimeValue").GetComponent<TextMeshProUGUI>().text = Utils.TimeToStringHM(currentRecipe.FabricationTime * 3600f);
@@ -87,25 +87,25 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 					// more results do not stay visible.
 					for (int i = 0; i < 4; i++)
 					{
-						Transform transform = m_ReadyToWork.transform.Find("Results/Items/Item" + i);
-						if (transform != null)
+						Transform itemSlot = m_ReadyToWork.transform.Find("Results/Items/Item" + i);
+						if (itemSlot != null)
 						{
-							transform.gameObject.SetActive(value: false);
+							itemSlot.gameObject.SetActive(value: false);
 						}
 					}
 					// Slots are found by index with no null check, so a recipe with more results
 					// than the panel has Item slots fails here.
 					for (int j = 0; j < currentRecipe.ResultingItems.Length; j++)
 					{
-						Transform transform2 = m_ReadyToWork.transform.Find("Results/Items/Item" + j);
-						transform2.gameObject.SetActive(value: true);
-						transform2.Find("Icon").GetComponent<Image>().sprite = currentRecipe.ResultingItems[j]._itemData.Icon;
+						Transform itemSlot = m_ReadyToWork.transform.Find("Results/Items/Item" + j);
+						itemSlot.gameObject.SetActive(value: true);
+						itemSlot.Find("Icon").GetComponent<Image>().sprite = currentRecipe.ResultingItems[j]._itemData.Icon;
 						int lootCount = m_Bench.CurrentAnimal.GetLootCount(currentRecipe.ResultingItems[j]._itemData);
-						float num = currentRecipe.ResultingItems[j]._fAmount;
+						float recipeAmount = currentRecipe.ResultingItems[j]._fAmount;
 						// A hungry animal yields half the recipe amount, rounded up: 3 becomes 2;
 						// the animal's loot count is then added on top.
-						int num2 = Mathf.CeilToInt(m_Bench.CurrentAnimal.IsHungry ? (num / 2f) : num);
-						transform2.Find("Amount").GetComponent<TextMeshProUGUI>().text = "" + (num2 + lootCount);
+						int resultAmount = Mathf.CeilToInt(m_Bench.CurrentAnimal.IsHungry ? (recipeAmount / 2f) : recipeAmount);
+						itemSlot.Find("Amount").GetComponent<TextMeshProUGUI>().text = "" + (resultAmount + lootCount);
 					}
 				}
 				else
@@ -117,12 +117,12 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 			}
 			else if (m_Bench.CurrentMode == SlaughterBench.Mode.Progress)
 			{
-				CraftingRecipe currentRecipe2 = m_Bench.CurrentRecipe;
-				if (currentRecipe2 != null)
+				CraftingRecipe currentRecipe = m_Bench.CurrentRecipe;
+				if (currentRecipe != null)
 				{
-					string[] array2 = currentRecipe2.name.Split(new char[1] { '_' });
-					m_Progress.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(array2[0]);
-					m_Progress.transform.Find("Results/FabTimeValue").GetComponent<TextMeshProUGUI>().text = Utils.TimeToStringHM(currentRecipe2.FabricationTime * 3600f);
+					string[] nameParts = currentRecipe.name.Split(new char[1] { '_' });
+					m_Progress.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(nameParts[0]);
+					m_Progress.transform.Find("Results/FabTimeValue").GetComponent<TextMeshProUGUI>().text = Utils.TimeToStringHM(currentRecipe.FabricationTime * 3600f);
 					// While work runs the inventory is closed; on hold it is reopened.
 					GUIManager.Instance.Inventory.Close();
 					m_Progress.transform.Find("Results/Cancel").gameObject.SetActive(value: false);
@@ -139,12 +139,12 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 			}
 			else if (m_Bench.CurrentMode == SlaughterBench.Mode.OnHold)
 			{
-				CraftingRecipe currentRecipe3 = m_Bench.CurrentRecipe;
-				if (currentRecipe3 != null)
+				CraftingRecipe currentRecipe = m_Bench.CurrentRecipe;
+				if (currentRecipe != null)
 				{
-					string[] array3 = currentRecipe3.name.Split(new char[1] { '_' });
-					m_Progress.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(array3[0]);
-					m_Progress.transform.Find("Results/FabTimeValue").GetComponent<TextMeshProUGUI>().text = Utils.TimeToStringHM(currentRecipe3.FabricationTime * 3600f);
+					string[] nameParts = currentRecipe.name.Split(new char[1] { '_' });
+					m_Progress.transform.Find("Results/TopBar/Label").GetComponent<TextMeshProUGUI>().text = LocalizedTexts.Get(nameParts[0]);
+					m_Progress.transform.Find("Results/FabTimeValue").GetComponent<TextMeshProUGUI>().text = Utils.TimeToStringHM(currentRecipe.FabricationTime * 3600f);
 					GUIManager.Instance.Inventory.Open();
 					m_Progress.transform.Find("Results/Cancel").gameObject.SetActive(value: false);
 					m_Progress.transform.Find("Results/Resume").gameObject.SetActive(value: true);
@@ -206,20 +206,20 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 	{
 		if (m_ReadyToWork.activeSelf)
 		{
-			Transform transform = Utils.FindTransform(m_ReadyToWork.transform, "Cancel");
-			nl.Select(transform.GetComponent<ControllerNavigationElement>(), true);
+			Transform cancelButton = Utils.FindTransform(m_ReadyToWork.transform, "Cancel");
+			nl.Select(cancelButton.GetComponent<ControllerNavigationElement>(), true);
 		}
 		else if (m_Progress.activeSelf)
 		{
-			Transform transform2 = Utils.FindTransform(m_Progress.transform, "Cancel");
-			Transform transform3 = Utils.FindTransform(m_Progress.transform, "Resume");
-			if (transform2.gameObject.activeSelf)
+			Transform cancelButton = Utils.FindTransform(m_Progress.transform, "Cancel");
+			Transform resumeButton = Utils.FindTransform(m_Progress.transform, "Resume");
+			if (cancelButton.gameObject.activeSelf)
 			{
-				nl.Select(transform2.GetComponent<ControllerNavigationElement>(), true);
+				nl.Select(cancelButton.GetComponent<ControllerNavigationElement>(), true);
 			}
-			else if (transform3.gameObject.activeSelf)
+			else if (resumeButton.gameObject.activeSelf)
 			{
-				nl.Select(transform3.GetComponent<ControllerNavigationElement>(), true);
+				nl.Select(resumeButton.GetComponent<ControllerNavigationElement>(), true);
 			}
 		}
 	}

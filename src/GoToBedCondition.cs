@@ -26,8 +26,7 @@ public class GoToBedCondition : TutorialCondition
         // The pig is sent to sleep at the same point ShowHomeCondition uses as the home target.
         _pig.GoToSleep(_tutorialDayDirector.PigGoSleepEnd);
         _player.SpeakAbility.Speak("Tutorial_goto_bed");
-        string text = LocalizedTexts.Get("Tutorial_objective_go_to_bed");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        _tutorialGUI.UpdateCurrentObjective(LocalizedTexts.Get("Tutorial_objective_go_to_bed"));
     }
 
     public override void ConditionEnd()
