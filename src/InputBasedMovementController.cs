@@ -325,11 +325,11 @@ public class InputBasedMovementController : MonoBehaviour
 		{
 			Stop();
 		}
-		else if ((bool)GameManager.Instance && GameManager.Instance.CurrentGameState != GameState.Gameplay)
+		else if (GameManager.Instance && GameManager.Instance.CurrentGameState != GameState.Gameplay)
 		{
 			Stop();
 		}
-		else if ((bool)GUIManager.Instance && GUIManager.Instance.IsAnyWindowButEQOpened)
+		else if (GUIManager.Instance && GUIManager.Instance.IsAnyWindowButEQOpened)
 		{
 			Stop();
 		}
@@ -365,10 +365,10 @@ public class InputBasedMovementController : MonoBehaviour
 				// Target height is the ground hit plus half the cast radius plus the hover gap;
 				// with defaults 0.3 and 0.05 that puts the body 0.2 above the hit point.
 				m_vPos.y = m_HitInfo.point.y + 0.5f * m_fSCRadius + m_fSCHoverDistance;
-				float num = m_vPos.y - base.transform.position.y;
+				float stepHeight = m_vPos.y - base.transform.position.y;
 				// Only lifts the body, never lowers it, and only when the rise is at most the step
 				// threshold, so taller obstacles are left to the collider.
-				if (num >= 0f && num <= m_fStepUpThreshold)
+				if (stepHeight >= 0f && stepHeight <= m_fStepUpThreshold)
 				{
 					// A dot above 0.5 means the surface is tilted less than about 60 degrees from
 					// flat; steeper hits set m_bTooSteep instead of snapping.
@@ -543,33 +543,33 @@ public class InputBasedMovementController : MonoBehaviour
 
 	private void MoveAndRotate()
 	{
-		float num = 1f;
-		float num2 = 1f;
-		if ((bool)m_Inventory)
+		float slopeBlockMul = 1f;
+		float inventorySpeedMul = 1f;
+		if (m_Inventory)
 		{
-			num2 = m_Inventory.GetMovementSpeedMul();
+			inventorySpeedMul = m_Inventory.GetMovementSpeedMul();
 		}
 		// Water slows force from 1 down to 0.25; full slowdown is reached at 0.4 submersion, so
 		// 0.2 gives about 0.63.
-		float num3 = Mathf.Lerp(1f, 0.25f, Mathf.Clamp01(m_SubmersionChecker.Submersion * 2.5f));
-		float num4 = 1f;
+		float waterSpeedMul = Mathf.Lerp(1f, 0.25f, Mathf.Clamp01(m_SubmersionChecker.Submersion * 2.5f));
+		float borderMul = 1f;
 		if (_targetDirection != Vector3.zero)
 		{
 			// Blocks pushing into the ground normal when the direction is nearly opposed to it,
 			// with dot below -0.7.
 			if (!m_SubmersionChecker.IsSwimming && Vector3.Dot(_targetDirection.normalized, m_HitInfo.normal) < m_fSlopeBlock)
 			{
-				num = 0f;
+				slopeBlockMul = 0f;
 			}
 			// At the map border, any force with a component against the border direction is
 			// cancelled entirely.
 			if (Player.Instance.IsAtBorder() && Vector3.Dot(_targetDirection.normalized, Player.Instance.GetBorderDir()) < 0f)
 			{
-				num4 = 0f;
+				borderMul = 0f;
 			}
 		}
 		// All multipliers combine by product, so a single zero stops all input force.
-		ForceApplied = _targetDirection * (num * num2 * m_fSpeedModifier * num3 * OldAgeMul * LiftHeavyMul * num4 * CustomModeManager.Instance.GetMovementSpeedMulti);
+		ForceApplied = _targetDirection * (slopeBlockMul * inventorySpeedMul * m_fSpeedModifier * waterSpeedMul * OldAgeMul * LiftHeavyMul * borderMul * CustomModeManager.Instance.GetMovementSpeedMulti);
 		if (m_bJumping)
 		{
 			ForceApplied += Vector3.up * m_fJumpForce;
@@ -630,29 +630,29 @@ public class InputBasedMovementController : MonoBehaviour
 
 	private float GetForceSlopeMultiplier()
 	{
-		float num = 1f;
+		float sprintFactor = 1f;
 		if (_sprintButtonBeeingHeld)
 		{
-			num = -2f;
+			sprintFactor = -2f;
 		}
 		// Samples the ground 0.1 ahead along the move direction from 2 above, with a 2.5 reach.
 		Vector3 origin = base.transform.position + 2f * Vector3.up + _targetDirection.normalized * 0.1f;
-		Vector3 vector = Vector3.up;
+		Vector3 groundNormal = Vector3.up;
 		if (Physics.Raycast(origin, Vector3.down, out var hitInfo, 2.5f, _walkable))
 		{
-			vector = hitInfo.normal;
+			groundNormal = hitInfo.normal;
 		}
 		// Negative dot means moving into the slope, uphill; positive means downhill.
-		float num2 = Vector3.Dot(vector, _targetDirection.normalized);
-		if (num2 < 0f)
+		float slopeDot = Vector3.Dot(groundNormal, _targetDirection.normalized);
+		if (slopeDot < 0f)
 		{
 			// Sprinting flips the sign, so uphill force is reduced rather than boosted; with dot
 			// -0.5 and multiplier 2 that is 1 + 1 = 2 walking, or 1 - 2 = -1 sprinting.
-			return 1f + Mathf.Abs(num2) * _goingUpForceMultiplier * num;
+			return 1f + Mathf.Abs(slopeDot) * _goingUpForceMultiplier * sprintFactor;
 		}
-		if (num2 > 0f)
+		if (slopeDot > 0f)
 		{
-			return _goingDownForceMultiplier - Mathf.Abs(num2) * _goingDownForceMultiplier * num;
+			return _goingDownForceMultiplier - Mathf.Abs(slopeDot) * _goingDownForceMultiplier * sprintFactor;
 		}
 		return 1f;
 	}

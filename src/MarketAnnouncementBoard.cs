@@ -14,8 +14,8 @@ public class MarketAnnouncementBoard : MonoBehaviour, IInteractive
 	private void Awake()
 	{
 		// Built once and reused, so each query adds the same instance.
-		Interaction item = new Interaction("Check", typeof(WatchMarketBoardActivity), base.gameObject);
-		_result.Add(item);
+		Interaction checkInteraction = new Interaction("Check", typeof(WatchMarketBoardActivity), base.gameObject);
+		_result.Add(checkInteraction);
 	}
 
 	private void Start()

@@ -64,7 +64,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		}
 		else
 		{
-			((Component)_marketDebug).gameObject.SetActive(false);
+			_marketDebug.gameObject.SetActive(false);
 		}
 		// New games roll prices here; loaded games roll them in OnPostLoad only when
 		// LoadInformation never ran.
@@ -82,8 +82,8 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		instance.OnNewYear = (Action)Delegate.Combine(instance.OnNewYear, new Action(GeneratePricesForNewYear));
 		TimeController instance2 = TimeController.Instance;
 		instance2.OnNewTimePeriod = (Action)Delegate.Combine(instance2.OnNewTimePeriod, new Action(RefreshPriceImpactForAllProducts));
-		SaveFileManager instance3 = SaveFileManager.Instance;
-		instance3.OnPostLoad = (Action)Delegate.Combine(instance3.OnPostLoad, (Action)delegate
+		SaveFileManager saveFileManager = SaveFileManager.Instance;
+		saveFileManager.OnPostLoad = (Action)Delegate.Combine(saveFileManager.OnPostLoad, (Action)delegate
 		{
 			if (SaveFileManager.StartGameFromLoad && !_loadedBySave)
 			{
@@ -151,8 +151,8 @@ public class MarketManager : MonoBehaviour, ISaveManager
 	/// </summary>
 	public bool GetIsPriceGreen(ItemData itemData)
 	{
-		float num = 0.65f;
-		if ((float)GetCurrentPriceForItemData(itemData) >= (float)itemData.Price * num)
+		float greenThreshold = 0.65f;
+		if (GetCurrentPriceForItemData(itemData) >= itemData.Price * greenThreshold)
 		{
 			return true;
 		}
@@ -161,8 +161,8 @@ public class MarketManager : MonoBehaviour, ISaveManager
 
 	public bool GetIsPriceDoubleDown(ItemData itemData)
 	{
-		float num = 0.525f;
-		if ((float)GetCurrentPriceForItemData(itemData) <= (float)itemData.Price * num)
+		float doubleDownThreshold = 0.525f;
+		if (GetCurrentPriceForItemData(itemData) <= itemData.Price * doubleDownThreshold)
 		{
 			return true;
 		}
@@ -171,8 +171,8 @@ public class MarketManager : MonoBehaviour, ISaveManager
 
 	public bool GetIsPriceDoubleUp(ItemData itemData)
 	{
-		float num = 0.775f;
-		if ((float)GetCurrentPriceForItemData(itemData) >= (float)itemData.Price * num)
+		float doubleUpThreshold = 0.775f;
+		if (GetCurrentPriceForItemData(itemData) >= itemData.Price * doubleUpThreshold)
 		{
 			return true;
 		}
@@ -185,7 +185,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		int i = _products.FindIndex((ProductData x) => x.GetItemData.Name == itemData.Name);
 		if (i == -1)
 		{
-			Debug.LogError((object)("On sold: no itemData in database products: " + itemData.Name));
+			Debug.LogError("On sold: no itemData in database products: " + itemData.Name);
 		}
 		else
 		{
@@ -219,12 +219,11 @@ public class MarketManager : MonoBehaviour, ISaveManager
 	/// </summary>
 	private void CheckIngredientsAndAddToBase(Ingredient[] ings)
 	{
-		Ingredient[] array = ings;
-		foreach (Ingredient item in array)
+		foreach (Ingredient ingredient in ings)
 		{
-			if (!_products.Exists((ProductData x) => x.GetItemData.Name == item._itemData.Name))
+			if (!_products.Exists((ProductData x) => x.GetItemData.Name == ingredient._itemData.Name))
 			{
-				_products.Add(new ProductData(item._itemData));
+				_products.Add(new ProductData(ingredient._itemData));
 			}
 		}
 	}
@@ -257,10 +256,10 @@ public class MarketManager : MonoBehaviour, ISaveManager
 
 	public void RefreshPriceImpactForAllProducts()
 	{
-		TimeController instance = TimeController.Instance;
+		TimeController timeController = TimeController.Instance;
 		// Skips the first period after loading when it matches the saved period, so impact is not
 		// applied twice; the marker then clears.
-		if (LoadedSeasonID.Item1 == instance.CurrentTimePeriodID && LoadedSeasonID.Item2 == instance.CurrentDate.Year)
+		if (LoadedSeasonID.Item1 == timeController.CurrentTimePeriodID && LoadedSeasonID.Item2 == timeController.CurrentDate.Year)
 		{
 			LoadedSeasonID = (-1, -1);
 			return;
@@ -279,7 +278,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 	/// </summary>
 	public string SaveInformation()
 	{
-		if (!((Component)this).gameObject.activeSelf)
+		if (!gameObject.activeSelf)
 		{
 			return null;
 		}
@@ -303,21 +302,21 @@ public class MarketManager : MonoBehaviour, ISaveManager
 			GeneratePricesForNewYear();
 			return;
 		}
-		string[] array = info.Split('&');
+		string[] sections = info.Split('&');
 		try
 		{
-			_playerCheckedBoard = bool.Parse(array[0]);
-			for (int i = 1; i < array.Length; i++)
+			_playerCheckedBoard = bool.Parse(sections[0]);
+			for (int i = 1; i < sections.Length; i++)
 			{
-				string[] array2 = array[i].Split('|');
-				string itemDataName = array2[0];
+				string[] productFields = sections[i].Split('|');
+				string itemDataName = productFields[0];
 				ProductData productData = _products.Find((ProductData x) => x.GetItemData.Name == itemDataName);
 				if (productData != null)
 				{
-					productData.SetCurrImpact = Utils.GetFloat(array2[1]);
-					productData.SetImpactFromLastSeason = Utils.GetFloat(array2[2]);
-					productData.SetPriceMask = byte.Parse(array2[3]);
-					productData.SetPriceMod = byte.Parse(array2[4]);
+					productData.SetCurrImpact = Utils.GetFloat(productFields[1]);
+					productData.SetImpactFromLastSeason = Utils.GetFloat(productFields[2]);
+					productData.SetPriceMask = byte.Parse(productFields[3]);
+					productData.SetPriceMod = byte.Parse(productFields[4]);
 					productData.RefreshPrice();
 					productData.CalculateLastSeasonPrice();
 				}

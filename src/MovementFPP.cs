@@ -109,11 +109,11 @@ public class MovementFPP : MonoBehaviour
                 this.m_RB.AddForce(this.m_vForward * this.m_vMovement.z * this.m_fMoveForce * this.m_fRunForceMul);
             }
         }
-        Vector3 vector = this.m_RB.velocity;
-        vector.y = 0f;
+        Vector3 horizontalVelocity = this.m_RB.velocity;
+        horizontalVelocity.y = 0f;
         // Horizontal speed under 0.1 is set to zero so the body does not creep. The vertical speed
         // is kept.
-        if (vector.magnitude < 0.1f)
+        if (horizontalVelocity.magnitude < 0.1f)
         {
             Vector3 velocity = this.m_RB.velocity;
             velocity.z = (velocity.x = 0f);
@@ -122,12 +122,12 @@ public class MovementFPP : MonoBehaviour
         else
         {
             // Drag grows with speed, e.g. 2 m/s with m_fMoveDrag 20 gives 40 N backwards.
-            Vector3 force = -vector * this.m_fMoveDrag;
+            Vector3 force = -horizontalVelocity * this.m_fMoveDrag;
             this.m_RB.AddForce(force);
         }
-        Quaternion quaternion = Quaternion.LookRotation(this.m_vForward, Vector3.up);
+        Quaternion targetRotation = Quaternion.LookRotation(this.m_vForward, Vector3.up);
         // Turns toward the camera heading by a fraction each step, e.g. 3 × 0.02 s = 6 %.
-        this.m_RB.MoveRotation(Quaternion.Lerp(this.m_RB.rotation, quaternion, Time.fixedDeltaTime * this.m_fAgility));
+        this.m_RB.MoveRotation(Quaternion.Lerp(this.m_RB.rotation, targetRotation, Time.fixedDeltaTime * this.m_fAgility));
     }
 
     private void SetActive(bool s)

@@ -17,35 +17,35 @@ public class OpeningItemContainerActivity : Activity
 	{
 		base.StartActivity(interaction);
 		_openingContainerActivityPreset = ActivityPreset as OpeningItemContainerActivityPreset;
-		RandomLoot component = interaction.InteractionTarget.GetComponent<RandomLoot>();
-		if ((bool)component)
+		RandomLoot randomLoot = interaction.InteractionTarget.GetComponent<RandomLoot>();
+		if (randomLoot)
 		{
 			// Both achievements are checked before the window opens, so they unlock on the first
 			// look, whether or not anything is taken.
-			if (!component.GetCheckedRingOnce && component.GetChestWithRing)
+			if (!randomLoot.GetCheckedRingOnce && randomLoot.GetChestWithRing)
 			{
 				AchievementsManager.Instance.UnlockAchievement(AchievementNames.ChurchRaider);
 			}
-			AIBear getBearConnected = component.GetBearConnected;
-			if ((bool)getBearConnected && getBearConnected.gameObject.activeSelf && getBearConnected.GetComponent<AIHealth>().StateHealth == AIHealth.HealthState.Healthy)
+			AIBear connectedBear = randomLoot.GetBearConnected;
+			if (connectedBear && connectedBear.gameObject.activeSelf && connectedBear.GetComponent<AIHealth>().StateHealth == AIHealth.HealthState.Healthy)
 			{
 				AchievementsManager.Instance.UnlockAchievement(AchievementNames.BearsBestFriend);
 			}
 		}
-		string text = "";
+		string containerName = "";
 		m_Item = interaction.InteractionTarget.GetComponent<Item>();
 		string containerLevelRepresentation = "";
-		if ((bool)m_Item)
+		if (m_Item)
 		{
 			m_Item.PlayAudioOnOpen();
 			_itemContainer = m_Item.ItemContainer;
 			if (m_Item.UseCustomContainerName)
 			{
-				text = m_Item.CustomContainerName;
+				containerName = m_Item.CustomContainerName;
 			}
 			else
 			{
-				text = m_Item.ItemData.Name;
+				containerName = m_Item.ItemData.Name;
 			}
 			// Container levels 1-5 are shown as Roman numerals after the name. Any other level
 			// shows no suffix.
@@ -67,33 +67,33 @@ public class OpeningItemContainerActivity : Activity
 				containerLevelRepresentation = " V";
 				break;
 			}
-			AINPC component2 = m_Item.GetComponent<AINPC>();
-			if (component2 != null)
+			AINPC npc = m_Item.GetComponent<AINPC>();
+			if (npc != null)
 			{
-				component2.OnRelationsEvent(AINPC.RelationsEvent.PlayerLootedMe);
+				npc.OnRelationsEvent(AINPC.RelationsEvent.PlayerLootedMe);
 			}
 		}
 		else
 		{
-			ItemStack component3 = interaction.InteractionTarget.GetComponent<ItemStack>();
-			if ((bool)component3)
+			ItemStack itemStack = interaction.InteractionTarget.GetComponent<ItemStack>();
+			if (itemStack)
 			{
-				_itemContainer = component3.ItemContainer;
-				text = component3.ItemStackName;
+				_itemContainer = itemStack.ItemContainer;
+				containerName = itemStack.ItemStackName;
 			}
 		}
-		GUIManager instance = GUIManager.Instance;
-		instance.Inventory.Open();
-		instance.GUIContainerWindow.Open();
-		instance.GUIContainerWindow.SetContainerUIAlignment(GUIContainerWindow.Alignment.UpperRight);
-		instance.GUIContainerWindow.Initialize(_itemContainer, text, containerLevelRepresentation);
-		ControllerNavigation component4 = instance.GUIContainerWindow.GetComponent<ControllerNavigation>();
+		GUIManager guiManager = GUIManager.Instance;
+		guiManager.Inventory.Open();
+		guiManager.GUIContainerWindow.Open();
+		guiManager.GUIContainerWindow.SetContainerUIAlignment(GUIContainerWindow.Alignment.UpperRight);
+		guiManager.GUIContainerWindow.Initialize(_itemContainer, containerName, containerLevelRepresentation);
+		ControllerNavigation containerNavigation = guiManager.GUIContainerWindow.GetComponent<ControllerNavigation>();
 		// Controller focus moves from the inventory to the container window so the gamepad
 		// navigates the loot first.
-		instance.Inventory.NavTarget = component4;
-		instance.Inventory.GetComponent<ControllerNavigation>().OnDeactivateDelayed();
-		component4.OnActivated();
-		instance.OnLastWindowCloseEvent = (Action)System.Delegate.Combine(instance.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
+		guiManager.Inventory.NavTarget = containerNavigation;
+		guiManager.Inventory.GetComponent<ControllerNavigation>().OnDeactivateDelayed();
+		containerNavigation.OnActivated();
+		guiManager.OnLastWindowCloseEvent = (Action)System.Delegate.Combine(guiManager.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
 	}
 
 	public override void EndActivity()
@@ -101,14 +101,14 @@ public class OpeningItemContainerActivity : Activity
 		base.EndActivity();
 		// The camera is left alone if a gun profile is active, so aiming is not reset by closing a
 		// container.
-		if ((bool)_openingContainerActivityPreset && (bool)_openingContainerActivityPreset.CustomCameraProfile && !CameraController.Instance.CurrentCameraProfile.name.Contains("Gun"))
+		if (_openingContainerActivityPreset && _openingContainerActivityPreset.CustomCameraProfile && !CameraController.Instance.CurrentCameraProfile.name.Contains("Gun"))
 		{
 			CameraController.Instance.ResetToDefault();
 		}
-		GUIManager instance = GUIManager.Instance;
+		GUIManager guiManager = GUIManager.Instance;
 		// Removal has to match the Combine in StartActivity, or the handler would call EndActivity
 		// on a destroyed component.
-		instance.OnLastWindowCloseEvent = (Action)System.Delegate.Remove(instance.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
+		guiManager.OnLastWindowCloseEvent = (Action)System.Delegate.Remove(guiManager.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
 		UnityEngine.Object.Destroy(this);
 	}
 

@@ -146,17 +146,17 @@ public class Physiology : MonoBehaviour
 		//update list
 		for (int i = _flameAbles.Count - 1; i >= 0; --i)
 		{
-			Flameable obj = _flameAbles[i];
+			Flameable flameable = _flameAbles[i];
 
-			if (!obj.IsOnFire)
+			if (!flameable.IsOnFire)
 			{
-				_flameAbles.Remove(obj);
+				_flameAbles.Remove(flameable);
 			}
 		}
 
 		// The break means damage is dealt once per frame, however many burning objects are
 		// touching.
-		foreach (var obj in _flameAbles)
+		foreach (var flameable in _flameAbles)
 		{
 			_health.DealDamage(Health.DamageMode.Thermal, 10.0f * Time.deltaTime);
 			break;

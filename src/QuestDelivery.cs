@@ -56,7 +56,7 @@ public class QuestDelivery : Quest
 
     {
 
-        string str = "";
+        string stats = "";
 
 
 
@@ -71,7 +71,7 @@ public class QuestDelivery : Quest
                 Ingredient ing = m_MyData.GetItemToCollect(i);
 
                 // Progress counts only the backpack, not items nearby.
-                str += LocalizedTexts.Get(ing._itemData.name) + "  " + Player.Instance.Inventory.GetNumberOfItemsInBackpack(ing._itemData) + " / "  + (int)ing._fAmount + "<br>";
+                stats += LocalizedTexts.Get(ing._itemData.name) + "  " + Player.Instance.Inventory.GetNumberOfItemsInBackpack(ing._itemData) + " / "  + (int)ing._fAmount + "<br>";
 
             }
 
@@ -79,7 +79,7 @@ public class QuestDelivery : Quest
 
 
 
-        return str;
+        return stats;
 
     }
 
@@ -533,9 +533,9 @@ public class QuestDelivery : Quest
 
             {
 
-                int num = stack.GetNumberOfItems(ing._itemData);
+                int iStackCount = stack.GetNumberOfItems(ing._itemData);
 
-                if (num > 0)
+                if (iStackCount > 0)
 
                 {
 
@@ -543,11 +543,11 @@ public class QuestDelivery : Quest
                     // 0.
                     int num2Take = iCountToGet;
 
-                    if (num2Take > num)
+                    if (num2Take > iStackCount)
 
                     {
 
-                        num2Take = num;
+                        num2Take = iStackCount;
 
                     }
 
