@@ -23,13 +23,13 @@ public class QuestDrunkRideAnimal : Quest
 
         {
 
-            int val = 0;
+            int reportedTime = 0;
 
-            if(int.TryParse(sData, out val))
+            if(int.TryParse(sData, out reportedTime))
 
             {
 
-                int newVal = val;
+                int newVal = reportedTime;
 
                 if(newVal > m_iRequiredTime)
 

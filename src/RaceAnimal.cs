@@ -84,7 +84,7 @@ public class RaceAnimal : Race
 		base.SetupDrivers();
 
 		// npc setup
-		GameObject npcAnimal = (GameObject)Instantiate(m_AnimalPrefabs[0]);
+		GameObject npcAnimal = Instantiate(m_AnimalPrefabs[0]);
 		npcAnimal.name = "Racing_Animal_NPC";
 		npcAnimal.transform.position = m_tOpponentStart.position;
 		npcAnimal.transform.rotation = m_tOpponentStart.rotation;

@@ -102,17 +102,17 @@ public class Rope : MonoBehaviour
         if (!_isEnabled) HP = _maxhp;
 
         float blend = HP / _maxhp;
-        Color res = Color.Lerp(Color.red, new Color(0.8f, 0.8f, 0.8f), blend);
+        Color ropeColor = Color.Lerp(Color.red, new Color(0.8f, 0.8f, 0.8f), blend);
         // Reading .material gives a per-renderer instance, so these colour changes affect only
         // this rope.
         Material mat = _meshRendererRope.material;
 
-        Vector3 res2 = Vector3.Lerp(_clampRed, _clampGrey, blend);
+        Vector3 minColor = Vector3.Lerp(_clampRed, _clampGrey, blend);
 
-        mat.SetColor("_Color", res);
-        mat.SetFloat("_MinR", res2.x);
-        mat.SetFloat("_MinG", res2.y);
-        mat.SetFloat("_MinB", res2.z);
+        mat.SetColor("_Color", ropeColor);
+        mat.SetFloat("_MinR", minColor.x);
+        mat.SetFloat("_MinG", minColor.y);
+        mat.SetFloat("_MinB", minColor.z);
 
         _meshRendererRope.material = mat;
     }
@@ -143,11 +143,11 @@ public class Rope : MonoBehaviour
 
         // Divides the span into childCount minus 1 segments; needs at least two children, and
         // _begin and _end must be set first.
-        Vector3 num = (_end.transform.position - _begin.transform.position) / (transform.childCount - 1);
+        Vector3 segmentStep = (_end.transform.position - _begin.transform.position) / (transform.childCount - 1);
 
         for (int i = 1; i < transform.childCount - 1; i++)
         {
-            Vector3 tPos = _begin.transform.position + (i * num);
+            Vector3 tPos = _begin.transform.position + (i * segmentStep);
             float disBetweenPoints = Vector3.Distance(_fishingRodEnd.transform.position, _fishingRodStart.transform.position);
             float distance = Vector3.Distance(transform.GetChild(i).transform.position, _fishingRodEnd.transform.position) / disBetweenPoints;
             float curveVal = Curve.Evaluate(distance);

@@ -131,7 +131,7 @@ public class SendInfoAnalytics : MonoBehaviour, ISaveManager
     public void LoadInformation(string info)
     {
         string[] ldata = info.Split('|');
-        int num = ldata.Length;
+        int fieldCount = ldata.Length;
 
         Utils.CheckParamWithIndex(ref _numberOfSeasonsForLogs, ldata, 0);
         Utils.CheckParamWithIndex(ref _sumOfIncomePerSeason, ldata, 1);

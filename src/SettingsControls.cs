@@ -199,9 +199,9 @@ public class SettingsControls
         if (File.Exists(m_sExternalPath + m_sExternalFilename))
         {
             StreamReader sr = new StreamReader(m_sExternalPath + m_sExternalFilename);
-            string str = sr.ReadToEnd();
+            string json = sr.ReadToEnd();
 
-            SettingsControlsData data = JsonUtility.FromJson<SettingsControlsData>(str);
+            SettingsControlsData data = JsonUtility.FromJson<SettingsControlsData>(json);
             Load(data);
 
             return true;

@@ -36,7 +36,6 @@ public class ShowHomeCondition : TutorialCondition
         _player.Physiology.ForceEnergy(25f);
         _tutorialDayDirector.MakeInteractiveHouseDoors(true);
 
-        string text = LocalizedTexts.Get("Tutorial_enter_home");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        _tutorialGUI.UpdateCurrentObjective(LocalizedTexts.Get("Tutorial_enter_home"));
     }
 }
