@@ -282,10 +282,10 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		for (int i = 0; i < m_Infos.Count; i++)
 		{
 			VegetationItemInfoPro vegetationItemInfoPro = m_Infos[i];
-			SeasonVSGrassSetup vSGrassSetup = GetVSGrassSetup(vegetationItemInfoPro.Name);
-			if (vSGrassSetup != null)
+			SeasonVSGrassSetup grassSetup = GetVSGrassSetup(vegetationItemInfoPro.Name);
+			if (grassSetup != null)
 			{
-				vSGrassSetup.Disabled = !vegetationItemInfoPro.EnableRuntimeSpawn;
+				grassSetup.Disabled = !vegetationItemInfoPro.EnableRuntimeSpawn;
 			}
 		}
 	}
@@ -386,8 +386,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		Shader.SetGlobalVector("_Global_WetnessParams", new Vector2(0f, m_fWetness * 0.8f));
 		Shader.SetGlobalFloat("_Global_PuddleParams", m_fWetness);
 		Shader.SetGlobalFloat("_Global_RainIntensity", m_WM_RainEffect.Intensity);
-		MaterialWetness[] matWetnesses = m_MatWetnesses;
-		foreach (MaterialWetness materialWetness in matWetnesses)
+		foreach (MaterialWetness materialWetness in m_MatWetnesses)
 		{
 			materialWetness.SetWetness(m_fWetness);
 		}
@@ -400,8 +399,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 			Debug.Log("RefreshSnowness " + m_fSnowness);
 		}
 		Shader.SetGlobalFloat("_Global_SnowLevel", m_fSnowness);
-		MaterialSnowness[] matSnownesses = m_MatSnownesses;
-		foreach (MaterialSnowness materialSnowness in matSnownesses)
+		foreach (MaterialSnowness materialSnowness in m_MatSnownesses)
 		{
 			materialSnowness.SetSnowness(m_fSnowness);
 		}
@@ -423,8 +421,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		// Divides by 356, not 365, so days above 356 give t slightly over 1; curves and gradients
 		// evaluated past 1 usually clamp.
 		float t = (float)m_iDayOfYear / 356f;
-		SeasonPlantSetup[] seasonPlantSetups = m_SeasonPlantSetups;
-		foreach (SeasonPlantSetup seasonPlantSetup in seasonPlantSetups)
+		foreach (SeasonPlantSetup seasonPlantSetup in m_SeasonPlantSetups)
 		{
 			seasonPlantSetup.Apply(t);
 		}
@@ -551,8 +548,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 				m_VSP.ClearCache(info.VegetationItemID);
 			}
 		}
-		SeasonPlantSetup[] seasonPlantSetups = m_SeasonPlantSetups;
-		foreach (SeasonPlantSetup seasonPlantSetup in seasonPlantSetups)
+		foreach (SeasonPlantSetup seasonPlantSetup in m_SeasonPlantSetups)
 		{
 			seasonPlantSetup.OnRestore();
 		}
@@ -572,60 +568,60 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		for (int i = 0; i < m_Infos.Count; i++)
 		{
 			VegetationItemInfoPro vegetationItemInfoPro = m_Infos[i];
-			SeasonVSGrassSetup vSGrassSetup = GetVSGrassSetup(vegetationItemInfoPro.Name);
-			if (vSGrassSetup != null)
+			SeasonVSGrassSetup grassSetup = GetVSGrassSetup(vegetationItemInfoPro.Name);
+			if (grassSetup != null)
 			{
 				for (int j = 0; j < vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList.Count; j++)
 				{
 					SerializedControllerProperty serializedControllerProperty = vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[j];
-					if (serializedControllerProperty.PropertyName == vSGrassSetup.m_sAlphaCutoffPropertyName)
+					if (serializedControllerProperty.PropertyName == grassSetup.m_sAlphaCutoffPropertyName)
 					{
-						serializedControllerProperty.FloatValue = vSGrassSetup.GetAlphaCutoff(fYearNormalized);
+						serializedControllerProperty.FloatValue = grassSetup.GetAlphaCutoff(fYearNormalized);
 						changedPropertyCount++;
-						bool shouldBeDisabled = vSGrassSetup.ShouldBeDisabled(serializedControllerProperty.FloatValue);
-						if (shouldBeDisabled != vSGrassSetup.Disabled)
+						bool shouldBeDisabled = grassSetup.ShouldBeDisabled(serializedControllerProperty.FloatValue);
+						if (shouldBeDisabled != grassSetup.Disabled)
 						{
 							if (shouldBeDisabled)
 							{
-								if (!m_VGSToDisable.Contains(vSGrassSetup))
+								if (!m_VGSToDisable.Contains(grassSetup))
 								{
-									m_VGSToDisable.Add(vSGrassSetup);
+									m_VGSToDisable.Add(grassSetup);
 								}
 							}
 							else
 							{
-								if (m_VGSToEnable.Contains(vSGrassSetup))
+								if (m_VGSToEnable.Contains(grassSetup))
 								{
 									// A queued enable skips the rest of this item's properties for
 									// the current refresh.
 									continue;
 								}
-								m_VGSToEnable.Add(vSGrassSetup);
+								m_VGSToEnable.Add(grassSetup);
 							}
 						}
 					}
 					else if (serializedControllerProperty.PropertyName == "Dryness")
 					{
-						serializedControllerProperty.FloatValue = vSGrassSetup.GetDryness(fYearNormalized);
+						serializedControllerProperty.FloatValue = grassSetup.GetDryness(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (serializedControllerProperty.PropertyName == "HealthyColorTint" || serializedControllerProperty.PropertyName == "TintColor2")
 					{
-						serializedControllerProperty.ColorValue = vSGrassSetup.GetHealthyColor(fYearNormalized);
+						serializedControllerProperty.ColorValue = grassSetup.GetHealthyColor(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (serializedControllerProperty.PropertyName == "DryColorTint" || serializedControllerProperty.PropertyName == "TintColor1")
 					{
-						serializedControllerProperty.ColorValue = vSGrassSetup.GetDryColor(fYearNormalized);
+						serializedControllerProperty.ColorValue = grassSetup.GetDryColor(fYearNormalized);
 						changedPropertyCount++;
 					}
 				}
 			}
-			SeasonVSTreeSetup vSTreeSetup = GetVSTreeSetup(vegetationItemInfoPro.Name);
-			if (vSTreeSetup != null)
+			SeasonVSTreeSetup treeSetup = GetVSTreeSetup(vegetationItemInfoPro.Name);
+			if (treeSetup != null)
 			{
-				vegetationItemInfoPro.BillboardLeafness = vSTreeSetup.GetLeafness(fYearNormalized);
-				vegetationItemInfoPro.BillboardLeavesColor = vSTreeSetup.GetBillboardColor(fYearNormalized);
+				vegetationItemInfoPro.BillboardLeafness = treeSetup.GetLeafness(fYearNormalized);
+				vegetationItemInfoPro.BillboardLeavesColor = treeSetup.GetBillboardColor(fYearNormalized);
 				vegetationItemInfoPro.BillboardSnowColor = m_cSnowColor;
 				// Billboards get 80% of the snow value and tree shaders 70%.
 				vegetationItemInfoPro.BillboardSnowAmount = m_fSnowness * 0.8f;
@@ -634,32 +630,32 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 					SerializedControllerProperty treeControllerProperty = vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k];
 					if (treeControllerProperty.PropertyName == "Leafness")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = vSTreeSetup.GetLeafness(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = treeSetup.GetLeafness(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "Flowerness")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = vSTreeSetup.GetFlowerness(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].FloatValue = treeSetup.GetFlowerness(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "LeafColor1")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetLeafColor1(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = treeSetup.GetLeafColor1(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "LeafColor2")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetLeafColor2(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = treeSetup.GetLeafColor2(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "FlowerColor1")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetFlowerColor1(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = treeSetup.GetFlowerColor1(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "FlowerColor2")
 					{
-						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = vSTreeSetup.GetFlowerColor2(fYearNormalized);
+						vegetationItemInfoPro.ShaderControllerSettings.ControlerPropertyList[k].ColorValue = treeSetup.GetFlowerColor2(fYearNormalized);
 						changedPropertyCount++;
 					}
 					else if (treeControllerProperty.PropertyName == "SnowAmount")
@@ -717,8 +713,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 	/// </summary>
 	private SeasonVSGrassSetup GetVSGrassSetup(string sName)
 	{
-		SeasonVSGrassSetup[] seasonVSGrassSetups = m_SeasonVSGrassSetups;
-		foreach (SeasonVSGrassSetup seasonVSGrassSetup in seasonVSGrassSetups)
+		foreach (SeasonVSGrassSetup seasonVSGrassSetup in m_SeasonVSGrassSetups)
 		{
 			if (seasonVSGrassSetup.name == sName)
 			{
@@ -730,8 +725,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 
 	private SeasonVSTreeSetup GetVSTreeSetup(string sName)
 	{
-		SeasonVSTreeSetup[] seasonVSTreeSetups = m_SeasonVSTreeSetups;
-		foreach (SeasonVSTreeSetup seasonVSTreeSetup in seasonVSTreeSetups)
+		foreach (SeasonVSTreeSetup seasonVSTreeSetup in m_SeasonVSTreeSetups)
 		{
 			if (seasonVSTreeSetup.name == sName)
 			{

@@ -201,7 +201,7 @@ public class GUIRacing : GUIWindow
     {
         // Looks up the opponent before the checks, so the lookup runs even when an earlier check
         // fails.
-        AINPC name = NPCDelayedBuffer.Instance.GetNPCByName(m_Race.GetNPCName, true).GetComponent<AINPC>();
+        AINPC opponent = NPCDelayedBuffer.Instance.GetNPCByName(m_Race.GetNPCName, true).GetComponent<AINPC>();
         // Checks follow a fixed order and only the first failing one is spoken: stimpacks,
         // cooldown, entry fee, then whether the opponent is active.
         if(!m_Race.IsPlayerPrepared())
@@ -219,7 +219,7 @@ public class GUIRacing : GUIWindow
             // Player has not enough entry fee
             Player.Instance.SpeakAbility.Speak("Racing_EntryFee");
         }
-        else if(!name.gameObject.activeSelf)
+        else if(!opponent.gameObject.activeSelf)
         {
             // Racer is not activated
             Player.Instance.SpeakAbility.Speak("NPC_Is_Not_Avaiable");

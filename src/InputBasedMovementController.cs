@@ -736,10 +736,10 @@ public class InputBasedMovementController : MonoBehaviour
 		base.transform.position = m_vPreSitPoint;
 		m_bSitting = false;
 		// Assumes a sit point is set; the seat is released only if one is found in its parents.
-		FurnitureSeat componentInParent = m_tSitPoint.GetComponentInParent<FurnitureSeat>();
-		if (componentInParent != null)
+		FurnitureSeat seat = m_tSitPoint.GetComponentInParent<FurnitureSeat>();
+		if (seat != null)
 		{
-			componentInParent.Release();
+			seat.Release();
 		}
 		m_tSitPoint = null;
 		_rigidbody.isKinematic = false;
