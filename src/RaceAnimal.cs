@@ -307,9 +307,9 @@ public class RaceAnimal : Race
 
 	public override int OnGateTriggeredBy(RaceGate gate, Collider c)
 	{
-		int bIsDriver = base.OnGateTriggeredBy(gate, c);
+		int iDriverID = base.OnGateTriggeredBy(gate, c);
 
-		if (bIsDriver == 1)
+		if (iDriverID == 1)
 		{
 			// m_RAI is null after the opponent animal has died.
 			if (m_RAI != null)
@@ -322,7 +322,7 @@ public class RaceAnimal : Race
 			}
 		}
 
-		return bIsDriver;
+		return iDriverID;
 	}
 
 

@@ -487,13 +487,13 @@ public class RepairAbleMachine : MonoBehaviour, ISaveObject
     }
     public string[] ReadAdditionaInfoFromSave(string info)
     {
-        var v = info.Split('&');
+        var faultEntries = info.Split('&');
 
-        for (int i = 0; i < v.Length; i++)
+        for (int i = 0; i < faultEntries.Length; i++)
         {
             // Reading stops at the first empty entry.
-            if (v[i] == null || v[i] == "") break;
-            var srep = v[i].Split('|');
+            if (faultEntries[i] == null || faultEntries[i] == "") break;
+            var srep = faultEntries[i].Split('|');
 
             int indexOfElement = Utils.StringToInt(srep[0]);
             ObjectToRepairInfo.TypeOfFault typeOfFault = (ObjectToRepairInfo.TypeOfFault)Utils.StringToInt(srep[1]);

@@ -142,8 +142,7 @@ public class ShopSetup : MonoBehaviour
 	{
 		this.Shop = shop;
 
-		GameObject[] traders = m_TraderNPCs;
-		foreach (GameObject trader in traders)
+		foreach (GameObject trader in m_TraderNPCs)
 		{
 			if (trader) { trader.GetComponent<AINPC>().Shop = shop; }
 		}
@@ -256,18 +255,18 @@ public class ShopSetup : MonoBehaviour
 
 	public bool IsAnyNPCBeaten()
 	{
-		bool b = false;
+		bool isAnyBeaten = false;
 		foreach (GameObject tradernpc in m_TraderNPCs)
 		{
 			AINPC npc = tradernpc.GetComponent<AINPC>();
 
 			if (npc && npc.IsBeaten)
 			{
-				b = true;
+				isAnyBeaten = true;
 			}
 		}
 
-		return b;
+		return isAnyBeaten;
 	}
 
 	public string GetOwnerName()

@@ -60,18 +60,18 @@ public class TakeBikeActivity : Activity
     {
         Collider[] colliders = Physics.OverlapBox(transform.position + Vector3.up * m_vOffset.y + transform.forward * m_vOffset.z , new Vector3(1.1f, 1f, 0.15f), transform.rotation, Utils.ms_iLayerMask_Placement, QueryTriggerInteraction.Ignore);
         int iCount = 0;
-        string s = "";
+        string blockingNames = "";
         for (int i = 0; i < colliders.Length; i++)
         {
             if (!IsBikeCollider(colliders[i]))
             {
                 iCount++;
-                s += colliders[i].name + ",";
+                blockingNames += colliders[i].name + ",";
             }
         }
-        if (s != "")
+        if (blockingNames != "")
         {
-            Debug.Log(s);
+            Debug.Log(blockingNames);
         }
 
         return iCount == 0 ? true : false;
