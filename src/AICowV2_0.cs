@@ -99,8 +99,7 @@ public class AICowV2_0 : AIAnimal2_0
     public override string GiveAdditionalInfoSave()
     {
         string info = base.GiveAdditionalInfoSave();
-        string str = AmountOfMilk.ToString();
-        info = info + str;
+        info = info + AmountOfMilk.ToString();
         return info;
     }
     public override string[] ReadAdditionaInfoFromSave(string info)

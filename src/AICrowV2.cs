@@ -104,10 +104,10 @@ public class AICrowV2 : AIAnimal2_0
     /// </summary>
     private void OnCollisionEnter(Collision collision)
     {
-        BaseState b;
-        if (_avaibleStates.TryGetValue(typeof(FlyState), out b))
+        BaseState flyState;
+        if (_avaibleStates.TryGetValue(typeof(FlyState), out flyState))
         {
-            b.CheckingCollisionFlying(collision.collider);
+            flyState.CheckingCollisionFlying(collision.collider);
         }
     }
 

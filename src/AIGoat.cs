@@ -62,8 +62,7 @@ public class AIGoat : AIAnimal2_0
     public override string GiveAdditionalInfoSave()
     {
         string info = base.GiveAdditionalInfoSave();
-        string str = AmountOfMilk.ToString();
-        info = info + str;
+        info = info + AmountOfMilk.ToString();
         return info;
     }
     /// <summary>

@@ -146,10 +146,10 @@ public class AIHorseV2_0 : AIAnimal2_0, IJointConnector
         Harnessed = false;
     }
 
-    public void ShowReins(bool b)
+    public void ShowReins(bool show)
     {
         foreach (Renderer reins in m_ReinsRenderers)
-            reins.enabled = b;
+            reins.enabled = show;
     }
 
 

@@ -89,21 +89,21 @@ public class BarMinigame : MonoBehaviour
     /// </summary>
     public virtual void PlayRandomSound(string s)
     {
-        List<AudioClip> list = new List<AudioClip>();
+        List<AudioClip> matchingClips = new List<AudioClip>();
 
         for (int a = 0; a < m_acClips.Length; a++)
         {
             if (m_acClips[a].name.Contains(s))
             {
-                list.Add(m_acClips[a]);
+                matchingClips.Add(m_acClips[a]);
             }
         }
 
-        if (list.Count == 0)
+        if (matchingClips.Count == 0)
         {
             return;
         }
 
-        Player.Instance.SpeakAbility.GetAudioSource().PlayOneShot(list[UnityEngine.Random.Range(0, list.Count)]);
+        Player.Instance.SpeakAbility.GetAudioSource().PlayOneShot(matchingClips[UnityEngine.Random.Range(0, matchingClips.Count)]);
     }
 }

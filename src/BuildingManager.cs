@@ -61,9 +61,9 @@ public class BuildingManager : MonoBehaviour
       ApplyBuildingRepairElementsToDestroy();
   }
 
-  public void ConnectChildren(BuildingRepairElement b)
+  public void ConnectChildren(BuildingRepairElement element)
   {
-    _buildingRepairElements.Add(b);
+    _buildingRepairElements.Add(element);
   }
 
   public void CheckRepairState()
@@ -76,7 +76,7 @@ public class BuildingManager : MonoBehaviour
 
   private void CheckRepair()
   {
-    var flag = true;
+    var allRepaired = true;
     // OnBuildingStarted fires at most once per cycle: on the first repaired element seen, until
     // _started is cleared by a repair or a teardown.
     if (!_started)
@@ -89,17 +89,17 @@ public class BuildingManager : MonoBehaviour
         break;
       }
 
-    // An empty element list leaves the flag true, so a building with no registered elements counts
+    // An empty element list leaves allRepaired true, so a building with no registered elements counts
     // as completed.
     foreach (var buildingRepairElement in _buildingRepairElements)
     {
       if (buildingRepairElement.Repaired)
         continue;
-      flag = false;
+      allRepaired = false;
       break;
     }
 
-    if (flag)
+    if (allRepaired)
     {
       _stateOfBuilding = State.Completed;
       return;
@@ -225,13 +225,13 @@ public class BuildingManager : MonoBehaviour
     CheckRepairState();
   }
 
-  private void SetComplete(bool b)
+  private void SetComplete(bool complete)
   {
     // Needs both models assigned; if either is missing, neither is toggled.
     if (_completed == null || _construction == null)
       return;
-    _completed.SetActive(b);
-    _construction.SetActive(!b);
+    _completed.SetActive(complete);
+    _construction.SetActive(!complete);
   }
 
   public void RefreshNullBuildingElements()

@@ -84,9 +84,9 @@ public class FieldProjector : MonoBehaviour
 		m_CM = cm;
         m_Collider = GetComponent<Collider> ();
 
-        Bounds b = GetComponent <Renderer>().bounds;
-        m_vMin = b.min;
-        m_vMax = b.max;
+        Bounds bounds = GetComponent <Renderer>().bounds;
+        m_vMin = bounds.min;
+        m_vMax = bounds.max;
 
 		// The terrain is found by casting down from the top corner of the renderer bounds, so that
 		// corner must lie over the terrain.
@@ -606,9 +606,9 @@ public class FieldProjector : MonoBehaviour
 	#endregion
 
 
-	public void SetDeactivated ( bool b )
+	public void SetDeactivated ( bool deactivated )
 	{
-		m_bDeactivated = b;
+		m_bDeactivated = deactivated;
 	}
 
 	public bool IsDeactivated ()

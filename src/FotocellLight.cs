@@ -57,20 +57,20 @@ public class FotocellLight : MonoBehaviour
         ChangeMaterialsToLightMaterials(_animalsManager.IsNight);
     }
 
-    void EnableLights(bool b)
+    void EnableLights(bool enable)
     {
         foreach (Light item in _lights)
         {
-            item.enabled = b;
+            item.enabled = enable;
         }
     }
 
-    void ChangeMaterialsToLightMaterials(bool b)
+    void ChangeMaterialsToLightMaterials(bool lightsOn)
     {
         
         foreach (var item in _lightsMaterials)
         {
-            if (b)
+            if (lightsOn)
             {
                 // This assigns the configured arrays directly, replacing the copies made in Start.
                 item.Renderer.materials = item.LightsOn ;

@@ -78,22 +78,20 @@ public class GUIHarvester : MonoBehaviour, IReloadLanguageListener
 		RefreshNames();
 		// The names are filled before the panel is hidden, so the labels are ready when the
 		// dashboard is first shown.
-		Show(b: false);
+		Show(show: false);
 		LocalizedTexts.RegisterListener(this);
-		ControllerSupport instance = ControllerSupport.Instance;
+		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// Switching between gamepad and keyboard redraws the hints as sprite icons or key names.
-		instance.OnActivatedEvent = (System.Action)System.Delegate.Combine(instance.OnActivatedEvent, new System.Action(RefreshNames));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnDeactivatedEvent = (System.Action)System.Delegate.Combine(instance2.OnDeactivatedEvent, new System.Action(RefreshNames));
+		controllerSupport.OnActivatedEvent = (System.Action)System.Delegate.Combine(controllerSupport.OnActivatedEvent, new System.Action(RefreshNames));
+		controllerSupport.OnDeactivatedEvent = (System.Action)System.Delegate.Combine(controllerSupport.OnDeactivatedEvent, new System.Action(RefreshNames));
 	}
 
 	private void OnDestroy()
 	{
 		LocalizedTexts.UnregisterListener(this);
-		ControllerSupport instance = ControllerSupport.Instance;
-		instance.OnActivatedEvent = (System.Action)System.Delegate.Remove(instance.OnActivatedEvent, new System.Action(RefreshNames));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnDeactivatedEvent = (System.Action)System.Delegate.Remove(instance2.OnDeactivatedEvent, new System.Action(RefreshNames));
+		ControllerSupport controllerSupport = ControllerSupport.Instance;
+		controllerSupport.OnActivatedEvent = (System.Action)System.Delegate.Remove(controllerSupport.OnActivatedEvent, new System.Action(RefreshNames));
+		controllerSupport.OnDeactivatedEvent = (System.Action)System.Delegate.Remove(controllerSupport.OnDeactivatedEvent, new System.Action(RefreshNames));
 	}
 
 	private void RefreshNames()
@@ -123,9 +121,9 @@ public class GUIHarvester : MonoBehaviour, IReloadLanguageListener
 		}
 	}
 
-	public void Show(bool b)
+	public void Show(bool show)
 	{
-		base.gameObject.SetActive(b);
+		base.gameObject.SetActive(show);
 	}
 
 	public void SetSpeedValue(float fSpeed)
@@ -174,15 +172,15 @@ public class GUIHarvester : MonoBehaviour, IReloadLanguageListener
 		{
 			m_Grains[iSlot].SetActive(value: false);
 		}
-		bool flag = true;
+		bool noGrainShown = true;
 		for (int i = 0; i < m_Grains.Length; i++)
 		{
 			if (m_Grains[i].activeSelf)
 			{
-				flag = false;
+				noGrainShown = false;
 			}
 		}
-		m_GrainsMain.SetActive(!flag);
+		m_GrainsMain.SetActive(!noGrainShown);
 	}
 
 	public void SetExternalCommands(List<string> commands)

@@ -117,16 +117,16 @@ public class GUIItemInfo : GUIWindow
 		ItemData itemData = hoveredSlot.Item.ItemData;
 		// The count shown starts from the override only; the container's item count is read below
 		// but its result is not kept.
-		int num = iNumOverride;
+		int itemCount = iNumOverride;
 		if (itemContainer != null)
 		{
 			itemContainer.GetNumberOfItems(hoveredSlot.Item);
 		}
 		// A zero count or single-item mode both show values for one item, so weight and size are
 		// never multiplied by zero.
-		if (num == 0 || bSingleItemInfo)
+		if (itemCount == 0 || bSingleItemInfo)
 		{
-			num = 1;
+			itemCount = 1;
 		}
 		_itemName.text = itemData.NameLocalized + hoveredSlot.Item.StatsForUI;
 		_description.text = itemData.GetDescription();
@@ -142,12 +142,11 @@ public class GUIItemInfo : GUIWindow
 		}
 		if (itemData.IsQuestWalled())
 		{
-			TextMeshProUGUI description2 = _description;
-			description2.text = description2.text + "<br><br>" + LocalizedTexts.Get("ItemQuestWalled_Info");
+			_description.text = _description.text + "<br><br>" + LocalizedTexts.Get("ItemQuestWalled_Info");
 		}
 		// Mass times count with one decimal, with commas turned into dots so every culture shows a
 		// dot. Example: 3 items of 0.25 mass gives "0.8".
-		_infoWeight.text = $"{(float)num * itemData.Mass:F1}".Replace(",", ".");
+		_infoWeight.text = $"{itemCount * itemData.Mass:F1}".Replace(",", ".");
 		bool setActive = itemData.IsConsumable || itemData.IsForAnimals || itemData.IsRaw;
 		setActive = setActive && !itemData.IsImmuneToSeasonWipe;
 		// The season-wipe hint needs a consumable, animal-food or raw item that is not immune, a
@@ -163,7 +162,7 @@ public class GUIItemInfo : GUIWindow
 			_damageParent.SetActive(itemData.CanBeBroken);
 		}
 		// Same format as weight. Example: 2 items of size 1.5 gives "3.0".
-		_infoCapacity.text = (itemData.Size * (float)num).ToString("0.0").Replace(",", ".");
+		_infoCapacity.text = (itemData.Size * itemCount).ToString("0.0").Replace(",", ".");
 		// Wear text is only refreshed while its row is visible, so a hidden row may keep text from
 		// an earlier item.
 		if (_damageParent.activeSelf)
@@ -206,27 +205,27 @@ public class GUIItemInfo : GUIWindow
 		}
 		// Lore takes priority over a floor sample, and a floor sample over a furnishing preview;
 		// only one is shown.
-		LoreItem component = hoveredSlot.Item.GetComponent<LoreItem>();
-		FloorChanger component2 = hoveredSlot.Item.GetComponent<FloorChanger>();
-		FurnishingItem component3 = hoveredSlot.Item.GetComponent<FurnishingItem>();
-		if (component != null)
+		LoreItem loreItem = hoveredSlot.Item.GetComponent<LoreItem>();
+		FloorChanger floorChanger = hoveredSlot.Item.GetComponent<FloorChanger>();
+		FurnishingItem furnishingItem = hoveredSlot.Item.GetComponent<FurnishingItem>();
+		if (loreItem != null)
 		{
 			_loreWindow.SetActive(value: true);
-			if (component.HasText)
+			if (loreItem.HasText)
 			{
 				_loreInfoTextWindow.SetActive(value: true);
-				_loreText.text = LocalizedTexts.Get(component.TextID);
+				_loreText.text = LocalizedTexts.Get(loreItem.TextID);
 			}
 			else
 			{
 				_loreInfoTextWindow.SetActive(value: false);
 			}
-			_loreImage.sprite = component.Picture;
+			_loreImage.sprite = loreItem.Picture;
 		}
-		else if (component2 != null)
+		else if (floorChanger != null)
 		{
 			m_SampleTex.gameObject.SetActive(value: true);
-			m_SampleTex.texture = component2.GetSampleTex();
+			m_SampleTex.texture = floorChanger.GetSampleTex();
 			// When a sample texture exists the method returns early, so the lore window is left as
 			// it was.
 			if ((bool)m_SampleTex.texture)
@@ -238,10 +237,10 @@ public class GUIItemInfo : GUIWindow
 		else
 		{
 			// Furnishings preview their own icon texture in place of the description.
-			if (component3 != null)
+			if (furnishingItem != null)
 			{
 				m_SampleTex.gameObject.SetActive(value: true);
-				m_SampleTex.texture = component3.ItemData.Icon.texture;
+				m_SampleTex.texture = furnishingItem.ItemData.Icon.texture;
 				_description.text = "";
 				return;
 			}
@@ -265,18 +264,17 @@ public class GUIItemInfo : GUIWindow
 		_coinIcon.color = (_sellValue.color = Color.white);
 	}
 
-	public void SetBuyInfo(bool set, int val)
+	public void SetBuyInfo(bool set, int price)
 	{
 		_sellInfo.SetActive(set);
-		_sellValue.text = $"{val}";
+		_sellValue.text = $"{price}";
 		if (set)
 		{
 			_sellBuyLabel.text = LocalizedTexts.Get("Shop_Buy");
 		}
 		// Buy prices turn red when the player's money is below the price, and white when it is
 		// equal or higher.
-		Color color2 = (_sellValue.color = (_sellBuyLabel.color = ((Player.Instance.GetMoney >= val) ? Color.white : Color.red)));
-		_coinIcon.color = color2;
+		_coinIcon.color = (_sellValue.color = (_sellBuyLabel.color = ((Player.Instance.GetMoney >= price) ? Color.white : Color.red)));
 	}
 
 	public void SetTransferInfo(bool set)

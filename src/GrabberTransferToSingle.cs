@@ -37,9 +37,9 @@ public class GrabberTransferToSingle : GrabberMode
             }
             // The clone keeps the source name so it reads the same as the original wherever the
             // name is shown or compared.
-            Item item2 = Object.Instantiate(item.ItemData.ItemPrefab);
-            item2.name = item.name;
-            gui.SetItem(item2, null, true);
+            Item clone = Object.Instantiate(item.ItemData.ItemPrefab);
+            clone.name = item.name;
+            gui.SetItem(clone, null, true);
             _guiItemGrabber.Clear();
             Player.Instance.Inventory.PlayRandomSound();
         }
@@ -47,17 +47,17 @@ public class GrabberTransferToSingle : GrabberMode
         {
             // The equipped item is only probed here and never moved; the grab is cleared either
             // way.
-            bool flag;
-            gui.CheckPossibilityToPutItem(item.ItemData, 1, hoveredItemSlot, out flag);
+            bool swap;
+            gui.CheckPossibilityToPutItem(item.ItemData, 1, hoveredItemSlot, out swap);
             _guiItemGrabber.Clear();
         }
         else
         {
             // The target reports how many it can accept, and duplicates is clamped to that. For
             // example, dragging 10 onto a slot that takes 4 leaves 4.
-            int num3 = gui.CheckPossibilityToPutItem(item.ItemData, duplicates, hoveredItemSlot, out bool swap);
+            int acceptedCount = gui.CheckPossibilityToPutItem(item.ItemData, duplicates, hoveredItemSlot, out bool swap);
             _swap = swap;
-            duplicates = Mathf.Clamp(duplicates, 0, num3);
+            duplicates = Mathf.Clamp(duplicates, 0, acceptedCount);
             if (duplicates > 0)
             {
                 // A single item, or a forced max/one amount, skips the slider and moves at once.
