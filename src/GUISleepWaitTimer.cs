@@ -76,14 +76,11 @@ public class GUISleepWaitTimer : GUIWindow
 		// The short lock stops the button press that opened or closed the dialog from also
 		// triggering a controller action here.
 		ControllerSupport.Instance.Lock(0.25f);
-		ControllerSupport instance = ControllerSupport.Instance;
-		instance.OnLeftActionEvent = (Action)Delegate.Combine(instance.OnLeftActionEvent, new Action(Less));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnRightActionEvent = (Action)Delegate.Combine(instance2.OnRightActionEvent, new Action(More));
-		ControllerSupport instance3 = ControllerSupport.Instance;
-		instance3.OnConfirmActionEvent = (Action)Delegate.Combine(instance3.OnConfirmActionEvent, new Action(OnAccept));
-		ControllerSupport instance4 = ControllerSupport.Instance;
-		instance4.OnCancelActionEvent = (Action)Delegate.Combine(instance4.OnCancelActionEvent, new Action(OnCancel));
+		ControllerSupport controllerSupport = ControllerSupport.Instance;
+		controllerSupport.OnLeftActionEvent = (Action)Delegate.Combine(controllerSupport.OnLeftActionEvent, new Action(Less));
+		controllerSupport.OnRightActionEvent = (Action)Delegate.Combine(controllerSupport.OnRightActionEvent, new Action(More));
+		controllerSupport.OnConfirmActionEvent = (Action)Delegate.Combine(controllerSupport.OnConfirmActionEvent, new Action(OnAccept));
+		controllerSupport.OnCancelActionEvent = (Action)Delegate.Combine(controllerSupport.OnCancelActionEvent, new Action(OnCancel));
 	}
 
 	public override void Close()
@@ -96,16 +93,13 @@ public class GUISleepWaitTimer : GUIWindow
 		}
 		base.Close();
 		ControllerSupport.Instance.Lock(0.25f);
-		ControllerSupport instance = ControllerSupport.Instance;
+		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// Remove must match the delegates added in Open; otherwise each opening would stack
 		// another Less, More, OnAccept and OnCancel.
-		instance.OnLeftActionEvent = (Action)Delegate.Remove(instance.OnLeftActionEvent, new Action(Less));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnRightActionEvent = (Action)Delegate.Remove(instance2.OnRightActionEvent, new Action(More));
-		ControllerSupport instance3 = ControllerSupport.Instance;
-		instance3.OnConfirmActionEvent = (Action)Delegate.Remove(instance3.OnConfirmActionEvent, new Action(OnAccept));
-		ControllerSupport instance4 = ControllerSupport.Instance;
-		instance4.OnCancelActionEvent = (Action)Delegate.Remove(instance4.OnCancelActionEvent, new Action(OnCancel));
+		controllerSupport.OnLeftActionEvent = (Action)Delegate.Remove(controllerSupport.OnLeftActionEvent, new Action(Less));
+		controllerSupport.OnRightActionEvent = (Action)Delegate.Remove(controllerSupport.OnRightActionEvent, new Action(More));
+		controllerSupport.OnConfirmActionEvent = (Action)Delegate.Remove(controllerSupport.OnConfirmActionEvent, new Action(OnAccept));
+		controllerSupport.OnCancelActionEvent = (Action)Delegate.Remove(controllerSupport.OnCancelActionEvent, new Action(OnCancel));
 	}
 
 	public override void Refresh()

@@ -39,26 +39,26 @@ public class GUITextureQualityDropdown : MonoBehaviour, IReloadLanguageListener
         _customDropdown.dropdownItems.Clear();
         List<CustomDropdown.Item> items = new List<CustomDropdown.Item>();
 
-        CustomDropdown.Item item0 = new CustomDropdown.Item();
-        item0.itemName = LocalizedTexts.Get("High");
-        item0.itemIcon = null;
-        item0.OnItemSelection = new UnityEvent();
-        item0.OnItemSelection.AddListener(() => SetTextureQualityLevel(0));
-        items.Add(item0);
+        CustomDropdown.Item highItem = new CustomDropdown.Item();
+        highItem.itemName = LocalizedTexts.Get("High");
+        highItem.itemIcon = null;
+        highItem.OnItemSelection = new UnityEvent();
+        highItem.OnItemSelection.AddListener(() => SetTextureQualityLevel(0));
+        items.Add(highItem);
 
-        CustomDropdown.Item item1 = new CustomDropdown.Item();
-        item1.itemName = LocalizedTexts.Get("Medium");
-        item1.itemIcon = null;
-        item1.OnItemSelection = new UnityEvent();
-        item1.OnItemSelection.AddListener(() => SetTextureQualityLevel(1));
-        items.Add(item1);
+        CustomDropdown.Item mediumItem = new CustomDropdown.Item();
+        mediumItem.itemName = LocalizedTexts.Get("Medium");
+        mediumItem.itemIcon = null;
+        mediumItem.OnItemSelection = new UnityEvent();
+        mediumItem.OnItemSelection.AddListener(() => SetTextureQualityLevel(1));
+        items.Add(mediumItem);
 
-        CustomDropdown.Item item2 = new CustomDropdown.Item();
-        item2.itemName = LocalizedTexts.Get("Low");
-        item2.itemIcon = null;
-        item2.OnItemSelection = new UnityEvent();
-        item2.OnItemSelection.AddListener(() => SetTextureQualityLevel(2));
-        items.Add(item2);
+        CustomDropdown.Item lowItem = new CustomDropdown.Item();
+        lowItem.itemName = LocalizedTexts.Get("Low");
+        lowItem.itemIcon = null;
+        lowItem.OnItemSelection = new UnityEvent();
+        lowItem.OnItemSelection.AddListener(() => SetTextureQualityLevel(2));
+        items.Add(lowItem);
 
         _customDropdown.dropdownItems = items;
 

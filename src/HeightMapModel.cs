@@ -35,13 +35,13 @@ public class HeightMapModel
         // Shifts the position so -2000 maps to cell 0. For example, (0, 0) becomes (2000, 2000) /
         // 31.25, which is cell [64, 64].
         pos += new Vector2(2000f, 2000f);
-        float num = 31.25f;
-        int num2 = Mathf.FloorToInt(pos.x / num);
-        int num3 = Mathf.FloorToInt(pos.y / num);
+        float cellSize = 31.25f;
+        int cellX = Mathf.FloorToInt(pos.x / cellSize);
+        int cellY = Mathf.FloorToInt(pos.y / cellSize);
         // Positions outside the covered area take the nearest edge cell.
-        num2 = Mathf.Clamp(num2, 0, 127);
-        num3 = Mathf.Clamp(num3, 0, 127);
-        return this.FromByteToHeight(this.HeightMap[num2, num3]);
+        cellX = Mathf.Clamp(cellX, 0, 127);
+        cellY = Mathf.Clamp(cellY, 0, 127);
+        return this.FromByteToHeight(this.HeightMap[cellX, cellY]);
     }
 
     public float FromByteToHeight(byte byteIn)

@@ -640,15 +640,15 @@ public class ItemContainer
                 // Saved count e.g. "Rope||3" spawns three items. For stackables each call raises
                 // the stack.
                 int duplicates = Utils.StringToInt(sInfo[2]);
-                string info1 = sInfo[1];
+                string additionalInfo = sInfo[1];
                 ItemData itemData = SaveFileManager.Instance.GetItemDataByString(sInfo[0]);
                 for (int j = 0; j < duplicates; j++)
                 {
                     Item newItem = AddItemFromData(itemData);
 
-                    if (!string.IsNullOrEmpty(info1))
+                    if (!string.IsNullOrEmpty(additionalInfo))
                     {
-                        newItem.ReadAdditionaInfoFromSave(info1);
+                        newItem.ReadAdditionaInfoFromSave(additionalInfo);
                     }
 
                 }

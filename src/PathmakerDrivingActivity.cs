@@ -10,10 +10,10 @@ public class PathmakerDrivingActivity : BarrowlikeDrivingActivity
 		// The preset from the base barrowlike activity is dropped, so any preset-driven behaviour
 		// does not apply here.
 		ActivityPreset = null;
-		Pathmaker component = interaction.InteractionTarget.GetComponent<Pathmaker>();
-		if (component != null)
+		Pathmaker pathmaker = interaction.InteractionTarget.GetComponent<Pathmaker>();
+		if (pathmaker != null)
 		{
-			m_PathMaker = component;
+			m_PathMaker = pathmaker;
 		}
 	}
 

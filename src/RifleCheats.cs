@@ -29,12 +29,12 @@ public class RifleCheats : CheatCategory
 
     private void AddRiflesToInv()
     {
-        var data = SaveFileManager.Instance.GetItemDataByString("Bar_1918");
-        var data2 = SaveFileManager.Instance.GetItemDataByString("Ge_43");
-        var data3 = SaveFileManager.Instance.GetItemDataByString("Rifle");
-        var Inventory = Player.Instance.Inventory;
-        Inventory.AddItemToInventory(data);
-        Inventory.AddItemToInventory(data2);
-        Inventory.AddItemToInventory(data3);
+        var bar1918Data = SaveFileManager.Instance.GetItemDataByString("Bar_1918");
+        var ge43Data = SaveFileManager.Instance.GetItemDataByString("Ge_43");
+        var rifleData = SaveFileManager.Instance.GetItemDataByString("Rifle");
+        var inventory = Player.Instance.Inventory;
+        inventory.AddItemToInventory(bar1918Data);
+        inventory.AddItemToInventory(ge43Data);
+        inventory.AddItemToInventory(rifleData);
     }
 }

@@ -548,8 +548,7 @@ public class SaveFileManager : MonoBehaviour
 
         for (int i = 0; i < saveFile.MoralityCommitedToday.Length; i++)
         {
-            int num = saveFile.MoralityCommitedToday[i];
-            mSys.CommitedToday.Add((MoralityActionType)num);
+            mSys.CommitedToday.Add((MoralityActionType)saveFile.MoralityCommitedToday[i]);
         }
         mSys.DayStarted = false;
         #endregion
@@ -1025,12 +1024,12 @@ public class SaveFileManager : MonoBehaviour
     {
         Debug.Log("Detect Culture");
         string npcDelayedBufferString = null;
-        foreach (var str in saveFile.InformationForAdditionalObjects)
+        foreach (var objectInfo in saveFile.InformationForAdditionalObjects)
         {
-            string[] splitValues = str.Split('_');
+            string[] splitValues = objectInfo.Split('_');
             if (splitValues[0] == "NPCDelayedBuffer")
             {
-                npcDelayedBufferString = str;
+                npcDelayedBufferString = objectInfo;
                 break;
             }
         }

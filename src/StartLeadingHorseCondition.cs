@@ -27,8 +27,8 @@ public class StartLeadingHorseCondition : TutorialCondition
         _tutorialDayDirector.AIHorse.OnStartLeading = LeadingHorse;
         _tutorialDayDirector.MakeInteractiveBarnDoors(true);
         _player.SpeakAbility.Speak("Kazio_Day4_Line1");
-        string text = LocalizedTexts.Get("Obj_LeadHorseToPlow");
-        _tutorialGUI.UpdateCurrentObjective(text);
+        string objectiveText = LocalizedTexts.Get("Obj_LeadHorseToPlow");
+        _tutorialGUI.UpdateCurrentObjective(objectiveText);
         _tutorialGUI.ActivateAnotherLayout("AnimalInteractions");
     }
 

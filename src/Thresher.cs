@@ -773,8 +773,8 @@ public class Thresher : Vehicle, IInteractive, IJointConnectee, ITimeHasChangedL
         }
 
         // The horse must have an AIHealth component.
-        AIHealth component = ai.GetComponent<AIHealth>();
-        if (component.StateHealth == AIHealth.HealthState.Dead)
+        AIHealth aiHealth = ai.GetComponent<AIHealth>();
+        if (aiHealth.StateHealth == AIHealth.HealthState.Dead)
         {
             Player.Instance.SpeakAbility.Speak("Cart_HorseDead");
             return false;

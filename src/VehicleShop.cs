@@ -295,32 +295,32 @@ public class VehicleShop : Shop
 	/// </summary>
 	public int OnObjectBoughtFromPlayer(int iID, Item item)
 	{
-		GameObject obj = m_PlayersVehiclesForSale[iID];
+		GameObject vehicleForSale = m_PlayersVehiclesForSale[iID];
 		int iPrice = GetSellPrice(item.ItemData);
 		QuestManager.Instance.OnQuestEvent(Quest.Event.VehicleSold);
 
-		m_PlayersVehiclesForSale.Remove(obj);
+		m_PlayersVehiclesForSale.Remove(vehicleForSale);
 
-		IJointConnectee conn2car = obj.GetComponent<IJointConnectee>();
+		IJointConnectee conn2car = vehicleForSale.GetComponent<IJointConnectee>();
 		if (conn2car != null){ conn2car.AutoDisconnect(); }
 
-		IJointConnector conn4car = obj.GetComponent<IJointConnector>();
+		IJointConnector conn4car = vehicleForSale.GetComponent<IJointConnector>();
 		if (conn4car != null){ conn4car.AutoDisconnect(); }
 
-		IItemCarryingVehicle carrier = obj.GetComponent<IItemCarryingVehicle>();
+		IItemCarryingVehicle carrier = vehicleForSale.GetComponent<IItemCarryingVehicle>();
 		if (carrier != null)
 		{
 			carrier.AutoDropContents();
 			GUIManager.Instance.Shop.OnItemCarriedDestroyed(carrier);
 		}
 
-		if (obj.transform.parent == DynamicsHolder.Instance.transform)
+		if (vehicleForSale.transform.parent == DynamicsHolder.Instance.transform)
 		{
-			Destroy(obj.gameObject);
+			Destroy(vehicleForSale.gameObject);
 		}
 		else
 		{
-			obj.gameObject.SetActive(false);
+			vehicleForSale.gameObject.SetActive(false);
 		}
 
 		m_Stock.RemoveItem(item, 1, false);

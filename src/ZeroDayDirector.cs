@@ -47,10 +47,10 @@ public class ZeroDayDirector : DayDirector
 		QuestManager.Instance.SetLocked(true);
 		GUIManager.Instance.Map.SetLimitedMode(true);
 		GUIManager.Instance.Map.SetLocked(true);
-		MultiSceneManager instance = MultiSceneManager.Instance;
+		MultiSceneManager multiSceneManager = MultiSceneManager.Instance;
 		// Skip becomes available only once delayed loading reports done; until then the button
 		// stays hidden.
-		instance.OnDelayedLodingDoneEvent = (Action)Delegate.Combine(instance.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
+		multiSceneManager.OnDelayedLodingDoneEvent = (Action)Delegate.Combine(multiSceneManager.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
 		ShowSkipIntroButton(bShow: false);
 		CropManager.GetInstance().ForceCropPatchesRefresh();
 	}
@@ -66,8 +66,8 @@ public class ZeroDayDirector : DayDirector
 		multiSceneManager.OnDelayedLodingDoneEvent = (Action)Delegate.Remove(multiSceneManager.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
 		if (GameManager.ms_iMode == GameManager.Mode.AutostartTutorial)
 		{
-			CameraDollyEffect component = ((Component)CameraController.Instance).GetComponent<CameraDollyEffect>();
-			component.OnCamPositionChanged = (Action)Delegate.Remove(component.OnCamPositionChanged, new Action(OnCamPositionChanged));
+			CameraDollyEffect cameraDollyEffect = CameraController.Instance.GetComponent<CameraDollyEffect>();
+			cameraDollyEffect.OnCamPositionChanged = (Action)Delegate.Remove(cameraDollyEffect.OnCamPositionChanged, new Action(OnCamPositionChanged));
 			DatePrinter datePrinter = GUIManager.Instance.DatePrinter;
 			datePrinter.OnFadeOoutStarted = (Action)Delegate.Remove(datePrinter.OnFadeOoutStarted, new Action(SetupDollyCamera));
 		}
@@ -115,9 +115,9 @@ public class ZeroDayDirector : DayDirector
 	private void SetupDollyCamera()
 	{
 		Debug.Log("Setup dolly camera");
-		CameraDollyEffect component = ((Component)CameraController.Instance).GetComponent<CameraDollyEffect>();
-		component.OnCamPositionChanged = (Action)Delegate.Combine(component.OnCamPositionChanged, new Action(OnCamPositionChanged));
-		component.Restart();
+		CameraDollyEffect cameraDollyEffect = CameraController.Instance.GetComponent<CameraDollyEffect>();
+		cameraDollyEffect.OnCamPositionChanged = (Action)Delegate.Combine(cameraDollyEffect.OnCamPositionChanged, new Action(OnCamPositionChanged));
+		cameraDollyEffect.Restart();
 	}
 
 	/// <summary>
