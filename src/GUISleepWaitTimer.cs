@@ -113,14 +113,12 @@ public class GUISleepWaitTimer : GUIWindow
 			currentDate = currentDate.AddHours((int)m_fTimer);
 			if (m_SleepingActivity.IsInBed())
 			{
-				TextMeshProUGUI uiHours = m_uiHours;
 				// Minutes are zero-padded, hours are not: 7:05, not 07:05.
-				uiHours.text = uiHours.text + ", " + LocalizedTexts.Get("WakeUpAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
+				m_uiHours.text = m_uiHours.text + ", " + LocalizedTexts.Get("WakeUpAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
 			}
 			else
 			{
-				TextMeshProUGUI uiHours2 = m_uiHours;
-				uiHours2.text = uiHours2.text + ", " + LocalizedTexts.Get("StopWaitingAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
+				m_uiHours.text = m_uiHours.text + ", " + LocalizedTexts.Get("StopWaitingAt") + " " + currentDate.Hour + ":" + ((currentDate.Minute >= 10) ? "" : "0") + currentDate.Minute;
 			}
 		}
 		m_uiSleepInfo.SetActive(m_SleepingActivity.IsInBed());

@@ -252,10 +252,10 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 	{
 		// A log the player is towing is dropped first so the activity does not fight the saw for
 		// it.
-		PuttingDownActivity component = Player.Instance.GetComponent<PuttingDownActivity>();
-		if (component != null && component.IsHoldingTowableNow(go))
+		PuttingDownActivity puttingDownActivity = Player.Instance.GetComponent<PuttingDownActivity>();
+		if (puttingDownActivity != null && puttingDownActivity.IsHoldingTowableNow(go))
 		{
-			component.EndActivity();
+			puttingDownActivity.EndActivity();
 		}
 		WoodworkItem woodworkItem = go.GetComponent<WoodworkItem>();
 		if (woodworkItem == null)
@@ -272,11 +272,11 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		}
 		woodworkItem.GetComponent<Rigidbody>().isKinematic = true;
 		m_fProgress = 0f;
-		float x = m_CurrentWWI.transform.localScale.x;
-		CapsuleCollider component2 = m_CurrentWWI.GetComponent<CapsuleCollider>();
+		float scaleX = m_CurrentWWI.transform.localScale.x;
+		CapsuleCollider logCollider = m_CurrentWWI.GetComponent<CapsuleCollider>();
 		// Requires a CapsuleCollider on the log's root; its height times the x scale gives the
 		// world length.
-		m_fLogLength = component2.height * x;
+		m_fLogLength = logCollider.height * scaleX;
 		m_bPlacingLog = true;
 		m_fPlacingFade = 0f;
 		m_qTargetLogRot = Quaternion.LookRotation(base.transform.up, base.transform.forward);
@@ -284,7 +284,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		m_qStartLogRot = m_CurrentWWI.transform.rotation;
 		// Starts the log half its length ahead of the zone on the forward axis, resting a radius
 		// above it, with the collider centre offset removed so the capsule lines up.
-		m_vLogTargetPos = m_LogDetectionZone.transform.position + base.transform.up * component2.radius * x + base.transform.forward * m_fLogLength * 0.5f - m_qTargetLogRot * component2.center * x;
+		m_vLogTargetPos = m_LogDetectionZone.transform.position + base.transform.up * logCollider.radius * scaleX + base.transform.forward * m_fLogLength * 0.5f - m_qTargetLogRot * logCollider.center * scaleX;
 		m_vLogFinalPos = m_vLogTargetPos - base.transform.forward * m_fLogLength;
 	}
 
@@ -295,27 +295,27 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 			return;
 		}
 		// Yields 25% more than a hand saw, rounded up: 4 becomes 5, 3 becomes 4 (3.75 rounded up).
-		int num = Mathf.CeilToInt((float)m_CurrentWWI.HandSawEffectAmount * 1.25f);
-		if (num > 0)
+		int remainingCount = Mathf.CeilToInt(m_CurrentWWI.HandSawEffectAmount * 1.25f);
+		if (remainingCount > 0)
 		{
 			ItemData handSawEffectItemData = m_CurrentWWI.HandSawEffectItemData;
-			Vector3 vector = Vector3.zero;
-			while (num > 0)
+			Vector3 spawnOffset = Vector3.zero;
+			while (remainingCount > 0)
 			{
 				// Splits the yield across stacks no bigger than a stack can receive, placing each
 				// one stack spacing above the previous.
-				int num2 = handSawEffectItemData.ItemStackPrefab.GetMaxItemCountToReceive(handSawEffectItemData);
-				if (num2 > num)
+				int stackCount = handSawEffectItemData.ItemStackPrefab.GetMaxItemCountToReceive(handSawEffectItemData);
+				if (stackCount > remainingCount)
 				{
-					num2 = num;
+					stackCount = remainingCount;
 				}
-				ItemStack obj = Object.Instantiate(handSawEffectItemData.ItemStackPrefab);
-				obj.transform.position = m_tPlanksSpawnPoint.position + vector;
-				obj.transform.rotation = m_tPlanksSpawnPoint.rotation;
-				obj.transform.parent = DynamicsHolder.Instance.transform;
-				obj.AddItems(handSawEffectItemData, num2);
-				num -= num2;
-				vector += Vector3.up * handSawEffectItemData.ItemStackPrefab.GetSpacing.y;
+				ItemStack plankStack = Object.Instantiate(handSawEffectItemData.ItemStackPrefab);
+				plankStack.transform.position = m_tPlanksSpawnPoint.position + spawnOffset;
+				plankStack.transform.rotation = m_tPlanksSpawnPoint.rotation;
+				plankStack.transform.parent = DynamicsHolder.Instance.transform;
+				plankStack.AddItems(handSawEffectItemData, stackCount);
+				remainingCount -= stackCount;
+				spawnOffset += Vector3.up * handSawEffectItemData.ItemStackPrefab.GetSpacing.y;
 			}
 		}
 		Object.Destroy(m_CurrentWWI.gameObject);
@@ -360,94 +360,93 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 	public override string GiveAdditionalInfoSave()
 	{
 		string text = "";
-		string text2 = "Basic>";
+		string basicSection = "Basic>";
 		Vector3 position = base.transform.position;
-		text2 = text2 + position.x + ":" + position.y + ":" + position.z + "|";
+		basicSection = basicSection + position.x + ":" + position.y + ":" + position.z + "|";
 		Quaternion rotation = base.transform.rotation;
-		text2 = text2 + rotation.x + ":" + rotation.y + ":" + rotation.z + ":" + rotation.w;
-		text2 += "<Basic";
-		string text3 = "Conn>";
+		basicSection = basicSection + rotation.x + ":" + rotation.y + ":" + rotation.z + ":" + rotation.w;
+		basicSection += "<Basic";
+		string connSection = "Conn>";
 		if (m_EPM.IsConnected())
 		{
-			text3 += m_EPM.GetSaveID();
+			connSection += m_EPM.GetSaveID();
 		}
 		else
 		{
 			// 0 stands for no engine; PostLoad skips reconnecting on 0.
-			text3 += "0";
+			connSection += "0";
 		}
-		text3 += "<Conn";
-		string text4 = "Work>";
+		connSection += "<Conn";
+		string workSection = "Work>";
 		if (m_CurrentWWI == null)
 		{
-			text4 += "NULL";
+			workSection += "NULL";
 		}
 		else
 		{
-			string text5 = text4;
 			// The log is saved as tree save ID, "woodW", woodwork ID, resolved only in PostLoad
 			// once every object exists.
-			text4 = text5 + m_CurrentWWI.TreeCutDown.SaveID + "woodW" + m_CurrentWWI.IDWoodWorkItem + "|";
-			text4 = text4 + ((!m_bPlacingLog) ? "0" : "1") + "|";
-			text4 = text4 + m_fPlacingFade + "|";
-			text4 = text4 + m_fProgress + "|";
-			text4 = text4 + m_fLogLength + "|";
-			text4 = text4 + m_vStartLogPos.x + ":" + m_vStartLogPos.y + ":" + m_vStartLogPos.z + "|";
-			text4 = text4 + m_qStartLogRot.x + ":" + m_qStartLogRot.y + ":" + m_qStartLogRot.z + ":" + m_qStartLogRot.w + "|";
-			text4 = text4 + m_vLogTargetPos.x + ":" + m_vLogTargetPos.y + ":" + m_vLogTargetPos.z + "|";
-			text4 = text4 + m_vLogFinalPos.x + ":" + m_vLogFinalPos.y + ":" + m_vLogFinalPos.z + "|";
+			workSection = workSection + m_CurrentWWI.TreeCutDown.SaveID + "woodW" + m_CurrentWWI.IDWoodWorkItem + "|";
+			workSection = workSection + ((!m_bPlacingLog) ? "0" : "1") + "|";
+			workSection = workSection + m_fPlacingFade + "|";
+			workSection = workSection + m_fProgress + "|";
+			workSection = workSection + m_fLogLength + "|";
+			workSection = workSection + m_vStartLogPos.x + ":" + m_vStartLogPos.y + ":" + m_vStartLogPos.z + "|";
+			workSection = workSection + m_qStartLogRot.x + ":" + m_qStartLogRot.y + ":" + m_qStartLogRot.z + ":" + m_qStartLogRot.w + "|";
+			workSection = workSection + m_vLogTargetPos.x + ":" + m_vLogTargetPos.y + ":" + m_vLogTargetPos.z + "|";
+			workSection = workSection + m_vLogFinalPos.x + ":" + m_vLogFinalPos.y + ":" + m_vLogFinalPos.z + "|";
 		}
-		text4 += "<Work";
-		text2 += text;
-		text3 += text4;
-		text3 += text;
-		return text2 + text3;
+		workSection += "<Work";
+		basicSection += text;
+		connSection += workSection;
+		connSection += text;
+		return basicSection + connSection;
 	}
 
 	public override string[] ReadAdditionaInfoFromSave(string info)
 	{
 		base.ReadAdditionaInfoFromSave(info);
-		string[] array = Utils.ExtractString(info, "Basic>", "<Basic").Split('|');
-		string[] array2 = array[0].Split(':');
-		Vector3 position = new Vector3(Utils.GetFloat(array2[0]), Utils.GetFloat(array2[1]), Utils.GetFloat(array2[2]));
-		string[] array3 = array[1].Split(':');
-		Quaternion rotation = new Quaternion(Utils.GetFloat(array3[0]), Utils.GetFloat(array3[1]), Utils.GetFloat(array3[2]), Utils.GetFloat(array3[3]));
+		string[] sectionFields = Utils.ExtractString(info, "Basic>", "<Basic").Split('|');
+		string[] vectorValues = sectionFields[0].Split(':');
+		Vector3 position = new Vector3(Utils.GetFloat(vectorValues[0]), Utils.GetFloat(vectorValues[1]), Utils.GetFloat(vectorValues[2]));
+		string[] quaternionValues = sectionFields[1].Split(':');
+		Quaternion rotation = new Quaternion(Utils.GetFloat(quaternionValues[0]), Utils.GetFloat(quaternionValues[1]), Utils.GetFloat(quaternionValues[2]), Utils.GetFloat(quaternionValues[3]));
 		base.transform.position = position;
 		base.transform.rotation = rotation;
-		string text = Utils.ExtractString(info, "Conn>", "<Conn");
-		if (text != "")
+		string connSection = Utils.ExtractString(info, "Conn>", "<Conn");
+		if (connSection != "")
 		{
 			// Colons are dropped before parsing the engine save ID.
-			text = text.Replace(":", "");
+			connSection = connSection.Replace(":", "");
 			int result;
-			if (int.TryParse(text, out result))
+			if (int.TryParse(connSection, out result))
 			{
-				m_iEPMID = int.Parse(text);
+				m_iEPMID = int.Parse(connSection);
 			}
 			else
 			{
-				Debug.Log("Exception: ChaffCutter load sConnectionData: '" + text + "'");
+				Debug.Log("Exception: ChaffCutter load sConnectionData: '" + connSection + "'");
 			}
 		}
 		if (info.Contains("Work>"))
 		{
-			string text2 = Utils.ExtractString(info, "Work>", "<Work");
-			if (text2 != "NULL")
+			string workSection = Utils.ExtractString(info, "Work>", "<Work");
+			if (workSection != "NULL")
 			{
-				array = text2.Split('|');
-				m_sPostLoadLogID = array[0];
-				m_bPlacingLog = array[1] == "1";
-				m_fPlacingFade = Utils.GetFloat(array[2]);
-				m_fProgress = Utils.GetFloat(array[3]);
-				m_fLogLength = Utils.GetFloat(array[4]);
-				array2 = array[5].Split(':');
-				m_vStartLogPos = new Vector3(Utils.GetFloat(array2[0]), Utils.GetFloat(array2[1]), Utils.GetFloat(array2[2]));
-				array3 = array[6].Split(':');
-				m_qStartLogRot = new Quaternion(Utils.GetFloat(array3[0]), Utils.GetFloat(array3[1]), Utils.GetFloat(array3[2]), Utils.GetFloat(array3[3]));
-				array2 = array[7].Split(':');
-				m_vLogTargetPos = new Vector3(Utils.GetFloat(array2[0]), Utils.GetFloat(array2[1]), Utils.GetFloat(array2[2]));
-				array2 = array[8].Split(':');
-				m_vLogFinalPos = new Vector3(Utils.GetFloat(array2[0]), Utils.GetFloat(array2[1]), Utils.GetFloat(array2[2]));
+				sectionFields = workSection.Split('|');
+				m_sPostLoadLogID = sectionFields[0];
+				m_bPlacingLog = sectionFields[1] == "1";
+				m_fPlacingFade = Utils.GetFloat(sectionFields[2]);
+				m_fProgress = Utils.GetFloat(sectionFields[3]);
+				m_fLogLength = Utils.GetFloat(sectionFields[4]);
+				vectorValues = sectionFields[5].Split(':');
+				m_vStartLogPos = new Vector3(Utils.GetFloat(vectorValues[0]), Utils.GetFloat(vectorValues[1]), Utils.GetFloat(vectorValues[2]));
+				quaternionValues = sectionFields[6].Split(':');
+				m_qStartLogRot = new Quaternion(Utils.GetFloat(quaternionValues[0]), Utils.GetFloat(quaternionValues[1]), Utils.GetFloat(quaternionValues[2]), Utils.GetFloat(quaternionValues[3]));
+				vectorValues = sectionFields[7].Split(':');
+				m_vLogTargetPos = new Vector3(Utils.GetFloat(vectorValues[0]), Utils.GetFloat(vectorValues[1]), Utils.GetFloat(vectorValues[2]));
+				vectorValues = sectionFields[8].Split(':');
+				m_vLogFinalPos = new Vector3(Utils.GetFloat(vectorValues[0]), Utils.GetFloat(vectorValues[1]), Utils.GetFloat(vectorValues[2]));
 			}
 		}
 		return null;
@@ -463,10 +462,10 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 			Component saveObjectByID = SaveFileManager.Instance.GetSaveObjectByID(m_iEPMID);
 			if (saveObjectByID != null)
 			{
-				EnginePortable component = saveObjectByID.gameObject.GetComponent<EnginePortable>();
-				if (component != null)
+				EnginePortable enginePortable = saveObjectByID.gameObject.GetComponent<EnginePortable>();
+				if (enginePortable != null)
 				{
-					TryToConnectEngine(component);
+					TryToConnectEngine(enginePortable);
 				}
 			}
 		}
@@ -477,14 +476,14 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		}
 		if (!(m_sPostLoadLogID == ""))
 		{
-			string[] array = m_sPostLoadLogID.Split(new string[1] { "woodW" }, System.StringSplitOptions.None);
-			int num = Utils.StringToInt(array[0]);
-			int num2 = Utils.StringToInt(array[1]);
-			Component saveObjectByID2 = SaveFileManager.Instance.GetSaveObjectByID(num);
-			TreeCutDown component2 = (saveObjectByID2 != null) ? saveObjectByID2.GetComponent<TreeCutDown>() : null;
-			if (component2 != null)
+			string[] logIdParts = m_sPostLoadLogID.Split(new string[1] { "woodW" }, System.StringSplitOptions.None);
+			int treeSaveID = Utils.StringToInt(logIdParts[0]);
+			int woodworkID = Utils.StringToInt(logIdParts[1]);
+			Component treeSaveObject = SaveFileManager.Instance.GetSaveObjectByID(treeSaveID);
+			TreeCutDown treeCutDown = (treeSaveObject != null) ? treeSaveObject.GetComponent<TreeCutDown>() : null;
+			if (treeCutDown != null)
 			{
-				WoodworkItem woodWorkItemByID = component2.GetWoodWorkItemByID(num2);
+				WoodworkItem woodWorkItemByID = treeCutDown.GetWoodWorkItemByID(woodworkID);
 				if (woodWorkItemByID != null)
 				{
 					m_CurrentWWI = woodWorkItemByID;
@@ -499,12 +498,12 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 				}
 				else
 				{
-					Debug.LogError("Error: woodwork (ID:" + num2 + ") of tree (ID:" + num + ") not found!");
+					Debug.LogError("Error: woodwork (ID:" + woodworkID + ") of tree (ID:" + treeSaveID + ") not found!");
 				}
 			}
 			else
 			{
-				Debug.LogError("Error: tree (ID:" + num + ") not found!");
+				Debug.LogError("Error: tree (ID:" + treeSaveID + ") not found!");
 			}
 		}
 	}

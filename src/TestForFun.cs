@@ -17,10 +17,10 @@ public class TestForFun : MonoBehaviour
         // Checks that 1e18 survives a round trip through ToString and Utils.GetFloat.
         float value = 1E+18f;
         Debug.Log(string.Format("Float: {0}", value));
-        string text = value.ToString();
-        Debug.Log("Float as string: " + text);
-        float @float = Utils.GetFloat(text);
-        Debug.Log(string.Format("Float from string: {0}", @float));
+        string floatText = value.ToString();
+        Debug.Log("Float as string: " + floatText);
+        float parsedFloat = Utils.GetFloat(floatText);
+        Debug.Log(string.Format("Float from string: {0}", parsedFloat));
     }
 
     private void CompareGettingStaticVsLocalVariable()
@@ -45,7 +45,7 @@ public class TestForFun : MonoBehaviour
 
     private void GetVariable()
     {
-        int num = 7;
+        int localVariable = 7;
         for (int i = 0; i < 1000000; i++)
         {
         }
@@ -53,23 +53,23 @@ public class TestForFun : MonoBehaviour
 
     private void ReadTextFromFile()
     {
-        List<string> list = new List<string>();
+        List<string> stringList = new List<string>();
         // Null entries count too, so the log shows 100.
         for (int i = 0; i < 100; i++)
         {
-            list.Add(null);
+            stringList.Add(null);
         }
-        Debug.Log("count string list: " + list.Count);
+        Debug.Log("count string list: " + stringList.Count);
         new FileStream("C:/Users/ExampleUser/AppData/LocalLow/ExampleStudio/FarmersLife/Player.log", FileMode.Open);
-        string text = File.ReadAllText("C:/Users/ExampleUser/AppData/LocalLow/ExampleStudio/FarmersLife/Player.log");
-        Debug.Log("Text from file: " + text);
+        string fileText = File.ReadAllText("C:/Users/ExampleUser/AppData/LocalLow/ExampleStudio/FarmersLife/Player.log");
+        Debug.Log("Text from file: " + fileText);
     }
 
     private void OrdinaryFunction()
     {
-        foreach (Transform transform in base.transform)
+        foreach (Transform child in base.transform)
         {
-            transform.gameObject.SetActive(true);
+            child.gameObject.SetActive(true);
         }
     }
 
@@ -79,11 +79,11 @@ public class TestForFun : MonoBehaviour
     /// </summary>
     private void FunctionWithBool()
     {
-        foreach (Transform transform in base.transform)
+        foreach (Transform child in base.transform)
         {
-            if (!transform.gameObject.activeSelf)
+            if (!child.gameObject.activeSelf)
             {
-                transform.gameObject.SetActive(true);
+                child.gameObject.SetActive(true);
             }
         }
     }
@@ -91,7 +91,7 @@ public class TestForFun : MonoBehaviour
     private void ParseIntTest()
     {
         // int.Parse accepts leading zeros, so "001" gives 1.
-        int num = int.Parse("001");
-        Debug.Log(string.Format("Number: {0}", num));
+        int parsedNumber = int.Parse("001");
+        Debug.Log(string.Format("Number: {0}", parsedNumber));
     }
 }

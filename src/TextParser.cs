@@ -216,55 +216,55 @@ public class TextParser
 
     public Vector2 GetVector2()
     {
-        float f1 = GetFloat();
+        float x = GetFloat();
         Next();
-        float f2 = GetFloat();
-        return new Vector2(f1, f2);
+        float y = GetFloat();
+        return new Vector2(x, y);
     }
 
     public Vector3 GetVector3()
     {
-        float f1 = GetFloat();
+        float x = GetFloat();
         Next();
-        float f2 = GetFloat();
+        float y = GetFloat();
         Next();
-        float f3 = GetFloat();
-        return new Vector3(f1, f2, f3);
+        float z = GetFloat();
+        return new Vector3(x, y, z);
     }
 
     public Vector4 GetVector4()
     {
-        float f1 = GetFloat();
+        float x = GetFloat();
         Next();
-        float f2 = GetFloat();
+        float y = GetFloat();
         Next();
-        float f3 = GetFloat();
+        float z = GetFloat();
         Next();
-        float f4 = GetFloat();
-        return new Vector4(f1, f2, f3, f4);
+        float w = GetFloat();
+        return new Vector4(x, y, z, w);
     }
 
     public Color GetColorRGB()
     {
         // Components are written as 0 to 255; e.g. 128 becomes about 0.502.
-        float f1 = GetFloat() / 255f;
+        float r = GetFloat() / 255f;
         Next();
-        float f2 = GetFloat() / 255f;
+        float g = GetFloat() / 255f;
         Next();
-        float f3 = GetFloat() / 255f;
-        return new Color(f1, f2, f3, 1f);
+        float b = GetFloat() / 255f;
+        return new Color(r, g, b, 1f);
     }
 
     public Color GetColorRGBA()
     {
-        float f1 = GetFloat() / 255f;
+        float r = GetFloat() / 255f;
         Next();
-        float f2 = GetFloat() / 255f;
+        float g = GetFloat() / 255f;
         Next();
-        float f3 = GetFloat() / 255f;
+        float b = GetFloat() / 255f;
         Next();
-        float f4 = GetFloat() / 255f;
-        return new Color(f1, f2, f3, f4);
+        float a = GetFloat() / 255f;
+        return new Color(r, g, b, a);
     }
 
     public void LogTokens()
