@@ -104,7 +104,7 @@ public class AISheep : AIAnimal2_0, ITimeHasChangedListener
         }
         int giveWool = Mathf.FloorToInt(checkWool);
 
-        _wool -= (float)giveWool * _limitGetWool;
+        _wool -= giveWool * _limitGetWool;
         _wool = Mathf.Clamp(_wool, 0f, _maxWool);
         return giveWool;
     }

@@ -10,7 +10,7 @@ public class BackButton : MonoBehaviour, IPointerDownHandler, IEventSystemHandle
 
 	private void Start()
 	{
-		_repairActivity = ((Component)Player.Instance).GetComponent<RepairActivity>();
+		_repairActivity = Player.Instance.GetComponent<RepairActivity>();
 	}
 
 	public void OnPointerDown(PointerEventData eventData)

@@ -62,7 +62,7 @@ public class GUIQuestLogLine : MonoBehaviour, IPointerEnterHandler, IPointerExit
 
         // Each nesting level moves the contents 25 units to the right, so level 2 sits 50 units
         // in.
-        transform.Find("Offset").GetComponent<RectTransform>().anchoredPosition += Vector2.right * 25.0f * (float)iLevel;
+        transform.Find("Offset").GetComponent<RectTransform>().anchoredPosition += Vector2.right * 25.0f * iLevel;
     }
 
     /// <summary>

@@ -47,6 +47,6 @@ public class HeightMapModel
     public float FromByteToHeight(byte byteIn)
     {
         // Gives back only multiples of 2, e.g. byte 50 → 100.
-        return (float)byteIn * 2f;
+        return byteIn * 2f;
     }
 }

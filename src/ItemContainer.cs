@@ -418,7 +418,7 @@ public class ItemContainer
             {
                 n += pair.Value;
                 // Both sides are truncated to int, so asking for 2.9 is met by holding 2.
-                if ((int)n >= (int)fAmount)
+                if (n >= (int)fAmount)
                     return true;
             }
         }
