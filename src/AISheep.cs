@@ -167,6 +167,6 @@ public class AISheep : AIAnimal2_0, ITimeHasChangedListener
     /// </summary>
     public void MakeWoolFull()
     {
-        _wool = 100f;
+        _wool = _maxWool;
     }
 }

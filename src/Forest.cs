@@ -28,11 +28,11 @@ public class Forest
     public void InitForestWithMaxAnimalCap()
     {
         _animalsAndMaxNumber.Clear();
-        _animalsAndMaxNumber.Add(typeof(AIBoarV2), 5);
-        _animalsAndMaxNumber.Add(typeof(AIRabbit), 5);
-        _animalsAndMaxNumber.Add(typeof(AIFox), 5);
-        _animalsAndMaxNumber.Add(typeof(AIDoe), 5);
-        _animalsAndMaxNumber.Add(typeof(AIDeer), 5);
+        _animalsAndMaxNumber.Add(typeof(AIBoarV2), _maxNumberOfForestAnimals);
+        _animalsAndMaxNumber.Add(typeof(AIRabbit), _maxNumberOfForestAnimals);
+        _animalsAndMaxNumber.Add(typeof(AIFox), _maxNumberOfForestAnimals);
+        _animalsAndMaxNumber.Add(typeof(AIDoe), _maxNumberOfForestAnimals);
+        _animalsAndMaxNumber.Add(typeof(AIDeer), _maxNumberOfForestAnimals);
 
     }
     public void InitCurrentNumberOfAnimals()

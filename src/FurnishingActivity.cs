@@ -311,7 +311,7 @@ public class FurnishingActivity : Activity
 		m_ObjectGhost.transform.position = m_Hit.point + Vector3.up * (m_fGhostOffsetY + 0.01f);
 		if (_hanged)
 		{
-			m_ObjectGhost.transform.position += m_Hit.normal * 0.1f;
+			m_ObjectGhost.transform.position += m_Hit.normal * _normalHangOffset;
 		}
 		float angle = Vector3.Angle(m_Hit.normal, Vector3.up);
 		// Surfaces within m_fMaxPutAngle of horizontal (15 degrees by default) count as floor; the
@@ -332,7 +332,7 @@ public class FurnishingActivity : Activity
 			}
 			_hanged = false;
 		}
-		else if (_hangable && angle > 85f && angle < 95f)
+		else if (_hangable && angle > _minAngleHangable && angle < _maxAngleHangable)
 		{
 			m_ObjectGhost.transform.rotation = Quaternion.LookRotation(m_Hit.normal, Vector3.up);
 			m_ObjectGhost.transform.Rotate(_hangRotation);

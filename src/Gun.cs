@@ -327,7 +327,7 @@ public class Gun : Item
 
                     if (_timeLeftTalk<0f)
                     {
-                        _timeLeftTalk = 3f;
+                        _timeLeftTalk = _timerTalk;
                         Player.Instance.SpeakAbility.SpeakLocalized(
                             LocalizedTexts.Get("animal_shot_distance_") + " " +
                             distInMeters + " " +

@@ -18,7 +18,7 @@ public class HeightMapModel
 
     public HeightMapModel()
     {
-        this.HeightMap = new byte[128, 128];
+        this.HeightMap = new byte[ResOfHeighMap, ResOfHeighMap];
     }
 
     public void SaveToFile()
