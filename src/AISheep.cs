@@ -104,7 +104,7 @@ public class AISheep : AIAnimal2_0, ITimeHasChangedListener
         }
         int giveWool = Mathf.FloorToInt(checkWool);
 
-        _wool -= (float)giveWool * _limitGetWool;
+        _wool -= giveWool * _limitGetWool;
         _wool = Mathf.Clamp(_wool, 0f, _maxWool);
         return giveWool;
     }
@@ -167,6 +167,6 @@ public class AISheep : AIAnimal2_0, ITimeHasChangedListener
     /// </summary>
     public void MakeWoolFull()
     {
-        _wool = 100f;
+        _wool = _maxWool;
     }
 }
