@@ -188,7 +188,7 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 		_timeController = TimeController.Instance;
 		// Hooks healing to each new time period; OnDestroy removes this same handler, so both
 		// sides must stay in step.
-		_timeController.OnNewTimePeriod = (Action)Delegate.Combine(_timeController.OnNewTimePeriod, new Action(CheckRegenHP));
+		_timeController.OnNewTimePeriod += CheckRegenHP;
 		_timeController.SubscribeTimeHasChangedListener(this);
 	}
 
@@ -275,13 +275,13 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 		AIHealthManager.Instance.RemoveFromBase(this);
 		if (_timeController != null)
 		{
-			_timeController.OnNewTimePeriod = (Action)Delegate.Remove(_timeController.OnNewTimePeriod, new Action(CheckRegenHP));
+			_timeController.OnNewTimePeriod -= CheckRegenHP;
 			_timeController.UnsubscribeTimeHasChangedListener(this);
 		}
 		else
 		{
 			TimeController timeController = TimeController.Instance;
-			timeController.OnNewTimePeriod = (Action)Delegate.Remove(timeController.OnNewTimePeriod, new Action(CheckRegenHP));
+			timeController.OnNewTimePeriod -= CheckRegenHP;
 			timeController.UnsubscribeTimeHasChangedListener(this);
 		}
 	}

@@ -27,8 +27,7 @@ public class CharacterState_Cold : CharacterState
 	{
 		base.Start();
 		m_Physiology = Player.Instance.Physiology;
-		Physiology physiology = m_Physiology;
-		physiology.OnItemConsumed = (Action<Item>)Delegate.Combine(physiology.OnItemConsumed, new Action<Item>(OnItemConsumed));
+		m_Physiology.OnItemConsumed += OnItemConsumed;
 		m_csPneumonia = base.transform.parent.GetComponentInChildren<CharacterState_Pneumonia>();
 	}
 	public void Update()

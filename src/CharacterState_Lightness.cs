@@ -14,8 +14,7 @@ public class CharacterState_Lightness : CharacterState
 	public override void Start()
 	{
 		base.Start();
-		TimeController timeController = TimeController.Instance;
-		timeController.OnNewTimePeriod = (Action)Delegate.Combine(timeController.OnNewTimePeriod, new Action(OnNewTimePeriod));
+		TimeController.Instance.OnNewTimePeriod += OnNewTimePeriod;
 	}
 	public override void TimeHasChanged(DateTime date)
 	{

@@ -29,8 +29,7 @@ public class CharacterState_OldAge : CharacterState
 		m_SA = Player.Instance.GetComponent<SpeakAbility>();
 		m_MS = MoralitySystem.Instance;
 		m_IBMC = Player.Instance.GetComponent<InputBasedMovementController>();
-		TimeController instance = TimeController.Instance;
-		instance.OnNewTimePeriod = (Action)Delegate.Combine(instance.OnNewTimePeriod, new Action(OnNewTimePeriod));
+		TimeController.Instance.OnNewTimePeriod += OnNewTimePeriod;
 	}
 	public override void TimeHasChanged(DateTime date)
 	{

@@ -21,10 +21,8 @@ public class CharacterState_Pneumonia : CharacterState
 		base.Start();
 		m_Health = Player.Instance.GetComponent<PlayerHealth>();
 		m_Physiology = Player.Instance.GetComponent<Physiology>();
-		Physiology physiology = m_Physiology;
-		physiology.OnItemConsumed = (Action<Item>)Delegate.Combine(physiology.OnItemConsumed, new Action<Item>(OnItemConsumed));
-		TimeController timeController = TimeController.Instance;
-		timeController.OnNewTimePeriod = (Action)Delegate.Combine(timeController.OnNewTimePeriod, new Action(OnNewTimePeriod));
+		m_Physiology.OnItemConsumed += OnItemConsumed;
+		TimeController.Instance.OnNewTimePeriod += OnNewTimePeriod;
 	}
 	public void Update()
 	{

@@ -140,26 +140,22 @@ public class ContractManager : MonoBehaviour, ISaveManager
 			Utils.DebugGreen("Generating contracts bcs of new game");
 			GenerateNewContracts();
 		}
-		TimeController yearController = TimeController.Instance;
-		yearController.OnNewYear = (Action)Delegate.Combine(yearController.OnNewYear, (Action)delegate
+		TimeController.Instance.OnNewYear += delegate
 		{
 			GUIManager.Instance.GUITwitter.ShowLocalizedMessageWithDelay("New_Contracts", "NewContracts", _timeDelay);
 			GenerateNewContracts();
 			MarketManager.Instance.SetPlayerCheckedBoard = false;
-		});
-		TimeController deadlineController = TimeController.Instance;
-		deadlineController.OnNewTimePeriod = (Action)Delegate.Combine(deadlineController.OnNewTimePeriod, new Action(CheckDeadlineOfCurrentContract));
-		TimeController takingController = TimeController.Instance;
-		takingController.OnNewTimePeriod = (Action)Delegate.Combine(takingController.OnNewTimePeriod, new Action(CheckDeadlineForTakingContract));
-		SaveFileManager saveFileManager = SaveFileManager.Instance;
-		saveFileManager.OnPostLoad = (Action)Delegate.Combine(saveFileManager.OnPostLoad, (Action)delegate
+		};
+		TimeController.Instance.OnNewTimePeriod += CheckDeadlineOfCurrentContract;
+		TimeController.Instance.OnNewTimePeriod += CheckDeadlineForTakingContract;
+		SaveFileManager.Instance.OnPostLoad += delegate
 		{
 			if (SaveFileManager.StartGameFromLoad && !_loadedBySave)
 			{
 				GenerateNewContracts();
 				Utils.DebugGreen("Generating contracts bcs of old Save");
 			}
-		});
+		};
 	}
 
 	private void Update()

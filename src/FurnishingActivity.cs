@@ -135,8 +135,7 @@ public class FurnishingActivity : Activity
 		{
 			m_bAwaitingModel = true;
 			m_FurnishingItem.StartDownloadingModel();
-			FurnishingItem furnishingItem = m_FurnishingItem;
-			furnishingItem.OnModelLoaded = (System.Action)System.Delegate.Combine(furnishingItem.OnModelLoaded, new System.Action(PrepareNow));
+			m_FurnishingItem.OnModelLoaded += PrepareNow;
 		}
 		GUIManager.Instance.CloseInventoryWindow();
 		GUIInteractions.Instance.ShowLMBAction(true);
@@ -214,8 +213,7 @@ public class FurnishingActivity : Activity
 		// subscribed.
 		if (m_bAwaitingModel)
 		{
-			FurnishingItem furnishingItem = m_FurnishingItem;
-			furnishingItem.OnModelLoaded = (System.Action)System.Delegate.Remove(furnishingItem.OnModelLoaded, new System.Action(PrepareNow));
+			m_FurnishingItem.OnModelLoaded -= PrepareNow;
 		}
 		m_bAwaitingModel = false;
 		PrepareGhost();

@@ -80,18 +80,16 @@ public class GUIHarvester : MonoBehaviour, IReloadLanguageListener
 		// dashboard is first shown.
 		Show(show: false);
 		LocalizedTexts.RegisterListener(this);
-		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// Switching between gamepad and keyboard redraws the hints as sprite icons or key names.
-		controllerSupport.OnActivatedEvent = (System.Action)System.Delegate.Combine(controllerSupport.OnActivatedEvent, new System.Action(RefreshNames));
-		controllerSupport.OnDeactivatedEvent = (System.Action)System.Delegate.Combine(controllerSupport.OnDeactivatedEvent, new System.Action(RefreshNames));
+		ControllerSupport.Instance.OnActivatedEvent += RefreshNames;
+		ControllerSupport.Instance.OnDeactivatedEvent += RefreshNames;
 	}
 
 	private void OnDestroy()
 	{
 		LocalizedTexts.UnregisterListener(this);
-		ControllerSupport controllerSupport = ControllerSupport.Instance;
-		controllerSupport.OnActivatedEvent = (System.Action)System.Delegate.Remove(controllerSupport.OnActivatedEvent, new System.Action(RefreshNames));
-		controllerSupport.OnDeactivatedEvent = (System.Action)System.Delegate.Remove(controllerSupport.OnDeactivatedEvent, new System.Action(RefreshNames));
+		ControllerSupport.Instance.OnActivatedEvent -= RefreshNames;
+		ControllerSupport.Instance.OnDeactivatedEvent -= RefreshNames;
 	}
 
 	private void RefreshNames()

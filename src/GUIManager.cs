@@ -799,8 +799,8 @@ public class GUIManager : MonoBehaviour
         // closed, so every window starts hidden.
         foreach (GUIWindow window in this._allWindows)
         {
-            window.OnCloseEvent = (Action)Delegate.Combine(window.OnCloseEvent, new Action(this.OnAnyWindowClose));
-            window.OnOpenEvent = (Action)Delegate.Combine(window.OnOpenEvent, new Action(this.OnAnyWindowOpen));
+            window.OnCloseEvent += this.OnAnyWindowClose;
+            window.OnOpenEvent += this.OnAnyWindowOpen;
             if (window.IsOpened)
             {
                 window.Init();
@@ -823,16 +823,11 @@ public class GUIManager : MonoBehaviour
         // happen when a GameManager exists in the scene.
         if (GameManager.Instance)
         {
-            GameManager instance = GameManager.Instance;
-            instance.OnGamePaused = (Action)Delegate.Combine(instance.OnGamePaused, new Action(this.OnPause));
-            GameManager instance2 = GameManager.Instance;
-            instance2.OnGameUnpaused = (Action)Delegate.Combine(instance2.OnGameUnpaused, new Action(this.OnGameUnpaused));
-            GameManager instance3 = GameManager.Instance;
-            instance3.OnMainMenu = (Action)Delegate.Combine(instance3.OnMainMenu, new Action(this.OnMainMenu));
-            GameManager instance4 = GameManager.Instance;
-            instance4.OnTutorialStarted = (Action)Delegate.Combine(instance4.OnTutorialStarted, new Action(this.OnNewGameStarted));
-            PlayerHealth playerHealth = Player.Instance.GetComponent<PlayerHealth>();
-            playerHealth.OnDeathEvent = (Action)Delegate.Combine(playerHealth.OnDeathEvent, new Action(this.OnPlayerDeath));
+            GameManager.Instance.OnGamePaused += this.OnPause;
+            GameManager.Instance.OnGameUnpaused += this.OnGameUnpaused;
+            GameManager.Instance.OnMainMenu += this.OnMainMenu;
+            GameManager.Instance.OnTutorialStarted += this.OnNewGameStarted;
+            Player.Instance.GetComponent<PlayerHealth>().OnDeathEvent += this.OnPlayerDeath;
             // Hides the physiology HUD 0.2 s after start, by name through Invoke, so renaming
             // StartDelayed silently breaks this call.
             base.Invoke("StartDelayed", 0.2f);
@@ -853,8 +848,7 @@ public class GUIManager : MonoBehaviour
                 break;
         }
         // A gamepad options button goes through the same path as the Escape key.
-        ControllerSupport controllerSupport = ControllerSupport.Instance;
-        controllerSupport.OnOptionsActionEvent = (Action)Delegate.Combine(controllerSupport.OnOptionsActionEvent, new Action(this.OnEscapePressed));
+        ControllerSupport.Instance.OnOptionsActionEvent += this.OnEscapePressed;
     }
 
     /// <summary>
@@ -863,8 +857,7 @@ public class GUIManager : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        ControllerSupport controllerSupport = ControllerSupport.Instance;
-        controllerSupport.OnOptionsActionEvent = (Action)Delegate.Remove(controllerSupport.OnOptionsActionEvent, new Action(this.OnEscapePressed));
+        ControllerSupport.Instance.OnOptionsActionEvent -= this.OnEscapePressed;
     }
 
     private void Update()

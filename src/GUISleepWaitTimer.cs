@@ -76,11 +76,10 @@ public class GUISleepWaitTimer : GUIWindow
 		// The short lock stops the button press that opened or closed the dialog from also
 		// triggering a controller action here.
 		ControllerSupport.Instance.Lock(0.25f);
-		ControllerSupport controllerSupport = ControllerSupport.Instance;
-		controllerSupport.OnLeftActionEvent = (Action)Delegate.Combine(controllerSupport.OnLeftActionEvent, new Action(Less));
-		controllerSupport.OnRightActionEvent = (Action)Delegate.Combine(controllerSupport.OnRightActionEvent, new Action(More));
-		controllerSupport.OnConfirmActionEvent = (Action)Delegate.Combine(controllerSupport.OnConfirmActionEvent, new Action(OnAccept));
-		controllerSupport.OnCancelActionEvent = (Action)Delegate.Combine(controllerSupport.OnCancelActionEvent, new Action(OnCancel));
+		ControllerSupport.Instance.OnLeftActionEvent += Less;
+		ControllerSupport.Instance.OnRightActionEvent += More;
+		ControllerSupport.Instance.OnConfirmActionEvent += OnAccept;
+		ControllerSupport.Instance.OnCancelActionEvent += OnCancel;
 	}
 
 	public override void Close()
@@ -93,13 +92,12 @@ public class GUISleepWaitTimer : GUIWindow
 		}
 		base.Close();
 		ControllerSupport.Instance.Lock(0.25f);
-		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// Remove must match the delegates added in Open; otherwise each opening would stack
 		// another Less, More, OnAccept and OnCancel.
-		controllerSupport.OnLeftActionEvent = (Action)Delegate.Remove(controllerSupport.OnLeftActionEvent, new Action(Less));
-		controllerSupport.OnRightActionEvent = (Action)Delegate.Remove(controllerSupport.OnRightActionEvent, new Action(More));
-		controllerSupport.OnConfirmActionEvent = (Action)Delegate.Remove(controllerSupport.OnConfirmActionEvent, new Action(OnAccept));
-		controllerSupport.OnCancelActionEvent = (Action)Delegate.Remove(controllerSupport.OnCancelActionEvent, new Action(OnCancel));
+		ControllerSupport.Instance.OnLeftActionEvent -= Less;
+		ControllerSupport.Instance.OnRightActionEvent -= More;
+		ControllerSupport.Instance.OnConfirmActionEvent -= OnAccept;
+		ControllerSupport.Instance.OnCancelActionEvent -= OnCancel;
 	}
 
 	public override void Refresh()

@@ -29,7 +29,7 @@ public class HeatedZone : MonoBehaviour, ITimeHasChangedListener
         TimeController.Instance.SubscribeTimeHasChangedListener(this);
         // A date jump snaps the zone straight to the outdoor temperature instead of easing toward
         // it.
-        EnviroManager.Instance.OnEnviroDateSet = (System.Action)System.Delegate.Combine(EnviroManager.Instance.OnEnviroDateSet, new System.Action(ForcedRefresh));
+        EnviroManager.Instance.OnEnviroDateSet += ForcedRefresh;
     }
 
     public void TimeHasChanged(System.DateTime time)

@@ -19,26 +19,24 @@ public class ItemSlider
         _icon = icon;
         _text = text;
         m_AmountSlider = GUIManager.Instance.GUIAmountSlider;
-        GUIAmountSlider amountSlider = m_AmountSlider;
         // Handlers are appended and never removed, so each constructed ItemSlider adds another
         // listener to the shared slider and shop.
-        amountSlider.OnConfirmEvent = (Action)Delegate.Combine(amountSlider.OnConfirmEvent, (Action)delegate
+        m_AmountSlider.OnConfirmEvent += delegate
         {
             OnConfirmAmountSlider();
-        });
-        amountSlider.OnCancelEvent = (Action)Delegate.Combine(amountSlider.OnCancelEvent, (Action)delegate
+        };
+        m_AmountSlider.OnCancelEvent += delegate
         {
             OnCancelAmountSlider();
-        });
+        };
 
         //Cancel the amount slider when the shop gets closed
-        GUIShop shopInstance = GUIManager.Instance.Shop;
         // Closing the shop cancels any pending amount choice so a purchase cannot be confirmed
         // after the shop is gone.
-        shopInstance.OnCloseEvent = (Action)Delegate.Combine(shopInstance.OnCloseEvent, (Action)delegate
+        GUIManager.Instance.Shop.OnCloseEvent += delegate
         {
             OnCancelAmountSlider();
-        });
+        };
     }
 
     public void ShowAmountSlider(int iMin, int iMax, ItemData itemData, int cost, GUIContainerWindow sourceContainer)

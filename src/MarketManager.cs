@@ -78,12 +78,9 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		{
 			_marketDebug.RefreshData();
 		}
-		TimeController instance = TimeController.Instance;
-		instance.OnNewYear = (Action)Delegate.Combine(instance.OnNewYear, new Action(GeneratePricesForNewYear));
-		TimeController instance2 = TimeController.Instance;
-		instance2.OnNewTimePeriod = (Action)Delegate.Combine(instance2.OnNewTimePeriod, new Action(RefreshPriceImpactForAllProducts));
-		SaveFileManager saveFileManager = SaveFileManager.Instance;
-		saveFileManager.OnPostLoad = (Action)Delegate.Combine(saveFileManager.OnPostLoad, (Action)delegate
+		TimeController.Instance.OnNewYear += GeneratePricesForNewYear;
+		TimeController.Instance.OnNewTimePeriod += RefreshPriceImpactForAllProducts;
+		SaveFileManager.Instance.OnPostLoad += delegate
 		{
 			if (SaveFileManager.StartGameFromLoad && !_loadedBySave)
 			{
@@ -91,7 +88,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 				GeneratePricesForNewYear();
 				Utils.DebugGreen("Generating market bcs of old Save");
 			}
-		});
+		};
 	}
 
 	private void Update()

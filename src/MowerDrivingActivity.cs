@@ -89,12 +89,10 @@ public class MowerDrivingActivity : Activity
 			GUIManager.Instance.Inventory.ShowEquippedSlot(false);
 		}
 		GetComponent<Footsteps>().enabled = false;
-		ControllerSupport instance = ControllerSupport.Instance;
 		// Every subscription added here must be removed in EndActivity. A missed removal would
 		// leave the speed handlers firing on a destroyed component.
-		instance.OnUpActionEvent = (Action)System.Delegate.Combine(instance.OnUpActionEvent, new Action(OnSpeedUp));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnDownActionEvent = (Action)System.Delegate.Combine(instance2.OnDownActionEvent, new Action(OnSpeedDown));
+		ControllerSupport.Instance.OnUpActionEvent += OnSpeedUp;
+		ControllerSupport.Instance.OnDownActionEvent += OnSpeedDown;
 		RefreshViewOnStart();
 		Animator.SetInteger("VehicleControl", 5);
 		FinalIkGrounder.enabled = false;
@@ -120,10 +118,8 @@ public class MowerDrivingActivity : Activity
 		GUIManager.Instance.Inventory.LockSleepHere = false;
 		GUIManager.Instance.Inventory.ShowEquippedSlot(true);
 		GetComponent<Footsteps>().enabled = true;
-		ControllerSupport instance = ControllerSupport.Instance;
-		instance.OnUpActionEvent = (Action)System.Delegate.Remove(instance.OnUpActionEvent, new Action(OnSpeedUp));
-		ControllerSupport instance2 = ControllerSupport.Instance;
-		instance2.OnDownActionEvent = (Action)System.Delegate.Remove(instance2.OnDownActionEvent, new Action(OnSpeedDown));
+		ControllerSupport.Instance.OnUpActionEvent -= OnSpeedUp;
+		ControllerSupport.Instance.OnDownActionEvent -= OnSpeedDown;
 		Animator.SetInteger("VehicleControl", 0);
 		FinalIkGrounder.enabled = true;
 		// The activity lives only for the length of one ride. Each StartActivity needs a fresh

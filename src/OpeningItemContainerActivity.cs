@@ -93,7 +93,7 @@ public class OpeningItemContainerActivity : Activity
 		guiManager.Inventory.NavTarget = containerNavigation;
 		guiManager.Inventory.GetComponent<ControllerNavigation>().OnDeactivateDelayed();
 		containerNavigation.OnActivated();
-		guiManager.OnLastWindowCloseEvent = (Action)System.Delegate.Combine(guiManager.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
+		guiManager.OnLastWindowCloseEvent += OnInventoryGuiClose;
 	}
 
 	public override void EndActivity()
@@ -105,10 +105,9 @@ public class OpeningItemContainerActivity : Activity
 		{
 			CameraController.Instance.ResetToDefault();
 		}
-		GUIManager guiManager = GUIManager.Instance;
 		// Removal has to match the Combine in StartActivity, or the handler would call EndActivity
 		// on a destroyed component.
-		guiManager.OnLastWindowCloseEvent = (Action)System.Delegate.Remove(guiManager.OnLastWindowCloseEvent, new Action(OnInventoryGuiClose));
+		GUIManager.Instance.OnLastWindowCloseEvent -= OnInventoryGuiClose;
 		UnityEngine.Object.Destroy(this);
 	}
 

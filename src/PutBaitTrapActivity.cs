@@ -11,9 +11,8 @@ public class PutBaitTrapActivity : Activity
 		_trap = interaction.InteractionTarget.GetComponent<Trap>();
 		InputBasedMovementController.ForceStopMovement = true;
 		_trap.OpenUI();
-		ControllerSupport controllerSupport = ControllerSupport.Instance;
 		// The gamepad cancel button, Escape or the EQ action closes the trap UI.
-		controllerSupport.OnCancelActionEvent = (Action)System.Delegate.Combine(controllerSupport.OnCancelActionEvent, new Action(EndActivity));
+		ControllerSupport.Instance.OnCancelActionEvent += EndActivity;
 	}
 
 	private void Update()
@@ -32,8 +31,7 @@ public class PutBaitTrapActivity : Activity
 		// singleton may already be gone.
 		if ((bool)ControllerSupport.Instance)
 		{
-			ControllerSupport controllerSupport = ControllerSupport.Instance;
-			controllerSupport.OnCancelActionEvent = (Action)System.Delegate.Remove(controllerSupport.OnCancelActionEvent, new Action(EndActivity));
+			ControllerSupport.Instance.OnCancelActionEvent -= EndActivity;
 		}
 		UnityEngine.Object.Destroy(this);
 	}

@@ -42,24 +42,20 @@ public class SeasonalVisibility : MonoBehaviour
 
     void Start()
     {
-        var tc = TimeController.Instance;
         // One handler serves both new time periods and finished area loads, so the state is
         // rebuilt after every area load.
-        tc.OnNewTimePeriod = (System.Action)System.Delegate.Combine(tc.OnNewTimePeriod, new System.Action(OnNewTimePeriod));
+        TimeController.Instance.OnNewTimePeriod += OnNewTimePeriod;
 
-        var msm = MultiSceneManager.Instance;
-        msm.OnAreaLodingDoneEvent = (System.Action)System.Delegate.Combine(msm.OnAreaLodingDoneEvent, new System.Action(OnNewTimePeriod));
+        MultiSceneManager.Instance.OnAreaLodingDoneEvent += OnNewTimePeriod;
     }
 
     void OnDestroy()
     {
-        var tc = TimeController.Instance;
         // A new delegate for the same method and target matches the one added in Start, so Remove
         // does detach it.
-        tc.OnNewTimePeriod = (System.Action)System.Delegate.Remove(tc.OnNewTimePeriod, new System.Action(OnNewTimePeriod));
+        TimeController.Instance.OnNewTimePeriod -= OnNewTimePeriod;
 
-        var msm = MultiSceneManager.Instance;
-        msm.OnAreaLodingDoneEvent = (System.Action)System.Delegate.Remove(msm.OnAreaLodingDoneEvent, new System.Action(OnNewTimePeriod));
+        MultiSceneManager.Instance.OnAreaLodingDoneEvent -= OnNewTimePeriod;
     }
 
     void OnDrawGizmosSelected()

@@ -74,11 +74,10 @@ public class TeklaMarkers : MonoBehaviour, ISaveManager, ITimeHasChangedListener
         this._map = GUIManager.Instance.Map;
         this._teklaFind = GUIManager.Instance.GUITeklaFind;
         this._timeController.SubscribeTimeHasChangedListener(this);
-        GUIMap map = this._map;
         // Markers are placed when the map opens and returned when it closes. Positions are not
         // updated while the map stays open.
-        map.OnOpenEvent = (Action)Delegate.Combine(map.OnOpenEvent, new Action(this.CheckRefreshDataForMap));
-        map.OnCloseEvent = (Action)Delegate.Combine(map.OnCloseEvent, new Action(this.HideAllMarkers));
+        this._map.OnOpenEvent += this.CheckRefreshDataForMap;
+        this._map.OnCloseEvent += this.HideAllMarkers;
     }
 
     private void CheckRefreshDataForMap()

@@ -47,10 +47,9 @@ public class ZeroDayDirector : DayDirector
 		QuestManager.Instance.SetLocked(true);
 		GUIManager.Instance.Map.SetLimitedMode(true);
 		GUIManager.Instance.Map.SetLocked(true);
-		MultiSceneManager multiSceneManager = MultiSceneManager.Instance;
 		// Skip becomes available only once delayed loading reports done; until then the button
 		// stays hidden.
-		multiSceneManager.OnDelayedLodingDoneEvent = (Action)Delegate.Combine(multiSceneManager.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
+		MultiSceneManager.Instance.OnDelayedLodingDoneEvent += OnDelayedLodingDone;
 		ShowSkipIntroButton(bShow: false);
 		CropManager.GetInstance().ForceCropPatchesRefresh();
 	}
@@ -62,14 +61,11 @@ public class ZeroDayDirector : DayDirector
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		MultiSceneManager multiSceneManager = MultiSceneManager.Instance;
-		multiSceneManager.OnDelayedLodingDoneEvent = (Action)Delegate.Remove(multiSceneManager.OnDelayedLodingDoneEvent, new Action(OnDelayedLodingDone));
+		MultiSceneManager.Instance.OnDelayedLodingDoneEvent -= OnDelayedLodingDone;
 		if (GameManager.ms_iMode == GameManager.Mode.AutostartTutorial)
 		{
-			CameraDollyEffect cameraDollyEffect = CameraController.Instance.GetComponent<CameraDollyEffect>();
-			cameraDollyEffect.OnCamPositionChanged = (Action)Delegate.Remove(cameraDollyEffect.OnCamPositionChanged, new Action(OnCamPositionChanged));
-			DatePrinter datePrinter = GUIManager.Instance.DatePrinter;
-			datePrinter.OnFadeOoutStarted = (Action)Delegate.Remove(datePrinter.OnFadeOoutStarted, new Action(SetupDollyCamera));
+			CameraController.Instance.GetComponent<CameraDollyEffect>().OnCamPositionChanged -= OnCamPositionChanged;
+			GUIManager.Instance.DatePrinter.OnFadeOoutStarted -= SetupDollyCamera;
 		}
 		_isInitStory = false;
 		GUIInventory.ms_bLocked = false;
@@ -100,8 +96,7 @@ public class ZeroDayDirector : DayDirector
 		InitIntroStory();
 		if (isAutostart)
 		{
-			DatePrinter datePrinter = GUIManager.Instance.DatePrinter;
-			datePrinter.OnFadeOoutStarted = (Action)Delegate.Combine(datePrinter.OnFadeOoutStarted, new Action(SetupDollyCamera));
+			GUIManager.Instance.DatePrinter.OnFadeOoutStarted += SetupDollyCamera;
 		}
 		else
 		{
@@ -116,7 +111,7 @@ public class ZeroDayDirector : DayDirector
 	{
 		Debug.Log("Setup dolly camera");
 		CameraDollyEffect cameraDollyEffect = CameraController.Instance.GetComponent<CameraDollyEffect>();
-		cameraDollyEffect.OnCamPositionChanged = (Action)Delegate.Combine(cameraDollyEffect.OnCamPositionChanged, new Action(OnCamPositionChanged));
+		cameraDollyEffect.OnCamPositionChanged += OnCamPositionChanged;
 		cameraDollyEffect.Restart();
 	}
 
