@@ -197,7 +197,7 @@ public class AnimalCage : Item, ITimeHasChangedListener
         // runs at most once per cage.
         GameObject chicken = GameObject.Instantiate(m_SpawnPrefab);
         chicken.name = m_SpawnPrefab.name;
-        if ((bool)m_tSpawnPoint)
+        if (m_tSpawnPoint)
         {
             chicken.transform.position = m_tSpawnPoint.position;
             chicken.transform.rotation = m_tSpawnPoint.rotation;
@@ -230,10 +230,10 @@ public class AnimalCage : Item, ITimeHasChangedListener
         // expectancy running out.
         QuestManager.Instance.OnPlayerGotNewAnimal(m_SpawnPrefab);
 
-        if ((bool)GUIManager.Instance)
+        if (GUIManager.Instance)
         {
             GUIAnimalTrader animalTrader = GUIManager.Instance.AnimalTrader;
-            if ((bool)animalTrader)
+            if (animalTrader)
             {
                 // Lets the trader UI drop its reference before the cage object is destroyed.
                 animalTrader.OnAnimalCageDestroyed(this);

@@ -23,7 +23,7 @@ public class AudioHitAndFall : MonoBehaviour
     private void OnCollisionEnter(Collision collision)
     {
         // The hit clip is optional. Unity's bool conversion treats an unassigned clip as false.
-        if (!(bool) _bicycleHit)
+        if (!_bicycleHit)
         {
             return;
         }

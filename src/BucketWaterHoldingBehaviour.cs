@@ -31,7 +31,7 @@ public class BucketWaterHoldingBehaviour : ItemHoldingBehaviour
 		}
 		else
 		{
-			if ((bool)GUIManager.Instance && GUIManager.Instance.IsAnyWindowOpened)
+			if (GUIManager.Instance && GUIManager.Instance.IsAnyWindowOpened)
 			{
 				return;
 			}

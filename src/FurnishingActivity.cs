@@ -375,7 +375,7 @@ public class FurnishingActivity : Activity
 				itemStacks++;
 			}
 			FurnishingItem furnishingItem = collider.GetComponent<FurnishingItem>();
-			if ((bool)furnishingItem && furnishingItem.IsFlat())
+			if (furnishingItem && furnishingItem.IsFlat())
 			{
 				flatItems++;
 			}
@@ -394,7 +394,7 @@ public class FurnishingActivity : Activity
 	{
 		// Other hangable items, doors and bikes are never valid walls to hang on.
 		Item item = m_Hit.collider.gameObject.GetComponent<Item>();
-		if ((bool)item && item.ItemData.Hangable)
+		if (item && item.ItemData.Hangable)
 		{
 			return false;
 		}

@@ -228,7 +228,7 @@ public class GUIItemInfo : GUIWindow
 			m_SampleTex.texture = floorChanger.GetSampleTex();
 			// When a sample texture exists the method returns early, so the lore window is left as
 			// it was.
-			if ((bool)m_SampleTex.texture)
+			if (m_SampleTex.texture)
 			{
 				return;
 			}

@@ -104,7 +104,7 @@ public class GUISleepWaitTimer : GUIWindow
 	{
 		base.Refresh();
 		m_uiHours.text = (int)m_fTimer + " " + LocalizedTexts.Get("Hours");
-		if ((bool)TimeController.Instance)
+		if (TimeController.Instance)
 		{
 			DateTime currentDate = TimeController.Instance.CurrentDate;
 			// Same truncated hour count as OnAccept, so the preview matches the actual sleep.

@@ -26,7 +26,7 @@ public class HarvestActivity : Activity
 		InputBasedMovementController.ForceStopMovement = true;
 		Rigidbody.velocity = Vector3.zero;
 		Rigidbody.angularVelocity = Vector3.zero;
-		if ((bool)_harvestAble)
+		if (_harvestAble)
 		{
 			// When there is no HarvestAble, this relies on the target having a SmallTreeCutDown.
 			_guiInteractions.SetInteraction(new Interaction("Cancel", GetType(), _harvestAble.gameObject, EndActivity));
@@ -98,7 +98,7 @@ public class HarvestActivity : Activity
 
 	private void OnFinished()
 	{
-		if ((bool)_harvestAble)
+		if (_harvestAble)
 		{
 			// Item and achievement triggers depend on substrings of the item data name.
 			if (_harvestAble.ItemData.name.Contains("Junk"))
@@ -106,7 +106,7 @@ public class HarvestActivity : Activity
 				MoralitySystem.Instance.OnAction(MoralityActionType.CleaningEnvironment);
 			}
 		}
-		else if ((bool)_smallTreeCutdown && _smallTreeCutdown.GetFruitItemData.name.Contains("Apple"))
+		else if (_smallTreeCutdown && _smallTreeCutdown.GetFruitItemData.name.Contains("Apple"))
 		{
 			AchievementsManager.Instance.UnlockAchievement(AchievementNames.FirstHarvest);
 		}

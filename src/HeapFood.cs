@@ -23,7 +23,7 @@ public class HeapFood : MonoBehaviour
         {
             // Needs an AnimalFoodContainer on the same object; without one this throws every
             // frame.
-            if (!(bool)GetComponent<AnimalFoodContainer>().CurrentFood)
+            if (!GetComponent<AnimalFoodContainer>().CurrentFood)
             {
                 houseAnimals.SourceFood.Remove(gameObject);
                 Destroy(gameObject);

@@ -22,7 +22,7 @@ public class ItemHoldingBehaviour : MonoBehaviour
 	{
 		Item = item;
 		// Equipping during an activity in first person switches that activity to third person.
-		if (CameraController.Instance.GetCameraMode() == CameraController.CameraMode.FPP && (bool)Player.Instance.CurrentActivity)
+		if (CameraController.Instance.GetCameraMode() == CameraController.CameraMode.FPP && Player.Instance.CurrentActivity)
 		{
 			Player.Instance.CurrentActivity.ForceView(CameraController.CameraMode.TPP);
 		}
@@ -30,7 +30,7 @@ public class ItemHoldingBehaviour : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if (!Inventory.IsEquippedItemHidden && (!(bool)GUIManager.Instance || !GUIManager.Instance.IsAnyWindowOpened) && Item.IsReadyToUse() && SettingsControls.Instance.IsInputActionDown(SettingsControls.InputAction.UseItem) && !Player.Instance.IsDead() && !Player.Instance.Physiology.IsSleeping)
+		if (!Inventory.IsEquippedItemHidden && (!GUIManager.Instance || !GUIManager.Instance.IsAnyWindowOpened) && Item.IsReadyToUse() && SettingsControls.Instance.IsInputActionDown(SettingsControls.InputAction.UseItem) && !Player.Instance.IsDead() && !Player.Instance.Physiology.IsSleeping)
 		{
 			OnItemUsed();
 		}

@@ -334,9 +334,9 @@ public class PlotAreaManager : MonoBehaviour, ISaveManager
     {
         AINPC wife = WifeManager.Instance.GetCurrentWife;
         float fTotalBillDiscount = 1.0f;
-        // The bool cast is Unity's object check, so a missing or destroyed wife skips the
+        // Testing wife as a bool is Unity's object check, so a missing or destroyed wife skips the
         // discount.
-        if ((bool)wife && wife.name.Contains("Sophia"))
+        if (wife && wife.name.Contains("Sophia"))
         {
             fTotalBillDiscount -= 0.1f;
         }

@@ -29,7 +29,7 @@ public class PutBaitTrapActivity : Activity
 		InputBasedMovementController.ForceStopMovement = false;
 		// The null guard lets EndActivity run during teardown, when the ControllerSupport
 		// singleton may already be gone.
-		if ((bool)ControllerSupport.Instance)
+		if (ControllerSupport.Instance)
 		{
 			ControllerSupport.Instance.OnCancelActionEvent -= EndActivity;
 		}

@@ -12,10 +12,10 @@ public class RopeHoldingBehaviour : ItemHoldingBehaviour
 	public override void Update()
 	{
 		// Without an aimed object, _ai and the prompt keep their previous values.
-		if ((bool)CameraController.Instance.AimedAt)
+		if (CameraController.Instance.AimedAt)
 		{
 			_ai = CameraController.Instance.AimedAt.GetComponent<AIAnimal2_0>();
-			if ((bool)_ai)
+			if (_ai)
 			{
 				GUIInteractions.Instance.ShowLMBAction(true);
 				GUIInteractions.Instance.SetupLMBAction("Tie");
