@@ -498,7 +498,7 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 	/// </summary>
 	private void CheckRegenHP()
 	{
-		if (!(TimeController.Instance == null))
+		if (TimeController.Instance != null)
 		{
 			int regenSteps = Mathf.RoundToInt((float)((TimeController.Instance.CurrentDate - LastHPRegenTime).TotalDays / 30.0));
 			regenSteps = Mathf.Clamp(regenSteps, 0, 9999);

@@ -232,7 +232,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 	{
 		// Track stepping only happens while this navigation list is enabled and has a selected
 		// element.
-		if (nl.enabled && !(nl.GetSelectedElement() == null))
+		if (nl.enabled && nl.GetSelectedElement() != null)
 		{
 			OnPreviousTrack();
 		}
@@ -240,7 +240,7 @@ public class GUIGramophone : SingleSlotItem, IControllerNavigationWindow
 
 	private void OnGamepadRight()
 	{
-		if (nl.enabled && !(nl.GetSelectedElement() == null))
+		if (nl.enabled && nl.GetSelectedElement() != null)
 		{
 			OnNextTrack();
 		}

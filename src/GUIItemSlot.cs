@@ -132,7 +132,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 	public virtual void OnPointerClick(PointerEventData eventData)
 	{
 		// Only the right mouse button opens the menu; a gamepad goes through OnGamepadConfirm.
-		if (!(Item == null) && m_iMode != Mode.ContentChecklist && eventData.button == PointerEventData.InputButton.Right)
+		if (Item != null && m_iMode != Mode.ContentChecklist && eventData.button == PointerEventData.InputButton.Right)
 		{
 			OpenContextMenu();
 		}
@@ -140,7 +140,7 @@ public class GUIItemSlot : MonoBehaviour, IPointerClickHandler, IEventSystemHand
 
 	public void OnGamepadConfirm()
 	{
-		if (!(Item == null))
+		if (Item != null)
 		{
 			OpenContextMenu();
 		}

@@ -326,7 +326,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 	private void FreeCurrentLog()
 	{
 		m_fProgress = 0f;
-		if (!(m_CurrentWWI == null))
+		if (m_CurrentWWI != null)
 		{
 			// Includes inactive colliders so everything disabled for the cut is turned back on.
 			Collider[] componentsInChildren = m_CurrentWWI.GetComponentsInChildren<Collider>(true);
