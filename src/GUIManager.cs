@@ -852,7 +852,7 @@ public class GUIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Delegate.Remove matches on target and method, so a new delegate built from the same method
+    /// Unsubscribing matches on target and method, so a new delegate built from the same method
     /// removes the one added in Start.
     /// </summary>
     private void OnDestroy()

@@ -105,7 +105,7 @@ public class OpeningItemContainerActivity : Activity
 		{
 			CameraController.Instance.ResetToDefault();
 		}
-		// Removal has to match the Combine in StartActivity, or the handler would call EndActivity
+		// Removal has to match the += in StartActivity, or the handler would call EndActivity
 		// on a destroyed component.
 		GUIManager.Instance.OnLastWindowCloseEvent -= OnInventoryGuiClose;
 		UnityEngine.Object.Destroy(this);

@@ -51,7 +51,7 @@ public class SeasonalVisibility : MonoBehaviour
 
     void OnDestroy()
     {
-        // A new delegate for the same method and target matches the one added in Start, so Remove
+        // A new delegate for the same method and target matches the one added in Start, so -=
         // does detach it.
         TimeController.Instance.OnNewTimePeriod -= OnNewTimePeriod;
 
