@@ -2037,9 +2037,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
     /// <summary>
     /// Parses the '|' record written by GiveAdditionalInfoSave, up to the first '^', and returns
     /// the remaining '^' segments for the next reader. Fields are guarded by data.Length, so
-    /// shorter records leave the later fields at their current values, with these exceptions: a
-    /// record with exactly 12 to 14 fields reads indices 12 and 13 without a length check and
-    /// throws, and the block guarded by 15 reads indices 15 and 16, which needs 17 fields.
+    /// shorter records leave the later fields at their current values.
     /// </summary>
     public override string[] ReadAdditionaInfoFromSave(string info)
     {
@@ -2101,7 +2099,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
             string personalName = data[10];
             _personalName = personalName;
         }
-        if (data.Length >= 12)
+        if (data.Length >= 14)
         {
             //Pregnant
             string isPregnantString = data[11];
@@ -2111,7 +2109,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
             _pregnantTime = Utils.GetFloat(pregnantTimeString);
             _recoveryTimePreg = Utils.GetFloat(recoveryPregTimeString);
         }
-        if (data.Length >= 15)
+        if (data.Length >= 17)
         {
             //Grow time
             _growStage = Utils.GetFloat(data[14]);
