@@ -620,7 +620,7 @@ public class AINPC : AIBasic
                 }
             }
         }
-        else if(!Version.Instance.GetVersionData.LockFights) // At the Bar
+        else if(!IsChild && !Version.Instance.GetVersionData.LockFights) // At the Bar
         {
             if(IsBeaten)
             {
