@@ -55,6 +55,7 @@ public class AStarPathManager : BufferManager
         if (indexElementWithAnimal == -1)
         {
             Debug.Log("OperateIndex wrong for: " + animalCustomAIPath.name);
+            return;
         }
 
         // The animal is placed behind the highest waiting position; if nothing waits, the maximum
@@ -113,6 +114,7 @@ public class AStarPathManager : BufferManager
         if(indexElementWithAnimal == -1)
         {
             Debug.Log("OperateIndex wrong for: " + animalCustomAIPath.name);
+            return;
         }
 
         // Starts from 0, so the first request gets position 1 and the next served entry is still
