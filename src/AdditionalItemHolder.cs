@@ -125,8 +125,8 @@ public class AdditionalItemHolder : MonoBehaviour, IPrePostSave
         {
             AnimalPackable animalpackable = ObjectBeingHeld.GetComponent<AnimalPackable>();
 
-            // Only objects with AnimalPackable can be caged. For any other object the reference is
-            // still cleared, and the object stays parented to the holder.
+            // Only objects with AnimalPackable can be caged. Any other object is dropped
+            // instead.
             if (animalpackable != null)
             {
                 animalpackable.OnPackedToEQ();
@@ -145,6 +145,10 @@ public class AdditionalItemHolder : MonoBehaviour, IPrePostSave
                 cage.Initialize(Item.ItemState.DROPPED);
 
                 Destroy(ObjectBeingHeld);
+            }
+            else
+            {
+                DropObject();
             }
         }
         ObjectBeingHeld = null;
