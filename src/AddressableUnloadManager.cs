@@ -114,7 +114,7 @@ public class AddressableUnloadManager : MonoBehaviour
             // by a reload in Tick.
             _targetStatus = AddressableConnect.LoadingStatus.Loaded;
 
-            if (_loadingStatus == AddressableConnect.LoadingStatus.Loaded || _loadingStatus == AddressableConnect.LoadingStatus.Loading) return;
+            if (_loadingStatus == AddressableConnect.LoadingStatus.Loaded || _loadingStatus == AddressableConnect.LoadingStatus.Loading || _loadingStatus == AddressableConnect.LoadingStatus.Unloading) return;
 
             _monoBehaviour.StartCoroutine(LoadingSceneEnumerator());
         }
@@ -126,7 +126,7 @@ public class AddressableUnloadManager : MonoBehaviour
 
             _targetStatus = AddressableConnect.LoadingStatus.Unloaded;
 
-            if (_loadingStatus == AddressableConnect.LoadingStatus.Unloaded || _loadingStatus == AddressableConnect.LoadingStatus.Unloading) return;
+            if (_loadingStatus == AddressableConnect.LoadingStatus.Unloaded || _loadingStatus == AddressableConnect.LoadingStatus.Unloading || _loadingStatus == AddressableConnect.LoadingStatus.Loading) return;
 
             _monoBehaviour.StartCoroutine(UnloadingSceneEnumerator());
         }
@@ -140,11 +140,19 @@ public class AddressableUnloadManager : MonoBehaviour
 
             _loadingStatus = AddressableConnect.LoadingStatus.Loading;
 
-            // Waits only for Succeeded; a failed load keeps the status at Loading, which blocks
-            // any later load or unload.
-            while (_loadingSceneHandle.Status != AsyncOperationStatus.Succeeded)
+            // Waits until the request finishes; a failed load releases the handle and returns the
+            // status to Unloaded.
+            while (!_loadingSceneHandle.IsDone)
             {
                 yield return 0;
+            }
+
+            if (_loadingSceneHandle.Status != AsyncOperationStatus.Succeeded)
+            {
+                Addressables.Release(_loadingSceneHandle);
+                _targetStatus = AddressableConnect.LoadingStatus.Unloaded;
+                _loadingStatus = AddressableConnect.LoadingStatus.Unloaded;
+                yield break;
             }
 
             _sceneInstance = _loadingSceneHandle.Result;

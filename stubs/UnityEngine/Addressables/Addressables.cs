@@ -76,6 +76,14 @@ namespace UnityEngine.AddressableAssets
             return AsyncOperationHandle<SceneInstance>.Done(scene, true);
         }
 
+        // Releases a handle: it is invalid afterwards.
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            if (!handle.IsValid())
+                throw new Exception("Attempting to release an invalid operation handle");
+            handle.m_Op.Valid = false;
+        }
+
         // Destroys an instance that Addressables made; other objects are left alone.
         public static bool ReleaseInstance(GameObject instance)
         {
