@@ -196,6 +196,9 @@ public class AmbientAudio : MonoBehaviour
         // when forced.
         if (from.clip.length - from.time <= this.m_fTransitionTime | ForceCrossfade) {
             AudioClip ac = this.ChooseClip(from.clip, true);
+            if (ac == null) {
+                return;
+            }
 
             to.enabled = true;
             // The incoming source is identified by its GameObject name and starts from zero
