@@ -174,11 +174,16 @@ public class AnimalDead : MonoBehaviour, IInteractive
 		if (m_Loot == null)
 		{
 			Debug.Log("Array is empty");
+			return;
 		}
 		// Each ingredient is added only when it fits; one that does not fit is skipped but the
 		// carcass still counts as harvested if any other was added.
 		foreach (Ingredient ingredient in m_Loot)
 		{
+			if (ingredient == null)
+			{
+				continue;
+			}
 			// Amounts are truncated to whole items, so a halved 3 gives 1.
 			if (inventory.Backpack.ItemContainer.IsEnoughSpaceForItems(ingredient._itemData, (int)ingredient._fAmount))
 			{
