@@ -222,8 +222,14 @@ public class AnimalDelayedBuffer : MonoBehaviour, ISaveManager,IOnPlayerSleepLis
             }
             else if (oneAnimal[0] == "deadBody")
             {
-                //at this point these animals shouldn't exist yet
-                Debug.LogError("deadBody: this should not happen,name: " + transform.name);
+                AnimalByString temp = _listOfAnimals[i];
+                temp.Blocked = true;
+                int n = oneAnimal.Length;
+                int day = int.Parse(oneAnimal[n - 3]);
+                int month = int.Parse(oneAnimal[n - 2]);
+                int year = int.Parse(oneAnimal[n - 1]);
+                temp.DeathDate = new DateTime(year, month, day);
+                _listOfAnimals[i] = temp;
             }
             else if (oneAnimal[0] == "alive")
             {
