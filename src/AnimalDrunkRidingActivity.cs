@@ -258,6 +258,8 @@ public class AnimalDrunkRidingActivity : Activity
         GUIInteractions.Instance.ClearInteractions("AnimalDrunkRide 2");
         GUIHints.Instance.Clear();
 
+        FinalIkInteractionSystem.ResumeAll();
+
         _sumbersionChecker.BackToNormalChecking();
         _sumbersionChecker.SetCustomTransform(null);
 
