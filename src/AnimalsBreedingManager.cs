@@ -74,8 +74,7 @@ public class AnimalsBreedingManager {
             if (_listOfAnimalsBySex.Exists(x => x.AnimalType == _animalType)) {
                 int index = _listOfAnimalsBySex.FindIndex(x => x.AnimalType == _animalType);
                 AnimalsSex animalsSex = _listOfAnimalsBySex.Find(x => x.AnimalType == _animalType);
-                // Only existing entries record a child; the first prefab of a type creates the
-                // entry as male or female even when it is a child.
+                // A child prefab is recorded as the child, whatever its sex.
                 if (homeAnimalAI.IsChild)
                 {
                     animalsSex.Child = homeAnimal;
@@ -90,7 +89,9 @@ public class AnimalsBreedingManager {
                 _listOfAnimalsBySex[index] = animalsSex;
             } else {
                 AnimalsSex newMaleAndFemale = new AnimalsSex(homeAnimalAI.GetType(), null, null, null);
-                if (homeAnimalAI.GetSex == AIBasic.Sex.Female) {
+                if (homeAnimalAI.IsChild) {
+                    newMaleAndFemale.Child = homeAnimal;
+                } else if (homeAnimalAI.GetSex == AIBasic.Sex.Female) {
                     newMaleAndFemale.Female = homeAnimal;
                 } else {
                     newMaleAndFemale.Male = homeAnimal;
