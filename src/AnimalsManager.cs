@@ -130,13 +130,14 @@ public class AnimalsManager : MonoBehaviour, IOnPlayerSleepListener, ISaveManage
 
 
     /// <summary>
-    /// Setting _turnOff skips all setup, Instance included, but Start still runs and will then use
-    /// managers that were never created.
+    /// Setting _turnOff skips all setup, Instance included, and disables the component so Start and
+    /// Update do not use managers that were never created.
     /// </summary>
     private void Awake()
     {
         if (_turnOff)
         {
+            enabled = false;
             return;
         }
 
@@ -1343,14 +1344,14 @@ public class AnimalsManager : MonoBehaviour, IOnPlayerSleepListener, ISaveManage
     private bool _blockSleeping = true;
 
     /// <summary>
-    /// DeltaTimeSpan.Seconds is only the seconds part (0 to 59) of the span, not its total length.
+    /// Uses the span's total length in seconds.
     /// Negative spans are ignored.
     /// </summary>
     public void TimeHasChanged(DateTime currentDateTime)
     {
         var dtSpan = TimeController.Instance.DeltaTimeSpan;
 
-        float seconds = dtSpan.Seconds;
+        float seconds = (float)dtSpan.TotalSeconds;
         if (seconds < 0)
         {
             return;
@@ -1417,6 +1418,10 @@ public class AnimalsManager : MonoBehaviour, IOnPlayerSleepListener, ISaveManage
             {
                 g.transform.SetAsLastSibling();
                 g.GetComponent<AIAnimal2_0>().IsSpecial = true;
+            }
+            else
+            {
+                g.transform.SetSiblingIndex(0);
             }
         }
 
