@@ -56,7 +56,7 @@ public class AudioTextureSet : ScriptableObject
         var clip = GetRandomClip(soundType, sTextureName);
         if (clip == null)
         {
-            if (_defaultAudioClips != null)
+            if (_defaultAudioClips != null && _defaultAudioClips.Length > 0)
             {
                 clip = _defaultAudioClips[Random.Range(0, _defaultAudioClips.Length)];
             }
