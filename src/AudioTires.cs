@@ -31,6 +31,8 @@ public class AudioTires : MonoBehaviour
 
 	private RaycastHit m_RaycastHit;
 
+	private string m_SurfaceName;
+
     private AmbientAudio m_AA;
 
     private void Awake()
@@ -51,11 +53,13 @@ public class AudioTires : MonoBehaviour
 
     void FixedUpdate()
 	{
-		// GetClip raycasts each call, so this casts twice per physics step; a null result (nothing
-		// hit) also differs from a playing clip and stops playback by assigning null.
-		if (GetClip(SoundType.WeakDry) != _audioSource.clip)
+		// GetClip raycasts once per physics step; the clip is swapped only when the surface changes,
+		// and a null result (nothing hit) stops playback by assigning null.
+		string previousSurface = m_SurfaceName;
+		AudioClip clip = GetClip(SoundType.WeakDry);
+		if (m_SurfaceName != previousSurface || (clip == null) != (_audioSource.clip == null))
 		{
-			_audioSource.clip = GetClip(SoundType.WeakDry);
+			_audioSource.clip = clip;
 			_audioSource.Play();
 		}
 
@@ -104,6 +108,7 @@ public class AudioTires : MonoBehaviour
 
 	private AudioClip GetClip(SoundType soundType)
 	{
+		m_SurfaceName = null;
         if (m_tRayPoint == null)
         {
             m_RayOrigin = this.transform.position + m_vOffset;
@@ -140,6 +145,7 @@ public class AudioTires : MonoBehaviour
 			if (mainTexture)
 			{
 				clip = _audioClipSet.GetRandomClipOrDefault(soundType, mainTexture.name);
+				m_SurfaceName = mainTexture.name;
 			}
 		}
 		else
@@ -149,10 +155,12 @@ public class AudioTires : MonoBehaviour
 			if (raycastHit.collider.name.Contains("Road"))
 			{
 				clip = _audioClipSet.GetRandomClipOrDefault(soundType, "Dirt");
+				m_SurfaceName = "Dirt";
 			}
 			else if (raycastHit.collider.name.Contains("Pond"))
 			{
 				clip = _audioClipSet.GetRandomClipOrDefault(soundType, "Dirt");
+				m_SurfaceName = "Dirt";
 			}
 		}
 
@@ -165,7 +173,7 @@ public class AudioTires : MonoBehaviour
 		Texture mainTexture = TerrainDetector.Instance.GetActiveTerrainTextureIdx(_audioSource.transform.position, terrain);
 		AudioClip clip = null;
 
-		if (mainTexture) { clip = _audioClipSet.GetRandomClipOrDefault(soundType, mainTexture.name); }
+		if (mainTexture) { clip = _audioClipSet.GetRandomClipOrDefault(soundType, mainTexture.name); m_SurfaceName = mainTexture.name; }
 
 		return clip;
 	}
