@@ -32,8 +32,8 @@ public class AutoClumper : MonoBehaviour
         // skipped.
         if (transform.parent == DynamicsHolder.Instance.transform)
         {
-            // The sphere also returns this item's own collider, but that only merges if it has a
-            // stack or is tagged "Clumpable".
+            // The sphere also returns this item's own collider, but that is never paired with
+            // itself to build a new stack.
             Collider[] hits = Physics.OverlapSphere(transform.position, 1.5f);
             foreach (var collider in hits)
             {
@@ -54,6 +54,7 @@ public class AutoClumper : MonoBehaviour
                 Item hitItem = collider.GetComponent<Item>();
                 
                 bool canStack = hitItem != null &&
+                                hitItem.gameObject != gameObject &&
                                 hitItem.transform.parent == DynamicsHolder.Instance.transform &&
                                 hitItem.tag == "Clumpable";
                 
