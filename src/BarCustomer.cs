@@ -400,9 +400,8 @@ public class BarCustomer : MonoBehaviour
 					string tLine = LocalizedTexts.Get("Bar_NoSeatForCustomer_" + Random.Range(1,4)); // "Holy moly, where am I going to sit then !?"
 					NPC.SpeakAblity.Speak(tLine);
 					++m_iCycles;
-					// This compares the no-seat wait count with ms_iRepPerWaitingTooLong, a
-					// reputation value, rather than with m_iAnnoyedWithWaitingCycles.
-					if (m_iCycles >= BarManager.ms_iRepPerWaitingTooLong) 
+					// This compares the no-seat wait count with m_iAnnoyedWithWaitingCycles.
+					if (m_iCycles >= m_iAnnoyedWithWaitingCycles) 
 					{ // We waited too long, quit it
 						//
 						string tGotMadBecauseLine = "Bar_TooSlow_" + Random.Range(1, 4);
