@@ -276,8 +276,11 @@ public class BarMinigameArmWrestling : BarMinigame
         m_OpponnentAC.SetFloat("WrestleNormalized", (m_fWrestleSideNormSmooth + 1f) * 0.5f);
         m_Debug.text = (int) (m_fWrestleSideNorm * 100f) + "%";
 
-        SnapYToTableFix();
-        SnapZToTableFix();
+        if (m_iPhase == Phase.Wrestling)
+        {
+            SnapYToTableFix();
+            SnapZToTableFix();
+        }
     }
 
     void UpdateNow_ResultCheck()
