@@ -192,11 +192,11 @@ public class BarMinigameThreeCups : BarMinigame
     void UpdateNow_Shuffling()
     {
         // Progress here counts degrees, not seconds, so one swap ends when it reaches 180.
-        m_fPhaseProgress += Time.deltaTime * m_fRotateRate;
+        m_fPhaseProgress += Time.deltaTime * m_fRotateRate * m_fSpeedMul;
 
-        // With m_fSpeedMul above 1 the angle passes 180 before the check below, overshooting the
-        // swap; at 2.5 one swap turns to 450 degrees.
-        m_tRotator.localEulerAngles = Vector3.up * m_fPhaseProgress * m_fDir * m_fSpeedMul;        
+        // m_fSpeedMul speeds up the turn, and the angle is held at 180 so each swap ends exactly
+        // with the two mugs in each other's places.
+        m_tRotator.localEulerAngles = Vector3.up * Mathf.Min(m_fPhaseProgress, 180) * m_fDir;
 
         if (m_fPhaseProgress >= 180)
         {
