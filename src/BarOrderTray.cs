@@ -494,7 +494,7 @@ public class BarOrderTray : MonoBehaviour, IInteractive
 
         // Ready statuses for order
         string sReady = "Ready>";
-        for (int i = 0; i < m_bReadiness.Length; i++)
+        for (int i = 0; m_bReadiness != null && i < m_bReadiness.Length; i++)
         {
             sReady += (m_bReadiness[i] ? "1" : "0") + ":";
         }
@@ -567,7 +567,7 @@ public class BarOrderTray : MonoBehaviour, IInteractive
         if (m_Order.Count > 0)
             m_bReadiness = new bool[m_Order.Count];
 
-        if (sData.Contains("Ready>"))
+        if (sData.Contains("Ready>") && m_bReadiness != null)
         {
             string[] readySplit = Utils.ExtractString(sData, "Ready>", "<Ready").Split(split, System.StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < m_bReadiness.Length; i++)
