@@ -30,7 +30,7 @@ public class BeingManager : MonoBehaviour
         foreach (GameObject caughtGO in m_Beings)
         {
             // The caller does not hear its own sound.
-            if (caughtGO != caller)
+            if (caughtGO != null && caughtGO != caller)
             {
                 Vector3 offset = caughtGO.transform.position - callerPosition;
                 float distance = offset.magnitude;
