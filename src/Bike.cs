@@ -497,7 +497,7 @@ public class Bike : MonoBehaviour, IInteractive, ISaveObject, IJointConnector
             Quaternion rotation = new Quaternion(Utils.GetFloat(sRotations[0]), Utils.GetFloat(sRotations[1]), Utils.GetFloat(sRotations[2]), Utils.GetFloat(sRotations[3]));
             transform.position = position;
             transform.rotation = rotation;
-            if (info.Contains("Color>"))
+            if (info.Contains("Color>") && _paints.Count > 0)
             {
                 string[] s = Utils.ExtractString(info, "Color>", "<Color").Split('&');
                 for (int i = 0; i < s.Length; i++)
