@@ -43,6 +43,7 @@ public class BombDestructibleManager : MonoBehaviour, ISaveManager
 
     public void LoadInformation(string info)
     {
+        _buildingStatus.Clear();
         string[] sStringSplit = info.Split('|');
 
         // The trailing separator leaves an empty last piece, which is skipped.
