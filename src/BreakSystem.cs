@@ -34,6 +34,7 @@ public class BreakSystem : MonoBehaviour, IInteractive
                 isDamaged = module.IsDamaged,                                                                        //получение копии состояния всех модулей
                 Requiments = new List<float>()          
             };
+            CopysOfModules.Add(newCopyOfModule);
         }
         #endregion
     }
