@@ -341,24 +341,25 @@ public class BugReporter : MonoBehaviour
 
         Texture2D image = new Texture2D(lCameraRT.width, lCameraRT.height, TextureFormat.RGB24, false);
 
-        Camera cam = Camera.main;
-        // Both the main camera and its child named "CameraInHand" are rendered into the same
-        // texture, so the held-item layer appears in the shot; the child must exist or this
-        // throws.
-        Camera camInHand = cam.transform.Find("CameraInHand").GetComponent<Camera>();
-        cam.targetTexture = camInHand.targetTexture = lCameraRT;
+        Camera cam = m_Camera;
+        // Both the screenshot camera and its child named "CameraInHand", when present, are rendered
+        // into the same texture, so the held-item layer appears in the shot.
+        Transform lInHand = cam.transform.Find("CameraInHand");
+        Camera camInHand = lInHand != null ? lInHand.GetComponent<Camera>() : null;
+        cam.targetTexture = lCameraRT;
+        if (camInHand != null) camInHand.targetTexture = lCameraRT;
         RenderTexture.active = lCameraRT;
        
         Rect rect = new Rect(0, 0, lCameraRT.width, lCameraRT.height);
         cam.Render();
-        camInHand.Render();
+        if (camInHand != null) camInHand.Render();
 
         // ReadPixels copies from RenderTexture.active, which is why it is set to the camera
         // texture before this call.
         image.ReadPixels(rect, 0, 0);
         image.Apply();
 
-        camInHand.targetTexture = null;
+        if (camInHand != null) camInHand.targetTexture = null;
         cam.targetTexture = null;
         RenderTexture.active = null;
 
@@ -484,7 +485,7 @@ public class BugReporter : MonoBehaviour
         sMsg += "" + "Username: " + m_Username.text + "<br>";
         sMsg += "" + "Category: " + m_iBugCategory + "<br><br>";
         sMsg += "Description:<br>";
-        sMsg += "" + m_Description.text.Replace(" ", "%20") + "<br><br>";
+        sMsg += "" + Uri.EscapeDataString(m_Description.text) + "<br><br>";
         if (m_IncludeScreenshot.isOn)
         {
             sMsg += "Screenshot: " + m_sLinkToScreenShot + "<br>";
