@@ -351,9 +351,9 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
             {
                 another += $"{elm.GetInfoToSave()}{_buildStateDiv}";
             }
-            // Trims the trailing State tag added in the loop; this throws if an unrepaired
-            // building has no BuildingRepairElement children, since the text would still be null.
-            another = another.Remove(another.Length - _buildStateDiv.Length);
+            // Trims the trailing State tag added in the loop; an unrepaired building with no
+            // BuildingRepairElement children keeps the text null.
+            another = another?.Remove(another.Length - _buildStateDiv.Length);
         }
 
         var pos = bi.Building.transform.position;
@@ -369,7 +369,7 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
         // The recipe asset name is stored so the loader can find the prefab again, so renaming a
         // recipe asset makes older saves unreadable.
         result.Append($"{_idDiv}{bi.ID}{_idDiv}{bi.Building.BuildingRec.name}{_idDiv}");
-        result.Append($"{_posRotDiv}{pos}{_posRotDiv}{rot}{_posRotDiv}");
+        result.Append($"{_posRotDiv}{pos.ToString("R")}{_posRotDiv}{rot.ToString("R")}{_posRotDiv}");
         result.Append($"{_buildStateDiv}{repaired}{_buildStateDiv}{another}{_buildStateDiv}");
         // Only one of the two additional-info fields is filled, chosen by the repaired flag; the
         // other is written empty.
@@ -514,7 +514,7 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
                 manager.DestroyObjectCompletelyWithDelay();
                 // The last piece is skipped because it is the text after the closing State tag,
                 // not a repair-element state.
-                for (int i = 0; i < repairElms.Count - 1; i++)
+                for (int i = 0; i < repairElms.Count - 1 && i < repa.Length; i++)
                 {
                     var r = repairElms[i];
                     repa[i].SetByString(r);

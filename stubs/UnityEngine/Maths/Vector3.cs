@@ -166,6 +166,7 @@ namespace UnityEngine
 		public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
 		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
 		public override string ToString() => ToString(null, null);
+		public string ToString(string format) => ToString(format, null);
 		public string ToString(string format, IFormatProvider formatProvider) => VectorText.Of("", format, "F2", formatProvider, x, y, z);
 	}
 }
