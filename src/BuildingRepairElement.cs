@@ -27,8 +27,8 @@ public class BuildingRepairElement : MonoBehaviour
 
     public bool m_bRandomizeElementsAnimation = true;
     /// <summary>
-    /// Filled in the same order as _elementsState but never shuffled with it, and pieces without a
-    /// Renderer add no entry, so an index can map to another piece's colour.
+    /// Filled in the same order as _elementsState and shuffled with it, one entry per piece, so an
+    /// index maps to that piece's colour.
     /// </summary>
     private List<Color> ElementsColor { get; set; } = new List<Color>();
     /// <summary>
@@ -101,10 +101,7 @@ public class BuildingRepairElement : MonoBehaviour
                 _elementsState.Add((t.gameObject, true));
 
                 Renderer r = t.GetComponent<Renderer>();
-                if (r)
-                {
-                    ElementsColor.Add(r.material.color);
-                }
+                ElementsColor.Add(r ? r.material.color : default(Color));
 
                 var be = t.gameObject.AddComponent<BuildingElement>();
                 be.BuildingRepairElement = this;
@@ -117,9 +114,11 @@ public class BuildingRepairElement : MonoBehaviour
 
         SetRepairFX();
         
-        // Shuffled after the colours are recorded, so ElementsColor no longer lines up with
-        // _elementsState by index.
-        _elementsState = _elementsState.OrderBy(x => Guid.NewGuid()).ToList();
+        // Shuffled after the colours are recorded, with ElementsColor reordered the same way so
+        // both still line up by index.
+        var order = Enumerable.Range(0, _elementsState.Count).OrderBy(x => Guid.NewGuid()).ToList();
+        _elementsState = order.Select(k => _elementsState[k]).ToList();
+        ElementsColor = order.Select(k => ElementsColor[k]).ToList();
 
         // Starts as repaired with setup true, which skips the effects and the manager
         // notification.
@@ -218,6 +217,8 @@ public class BuildingRepairElement : MonoBehaviour
         List<BuildingRecipie.Recipe> recipeData = new List<BuildingRecipie.Recipe>();
         foreach (Requiment req in Requiments)
         {
+            int startIndex = recipeData.FindIndex(x => x.ItemData == req.Item);
+            int before = startIndex != -1 ? recipeData[startIndex].number : 0;
             foreach (Transform t in req.Parent)
             {
                 if (!_elementsState.Find(x => x.Item1 == t.gameObject).Item2)
@@ -238,15 +239,15 @@ public class BuildingRepairElement : MonoBehaviour
                 }
             }
 
-            // Requirements sharing one item reuse the same entry, so a later one divides the
-            // combined count again.
+            // Requirements sharing one item reuse the same entry, so only this requirement's
+            // share of the count is divided.
             var index123 = recipeData.FindIndex(x => x.ItemData == req.Item);
             if (index123 != -1)
             {
                 BuildingRecipie.Recipe recipe = recipeData[index123];
                 if (req.Divider > 0)
                 {
-                    recipe.number = Mathf.CeilToInt((float)recipe.number / (float)req.Divider);
+                    recipe.number = before + Mathf.CeilToInt((float)(recipe.number - before) / (float)req.Divider);
                 }
                 recipeData[index123] = recipe;
             }
@@ -377,12 +378,12 @@ public class BuildingRepairElement : MonoBehaviour
         int number = CheckNumberToRepair();
         if (number < _elementsState.Count - 11)
         {
-            // The missing count is used as the next index; this works because pieces are only ever
-            // lost in list order here.
-            var tuple = _elementsState[number];
+            // The first intact piece in list order is the next one lost.
+            int next = _elementsState.FindIndex(x => x.Item2);
+            var tuple = _elementsState[next];
             tuple.Item1.SetActive(false);
             tuple.Item2 = false;
-            _elementsState[number] = tuple;
+            _elementsState[next] = tuple;
             _completeElement.GetComponent<MeshRenderer>().enabled = false;
             SetAmountInReq();
         }
