@@ -17,6 +17,7 @@ public class Burnable : MonoBehaviour, IInteractive
 
     private DynamicItemStack m_DIS;
     private ItemStack m_IS;
+    private bool m_bUseDIS;
 
     private void Awake()
     {
@@ -56,7 +57,8 @@ public class Burnable : MonoBehaviour, IInteractive
         m_FireSpawn.transform.position = this.transform.position;
         Player.Instance.SpeakAbility.GetAudioSource().PlayOneShot(m_acStartClip);
 
-        if (m_DIS)
+        m_bUseDIS = m_DIS && (m_DIS.HasAnyContent() || !m_IS);
+        if (m_bUseDIS)
         {
             m_DIS.OnFireStarted();
         }
@@ -88,7 +90,7 @@ public class Burnable : MonoBehaviour, IInteractive
             }
         }
 
-        if (m_DIS)
+        if (m_bUseDIS)
         {
             m_DIS.OnFireFinished();
         }
