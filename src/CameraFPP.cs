@@ -26,7 +26,7 @@ public class CameraFPP : MonoBehaviour
         // Yaw turns around world up and pitch around local right. LookAt with world up then
         // removes any roll from mixing the two.
         base.transform.Rotate(Vector3.up * Input.GetAxis("Mouse X") * this.m_fLookSens, Space.World);
-        base.transform.Rotate(Vector3.right * Input.GetAxis("Mouse Y") * this.m_fLookSens * (this.m_bInvertY ? -1f : 1f), Space.Self);
+        base.transform.Rotate(Vector3.right * Input.GetAxis("Mouse Y") * this.m_fLookSens * (this.m_bInvertY ? 1f : -1f), Space.Self);
         base.transform.LookAt(base.transform.position + base.transform.forward * 100f, Vector3.up);
     }
 
