@@ -34,7 +34,7 @@ public class CameraIntroPoint : MonoBehaviour
             // second.
             m_Camera.fieldOfView = Mathf.MoveTowards(m_Camera.fieldOfView, m_fTargetFOV, Time.smoothDeltaTime * m_fFOVRate);
         }   
-        // The timer never resets, so a second use of this point ends on its first update.
+        // Set resets the timer, so each use of this point runs for the full duration.
         m_fTimer += Time.deltaTime;
         return m_fTimer >= m_fDuration;
     }
@@ -45,6 +45,7 @@ public class CameraIntroPoint : MonoBehaviour
     public void Set(Camera cam)
     {
         m_Camera = cam;
+        m_fTimer = 0.0f;
         m_Camera.transform.position = transform.position;
         m_Camera.transform.rotation = transform.rotation;    
     }
