@@ -222,7 +222,7 @@ public class CarryingActivity : Activity
         {
             for (int i = 0; i < m_CarriedObjects.Count; i++)
             {
-                if ((object) m_CarriedObjects[i] == null)
+                if (m_CarriedObjects[i] == null)
                 {
                     bDrop = true;
                     break;
@@ -251,7 +251,7 @@ public class CarryingActivity : Activity
                 m_CarriedItemRBs[i].AddForce(vOutPosition * m_fPullForce);
 
                 m_vTempRight = Quaternion.AngleAxis(m_fRotation, Vector3.up) * transform.right;
-                float fDot = Vector3.Dot(m_CarriedItemRBs[0].transform.right, m_vTempRight);
+                float fDot = Vector3.Dot(m_CarriedItemRBs[i].transform.right, m_vTempRight);
                 m_CarriedItemRBs[i].AddTorque(Vector3.up * fDot * m_fTorque);
 
                 fDot = Vector3.Dot(m_CarriedItemRBs[i].transform.up, transform.right);
@@ -440,9 +440,9 @@ public class CarryingActivity : Activity
         }
 
         // An ItemStack is never accepted as an extra object; an item is refused once the total
-        // size would pass 50.
+        // size would pass 50 or all four carry slots are taken.
         if ((item != null && m_fTotalCarriedSize + item.ItemData.Size > m_fMaxCarriedSize) ||
-            (itemStack != null))
+            (itemStack != null) || m_CarriedObjects.Count >= ms_vOffsets.Length)
         {
             // Random.Range with int bounds excludes the maximum, so the line picked is 1, 2 or 3.
             m_Player.SpeakAbility.Speak("CannotCarryMore_" + Random.Range(1, 4));
