@@ -298,6 +298,7 @@ public class Cart : Vehicle, IInteractive, IJointConnectee, ISlotSnapper, ISaveO
         }
         else
         {
+            m_fFlatVelocity = 0f;
             ShowReins(false);
         }
     }
