@@ -50,7 +50,7 @@ public class CartDrivingActivity : Activity
     public override void StartActivity(Interaction interaction)
     {
         base.StartActivity(interaction);
-        // The preset may be null. The speed-change voice lines read it unguarded.
+        // The preset may be null; the speed-change voice lines are then skipped.
         _activityPreset = this.ActivityPreset == null ? null : (CartDrivingActivityPreset)this.ActivityPreset;
 
         m_Player = Player.Instance;
@@ -432,7 +432,10 @@ public class CartDrivingActivity : Activity
                     m_MAnimal2.SpeedUp();
                 }
 
-                SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f, 1.0f);
+                if (_activityPreset != null)
+                {
+                    SpeakAbility.Speak("Cart_SpeedUp", _activityPreset.RandomSpeedUpClip(), 1.2f, 1.0f);
+                }
             }
         }
         else if(iDir < 0)
@@ -443,7 +446,10 @@ public class CartDrivingActivity : Activity
                 m_MAnimal2.SpeedDown();
             }
 
-            SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f, 1.0f);
+            if (_activityPreset != null)
+            {
+                SpeakAbility.Speak("Cart_SpeedDown", _activityPreset.RandomSpeedDownClip(), 1.2f, 1.0f);
+            }
         }
         
         if (m_iSpeedID == 0)
