@@ -206,7 +206,7 @@ public class ChasePlayerState : BaseState
                     // within 30 m is attacked before the player.
                     if (CheckDistanceToNPC(out AINPC closestNPC))
                     {
-                        if (distance < _reqDistanceAttack)
+                        if (Vector3.Distance(closestNPC.transform.position, transform.position) < _reqDistanceAttack)
                         {
                             StateMode = State.AttackNPC;
                             _timeLeftAttack = _timerAttack;
