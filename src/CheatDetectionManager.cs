@@ -369,8 +369,8 @@ public class CheatDetectionManager : MonoBehaviour, ISaveManager
     public void CheckInTimeGameRAM(float inTimeGame)
     {
         // A jump of more than 1000 between checks (about every 2 s) is flagged. Otherwise the
-        // current time becomes the new reference. The first call compares against -1.
-        if (Mathf.Abs(inTimeGame - GetTimeInGameForRAMCheck()) > 1000)
+        // current time becomes the new reference. The first call only takes the reference.
+        if (!string.IsNullOrEmpty(_timeInGameRAMChange) && Mathf.Abs(inTimeGame - GetTimeInGameForRAMCheck()) > 1000)
         {
             SetAsCheaterWithRepo("Cheater bcs Time in game (RAM)");
         }
@@ -461,6 +461,7 @@ public class CheatDetectionManager : MonoBehaviour, ISaveManager
         // Stops CheckRAM from replacing the money that was just loaded with the player's current
         // money.
         _loadedBySaveFile = true;
+        _timeInGameRAMChange = "";
     }
 
     public void PostLoad()
