@@ -366,7 +366,8 @@ public class ChopLogToUsefulActivity : Activity
                 _plane.SetActive(false);
                 transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x, _yRot, transform.rotation.eulerAngles.z);
 
-                Player.Instance.AdditionalAudioSource.PlayRandomSoundOfType("groans", 1.3f);
+                if (!_useAxeOnce)
+                    Player.Instance.AdditionalAudioSource.PlayRandomSoundOfType("groans", 1.3f);
 
                 _stop = true;
 
