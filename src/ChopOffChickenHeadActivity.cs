@@ -217,6 +217,10 @@ public class ChopOffChickenHeadActivity : Activity
     public override void EndActivity()
     {
         base.EndActivity();
+        if (State == StateMachine.Chop)
+        {
+            Inventory.AdditionalItemHolder.HideItem(false);
+        }
         // DropObject is called on every exit, including after Good, where the held object has been
         // destroyed, and after Bad, where it has already been dropped.
         Inventory.AdditionalItemHolder.DropObject();
@@ -247,11 +251,13 @@ public class ChopOffChickenHeadActivity : Activity
     private void SetupCamera()
     {
         _mainCamera = Camera.main;
+        _mainCamera.GetComponent<CameraController>().enabled = false;
         // The camera is placed 1.5 units above the player and aims along the player's forward
         // direction, then pitches 40 degrees down toward the log.
         _mainCamera.transform.forward = transform.forward;
         _mainCamera.transform.position = transform.position + Vector3.up * 1.5f;
         _mainCamera.transform.Rotate(new Vector3(40, 0, 0));
+        _mainCamera.transform.parent = transform;
     }
 
     private void SetupPlane()
