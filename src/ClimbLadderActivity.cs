@@ -440,6 +440,7 @@ public class ClimbLadderActivity : Activity
    {
       m_bCanLeave = false;
       m_Sign = null;
+      m_StorageObject = null;
 
       RaycastHit[] hits = Physics.RaycastAll(_cameraController.transform.position, _cameraController.transform.forward, 2.5f, (int)InputBasedMovementController.Walkable, QueryTriggerInteraction.Ignore);
       if (hits.Length == 0)
