@@ -43,7 +43,10 @@ public class CollectDungTask : TaskWife
                     }
                     allGunks[i].DisableAudioAndParticles = true;
 
-                    container.FillWith(allGunks[i]);
+                    if (container.FillWith(allGunks[i]))
+                    {
+                        allGunks.RemoveAt(i);
+                    }
                     iteLimit--;
                 }    
             }
