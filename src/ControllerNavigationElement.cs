@@ -167,6 +167,11 @@ public class ControllerNavigationElement : MonoBehaviour
         {
             return false;
         }
+
+        if ( null != m_uiGroup && !m_uiGroup.interactable )
+        {
+            return false;
+        }
         
         return true;
     }
