@@ -220,6 +220,7 @@ public class CraftingSlot : MonoBehaviour
         m_fFade = 0;
         m_bOnHold = false;
 
+        m_AS.enabled = true;
         m_AS.Play();
     }
 
