@@ -31,6 +31,7 @@ public class CropCell
     public void PreparePoints()
     { 
         m_vPlantPoints.Clear();
+        m_iPlantMatIDs.Clear();
 
         Vector3 vAt = GetPosition();
         m_vPlantPoints.Add(vAt + Vector3.right * 0.5f * ms_fSize + Vector3.forward * 0.5f * ms_fSize);
@@ -57,8 +58,7 @@ public class CropCell
         m_vPlantNormal = Vector3.Normalize(m_vPlantNormal);
 
         m_bPlantUVFlipped = Utils.Chance(50);
-        // m_iPlantMatIDs is appended to and never cleared, unlike m_vPlantPoints. Each call adds
-        // three more IDs, and index i still maps to the first entries.
+        // m_iPlantMatIDs is cleared with m_vPlantPoints, so index i maps to the IDs of this call.
         for (int i = 0; i < m_vPlantPoints.Count; ++i)
             m_iPlantMatIDs.Add(Random.Range(0, m_Data.m_Materials.Length));
 
@@ -313,8 +313,8 @@ public class CropCell
         }
         else if (m_iGrowthType == GrowthType.Crops)
         {
-            // m_Data is dereferenced here without a null check.
-            if (m_Data.m_iGrowMode == CropData.GrowMode.Incremental || (m_Data.m_iGrowMode == CropData.GrowMode.YearBased && bPlayerActionOnPurpose))
+            // Crops whose data is missing are always cleared.
+            if (m_Data == null || m_Data.m_iGrowMode == CropData.GrowMode.Incremental || (m_Data.m_iGrowMode == CropData.GrowMode.YearBased && bPlayerActionOnPurpose))
             {
                 ClearGrowth();
                 CropManager.GetInstance().OnCropCellDirty(this);
@@ -368,12 +368,13 @@ public class CropCell
     {
         if (m_iGrowthType == GrowthType.Crops)
         {
-            if (IsFaded() || IsDead())
+            // Crops whose data is missing give nothing and are only cleared.
+            if (m_Data != null && (IsFaded() || IsDead()))
             {
                 spawnPrefab = m_Data.m_FadedHarvestPrefab;
                 fxPrefab = m_Data.m_FXPrefabs[m_Data.m_FXPrefabs.Length - 1];
             }
-            else
+            else if (m_Data != null)
             {
                 if (m_fProgress >= 0.95f)
                 {
