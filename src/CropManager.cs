@@ -1884,10 +1884,10 @@ public class CropManager : MonoBehaviour, ITimeHasChangedListener, ISaveManager
 			CropCell[] cells = m_FieldProjectors[i].GetActiveCellsObjects;
 			for(int j=0; j<iCount; ++j)
 			{
+				if(sb.Length > "Cells>".Length)
+					sb.Append("<");
 				sb.Append("C>");
 				sb.Append(cells[j].GetSaveData(sbInner));
-				if(j < iCount-1)
-					sb.Append("<");
 			}
 		}  
 		sb.Append("<Cells");
