@@ -336,6 +336,7 @@ public class CropPatch : MonoBehaviour
             }
 
             Mesh mesh = m_Models[iDataID].GetComponent<MeshFilter>().sharedMesh;
+            mesh.Clear();
 
             mesh.vertices = m_vVerts[iDataID];
             mesh.normals = m_vNorms;

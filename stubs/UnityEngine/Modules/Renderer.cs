@@ -221,6 +221,13 @@ namespace UnityEngine
             m_SubMeshes[submesh] = triangles != null ? (int[])triangles.Clone() : new int[0];
         }
 
+        public void Clear()
+        {
+            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Uv = new Vector2[0]; m_Colors = new Color[0];
+            m_SubMeshes = new List<int[]> { new int[0] };
+            m_Bounds = new Bounds(Vector3.zero, Vector3.zero);
+        }
+
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
