@@ -186,6 +186,10 @@ public class DestroyBuildingActivity : Activity
             {
                 // Destructibles do not set either outlined field, so their outline is only removed
                 // through ClearBuilding.
+                if (_outline && _outline.gameObject != isd.gameObject)
+                {
+                    ClearBuilding();
+                }
                 _outline = isd.GetComponent<Outline>();
                 if (!_outline)
                 {
