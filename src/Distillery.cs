@@ -524,6 +524,7 @@ public class Distillery : Item, IInteractive, ITimeHasChangedListener
             var lastMash = SaveFileManager.Instance.GetItemDataByString(data[3]);
             if (lastMash)
             {
+                m_sCurrentMashName = lastMash.name;
                 for(int i = 0; i < m_IncomingItems.Length; i++)
                 {
                     if(m_IncomingItems[i] == lastMash)
