@@ -328,9 +328,8 @@ public class Door : MonoBehaviour, IInteractive, ISaveObject
             OpenDoor();
             StateDoors = State.Open;
 
-            // This direction is the normalized world position plus up, not a local axis of the
-            // door.
-            Vector3 forceDirection = (transform.position + transform.up).normalized;
+            // This direction is the door's local up axis.
+            Vector3 forceDirection = transform.up;
 
             _rigidbody.AddForce(forceDirection * _powerOpenDoor, ForceMode.VelocityChange);
         }
@@ -537,8 +536,7 @@ public class Door : MonoBehaviour, IInteractive, ISaveObject
 
         if (StateDoors != stateDoor)
         {
-            // Only Open and Close are restored from a save. A saved Break or Locked leaves the
-            // current state as it is.
+            // Each saved state is restored from the save.
             switch (stateDoor)
             {
                 case State.Open:
@@ -546,6 +544,12 @@ public class Door : MonoBehaviour, IInteractive, ISaveObject
                     break;
                 case State.Close:
                     ArtificialClose();
+                    break;
+                case State.Break:
+                    BreakDoor();
+                    break;
+                case State.Locked:
+                    ArtificialLock(_requiredItemUnlock);
                     break;
             }
         }
