@@ -890,7 +890,8 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
             }
         }
 
-        float[] allPerc = new float[] { 100.0f, 50f, 20f};
+        // The merged LODs switch at the screen heights of the slot items' own LODs.
+        LOD[] itemLODs = lodgroup.GetLODs();
 
         Material[] allMaterials_ = new Material[allMaterials.Count];
 
@@ -957,7 +958,7 @@ public class DynamicItemStack : MonoBehaviour, IInteractive, ISaveObject
             m_CombinedMeshRenderers[lod].sharedMaterials = allMaterials_;
             m_CombinedFilters[lod] = m_CombineLODObjects[lod].AddComponent<MeshFilter>();
             m_CombinedFilters[lod].sharedMesh = m_CombinedMeshes[lod];
-            allLODs[lod] = new LOD(allPerc[lod], new Renderer[1] {m_CombinedMeshRenderers[lod]});
+            allLODs[lod] = new LOD(itemLODs[lod].screenRelativeTransitionHeight, new Renderer[1] {m_CombinedMeshRenderers[lod]});
         }
 
 
