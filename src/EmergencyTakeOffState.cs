@@ -41,12 +41,11 @@ public class EmergencyTakeOffState : BaseState
         float changeX = 360 / iterX, changeY = 90 / iterY;
         for (int xiter = 0; xiter < iterY; ++xiter)
         {
-            Vector3 newDir = Quaternion.AngleAxis(-changeY * xiter, Vector3.right) * direction;
+            Vector3 rowDir = Quaternion.AngleAxis(-changeY * xiter, Vector3.right) * direction;
             for (int yiter = 0; yiter < iterX; ++yiter)
             {
-                // newDir is rotated cumulatively, so each yaw step adds to the last one instead of
-                // turning from the row start.
-                newDir = Quaternion.AngleAxis(changeX * yiter, Vector3.up) * newDir;
+                // newDir is turned from the row start, so each yaw step tests a distinct heading.
+                Vector3 newDir = Quaternion.AngleAxis(changeX * yiter, Vector3.up) * rowDir;
                 if (CheckFlyCondition(newDir))
                 {
                     FlyAway(newDir);
