@@ -78,7 +78,7 @@ public class EquipmentSlot : ItemSlot
 
             // Re initialize the item
             CarriedItem.Initialize(Item.ItemState.DROPPED);
-            CarriedItem = null;
+            Clear();
 
             // The holding behaviour is destroyed only when an item was carried.
             if (_itemHoldingBehaviour)
