@@ -148,8 +148,8 @@ public class ExtremeGuard : MonoBehaviour
             return true;
         }
 
-        // Only y and z are tested against ±2300. For example, z = -2300 triggers recovery.
-        if (Mathf.Abs(m_MyTransform.position.y) >= ms_fMaxWorldExtents || Mathf.Abs(m_MyTransform.position.z) >= ms_fMaxWorldExtents)
+        // x, y and z are tested against ±2300. For example, z = -2300 triggers recovery.
+        if (Mathf.Abs(m_MyTransform.position.x) >= ms_fMaxWorldExtents || Mathf.Abs(m_MyTransform.position.y) >= ms_fMaxWorldExtents || Mathf.Abs(m_MyTransform.position.z) >= ms_fMaxWorldExtents)
         {
             RecoverNow();
             return true;
