@@ -354,7 +354,7 @@ namespace FLProject{
 		}
 
 		/// <summary>
-		/// Cold-slot counterpart of StartCooking. Multi-ingredients and returned ingredients are
+		/// Cold-slot counterpart of StartCooking. Returned ingredients are
 		/// not handled here.
 		/// </summary>
 		public void StartMaking(CookingRecipe recipe){
@@ -369,6 +369,26 @@ namespace FLProject{
 					m_Storage.ItemContainer.RemoveItemsByData(current._itemData, (int)current._fAmount);
 				}else{
 					Player.Instance.Inventory.RemoveItem(current._itemData, (int)current._fAmount);
+				}
+			}
+
+			//remove multi-ingredients from inventory
+			if(recipe.MultiIngredients != null){
+				for(int i = 0; i < recipe.MultiIngredients.Length; i++){
+					MultiIngredient currentMulti = recipe.MultiIngredients[i];
+
+					for(int j = 0; j < currentMulti._ings.Length; j++){
+						Ingredient current = currentMulti._ings[j];
+
+						//First, check local backpack:
+						if(m_Storage.ItemContainer.Contains(current._itemData, current._fAmount)){
+							m_Storage.ItemContainer.RemoveItemsByData(current._itemData, (int)current._fAmount);
+							break;
+						}else if(Player.Instance.Inventory.Contains(current._itemData, current._fAmount)){
+							Player.Instance.Inventory.RemoveItem(current._itemData, (int)current._fAmount);
+							break;
+						}
+					}
 				}
 			}
 
