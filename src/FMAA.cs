@@ -63,9 +63,13 @@ public class FMAA : MonoBehaviour
 		for (int i = 0; i < prevRT.Length; i++)
 		{
 			// Textures are rebuilt when missing or when the camera size changes; old ones are
-			// replaced without release.
+			// released before being replaced.
 			if (force || prevRT[i] == null || cam.pixelWidth != prevRT[i].width || cam.pixelHeight != prevRT[i].height)
+			{
+				if (prevRT[i] != null)
+					prevRT[i].Release();
 				prevRT[i]				= new RenderTexture(cam.pixelWidth, cam.pixelHeight, 0, renderTextureFormat);
+			}
 		}
 	}
 
@@ -134,6 +138,7 @@ public class FMAA : MonoBehaviour
 
 		// The unjittered matrices are stored before jitter is applied, so reprojection ignores the
 		// sub-pixel offset.
+		cam.ResetProjectionMatrix();
 		cameraTransforms[frameID % 2].projTransform = cam.projectionMatrix;
 		cameraTransforms[frameID % 2].viewProjTransform = cam.projectionMatrix * cam.worldToCameraMatrix;
 

@@ -108,6 +108,8 @@ namespace UnityEngine
             set { m_Projection = value; }
         }
 
+        public void ResetProjectionMatrix() { m_Projection = null; }
+
         // The camera looks down its -z in camera space (OpenGL convention), as in the engine.
         public Matrix4x4 worldToCameraMatrix
         {

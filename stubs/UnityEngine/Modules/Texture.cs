@@ -251,6 +251,7 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
 
         public bool Create() { return true; }
+        public void Release() { }
 
         public static RenderTexture active { get; set; }
 
