@@ -63,12 +63,12 @@ public class FadeInAndFadeOut : MonoBehaviour
 
 
     /// <summary>
-    /// Alpha only; positions are zeroed and not applied unless movement is enabled.
+    /// Alpha only; positions are set to the current position, so the panel stays in place.
     /// </summary>
     public void FadeOut()
     {
-        _fromPosition = Vector3.zero;
-        _toPosition = Vector3.zero;
+        _fromPosition = transform.position;
+        _toPosition = transform.position;
         _fracJurney = 0;
 
         _fromAlpha = 1;
@@ -82,8 +82,8 @@ public class FadeInAndFadeOut : MonoBehaviour
 
     public void FadeIn()
     {
-        _fromPosition = Vector3.zero;
-        _toPosition = Vector3.zero;
+        _fromPosition = transform.position;
+        _toPosition = transform.position;
         _fracJurney = 0;
 
         _fromAlpha = 0;
