@@ -102,9 +102,9 @@ public class FenceBuilding : Building
 
         int activeRails = _rails.Where(x => x.gameObject.activeSelf).Count();
         int div = 2;
-        // Integer division happens before the float assignment, so the ceiling never rounds up: 5
-        // active rails gives 2 parts.
-        float numOfParts = activeRails / div; 
+        // Float division happens before the ceiling, so an odd count rounds up: 5
+        // active rails gives 3 parts.
+        float numOfParts = activeRails / (float)div; 
         numOfParts = Mathf.CeilToInt(numOfParts);
 
         _customRequiments[0] = new BuildingRecipie.Recipe { ItemData = _buildingRec.ReqItems[0].ItemData, number = (int)numOfParts };
