@@ -71,11 +71,11 @@ public class FieldProjector : MonoBehaviour
 
     public void Init ( CropManager cm )
     {
-        Vector3 vScale = transform.localScale;
-        // Capacity is the cell count of the scaled footprint plus a margin of 500; e.g. a 20x20
-        // scale with a cell size of 1 gives 400 + 500 = 900 slots. The database rejects additions
+        Vector3 vScale = GetComponent <Renderer>().bounds.size;
+        // Capacity is the cell count of the world-space footprint plus a margin of 500; e.g. a 20x20
+        // footprint with a cell size of 1 gives 400 + 500 = 900 slots. The database rejects additions
         // past this.
-        int iMaxNumCells = Mathf.CeilToInt ( vScale.x / CropCell.ms_fSize * vScale.z / CropCell.ms_fSize ) + 500;
+        int iMaxNumCells = Mathf.CeilToInt ( vScale.x / CropCell.ms_fSize ) * Mathf.CeilToInt ( vScale.z / CropCell.ms_fSize ) + 500;
 		m_ActiveCells = new EfficientDatabase<CropCell> ( iMaxNumCells, "Too many active cells" );
 		// The array is cached once so per-frame loops index it directly, and only the first
 		// GetNumberOfObjects entries are live.
@@ -144,10 +144,9 @@ public class FieldProjector : MonoBehaviour
 						{
 							if ( !m_bCheckForObstacles || !CheckForObstacles ( vPos ) )
 							{
-								// GetHeight takes heightmap sample indices, but these come from
-								// alphamap coordinates, so the two resolutions must agree for the
-								// height to match the position.
-								vSplatCoord.y = m_Terrain.terrainData.GetHeight ( (int)vSplatCoord.x, (int)vSplatCoord.z );
+								// SampleHeight is relative to the terrain, so the terrain's world
+								// height is added to place the cell in world space.
+								vSplatCoord.y = m_Terrain.SampleHeight ( vPos ) + m_Terrain.transform.position.y;
 								m_Points.Add ( new Vector3 ( vPos.x, vSplatCoord.y, vPos.z ) );
 							}
 						}
