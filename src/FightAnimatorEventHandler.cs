@@ -66,6 +66,7 @@ public class FightAnimatorEventHandler : MonoBehaviour
 
     private float _timeLeftAttack = 0f;
     private float _timerAttack = 1f;
+    private int _attackTriggerResets = 0;
 
     private float _timeLeftExhaust = 0f;
     private float _timerExhaust = 1f;
@@ -266,6 +267,7 @@ public class FightAnimatorEventHandler : MonoBehaviour
             ResetAttackTimer(-1f);
 
             ResetAttackTriggers();
+            int resetsAtStart = _attackTriggerResets;
             // No vodka model marks the NPC side. It snarls, gives up 1 time in 4 (Range(0,4) has 4
             // results), and otherwise waits _attackDelayNPC before the trigger fires.
             if (_vodkaModel == null)
@@ -277,6 +279,10 @@ public class FightAnimatorEventHandler : MonoBehaviour
                     yield break;
                 }
                 yield return new WaitForSeconds(_attackDelayNPC); 
+                if (_attackTriggerResets != resetsAtStart)
+                {
+                    yield break;
+                }
             }
 
             if (side == _leftAttack)
@@ -292,6 +298,7 @@ public class FightAnimatorEventHandler : MonoBehaviour
 
     public void ResetAttackTriggers()
     {
+        _attackTriggerResets++;
         _animator.ResetTrigger(_leftAttack);
         _animator.ResetTrigger(_rightAttack);
     }
