@@ -175,6 +175,7 @@ public class FishingRod : Item
 
                     // Check
                     CheckConditiotnRope();
+                    if (_stateFishingRod != StateFishingRod.fishing) break;
 
                     RodBend(true);
                     if (SettingsControls.Instance.IsInputAction(SettingsControls.InputAction.UseItem))
@@ -726,8 +727,8 @@ public class FishingRod : Item
             _rope.DealDamage(damage);
         }
 
-        // A broken rope resets everything through CompleteRestart. The rest of this frame's
-        // fishing logic still runs on whatever remains.
+        // A broken rope resets everything through CompleteRestart. The caller then stops this
+        // frame's fishing logic.
         if (_rope.IsDead())
         {
             _player.SpeakAbility.Speak("Fishing_LineBroken");
