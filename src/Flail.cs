@@ -36,6 +36,7 @@ public class Flail : Item
 		bool shouldPlayParticles = false;
 
 		List<(ItemData, int)> infos = new List<(ItemData, int)>();
+		HashSet<AIHealth> struckAnimals = new HashSet<AIHealth>();
 		
 		foreach (Collider c in colliders)
 		{
@@ -44,12 +45,13 @@ public class Flail : Item
 				iHitSomething++;
 				// Damage!
 				BodyPartAnimal bodyParAnimal = c.GetComponent<BodyPartAnimal>();
-				if (bodyParAnimal != null)
+				if (bodyParAnimal != null && struckAnimals.Add(bodyParAnimal.AnimalHealth))
 				{
 					// Damage is truncated to an int before the body part multiplier is applied, so
 					// 10.7 counts as 10.
+					bool wasDead = bodyParAnimal.AnimalHealth.StateHealth == AIHealth.HealthState.Dead;
 					bodyParAnimal.AnimalHealth.DealDamage(bodyParAnimal.DamageMultiplier * (int)m_fStrikeDamage, AIHealth.Mode.MeleeWeapon, true);
-					if (bodyParAnimal.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
+					if (!wasDead && bodyParAnimal.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
 					{
 						string animalName = bodyParAnimal.AnimalHealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
 						QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead, animalName);
