@@ -176,7 +176,7 @@ public class FlyState : BaseState
                                         // Only free perches within 60 units of the movement centre
                                         // qualify; if none do, the bird keeps flying and tries
                                         // again next expiry.
-                                        if (Vector3.Distance(_centerMovementBird.position, seat.transform.position) < 60f && !seat.bird)
+                                        if (Vector3.Distance(_centerMovementBird ? _centerMovementBird.position : transform.position, seat.transform.position) < 60f && !seat.bird)
                                             allPosibleSeats.Add(seat);
                                     }
                                     if (allPosibleSeats.Count > 0)
@@ -269,8 +269,8 @@ public class FlyState : BaseState
                     if (Vector3.Distance(transform.position, _aIAnimal.PosToGo) < 0.01f)
                     {
                         BasicLanding();
-                        // The reservation is cleared once seated.
-                        PlaceForBirds.bird = false;
+                        // The reservation is kept while seated.
+                        PlaceForBirds.bird = true;
                         _aICrowV2.ResetTimerFly();
                         return typeof(SitOnSomethingState);
                     }
@@ -392,8 +392,9 @@ public class FlyState : BaseState
         Vector3 RandomPos = new Vector3();
 
         // simple
-        float tempX = UnityEngine.Random.Range(-rangeWalk, rangeWalk) + _aICrowV2.CenterOfBirdMovement.position.x;
-        float tempZ = UnityEngine.Random.Range(-rangeWalk, rangeWalk) + _aICrowV2.CenterOfBirdMovement.position.z;
+        Vector3 center = _aICrowV2.CenterOfBirdMovement ? _aICrowV2.CenterOfBirdMovement.position : transform.position;
+        float tempX = UnityEngine.Random.Range(-rangeWalk, rangeWalk) + center.x;
+        float tempZ = UnityEngine.Random.Range(-rangeWalk, rangeWalk) + center.z;
         Ray r = new Ray(new Vector3(tempX, 1000, tempZ), Vector3.down);
         RaycastHit hit;
         LayerMask groundAnimalLayer = LayerMask.GetMask("Terrain");
