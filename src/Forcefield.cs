@@ -62,10 +62,9 @@ public class Forcefield : MonoBehaviour
 		}
 		else if (m_bApplyToWoodworkItems == true)
 		{
-			if (rb.GetComponent<WoodworkItem>() != null)
+			if ((rb.GetComponent<WoodworkItem>() != null) && (m_RBs.Contains(rb) == false))
 			{
-				// This path has no duplicate check, so one body with many colliders can be pushed
-				// multiple times.
+				// The duplicate check guards against several colliders of one body entering.
 				m_RBs.Add(rb);
 			}
 		}
