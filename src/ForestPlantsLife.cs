@@ -158,8 +158,9 @@ public class ForestPlantsLife : MonoBehaviour
         // Animals are also added to PlantsList, so later plants keep clear of where they spawned.
         GameObject go = SpawnPlant(animal, 3);
         // Animals are placed 3 units above the ground. SpawnPlant may return null here, and then
-        // this line throws.
-        go.transform.position += new Vector3(0, 3, 0);
+        // nothing is moved.
+        if (go != null)
+            go.transform.position += new Vector3(0, 3, 0);
         return go;
     }
 
