@@ -212,16 +212,18 @@ public class Fork : Item
                 }
             }  // foreach
 
+            HashSet<Component> struckAnimals = new HashSet<Component>();
             foreach (Collider it in colliders)
             {
                 // Check if we hit an animal
                 BodyPartAnimal   bodyPart = it.GetComponent<BodyPartAnimal>();
-                if (bodyPart != null)
+                if (bodyPart != null && struckAnimals.Add(bodyPart.AnimalHealth))
                 {
+                    bool bWasDead = bodyPart.AnimalHealth.StateHealth == AIHealth.HealthState.Dead;
                     // The float damage is truncated to int before the body part's multiplier
                     // applies, so 10.5 deals the same as 10.
                     bodyPart.AnimalHealth.DealDamage( bodyPart.DamageMultiplier * (int)m_fStrikeDamage, AIHealth.Mode.MeleeWeapon, true);
-                    if (bodyPart.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
+                    if (!bWasDead && bodyPart.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
                     {
                         string name = bodyPart.AnimalHealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
                         QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead, name);
@@ -336,8 +338,13 @@ public class Fork : Item
             return;
         }
 
-        // One new item is spawned per result, all at the next free pin point index, with no check
-        // against the pin point count.
+        // One new item is spawned per result, each at the next free pin point index; a result
+        // with more items than free pin points is left where it is.
+        if (fro.GetResultingItemsCount() > m_tPinPoints.Length - GetPinnedCount())
+        {
+            return;
+        }
+
         for (int i=0; i < fro.GetResultingItemsCount(); i++)
         {
             Ingredient ingredient = fro.GetResultingItem(i);
