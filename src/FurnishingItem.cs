@@ -253,9 +253,9 @@ public class FurnishingItem : Item
     private IEnumerator CR_LoadModel()
     {
         ResourceRequest rr = Resources.LoadAsync<GameObject>("Furnishing/" + m_sFurniturePrefabName);
-        // Yielding a bool only waits one frame; it does not wait for isDone, so the asset may
-        // still be null on the next line.
-        yield return !rr.isDone;
+        // Yielding the request waits until the load is done, so the asset is ready on the next
+        // line.
+        yield return rr;
 
         GameObject o = rr.asset as GameObject;
         m_Model = Instantiate(o);
@@ -566,6 +566,8 @@ public class FurnishingItem : Item
             
             // Only items of 2 mass or less ride along; heavier ones stay where they are.
             if ( item.Rigidbody.mass > 2f ) continue;
+
+            if ( item.transform.parent == transform ) continue;
 
             itemsToMove.Add((item.transform, item.transform.parent));
             item.transform.parent = transform;
