@@ -183,9 +183,11 @@ public class GUIAnimalTrader : GUIWindow, IControllerNavigationWindow
         for (int cIndex = 0; cIndex < m_AnimalShop.GetCagesForSaleCount(); cIndex++)
         {
             AnimalCage ac = m_AnimalShop.GetCageForSale(cIndex);
-            // Unlike the animal loop there is no null check; a cage whose spawn prefab has no
-            // trade item reaches Instantiate with null.
+            // As in the animal loop, a cage whose spawn prefab has no trade item is skipped, so
+            // IDs can have gaps.
             LivestockTradeItem lti = m_AnimalShop.GetLivestockItemFromAnimal(ac.SpawnPrefab.GetComponent<AIAnimal2_0>());
+            if (lti == null)
+                continue;
             GUIItemSlot itemSlot = GameObject.Instantiate(m_AnimalsForSaleContainer.GUIItemSlotPrefab, m_AnimalsForSaleContainer.Content);
             itemSlot.ID = cIndex;
             LivestockTradeItem copy = GameObject.Instantiate(lti);
