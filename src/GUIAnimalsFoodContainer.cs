@@ -177,8 +177,11 @@ public class GUIAnimalsFoodContainer : SingleSlotItem, IControllerNavigationWind
     private int CalculateSpaceForItem(ItemData itemData, int numberOfItems, bool passHoveredContainer = false)
     {
         float used = 0;
+        ItemContainer hoveredContainer = passHoveredContainer ? GetItemContainerBySlot() : null;
         foreach (ItemContainer i in _animalFoodContainer.ItemContainers)
         {
+            if (passHoveredContainer && i == hoveredContainer)
+                continue;
             used += i.GetTotalSpace();
         }
         return Mathf.Clamp(Mathf.RoundToInt((_limit - used) / itemData.Size),
