@@ -158,8 +158,8 @@ public class GUIBarFoodHeater : GUIWindow, IItemReceiver, IControllerNavigationW
                     if (m_Heater.IsEmpty() || m_Heater.GetHeatedFood() == item.ItemData)
                     {
                         m_Heater.AddPortion(item.ItemData);
-                        // Adds one portion but removes fAmount items from the source.
-                        sourceContainer.RemoveItem(item, (int)fAmount, false);
+                        // Adds one portion and removes one item from the source.
+                        sourceContainer.RemoveItem(item, 1, false);
                     }
                     else
                         Player.Instance.SpeakAbility.Speak("Bar_HeaterNoMixing");
