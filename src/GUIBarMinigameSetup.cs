@@ -178,9 +178,9 @@ public class GUIBarMinigameSetup
         for (int i = 0; i < m_RowHighlights.Length; i++)
         {
             m_RowHighlights[i].SetActive(bIsGamepad && i == m_iSelectedRow);
-            // With a gamepad only the highlight of the selected row shows. Without one the plain
-            // rows show and no highlight is active.
-            m_Rows[i].SetActive(!bIsGamepad && !m_RowHighlights[i].activeSelf);
+            // With a gamepad the selected row shows its highlight and the other rows show plain.
+            // Without one the plain rows show and no highlight is active.
+            m_Rows[i].SetActive(!m_RowHighlights[i].activeSelf);
         }
     }
 
