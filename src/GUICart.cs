@@ -127,7 +127,7 @@ public class GUICart : GUIContainerWindow
             Player.Instance.ChangeMoneyViaGameMechanic(m_iTotalSellFromVehicleMoney);
             foreach (KeyValuePair<ItemData, int> kv in m_ItemCarrier.GetAllCarriedItemDatas())
             {
-                if (m_Shop.IsProperWare(kv.Key))
+                if (m_Shop.IsProperWare(kv.Key) && !m_Shop.IsItemBlockedForSaleFromVehicle(kv.Key))
                 {
                     int amount = kv.Value;
                     m_Shop.LimitBoughtAmount(kv.Key, ref amount);
@@ -207,7 +207,7 @@ public class GUICart : GUIContainerWindow
             
             if (m_Shop)
             {
-                _guiItemInfo.SetSellInfo(true, m_Shop.GetBuyPrice(iD));
+                _guiItemInfo.SetSellInfo(true, m_Shop.GetSellPrice(iD));
                 
             }
             else
