@@ -50,7 +50,7 @@ public class GUIDemoInfo : GUIWindow
     /// </summary>
     public override void Refresh()
     {
-        if (m_Images == null)
+        if (m_Images == null || m_Images.Length == 0)
         {
             return;
         }
