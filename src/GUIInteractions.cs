@@ -189,7 +189,7 @@ public class GUIInteractions : MonoBehaviour
       }
       else
       {
-        this._interactionHeaderLabel.text = "";
+        this._interactionHeaderLabel.text = ((interactions.Count > 0 && interactions[0].Action == null) ? this._currentHeaderLabel : "");
         this._defaultInteraction.SetActive(this.m_bShowDefaultAction);
         this._moreInteractions.SetActive(false);
       }
