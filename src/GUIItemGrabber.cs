@@ -663,6 +663,12 @@ public class GUIItemGrabber : MonoBehaviour
                 return true;
             }
 
+            if (!this._previousOwner)
+            {
+                Clear();
+                return true;
+            }
+
             if (this._item.ItemData.IsStackable)
             {
                 int iAmountOfItemsInBackpack = 0;
@@ -931,7 +937,7 @@ public class GUIItemGrabber : MonoBehaviour
                         }
                         else if (newOwner != this._previousOwner)
                         {                      
-                            if (newOwner.ItemContainer.IsTakeOnly() == true)
+                            if (newOwner.ItemContainer == null || newOwner.ItemContainer.IsTakeOnly() == true)
                             {
                                 Debug.Log("Cannot place items in this container");
                                 Clear();
