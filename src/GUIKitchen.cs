@@ -1005,7 +1005,7 @@ public class GUIKitchen : GUIWindow, IControllerNavigationWindow
 			if(m_rtRecipeListContent.GetChild(i).gameObject.activeSelf)
 			{
 				int iNext = i+1;
-				if(iNext<m_rtRecipeListContent.childCount)
+				if(iNext<m_rtRecipeListContent.childCount && m_rtRecipeListContent.GetChild(iNext).gameObject.activeSelf)
 				{
 					nl.Select(m_rtRecipeListContent.GetChild(iNext).GetComponent<ControllerNavigationElement>());
 					return;
