@@ -52,8 +52,8 @@ public class GUIKnowledgeBase : GUIWindow, ISaveManager, IReloadLanguageListener
 
     private void Update()
     {
-        // Escape closes the window even when it is not open, and Close always resets the time
-        // scale to 1.
+        // Escape closes the window; Update only runs while it is open, and Close always resets
+        // the time scale to 1.
         if (Input.GetKeyDown(KeyCode.Escape))
             Close();
 
@@ -123,9 +123,9 @@ public class GUIKnowledgeBase : GUIWindow, ISaveManager, IReloadLanguageListener
             var newButton = Instantiate(m_ListButtonPrefab);
             newButton.name = data.name;
             newButton.transform.SetParent(m_rtSubjectListContents, false);
-            // Each button sits one prefab height above the previous one; with a 40-unit prefab,
-            // the third button is at y = 80.
-            newButton.transform.localPosition = (Vector3.up * i) * height;
+            // Each button sits one prefab height below the previous one; with a 40-unit prefab,
+            // the third button is at y = -80.
+            newButton.transform.localPosition = (Vector3.down * i) * height;
 
             foreach (var tmp in newButton.GetComponentsInChildren<TextMeshProUGUI>())
             {
