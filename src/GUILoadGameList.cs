@@ -266,6 +266,7 @@ public class GUILoadGameList : MonoBehaviour, IControllerNavigationWindow
             catch(Exception e)
             {
                 Debug.LogError("LOG ERROR: GUI Load Game List: "+ e.Message);
+                button.transform.SetParent(null);
                 Destroy(button);
                 continue;
             }
