@@ -123,9 +123,10 @@ public class GUIMainMenu : GUIWindow, IControllerNavigationWindow
     {
         base.Open();
 
-        // Jumps straight to panel 4 without changing currentPanelIndex or fading the previous
-        // panel out. A later PanelAnim call will therefore fade out the panel at the old index.
-        _currentPanel = panels[4];
+        // Jumps straight to panel 4 and stores it as currentPanelIndex without fading the previous
+        // panel out. A later PanelAnim call will therefore fade out the settings panel.
+        currentPanelIndex = 4;
+        _currentPanel = panels[currentPanelIndex];
         _currentPanelAnimator = _currentPanel.GetComponent<Animator>();
         _currentPanelAnimator.Play(_panelFadeIn);
 
