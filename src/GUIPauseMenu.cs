@@ -421,7 +421,7 @@ public class GUIPauseMenu : GUIWindow, IControllerNavigationWindow
     {
         var controllerNavigation = GetComponent<ControllerNavigation>();
         if (controllerNavigation != null)
-            controllerNavigation.enabled = false;
+            controllerNavigation.enabled = true;
     }
 
     public GUIItemSlot OnItemTransferAttempt(GUIItemSlot sourceSlot)
