@@ -163,7 +163,7 @@ public class GUIPhysiology : MonoBehaviour
             }
         }
 
-        if (_changeSetting)
+        if (_changeSetting && !Settings.Instance.Game.physiology)
         {
             EnableAllBars(false);
             _changeSetting = false;
