@@ -62,14 +62,14 @@ public class GUIPlaceBuilding : GUIWindow
 
         ControllerNavigationElement lastStaticElement = _closeButton.GetComponent<ControllerNavigationElement>();
         // Builds a linear chain: the close button, then the recipes, then back to the close
-        // button. Index i + 1 at i == 0 needs at least two recipes, and elements[0] below needs at
-        // least one.
+        // button. A single recipe links down to the close button, and with no recipes the close
+        // button keeps its own down link.
         for (int i = 0; i < elements.Count; i++)
         {
             if (i == 0)
             {
                 elements[i].m_NextUp = lastStaticElement;
-                elements[i].m_NextDown = elements[i + 1];
+                elements[i].m_NextDown = elements.Count > 1 ? elements[i + 1] : lastStaticElement;
             }
             else if (i == elements.Count - 1)
             {
@@ -82,7 +82,8 @@ public class GUIPlaceBuilding : GUIWindow
                 elements[i].m_NextUp = elements[i - 1];
             }
         }
-        lastStaticElement.m_NextDown = elements[0];
+        if (elements.Count > 0)
+            lastStaticElement.m_NextDown = elements[0];
     }
 
     public override void Open()
