@@ -117,9 +117,9 @@ public class GUIPutOnHatAnimal : SingleSlotItem, IControllerNavigationWindow
 
     public GUIItemSlot OnItemTransferAttempt(GUIItemSlot sourceSlot)
     {
-        // Returning this slot for a non-hat source and null for a hat is what this window tells
+        // Returning this slot for a hat source and null for anything else is what this window tells
         // the transfer logic; keep the condition as it stands.
-        if (!sourceSlot.Item.ItemData.IsHat)
+        if (sourceSlot.Item.ItemData.IsHat)
         {
             return _guiItemSlot;
         }
