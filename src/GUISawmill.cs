@@ -418,7 +418,7 @@ public class GUISawmill : GUIWindow, IItemReceiver
 
     private bool IsMySlot(GUIItemSlot slot)
     {
-        return slot.GetComponentInParent<GUIContainerWindow>() == this;
+        return slot.GetComponentInParent<GUIContainerWindow>() == m_TreelogContainer;
     }
 
     private void OnContextMenuClosed()
