@@ -213,7 +213,7 @@ public class GUISeeder : SingleSlotItem, IControllerNavigationWindow
 
     private int CalculateSpaceForItem(ItemData itemData, int numberOfItems, bool passHoveredContainer = false)
     {
-        float _seederSpaceUsed = m_Seeder.ItemContainer.GetTotalSpace();
+        float _seederSpaceUsed = passHoveredContainer ? 0f : m_Seeder.ItemContainer.GetTotalSpace();
         // Fit is free space divided by item size, rounded and clamped to 0..numberOfItems; with
         // limit 10, 4 used, size 2 and 5 offered, (10-4)/2 = 3 items fit.
         return Mathf.Clamp(Mathf.RoundToInt((_limit - _seederSpaceUsed) / itemData.Size), 0, numberOfItems);
