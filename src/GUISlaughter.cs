@@ -171,6 +171,7 @@ public class GUISlaughter : GUIWindow, IControllerNavigationWindow
 	public void Init(SlaughterBench bench)
 	{
 		m_Bench = bench;
+		m_iPrevMode = unchecked((SlaughterBench.Mode)(-1));
 		m_AnimalPlacementSlot.Receiver = bench.gameObject;
 	}
 
