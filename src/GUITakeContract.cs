@@ -139,13 +139,17 @@ public class GUITakeContract : GUIWindow
         pb.OnPointClick = OnShowConfirmMenu;
         pb.SetText(LocalizedTexts.Get("Contract") + " " + (i + 1));
 
-        // Refresh calls SetupButton on the same buttons each time, so every refresh adds another
-        // ControllerNavigationElement and another OnSelectEvent handler to each button.
-        ControllerNavigationElement cne = pb.gameObject.AddComponent<ControllerNavigationElement>();
+        // Refresh calls SetupButton on the same buttons each time, so the navigation element and
+        // its OnSelectEvent handler are only added the first time.
+        ControllerNavigationElement cne = pb.gameObject.GetComponent<ControllerNavigationElement>();
+        if (cne == null)
+        {
+            cne = pb.gameObject.AddComponent<ControllerNavigationElement>();
+            // Captures the loop copy of i, so each button shows its own contract when selected by
+            // gamepad.
+            cne.OnSelectEvent += () => { this.EnableInfo(i); };
+        }
         cne.m_bDeselectAllOnConfirm = false;
-        // Captures the loop copy of i, so each button shows its own contract when selected by
-        // gamepad.
-        cne.OnSelectEvent += () => { this.EnableInfo(i); };
     }
 
     private void EnableInfo(int ind)
