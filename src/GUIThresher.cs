@@ -250,9 +250,8 @@ public class GUIThresher : SingleSlotItem, IControllerNavigationWindow
 
             swap = true;
             ItemData inContainerItemData = itemContainer.GetFirstItemDataFromDictionary();
-            // For a different item the space check passes true, but CalculateSpaceForItem never
-            // reads that flag, so the outgoing item's space is still counted as used. No "no
-            // space" voice line is played on this branch.
+            // For a different item the space check passes true, so the outgoing item's space is
+            // treated as free. No "no space" voice line is played on this branch.
             if (itemData != inContainerItemData)
             {
                 _duplicates = CalculateSpaceForItem(itemData, numberOfItems, true);
@@ -323,6 +322,11 @@ public class GUIThresher : SingleSlotItem, IControllerNavigationWindow
             {
                 currInThresher += container.GetTotalSpace();
             }
+        }
+
+        if (passHoveredContainer)
+        {
+            currInThresher -= GetItemContainerBySlot().GetTotalSpace();
         }
 
         // Mathf.RoundToInt rounds half to even, so 2.5 gives 2 and 3.5 gives 4.
