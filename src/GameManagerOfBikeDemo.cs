@@ -62,11 +62,15 @@ public class GameManagerOfBikeDemo : MonoBehaviour
     }
 
     /// <summary>
-    /// Can run more than once, since a fall after a win still calls it; the panels are only ever
-    /// switched on here.
+    /// A fall after a win still calls it, but only the first call while the game is running takes
+    /// effect; the panels are only ever switched on here.
     /// </summary>
     public void EndGame(bool win)
     {
+        if (!IsGameRunning)
+        {
+            return;
+        }
         AudioManager.Instance.PlayEndGame(win);
 
         IsGameRunning = false;
