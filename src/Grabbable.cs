@@ -73,10 +73,11 @@ public class Grabbable : MonoBehaviour
 		{
 			character.enabled = true;
 		}
+		Vector3 position = base.transform.position;
 		base.transform.parent = null;
-		// On release the rotation is reset to world zero. Because the object now has no parent,
-		// the offset is applied as a world position.
+		// On release the rotation is reset to world zero. The object keeps the world position
+		// it had at the hand.
 		base.transform.eulerAngles = Vector3.zero;
-		base.transform.localPosition = m_vGrabOffset;
+		base.transform.position = position;
 	}
 }
