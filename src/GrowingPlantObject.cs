@@ -117,7 +117,7 @@ public class GrowingPlantObject : MonoBehaviour, IInteractive
 
 		foreach (var ing in m_HarvestedItems)
 		{
-			fSizeToHold += ing._fAmount * ing._itemData.Size;
+			fSizeToHold += ing._fAmount * m_iHarvestCount * ing._itemData.Size;
 		}
 
 		ItemStack iS = null;
