@@ -314,6 +314,7 @@ public class Gun : Item
             AIHealth animalHealth = damageableAnimal.GetOwner.AnimalHealth;
 
             bool isLongShot = false;
+            bool wasAlive = animalHealth.StateHealth != AIHealth.HealthState.Dead;
 
             if (animalHealth.StateHealth != AIHealth.HealthState.Dead)
             {
@@ -376,7 +377,7 @@ public class Gun : Item
 
             // Health is checked again after damage was dealt, so the quest event fires on the
             // killing shot.
-            if (animalHealth.StateHealth == AIHealth.HealthState.Dead)
+            if (wasAlive && animalHealth.StateHealth == AIHealth.HealthState.Dead)
             {
                 string animalName = animalHealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
                 QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead, animalName);
@@ -475,8 +476,8 @@ public class Gun : Item
 
     public void TryReload()
     {
-        // The Reload trigger fires even when no ammo is carried, but in that case _isReloading is
-        // never cleared here; only re-equipping resets it.
+        // The Reload trigger fires even when no ammo is carried; in that case _isReloading is
+        // cleared again at once.
         if (_bulletsInMagazine == _bulletsPerMagazine || _isReloading)
             return;
 
@@ -490,6 +491,7 @@ public class Gun : Item
         }
         else
         {
+            _isReloading = false;
             if (_timeLeftTalk < 0f)
             {
                 _timeLeftTalk = _timerTalk;
