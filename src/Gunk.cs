@@ -103,7 +103,7 @@ public class Gunk : Item
                     splashFX.GetComponent<AudioSource>().PlayOneShot(m_acSplashSounds[Random.Range(0,m_acSplashSounds.Length)]);
 
                 transform.forward = collision.contacts[0].normal;
-                transform.Rotate(collision.contacts[0].normal * Random.Range(0f, 360f));
+                transform.Rotate(collision.contacts[0].normal, Random.Range(0f, 360f), Space.World);
                 // Sticking switches the item to STATIC, which flattens the model into a splat in
                 // InitializeStatic.
                 Initialize(ItemState.STATIC);
