@@ -80,6 +80,12 @@ public class HandQuern : Item, IInteractive, IItemContainerOwner, ITimeHasChange
         AddMeToManager();
     }
 
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+        RemoveMeFromManager();
+    }
+
     public override void Tick()
     {
         base.Tick();
@@ -206,10 +212,10 @@ public class HandQuern : Item, IInteractive, IItemContainerOwner, ITimeHasChange
             float fDeltaHours = (float)delta.TotalSeconds;
 
             // A long time skip runs several batches at once; example: 12 seconds with 5 per batch
-            // runs CeilToInt(2.4) = 3 batches.
+            // runs FloorToInt(2.4) = 2 batches.
             if (fDeltaHours > m_fTimePerOneBatch)
             {
-                int n = Mathf.CeilToInt(fDeltaHours / m_fTimePerOneBatch);
+                int n = Mathf.FloorToInt(fDeltaHours / m_fTimePerOneBatch);
                 if (n <= 0) n = 1;
 
                 for (int i = 0; i < n; i++)
