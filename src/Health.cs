@@ -147,8 +147,8 @@ public class Health : MonoBehaviour
 
 	public virtual void Heal(float value)
 	{
-		// Healing is clamped to 100, not to m_fMaxHP.
-		m_fHP = Mathf.Clamp(m_fHP + value, 0f, 100f);
+		// Healing is clamped to m_fMaxHP.
+		m_fHP = Mathf.Clamp(m_fHP + value, 0f, m_fMaxHP);
 		_cheatDetectionManager.SetHP(m_fHP);
 		OnHealEvent?.Invoke();
 	}
