@@ -729,6 +729,7 @@ public class InputBasedMovementController : MonoBehaviour
 		CameraProfile profile = Resources.Load<CameraProfile>("CameraProfiles/SittingFPP");
 		CameraController.Instance.OverrideProfile(profile);
 		_isSneakingBlocked = true;
+		_autoRun = false;
 	}
 
 	public void CancelSit()
