@@ -914,6 +914,7 @@ public class Item : MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObject
                 string[] splitList = { BrokeSplit };
                 var words = info.Split(splitList, StringSplitOptions.None);
                 m_iUseCount = int.Parse(words[1]);
+                info = words[0];
             }
             else if (info != "")
             {
