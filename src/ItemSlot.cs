@@ -14,7 +14,7 @@ public class ItemSlot
 
     public ItemData ItemData { get => _itemData; set => _itemData = value; }
     public int Duplicates { get => _duplicates; set => _duplicates = value; }
-    public bool IsEmpty => _itemData == null || _itemData == null;
+    public bool IsEmpty => _itemData == null || _duplicates <= 0;
 
     public virtual void Clear()
     {
