@@ -102,8 +102,12 @@ public class LoadedObjectsOrganizer : MonoBehaviour
         else if (m_Queue.Count > 0)
         {
             // Only one queued object is placed per frame, and only while nothing is sliding.
-            TryToPlaceNow(m_Queue[0]);
+            GameObject go = m_Queue[0];
             m_Queue.RemoveAt(0);
+            if (go)
+            {
+                TryToPlaceNow(go);
+            }
         }
     }
 
@@ -202,7 +206,7 @@ public class LoadedObjectsOrganizer : MonoBehaviour
         // its bottom sits 0.01 above the base.
         vStart += vBaseForward * (vSize.z * 0.5f - vCenter.z);
         vStart -= vBaseRight * (m_fBaseHalfWidth - (vSize.x * 0.5f - vCenter.x));
-        vStart += vBaseUp * (vSize.y - vCenter.y + 0.01f);
+        vStart += vBaseUp * (vSize.y * 0.5f + 0.01f);
 
         // Slot counts per axis; e.g. length 2, item depth 0.5 and step 0.1 give 15 positions along
         // forward.
