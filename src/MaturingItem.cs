@@ -73,12 +73,12 @@ public class MaturingItem : Item, ITimeHasChangedListener
     //------------------------------------------------------------------------------------
     void RefreshProgress()
     {
-        // Maturing counts whole hours; Heated uses the seconds into the current hour, so with 3
-        // hours and 1800 s spent it reads 1800/10800, about 0.17.
+        // Maturing counts whole hours; Heated uses whole hours plus the seconds into the current
+        // hour, so with 3 hours and 1800 s spent it reads 1800/10800, about 0.17.
         if(m_iMode == Mode.Maturing)
             Progress = m_iHoursSpent / (float)m_iHoursToMature;
         else
-            Progress = m_fTimeSpend / ( m_iHoursToMature * 3600f);
+            Progress = (m_iHoursSpent * 3600f + m_fTimeSpend) / ( m_iHoursToMature * 3600f);
 
         // Clamp before inverting so the Heated bar stays within 0..1.
         if(Progress < 0f)
@@ -108,12 +108,13 @@ public class MaturingItem : Item, ITimeHasChangedListener
         // Game time advances in deltas; only the part within the current hour is kept here.
         m_fTimeSpend += (float)deltaDuration.TotalSeconds;
 
-        // A delta larger than an hour still counts as one hour, and the surplus seconds are
-        // dropped by the reset.
+        // A delta larger than an hour counts every whole hour it holds, and the remaining
+        // seconds are kept.
         if(m_fTimeSpend >= 3600)
         {
-            m_fTimeSpend = 0f;
-            ++m_iHoursSpent;
+            int iHours = (int)(m_fTimeSpend / 3600f);
+            m_fTimeSpend -= iHours * 3600f;
+            m_iHoursSpent += iHours;
 
             // Caps the count so the Maturing progress never goes past 1.
             if(m_iHoursSpent > m_iHoursToMature)
@@ -153,7 +154,7 @@ public class MaturingItem : Item, ITimeHasChangedListener
 
         Inventory inv = GetComponentInParent<Inventory>();
 
-        Item iParentItem = GetComponentInParent<Item>();
+        Item iParentItem = parent != null ? parent.GetComponentInParent<Item>() : null;
 
         ItemStack stack = GetComponentInParent<ItemStack>();
 
