@@ -66,6 +66,7 @@ public class MilkingCowActivity : Activity
 
         if(_aiCow.AmountOfMilk <= 0)
         {
+            _cow.GetComponent<Rigidbody>().isKinematic = m_bRestore_Kinematic;
             Player.Instance.SpeakAbility.Speak("Cow_NoMilkPresent");
             Destroy(this);
             return;
@@ -354,12 +355,12 @@ public class MilkingCowActivity : Activity
     private void GetComponentsFromCow(Interaction interaction)
     {
         _cow = interaction.InteractionTarget.gameObject;
-        _cow.GetComponent<Rigidbody>().isKinematic = true;
         _aiCow = _cow.GetComponent<AICowV2_0>();
         _animatorCow = _cow.GetComponent<Animator>();
         _animalCustomAIPath = _cow.GetComponent<CustomAIPath>();
 
         m_bRestore_Kinematic = _cow.GetComponent<Rigidbody>().isKinematic;
+        _cow.GetComponent<Rigidbody>().isKinematic = true;
         m_iRestore_Mode = _aiCow.Mode;
         m_bRestore_AI = _aiCow.enabled;
         m_bRestore_CustomAIPathEnabled = _animalCustomAIPath.enabled;
