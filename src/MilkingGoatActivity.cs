@@ -82,13 +82,14 @@ public class MilkingGoatActivity : Activity
         }
 
         // This must run before the milk check because it fills _ai. It also makes the goat
-        // kinematic, so every later exit has to go through EndActivity to restore that.
+        // kinematic, so every later exit has to restore that.
         GetComponentsFromCow(interaction);
 
-        // An empty goat quits here, but the goat's Rigidbody was already made kinematic above and
-        // is not restored on this path.
+        // An empty goat quits here; the goat's Rigidbody was already made kinematic above, so it
+        // is restored on this path.
         if (_ai.AmountOfMilk <= 0f)
         {
+            _goat.GetComponent<Rigidbody>().isKinematic = m_bRestore_Kinematic;
             Player.Instance.SpeakAbility.Speak("Cow_NoMilkPresent");
 
             Destroy(this);
