@@ -189,7 +189,7 @@ public class MoralitySystem : MonoBehaviour
     {
         set
         {
-            m_iMoralityLevel = 0;
+            m_iMoralityLevel = value;
         }
     }
 
