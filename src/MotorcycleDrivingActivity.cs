@@ -125,7 +125,10 @@ public class MotorcycleDrivingActivity : Activity
             {
                 foreach (Collider motorCol in m_MotorCols)
                 {
-                    Physics.IgnoreCollision(motorCol, col, false);
+                    if (motorCol)
+                    {
+                        Physics.IgnoreCollision(motorCol, col, false);
+                    }
                 }
             }
         }
@@ -306,7 +309,10 @@ public class MotorcycleDrivingActivity : Activity
                 foreach (Collider motorCol in m_MotorCols)
                 {
                     // The ragdoll muscles ignore the motorcycle so the push is not blocked by it.
-                    Physics.IgnoreCollision(motorCol, col);
+                    if (motorCol)
+                    {
+                        Physics.IgnoreCollision(motorCol, col);
+                    }
                 }
             }
 
