@@ -242,13 +242,14 @@ public class MultiSceneManager : MonoBehaviour
     {
         if (bHold)
         {
-            // Hold stops all Update work until SetHoldForLoading(false) returns to Start, which
-            // restarts the timers' countdown from their current values.
+            // Hold stops all Update work until SetHoldForLoading(false) returns to Loading if a
+            // scene was loading, else to Start, which restarts the timers' countdown from their
+            // current values.
             m_iMode = Mode.OnHoldForLoading;
         }
         else
         {
-            m_iMode = Mode.Start;
+            m_iMode = m_AOP != null ? Mode.Loading : Mode.Start;
         }
     }
 
