@@ -128,6 +128,7 @@ public class MushroomFarm : MonoBehaviour, IInteractive, ITimeHasChangedListener
             else
             {
                 _amountOfManure += manureBucket.Fill / 0.5f;
+                manureBucket.DecreaseContents(manureBucket.Fill);
             }
             _amountOfManure = Mathf.Clamp01(_amountOfManure);
             GUIManager.Instance.GUIMushroomFarm.RefreshWithMushroomFarm(this);
