@@ -12,13 +12,14 @@ public class NPCHome : MonoBehaviour
     {
         _npcDelayedBuffer = NPCDelayedBuffer.Instance;
         // When the buffer is not there yet, it is fetched after all scene loading is done. This
-        // path only stores the reference.
+        // path then registers the home.
         if (_npcDelayedBuffer == null)
         {
             _multiSceneManager = MultiSceneManager.Instance;
             _multiSceneManager.OnAllLoadingDoneEvent += delegate
             {
                 _npcDelayedBuffer = NPCDelayedBuffer.Instance;
+                _npcDelayedBuffer.AddHome(this);
             };
             return;
         }
