@@ -72,10 +72,10 @@ public class ObjectConnect : AddressableConnect
             Renderer[] renderers = _spawnedObject.transform.GetComponentsInChildren<Renderer>();
 
             LOD[] lods = _lodGroup.GetLODs();
-            // The new LOD takes the transition height of LOD 0 and all renderers of the spawned
-            // object, replacing the entry at _lodIndex, which must be within the group's LOD
-            // count.
-            LOD newLod = new LOD(lods[0].screenRelativeTransitionHeight, renderers);
+            // The new LOD keeps the transition height of the entry at _lodIndex and takes all
+            // renderers of the spawned object, replacing that entry, which must be within the
+            // group's LOD count.
+            LOD newLod = new LOD(lods[_lodIndex].screenRelativeTransitionHeight, renderers);
 
             lods[_lodIndex] = newLod;
 
