@@ -97,11 +97,13 @@ public class ObjectToggler : MonoBehaviour
         if (m_bShowTerrain != m_bTerrainShown)
         {
             m_bTerrainShown = m_bShowTerrain;
-            // Terrains are only found when a terrain parent is set, and this loop expects them to
-            // exist.
-            foreach (Terrain t in m_Terrains)
+            // Terrains are only found when a terrain parent is set, so the list may be missing.
+            if (m_Terrains != null)
             {
-                t.enabled = m_bTerrainShown;
+                foreach (Terrain t in m_Terrains)
+                {
+                    t.enabled = m_bTerrainShown;
+                }
             }
         }
 
