@@ -133,10 +133,10 @@ public class PaintBrush : Item
         if(allHits.Count == 0)
             return null;
 
-        // Only paintable hits are kept, so the closest one is picked among paintables.
-        RaycastHit[] resultHits = allHits.ToArray();
+        // The closest one is picked among all hits, so a closer non-paintable blocks the paintables behind it.
+        RaycastHit[] resultHits = hits;
       
-        // Now lets take the closest one from one of the paintables
+        // Now lets take the closest one from all hits
         RaycastHit closestHit = Utils.GetClosestRaycastHit( ref resultHits);
     
         // Now lets chek what is the paintable here of the closest collider
