@@ -580,17 +580,19 @@ public class Paintable : MonoBehaviour, ISaveObject
         {
             if(m_bSupportFlooring && m_sFlooringMatName != "None")
             {               
-                // A missing floor material passes null into ApplyFlooring, which reads its name.
+                // A missing floor material is skipped.
                 Material mat = Resources.Load<Material>( "FloorsWallpapers/" + m_sFlooringMatName );
 
                 // Apply this mat
-                ApplyFlooring(mat);
+                if(mat != null)
+                    ApplyFlooring(mat);
             }
         
             if(m_bSupportWallpapers && m_sWallpaperMatName != "None")
             {     
                 Material mat = Resources.Load<Material>( "FloorsWallpapers/" + m_sWallpaperMatName );
-                ApplyWallpaper(mat);
+                if(mat != null)
+                    ApplyWallpaper(mat);
             }
 
             if(m_bSupportRoofing && m_sRoofingMatName != "None")
