@@ -60,6 +60,7 @@ public class Pathmaker : Barrowlike {
     public void SetBladesDown(bool b)
     {
         m_bDiggingNow = b;
+        m_vPrevDigPos = m_tPaintPoint.position;
         // While the blades are down the player's movement is scaled to 0.3, and raising them
         // restores it to 1.0.
         Player.Instance.InputBasedMovementController.LiftHeavyMul = b ? 0.3f : 1.0f;
