@@ -455,7 +455,7 @@ public class Physiology : MonoBehaviour
 		Hydration -= (float)deltaTimeSpan.TotalSeconds * waterPerSecond;
 		Hydration = Mathf.Clamp(Hydration, 0.0f, MaxHydration);
 
-		if (Hydration < 25 && CanComplain())
+		if (Hydration / MaxHydration * 100.0f < 25 && CanComplain())
 		{
 			if (Utils.Chance(100 - (int)Hydration))
 			{
