@@ -55,14 +55,15 @@ public class PlantSpawner : MonoBehaviour
                 if (Vector3.Distance(hit.point, _lastSpawnPosition) > _minDistance)
                 {
                     TrySpawnPlant(hit.point);
+                    _lastSpawnPosition = hit.point;
                 }
             }
         }
     }
 
     /// <summary>
-    /// Nothing here updates _lastSpawnPosition, so the spacing test keeps measuring from its
-    /// initial value.
+    /// Nothing here updates _lastSpawnPosition; Update records it after each call so the
+    /// spacing test measures from the latest instance.
     /// </summary>
     private void TrySpawnPlant(Vector3 position)
     {
