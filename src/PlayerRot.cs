@@ -13,12 +13,11 @@ public class PlayerRot : MonoBehaviour
     {
         StartCoroutine(enableRot());
     }
-    private void FixedUpdate()
+    private void Update()
     {
         if (goRot)
         {
-            // Read in FixedUpdate, so the turn speed follows the physics rate rather than the
-            // frame rate.
+            // Read in Update, so each frame's mouse delta is applied exactly once.
             transform.Rotate(new Vector3(0f, Input.GetAxis("Mouse X") * MouseSensitivity, 0f));
         }
 
