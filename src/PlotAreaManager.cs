@@ -290,8 +290,10 @@ public class PlotAreaManager : MonoBehaviour, ISaveManager
             avarages.Item1 += idleFarm.GetAvarageEarnings(-1);
             avarages.Item2 += idleFarm.GetAvarageEarningAtEndOfLastYear;
         }
-        // When no idle farm is unlocked, count is 0 and the division is by zero. Results are
+        // When no idle farm is unlocked, count is 0 and zero averages are returned. Results are
         // rounded up, so earnings of 10 and 11 over two farms give 11.
+        if (count == 0)
+            return avarages;
         avarages.Item1 = Mathf.CeilToInt((float)avarages.Item1 / (float)count);
         avarages.Item2 = Mathf.CeilToInt((float)avarages.Item2 / (float)count);
         return avarages;
