@@ -31,8 +31,12 @@ public class PloughedAreaSpawner : MonoBehaviour
         if (_lastSpawnedPloughedArea != null)
         {
             // A new patch spawns only once the board has left the last patch, so patches chain
-            // without stacking. The flag keeps its value while the last patch is null.
+            // without stacking. The flag is set again once the last patch is gone.
             _canSpawn = !checkBox.Any(p => p.gameObject == _lastSpawnedPloughedArea.gameObject);
+        }
+        else
+        {
+            _canSpawn = true;
         }
 
         if (_canSpawn)
