@@ -119,9 +119,9 @@ public class PlowBig : Vehicle, IInteractive, IJointConnectee, IPlow, ISaveObjec
 			m_vConnectorSpeed = m_Tractor.GetRB.GetPointVelocity(m_Tractor.RearConnector.position);
 			m_vConnectorSpeed.y = 0;
 			// The drag is applied to the tractor, opposite to the horizontal velocity at its
-			// hitch, so it grows with speed. It uses m_fMaxDragOnGrassMul, not the decaying
-			// m_fGrassDragMul.
-			m_Tractor.GetRB.AddForce(-(m_fDragForceWithBladesOn * m_fMaxDragOnGrassMul) * m_vConnectorSpeed);
+			// hitch, so it grows with speed. It uses the decaying m_fGrassDragMul, which is set to
+			// m_fMaxDragOnGrassMul on thick grass.
+			m_Tractor.GetRB.AddForce(-(m_fDragForceWithBladesOn * m_fGrassDragMul) * m_vConnectorSpeed);
 		}
 	}
 
