@@ -89,6 +89,8 @@ public class PortableLight : Item, ITimeHasChangedListener
 
         SetOn(true);
         SetEquipped(true);
+
+        TryToSubscibeToTM();
     }
 
     public override void OnStored(Transform storageTransform)
