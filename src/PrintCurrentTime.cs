@@ -16,9 +16,15 @@ public class PrintCurrentTime : MonoBehaviour
 
     private void Start()
     {
-        // Subscribed in Start, after the singleton has had its Awake; the handler is never
-        // removed, so TimeController keeps a reference to this object.
+        // Subscribed in Start, after the singleton has had its Awake; the handler is
+        // removed again in OnDestroy.
         TimeController.Instance.OnTimeChanged += OnTimeChange;
+    }
+
+    private void OnDestroy()
+    {
+        if (TimeController.Instance != null)
+            TimeController.Instance.OnTimeChanged -= OnTimeChange;
     }
 
     private void OnTimeChange(System.TimeSpan timeSpan)
