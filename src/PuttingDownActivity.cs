@@ -297,6 +297,7 @@ public class PuttingDownActivity : Activity
             if (m_fThrowForce > 0f)
             {
                 PutDown();
+                m_fThrowForce = 0f;
             }
         }
     }
@@ -804,6 +805,7 @@ public class PuttingDownActivity : Activity
                     snapper = m_Hit.collider.GetComponentInParent<ISlotSnapper>();
                 }
 
+                m_tTransportParent = null;
                 if (snapper != null)
                 {
                     m_tTransportParent = snapper.GetTransportParent();
