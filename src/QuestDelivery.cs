@@ -176,6 +176,8 @@ public class QuestDelivery : Quest
 
                     SetCompleted(true);
 
+                    return;
+
                 }
 
                 else
