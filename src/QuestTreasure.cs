@@ -35,8 +35,8 @@ public class QuestTreasure : Quest
     {
         base.OnEvent(e, sAdditionalData);
 
-        // Runs on any event once completed, so the money change is paid again on each later event.
-        if (IsCompleted())
+        // Pays the money change once, the first time the quest is seen completed.
+        if (IsCompleted() && !m_bUnearthed)
         {
             m_bUnearthed = true;
 
