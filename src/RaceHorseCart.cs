@@ -192,7 +192,10 @@ public class RaceHorseCart : Race
 
         m_NPC.transform.position = m_vNPCInitPos;
         m_NPC.transform.rotation = m_qNPCInitRot;
-        m_NPC.transform.parent = m_tNPCParent;
+        if (m_SpawnedCart != null)
+        {
+            m_NPC.transform.parent = m_tNPCParent;
+        }
 
         m_NPC.enabled = m_NPCPath.enabled = m_NPCLook.enabled = m_NPCCollider.enabled = true;
         m_NPCAnimator.applyRootMotion = true;
