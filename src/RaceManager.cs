@@ -183,9 +183,10 @@ public class RaceManager : MonoBehaviour, ISaveManager
             foreach (string s in sSingles)
             {
                 string[] data = s.Split(':');
-                // Race names must match current child names; an unknown name gives null and throws
-                // on the next line.
+                // Race names must match current child names; an unknown name gives null and is
+                // skipped.
                 Race r = GetRaceByName(data[0]);
+                if (r == null) continue;
                 r.CooldownDays = int.Parse(data[1]);
             }
         }
