@@ -128,14 +128,14 @@ public class RadiasUICanvasManager : MonoBehaviour
 
     /// <summary>
     /// Sprite arrays are indexed by count minus two, so two to five interactions fit the four base
-    /// and highlight sprites; more would run past them.
+    /// and highlight sprites; other counts keep the sprite already set.
     /// </summary>
     public void ActivateNumberOfFieldUpdate()
     {
         // For example, 4 interactions give 90 degrees per slice.
         float angleOffset = (360.0f / _numberOfInteractions);
 
-        if (_numberOfInteractions > 1)
+        if (_numberOfInteractions > 1 && _numberOfInteractions - 2 < _radialMenuBase.Length)
         {
             _baseInteraction.sprite = _radialMenuBase[_numberOfInteractions - 2];
         }
@@ -147,7 +147,8 @@ public class RadiasUICanvasManager : MonoBehaviour
             {
                 _iconsUIImage[i].color = Color.white;
                 float angle = i * angleOffset;
-                _interactionsUIInfo[i].GetComponent<Image>().sprite = _radialMenuHighlight[_numberOfInteractions - 2];
+                if (_numberOfInteractions > 1 && _numberOfInteractions - 2 < _radialMenuHighlight.Length)
+                    _interactionsUIInfo[i].GetComponent<Image>().sprite = _radialMenuHighlight[_numberOfInteractions - 2];
                 _interactionsUIInfo[i].GetComponent<RectTransform>().rotation = Quaternion.Euler(0, 0, angle);
 
             }
