@@ -21,6 +21,7 @@ public abstract class RandomEvent : MonoBehaviour, ITimeHasChangedListener
 
     private DateTime _dateTime;
     private bool _alreadyHappened;
+    private bool _started;
 
     public abstract void StartEvent();
 
@@ -42,6 +43,15 @@ public abstract class RandomEvent : MonoBehaviour, ITimeHasChangedListener
         // Registered with TimeController as a crucial date.
         TimeController.Instance.AddCrucialDate(_dateTime);
         _alreadyHappened = false;
+        _started = true;
+    }
+
+    private void OnEnable()
+    {
+        if (!_started || _activationMode == ActivationMode.ByScript)
+            return;
+
+        TimeController.Instance.SubscribeTimeHasChangedListener(this);
     }
 
     private void OnDisable()
@@ -57,12 +67,20 @@ public abstract class RandomEvent : MonoBehaviour, ITimeHasChangedListener
         if (_activationMode == ActivationMode.ByScript)
             return;
 
-        // Only one-time events ever fire; with _isOneTimeEvent false, StartEvent is never called
-        // from here.
-        if (_dateTime < currentDateTime && _isOneTimeEvent && !_alreadyHappened)
+        // One-time events fire once; repeating events fire and then move to the next day.
+        if (_dateTime < currentDateTime && !_alreadyHappened)
         {
             StartEvent();
-            _alreadyHappened = true;
+            if (_isOneTimeEvent)
+            {
+                _alreadyHappened = true;
+            }
+            else
+            {
+                while (_dateTime < currentDateTime)
+                    _dateTime = _dateTime.AddDays(1);
+                TimeController.Instance.AddCrucialDate(_dateTime);
+            }
         }
     }
 }
