@@ -113,10 +113,11 @@ public class RandomLoot : Item
                     {
                         AINPC npc = goNPC.GetComponent<AINPC>();
                         // An NPC that is running away, falling or sleeping does not count as
-                        // watching. Unlike IsWatched, no distance is checked here.
+                        // watching. As in IsWatched, a distant NPC does not count either.
                         if (npc.CurrentStateType != typeof(RunningAwayHumanoidState) &&
                             npc.CurrentStateType != typeof(FallStandUpState) &&
-                            npc.CurrentStateType != typeof(SleepingHumanoidState))
+                            npc.CurrentStateType != typeof(SleepingHumanoidState) &&
+                            Vector3.Distance(transform.position, npc.transform.position) < 15f)
                         {
                             bAllowedToOpen = true;
                         }
