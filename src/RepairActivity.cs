@@ -80,7 +80,11 @@ public class RepairActivity : Activity
             {
                 hammer.OnDamagingUsage();
             }
-            (hammer as Wrench).PlayRandomAudioClip();
+            Wrench wrench = hammer as Wrench;
+            if (wrench != null)
+            {
+                wrench.PlayRandomAudioClip();
+            }
             _repairAbleMachine.Repair();
             EndActivity();
         }
