@@ -78,7 +78,7 @@ public class RepairingToolsTask : TaskWife
     private void CheckItemsToRepair(Inventory inv, ref int repairLimit, bool evenLittleDamage = false)
     {
         var equippedItem = inv.EquippedItem;
-        if (equippedItem)
+        if (equippedItem && repairLimit > 0)
         {
             if (equippedItem.ItemData.CanBeBroken)
             {
