@@ -418,7 +418,7 @@ public class RidingBikeActivity : Activity
         }
         else
         {
-            var direction = (Vector2)transform.TransformDirection(_activityPreset.EjectDirection.normalized);
+            var direction = transform.TransformDirection(_activityPreset.EjectDirection.normalized);
             var force = _activityPreset.EjectForce;
             foreach (Muscle muscle in PuppetMaster.muscles)
             {
