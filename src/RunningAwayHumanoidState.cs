@@ -27,6 +27,7 @@ public class RunningAwayHumanoidState : BaseState
     public override void StartState()
     {
         base.StartState();
+        _timeLeftRunningAway = _timerRunningAway;
         // Arrival also switches to idle via the path callback, besides the check in Tick.
         _rmCustomAIPath.OnTargetReach = _aIBasic.ChangeToIdle;
         _rmCustomAIPath.CanMove = true;
