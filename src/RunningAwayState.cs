@@ -21,6 +21,7 @@ public class RunningAwayState : BaseState
     public override void StartState()
     {
         base.StartState();
+        _timeLeftRunningAway = _timerRunningAway;
         // Reaching the target can also switch the animal to idle through the path callback.
         _customAIPath.OnTargetReach = _aIAnimal.ChangeToIdle;
     }
