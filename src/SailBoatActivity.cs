@@ -89,6 +89,7 @@ public class SailBoatActivity : Activity
         _boat.SetDragForActivity();
         _cameraController = CameraController.Instance;
         _yRotFromThisFrame = _boat.transform.eulerAngles.y;
+        _yRotFromLastFrame = _yRotFromThisFrame;
         _player = GetComponent<Player>();
         // Collisions between player and boat are ignored while driving and restored in
         // EndActivity.
