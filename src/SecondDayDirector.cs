@@ -73,6 +73,7 @@ public class SecondDayDirector : DayDirector
         GUIInteractions.Instance.UnHideInteractions();
 
         _isHammerTaken = false;
+        _isPlankTaken = false;
         _isBarnRepaired = false;
         // The pig waits this delay before leading the player to the woodshed.
         _timeLeftDelay = _timerDelay;
