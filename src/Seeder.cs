@@ -238,6 +238,11 @@ public class Seeder : Vehicle, IInteractive, IJointConnectee, IFarmingMachine, I
         RemoveMeFromManager();
     }
 
+    private void OnDestroy()
+    {
+        Destroy();
+    }
+
     private void OnDrawGizmosSelected()
     {
         if (m_tSeedingCenter != null)
