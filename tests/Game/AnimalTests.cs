@@ -99,6 +99,24 @@ public class AnimalTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Saved at night and loaded, the manager keeps the saved night until the clock has run on; once
+	// the player has slept through to the morning it is day again.
+	[Fact]
+	public void NightLoadedEndsAfterSleepingToMorning()
+	{
+		GameScene.Open();
+		var manager = Farm();
+		Engine.Run(5);
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddHours(23));
+		Engine.Run(1);
+		Assert.True(manager.IsNight);
+		manager.LoadInformation(manager.SaveInformation());
+		GameScene.Time.SetCurrentDate(GameScene.Time.CurrentDate.Date.AddDays(1).AddHours(7));
+		Engine.Run(1);
+		Assert.False(manager.IsNight);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A nest's stork that died stays dead: waking in autumn and again in spring, no new stork comes
 	// to the nest.
 	[Fact]
