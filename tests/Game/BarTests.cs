@@ -73,4 +73,26 @@ public class BarTests
 		bar.OnNextDayReset();
 		Assert.Equal((0, 65), (bar.DailyEarnings, bar.AnnualEarnings));
 	}
+
+	// A customer at a bar with nothing in stock gets a tray with no order on it; the save writes the
+	// tray all the same, and it loads back with no order.
+	[Fact]
+	public void TrayWithNothingOrderedIsSavedAndLoaded()
+	{
+		GameScene.Open();
+		BarOrderTray tray = Tray(), loaded = Tray();
+		tray.GenerateOrder(new BarMenu());
+		loaded.SetupFromData(tray.GetSaveData());
+		Assert.Equal(0, loaded.OrderCount);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// An order tray as its prefab holds it: one spot each for food, drink and smokes.
+	static BarOrderTray Tray()
+	{
+		var tray = new GameObject("OrderTray").AddComponent<BarOrderTray>();
+		foreach (string spots in new[] { "m_tFoodPoints", "m_tDrinkPoints", "m_tSmokePoints" })
+			SceneData.Set(tray, spots, new[] { new GameObject("Spot").transform });
+		return tray;
+	}
 }
