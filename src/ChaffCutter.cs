@@ -285,9 +285,9 @@ public class ChaffCutter : Item, IInteractive, ITimeHasChangedListener, IItemCon
             if (tchtsd > m_fTimePerOneBatch)
             {
                 // When a single time step spans more than one batch period, run enough batches to
-                // cover it at once; e.g. 12 s with 5 s per batch gives CeilToInt(2.4) = 3 batches.
+                // cover it at once; e.g. 12 s with 5 s per batch gives FloorToInt(2.4) = 2 batches.
                 // The leftover countdown is reset by each batch, not carried over.
-                int bathcesToProcess = Mathf.CeilToInt(tchtsd / m_fTimePerOneBatch);
+                int bathcesToProcess = Mathf.FloorToInt(tchtsd / m_fTimePerOneBatch);
                 if (bathcesToProcess <= 0) bathcesToProcess = 1;
 
                 for (int i = 0; i < bathcesToProcess; i++)
@@ -776,8 +776,8 @@ public class EnginePortable : Item, IInteractive, ITimeHasChangedListener
         if (CanBeTurnedOn())
         {
             m_bOn = true;
-            // The belt found here must be the active side; TurnOn expects ShowBelt to have been
-            // called first.
+            // The left belt is used when it is shown; otherwise the right one, whose parts are found
+            // even while it is hidden.
             if (m_BeltLeft.activeSelf)
             {
                 m_tBeltMiddle = Utils.FindTransform(m_BeltLeft.transform, "Belt");
@@ -786,7 +786,7 @@ public class EnginePortable : Item, IInteractive, ITimeHasChangedListener
             else
             {
                 m_tBeltMiddle = Utils.FindTransform(m_BeltRight.transform, "Belt");
-                m_AnimUV = m_BeltRight.GetComponentInChildren<AnimatedUV>();
+                m_AnimUV = m_BeltRight.GetComponentInChildren<AnimatedUV>(true);
             }
 
             m_vBeltMiddlePos = m_tBeltMiddle.localPosition;
