@@ -1034,7 +1034,7 @@ public class SmallCart : Vehicle, IInteractive, ISlotSnapper, ISaveObject, IZone
             _infoForPostLoad = "NULL";
 
 
-        if (info.Contains("Color>"))
+        if (info.Contains("Color>") && _paints.Count > 0)
         {
             string[] paintsString = Utils.ExtractString(info, "Color>", "<Color").Split('&');
             // The paint entries are joined with "&" in the same order as _paints. More entries
