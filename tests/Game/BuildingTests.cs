@@ -58,6 +58,33 @@ public class BuildingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A player's building still in scaffolding and with no repair pieces is saved with the rest and
+	// placed again from its recipe when the save is loaded.
+	[Fact]
+	public void AnUnfinishedBuildingWithoutPiecesIsSavedAndLoaded()
+	{
+		GameScene.Open();
+		var recipe = ScriptableObject.CreateInstance<BuildingRecipie>();
+		recipe.name = "Fence";
+		recipe.BuildingPrefab = SceneData.CreatePrefab("Fence");
+		recipe.BuildingPrefab.AddComponent<BuildingManager>();
+		recipe.BuildingPrefab.AddComponent<Building>();
+		SceneData.Set(BuildingAdministrator.Instance, "_recipies", new List<BuildingRecipie> { recipe });
+		var fence = Object.Instantiate(recipe.BuildingPrefab).GetComponent<Building>();
+		SceneData.Set(fence, "_buildingRec", recipe);
+		fence.transform.position = new Vector3(12.345f, 0f, 7.891f);
+		BuildingAdministrator.Instance.AddBuildingToList(fence);
+
+		string saved = BuildingAdministrator.Instance.SaveInformation();
+		Object.Destroy(fence.gameObject);
+		BuildingAdministrator.Instance.LoadInformation(saved);
+		GameScene.Frames(10);
+
+		var loaded = BuildingAdministrator.Instance.GetComponentInChildren<Building>();
+		Assert.Equal(new Vector3(12.345f, 0f, 7.891f), loaded.transform.position);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static BuildingRepairElement.Requiment Pieces(BuildingRepairElement element, ItemData kind, int count, int divider)
 	{
 		var parent = GameScene.Child(element.transform.parent.gameObject, kind.name + "s");
