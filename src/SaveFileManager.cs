@@ -575,6 +575,7 @@ public class SaveFileManager : MonoBehaviour
 
         KazioStates.Instance.StopAll(true);
         KazioStates.Instance.SetupFromData(saveFile.StateData);
+        Physiology.ms_bOldAgeEnabled = saveFile.OldAge;
         physiology.IsBeaten = saveFile.IsBeaten;
 
         #region Inventory
