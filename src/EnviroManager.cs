@@ -329,8 +329,12 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 			float dryingRate = m_cDryOverTemperature.Evaluate(CurrentTemperature);
 			if (dryingRate > 0f)
 			{
-				// There is no lower clamp here, so wetness can fall below 0 by one step.
+				// Clamped at 0 so drying never leaves negative wetness.
 				m_fWetness -= dryingRate * totalSeconds / (m_fZeroWetnessTimeMinutes * 60f);
+				if (m_fWetness < 0f)
+				{
+					m_fWetness = 0f;
+				}
 			}
 		}
 		// Refreshes only on a visible change, avoiding global shader writes on every tick.
