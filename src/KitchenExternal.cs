@@ -338,8 +338,8 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
     }
 
     /// <summary>
-    /// Cold recipes take only plain ingredients and water. Multi-ingredients and returned items are
-    /// not handled here.
+    /// Cold recipes take plain ingredients, multi-ingredients and water. Returned items are not
+    /// handled here.
     /// </summary>
     public void StartMaking(CookingRecipe recipe)
     {
@@ -357,6 +357,29 @@ public class KitchenExternal : CraftingStation, IInteractive, ITimeHasChangedLis
             else
             {
                 Player.Instance.Inventory.RemoveItem(ing._itemData, (int)ing._fAmount);
+            }
+        }
+
+        if (recipe.MultiIngredients != null)
+        {
+            for (int i = 0; i < recipe.MultiIngredients.Length; i++)
+            {
+                for (int j = 0; j < recipe.MultiIngredients[i]._ings.Length; j++)
+                {
+                    Ingredient ing = recipe.MultiIngredients[i]._ings[j];
+
+                    ItemContainer container = GetContainerContaining(ing);
+                    if (container != null)
+                    {
+                        container.RemoveItemsByData(ing._itemData, (int)ing._fAmount);
+                        break;
+                    }
+                    else if (Player.Instance.Inventory.Contains(ing._itemData, ing._fAmount))
+                    {
+                        Player.Instance.Inventory.RemoveItem(ing._itemData, (int)ing._fAmount);
+                        break;
+                    }
+                }
             }
         }
 
