@@ -62,6 +62,57 @@ public class CropTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Two fields, each with a sown cell, are saved; a new start that loads the save has the crops of both fields back.
+	[Fact]
+	public void TheCropsOfTwoFieldsComeBackFromASave()
+	{
+		string save = null;
+		for (int run = 0; run < 2; run++)
+		{
+			GameScene.Open();
+			var crops = GameScene.Fields(Crop("Wheat", 24, GameScene.Kind("Wheat"), null));
+			var first = crops.GetComponentInChildren<FieldProjector>();
+			// The scene's second field, two cells further on, started as the manager starts its fields.
+			var field = new GameObject("Field2");
+			field.transform.SetParent(crops.transform);
+			field.AddComponent<BoxCollider>();
+			field.AddComponent<MeshRenderer>();
+			field.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f)) };
+			var second = field.AddComponent<FieldProjector>();
+			SceneData.Set(second, "m_iSowCropsChance", 0);
+			SceneData.Set(second, "m_Terrain", SceneData.Get(first, "m_Terrain"));
+			second.Init(crops);
+			SceneData.Set(crops, "m_FieldProjectors", new[] { first, second });
+			Vector3 offset = CropCell.ms_vWorldOffset + new Vector3(0.3f, 0f, 0.3f);
+			SceneData.Set(first, "m_Points", new List<Vector3> { offset });
+			SceneData.Set(second, "m_Points", new List<Vector3> { offset + Vector3.forward * CropCell.ToFloat(2) });
+			crops.ActivateProjectors();
+			CropCell a = crops.GetCellAt(0, 0), b = crops.GetCellAt(0, 2);
+
+			if (save == null)
+			{
+				crops.OnPointPlowed(a.GetCenter());
+				crops.OnPointPlowed(b.GetCenter());
+				var markers = (List<CropCellMarker>)SceneData.Get(crops, "m_CellAreaMarkers");
+				markers[0].SetAt(0, 0, 0f);
+				markers[0].SetVisible(true);
+				markers[1].SetAt(0, 2, 0f);
+				markers[1].SetVisible(true);
+				crops.OnSowMarkedCellArea("Wheat");
+				Assert.True(a.HasCrops() && b.HasCrops());
+				save = crops.SaveInformation();
+			}
+			else
+			{
+				crops.LoadInformation(save);
+				crops.PostLoad();
+				Assert.True(a.HasCrops());
+				Assert.True(b.HasCrops());
+			}
+		}
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static CropData Crop(string name, int hours, ItemData ripe, ItemData unripe)
 	{
 		var crop = new GameObject(name).AddComponent<CropData>();
