@@ -113,6 +113,42 @@ public class CropTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A save holds a cell sown with a crop that the game loading it no longer has: the cell still ploughs, and is left empty.
+	[Fact]
+	public void ACellOfACropNoLongerKnownPloughsAfterLoading()
+	{
+		string save = null;
+		foreach (string kind in new[] { "Rye", "Wheat" })
+		{
+			GameScene.Open();
+			var crops = GameScene.Fields(Crop(kind, 24, null, null));
+			var projector = crops.GetComponentInChildren<FieldProjector>();
+			SceneData.Set(projector, "m_Points", new List<Vector3> { CropCell.ms_vWorldOffset + new Vector3(0.3f, 0f, 0.3f) });
+			crops.ActivateProjectors();
+			CropCell cell = crops.GetCellAt(0, 0);
+
+			if (save == null)
+			{
+				crops.OnPointPlowed(cell.GetCenter());
+				var markers = (List<CropCellMarker>)SceneData.Get(crops, "m_CellAreaMarkers");
+				markers[0].SetAt(0, 0, 0f);
+				markers[0].SetVisible(true);
+				crops.OnSowMarkedCellArea(kind);
+				Assert.True(cell.HasCrops());
+				save = crops.SaveInformation();
+			}
+			else
+			{
+				crops.LoadInformation(save);
+				crops.PostLoad();
+				crops.OnPointPlowed(cell.GetCenter());
+				Assert.Equal(CropCell.GrowthType.None, cell.m_iGrowthType);
+				Assert.True(cell.IsState(CropCell.State.Plowed));
+			}
+		}
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	static CropData Crop(string name, int hours, ItemData ripe, ItemData unripe)
 	{
 		var crop = new GameObject(name).AddComponent<CropData>();
