@@ -115,12 +115,12 @@ public class GUIItemInfo : GUIWindow
 		_rectTransform.anchorMin = anchorsMin;
 		_rectTransform.anchorMax = anchorsMax;
 		ItemData itemData = hoveredSlot.Item.ItemData;
-		// The count shown starts from the override only; the container's item count is read below
-		// but its result is not kept.
+		// The count shown starts from the override; without one, the container's item count is
+		// used.
 		int itemCount = iNumOverride;
-		if (itemContainer != null)
+		if (itemContainer != null && itemCount == 0)
 		{
-			itemContainer.GetNumberOfItems(hoveredSlot.Item);
+			itemCount = itemContainer.GetNumberOfItems(hoveredSlot.Item);
 		}
 		// A zero count or single-item mode both show values for one item, so weight and size are
 		// never multiplied by zero.
@@ -221,13 +221,15 @@ public class GUIItemInfo : GUIWindow
 				_loreInfoTextWindow.SetActive(value: false);
 			}
 			_loreImage.sprite = loreItem.Picture;
+			m_SampleTex.gameObject.SetActive(value: false);
 		}
 		else if (floorChanger != null)
 		{
+			_loreWindow.SetActive(value: false);
 			m_SampleTex.gameObject.SetActive(value: true);
 			m_SampleTex.texture = floorChanger.GetSampleTex();
-			// When a sample texture exists the method returns early, so the lore window is left as
-			// it was.
+			// When a sample texture exists the method returns early, after the lore window has been
+			// hidden.
 			if (m_SampleTex.texture)
 			{
 				return;
@@ -242,6 +244,7 @@ public class GUIItemInfo : GUIWindow
 				m_SampleTex.gameObject.SetActive(value: true);
 				m_SampleTex.texture = furnishingItem.ItemData.Icon.texture;
 				_description.text = "";
+				_loreWindow.SetActive(value: false);
 				return;
 			}
 			_loreWindow.SetActive(value: false);
