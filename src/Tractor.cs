@@ -330,9 +330,9 @@ public class Tractor: MonoBehaviour, IInteractive, ISaveObject, IAreaSustainObje
             float fDmg = (fRelVel - 1) * 1.2f;
             int iDmg = (int)fDmg;
 
-            AIH.DealDamage(iDmg, AIHealth.Mode.VehicularStrike, true);
+            bool bKilled = AIH.DealDamage(iDmg, AIHealth.Mode.VehicularStrike, true);
 
-            if (AIH.StateHealth == AIHealth.HealthState.Dead)
+            if (bKilled)
             {
                 // Assumes every dead AIHealth has an AIAnimal2_0 on the same object; any other
                 // creature with AIHealth would throw here.
