@@ -355,10 +355,10 @@ public class Harvester : MonoBehaviour, IInteractive, IVehicle, ISaveObject, IAr
         if (aihealth != null)
         {
             float dmg = (velDif - 1.0f) * 1.2f;
-            aihealth.DealDamage((int)dmg, AIHealth.Mode.VehicularStrike, true);
+            bool killed = aihealth.DealDamage((int)dmg, AIHealth.Mode.VehicularStrike, true);
 
             // Animal death info
-            if (aihealth.StateHealth == AIHealth.HealthState.Dead)
+            if (killed)
             {
                 // Assumes anything with AIHealth that can die here also has AIAnimal2_0.
                 string animalName = aihealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
