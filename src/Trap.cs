@@ -162,8 +162,7 @@ public class Trap : Item, IOnPlayerSleepListener
             {
                 DeactivateTrap();
                 // A dead animal is only reported to morality and quests if this blow killed it.
-                bodyPart.AnimalHealth.DealDamage(2, AIHealth.Mode.MeleeWeapon, true);
-                if (bodyPart.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
+                if (bodyPart.AnimalHealth.DealDamage(2, AIHealth.Mode.MeleeWeapon, true))
                 {
                     MoralitySystem.Instance.OnAction(MoralityActionType.KillAnimalWithTrap);
                     string aiAnimal = bodyPart.AnimalHealth.GetComponent<AIAnimal2_0>().NameOfAnimal; // The name of animal is not similar to prefab name
