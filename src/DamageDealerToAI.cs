@@ -71,12 +71,12 @@ public class DamageDealerToAI {
                         // Body parts take half damage rounded up before the multiplier, e.g. 5
                         // becomes 3.
                         int damage = (int)Mathf.Ceil(_damage / 2f);
-                        bodyPart.AnimalHealth.DealDamage(bodyPart.DamageMultiplier * damage, _dmgMode, true);
+                        bool killed = bodyPart.AnimalHealth.DealDamage(bodyPart.DamageMultiplier * damage, _dmgMode, true);
                         didHitAlive = true;
                         ScaryPoint.SpawnScaryPoint(Player.Instance.transform.position, 2.0f, 10, ScaryPoint.SourceType.PLAYER);
                         if(byPlayer)
                         {
-                            if (bodyPart.AnimalHealth.StateHealth == AIHealth.HealthState.Dead)
+                            if (killed)
                             {
                                 string animalname = bodyPart.AnimalHealth.GetComponent<AIAnimal2_0>().NameOfAnimal;
                                 QuestManager.Instance.OnQuestEvent(Quest.Event.AnimalShotDead, animalname);
