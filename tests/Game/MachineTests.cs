@@ -151,6 +151,77 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// Sell all at a shop that takes carrots but not from a vehicle: the potatoes are paid and sold,
+	// the carrot lying in the cart stays there and the shop gets none.
+	[Fact]
+	public void CartSellAllLeavesGoodsTheShopBlocksFromVehicles()
+	{
+		GameScene.Open();
+		ItemData potato = GameScene.Kind("Potato", d =>
+		{
+			SceneData.Set(d, "_price", 10);
+			d.ItemPrefab.gameObject.AddComponent<BoxCollider>();
+			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
+		});
+		ItemData carrot = GameScene.Kind("Carrot", d => SceneData.Set(d, "_price", 10));
+
+		var go = GameScene.Asleep("Cart");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
+			Machines.Wire(go.AddComponent(type));
+		var cart = go.AddComponent<Cart>();
+		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
+		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
+		var loadZone = GameScene.Child(go, "LoadZone").AddComponent<HelperZone>();
+		SceneData.Set(cart, "m_LoadZone", loadZone);
+		var stackObject = GameScene.Child(go, "Stack");
+		for (int i = 0; i < 4; i++)
+			GameScene.Child(stackObject, "Place" + i);
+		var stack = stackObject.AddComponent<DynamicItemStack>();
+		stack.m_ApplicableItemDatas = new[] { potato };
+		stack.m_iOvercapacity = 5;
+		SceneData.Set(cart, "m_DynamicStack", stack);
+		Machines.Wire(cart);
+		go.SetActive(true);
+
+		var shop = GameScene.Asleep("Shop").AddComponent<Shop>();
+		Machines.Wire(shop);
+		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f), new Ingredient(carrot, 5f) });
+		SceneData.Set(shop, "m_ItemDatasBlockedForSaleFromVehicle", new[] { carrot });
+		SceneData.Set(shop, "m_Setup", GameScene.Asleep("ShopSetup").AddComponent<ShopSetup>());
+		var shopWindow = GameScene.Asleep("GUIShop").AddComponent<GUIShop>();
+		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
+		var cartWindow = GameScene.Asleep("GUICart").AddComponent<GUICart>();
+		Machines.Wire(cartWindow);
+		var slot = SceneData.CreatePrefab("ItemSlot");
+		slot.AddComponent<UnityEngine.UI.Button>();
+		Machines.Wire(slot.AddComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_gUIItemSlotPrefab", slot.GetComponent<GUIItemSlot>());
+		SceneData.Set(cartWindow, "_guiItemInfo", GameScene.Asleep("ItemInfo").AddComponent<GUIItemInfo>());
+		SceneData.Set(GUIManager.Instance, "_guiShop", shopWindow);
+		SceneData.Set(GUIManager.Instance, "_guiCart", cartWindow);
+		var inventory = GameScene.Asleep("GUIInventory").AddComponent<GUIInventory>();
+		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
+		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
+		GameScene.Frames(2);
+
+		// Potatoes dropped into the cart's stack, a carrot lying loose in its load zone.
+		for (int i = 0; i < 4; i++)
+			stackObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
+		GameScene.NewItem(carrot).transform.SetParent(loadZone.transform, true);
+		GameScene.Frames(60);
+		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
+
+		GUIManager.Instance.OpenCartWindow(cart, shop);
+		int money = GameScene.Player.GetMoney;
+		cartWindow.SellAllFromVehicle();
+		Assert.Equal(money + 20, GameScene.Player.GetMoney);
+		Assert.Equal(4, shopWindow.ItemContainer.GetNumberOfItems(potato));
+		Assert.Equal(0, shopWindow.ItemContainer.GetNumberOfItems(carrot));
+		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A tractor with no repairable parts and no paints: it is offered for driving, and its
 	// save loads back past the empty paint block to its toggled parts.
 	[Fact]
