@@ -57,8 +57,10 @@ public class HeatmapInfoSender : MonoBehaviour
         Vector2 rectMax = size / 2f;
 
         //Apply rotation to size
-        rectMin = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * rectMin);
+        Vector2 rectCorner = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * new Vector2(rectMax.x, rectMin.y));
         rectMax = (Vector2)(Quaternion.Euler(0f, 0f, -transform.rotation.eulerAngles.y) * rectMax);
+        rectMax = new Vector2(Mathf.Max(Mathf.Abs(rectMax.x), Mathf.Abs(rectCorner.x)), Mathf.Max(Mathf.Abs(rectMax.y), Mathf.Abs(rectCorner.y)));
+        rectMin = -rectMax;
 
         //Add rectangle center
         rectMin += rectCenter;
