@@ -378,9 +378,9 @@ public class Thresher : Vehicle, IInteractive, IJointConnectee, ITimeHasChangedL
             if (iTime_s > m_fTimePerOneBatch)
             {
                 // Several batches are due when one game-time step is longer than a batch, rounded
-                // up: a 12 s step with 5 s batches runs 3 batches. The running countdown is not
+                // down: a 12 s step with 5 s batches runs 2 batches. The running countdown is not
                 // carried over here, and each batch resets it to the full batch time.
-                int iBatchCount = Mathf.CeilToInt(iTime_s / m_fTimePerOneBatch);
+                int iBatchCount = Mathf.FloorToInt(iTime_s / m_fTimePerOneBatch);
                 if (iBatchCount <= 0)
                 {
                     iBatchCount = 1;
