@@ -61,6 +61,34 @@ public class SaveTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A bag that wears with use, raised one level in the backpack, comes back from the save at that
+	// level with the room it gives.
+	[Fact]
+	public void AWearingBagComesBackAtItsLevel()
+	{
+		GameScene.Open();
+		BuildSavePart();
+		var bag = GameScene.Kind("Bag", d =>
+		{
+			SceneData.Set(d, "_isContainter", true);
+			SceneData.Set(d, "_isStackable", false);
+			SceneData.Set(d, "m_iUsesBeforeBreak", 20);
+		});
+		SceneData.Set(bag.ItemPrefab, "_unlocksContainerLvl", new[] { new ContainerLvlCost(), new ContainerLvlCost { Cost = 100, CapacityIncrease = 50f } });
+		GameScene.Inventory.AddItemToInventory(bag).IncreaseLevel();
+
+		string name = SaveFileManager.Instance.SaveGame();
+		GameScene.Inventory.Clear();
+		SaveFileManager.Instance.LoadSaveFile(name);
+		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
+			Engine.Run(1);
+
+		Item loaded = GameScene.Backpack.GetItemByData(bag);
+		Assert.Equal(1, loaded.GetCurrentContainerLvl);
+		Assert.Equal(250f, loaded.ItemContainer.GetMaxCapacity);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The world items grid on a first start with no grid file: the cells are read from the terrain
 	// (none is hit here, so each gets the NULL biom) and the grid file is written; the save button
 	// builds the same grid again.
