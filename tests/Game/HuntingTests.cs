@@ -61,6 +61,27 @@ public class HuntingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A rifle holding two rounds fires one; reload pressed with no ammunition in the backpack, the
+	// round left still fires.
+	[Fact]
+	public void ReloadWithNoAmmunitionLeavesTheLastRoundToFire()
+	{
+		GameScene.Open();
+		Hud();
+		ItemData rifle = Gun(GameScene.Kind("Bullet"));
+		SceneData.Set(rifle.ItemPrefab, "_bulletsPerMagazine", 2);
+		var gun = (Gun)GameScene.Inventory.Equip(rifle);
+		GameScene.Frames(2);
+
+		gun.Use();
+		Assert.Equal(1, gun.GetNumberOfBulletsInMagazine);
+		gun.TryReload();
+		GameScene.Frames(70);
+		gun.Use();
+		Assert.Equal(0, gun.GetNumberOfBulletsInMagazine);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A trap in the forest set with no bait catches after the months; set again on the spot, still
 	// with no bait, it waits afresh instead of catching the next morning.
 	[Fact]
