@@ -215,9 +215,9 @@ public class FloorChanger : Item
         if (availableHits.Count == 0)
             return null;
 
-        RaycastHit[]    arrHits = availableHits.ToArray();
-        // Only Paintable hits take part in choosing the closest, so a closer non-Paintable
-        // collider in the mask is passed over.
+        RaycastHit[]    arrHits = hits;
+        // All hits take part in choosing the closest, so a closer non-Paintable collider in the
+        // mask blocks the Paintables behind it.
         RaycastHit      closestHit = Utils.GetClosestRaycastHit(ref arrHits);
 
         pntble = closestHit.collider.GetComponent<Paintable>();
