@@ -89,6 +89,26 @@ public class SaveTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// The player's morality (40, earned by good deeds) comes back with the save rather than as zero.
+	[Fact]
+	public void MoralityComesBackWithTheSave()
+	{
+		GameScene.Open();
+		BuildSavePart();
+		MoralitySystem morality = GameScene.Player.MoralitySystem;
+		SceneData.Set(morality, "m_iMoralityLevel", 40);
+		string name = SaveFileManager.Instance.SaveGame();
+
+		SceneData.Set(morality, "m_iMoralityLevel", -20);
+		SaveFileManager.Instance.LoadSaveFile(name);
+		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
+			Engine.Run(1);
+
+		Assert.False(SaveFileManager.IsLoading);
+		Assert.Equal(40, morality.GetMoralityLevel());
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The world items grid on a first start with no grid file: the cells are read from the terrain
 	// (none is hit here, so each gets the NULL biom) and the grid file is written; the save button
 	// builds the same grid again.
