@@ -95,4 +95,36 @@ public class QuestTests
 		Assert.Equal("Quests>2|BuildBarn:0:1:1:0:1:0:1&0|GatherApples:0:1:1:0:1:0:1&2<QuestsMain>-1|-1<Main", manager.SaveInformation());
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// A treasure quest started by its letter pays its money when the treasure is dug up, and only
+	// then: a later quest event pays nothing more.
+	[Fact]
+	public void TreasureQuestPaysItsMoneyOnce()
+	{
+		GameScene.Open();
+		GameManager.Instance.CurrentCheckpoint = Checkpoint.Cutscene_EndOfTutorial;
+		QuestLog();
+
+		var go = new GameObject("QuestManager");
+		go.SetActive(false);
+		var treasure = Quest<QuestTreasure>(go, "Treasure");
+		SceneData.Set(treasure, "m_TreasureObjects", new[] { new GameObject("TreasureChest") });
+		SceneData.Set(treasure, "m_StartingConditions", new[] { new QuestCondition(global::Quest.Event.LetterRead, "3") });
+		SceneData.Set(treasure, "m_CompletionConditions", new[] { new QuestCondition(global::Quest.Event.HiddenObjectUnearthed, "Chest") });
+		SceneData.Set(treasure, "m_iMoney", 200);
+		var manager = go.AddComponent<QuestManager>();
+		SceneData.Set(manager, "m_Harvester", SceneData.CreatePrefab("Harvester").AddComponent<Harvester>());
+		go.SetActive(true);
+		GameScene.Frames(1);
+
+		manager.OnQuestEvent(global::Quest.Event.LetterRead, "3");
+		Assert.True(treasure.IsStarted());
+		manager.OnQuestEvent(global::Quest.Event.HiddenObjectUnearthed, "Chest");
+		Assert.True(treasure.IsCompleted());
+		Assert.Equal(200, GameScene.Player.GetMoney);
+		manager.OnQuestEvent(global::Quest.Event.HiddenObjectUnearthed, "Bottle");
+		manager.OnQuestEvent(global::Quest.Event.LetterRead, "4");
+		Assert.Equal(200, GameScene.Player.GetMoney);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
