@@ -56,6 +56,19 @@ public class RaceTests
 		Assert.Equal(2, GameScene.Inventory.GetNumberOfItemsInBackpack(m_Medal));
 	}
 
+	// The save names each race with its cooldown days; a save that also names a race the scene no
+	// longer holds still loads the cooldowns of the races it does hold.
+	[Fact]
+	public void RaceCooldownsLoadPastARaceNoLongerInTheScene()
+	{
+		RaceTractor race = Open(money: 100);
+		Assert.Equal("Race>TractorRace:0<Race", RaceManager.Instance.SaveInformation());
+		RaceManager.Instance.LoadInformation("Race>HorseRace:1|TractorRace:2<Race");
+		Assert.True(race.IsCooldown());
+		Assert.Equal("Race>TractorRace:2<Race", RaceManager.Instance.SaveInformation());
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The race ground as the scene holds it: the manager with its starter, a tractor race of three
 	// gates, its villager in the NPC pool (taken by the place he stands at), and the player's tractor.
 	RaceTractor Open(int money)
