@@ -632,8 +632,8 @@ public class Shop : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
 
 	public int GetRepairPrice (Item item)
 	{
-		// This is the undamaged fraction, as the code computes it. With a buy price of 40, a value
-		// of 0.25 and a factor of 0.5, the repair costs 5.
+		// GetDamageNormalized gives the condition left, so this is the damaged fraction. With a
+		// buy price of 40, a value of 0.25 and a factor of 0.5, the repair costs 5.
 		float time = (1 - item.GetDamageNormalized());
 		int b = GetBuyPrice(item.ItemData);
 		return Mathf.FloorToInt(b * time * m_fRepairFactor);
