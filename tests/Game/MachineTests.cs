@@ -97,47 +97,11 @@ public class MachineTests
 			d.ItemPrefab.gameObject.AddComponent<Rigidbody>();
 		});
 
-		var go = GameScene.Asleep("Cart");
-		go.AddComponent<Rigidbody>();
-		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
-			Machines.Wire(go.AddComponent(type));
-		var cart = go.AddComponent<Cart>();
-		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
-		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
-		SceneData.Set(cart, "m_LoadZone", GameScene.Child(go, "LoadZone").AddComponent<HelperZone>());
-		var stackObject = GameScene.Child(go, "Stack");
-		for (int i = 0; i < 4; i++)
-			GameScene.Child(stackObject, "Place" + i);
-		var stack = stackObject.AddComponent<DynamicItemStack>();
-		stack.m_ApplicableItemDatas = new[] { potato };
-		stack.m_iOvercapacity = 5;
-		SceneData.Set(cart, "m_DynamicStack", stack);
-		Machines.Wire(cart);
-		go.SetActive(true);
-
-		var shop = GameScene.Asleep("Shop").AddComponent<Shop>();
-		Machines.Wire(shop);
-		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f) });
-		SceneData.Set(shop, "m_Setup", GameScene.Asleep("ShopSetup").AddComponent<ShopSetup>());
-		var shopWindow = GameScene.Asleep("GUIShop").AddComponent<GUIShop>();
-		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
-		var cartWindow = GameScene.Asleep("GUICart").AddComponent<GUICart>();
-		Machines.Wire(cartWindow);
-		var slot = SceneData.CreatePrefab("ItemSlot");
-		slot.AddComponent<UnityEngine.UI.Button>();
-		Machines.Wire(slot.AddComponent<GUIItemSlot>());
-		SceneData.Set(cartWindow, "_gUIItemSlotPrefab", slot.GetComponent<GUIItemSlot>());
-		SceneData.Set(cartWindow, "_guiItemInfo", GameScene.Asleep("ItemInfo").AddComponent<GUIItemInfo>());
-		SceneData.Set(GUIManager.Instance, "_guiShop", shopWindow);
-		SceneData.Set(GUIManager.Instance, "_guiCart", cartWindow);
-		var inventory = GameScene.Asleep("GUIInventory").AddComponent<GUIInventory>();
-		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
-		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
-		GameScene.Frames(2);
+		var (cart, stack, shop, shopWindow, cartWindow) = CartAtShop(potato, new[] { new Ingredient(potato, 5f) });
 
 		// Dropped into the cart (what their fall into its stack's trigger leads to).
 		for (int i = 0; i < 5; i++)
-			stackObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
+			stack.gameObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
 		GameScene.Frames(60);
 		Assert.Equal(5, cart.GetAllCarriedItemDatas()[potato]);
 
@@ -165,6 +129,30 @@ public class MachineTests
 		});
 		ItemData carrot = GameScene.Kind("Carrot", d => SceneData.Set(d, "_price", 10));
 
+		var (cart, stack, shop, shopWindow, cartWindow) = CartAtShop(potato, new[] { new Ingredient(potato, 5f), new Ingredient(carrot, 5f) });
+		SceneData.Set(shop, "m_ItemDatasBlockedForSaleFromVehicle", new[] { carrot });
+
+		// Potatoes dropped into the cart's stack, a carrot lying loose in its load zone.
+		for (int i = 0; i < 4; i++)
+			stack.gameObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
+		GameScene.NewItem(carrot).transform.SetParent(cart.transform.Find("LoadZone"), true);
+		GameScene.Frames(60);
+		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
+
+		GUIManager.Instance.OpenCartWindow(cart, shop);
+		int money = GameScene.Player.GetMoney;
+		cartWindow.SellAllFromVehicle();
+		Assert.Equal(money + 20, GameScene.Player.GetMoney);
+		Assert.Equal(4, shopWindow.ItemContainer.GetNumberOfItems(potato));
+		Assert.Equal(0, shopWindow.ItemContainer.GetNumberOfItems(carrot));
+		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A cart with a stack of four places for the given kind, a shop with that stock, and the windows
+	// that selling from the cart opens.
+	static (Cart, DynamicItemStack, Shop, GUIShop, GUICart) CartAtShop(ItemData kind, Ingredient[] stock)
+	{
 		var go = GameScene.Asleep("Cart");
 		go.AddComponent<Rigidbody>();
 		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
@@ -172,13 +160,12 @@ public class MachineTests
 		var cart = go.AddComponent<Cart>();
 		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
 		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
-		var loadZone = GameScene.Child(go, "LoadZone").AddComponent<HelperZone>();
-		SceneData.Set(cart, "m_LoadZone", loadZone);
+		SceneData.Set(cart, "m_LoadZone", GameScene.Child(go, "LoadZone").AddComponent<HelperZone>());
 		var stackObject = GameScene.Child(go, "Stack");
 		for (int i = 0; i < 4; i++)
 			GameScene.Child(stackObject, "Place" + i);
 		var stack = stackObject.AddComponent<DynamicItemStack>();
-		stack.m_ApplicableItemDatas = new[] { potato };
+		stack.m_ApplicableItemDatas = new[] { kind };
 		stack.m_iOvercapacity = 5;
 		SceneData.Set(cart, "m_DynamicStack", stack);
 		Machines.Wire(cart);
@@ -186,8 +173,7 @@ public class MachineTests
 
 		var shop = GameScene.Asleep("Shop").AddComponent<Shop>();
 		Machines.Wire(shop);
-		SceneData.Set(shop, "m_DefaultStock", new[] { new Ingredient(potato, 5f), new Ingredient(carrot, 5f) });
-		SceneData.Set(shop, "m_ItemDatasBlockedForSaleFromVehicle", new[] { carrot });
+		SceneData.Set(shop, "m_DefaultStock", stock);
 		SceneData.Set(shop, "m_Setup", GameScene.Asleep("ShopSetup").AddComponent<ShopSetup>());
 		var shopWindow = GameScene.Asleep("GUIShop").AddComponent<GUIShop>();
 		SceneData.Set(shopWindow, "ItemContainer", new ItemContainer(shop.transform, false));
@@ -204,22 +190,7 @@ public class MachineTests
 		SceneData.Set(inventory, "nl", inventory.gameObject.AddComponent<ControllerNavigation>());
 		SceneData.Set(GUIManager.Instance, "_inventory", inventory);
 		GameScene.Frames(2);
-
-		// Potatoes dropped into the cart's stack, a carrot lying loose in its load zone.
-		for (int i = 0; i < 4; i++)
-			stackObject.SendMessage("OnTriggerEnter", GameScene.NewItem(potato).GetComponent<Collider>());
-		GameScene.NewItem(carrot).transform.SetParent(loadZone.transform, true);
-		GameScene.Frames(60);
-		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
-
-		GUIManager.Instance.OpenCartWindow(cart, shop);
-		int money = GameScene.Player.GetMoney;
-		cartWindow.SellAllFromVehicle();
-		Assert.Equal(money + 20, GameScene.Player.GetMoney);
-		Assert.Equal(4, shopWindow.ItemContainer.GetNumberOfItems(potato));
-		Assert.Equal(0, shopWindow.ItemContainer.GetNumberOfItems(carrot));
-		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
-		Assert.Empty(Engine.Exceptions);
+		return (cart, stack, shop, shopWindow, cartWindow);
 	}
 
 	// A tractor with no repairable parts and no paints: it is offered for driving, and its
