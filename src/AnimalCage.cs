@@ -186,7 +186,7 @@ public class AnimalCage : Item, ITimeHasChangedListener
     public override void GetInteractions(List<Interaction> list)
     {
         // Release needs no held item, hence the null type.
-        list.Add(new Interaction("Release", (System.Type)null, base.gameObject, Release));
+        list.Add(new Interaction("Release", null, base.gameObject, Release));
         base.GetInteractions(list);
     }
     #endregion

@@ -239,7 +239,7 @@ public class Bucket : Item
         m_Contents.transform.localScale = Vector3.one; // InitializeBucketContents() modifies local scale, so initialize from beginning.
         // Load Splashing particle system
         newPrefab = (GameObject)Resources.Load("Various/Bucket/SplashFX_" + contentType);
-        GameObject ps = (GameObject)GameObject.Instantiate(newPrefab);
+        GameObject ps = GameObject.Instantiate(newPrefab);
         m_ContentsParticleSystem = ps.GetComponent<ParticleSystem>();
         m_ContentsParticleSystem.name = "BucketContests";
         m_ContentsParticleSystem.transform.SetParent(m_tContentsParent);

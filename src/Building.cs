@@ -696,7 +696,7 @@ public class Building : MonoBehaviour
 
             Ray ray = new Ray(point.position, Vector3.down);
 
-            if (Physics.Raycast(ray, out RaycastHit hit, lengthRay, (int)Utils.ms_iLayerMask_Terrain) == true)
+            if (Physics.Raycast(ray, out RaycastHit hit, lengthRay, Utils.ms_iLayerMask_Terrain) == true)
             {
                 _distanceFromGround[i] = hit.distance;
             }

@@ -123,7 +123,7 @@ public class CropCell
     /// </summary>
     public void OnNewTimePeriod()
     {
-        int iCurrentMonth = (int)TimeController.Instance.CurrentTimePeriodID;
+        int iCurrentMonth = TimeController.Instance.CurrentTimePeriodID;
 
         if (m_Data != null && m_iGrowthType == GrowthType.Crops)
         {

@@ -219,7 +219,7 @@ public class FluidBarrel : Item, IInteractive {
     }
     if ( Fill > 0f ) {
       StatsForUI = " (" + LocalizedTexts.Get(""+m_iCurrentContents) +
-                 " " + (int)Mathf.CeilToInt( Fill*100f/m_fMaxFill ) +"%)";
+                 " " + Mathf.CeilToInt( Fill*100f/m_fMaxFill ) +"%)";
       m_Contents.SetActive(true);
       foreach (Renderer r in m_ContentRenderers) {
         // Material index follows the Fluid.Type value, so the array order must match the tooltip

@@ -190,7 +190,7 @@ public class GUILoadGameList : MonoBehaviour, IControllerNavigationWindow
 
         // Example: 7380 seconds gives 2 hours and 180 seconds left, so 3 minutes.
         int hours = (int)(gameTime / 3600);
-        int mins = (int)(((int)gameTime - (hours * 3600)) / 60);
+        int mins = ((int)gameTime - (hours * 3600)) / 60;
         
         // With zero hours the null concatenates as empty, leaving only the minutes and a leading
         // space.

@@ -1632,7 +1632,7 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
         WorldItemsManager.Instance.ResetPlayerPosition();
         CropManager.GetInstance().ForceCropPatchesRefresh();
 
-        ((CameraTarget)(CameraController.Instance.CurrentCameraTarget)).ForceFullTransition();
+        CameraController.Instance.CurrentCameraTarget.ForceFullTransition();
     }
 
     private float GetTravelSpeed(FastTravelMode mode)

@@ -152,7 +152,7 @@ public class GUIQuestLog : GUIWindow {
     }
 
     void AddMainQuestLine(Quest quest) {
-        GameObject goLine = Instantiate(m_QuestLogLinePrefab) as GameObject;
+        GameObject goLine = Instantiate(m_QuestLogLinePrefab);
         goLine.name = quest.name;
         goLine.transform.SetParent(m_rtListContent, false);
         RectTransform rt = goLine.GetComponent<RectTransform>();
@@ -178,7 +178,7 @@ public class GUIQuestLog : GUIWindow {
     }
 
     void AddCompletedQuestLine(Quest quest) {
-        GameObject goLine = Instantiate(m_QuestLogLinePrefab) as GameObject;
+        GameObject goLine = Instantiate(m_QuestLogLinePrefab);
         goLine.name = quest.name;
         goLine.transform.SetParent(m_rtListContent, false);
         RectTransform rt = goLine.GetComponent<RectTransform>();
@@ -192,7 +192,7 @@ public class GUIQuestLog : GUIWindow {
     }
 
     void AddSubQuestLine(Quest quest, Quest parentQuest, RectTransform parentRT, int iLevel) {
-        GameObject goLine = Instantiate(m_QuestLogLinePrefab) as GameObject;
+        GameObject goLine = Instantiate(m_QuestLogLinePrefab);
         goLine.name = quest.name;
         goLine.transform.SetParent(m_rtListContent, false);
         RectTransform rt = goLine.GetComponent<RectTransform>();

@@ -695,7 +695,7 @@ public class Mower : Vehicle, IInteractive, IJointConnectee, IItemContainerOwner
             {
                 if (id.ItemStackPrefab == m_DynamicHayStackPrefab)
                 {
-                    ItemStack stack = (ItemStack)Instantiate(m_DynamicHayStackPrefab);
+                    ItemStack stack = Instantiate(m_DynamicHayStackPrefab);
                     stack.transform.parent = stack.LastParent = DynamicsHolder.Instance.transform;
                     // The pile goes at the drop point's horizontal position but at the mower's
                     // height.
@@ -726,7 +726,7 @@ public class Mower : Vehicle, IInteractive, IJointConnectee, IItemContainerOwner
 
         if (lIngredient.Count > 0)
         {
-            ItemStack stack = (ItemStack)Instantiate(m_DefaultStackPrefab);
+            ItemStack stack = Instantiate(m_DefaultStackPrefab);
             stack.transform.parent = stack.LastParent = DynamicsHolder.Instance.transform;
             stack.transform.position = new Vector3(m_tDropPoint.position.x, transform.position.y, m_tDropPoint.position.z);
             stack.transform.Rotate(Vector3.up * Random.Range(0.0f, 360.0f), Space.World);

@@ -338,8 +338,8 @@ public class NPCDelayedBuffer : MonoBehaviour, ISaveManager
         }
 
         // Rounds up: a total of 101 over 2 NPCs gives 50.5, stored as 51. An empty list divides by
-        // zero and yields a float NaN or infinity before the int cast.
-        relations = (int)(Mathf.CeilToInt(relations / (float)_listOfNPCs.Count));
+        // zero and yields a float NaN or infinity before CeilToInt makes it an int.
+        relations = Mathf.CeilToInt(relations / (float)_listOfNPCs.Count);
         return relations;
     }
     #endregion

@@ -71,8 +71,8 @@ public class ObjectsGenerator : MonoBehaviour
                         newGameObject.transform.rotation = Quaternion.identity;
                         newGameObject.transform.position = Vector3.zero;
 
-                        MeshFilter mf = newGameObject.AddComponent<MeshFilter>() as MeshFilter;
-                        MeshRenderer mr = newGameObject.AddComponent<MeshRenderer>() as MeshRenderer;
+                        MeshFilter mf = newGameObject.AddComponent<MeshFilter>();
+                        MeshRenderer mr = newGameObject.AddComponent<MeshRenderer>();
 
                         if (_diffMaterial)
                         {

@@ -86,7 +86,7 @@ public class QuestPresenceCheck : Quest
         {
             for (int i = 0; i < m_SpawnList.Length; i++)
             {
-                Item it = (Item)Instantiate(m_SpawnList[i].ItemPrefab, DynamicsHolder.Instance.transform);
+                Item it = Instantiate(m_SpawnList[i].ItemPrefab, DynamicsHolder.Instance.transform);
                 it.name = m_SpawnList[i].ItemPrefab.name;
                 it.transform.position = m_SpawnPoints[i].position;
                 it.transform.rotation = m_SpawnPoints[i].rotation;
@@ -113,7 +113,7 @@ public class QuestPresenceCheck : Quest
         {
             // The hour is truncated, and both bounds are inclusive: with 10 and 12, 12:59 still
             // passes.
-            int iTime = (int)TimeController.Instance.CurrentDate.Hour;
+            int iTime = TimeController.Instance.CurrentDate.Hour;
 
             if (iTime < m_iMinHour || iTime > m_iMaxHour)
             {

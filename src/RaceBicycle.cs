@@ -34,7 +34,7 @@ public class RaceBicycle : Race
 		base.SetupDrivers();
 
 		// npc setup
-		GameObject npcBike = (GameObject)Instantiate(m_BikePrefab);
+		GameObject npcBike = Instantiate(m_BikePrefab);
 		npcBike.name = "Racing_Bike_NPC";
 		npcBike.transform.position = m_tOpponentStart.position;
 		npcBike.transform.rotation = m_tOpponentStart.rotation;

@@ -159,7 +159,7 @@ public class SaveFileManager : MonoBehaviour
         List<GameObject> WorldObjects = Utils.FindAllGameObjectsInScene();
         foreach (var item in WorldObjects)
         {
-            var go = item as GameObject;
+            var go = item;
             if (SkipObjectInSaveFile(go))
             {
                 continue;
@@ -745,7 +745,7 @@ public class SaveFileManager : MonoBehaviour
                         continue;
                     }
                     toChange.LoadedBySave = true;
-                    dynamicItems.Add(item: toChange as ISaveObject);
+                    dynamicItems.Add(item: toChange);
                     // SaveIDs are restored from the file rather than newly assigned; CurrentSaveID
                     // was already set from the save, so new IDs never collide with loaded ones.
                     toChange.SaveID = Utils.StringToInt(multiSaveID[j]);
@@ -774,7 +774,7 @@ public class SaveFileManager : MonoBehaviour
         List<GameObject> objectsWithoutSkip = new List<GameObject>();
         foreach (var item in WorldObjects)
         {
-            var go = item as GameObject;
+            var go = item;
             if (SkipObjectInSaveFile(go) == true)
             {
                 continue;
