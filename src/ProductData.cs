@@ -149,7 +149,7 @@ public class ProductData
         // if there is no mod whatsoever, generate new price
         // this case should be considered only in case of 
         // fresh game without save data loaded.
-        if(_priceMod == (byte)0)
+        if(_priceMod == 0)
         {
             GenerateNewPrice();
             return;
@@ -202,7 +202,7 @@ public class ProductData
         int activeBitsCount = 0;
 
         // if there is no mask, means its fresh new game
-        if (_priceMask == (byte)0)
+        if (_priceMask == 0)
             FillNewMask();
 
         // collects positive bits in activeBits array
