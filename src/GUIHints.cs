@@ -100,7 +100,7 @@ public class GUIHints : MonoBehaviour
 	{
 		foreach (GameObject hint in m_Hints)
 		{
-			if (((Object)hint).name == string.Concat(id))
+			if (hint.name == string.Concat(id))
 			{
 				return hint;
 			}

@@ -111,13 +111,13 @@ public class MasterSwitch : MonoBehaviour, IInteractive
 	private void TurnOn()
 	{
 		_turnedOn = true;
-		((Behaviour)_audioSource).enabled = true;
+		_audioSource.enabled = true;
 	}
 
 	private void TurnOff()
 	{
 		_turnedOn = false;
-		((Behaviour)_audioSource).enabled = false;
+		_audioSource.enabled = false;
 	}
 
 	private void SyncToPlotArea()

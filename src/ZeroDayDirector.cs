@@ -26,7 +26,7 @@ public class ZeroDayDirector : DayDirector
 		player.IsDrunk = false;
 		_aiFluffy.GoToSleep(pigStartingPosition);
 		barn.RepairAll();
-		((Behaviour)CameraController.Instance).enabled = true;
+		CameraController.Instance.enabled = true;
 		CameraController.Instance.SetMode(CameraController.Mode.DollyEffect);
 		// In autostart the dolly camera waits for the date fade-out; otherwise InitStory is called
 		// from elsewhere.
