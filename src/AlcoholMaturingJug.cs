@@ -241,7 +241,7 @@ public class AlcoholMaturingJug : Item, IInteractive, ITimeHasChangedListener
                 {
                     // One visual per filled share, index counted from 0; for example 8 bottles
                     // over 16 with 4 visuals shows 2 of them.
-                    iDisplayUpTo = Mathf.RoundToInt(((float)m_iBottlesToProduce / m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
+                    iDisplayUpTo = Mathf.RoundToInt((m_iBottlesToProduce / m_fMaxStarterAmount) * m_CapacityVisualizes.Length) - 1;
                 }
             }
             else
@@ -252,7 +252,7 @@ public class AlcoholMaturingJug : Item, IInteractive, ITimeHasChangedListener
                 }
                 else
                 {
-                    iDisplayUpTo = Mathf.RoundToInt((m_fStarterAmount / m_fMaxStarterAmount) * (float)m_CapacityVisualizes.Length) - 1;
+                    iDisplayUpTo = Mathf.RoundToInt((m_fStarterAmount / m_fMaxStarterAmount) * m_CapacityVisualizes.Length) - 1;
                 }
             }
 

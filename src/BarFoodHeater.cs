@@ -128,7 +128,7 @@ public class BarFoodHeater : MonoBehaviour, IInteractive, ITimeHasChangedListene
         m_iPortions++;
         // Each new cold portion lowers heat by a share of the new count: the third portion takes
         // away 1/3.
-        m_fProgress -= (1.0F / (float)m_iPortions);
+        m_fProgress -= (1.0F / m_iPortions);
         if(m_fProgress < 0.0F)
         {
             m_fProgress = 0.0F;

@@ -474,7 +474,7 @@ public class Building : MonoBehaviour
             }
             else
             {
-                LODs[merged.Key] = new LOD(1.0f / (1.7f + (float)merged.Key), merged.Value.ToArray());
+                LODs[merged.Key] = new LOD(1.0f / (1.7f + merged.Key), merged.Value.ToArray());
             }
 
         }
@@ -579,7 +579,7 @@ public class Building : MonoBehaviour
 
             bool instanceLast = i == lODlist.Length - 1;
             // Both branches give the same value; only the last level is overridden to 0.02.
-            float distance = instanceLast ? 1.0f / (1.7f + (float)i) : 1.0f / (1.7f + (float)i);
+            float distance = instanceLast ? 1.0f / (1.7f + i) : 1.0f / (1.7f + i);
 
             if (instanceLast == true)
                 distance = 0.02f;

@@ -21,7 +21,7 @@ public struct Contract
 	/// <summary>
 	/// The penalty is 70% of the base reward and ignores the wife bonus in GetReward.
 	/// </summary>
-	public int Penalty => Mathf.CeilToInt((float)_reward * 0.7f);
+	public int Penalty => Mathf.CeilToInt(_reward * 0.7f);
 
 	public int GetReward()
 	{
@@ -30,7 +30,7 @@ public struct Contract
 		// store the bonused value.
 		if (currentWife && currentWife.name.Contains("Maria"))
 		{
-			return Mathf.CeilToInt((float)_reward * 1.2f);
+			return Mathf.CeilToInt(_reward * 1.2f);
 		}
 		return _reward;
 	}

@@ -268,7 +268,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		float progress = (float)(ite + 1) / 5f;
 		float multiplier = _priceMulti.Evaluate(progress);
 		float moneyDemand = _minMoneyDemand + _diffBetweenMoneyDemand * multiplier;
-		float demandPerItem = moneyDemand / (float)itemCount;
+		float demandPerItem = moneyDemand / itemCount;
 		float totalValue = 0f;
 		List<int> candidates = new List<int>();
 		// Scans only the first 20 sorted products, so _vaiableProducts must hold at least 20
@@ -279,7 +279,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 			// Keeps items priced between 1% and 100% of the per-item share, so every chosen item
 			// needs at least one unit. Example: with a share of 1075, prices from above 10.75 up
 			// to below 1075 qualify.
-			if ((float)price < demandPerItem && (float)price > demandPerItem / 100f)
+			if (price < demandPerItem && price > demandPerItem / 100f)
 			{
 				candidates.Add(i);
 			}
@@ -297,13 +297,13 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		{
 			// Spreads the money still owed over the items left, so earlier random shortfalls are
 			// made up by the later items.
-			float remainingPerItem = (moneyDemand - totalValue) / (float)(itemCount - k);
+			float remainingPerItem = (moneyDemand - totalValue) / (itemCount - k);
 			ItemData itemData = _vaiableProducts[chosenIndices[k]].Item1;
-			int maxAmount = Mathf.CeilToInt(remainingPerItem / (float)itemData.Price);
+			int maxAmount = Mathf.CeilToInt(remainingPerItem / itemData.Price);
 			int amount = 0;
 			// Items before the last get a random amount between a quarter of the max and the max.
 			// The last item takes the full ceiling so that the total reaches the demand.
-			amount = ((k != itemCount - 1) ? UnityEngine.Random.Range(Mathf.CeilToInt((float)maxAmount / 4f), maxAmount + 1) : maxAmount);
+			amount = ((k != itemCount - 1) ? UnityEngine.Random.Range(Mathf.CeilToInt(maxAmount / 4f), maxAmount + 1) : maxAmount);
 			amount = Mathf.Clamp(amount, 1, 99999);
 			totalValue += (float)amount * (float)itemData.Price;
 			result.ItemAmount.Add((itemData, amount));

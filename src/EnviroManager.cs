@@ -424,7 +424,7 @@ public class EnviroManager : MonoBehaviour, ITimeHasChangedListener
 		InitVegeStudioInfos();
 		// Divides by 356, not 365, so days above 356 give t slightly over 1; curves and gradients
 		// evaluated past 1 usually clamp.
-		float t = (float)m_iDayOfYear / 356f;
+		float t = m_iDayOfYear / 356f;
 		foreach (SeasonPlantSetup seasonPlantSetup in m_SeasonPlantSetups)
 		{
 			seasonPlantSetup.Apply(t);

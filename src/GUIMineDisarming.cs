@@ -135,7 +135,7 @@ public class GUIMineDisarming : GUIWindow
     private void                        RefreshFromOffsets()
     {
         for (int i = 0; i < m_iOffsets.Length; i++)
-            m_rtBolts[i].anchoredPosition = Vector2.right * (float)m_iOffsets[i] * m_fBoltStep;
+            m_rtBolts[i].anchoredPosition = Vector2.right * m_iOffsets[i] * m_fBoltStep;
     }
 
     private void                        CheckForCompletion()

@@ -41,7 +41,7 @@ public class HarvestActivity : Activity
 		{
 			_harvestAble.ResetTimer();
 			int itemsCount = _harvestAble.GetHowManyItemsToGet;
-			float requiredSpace = _harvestAble.ItemData.Size * (float)itemsCount;
+			float requiredSpace = _harvestAble.ItemData.Size * itemsCount;
 			if (freeSpace < requiredSpace)
 			{
 				EndActivity();
@@ -53,7 +53,7 @@ public class HarvestActivity : Activity
 			// Tree yield is checked against a fixed 50 fruits. Unlike the HarvestAble branch, this
 			// returns before ResetTimer.
 			int fruitsCount = 50;
-			float requiredSpace = _smallTreeCutdown.GetFruitItemData.Size * (float)fruitsCount;
+			float requiredSpace = _smallTreeCutdown.GetFruitItemData.Size * fruitsCount;
 			if (freeSpace < requiredSpace)
 			{
 				EndActivity();

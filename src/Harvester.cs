@@ -1146,7 +1146,7 @@ public class Harvester : MonoBehaviour, IInteractive, IVehicle, ISaveObject, IAr
                 iStack.transform.parent = iStack.LastParent = DynamicsHolder.Instance.transform;
                 // Bales dropped in one pass are stacked upward by the prefab spacing, so they
                 // don't spawn inside each other.
-                iStack.transform.position = m_tBalesSpawnPoint.position + (transform.up * (float)baleCounter * m_BaleStackPrefabs[i].GetSpacing.y);
+                iStack.transform.position = m_tBalesSpawnPoint.position + (transform.up * baleCounter * m_BaleStackPrefabs[i].GetSpacing.y);
                 iStack.transform.rotation = m_tBalesSpawnPoint.rotation;
 
                 // Each bale uses a fixed amount of twine. The supply is checked only once before

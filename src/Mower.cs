@@ -664,7 +664,7 @@ public class Mower : Vehicle, IInteractive, IJointConnectee, IItemContainerOwner
                 }
                 else
                 {
-                    fTotalSize += (float)iAmount * id.Size;
+                    fTotalSize += iAmount * id.Size;
                 }
             }
         }

@@ -179,7 +179,7 @@ public class ProductData
         {
             if((priceMod & (1 << i)) > 0)
             {
-                rand = (float)i * 0.125f;
+                rand = i * 0.125f;
                 break;
             }
         }

@@ -102,11 +102,11 @@ public class VegetationStudioTester : MonoBehaviour
             // year gives 0.5.
             if (DateTime.IsLeapYear(TimeController.Instance.CurrentDate.Year))
             {
-                dayOfYearInPercentage = (float)TimeController.Instance.CurrentDate.DayOfYear / 366f;
+                dayOfYearInPercentage = TimeController.Instance.CurrentDate.DayOfYear / 366f;
             }
             else
             {
-                dayOfYearInPercentage = (float)TimeController.Instance.CurrentDate.DayOfYear / 365f;
+                dayOfYearInPercentage = TimeController.Instance.CurrentDate.DayOfYear / 365f;
             }
             // Entries 1 and 2 are written only when the list has at least three; both receive the
             // same gradient colour.
