@@ -71,11 +71,11 @@ public class FieldProjector : MonoBehaviour
 
     public void Init ( CropManager cm )
     {
-        Vector3 vScale = GetComponent <Renderer>().bounds.size;
+        Vector3 vSize = GetComponent <Renderer>().bounds.size;
         // Capacity is the cell count of the world-space footprint plus a margin of 500; e.g. a 20x20
         // footprint with a cell size of 1 gives 400 + 500 = 900 slots. The database rejects additions
         // past this.
-        int iMaxNumCells = Mathf.CeilToInt ( vScale.x / CropCell.ms_fSize ) * Mathf.CeilToInt ( vScale.z / CropCell.ms_fSize ) + 500;
+        int iMaxNumCells = Mathf.CeilToInt ( vSize.x / CropCell.ms_fSize ) * Mathf.CeilToInt ( vSize.z / CropCell.ms_fSize ) + 500;
 		m_ActiveCells = new EfficientDatabase<CropCell> ( iMaxNumCells, "Too many active cells" );
 		// The array is cached once so per-frame loops index it directly, and only the first
 		// GetNumberOfObjects entries are live.
