@@ -492,9 +492,9 @@ public class BuildingAdministrator : MonoBehaviour, ISaveManager
                     if (islocal)
                     {
                         var te = gbj.GetComponentsInChildren<BuildingRepairElement>(true);
-                        foreach (var arbiterNikte in te)
+                        foreach (var repairElement in te)
                         {
-                            arbiterNikte.RepairAll(true);
+                            repairElement.RepairAll(true);
                         }
                     }
 
