@@ -241,15 +241,15 @@ public class BuildingRepairElement : MonoBehaviour
 
             // Requirements sharing one item reuse the same entry, so only this requirement's
             // share of the count is divided.
-            var index123 = recipeData.FindIndex(x => x.ItemData == req.Item);
-            if (index123 != -1)
+            var recipeIndex = recipeData.FindIndex(x => x.ItemData == req.Item);
+            if (recipeIndex != -1)
             {
-                BuildingRecipie.Recipe recipe = recipeData[index123];
+                BuildingRecipie.Recipe recipe = recipeData[recipeIndex];
                 if (req.Divider > 0)
                 {
                     recipe.number = before + Mathf.CeilToInt((float)(recipe.number - before) / (float)req.Divider);
                 }
-                recipeData[index123] = recipe;
+                recipeData[recipeIndex] = recipe;
             }
         }
 
