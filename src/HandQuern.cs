@@ -208,14 +208,13 @@ public class HandQuern : Item, IInteractive, IItemContainerOwner, ITimeHasChange
         if (PlayerAtWork)
         {
             TimeSpan delta = TimeController.Instance.DeltaTimeSpan;
-            // Despite the name this holds seconds.
-            float fDeltaHours = (float)delta.TotalSeconds;
+            float fDeltaSeconds = (float)delta.TotalSeconds;
 
             // A long time skip runs several batches at once; example: 12 seconds with 5 per batch
             // runs FloorToInt(2.4) = 2 batches.
-            if (fDeltaHours > m_fTimePerOneBatch)
+            if (fDeltaSeconds > m_fTimePerOneBatch)
             {
-                int n = Mathf.FloorToInt(fDeltaHours / m_fTimePerOneBatch);
+                int n = Mathf.FloorToInt(fDeltaSeconds / m_fTimePerOneBatch);
                 if (n <= 0) n = 1;
 
                 for (int i = 0; i < n; i++)
@@ -227,7 +226,7 @@ public class HandQuern : Item, IInteractive, IItemContainerOwner, ITimeHasChange
             {
                 // Short ticks accumulate toward the next batch; any leftover is reset by
                 // OnNextBatch.
-                m_fTimeToNextBatch -= fDeltaHours;
+                m_fTimeToNextBatch -= fDeltaSeconds;
                 if (m_fTimeToNextBatch <= 0f)
                 {
                     OnNextBatch();
