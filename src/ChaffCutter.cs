@@ -280,14 +280,14 @@ public class ChaffCutter : Item, IInteractive, ITimeHasChangedListener, IItemCon
         if (m_EPM.IsPropelledNow())
         {
             TimeSpan tsTimeChange = TimeController.Instance.DeltaTimeSpan;
-            float tchtsd = (float)tsTimeChange.TotalSeconds;
+            float fDeltaSeconds = (float)tsTimeChange.TotalSeconds;
 
-            if (tchtsd > m_fTimePerOneBatch)
+            if (fDeltaSeconds > m_fTimePerOneBatch)
             {
                 // When a single time step spans more than one batch period, run enough batches to
                 // cover it at once; e.g. 12 s with 5 s per batch gives FloorToInt(2.4) = 2 batches.
                 // The leftover countdown is reset by each batch, not carried over.
-                int bathcesToProcess = Mathf.FloorToInt(tchtsd / m_fTimePerOneBatch);
+                int bathcesToProcess = Mathf.FloorToInt(fDeltaSeconds / m_fTimePerOneBatch);
                 if (bathcesToProcess <= 0) bathcesToProcess = 1;
 
                 for (int i = 0; i < bathcesToProcess; i++)
@@ -297,7 +297,7 @@ public class ChaffCutter : Item, IInteractive, ITimeHasChangedListener, IItemCon
             {
                 // Short steps accumulate against the countdown, so several small time changes add
                 // up to one batch.
-                m_fTimeToNextBatch -= tchtsd;
+                m_fTimeToNextBatch -= fDeltaSeconds;
                 if (m_fTimeToNextBatch <= 0)
                     OnNextBatch();
             }
@@ -967,7 +967,7 @@ public class EnginePortableFueled : EnginePortable
         base.TimeHasChanged(date);
 
         TimeSpan tsTimeChange = TimeController.Instance.DeltaTimeSpan;
-        float tchtsd = (float)tsTimeChange.TotalSeconds;
+        float fDeltaSeconds = (float)tsTimeChange.TotalSeconds;
 
         if (IsOn())
         {
@@ -975,7 +975,7 @@ public class EnginePortableFueled : EnginePortable
             // after running dry.
             if (m_fFuel > 0)
             {
-                m_fFuel -= tchtsd * m_fFuelUsageRate;
+                m_fFuel -= fDeltaSeconds * m_fFuelUsageRate;
             }
             else
             {
