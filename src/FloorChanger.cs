@@ -215,10 +215,9 @@ public class FloorChanger : Item
         if (availableHits.Count == 0)
             return null;
 
-        RaycastHit[]    arrHits = hits;
         // All hits take part in choosing the closest, so a closer non-Paintable collider in the
         // mask blocks the Paintables behind it.
-        RaycastHit      closestHit = Utils.GetClosestRaycastHit(ref arrHits);
+        RaycastHit      closestHit = Utils.GetClosestRaycastHit(ref hits);
 
         pntble = closestHit.collider.GetComponent<Paintable>();
 
