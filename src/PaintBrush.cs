@@ -116,7 +116,7 @@ public class PaintBrush : Item
         // some are not. Which one to choose? The one which is closer to us. Thus if on the way is a non-paintable mesh, ex a protuard
         // collider object,  then we should not paint the closer one! We will not hit beyond our view. That's why we need 2 different functions:
 
-        List<RaycastHit> allHits = new List<RaycastHit>();
+        List<RaycastHit> paintableHits = new List<RaycastHit>();
 
         foreach(RaycastHit hit in hits)
         {    
@@ -127,17 +127,15 @@ public class PaintBrush : Item
                 paintable = hit.collider.GetComponentInParent<Paintable>();
 
             if(paintable != null)
-                allHits.Add(hit);
+                paintableHits.Add(hit);
         }
 
-        if(allHits.Count == 0)
+        if(paintableHits.Count == 0)
             return null;
 
         // The closest one is picked among all hits, so a closer non-paintable blocks the paintables behind it.
-        RaycastHit[] resultHits = hits;
-      
         // Now lets take the closest one from all hits
-        RaycastHit closestHit = Utils.GetClosestRaycastHit( ref resultHits);
+        RaycastHit closestHit = Utils.GetClosestRaycastHit( ref hits);
     
         // Now lets chek what is the paintable here of the closest collider
         var paintableComp = closestHit.collider.GetComponent<Paintable>();
