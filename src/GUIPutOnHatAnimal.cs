@@ -118,7 +118,7 @@ public class GUIPutOnHatAnimal : SingleSlotItem, IControllerNavigationWindow
     public GUIItemSlot OnItemTransferAttempt(GUIItemSlot sourceSlot)
     {
         // Returning this slot for a hat source and null for anything else is what this window tells
-        // the transfer logic; keep the condition as it stands.
+        // the transfer logic.
         if (sourceSlot.Item.ItemData.IsHat)
         {
             return _guiItemSlot;
