@@ -171,8 +171,9 @@ public class GUIAnimalsFoodContainer : SingleSlotItem, IControllerNavigationWind
     }
 
     /// <summary>
-    /// Free space counts every container in the feeder, not only the hovered one. Example: limit
-    /// 10, used 4, size 2 gives 3, clamped to the requested amount.
+    /// Free space counts every container in the feeder, not only the hovered one; with
+    /// passHoveredContainer the hovered one is left out. Example: limit 10, used 4, size 2 gives 3,
+    /// clamped to the requested amount.
     /// </summary>
     private int CalculateSpaceForItem(ItemData itemData, int numberOfItems, bool passHoveredContainer = false)
     {
