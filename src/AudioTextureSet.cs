@@ -49,7 +49,7 @@ public class AudioTextureSet : ScriptableObject
 
     /// <summary>
     /// Falls back to the default clips when no entry matches or the matched entry returns no clip.
-    /// Null defaults only log a warning and return null.
+    /// Null or empty defaults only log a warning and return null.
     /// </summary>
     public AudioClip GetRandomClipOrDefault(SoundType soundType, string sTextureName)
     {
