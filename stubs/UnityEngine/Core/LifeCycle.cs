@@ -74,7 +74,7 @@ namespace UnityEngine.StandIn
 			Expression call = Expression.Call(Expression.Convert(p, mi.DeclaringType), mi);
 			Expression body = mi.ReturnType == typeof(void)
 				? Expression.Block(call, Expression.Constant(null, typeof(object)))
-				: (Expression)Expression.Convert(call, typeof(object));
+				: Expression.Convert(call, typeof(object));
 			try
 			{
 				return Expression.Lambda<Func<MonoBehaviour, object>>(body, p).Compile();

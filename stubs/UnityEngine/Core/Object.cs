@@ -45,7 +45,7 @@ namespace UnityEngine
 		public override bool Equals(object other)
 		{
 			if (other is Object o) return CompareBaseObjects(this, o);
-			if ((object)other == null) return !IsAlive;
+			if (other == null) return !IsAlive;
 			return false;
 		}
 

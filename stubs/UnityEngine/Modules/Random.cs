@@ -52,10 +52,10 @@ namespace UnityEngine
             if (minInclusive < maxExclusive)
             {
                 uint span = (uint)((long)maxExclusive - minInclusive);
-                return (int)(minInclusive + (long)(NextUInt() % span));
+                return (int)(minInclusive + NextUInt() % span);
             }
             uint back = (uint)((long)minInclusive - maxExclusive);
-            return (int)(minInclusive - (long)(NextUInt() % back));
+            return (int)(minInclusive - NextUInt() % back);
         }
 
         public static Vector2 insideUnitCircle
