@@ -101,9 +101,9 @@ namespace DigitalRuby.WeatherMaker
 		/// <summary>The sun seen by the camera: the celestial object that is the sun; null when there is none.</summary>
 		public static WeatherMakerCelestialObjectScript SunForCamera(Camera camera)
 		{
-			foreach (WeatherMakerCelestialObjectScript obj in FindObjectsOfType<WeatherMakerCelestialObjectScript>())
+			foreach (WeatherMakerCelestialObjectScript celestial in FindObjectsOfType<WeatherMakerCelestialObjectScript>())
 			{
-				if (obj.IsSun) return obj;
+				if (celestial.IsSun) return celestial;
 			}
 			return null;
 		}
