@@ -260,8 +260,8 @@ public class AIHealth : MonoBehaviour, IOnPlayerSleepListener, ITimeHasChangedLi
 	private void Hurt()
 	{
 		WasHurt = true;
-		// Matches _timerHurt: the hurt flag lasts 60 seconds of Tick time after the last hit.
-		_timeLeftHurt = 60f;
+		// The hurt flag lasts 60 seconds of Tick time after the last hit.
+		_timeLeftHurt = _timerHurt;
 		AIHealthManager.Instance.AddToBase(this);
 	}
 
