@@ -241,7 +241,7 @@ public class AnimalFoodContainer : Item , IOnPlayerSleepListener
     /// </summary>
     public float Eat(float maxHunger , bool eatAllInOne = false)
     {
-        _timeLeftGivingFood = 3;
+        _timeLeftGivingFood = _timerGivingFood;
         BlockGivingFood = true;
 
         // The last item counted may push the energy past the target, so the return value can
