@@ -27,7 +27,7 @@ public class TrapHoldingBehaviour : ItemHoldingBehaviour
 			else if (_timeLeftTalk < 0f)
 			{
 				Player.Instance.SpeakAbility.Speak(_talkMessageCode);
-				_timeLeftTalk = 3f;
+				_timeLeftTalk = _talkCooldown;
 			}
 		}
 	}
