@@ -489,14 +489,14 @@ public class WorldItemsManager : MonoBehaviour, IOnPlayerSleepListener
                 // A biom's summed density per season may use at most a third of the stored
                 // positions per cell, e.g. 70 / 3 = 23 small and 20 / 3 = 6 big with integer
                 // division.
-                if (numberOfPositionsSmall > PositionPerCellSMALL / 3)
+                if (numberOfPositionsSmall > PositionPerCellSMALL / _densityDivider)
                 {
-                    Debug.LogError("Seasone: " + currentSeason + " Biom: " + biom.name + " too much density on small objects. Max density for small: " + (PositionPerCellSMALL / 3) + " ,we have: " + numberOfPositionsSmall);
+                    Debug.LogError("Seasone: " + currentSeason + " Biom: " + biom.name + " too much density on small objects. Max density for small: " + (PositionPerCellSMALL / _densityDivider) + " ,we have: " + numberOfPositionsSmall);
                 }
 
-                if (numberOfPositionsBig > PositionsPerCellBIG / 3)
+                if (numberOfPositionsBig > PositionsPerCellBIG / _densityDivider)
                 {
-                    Debug.LogError("Seasone: " + currentSeason + "Biom: " + biom.name + " too much density on big objects. Max density for big: " + (PositionsPerCellBIG / 3) + " ,we have: " + numberOfPositionsBig);
+                    Debug.LogError("Seasone: " + currentSeason + "Biom: " + biom.name + " too much density on big objects. Max density for big: " + (PositionsPerCellBIG / _densityDivider) + " ,we have: " + numberOfPositionsBig);
                 }
             }
         }
