@@ -66,13 +66,13 @@ public class TerrainHeightMapManager : MonoBehaviour
         }
         if (this._debugMode)
         {
-            float x = -2000f;
+            float x = -LowRestMapRange;
             // The debug grid needs the low-res file to have loaded. With a 31 step over
             // -2000..2000, it makes 130 × 130 = 16,900 spheres.
-            while (x < 2000f)
+            while (x < LowRestMapRange)
             {
-                float z = -2000f;
-                while (z < 2000f)
+                float z = -LowRestMapRange;
+                while (z < LowRestMapRange)
                 {
                     float heightForPos = this._lowResModel.GetHeightForPos(new Vector2(x, z));
                     GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
@@ -96,7 +96,7 @@ public class TerrainHeightMapManager : MonoBehaviour
         {
             for (int j = 0; j < resolution; j++)
             {
-                Vector3 rayOrigin = new Vector3(step * i - 2000f, 1000f, step * j - 2000f);
+                Vector3 rayOrigin = new Vector3(step * i - LowRestMapRange, 1000f, step * j - LowRestMapRange);
                 if (this._debugMode)
                 {
                     if (i == 0 && j == 0)
@@ -131,7 +131,7 @@ public class TerrainHeightMapManager : MonoBehaviour
         {
             for (int j = 0; j < resolution; j++)
             {
-                Vector3 rayOrigin = new Vector3(step * i - 1300f, 1000f, step * j - 1300f);
+                Vector3 rayOrigin = new Vector3(step * i - HighResMapRange, 1000f, step * j - HighResMapRange);
                 if (this._debugMode)
                 {
                     if (i == 0 && j == 0)
