@@ -205,7 +205,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		_vaiableProducts.Sort(((ItemData, float) x, (ItemData, float) y) => x.Item2.CompareTo(y.Item2));
 		// The index i feeds NewContract's difficulty curve, so contract 0 is the cheapest demand
 		// and contract 4 the most expensive.
-		for (int i = 0; i < 5; i++)
+		for (int i = 0; i < NumberOfContractsPerSeason; i++)
 		{
 			_contracts.Add(NewContract(i));
 		}
@@ -265,7 +265,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		List<int> chosenIndices = new List<int>();
 		// Random.Range with int bounds excludes the upper bound, so this picks 2 or 3 items.
 		int itemCount = UnityEngine.Random.Range(2, 4);
-		float progress = (float)(ite + 1) / 5f;
+		float progress = (float)(ite + 1) / NumberOfContractsPerSeason;
 		float multiplier = _priceMulti.Evaluate(progress);
 		float moneyDemand = _minMoneyDemand + _diffBetweenMoneyDemand * multiplier;
 		float demandPerItem = moneyDemand / (float)itemCount;
