@@ -71,7 +71,7 @@ public class GUITakeContract : GUIWindow
 
         // Exactly five contract buttons are built once; EnableInfo indexes GetContracts by button
         // index, so fewer contracts than buttons would index past the list on hover.
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < ContractManager.NumberOfContractsPerSeason; i++)
         {
             GameObject buttonOBJ = Instantiate(_buttonPrefab, _content);
             buttonOBJ.transform.localScale = Vector3.one;
