@@ -66,7 +66,7 @@ public class Physiology : MonoBehaviour
 	/// Dividing a per-day rate by this gives a per-second rate. With the defaults, 2000 hunger a
 	/// day is about 0.023 a second.
 	/// </summary>
-	private const float _secondsInDay = 24 * 3600;
+	private const float _secondsInDay = 24 * _secondsInHour;
 	private const float _secondsInHour = 3600;
 
 	private PhysiologyMode _mode;
