@@ -976,7 +976,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
                 return typeof(RunningAwayState);
             }
 
-            timeLeftRunningAway = 20;
+            timeLeftRunningAway = timerRunningAway;
         }
         return typeof(IdleState);
     }
