@@ -57,7 +57,7 @@ public class TakeOffState : BaseState
 
         // Adding 0.45 upward tilts the probe so the bird checks a climbing path, not a level one.
         _lookDir = transform.forward + _offsetLookDir;
-        _x = UnityEngine.Random.Range(-90f, _range);
+        _x = UnityEngine.Random.Range(-_range, _range);
         _lookDir = Quaternion.Euler(0, _x, 0) * _lookDir;
         _rayCheckFly.direction = _lookDir;
 
@@ -68,7 +68,7 @@ public class TakeOffState : BaseState
         }
         else
         {
-            _x = -90f;
+            _x = -_range;
             while (_x < _range)
             {
                 _lookDir = transform.forward + _offsetLookDir;
