@@ -163,7 +163,7 @@ public abstract class BaseState
         _aIBasic.TimeLeftResetWalking -= Time.deltaTime;
         if (_aIBasic.TimeLeftResetWalking < 0)
         {
-            _aIBasic.TimeLeftResetWalking = 40f;
+            _aIBasic.TimeLeftResetWalking = AIBasic.TimerResetWalking;
             return true;
         }
         return false;

@@ -56,7 +56,7 @@ public class GoForTheWalkState : BaseState
         if(_aIAnimal.Mode == AIAnimal2_0.SystemMode.Guard && _aIAnimal.PosToGo == Vector3.zero)
         {
             SearchingForTheRightRoad(RandomPositionCloseToPoint, _aIAnimal.PlaceToGuard.position, _aIAnimal.GuardRadius); // Set position to go
-            _aIAnimal.TimeLeftResetWalking = 40f;
+            _aIAnimal.TimeLeftResetWalking = AIBasic.TimerResetWalking;
             _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
         }
 
@@ -65,7 +65,7 @@ public class GoForTheWalkState : BaseState
             if (_aIAnimal.IsWild)
             {
                 SearchingForTheRightRoad(GoInSimilarDirection, 30f); // Set position to go
-                _aIAnimal.TimeLeftResetWalking = 40f;
+                _aIAnimal.TimeLeftResetWalking = AIBasic.TimerResetWalking;
                 _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
             }
             else
@@ -80,14 +80,14 @@ public class GoForTheWalkState : BaseState
                     }
                     else
                     {
-                        _aIAnimal.TimeLeftResetWalking = 40f;
+                        _aIAnimal.TimeLeftResetWalking = AIBasic.TimerResetWalking;
                         _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
                     }
                 }
                 else
                 {
                     SearchingForTheRightRoad(RandomPosToGo, 10f);
-                    _aIAnimal.TimeLeftResetWalking = 40f;
+                    _aIAnimal.TimeLeftResetWalking = AIBasic.TimerResetWalking;
                     _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
                 }
 

@@ -32,7 +32,7 @@ public class GoHomeState : BaseState
             // A failed search leaves PosToGo at the current position, so the path request sends it
             // nowhere until the 40 s timer resets.
             SearchingForTheRightRoad(RandomPositionCloseToPoint, _animalsManager.HomePosition.position, 4f); // Set position to go
-            _aIAnimal.TimeLeftResetWalking = 40f;
+            _aIAnimal.TimeLeftResetWalking = AIBasic.TimerResetWalking;
             _customAIPath.SendPathRequest(_aIAnimal.PosToGo);
         }
 
