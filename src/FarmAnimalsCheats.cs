@@ -394,7 +394,7 @@ public class FarmAnimalsCheats : CheatCategory
 	}
 
 	/// <summary>
-	/// Only animals within 10 units are changed; 100 is taken here as the top fatness value.
+	/// Only animals within 10 units are changed; they get the top fatness value, MaxFatness.
 	/// </summary>
 	private void MakeFat()
 	{
@@ -405,7 +405,7 @@ public class FarmAnimalsCheats : CheatCategory
 			{
 				// Throws if an animal has no AIHealth component, which stops the loop for the
 				// rest.
-				animal.GetComponent<AIHealth>().SetFatness = 100;
+				animal.GetComponent<AIHealth>().SetFatness = AIHealth.MaxFatness;
 			}
 		}
 	}
