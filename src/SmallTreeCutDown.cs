@@ -219,7 +219,7 @@ public class SmallTreeCutDown : TreeCutDown, IInteractive
                     Rigidbody rigidbody = _mainLogTree.AddComponent<Rigidbody>();
                     rigidbody.mass = 250;
                     rigidbody.drag = 0.5f;
-                    rigidbody.angularDrag = 20;
+                    rigidbody.angularDrag = AngularDragLog;
                     rigidbody.isKinematic = false;
                     rigidbody.useGravity = true;
 
