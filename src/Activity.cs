@@ -300,22 +300,22 @@ public abstract class Activity : MonoBehaviour
         if (CameraController.Instance.CurrentCameraProfile != ActivityPreset.CustomCameraProfile)
         {
             // For example, if the current profile is the TPP profile, the camera switches to the
-            // custom profile and mode 0 is saved.
+            // custom profile and mode FirstPerson is saved.
             CameraController.Instance.OverrideProfile(ActivityPreset.CustomCameraProfile);
-            CameraController.Instance.SaveCameraMode(0);
+            CameraController.Instance.SaveCameraMode(CameraController.CameraMode.FirstPerson);
         }
         else
         {
             //tpp
             CameraController.Instance.OverrideProfile(ActivityPreset.TPPCameraProfile);
-            CameraController.Instance.SaveCameraMode(1);
+            CameraController.Instance.SaveCameraMode(CameraController.CameraMode.TPP);
         }
     }
 
     protected virtual void RefreshViewOnStart()
     {
         //tpp, refesh view
-        if (CameraController.Instance.GetCameraMode() == 1)
+        if (CameraController.Instance.GetCameraMode() == CameraController.CameraMode.TPP)
             ChangeView();
     }
 
@@ -326,15 +326,15 @@ public abstract class Activity : MonoBehaviour
         if (ActivityPreset == null || ActivityPreset.TPPCameraProfile == null)
             return;
 
-        // Any value other than 0 is treated as third person.
-        if (iMode == 0) //fps
+        // Any value other than FirstPerson is treated as third person.
+        if (iMode == CameraController.CameraMode.FirstPerson) //fps
         {
             CameraController.Instance.OverrideProfile(ActivityPreset.CustomCameraProfile);
-            CameraController.Instance.SaveCameraMode(0);
+            CameraController.Instance.SaveCameraMode(CameraController.CameraMode.FirstPerson);
         } else //tpp
         {
             CameraController.Instance.OverrideProfile(ActivityPreset.TPPCameraProfile);
-            CameraController.Instance.SaveCameraMode(1);
+            CameraController.Instance.SaveCameraMode(CameraController.CameraMode.TPP);
         }
     }
 }

@@ -965,7 +965,7 @@ public class CameraController : MonoBehaviour
         {
             return PlayerPrefs.GetInt("CameraMode");
         }
-        else { return 1; } // default is shoulder
+        else { return CameraMode.TPP; } // default is shoulder
     }
 
     bool m_bControllerActive = false;
