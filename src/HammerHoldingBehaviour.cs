@@ -103,7 +103,7 @@ public class HammerHoldingBehaviour : ItemHoldingBehaviour
 		{
 			string code = "MissingMaterial_" + missingItem.Name;
 			GetComponent<SpeakAbility>().Speak(code);
-			_timeLeftToTalk = 2f;
+			_timeLeftToTalk = _timerToTalk;
 		}
 		return false;
 	}
