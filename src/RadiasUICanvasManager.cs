@@ -346,6 +346,6 @@ public class RadiasUICanvasManager : MonoBehaviour
 
     private void ResetTimerAimedAt()
     {
-        _timeLeftAimedAt = 1;
+        _timeLeftAimedAt = _timerAimedAt;
     }
 }
