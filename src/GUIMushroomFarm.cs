@@ -115,7 +115,7 @@ public class GUIMushroomFarm : GUIWindow, IControllerNavigationWindow
             _mushroomNumber.color = col2;
         }
 
-        _mushroomNumber.text = 12.ToString();
+        _mushroomNumber.text = MushroomFarm.MushroomsPerHarvest.ToString();
     }
 
     private const float _timerRefresh = 1.0f;
