@@ -80,7 +80,7 @@ public class CustomAIPath : MonoBehaviour
 
     protected bool _isOnGround = false;
 
-    private float _timeLeftCheckPosWhileMoving = 2f;
+    private float _timeLeftCheckPosWhileMoving = _timerCheckPosWhileMoving;
 
     protected bool _isSentcollisionDetectionRequest = false;
 

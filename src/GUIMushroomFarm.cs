@@ -119,7 +119,7 @@ public class GUIMushroomFarm : GUIWindow, IControllerNavigationWindow
     }
 
     private const float _timerRefresh = 1.0f;
-    private float _timeLeftToRefresh = 1.0f;
+    private float _timeLeftToRefresh = _timerRefresh;
 
     private void Update()
     {
