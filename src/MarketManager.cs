@@ -106,7 +106,7 @@ public class MarketManager : MonoBehaviour, ISaveManager
 		{
 			if (product.GetItemData.Name == itemData.Name)
 			{
-				return product.GetCurrImpact / 50000f;
+				return product.GetCurrImpact / ProductData.MaxImpact;
 			}
 		}
 		return 0f;
