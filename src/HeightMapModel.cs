@@ -34,7 +34,7 @@ public class HeightMapModel
     {
         // Shifts the position so -2000 maps to cell 0. For example, (0, 0) becomes (2000, 2000) /
         // 31.25, which is cell [64, 64].
-        pos += new Vector2(2000f, 2000f);
+        pos += new Vector2(TerrainHeightMapManager.LowRestMapRange, TerrainHeightMapManager.LowRestMapRange);
         float cellSize = 31.25f;
         int cellX = Mathf.FloorToInt(pos.x / cellSize);
         int cellY = Mathf.FloorToInt(pos.y / cellSize);

@@ -31,7 +31,7 @@ public class HighResHeightMapModel
 
     public float GetHeightForPos(Vector2 pos)
     {
-        pos += new Vector2(1300f, 1300f);
+        pos += new Vector2(TerrainHeightMapManager.HighResMapRange, TerrainHeightMapManager.HighResMapRange);
         // The cell size 20.3125 equals the generator's step of 2600 / 128. For example, (0, 0)
         // maps to cell [64, 64].
         float cellSize = 20.3125f;
