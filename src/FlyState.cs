@@ -139,8 +139,8 @@ public class FlyState : BaseState
                     float tempHeightY = _model.GetHeightForPos(new Vector2(currPos.x, currPos.z));
                     // Cruise height follows the terrain: 70 above it at first, 55 once the bird
                     // has flown low.
-                    float finalPosLowY = tempHeightY + 55f;
-                    float finalHighY = tempHeightY + 70f;
+                    float finalPosLowY = tempHeightY + AIAnimal2_0.LowAboveGround;
+                    float finalHighY = tempHeightY + AIAnimal2_0.HighAboveGround;
 
                     float posY = 0.0f;
                     if (_isFlyingAlreadyLow)
@@ -218,7 +218,7 @@ public class FlyState : BaseState
 
                     // back to fly
                     float tempHeightY = _model.GetHeightForPos(new Vector2(currPos.x, currPos.z));
-                    float finalPosLowY = tempHeightY + 55;
+                    float finalPosLowY = tempHeightY + AIAnimal2_0.LowAboveGround;
                     float backToFlyY = finalPosLowY;
 
                     if (transform.position.y < backToFlyY)
