@@ -43,7 +43,7 @@ public class StorkFlyState : BaseState
         transform.position += Time.deltaTime * transform.forward * _speed;
         Vector3 posToGo = transform.position;
         float heightToStay = _heightMap.GetHeightForPos(new Vector2(posToGo.x, posToGo.z));
-        posToGo.y = heightToStay + 70;
+        posToGo.y = heightToStay + AIAnimal2_0.HighAboveGround;
         
         // Height moves toward target at most 10 units per second, so hills are climbed smoothly,
         // not snapped.

@@ -48,7 +48,7 @@ public class StorkTakeOffState : BaseState
             float heightToStay = _heightMap.GetHeightForPos(new Vector2(posToGo.x, posToGo.z));
             // The target height keeps following the terrain under the stork, so it stays 70 above
             // the ground as it travels.
-            _posToFly.y = heightToStay + 70;
+            _posToFly.y = heightToStay + AIAnimal2_0.HighAboveGround;
         }
         return GetType();
     }
@@ -60,6 +60,6 @@ public class StorkTakeOffState : BaseState
         Vector3 posCurr = transform.position;
         float heightToStay = _heightMap.GetHeightForPos(new Vector2(posCurr.x, posCurr.z));
         _posToFly = new Vector3(posCurr.x, heightToStay, posCurr.z) + new Vector3(randX, 0, randZ);
-        _posToFly.y += 70;
+        _posToFly.y += AIAnimal2_0.HighAboveGround;
     }
 }
