@@ -1467,7 +1467,7 @@ public abstract class AIAnimal2_0 : AIBasic, IOnPlayerSleepListener, ITimeHasCha
 
     protected void RandomizeTimerSound()
     {
-        float randomVal = UnityEngine.Random.Range(20f, 60f);
+        float randomVal = UnityEngine.Random.Range(floorSound, ceilSound);
         _timeLeftSound = randomVal;
     }
 
