@@ -130,7 +130,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		Instance = this;
 		_marketManager = GetComponent<MarketManager>();
 		_sendInfoAnalytics = GetComponent<SendInfoAnalytics>();
-		_diffBetweenMoneyDemand = 3700f;
+		_diffBetweenMoneyDemand = _maxMoneyDemand - _minMoneyDemand;
 	}
 
 	private void Start()
