@@ -47,7 +47,7 @@ public class AnimalsToBoxTask : TaskWife
                     }
 
                     // Only animals within 150 units of home are considered.
-                    if (Vector3.Distance(animal.transform.position, homePos) >= 150f)
+                    if (Vector3.Distance(animal.transform.position, homePos) >= _distanceHomeLimit)
                     {
                         continue;
                     }

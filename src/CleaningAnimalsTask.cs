@@ -41,7 +41,7 @@ public class CleaningAnimalsTask : TaskWife
                 {
                     break;
                 }
-                if(Vector3.Distance(animal.transform.position, homePosition) >= 150f)
+                if(Vector3.Distance(animal.transform.position, homePosition) >= _distanceHomeLimit)
                 {
                     continue;
                 }

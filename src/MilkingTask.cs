@@ -26,7 +26,7 @@ public class MilkingTask : TaskWife
             {
                 break;
             }
-            if(Vector3.Distance(cow.transform.position, homePosition) >= 150f)
+            if(Vector3.Distance(cow.transform.position, homePosition) >= _distanceHomeLimit)
             {
                 continue;
             }
@@ -53,7 +53,7 @@ public class MilkingTask : TaskWife
             {
                 break;
             }
-            if (Vector3.Distance(goat.transform.position, homePosition) >= 150f)
+            if (Vector3.Distance(goat.transform.position, homePosition) >= _distanceHomeLimit)
             {
                 continue;
             }
@@ -78,7 +78,7 @@ public class MilkingTask : TaskWife
             {
                 break;
             }
-            if (Vector3.Distance(milker.transform.position, homePosition) >= 150f)
+            if (Vector3.Distance(milker.transform.position, homePosition) >= _distanceHomeLimit)
             {
                 continue;
             }
