@@ -194,7 +194,7 @@ public class AnimalsDiseaseManager : MonoBehaviour
         {
             // Dirt is read as a 0 to 100 value; at 100 it lowers the roll by 0.2, which makes
             // infection more likely.
-            float dirt = aiAnimalComponent.Dirt / 100;
+            float dirt = aiAnimalComponent.Dirt / AIAnimal2_0.MaxDirt;
             currentChance -= dirt / 5;
             currentChance = Mathf.Clamp01(currentChance);
         }

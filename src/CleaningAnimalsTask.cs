@@ -47,7 +47,7 @@ public class CleaningAnimalsTask : TaskWife
                 }
                 AIAnimal2_0 aiInAnimal = animal.GetComponent<AIAnimal2_0>();
                 // Dirt is on a 0 to 100 scale, so this means above 30.
-                if(aiInAnimal.Dirt / 100f > 0.3f)
+                if(aiInAnimal.Dirt / AIAnimal2_0.MaxDirt > 0.3f)
                 {
                     aiInAnimal.CleanAnimal(100f, false);
                     iteLimit--;
