@@ -41,13 +41,13 @@ public class CleaningAnimalsTask : TaskWife
                 {
                     break;
                 }
-                if(Vector3.Distance(animal.transform.position, homePosition) >= 150f)
+                if(Vector3.Distance(animal.transform.position, homePosition) >= _distanceHomeLimit)
                 {
                     continue;
                 }
                 AIAnimal2_0 aiInAnimal = animal.GetComponent<AIAnimal2_0>();
                 // Dirt is on a 0 to 100 scale, so this means above 30.
-                if(aiInAnimal.Dirt / 100f > 0.3f)
+                if(aiInAnimal.Dirt / AIAnimal2_0.MaxDirt > 0.3f)
                 {
                     aiInAnimal.CleanAnimal(100f, false);
                     iteLimit--;
