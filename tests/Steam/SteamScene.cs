@@ -19,12 +19,12 @@ static class SteamScene
 		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, false);
 		Engine.RunInitializeOnLoadMethods(typeof(SteamManager).Assembly, true);
 
-		var preparator = new GameObject("ScenePreparator");
-		preparator.SetActive(false);
-		ScenePreparator data = preparator.AddComponent<ScenePreparator>();
-		SceneData.Set(data, "_dataFile", new TextAsset("{\"EnableAchievements\": true}"));
-		SceneData.Set(data, "_versionKeys", new ScenePreparator.VersionKey[0]);
-		preparator.SetActive(true);
+		var go = new GameObject("ScenePreparator");
+		go.SetActive(false);
+		ScenePreparator preparator = go.AddComponent<ScenePreparator>();
+		SceneData.Set(preparator, "_dataFile", new TextAsset("{\"EnableAchievements\": true}"));
+		SceneData.Set(preparator, "_versionKeys", new ScenePreparator.VersionKey[0]);
+		go.SetActive(true);
 
 		new GameObject("SteamManager").AddComponent<SteamManager>();
 		if (withCloud)
