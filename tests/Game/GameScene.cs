@@ -106,7 +106,7 @@ static class GameScene
 		SceneData.Set(gui, "_allWindows", new List<GUIWindow> { pauseMenu });
 		var interactions = Child(canvas, "Interactions").AddComponent<GUIInteractions>();
 		Fill(interactions);
-		Child(((GameObject)SceneData.Get(interactions, "_SpaceAction")), "Key").AddComponent<Text>();
+		Child((GameObject)SceneData.Get(interactions, "_SpaceAction"), "Key").AddComponent<Text>();
 		Fill(Child(canvas, "ProgressBar").AddComponent<GUIProgressBar>());
 
 		// Singletons whose Awake or Start needs far more of the scene than the jobs use (the quests:
