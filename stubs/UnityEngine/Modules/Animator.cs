@@ -133,7 +133,7 @@ namespace UnityEngine
 
         // ---- Layers and states ----
 
-        private Layer L(int layerIndex)
+        private Layer GetLayer(int layerIndex)
         {
             while (m_Layers.Count <= layerIndex) m_Layers.Add(new Layer { name = "Layer " + m_Layers.Count, weight = 0f, state = NewState("Layer " + m_Layers.Count, "") });
             return m_Layers[Math.Max(0, layerIndex)];
@@ -152,7 +152,7 @@ namespace UnityEngine
         private void Enter(string stateName, int stateHash, int layer, float normalizedTime)
         {
             if (layer < 0) layer = 0;
-            Layer l = L(layer);
+            Layer l = GetLayer(layer);
             AnimatorStateInfo s = stateName != null ? NewState(l.name, stateName) : new AnimatorStateInfo { m_FullPath = stateHash, m_Name = stateHash, m_Length = 1f, m_Speed = 1f };
             if (stateName == null && stateHash == l.state.m_FullPath) s = l.state;
             s.m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
