@@ -49,23 +49,23 @@ namespace UnityEngine
         {
             internal Store s;
             internal MainModule(Store store) { s = store; }
-            private T G<T>(string k, T d) { return s != null ? s.Get("main." + k, d) : d; }
-            private void S<T>(string k, T v) { if (s != null) s.Set("main." + k, v); }
+            private T Get<T>(string k, T d) { return s != null ? s.Get("main." + k, d) : d; }
+            private void Set<T>(string k, T v) { if (s != null) s.Set("main." + k, v); }
 
-            public MinMaxCurve startSpeed { get { return G("startSpeed", new MinMaxCurve(5f)); } set { S("startSpeed", value); } }
+            public MinMaxCurve startSpeed { get { return Get("startSpeed", new MinMaxCurve(5f)); } set { Set("startSpeed", value); } }
             public float startSpeedMultiplier { get { return startSpeed.constant; } set { var c = startSpeed; c.constant = value; startSpeed = c; } }
-            public MinMaxGradient startColor { get { return G("startColor", new MinMaxGradient(new Color(1f, 1f, 1f, 1f))); } set { S("startColor", value); } }
+            public MinMaxGradient startColor { get { return Get("startColor", new MinMaxGradient(new Color(1f, 1f, 1f, 1f))); } set { Set("startColor", value); } }
         }
 
         public struct EmissionModule
         {
             internal Store s;
             internal EmissionModule(Store store) { s = store; }
-            private T G<T>(string k, T d) { return s != null ? s.Get("emission." + k, d) : d; }
-            private void S<T>(string k, T v) { if (s != null) s.Set("emission." + k, v); }
+            private T Get<T>(string k, T d) { return s != null ? s.Get("emission." + k, d) : d; }
+            private void Set<T>(string k, T v) { if (s != null) s.Set("emission." + k, v); }
 
-            public bool enabled { get { return G("enabled", true); } set { S("enabled", value); } }
-            public MinMaxCurve rateOverTime { get { return G("rateOverTime", new MinMaxCurve(10f)); } set { S("rateOverTime", value); } }
+            public bool enabled { get { return Get("enabled", true); } set { Set("enabled", value); } }
+            public MinMaxCurve rateOverTime { get { return Get("rateOverTime", new MinMaxCurve(10f)); } set { Set("rateOverTime", value); } }
             public float rateOverTimeMultiplier { get { return rateOverTime.constant; } set { var c = rateOverTime; c.constant = value; rateOverTime = c; } }
         }
 
