@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
             {
                 if (s_Current == null)
                 {
-                    s_Current = null;
                     for (int i = m_EventSystems.Count - 1; i >= 0; i--)
                     {
                         if (m_EventSystems[i] == null) { m_EventSystems.RemoveAt(i); continue; }
