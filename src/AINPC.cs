@@ -462,8 +462,8 @@ public class AINPC : AIBasic
         // Elapsed in-game days since the last aggression, floored at 0 so a clock set backwards
         // cannot give a negative value. 0.1 days is 2.4 in-game hours, after which the NPC
         // forgives.
-        float iSec = Mathf.Clamp((float)(TimeController.Instance.CurrentDate - LastTimePlayerWasAgressive).TotalDays, 0f, float.PositiveInfinity);
-        if (iSec >= 0.1f)
+        float elapsedDays = Mathf.Clamp((float)(TimeController.Instance.CurrentDate - LastTimePlayerWasAgressive).TotalDays, 0f, float.PositiveInfinity);
+        if (elapsedDays >= 0.1f)
             PlayerWasAgressive = false;
     }
 
