@@ -688,14 +688,13 @@ public class AnimalsManager : MonoBehaviour, IOnPlayerSleepListener, ISaveManage
 
     private void InitBuforInfo()
     {
-        var my = this;
         var newList = new List<BuforInfo>()
         {
-            new BuforInfo(typeof(AIBoarV2), "boar", _buforBoar, my, "BoarWhite"),
-            new BuforInfo(typeof(AICrowV2), "crow", _buforCrow, my),
-            new BuforInfo(typeof(AIDeer), "stag", _buforStag, my, "DeerStagWhite"),
-            new BuforInfo(typeof(AIDoe), "doe", _buforDoe, my),
-            new BuforInfo(typeof(AIFox), "fox", _buforFox, my, "FoxWhite"),
+            new BuforInfo(typeof(AIBoarV2), "boar", _buforBoar, this, "BoarWhite"),
+            new BuforInfo(typeof(AICrowV2), "crow", _buforCrow, this),
+            new BuforInfo(typeof(AIDeer), "stag", _buforStag, this, "DeerStagWhite"),
+            new BuforInfo(typeof(AIDoe), "doe", _buforDoe, this),
+            new BuforInfo(typeof(AIFox), "fox", _buforFox, this, "FoxWhite"),
         };
         _buforTransforms = newList;
     }
