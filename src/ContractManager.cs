@@ -242,8 +242,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 		{
 			return false;
 		}
-		ItemData[] acceptableItems = _acceptableItems;
-		foreach (ItemData acceptableItem in acceptableItems)
+		foreach (ItemData acceptableItem in _acceptableItems)
 		{
 			if (itemData.Name == acceptableItem.Name)
 			{
