@@ -298,11 +298,11 @@ public class AnimalPen : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
     public void PostLoad()
     {
 
-        SaveFileManager temp = SaveFileManager.Instance;
+        SaveFileManager saveFileManager = SaveFileManager.Instance;
         if (_idOfAnimal != -1)
         {
             // A missing ID or a chicken clears the link instead of seating it.
-            AIAnimal2_0 ans = temp.GetSaveObjectByID(_idOfAnimal) as AIAnimal2_0;
+            AIAnimal2_0 ans = saveFileManager.GetSaveObjectByID(_idOfAnimal) as AIAnimal2_0;
             if(ans == null)
             {
                 _idOfAnimal = -1;
@@ -316,7 +316,7 @@ public class AnimalPen : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
             {
                 // If another stall already claimed this animal, every stall holding this ID drops
                 // its reference, this one included, and this stall then seats the animal again.
-                if (temp.AnimalsInPenAlreadyLoaded.Contains(_idOfAnimal))
+                if (saveFileManager.AnimalsInPenAlreadyLoaded.Contains(_idOfAnimal))
                 {
                     Debug.LogError($"AnimalPen: checking other animalPens with id: {_idOfAnimal} bcs it was already loaded");
                     AnimalPen[] pens = FindObjectsOfType<AnimalPen>();
@@ -330,7 +330,7 @@ public class AnimalPen : MonoBehaviour, IInteractive, ISaveObject, IZoneTarget
                 }
                 else
                 {
-                    temp.AnimalsInPenAlreadyLoaded.Add(_idOfAnimal);
+                    saveFileManager.AnimalsInPenAlreadyLoaded.Add(_idOfAnimal);
                 }
                 ans.GoToAnimalPen(this, true);
             }
