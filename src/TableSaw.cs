@@ -80,8 +80,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		base.Awake();
 		m_RB = GetComponent<Rigidbody>();
 		m_EPM = GetComponent<EnginePropelledMachine>();
-		ParticleSystem[] componentsInChildren = m_tWorkingParticlesParent.GetComponentsInChildren<ParticleSystem>();
-		foreach (ParticleSystem item in componentsInChildren)
+		foreach (ParticleSystem item in m_tWorkingParticlesParent.GetComponentsInChildren<ParticleSystem>())
 		{
 			m_WorkingEmitters.Add(item);
 		}
@@ -265,8 +264,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		m_CurrentWWI = woodworkItem;
 		// The log's colliders are disabled and its body made kinematic so the zone does not detect
 		// it again and physics does not move it during the cut.
-		Collider[] componentsInChildren = woodworkItem.GetComponentsInChildren<Collider>();
-		foreach (Collider collider in componentsInChildren)
+		foreach (Collider collider in woodworkItem.GetComponentsInChildren<Collider>())
 		{
 			collider.enabled = false;
 		}
@@ -329,8 +327,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		if (m_CurrentWWI != null)
 		{
 			// Includes inactive colliders so everything disabled for the cut is turned back on.
-			Collider[] componentsInChildren = m_CurrentWWI.GetComponentsInChildren<Collider>(true);
-			foreach (Collider collider in componentsInChildren)
+			foreach (Collider collider in m_CurrentWWI.GetComponentsInChildren<Collider>(true))
 			{
 				collider.enabled = true;
 			}
@@ -489,8 +486,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 					m_CurrentWWI = woodWorkItemByID;
 					// Locks the restored log the same way StartCutting does; the saved progress
 					// then continues in Tick.
-					Collider[] componentsInChildren = woodWorkItemByID.GetComponentsInChildren<Collider>();
-					foreach (Collider collider in componentsInChildren)
+					foreach (Collider collider in woodWorkItemByID.GetComponentsInChildren<Collider>())
 					{
 						collider.enabled = false;
 					}
