@@ -456,10 +456,10 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		// to the nearest placement point again.
 		if (m_iEPMID != 0)
 		{
-			Component saveObjectByID = SaveFileManager.Instance.GetSaveObjectByID(m_iEPMID);
-			if (saveObjectByID != null)
+			Component engineSaveObject = SaveFileManager.Instance.GetSaveObjectByID(m_iEPMID);
+			if (engineSaveObject != null)
 			{
-				EnginePortable enginePortable = saveObjectByID.gameObject.GetComponent<EnginePortable>();
+				EnginePortable enginePortable = engineSaveObject.gameObject.GetComponent<EnginePortable>();
 				if (enginePortable != null)
 				{
 					TryToConnectEngine(enginePortable);
@@ -480,17 +480,17 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 			TreeCutDown treeCutDown = (treeSaveObject != null) ? treeSaveObject.GetComponent<TreeCutDown>() : null;
 			if (treeCutDown != null)
 			{
-				WoodworkItem woodWorkItemByID = treeCutDown.GetWoodWorkItemByID(woodworkID);
-				if (woodWorkItemByID != null)
+				WoodworkItem woodworkItem = treeCutDown.GetWoodWorkItemByID(woodworkID);
+				if (woodworkItem != null)
 				{
-					m_CurrentWWI = woodWorkItemByID;
+					m_CurrentWWI = woodworkItem;
 					// Locks the restored log the same way StartCutting does; the saved progress
 					// then continues in Tick.
-					foreach (Collider collider in woodWorkItemByID.GetComponentsInChildren<Collider>())
+					foreach (Collider collider in woodworkItem.GetComponentsInChildren<Collider>())
 					{
 						collider.enabled = false;
 					}
-					woodWorkItemByID.GetComponent<Rigidbody>().isKinematic = true;
+					woodworkItem.GetComponent<Rigidbody>().isKinematic = true;
 				}
 				else
 				{
