@@ -26,14 +26,14 @@ public class TestForFun : MonoBehaviour
     private void CompareGettingStaticVsLocalVariable()
     {
         // Both loops are empty, so the two times measure only loop and call cost.
-        float realtimeSinceStartup = Time.realtimeSinceStartup;
+        float time = Time.realtimeSinceStartup;
         this.GetStaticVariable();
-        realtimeSinceStartup = Time.realtimeSinceStartup - realtimeSinceStartup;
-        Debug.Log("Static Time: " + realtimeSinceStartup * 1000f + " ms");
-        realtimeSinceStartup = Time.realtimeSinceStartup;
+        time = Time.realtimeSinceStartup - time;
+        Debug.Log("Static Time: " + time * 1000f + " ms");
+        time = Time.realtimeSinceStartup;
         this.GetVariable();
-        realtimeSinceStartup = Time.realtimeSinceStartup - realtimeSinceStartup;
-        Debug.Log("Normal Time: " + realtimeSinceStartup * 1000f + " ms");
+        time = Time.realtimeSinceStartup - time;
+        Debug.Log("Normal Time: " + time * 1000f + " ms");
     }
 
     private void GetStaticVariable()
