@@ -371,16 +371,16 @@ public class Thresher : Vehicle, IInteractive, IJointConnectee, ITimeHasChangedL
         if (m_EPM.IsPropelledNow())
         {
             TimeSpan ts = TimeController.Instance.DeltaTimeSpan;
-            float iTime_s = (float)ts.TotalSeconds;
+            float fTime_s = (float)ts.TotalSeconds;
 
             // Steps no longer than one batch count down m_fTimeToNextBatch and run at most one
             // batch per step.
-            if (iTime_s > m_fTimePerOneBatch)
+            if (fTime_s > m_fTimePerOneBatch)
             {
                 // Several batches are due when one game-time step is longer than a batch, rounded
                 // down: a 12 s step with 5 s batches runs 2 batches. The running countdown is not
                 // carried over here, and each batch resets it to the full batch time.
-                int iBatchCount = Mathf.FloorToInt(iTime_s / m_fTimePerOneBatch);
+                int iBatchCount = Mathf.FloorToInt(fTime_s / m_fTimePerOneBatch);
                 if (iBatchCount <= 0)
                 {
                     iBatchCount = 1;
@@ -393,7 +393,7 @@ public class Thresher : Vehicle, IInteractive, IJointConnectee, ITimeHasChangedL
             }
             else
             {
-                m_fTimeToNextBatch -= iTime_s;
+                m_fTimeToNextBatch -= fTime_s;
 
                 if (m_fTimeToNextBatch <= 0f)
                 {
