@@ -106,7 +106,7 @@ public class TakeOffState : BaseState
     {
         transform.LookAt(transform.position + _lookDir);
         Vector3 tmp = v;
-        tmp[1] += 70f;
+        tmp[1] += AIAnimal2_0.HighAboveGround;
         Vector3 returnV = tmp;
         returnV.x += _lookDir.x * _howFarFromOriginPointSky;
         returnV.z += _lookDir.z * _howFarFromOriginPointSky;
