@@ -80,8 +80,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		base.Awake();
 		m_RB = GetComponent<Rigidbody>();
 		m_EPM = GetComponent<EnginePropelledMachine>();
-		ParticleSystem[] componentsInChildren = m_tWorkingParticlesParent.GetComponentsInChildren<ParticleSystem>();
-		foreach (ParticleSystem item in componentsInChildren)
+		foreach (ParticleSystem item in m_tWorkingParticlesParent.GetComponentsInChildren<ParticleSystem>())
 		{
 			m_WorkingEmitters.Add(item);
 		}
@@ -265,8 +264,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		m_CurrentWWI = woodworkItem;
 		// The log's colliders are disabled and its body made kinematic so the zone does not detect
 		// it again and physics does not move it during the cut.
-		Collider[] componentsInChildren = woodworkItem.GetComponentsInChildren<Collider>();
-		foreach (Collider collider in componentsInChildren)
+		foreach (Collider collider in woodworkItem.GetComponentsInChildren<Collider>())
 		{
 			collider.enabled = false;
 		}
@@ -329,8 +327,7 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		if (m_CurrentWWI != null)
 		{
 			// Includes inactive colliders so everything disabled for the cut is turned back on.
-			Collider[] componentsInChildren = m_CurrentWWI.GetComponentsInChildren<Collider>(true);
-			foreach (Collider collider in componentsInChildren)
+			foreach (Collider collider in m_CurrentWWI.GetComponentsInChildren<Collider>(true))
 			{
 				collider.enabled = true;
 			}
@@ -459,10 +456,10 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 		// to the nearest placement point again.
 		if (m_iEPMID != 0)
 		{
-			Component saveObjectByID = SaveFileManager.Instance.GetSaveObjectByID(m_iEPMID);
-			if (saveObjectByID != null)
+			Component engineSaveObject = SaveFileManager.Instance.GetSaveObjectByID(m_iEPMID);
+			if (engineSaveObject != null)
 			{
-				EnginePortable enginePortable = saveObjectByID.gameObject.GetComponent<EnginePortable>();
+				EnginePortable enginePortable = engineSaveObject.gameObject.GetComponent<EnginePortable>();
 				if (enginePortable != null)
 				{
 					TryToConnectEngine(enginePortable);
@@ -483,18 +480,17 @@ public class TableSaw : Item, IInteractive, IZoneTarget, ISaveObject
 			TreeCutDown treeCutDown = (treeSaveObject != null) ? treeSaveObject.GetComponent<TreeCutDown>() : null;
 			if (treeCutDown != null)
 			{
-				WoodworkItem woodWorkItemByID = treeCutDown.GetWoodWorkItemByID(woodworkID);
-				if (woodWorkItemByID != null)
+				WoodworkItem woodworkItem = treeCutDown.GetWoodWorkItemByID(woodworkID);
+				if (woodworkItem != null)
 				{
-					m_CurrentWWI = woodWorkItemByID;
+					m_CurrentWWI = woodworkItem;
 					// Locks the restored log the same way StartCutting does; the saved progress
 					// then continues in Tick.
-					Collider[] componentsInChildren = woodWorkItemByID.GetComponentsInChildren<Collider>();
-					foreach (Collider collider in componentsInChildren)
+					foreach (Collider collider in woodworkItem.GetComponentsInChildren<Collider>())
 					{
 						collider.enabled = false;
 					}
-					woodWorkItemByID.GetComponent<Rigidbody>().isKinematic = true;
+					woodworkItem.GetComponent<Rigidbody>().isKinematic = true;
 				}
 				else
 				{
