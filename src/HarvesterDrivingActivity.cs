@@ -56,9 +56,8 @@ public class HarvesterDrivingActivity : Activity
 		m_Controls = SettingsControls.Instance;
 		GetComponent<Footsteps>().enabled = false;
 		_harvesterColls = m_Harvester.GetComponentsInChildren<Collider>();
-		Collider[] harvesterColls = _harvesterColls;
 		// The player's own collider would otherwise hit the harvester it sits in.
-		foreach (Collider ignored in harvesterColls)
+		foreach (Collider ignored in _harvesterColls)
 		{
 			Physics.IgnoreCollision(ignored, base.Collider);
 		}
