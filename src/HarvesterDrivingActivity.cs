@@ -41,7 +41,7 @@ public class HarvesterDrivingActivity : Activity
 	{
 		base.StartActivity(interaction);
 		// Preset is cast only if set, so it stays null when none is provided.
-		_activityPreset = ((ActivityPreset == null) ? null : ((HarvesterDrivingActivityPreset)(object)ActivityPreset));
+		_activityPreset = ((ActivityPreset == null) ? null : ((HarvesterDrivingActivityPreset)ActivityPreset));
 		m_Player = Player.Instance;
 		m_CS = ControllerSupport.Instance;
 		m_Harvester = interaction.InteractionTarget.GetComponent<Harvester>();
