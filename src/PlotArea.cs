@@ -40,18 +40,17 @@ public class PlotArea : MonoBehaviour
 		this.m_Collider = base.GetComponent<Collider>();
 		// The idle-farm price depends on size: 1000, 2000 or 3000. Any other value keeps the field
 		// default of 10000.
-		SizeOfFarm sizeOfFarm = _sizeOfFarm;
-		if (sizeOfFarm == SizeOfFarm.Small)
+		if (_sizeOfFarm == SizeOfFarm.Small)
 		{
 			_idleFarmPrice = 1000;
 			return;
 		}
-		if (sizeOfFarm == SizeOfFarm.Medium)
+		if (_sizeOfFarm == SizeOfFarm.Medium)
 		{
 			_idleFarmPrice = 2000;
 			return;
 		}
-		if (sizeOfFarm != SizeOfFarm.Big)
+		if (_sizeOfFarm != SizeOfFarm.Big)
 		{
 			return;
 		}
