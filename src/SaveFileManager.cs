@@ -157,9 +157,8 @@ public class SaveFileManager : MonoBehaviour
         // that order staying the same.
         NamesAndNumberOfMono.Clear();
         List<GameObject> WorldObjects = Utils.FindAllGameObjectsInScene();
-        foreach (var item in WorldObjects)
+        foreach (var go in WorldObjects)
         {
-            var go = item;
             if (SkipObjectInSaveFile(go))
             {
                 continue;
@@ -772,9 +771,8 @@ public class SaveFileManager : MonoBehaviour
         List<GameObject> WorldObjects = Utils.FindAllGameObjectsInScene();
 
         List<GameObject> objectsWithoutSkip = new List<GameObject>();
-        foreach (var item in WorldObjects)
+        foreach (var go in WorldObjects)
         {
-            var go = item;
             if (SkipObjectInSaveFile(go) == true)
             {
                 continue;
