@@ -187,9 +187,9 @@ public class RaceBicycle : Race
 
 	public override int OnGateTriggeredBy(RaceGate gate, Collider c)
 	{
-		int bIsDriver = base.OnGateTriggeredBy(gate, c);
+		int iDriverID = base.OnGateTriggeredBy(gate, c);
 
-		if (bIsDriver == 1)
+		if (iDriverID == 1)
 		{
 			// NPC driver has just passed this gate
 			if (m_iDriverGateIDs[1] + 1 < m_Gates.Length)
@@ -198,7 +198,7 @@ public class RaceBicycle : Race
 			}
 		}
 
-		return bIsDriver;
+		return iDriverID;
 	}
 
 

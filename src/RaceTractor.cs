@@ -203,11 +203,11 @@ public class RaceTractor : Race
 
     public override int OnGateTriggeredBy(RaceGate gate, Collider c)
     {
-        int lapCompleted = base.OnGateTriggeredBy(gate, c);
+        int iDriverID = base.OnGateTriggeredBy(gate, c);
 
         // Only the opponent's AI needs steering to its next gate. Past the last gate no target is
         // set.
-        if (lapCompleted == (int)DriverID.Opponent)
+        if (iDriverID == (int)DriverID.Opponent)
         {
             if (m_iDriverGateIDs[(int)DriverID.Opponent] + 1 < m_Gates.Length)
             {
@@ -215,7 +215,7 @@ public class RaceTractor : Race
             }
         }
 
-        return lapCompleted;
+        return iDriverID;
     }
 
     /// <summary>
