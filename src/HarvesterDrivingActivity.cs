@@ -41,7 +41,7 @@ public class HarvesterDrivingActivity : Activity
 	{
 		base.StartActivity(interaction);
 		// Preset is cast only if set, so it stays null when none is provided.
-		_activityPreset = ((ActivityPreset == null) ? null : ((HarvesterDrivingActivityPreset)(object)ActivityPreset));
+		_activityPreset = ((ActivityPreset == null) ? null : ((HarvesterDrivingActivityPreset)ActivityPreset));
 		m_Player = Player.Instance;
 		m_CS = ControllerSupport.Instance;
 		m_Harvester = interaction.InteractionTarget.GetComponent<Harvester>();
@@ -56,9 +56,8 @@ public class HarvesterDrivingActivity : Activity
 		m_Controls = SettingsControls.Instance;
 		GetComponent<Footsteps>().enabled = false;
 		_harvesterColls = m_Harvester.GetComponentsInChildren<Collider>();
-		Collider[] harvesterColls = _harvesterColls;
 		// The player's own collider would otherwise hit the harvester it sits in.
-		foreach (Collider ignored in harvesterColls)
+		foreach (Collider ignored in _harvesterColls)
 		{
 			Physics.IgnoreCollision(ignored, base.Collider);
 		}
