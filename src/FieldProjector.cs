@@ -169,9 +169,9 @@ public class FieldProjector : MonoBehaviour
 
         for (int i = 0; i < m_Points.Count; i++)
         {
-            var c = CropCell.ToIntX ( m_Points [ i ].x );
-            var x = CropCell.ToIntZ ( m_Points [ i ].z );
-			var cell = AddCellAtNoCheck( c, x, m_Points [ i ].y, m_iInitCellState );
+            var iCellX = CropCell.ToIntX ( m_Points [ i ].x );
+            var iCellZ = CropCell.ToIntZ ( m_Points [ i ].z );
+			var cell = AddCellAtNoCheck( iCellX, iCellZ, m_Points [ i ].y, m_iInitCellState );
 			if ( Utils.Chance ( m_iSowCropsChance ) )
 			{
 				cell.OnCropsSown ( v );
@@ -189,21 +189,21 @@ public class FieldProjector : MonoBehaviour
 
 			// These bounds give the cheap rejection test in GetCellAt, MayContainCell and
 			// DestroyCell before the linear scan.
-			if ( c < m_iMinCellX )
+			if ( iCellX < m_iMinCellX )
 			{
-				m_iMinCellX = c;
+				m_iMinCellX = iCellX;
 			}
-			if ( c > m_iMaxCellX )
+			if ( iCellX > m_iMaxCellX )
 			{
-				m_iMaxCellX = c;
+				m_iMaxCellX = iCellX;
 			}
-			if ( x < m_iMinCellZ )
+			if ( iCellZ < m_iMinCellZ )
 			{
-				m_iMinCellZ = x;
+				m_iMinCellZ = iCellZ;
 			}
-			if ( x > m_iMaxCellZ )
+			if ( iCellZ > m_iMaxCellZ )
 			{
-				m_iMaxCellZ = x;
+				m_iMaxCellZ = iCellZ;
 			}
 		}
 
