@@ -19,13 +19,13 @@ public class GUICredits : MonoBehaviour
     {
         if(m_CS.IsActive())
         {
-            float left = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_R_V);
-            float right = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_L_V);
-            float lp = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_DPad_V);
+            float rightStick = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_R_V);
+            float leftStick = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_L_V);
+            float dPad = m_CS.GetAxis(ControllerSupport.Axis.Gamepad_DPad_V);
 
             // Both sticks and the D-pad add up, clamped to -1..1 so pushing several at once
             // scrolls no faster.
-            m_fScrollSpeed = Mathf.Clamp(left + right + lp, -1f, 1f);
+            m_fScrollSpeed = Mathf.Clamp(rightStick + leftStick + dPad, -1f, 1f);
 
             // Applied per frame without deltaTime, so scroll speed follows the frame rate.
             m_BackersList.verticalNormalizedPosition += m_fScrollSpeed * m_fScrollSpeedMul;
