@@ -576,9 +576,9 @@ public class GUIKitchen : GUIWindow, IControllerNavigationWindow
 		{
 			if((recipes[i].CraftingStationType == CraftingStation.Type.Kitchen))
 			{
-				GameObject udr = Instantiate(m_RecipeButtonPrefab);
-				udr.name = "Recipe" + iChildID;
-				udr.transform.SetParent(m_rtRecipeListContent, false);
+				GameObject recipeButton = Instantiate(m_RecipeButtonPrefab);
+				recipeButton.name = "Recipe" + iChildID;
+				recipeButton.transform.SetParent(m_rtRecipeListContent, false);
 				iChildID++;
 			}
 		}
