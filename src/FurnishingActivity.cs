@@ -250,8 +250,7 @@ public class FurnishingActivity : Activity
 		m_GhostRenderers = m_ObjectGhost.GetComponentsInChildren<Renderer>();
 		Vector3 vMin = default(Vector3);
 		Vector3 vMax = default(Vector3);
-		Renderer[] ghostRenderers = m_GhostRenderers;
-		foreach (Renderer ghostRenderer in ghostRenderers)
+		foreach (Renderer ghostRenderer in m_GhostRenderers)
 		{
 			ghostRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 		}
@@ -283,10 +282,9 @@ public class FurnishingActivity : Activity
 		m_Ray.direction = CameraController.Instance.transform.forward;
 		m_Hits = Physics.RaycastAll(m_Ray, m_fMaxPutDistance, Utils.ms_iLayerMask_Putdown, QueryTriggerInteraction.Ignore);
 		m_HitList.Clear();
-		RaycastHit[] hits = m_Hits;
-		for (int i = 0; i < hits.Length; i++)
+		for (int i = 0; i < m_Hits.Length; i++)
 		{
-			RaycastHit hit = hits[i];
+			RaycastHit hit = m_Hits[i];
 			// Colliders tagged IgnoreOutline are dropped so the ray lands on what is behind them.
 			if (hit.collider.tag != "IgnoreOutline")
 			{
@@ -435,8 +433,7 @@ public class FurnishingActivity : Activity
 		// Materials are only swapped when the OK/error state changes, not every frame.
 		if (m_bCanPutDown != bGoodPlacement)
 		{
-			Renderer[] ghostRenderers = m_GhostRenderers;
-			foreach (Renderer renderer in ghostRenderers)
+			foreach (Renderer renderer in m_GhostRenderers)
 			{
 				Material[] sharedMaterials = renderer.sharedMaterials;
 				for (int j = 0; j < sharedMaterials.Length; j++)
