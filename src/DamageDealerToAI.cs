@@ -50,17 +50,17 @@ public class DamageDealerToAI {
                     Debug.Log("Item Holder NULL");
                 // With the default 360 every hit passes, because Vector3.Angle never exceeds 180.
                 bool inFrontOfX = Vector3.Angle(relativePosition.normalized, source.forward) < _reqAngle;//Check if hit is in front of object
-                AINPC dinoAI = col.GetComponent<AINPC>();
+                AINPC npc = col.GetComponent<AINPC>();
                 BodyPartAnimal bodyPart = col.GetComponent<BodyPartAnimal>();
 
                 // Once one target is hit the rest are skipped, so a single swing damages one
                 // target.
                 if (!didHitAino && inFrontOfX)
                 {
-                    if (dinoAI)
+                    if (npc)
                     {
                         didHitAino = true;
-                        dinoAI.GetHealth.DealDamage(_damage, _dmgMode, byPlayer);
+                        npc.GetHealth.DealDamage(_damage, _dmgMode, byPlayer);
                         didHitAlive = true;
                         ScaryPoint.SpawnScaryPoint(Player.Instance.transform.position, 2.0f, 10, ScaryPoint.SourceType.PLAYER);
                     }
