@@ -29,7 +29,7 @@ public class EmergencyGoToSky : BaseState
         float tempX = UnityEngine.Random.Range(-areaRand, areaRand);
         float tempZ = UnityEngine.Random.Range(-areaRand, areaRand);
         Vector3 newPos = transform.position + new Vector3(tempX, 0, tempZ);
-        newPos.y += _heightMap.GetHeightForPos(new Vector2(newPos.x, newPos.z)) + 70;
+        newPos.y += _heightMap.GetHeightForPos(new Vector2(newPos.x, newPos.z)) + AIAnimal2_0.HighAboveGround;
 
         _aiCrow.FirstPositionInTheSky = newPos;
         _aiCrow.ResetTimerFly();

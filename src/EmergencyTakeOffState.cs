@@ -67,7 +67,7 @@ public class EmergencyTakeOffState : BaseState
         Vector3 newPosInTheSky = transform.position;
         // Target height is 70 above the terrain at the start point, 100 units out horizontally
         // along the chosen direction.
-        newPosInTheSky.y = _heightMap.GetHeightForPos(new Vector2(tempPos.x, tempPos.z)) + 70;
+        newPosInTheSky.y = _heightMap.GetHeightForPos(new Vector2(tempPos.x, tempPos.z)) + AIAnimal2_0.HighAboveGround;
         newPosInTheSky.x += (dir.x * 100f);
         newPosInTheSky.z += (dir.z * 100f);
         _aiCrow.FirstPositionInTheSky = newPosInTheSky;
