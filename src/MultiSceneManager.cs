@@ -180,7 +180,8 @@ public class MultiSceneManager : MonoBehaviour
             }
         }
 
-        // If an area is still busy, AllDone is left for OnAreaLoaded to fire when it finishes.
+        // If an area is still busy, AllDone is left for OnAreaLoaded or OnAreaUnloaded to fire when it
+        // finishes.
         if (!active)
         {
             Debug.Log("MultiScene: delayed was loaded, no active areas, calling AllDone event.");
@@ -236,6 +237,11 @@ public class MultiSceneManager : MonoBehaviour
     public void OnAreaUnloaded(MultiSceneArea area)
     {
         OnAreaUnloadedEvent?.Invoke();
+
+        if (m_iMode == Mode.Done)
+        {
+            OnAllLoadingDoneEvent?.Invoke();
+        }
     }
 
     public void SetHoldForLoading(bool bHold)

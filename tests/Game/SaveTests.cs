@@ -109,6 +109,34 @@ public class SaveTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A load begun while a streamed area is still unloading (the player has gone far from it) waits
+	// for the unload and then goes on.
+	[Fact]
+	public void ALoadGoesOnOnceAnUnloadingAreaIsGone()
+	{
+		GameScene.Open();
+		BuildSavePart();
+		var streamer = GameScene.Asleep("AreaStreamer");
+		SceneData.Set(streamer.AddComponent<MultiSceneManager>(), "m_sSceneNames", new string[0]);
+		var area = GameScene.Child(streamer, "ForestArea").AddComponent<MultiSceneArea>();
+		SceneData.Set(area, "m_sSceneName", "Forest");
+		SceneData.Set(area, "m_ObjectsToNotify", new GameObject[0]);
+		SceneData.Set(area, "m_FarObjects", new GameObject[0]);
+		streamer.SetActive(true);
+		GameScene.Frames(300); // the area by the camera loads and the streamer's start sequence ends
+		Assert.Equal(MultiSceneArea.State.Loaded, area.GetState);
+
+		CameraController.Instance.transform.position = new Vector3(1000f, 0f, 0f);
+		string name = SaveFileManager.Instance.SaveGame();
+		area.Check(CameraController.Instance.transform.position); // the streamer's next poll
+		SaveFileManager.Instance.LoadSaveFile(name);
+		for (int i = 0; i < 1000 && SaveFileManager.IsLoading; i++)
+			Engine.Run(1);
+
+		Assert.False(SaveFileManager.IsLoading);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// The world items grid on a first start with no grid file: the cells are read from the terrain
 	// (none is hit here, so each gets the NULL biom) and the grid file is written; the save button
 	// builds the same grid again.
