@@ -287,8 +287,6 @@ public class Inventory : MonoBehaviour
             if (oldEquippedItem == item)
                 return;
 
-            item.OnEquipped();
-
             // The previous item goes back into the backpack before its holder and behaviour are
             // torn down.
             AddItemToInventory(oldEquippedItem, 1);

@@ -48,4 +48,30 @@ public class InventoryTests
 		Assert.Equal(Item.ItemState.DROPPED, dropped.CurrentItemState);
 		Assert.Equal(DynamicsHolder.Instance.transform, dropped.transform.parent);
 	}
+
+	// Taking a second tool in hand tells the new tool's users once, and the first goes back to the
+	// backpack.
+	[Fact]
+	public void EquippingOverAnotherToolTellsItsUsersOnce()
+	{
+		GameScene.Open();
+		var axe = GameScene.Kind("Axe", d => SceneData.Set(d, "_isStackable", false));
+		GameScene.Inventory.Equip(axe);
+		var saw = GameScene.NewItem(GameScene.Kind("Saw", d => SceneData.Set(d, "_isStackable", false)));
+		var user = new ItemUser();
+		saw.AddPotentialUser(user);
+
+		GameScene.Inventory.Equip(saw);
+		Assert.Equal(1, user.Equipped);
+		Assert.Equal(saw, GameScene.Inventory.EquippedItem);
+		Assert.Equal(1, GameScene.Backpack.GetNumberOfItems(axe));
+	}
+
+	class ItemUser : IItemUser
+	{
+		public int Equipped;
+		public void OnItemStored(Item item) { }
+		public void OnItemEquipped(Item item) { Equipped++; }
+		public void OnItemDestroyed(Item item) { }
+	}
 }
