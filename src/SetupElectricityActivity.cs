@@ -90,13 +90,13 @@ public class SetupElectricityActivity : Activity
             ElectrycitySetupObject hitObject = hitCollider.GetComponent<ElectrycitySetupObject>();
             // An existing Outline is reused. One is added only when the target changes and none
             // exists.
-            _outline = hitObject.GetComponent<Outline>();
             
             if(hitObject != _outlinedEle)
             {
                 ClearEle();
 
                 _outlinedEle = hitObject;
+                _outline = hitObject.GetComponent<Outline>();
             
                 if(!_outline)
                 {
