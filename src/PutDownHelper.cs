@@ -260,7 +260,7 @@ public class PutDownHelper
     {
         // Same setup as the Prepare methods, but with an explicit source window and slot mode
         // instead of the grabber's current ones.
-        if (iCount > 1)
+        if (iCount > 1 && _item.ItemData.ItemStackPrefab != null)
         {
             ItemToPutDown = _item;
             ItemStackToPutDown = _item.ItemData.ItemStackPrefab;

@@ -49,6 +49,25 @@ public class InventoryTests
 		Assert.Equal(DynamicsHolder.Instance.transform, dropped.transform.parent);
 	}
 
+	// Putting down several nails at once from the backpack window, with no stack to hold them,
+	// puts down one and keeps the rest.
+	[Fact]
+	public void ForcedPutDownWithoutAStackPutsDownOne()
+	{
+		GameScene.Open();
+		HuntingTests.Hud();
+		GameScene.Inactive<MoralitySystem>("MoralitySystem");
+		var nail = GameScene.Kind("Nail");
+		GameScene.Inventory.AddItemsToInventory(nail, 3);
+		var window = GUIManager.Instance.Inventory;
+		window.Initialize();
+		var helper = GUIItemGrabber.Instance.GetPutDownHelper;
+
+		helper.ForcePuttingDownActivity(GameScene.Backpack.GetItemByData(nail), 3, window, GameScene.Asleep<GUIItemSlot>());
+		helper.PutDown(new GameObject("Spot").transform, null, 1, Vector3.zero, Vector3.zero);
+		Assert.Equal(2, GameScene.Backpack.GetNumberOfItems(nail));
+	}
+
 	// Taking a second tool in hand tells the new tool's users once, and the first goes back to the
 	// backpack.
 	[Fact]
