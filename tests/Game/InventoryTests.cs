@@ -48,4 +48,49 @@ public class InventoryTests
 		Assert.Equal(Item.ItemState.DROPPED, dropped.CurrentItemState);
 		Assert.Equal(DynamicsHolder.Instance.transform, dropped.transform.parent);
 	}
+
+	// Putting down several nails at once from the backpack window, with no stack to hold them,
+	// puts down one and keeps the rest.
+	[Fact]
+	public void ForcedPutDownWithoutAStackPutsDownOne()
+	{
+		GameScene.Open();
+		HuntingTests.Hud();
+		GameScene.Inactive<MoralitySystem>("MoralitySystem");
+		var nail = GameScene.Kind("Nail");
+		GameScene.Inventory.AddItemsToInventory(nail, 3);
+		var window = GUIManager.Instance.Inventory;
+		window.Initialize();
+		var helper = GUIItemGrabber.Instance.GetPutDownHelper;
+
+		helper.ForcePuttingDownActivity(GameScene.Backpack.GetItemByData(nail), 3, window, GameScene.Asleep<GUIItemSlot>());
+		helper.PutDown(new GameObject("Spot").transform, null, 1, Vector3.zero, Vector3.zero);
+		Assert.Equal(2, GameScene.Backpack.GetNumberOfItems(nail));
+	}
+
+	// Taking a second tool in hand tells the new tool's users once, and the first goes back to the
+	// backpack.
+	[Fact]
+	public void EquippingOverAnotherToolTellsItsUsersOnce()
+	{
+		GameScene.Open();
+		var axe = GameScene.Kind("Axe", d => SceneData.Set(d, "_isStackable", false));
+		GameScene.Inventory.Equip(axe);
+		var saw = GameScene.NewItem(GameScene.Kind("Saw", d => SceneData.Set(d, "_isStackable", false)));
+		var user = new ItemUser();
+		saw.AddPotentialUser(user);
+
+		GameScene.Inventory.Equip(saw);
+		Assert.Equal(1, user.Equipped);
+		Assert.Equal(saw, GameScene.Inventory.EquippedItem);
+		Assert.Equal(1, GameScene.Backpack.GetNumberOfItems(axe));
+	}
+
+	class ItemUser : IItemUser
+	{
+		public int Equipped;
+		public void OnItemStored(Item item) { }
+		public void OnItemEquipped(Item item) { Equipped++; }
+		public void OnItemDestroyed(Item item) { }
+	}
 }
