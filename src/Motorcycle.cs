@@ -66,7 +66,7 @@ public class Motorcycle : MonoBehaviour, IInteractive, IJointConnector, ISaveObj
     private float m_fBrakes;
     private float m_fSteering;
     private int m_iGear = 1;
-    private float[] m_fTransmissions = new float[] { 4.4433686E-36f, 9.1453E-41f, 1E-45f, 0.0f };
+    private float[] m_fTransmissions = new float[] { -1.0f, 1.0f, 0.5f, 0.25f };
 
     private float m_fNormRPM;
     private float m_fFuel;

@@ -84,6 +84,46 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A fuelled motorcycle ridden at full throttle in first gear drives its wheels.
+	[Fact]
+	public void MotorcycleWithFuelDrivesItsWheelsAtThrottle()
+	{
+		GameScene.Open();
+		Machines.Driving();
+		ItemData fuel = GameScene.Kind("Fuel");
+		var go = GameScene.Asleep("Motorcycle");
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<SubmersionChecker>();
+		Machines.Wire(go.AddComponent<AudioTires>());
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var bike = go.AddComponent<Motorcycle>();
+		var audio = GameScene.Child(go, "Audio");
+		GameScene.Child(audio, "EngineAudio").AddComponent<AudioSource>();
+		GameScene.Child(audio, "TurboAudio").AddComponent<AudioSource>();
+		SceneData.Set(bike, "m_MainAudio", audio);
+		SceneData.Set(bike, "m_FuelItemData", fuel);
+		SceneData.Set(bike, "m_acSteeringVelocityCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+		Item trunk = GameScene.NewItem(GameScene.Kind("Trunk", d => SceneData.Set(d, "_isContainter", true)));
+		trunk.transform.SetParent(go.transform);
+		SceneData.Set(bike, "m_Trunk", trunk);
+		Machines.Wire(bike);
+		go.SetActive(true);
+		GameScene.Frames(2);
+
+		GameScene.Backpack.AddItemsFromData(fuel, 3);
+		bike.AddFuelFromPlayer();
+		bike.SetActive(true);
+		bike.SetControls(0f, 1f, 0f);
+		GameScene.Frames(60);
+		Assert.Equal(1, bike.GetGear());
+		var wheel = (WheelCollider)SceneData.Get(bike, "m_WheelColliderRear");
+		Assert.True(wheel.motorTorque > 1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// Five potatoes loaded on a cart (four on its stack's places, one over them) sell for five at a
 	// shop.
 	[Fact]
