@@ -12,7 +12,7 @@ public class StoveFireplate : MonoBehaviour
     private float m_fTargetAnimBlend;
     private float m_fAnimBlend;
 
-    private static float[] ms_fEffMuls = new float[] { 0f, 0f, 5.785636e-39f, 0f, 3.67342e-40f };
+    private static float[] ms_fEffMuls = new float[] { 0.5f, 1f, 1.5f, 2f, 2.5f };
 
     private int m_iCurrentRadius;
 

@@ -67,6 +67,36 @@ public class CookingTests
 		Assert.Single(DynamicsHolder.Instance.GetComponentsInChildren<Item>(), i => i.ItemData == rotten);
 	}
 
+	// A soup of a quarter hour put on the burning stove with its fireplate opened one ring is done
+	// in that time.
+	[Fact]
+	public void SoupOnTheStoveIsDoneInItsCookingTime()
+	{
+		GameScene.Open();
+		var soup = SceneData.CreateAsset<CookingRecipe>("Soup", r =>
+		{
+			SceneData.Set(r, "m_fFabricationTime", 0.25f);
+			SceneData.Set(r, "m_RequiredIngredients", new Ingredient[0]);
+			SceneData.Set(r, "m_RequiredMultiIngredients", new MultiIngredient[0]);
+		});
+		Scene.Open();
+		SceneData.Set(Kitchen.Instance, "m_SmallPots", new[] { SceneData.CreatePrefab("SmallPot") });
+		SceneData.Set(Kitchen.Instance, "m_CookingFX", new[] { SceneData.CreatePrefab("Steam"), SceneData.CreatePrefab("Smoke") });
+		SceneData.Set(Kitchen.Instance, "m_CookingAudioClips", new[] { new AudioClip { name = "Boil" } });
+		var kitchen = Scene.Station<KitchenExternal>("KitchenExternal", hotSlots: 1);
+		GameScene.Frames(1);
+
+		kitchen.GetStove().OnStarted();
+		kitchen.GetStove().AddFuel(10f);
+		kitchen.ChangeFireplateRadius(1, 1);
+		kitchen.StartCooking(0, soup);
+		GameScene.Time.SetTimePassMode(TimePassMode.Normal);
+		GameScene.Frames(60 * 20);
+		CraftingSlot slot = ((CraftingSlot[])SceneData.Get(kitchen, "m_Slots"))[0];
+		Assert.True(slot.IsDone());
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// What cooking and the wipe go through beyond the common scene: the house kitchen that holds
 	// the recipes, the inventory and kitchen windows, the container, feeder and news windows the
 	// wipe closes or posts to, the vehicles the wipe asks, and a gamepad in use.
@@ -151,8 +181,9 @@ public class CookingTests
 			SceneData.Set(gui, "_guiTwitter", news);
 		}
 
-		// A cooking station as the scene holds it: its stove, cold slot, chimney smoke and slot light.
-		public static T Station<T>(string name) where T : CraftingStation
+		// A cooking station as the scene holds it: its stove, cold slot, chimney smoke and slot light,
+		// and its hot slots, each with a fireplate of four rings.
+		public static T Station<T>(string name, int hotSlots = 0) where T : CraftingStation
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
@@ -163,7 +194,19 @@ public class CookingTests
 			GameScene.UIChild(go, "StoveSlotsLight").AddComponent<Light>();
 			SceneData.Set(go.AddComponent<Stove>(), "m_FireLight", GameScene.UIChild(go, "FireLight").AddComponent<Light>());
 			var station = go.AddComponent<T>();
-			SceneData.Set(station, "m_Slots", new CraftingSlot[0]);
+			var slots = new CraftingSlot[hotSlots];
+			for (int i = 0; i < hotSlots; i++)
+			{
+				var hot = GameScene.UIChild(go, "HotSlot" + i);
+				hot.AddComponent<AudioSource>();
+				slots[i] = hot.AddComponent<CraftingSlot>();
+				GameScene.UIChild(hot, "RingsAnimation").AddComponent<Animator>();
+				var rings = new GameObject[4];
+				for (int r = 0; r < rings.Length; r++)
+					rings[r] = GameScene.UIChild(hot, "Ring" + r);
+				SceneData.Set(hot.AddComponent<StoveFireplate>(), "m_Rings", rings);
+			}
+			SceneData.Set(station, "m_Slots", slots);
 			go.SetActive(true);
 			return station;
 		}
