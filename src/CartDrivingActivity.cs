@@ -28,7 +28,7 @@ public class CartDrivingActivity : Activity
     /// Indexed by m_iSpeedID for forward steps 1 to 4. Reverse never reads it, so index -1 is never
     /// used.
     /// </summary>
-    private float[] m_fSteeringMuls = { 0.0f, 0.0f, 0.0f, 6.244814e-39f, 9.1835e-41f };
+    private float[] m_fSteeringMuls = { 0.0f, 2.0f, 1.6f, 1.2f, 0.8f };
 
     private bool m_bAccident;
     private CameraProfile m_FallCameraProfile;

@@ -189,6 +189,41 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A horse hitched to a cart (its own AI, which the hitch turns off, left asleep), driven forward
+	// at the first step with the strafe-right key held: the horse is sent to the right of straight
+	// ahead.
+	[Fact]
+	public void CartDrivenForwardTurnsWhenSteered()
+	{
+		GameScene.Open();
+		var (cart, _, _, _, _) = CartAtShop(GameScene.Kind("Potato"), new Ingredient[0]);
+		Machines.Driving();
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var horse = GameScene.Asleep("Horse");
+		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
+		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
+		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
+		var collar = GameScene.Child(horse, "HorseCollar");
+		GameScene.Child(collar, "Connection_L");
+		GameScene.Child(collar, "Connection_R");
+		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
+			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
+				GameScene.Child(((Transform)SceneData.Get(cart, side)).gameObject, point);
+		foreach (string curve in new[] { "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight" })
+			SceneData.Set(cart, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		cart.SetupHorse(ai);
+
+		GameScene.Player.OnInteraction(new Interaction("Use", typeof(CartDrivingActivity), cart.gameObject));
+		ControllerSupport.Instance.OnUpActionEvent();
+		Input.PressKey(KeyCode.D);
+		GameScene.Frames(60);
+		Assert.True(animal.MoveDirection.x > 0.1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A cart with a stack of four places for the given kind, a shop with that stock, and the windows
 	// that selling from the cart opens.
 	static (Cart, DynamicItemStack, Shop, GUIShop, GUICart) CartAtShop(ItemData kind, Ingredient[] stock)
