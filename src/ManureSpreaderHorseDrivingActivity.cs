@@ -13,7 +13,7 @@ public class ManureSpreaderHorseDrivingActivity : Activity
 	/// Indexed by m_iSpeedID and read only for the forward speeds 1 to 4, so index 0 is never used.
 	/// The array must keep five entries or speed 4 goes out of range.
 	/// </summary>
-	float[] m_fSteeringMuls = new float[]{ 0f, 0f, 0f, 6.244814e-39f, 9.1835e-41f}; // from 1, to 4
+	float[] m_fSteeringMuls = new float[]{ 0f, 2f, 1.6f, 1.2f, 0.8f}; // from 1, to 4
 
 	#endregion
 
