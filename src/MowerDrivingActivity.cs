@@ -34,7 +34,7 @@ public class MowerDrivingActivity : Activity
 	/// Indexed by m_iSpeedID when it is greater than zero, so the array needs at least five entries
 	/// to cover steps 1..4.
 	/// </summary>
-	private float[] m_fSteeringMuls = new float[5] { 0f, 0f, 0f, 6.244814E-39f, 9.1835E-41f };
+	private float[] m_fSteeringMuls = new float[5] { 0f, 2f, 1.6f, 1.2f, 0.8f };
 
 	private bool m_bConnected;
 
