@@ -27,7 +27,7 @@ public class RaceAIHorseCart : RaceAI
     private float m_fAlong;
     private float _steerLeftToRight;
 
-    private float[] m_fSteeringMuls = new float[] { 0f, 0f, 0f, 6.244814e-39f, 9.1835e-41f };
+    private float[] m_fSteeringMuls = new float[] { 0f, 2f, 1.6f, 1.2f, 0.8f };
 
     private Vector3 m_vPreviousVelocity = Vector3.zero;
     private Vector3 m_vVelocityDiff = Vector3.zero;
