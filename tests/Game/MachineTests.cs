@@ -84,6 +84,46 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A fuelled motorcycle ridden at full throttle in first gear drives its wheels.
+	[Fact]
+	public void MotorcycleWithFuelDrivesItsWheelsAtThrottle()
+	{
+		GameScene.Open();
+		Machines.Driving();
+		ItemData fuel = GameScene.Kind("Fuel");
+		var go = GameScene.Asleep("Motorcycle");
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<SubmersionChecker>();
+		Machines.Wire(go.AddComponent<AudioTires>());
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var bike = go.AddComponent<Motorcycle>();
+		var audio = GameScene.Child(go, "Audio");
+		GameScene.Child(audio, "EngineAudio").AddComponent<AudioSource>();
+		GameScene.Child(audio, "TurboAudio").AddComponent<AudioSource>();
+		SceneData.Set(bike, "m_MainAudio", audio);
+		SceneData.Set(bike, "m_FuelItemData", fuel);
+		SceneData.Set(bike, "m_acSteeringVelocityCurve", new AnimationCurve(new Keyframe(0f, 1f)));
+		Item trunk = GameScene.NewItem(GameScene.Kind("Trunk", d => SceneData.Set(d, "_isContainter", true)));
+		trunk.transform.SetParent(go.transform);
+		SceneData.Set(bike, "m_Trunk", trunk);
+		Machines.Wire(bike);
+		go.SetActive(true);
+		GameScene.Frames(2);
+
+		GameScene.Backpack.AddItemsFromData(fuel, 3);
+		bike.AddFuelFromPlayer();
+		bike.SetActive(true);
+		bike.SetControls(0f, 1f, 0f);
+		GameScene.Frames(60);
+		Assert.Equal(1, bike.GetGear());
+		var wheel = (WheelCollider)SceneData.Get(bike, "m_WheelColliderRear");
+		Assert.True(wheel.motorTorque > 1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// Five potatoes loaded on a cart (four on its stack's places, one over them) sell for five at a
 	// shop.
 	[Fact]
@@ -146,6 +186,41 @@ public class MachineTests
 		Assert.Equal(4, shopWindow.ItemContainer.GetNumberOfItems(potato));
 		Assert.Equal(0, shopWindow.ItemContainer.GetNumberOfItems(carrot));
 		Assert.Equal(1, cart.GetAllCarriedItemDatas()[carrot]);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A horse hitched to a cart (its own AI, which the hitch turns off, left asleep), driven forward
+	// at the first step with the strafe-right key held: the horse is sent to the right of straight
+	// ahead.
+	[Fact]
+	public void CartDrivenForwardTurnsWhenSteered()
+	{
+		GameScene.Open();
+		var (cart, _, _, _, _) = CartAtShop(GameScene.Kind("Potato"), new Ingredient[0]);
+		Machines.Driving();
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var horse = GameScene.Asleep("Horse");
+		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
+		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
+		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
+		var collar = GameScene.Child(horse, "HorseCollar");
+		GameScene.Child(collar, "Connection_L");
+		GameScene.Child(collar, "Connection_R");
+		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
+			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
+				GameScene.Child(((Transform)SceneData.Get(cart, side)).gameObject, point);
+		foreach (string curve in new[] { "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight" })
+			SceneData.Set(cart, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		cart.SetupHorse(ai);
+
+		GameScene.Player.OnInteraction(new Interaction("Use", typeof(CartDrivingActivity), cart.gameObject));
+		ControllerSupport.Instance.OnUpActionEvent();
+		Input.PressKey(KeyCode.D);
+		GameScene.Frames(60);
+		Assert.True(animal.MoveDirection.x > 0.1f);
 		Assert.Empty(Engine.Exceptions);
 	}
 
