@@ -73,8 +73,9 @@ public class Bag : Item
     
     
     /// <summary>
-    /// Uses up one of this item from the inventory when aimed at an object that has an
-    /// AnimalFoodContainer. With no food set, it logs an error and does nothing.
+    /// Uses up one of this item from the inventory and puts one of its food into the
+    /// AnimalFoodContainer aimed at, when one of its containers can take it. With no food set, it
+    /// logs an error and does nothing.
     /// </summary>
     public override void Use()
     {
@@ -92,7 +93,13 @@ public class Bag : Item
             {
                 Debug.Log("Filling");
                 _animalFoodContainerHandler = CameraController.Instance.AimedAt.GetComponent<AnimalFoodContainer>();
-                Player.Instance.Inventory.OnItemUsedUp(this.ItemData,1f);
+                // As with thrown food: onto a container already holding this food, else into an empty one.
+                ItemContainer target = _animalFoodContainerHandler.ItemContainers.Find(c => c.GetNumberOfItems(AnimalFood) > 0) ?? _animalFoodContainerHandler.ItemContainers.Find(c => c.IsEmpty());
+                if (target != null)
+                {
+                    target.AddItemsFromData(AnimalFood, 1);
+                    Player.Instance.Inventory.OnItemUsedUp(this.ItemData,1f);
+                }
             }
            
         }

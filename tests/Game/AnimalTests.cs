@@ -99,6 +99,35 @@ public class AnimalTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A bag of grain used on the feeder it is aimed at is used up into the feeder: one grain in it.
+	[Fact]
+	public void BagUsedOnAFeederFillsIt()
+	{
+		GameScene.Open();
+		HuntingTests.Hud();
+		ItemData grain = GameScene.Kind("Grain");
+		GameObject hen = Animal<AIChickenV2>("Hen", AIBasic.Sex.Female, grain);
+		Farm(hen);
+		var feeder = Feeder(hen);
+		var prefab = SceneData.CreatePrefab("GrainBag");
+		var bag = prefab.AddComponent<Bag>();
+		SceneData.Set(bag, "_animalFood", grain);
+		SceneData.Set(bag, "_debugText", new GameObject("DebugText"));
+		SceneData.Set(bag, "_nameOfContent", new GameObject("Content").AddComponent<UnityEngine.UI.Text>());
+		ItemData kind = GameScene.Kind("GrainBag", d => SceneData.Set(d, "_itemPrefab", bag));
+		SceneData.Set(bag, "_itemData", kind);
+		Engine.Run(5);
+
+		GameScene.Backpack.AddItemsFromData(kind, 2);
+		var held = GameScene.Inventory.Equip(kind);
+		SceneData.Set(CameraController.Instance, "AimedAt", feeder.gameObject);
+		GameScene.Frames(2);
+		held.Use();
+		Assert.Equal(1, GameScene.Backpack.GetNumberOfItems(kind));
+		Assert.Equal(1, feeder.ItemContainers[0].GetNumberOfItems(grain));
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// Saved at night and loaded, the manager keeps the saved night until the clock has run on; once
 	// the player has slept through to the morning it is day again.
 	[Fact]
