@@ -207,7 +207,6 @@ public class Boat : MonoBehaviour, ISaveObject, IInteractive
     public (SailBoatActivity.Direction, bool) CheckDirections()
     {
         Ray ray = new Ray(_placesRaycastCheckingWater[_raycastIterator].position, Vector3.down);
-        _raycastIterator++;
 
         bool bWater = false;
 
@@ -219,8 +218,8 @@ public class Boat : MonoBehaviour, ISaveObject, IInteractive
 
         SailBoatActivity.Direction dir = SailBoatActivity.Direction.North;
 
-        // The index is already incremented here, so point 0 maps to NorthEast, point 1 to
-        // SouthWest, point 2 to SouthEast, and the last point of four maps to North.
+        // Point 0 maps to NorthWest, point 1 to NorthEast, point 2 to SouthWest and point 3 to
+        // SouthEast.
         switch (_raycastIterator)
         {
             case 0:
@@ -237,6 +236,7 @@ public class Boat : MonoBehaviour, ISaveObject, IInteractive
                 break;
         }
 
+        _raycastIterator++;
         if (_raycastIterator >= _placesRaycastCheckingWater.Length)
         {
             _raycastIterator = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -81,6 +82,35 @@ public class MachineTests
 		GameScene.Frames(2);
 		Assert.False(tractor.HasFuel());
 		Assert.Equal(0.00001f, wheel.motorTorque);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// On the river, the boat probes its four water-check points in turn, each by its own direction:
+	// north-west, north-east, south-west, south-east.
+	[Fact]
+	public void BoatNamesEachWaterCheckPointByItsDirection()
+	{
+		GameScene.Open();
+		new GameObject("River Polygon").AddComponent<BoxCollider>();
+		var go = GameScene.Asleep("Boat");
+		var boat = go.AddComponent<Boat>();
+		SceneData.Set(boat, "_rigidbody", go.AddComponent<Rigidbody>());
+		Machines.Wire(boat);
+		foreach (string side in new[] { "_paddleLeft", "_paddleRight" })
+			SceneData.Set(boat, side, GameScene.Child(go, side).AddComponent<Paddle>());
+		foreach (string side in new[] { "_left", "_right" })
+			GameScene.Child(((Component)SceneData.Get(boat, side)).gameObject, "Paddle");
+		var quest = GameScene.Child(go, "Quest").AddComponent<QuestRelatedObject>();
+		Machines.Wire(quest);
+		SceneData.Set(boat, "_questRelatedObject", quest);
+		SceneData.Set(boat, "_upDownCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(boat, "_rotationCurve", new AnimationCurve(new Keyframe(0f, 0f)));
+		SceneData.Set(boat, "_placesRaycastCheckingWater", new[] { "NW", "NE", "SW", "SE" }.Select(p => GameScene.Child(go, p).transform).ToArray());
+		go.SetActive(true);
+		GameScene.Frames(3 * 60);
+
+		var probed = Enumerable.Range(0, 5).Select(i => boat.CheckDirections().Item1);
+		Assert.Equal(new[] { SailBoatActivity.Direction.NorthWest, SailBoatActivity.Direction.NorthEast, SailBoatActivity.Direction.SouthWest, SailBoatActivity.Direction.SouthEast, SailBoatActivity.Direction.NorthWest }, probed);
 		Assert.Empty(Engine.Exceptions);
 	}
 
