@@ -514,7 +514,7 @@ public class ContractManager : MonoBehaviour, ISaveManager
 					{
 						break;
 					}
-					int itemsCount = dynamicStack.GetItemsCount();
+					int itemsCount = dynamicStack.GetNumberOfItems(demand.Item1);
 					if (itemsCount >= remaining)
 					{
 						dynamicStacksToRemove.Add((demand.Item1, remaining, dynamicStack));
