@@ -978,6 +978,7 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
 
             TractorDrivingActivity da = m_Player.GetComponent<TractorDrivingActivity>();
             MotorcycleDrivingActivity mda = m_Player.GetComponent<MotorcycleDrivingActivity>();
+            HarvesterDrivingActivity hda = m_Player.GetComponent<HarvesterDrivingActivity>();
             if (da != null)
             {
                 float fFuelNeeded = m_fTractorFuelUsage * m_fFastTravelDistance;
@@ -987,6 +988,11 @@ public class GUIMap : GUIWindow, ITimeHasChangedListener, ISaveManager, IPointer
             {
                 float fFuelNeeded = m_fMotorFuelUsage * m_fFastTravelDistance;
                 return mda.Motor.GetFuel() >= fFuelNeeded;
+            }
+            else if (hda != null)
+            {
+                float fFuelNeeded = m_fHarvesterFuelUsage * m_fFastTravelDistance;
+                return hda.Harvester.GetFuel() >= fFuelNeeded;
             }
 
             return true;

@@ -81,6 +81,46 @@ public class MapTests
 		ControllerSupport.Instance.OnConfirmActionEvent();
 	}
 
+	// Driving a harvester with 3 fuel, 300 units from the found mill (0.012 a unit, 3.6 in all): picking
+	// the mill is refused for low fuel, and the harvester keeps its fuel.
+	[Fact]
+	public void HarvesterShortOfFuelIsNotTakenToAPoint()
+	{
+		GameScene.Open();
+		PhysiologyTests.Body();
+		GUIMap map = Map();
+		SceneData.Set(ControllerSupport.Instance, "m_bActive", true);
+		GameScene.Player.transform.position = new Vector3(290f, 0f, 0f);
+		GameScene.Frames(90);
+		GameScene.Player.transform.position = Vector3.zero;
+		Machines.Driving();
+		var dashboard = GameScene.Fill(Machines.Asleep<GUIHarvester>());
+		SceneData.Set(dashboard, "m_Grains", new[] { new GameObject("Grain1"), new GameObject("Grain2"), new GameObject("Grain3") });
+		var go = GameScene.Asleep("Harvester");
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<SubmersionChecker>();
+		var harvester = go.AddComponent<Harvester>();
+		Machines.Wire(harvester);
+		GameScene.Child(go, "Launcher").AddComponent<ItemStackLauncher>();
+		SceneData.Set(harvester, "m_GrainSacks", new[] { GameScene.Child(go, "Sack") });
+		SceneData.Set(harvester, "m_fTransmissions", new[] { -1f, 1f, 2f });
+		foreach (string bins in new[] { "_itemContainerTransforms", "_processedContainerTransforms" })
+			SceneData.Set(harvester, bins, new System.Collections.Generic.List<Transform> { GameScene.Child(go, bins + "1").transform, GameScene.Child(go, bins + "2").transform, GameScene.Child(go, bins + "3").transform });
+		foreach (string audio in new[] { "Engine", "Additional", "Threshing" })
+			GameScene.Child((GameObject)SceneData.Get(harvester, "m_MainAudio"), audio).AddComponent<AudioSource>();
+		go.SetActive(true);
+		GameScene.Frames(2);
+		GameScene.Player.OnInteraction(new Interaction("Drive", typeof(HarvesterDrivingActivity), go));
+		harvester.UseFuel(harvester.GetFuel() - 3f);
+		map.Open();
+		Pick(map, "Mill");
+		Assert.Equal(LocalizedTexts.Get("FastTravel_LowFuel"), GameScene.Said);
+		ControllerSupport.Instance.OnConfirmActionEvent();
+		Assert.False(map.IsFastTravelling());
+		Assert.InRange(harvester.GetFuel(), 2.9f, 3f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// Walking by two fast-travel points finds them; picking one on the map and confirming takes the player
 	// there on foot: time passes by distance / speed x time scale, then the map closes. A found marker
 	// with no point in the FastTravelSystem logs its error, and nothing moves.
