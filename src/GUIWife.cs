@@ -104,7 +104,7 @@ public class GUIWife : GUIWindow
                 // Copies each switch into its task by the same index used when the rows were
                 // spawned.
                 for (int i = 0; i < currentWife.GetTasksForWife.Length; i++)
-                    currentWife.GetTasksForWife[i].SetIsTaskActivated = _content.GetChild(i).GetComponentInChildren<Michsky.UI.Dark.SwitchManager>().isOn;
+                    currentWife.GetTasksForWife[i].SetIsTaskActivated = _content.GetChild(i).GetComponentInChildren<Michsky.UI.Dark.SwitchManager>(true).isOn;
             }
         }      
 

@@ -197,4 +197,41 @@ public class NpcTests
 		Assert.Equal(before - 25, npc.PlayerRelations);
 		Assert.Equal(AINPC.PlayerRelationsLevel.Friendly, npc.GetPlayerRelationsLevel());
 	}
+
+	// The wife's task window as the game's windows hold it, with the row prefab it makes a row of for
+	// each task: icon, name and on/off switch.
+	static GUIWife WifeWindow()
+	{
+		var row = SceneData.CreatePrefab("TaskRow");
+		GameScene.UIChild(row, "Icon").AddComponent<Image>();
+		GameScene.UIChild(row, "TaskName").AddComponent<TextMeshProUGUI>();
+		GameScene.UIChild(row, "Switch").AddComponent<Michsky.UI.Dark.SwitchManager>();
+		row.AddComponent<ControllerNavigationElement>();
+		var window = GameScene.Asleep<GUIWife>();
+		SceneData.Set(window, "_content", GameScene.UIChild(window.gameObject, "Content").transform);
+		SceneData.Set(window, "_guiTaskPrefab", row);
+		GameScene.Fill(window);
+		window.gameObject.AddComponent<ControllerNavigation>();
+		((Component)SceneData.Get(window, "_backButton")).gameObject.AddComponent<ControllerNavigationElement>();
+		window.StartInit();
+		return window;
+	}
+
+	// A task switched off in the wife's window is off once the window is closed.
+	[Fact]
+	public void WifeWindowSwitchesATaskOff()
+	{
+		GameScene.Open();
+		AINPC wife = Villager("Maria_PGR");
+		wife.gameObject.SetActive(true);
+		Household(wife, GameScene.Kind("Fuel"));
+		GameScene.Frames(2);
+		wife.MakeWife();
+		GUIWife window = WifeWindow();
+		window.Open();
+		window.GetComponentInChildren<Michsky.UI.Dark.SwitchManager>().isOn = false;
+		window.Close();
+		Assert.False(wife.GetTasksForWife[0].GetIsTaskActivated);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
