@@ -24,6 +24,7 @@ public class GUIWife : GUIWindow
     private Color m_cDefaultColor = Color.gray;
 
     private bool _setupDone = false;
+    private AINPC _setupWife;
     private Color _basicBackgroundColor = Color.black;
 
     public override void StartInit()
@@ -37,9 +38,13 @@ public class GUIWife : GUIWindow
     {
         base.Open();
 
-        if(_setupDone == false)
+        // Rows are built for the current wife; a different wife gets her own rows in their place.
+        if(_setupDone == false || _setupWife != WifeManager.Instance.GetCurrentWife)
         {
             _setupDone = true;
+            _setupWife = WifeManager.Instance.GetCurrentWife;
+            for (int i = _content.childCount - 1; i >= 0; i--)
+                DestroyImmediate(_content.GetChild(i).gameObject);
             SetupTasks();
             // Samples the colour of the first row's label before any open recolours it, so later
             // opens can restore it; assumes the wife has at least one task.
@@ -124,8 +129,8 @@ public class GUIWife : GUIWindow
     }
 
     /// <summary>
-    /// Runs once per window lifetime; rows are never rebuilt, so a change of wife after the first
-    /// open still shows the old task list.
+    /// Runs on the first open and again when the current wife has changed, after the old rows are
+    /// removed.
     /// </summary>
     private void SetupTasks()
     {

@@ -234,4 +234,34 @@ public class NpcTests
 		Assert.False(wife.GetTasksForWife[0].GetIsTaskActivated);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// The wife's task window, opened for one wife and again after the player has married another with
+	// more tasks, shows the new wife's tasks: a row each, and a row switched off switches off her task.
+	[Fact]
+	public void WifeWindowFollowsANewWife()
+	{
+		GameScene.Open();
+		AINPC first = Villager("Maria_PGR"), second = Villager("Ann_Fruit");
+		first.gameObject.SetActive(true);
+		second.gameObject.SetActive(true);
+		Household(first, GameScene.Kind("Fuel"));
+		SceneData.Set(NPCDelayedBuffer.Instance, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = first.gameObject, NPCName = "Maria" }, new NPCDelayedBuffer.NPCByString { NPCGO = second.gameObject, NPCName = "Ann" } });
+		var tasks = new[] { new GameObject("Task1").AddComponent<FuelPantryTask>(), new GameObject("Task2").AddComponent<FuelPantryTask>() };
+		SceneData.Set(second, "_tasksForWife", tasks);
+		GameScene.Frames(2);
+		GUIWife window = WifeWindow();
+
+		first.MakeWife();
+		window.Open();
+		window.Close();
+		second.MakeWife();
+		window.Open();
+		var switches = window.GetComponentsInChildren<Michsky.UI.Dark.SwitchManager>();
+		Assert.Equal(2, switches.Length);
+		switches[1].isOn = false;
+		window.Close();
+		Assert.True(tasks[0].GetIsTaskActivated);
+		Assert.False(tasks[1].GetIsTaskActivated);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
