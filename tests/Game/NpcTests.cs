@@ -197,4 +197,71 @@ public class NpcTests
 		Assert.Equal(before - 25, npc.PlayerRelations);
 		Assert.Equal(AINPC.PlayerRelationsLevel.Friendly, npc.GetPlayerRelationsLevel());
 	}
+
+	// The wife's task window as the game's windows hold it, with the row prefab it makes a row of for
+	// each task: icon, name and on/off switch.
+	static GUIWife WifeWindow()
+	{
+		var row = SceneData.CreatePrefab("TaskRow");
+		GameScene.UIChild(row, "Icon").AddComponent<Image>();
+		GameScene.UIChild(row, "TaskName").AddComponent<TextMeshProUGUI>();
+		GameScene.UIChild(row, "Switch").AddComponent<Michsky.UI.Dark.SwitchManager>();
+		row.AddComponent<ControllerNavigationElement>();
+		var window = GameScene.Asleep<GUIWife>();
+		SceneData.Set(window, "_content", GameScene.UIChild(window.gameObject, "Content").transform);
+		SceneData.Set(window, "_guiTaskPrefab", row);
+		GameScene.Fill(window);
+		window.gameObject.AddComponent<ControllerNavigation>();
+		((Component)SceneData.Get(window, "_backButton")).gameObject.AddComponent<ControllerNavigationElement>();
+		window.StartInit();
+		return window;
+	}
+
+	// A task switched off in the wife's window is off once the window is closed.
+	[Fact]
+	public void WifeWindowSwitchesATaskOff()
+	{
+		GameScene.Open();
+		AINPC wife = Villager("Maria_PGR");
+		wife.gameObject.SetActive(true);
+		Household(wife, GameScene.Kind("Fuel"));
+		GameScene.Frames(2);
+		wife.MakeWife();
+		GUIWife window = WifeWindow();
+		window.Open();
+		window.GetComponentInChildren<Michsky.UI.Dark.SwitchManager>().isOn = false;
+		window.Close();
+		Assert.False(wife.GetTasksForWife[0].GetIsTaskActivated);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// The wife's task window, opened for one wife and again after the player has married another with
+	// more tasks, shows the new wife's tasks: a row each, and a row switched off switches off her task.
+	[Fact]
+	public void WifeWindowFollowsANewWife()
+	{
+		GameScene.Open();
+		AINPC first = Villager("Maria_PGR"), second = Villager("Ann_Fruit");
+		first.gameObject.SetActive(true);
+		second.gameObject.SetActive(true);
+		Household(first, GameScene.Kind("Fuel"));
+		SceneData.Set(NPCDelayedBuffer.Instance, "_listOfNPCs", new[] { new NPCDelayedBuffer.NPCByString { NPCGO = first.gameObject, NPCName = "Maria" }, new NPCDelayedBuffer.NPCByString { NPCGO = second.gameObject, NPCName = "Ann" } });
+		var tasks = new[] { new GameObject("Task1").AddComponent<FuelPantryTask>(), new GameObject("Task2").AddComponent<FuelPantryTask>() };
+		SceneData.Set(second, "_tasksForWife", tasks);
+		GameScene.Frames(2);
+		GUIWife window = WifeWindow();
+
+		first.MakeWife();
+		window.Open();
+		window.Close();
+		second.MakeWife();
+		window.Open();
+		var switches = window.GetComponentsInChildren<Michsky.UI.Dark.SwitchManager>();
+		Assert.Equal(2, switches.Length);
+		switches[1].isOn = false;
+		window.Close();
+		Assert.True(tasks[0].GetIsTaskActivated);
+		Assert.False(tasks[1].GetIsTaskActivated);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
