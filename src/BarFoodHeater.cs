@@ -53,6 +53,7 @@ public class BarFoodHeater : MonoBehaviour, IInteractive, ITimeHasChangedListene
             m_Stove.OnFireStartedEvent -= PostLoad;
             m_Stove.OnFireEndedEvent -= PostLoad;
         }
+        TimeController.Instance.UnsubscribeTimeHasChangedListener(this);
     }
 
     public void GetInteractions(List<Interaction> list)

@@ -87,6 +87,30 @@ public class BarTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A food heater on its stove, with a portion on a burning fire, is taken away; time passing after
+	// that heats nothing.
+	[Fact]
+	public void HeaterTakenAwayNoLongerHeats()
+	{
+		GameScene.Open();
+		var go = new GameObject("BarFoodHeater");
+		go.SetActive(false);
+		var stove = go.AddComponent<Stove>();
+		var heater = go.AddComponent<BarFoodHeater>();
+		SceneData.Set(heater, "m_BigPot", GameScene.Child(go, "BigPot"));
+		SceneData.Set(heater, "m_psBigPotSteamFX", GameScene.Child(go, "Steam").AddComponent<ParticleSystem>());
+		go.SetActive(true);
+		GameScene.Frames(1);
+		stove.OnStarted();
+		stove.AddFuel(4f);
+		heater.AddPortion(GameScene.Kind("Stew"));
+		Object.Destroy(go);
+		GameScene.Time.SetTimePassMode(TimePassMode.Normal);
+		GameScene.Frames(30);
+		Assert.Equal(0f, heater.GetProgress());
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// An order tray as its prefab holds it: one spot each for food, drink and smokes.
 	static BarOrderTray Tray()
 	{
