@@ -112,6 +112,11 @@ public class Stove : MonoBehaviour, ITimeHasChangedListener {
         //set correct fire visuals
         RefreshVisuals();
     }
+
+    void OnDestroy()
+    {
+        TimeController.Instance.UnsubscribeTimeHasChangedListener(this);
+    }
 	
 	// Update is called once per frame
 	void Update ()

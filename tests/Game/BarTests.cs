@@ -88,7 +88,7 @@ public class BarTests
 	}
 
 	// A food heater on its stove, with a portion on a burning fire, is taken away; time passing after
-	// that heats nothing.
+	// that heats nothing and burns no fuel.
 	[Fact]
 	public void HeaterTakenAwayNoLongerHeats()
 	{
@@ -108,6 +108,7 @@ public class BarTests
 		GameScene.Time.SetTimePassMode(TimePassMode.Normal);
 		GameScene.Frames(30);
 		Assert.Equal(0f, heater.GetProgress());
+		Assert.Equal(4f * 15f * 60f, stove.GetBurnTime);
 		Assert.Empty(Engine.Exceptions);
 	}
 
