@@ -52,7 +52,7 @@ public class ForcedSleepingActivity : Activity, ITimeHasChangedListener
         speak.Speak("ForcedSleep_" + UnityEngine.Random.Range(1, 4));
 
         GUIPhysiology guiPhys = GUIManager.Instance.GUIPhysiology;
-        // Handler is removed in EndActivity only if sleep actually began.
+        // Handler is removed in EndActivity, whether or not sleep began.
         guiPhys.OnFullBlackout += OnFullBlackout;
     }
 
@@ -85,11 +85,10 @@ public class ForcedSleepingActivity : Activity, ITimeHasChangedListener
             Rigidbody.isKinematic = false;
 
             m_bWentSleeping = false;
-
-            GUIPhysiology guiPhys = GUIManager.Instance.GUIPhysiology;
-            guiPhys.OnFullBlackout -= OnFullBlackout;
         }
 
+        GUIPhysiology guiPhys = GUIManager.Instance.GUIPhysiology;
+        guiPhys.OnFullBlackout -= OnFullBlackout;
 
         Destroy(this);
     }

@@ -104,4 +104,23 @@ public class PhysiologyTests
 		Assert.True(body.Energy > energy);
 		Assert.Empty(Engine.Exceptions);
 	}
+
+	// Sleep forced where the player stands ends (as a reset or death ends it) before the screen is
+	// fully black; the blackout coming after that puts no one to sleep.
+	[Fact]
+	public void ForcedSleepEndedBeforeTheBlackoutStaysAwake()
+	{
+		GameScene.Open();
+		Physiology body = Body();
+		var bars = new GameObject("PhysiologyAndHealth");
+		bars.SetActive(false);
+		SceneData.Set(bars.AddComponent<GUIPhysiology>(), "m_DreamHints", new TextMeshProUGUI[0]);
+		SceneData.Set(GUIManager.Instance, "_guiPhysiologyAndHealth", bars);
+		body.ForceSleepHereAndNow();
+		GameScene.Player.CurrentActivity.EndActivity();
+		GameScene.Frames(1);
+		GUIManager.Instance.GUIPhysiology.OnFullBlackout?.Invoke();
+		Assert.Equal(TimePassMode.Normal, GameScene.Time.TimePassMode);
+		Assert.Empty(Engine.Exceptions);
+	}
 }
