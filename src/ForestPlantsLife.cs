@@ -44,6 +44,8 @@ public class ForestPlantsLife : MonoBehaviour
     /// Rays are cast down from 1000 above Center, so the terrain must lie below that height.
     /// </summary>
     private const float y = 1000;
+    // Random tries for a free spot before a plant is given up.
+    private const int triesPerPlant = 10;
 
     private void Awake()
     {
@@ -108,13 +110,13 @@ public class ForestPlantsLife : MonoBehaviour
     }
     /// <summary>
     /// Spacing is checked only on X and Z, against every plant spawned so far. If the box is too
-    /// full for the distance, this loop never ends.
+    /// full for the distance to give a free spot in triesPerPlant tries, null is returned.
     /// </summary>
     public GameObject SpawnPlant(GameObject plantForSpawn, float distance)
     {
         bool isInNearPlant = true;
         Vector3 tmpVector= Vector3.zero;
-        while (isInNearPlant)
+        for (int t = 0; isInNearPlant && t < triesPerPlant; t++)
         {
             float x = Random.Range(-Size.x / 2, Size.x / 2);
             float z = Random.Range(-Size.z / 2, Size.z / 2);
@@ -131,6 +133,8 @@ public class ForestPlantsLife : MonoBehaviour
                 }
             }
         }
+        if (isInNearPlant)
+            return null;
         int layerTerrain = LayerMask.GetMask("Terrain");
         // Returns null when no Terrain lies below the chosen point.
         if (Physics.Raycast(new Ray(tmpVector, Vector3.down), out RaycastHit hit, Mathf.Infinity, layerTerrain))

@@ -122,6 +122,23 @@ public class ForagingTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// The forest's spawn box at its default size, with a plant already standing in it: a tree that
+	// wants 5 m of room finds no spot, and the spawn gives up instead of searching for ever.
+	[Fact]
+	public void AFullForestSpawnsNoMoreTrees()
+	{
+		GameScene.Open();
+		var forest = new GameObject("Forest");
+		forest.SetActive(false);
+		var life = forest.AddComponent<ForestPlantsLife>();
+		life.Center = forest.transform;
+		life.PlantsList.Add(GameScene.Child(forest, "Bush"));
+		var spawn = System.Threading.Tasks.Task.Run(() => life.SpawnPlant(SceneData.CreatePrefab("Tree"), 5f));
+		Assert.True(spawn.Wait(TimeSpan.FromSeconds(10)));
+		Assert.Null(spawn.Result);
+		Assert.Single(life.PlantsList);
+	}
+
 	public static BiomCellScriptableObject Biom(string name, params (TimePeriodPreset.Season season, GameObject prefab)[] goods)
 	{
 		var biom = SceneData.CreateAsset<BiomCellScriptableObject>(name, b =>
