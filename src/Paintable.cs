@@ -573,7 +573,17 @@ public class Paintable : MonoBehaviour, ISaveObject
 
     public virtual void PostLoad()
     {
-       
+        // Apply loaded now. In case if there is no fliip/wallind and stutff, we dont' even need to 
+        // apply wallpapers flooring etc - since mode will return to a cleared state
+        // Paint goes first, as flooring and wallpaper kept in a save were laid over it; ApplyNow
+        // clears their names, so they are kept across it.
+        string sFlooringMatName = m_sFlooringMatName;
+        string sWallpaperMatName = m_sWallpaperMatName;
+        if(CurrentMode != PaintMode.Clear)
+            ApplyNow();
+        m_sFlooringMatName = sFlooringMatName;
+        m_sWallpaperMatName = sWallpaperMatName;
+
         // Floor, wallpaper and roof are restored only when that DLC is present; their names are
         // still kept.
         if(DLCManager.Instance.IsDLCAvailable( DLCManager.DLCID.DLC_1_PimpMyCottage ) ) // We dont' need to slow down the game is there is no DLC
@@ -618,14 +628,13 @@ public class Paintable : MonoBehaviour, ISaveObject
                 else
                 {
                     ApplyRoofing(mat);
+
+                    // The roof is the original that paint goes over, so the loaded paint goes on
+                    // it again.
+                    if(CurrentMode != PaintMode.Clear)
+                        ApplyNow();
                 }
             }
         }
-        
-
-        // Apply loaded now. In case if there is no fliip/wallind and stutff, we dont' even need to 
-        // apply wallpapers flooring etc - since mode will return to a cleared state
-        if(CurrentMode != PaintMode.Clear)
-            ApplyNow();
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -56,6 +57,51 @@ public class BuildingTests
 			Assert.True(paintable.Paint(Paintable.PaintMode.Red));
 		Assert.Equal(Paintable.PaintMode.Red, paintable.CurrentMode);
 		Assert.Empty(Engine.Exceptions);
+	}
+
+	// With the cottage add-on owned (the test's own call to the store), a floor painted red and then
+	// given oak flooring is saved; the floor loaded from that save shows the oak over the paint and
+	// saves it again.
+	[Fact]
+	public void FlooringOverPaintIsLoadedBack()
+	{
+		GameScene.Open();
+		var dlc = GameScene.Asleep<DLCManager>();
+		SceneData.Set(dlc, "m_SteamManager", Object.FindObjectOfType<SteamManager>());
+		SceneData.Set(dlc, "m_iDLCAppID_PimpMyCottage", 1);
+		SteamApps.SetDlcOwnedForTests(new AppId_t(1), true);
+		try
+		{
+			dlc.gameObject.SetActive(true);
+		}
+		finally
+		{
+			SteamApps.SetDlcOwnedForTests(new AppId_t(1), false);
+		}
+		var oak = new Material((Shader)null) { name = "Oak" };
+		Engine.RegisterResource("FloorsWallpapers/Oak", oak);
+		Paintable floor = Floor(), loaded = Floor();
+		for (int i = 0; i < 3; i++)
+			floor.Paint(Paintable.PaintMode.Red);
+		floor.ApplyFlooring(oak);
+
+		loaded.ReadAdditionaInfoFromSave(floor.GiveAdditionalInfoSave());
+		loaded.PostLoad();
+		Assert.Same(oak, loaded.GetRenderers[0].sharedMaterial);
+		Assert.Equal(floor.GiveAdditionalInfoSave(), loaded.GiveAdditionalInfoSave());
+	}
+
+	// A floor of planks that takes flooring on its one material.
+	static Paintable Floor()
+	{
+		var go = new GameObject("Floor");
+		go.SetActive(false);
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Planks" };
+		var floor = go.AddComponent<Paintable>();
+		SceneData.Set(floor, "m_bSupportFlooring", true);
+		SceneData.Set(floor, "m_Flooring_MatIDs", new[] { 0 });
+		go.SetActive(true);
+		return floor;
 	}
 
 	// A player's building still in scaffolding and with no repair pieces is saved with the rest and
