@@ -224,6 +224,65 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// A horse standing just ahead of a manure spreader, hitched by the spreader's Connect, driven
+	// forward at the first step with the strafe-right key held: the horse is sent to the right.
+	[Fact]
+	public void ManureSpreaderDrivenForwardTurnsWhenSteered()
+	{
+		GameScene.Open();
+		Machines.Driving();
+		var go = GameScene.Asleep("ManureSpreader");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper) })
+			Machines.Wire(go.AddComponent(type));
+		var spreader = go.AddComponent<ManureSpreader>();
+		Machines.Wire(spreader);
+		go.SetActive(true);
+		var animal = HorseAhead(spreader, "m_tConnectionCheckPoint", "m_StripeHangeCurve", "m_StripeBendCurve");
+
+		var interactions = new List<Interaction>();
+		spreader.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
+		interactions.Clear();
+		spreader.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Use"));
+		ControllerSupport.Instance.OnUpActionEvent();
+		Input.PressKey(KeyCode.D);
+		GameScene.Frames(60);
+		Assert.True(animal.MoveDirection.x > 0.1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	// A horse with its collar (its own AI left asleep), 1.5 ahead of the machine's connection check
+	// point, the stripes the machine draws to it, and the cart driving preset the game's resources
+	// hold, which horse-drawn machines drive with.
+	static MalbersAnimations.Controller.MAnimal HorseAhead(Component machine, string checkPoint, params string[] curves)
+	{
+		GameScene.Player.ActivityPresetsByActivityType[typeof(CartDrivingActivity)] = SceneData.CreateAsset<CartDrivingActivityPreset>("Driving cart preset", p =>
+		{
+			SceneData.Set(p, "m_acSpeedUpClips", new AudioClip[1]);
+			SceneData.Set(p, "m_acSpeedDownClips", new AudioClip[1]);
+		});
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var horse = GameScene.Asleep("Horse");
+		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
+		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
+		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
+		var collar = GameScene.Child(horse, "HorseCollar");
+		GameScene.Child(collar, "Connection_L");
+		GameScene.Child(collar, "Connection_R");
+		horse.transform.position = ((Transform)SceneData.Get(machine, checkPoint)).position + Vector3.forward * 1.5f;
+		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
+			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
+				GameScene.Child(((Transform)SceneData.Get(machine, side)).gameObject, point);
+		foreach (string curve in curves)
+			SceneData.Set(machine, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		return animal;
+	}
+
 	// A cart with a stack of four places for the given kind, a shop with that stock, and the windows
 	// that selling from the cart opens.
 	static (Cart, DynamicItemStack, Shop, GUIShop, GUICart) CartAtShop(ItemData kind, Ingredient[] stock)
