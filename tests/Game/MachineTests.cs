@@ -253,6 +253,36 @@ public class MachineTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	// The same with a horse-drawn mower: the horse is sent to the right.
+	[Fact]
+	public void MowerDrivenForwardTurnsWhenSteered()
+	{
+		GameScene.Open();
+		Machines.Driving();
+		Machines.Asleep<SeasonFoodManager>();
+		new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
+		var go = GameScene.Asleep("Mower");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper) })
+			Machines.Wire(go.AddComponent(type));
+		var mower = go.AddComponent<Mower>();
+		Machines.Wire(mower);
+		go.SetActive(true);
+		var animal = HorseAhead(mower, "m_tConnectionCheckPoint", "m_StripeHangeCurve", "m_StripeBendCurve");
+
+		var interactions = new List<Interaction>();
+		mower.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
+		interactions.Clear();
+		mower.GetInteractions(interactions);
+		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Use"));
+		ControllerSupport.Instance.OnUpActionEvent();
+		Input.PressKey(KeyCode.D);
+		GameScene.Frames(60);
+		Assert.True(animal.MoveDirection.x > 0.1f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	// A horse with its collar (its own AI left asleep), 1.5 ahead of the machine's connection check
 	// point, the stripes the machine draws to it, and the cart driving preset the game's resources
 	// hold, which horse-drawn machines drive with.
