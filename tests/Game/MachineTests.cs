@@ -228,22 +228,7 @@ public class MachineTests
 		GameScene.Open();
 		var (cart, _, _, _, _) = CartAtShop(GameScene.Kind("Potato"), new Ingredient[0]);
 		Machines.Driving();
-		var states = GameScene.Asleep("KazioStates");
-		states.AddComponent<CharacterState_LeadingHorse>();
-		states.AddComponent<KazioStates>();
-		states.SetActive(true);
-		var horse = GameScene.Asleep("Horse");
-		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
-		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
-		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
-		var collar = GameScene.Child(horse, "HorseCollar");
-		GameScene.Child(collar, "Connection_L");
-		GameScene.Child(collar, "Connection_R");
-		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
-			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
-				GameScene.Child(((Transform)SceneData.Get(cart, side)).gameObject, point);
-		foreach (string curve in new[] { "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight" })
-			SceneData.Set(cart, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		var (animal, ai) = Machines.Horse(cart, Vector3.zero, "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight");
 		cart.SetupHorse(ai);
 
 		GameScene.Player.OnInteraction(new Interaction("Use", typeof(CartDrivingActivity), cart.gameObject));
@@ -261,25 +246,7 @@ public class MachineTests
 	{
 		GameScene.Open();
 		Machines.Driving();
-		var go = GameScene.Asleep("ManureSpreader");
-		go.AddComponent<Rigidbody>();
-		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper) })
-			Machines.Wire(go.AddComponent(type));
-		var spreader = go.AddComponent<ManureSpreader>();
-		Machines.Wire(spreader);
-		go.SetActive(true);
-		var animal = HorseAhead(spreader, "m_tConnectionCheckPoint", "m_StripeHangeCurve", "m_StripeBendCurve");
-
-		var interactions = new List<Interaction>();
-		spreader.GetInteractions(interactions);
-		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
-		interactions.Clear();
-		spreader.GetInteractions(interactions);
-		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Use"));
-		ControllerSupport.Instance.OnUpActionEvent();
-		Input.PressKey(KeyCode.D);
-		GameScene.Frames(60);
-		Assert.True(animal.MoveDirection.x > 0.1f);
+		Assert.True(HitchAndSteerRight<ManureSpreader>("ManureSpreader").MoveDirection.x > 0.1f);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -291,55 +258,40 @@ public class MachineTests
 		Machines.Driving();
 		Machines.Asleep<SeasonFoodManager>();
 		new GameObject("VehiclesManager").AddComponent<VehiclesManager>();
-		var go = GameScene.Asleep("Mower");
-		go.AddComponent<Rigidbody>();
-		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper) })
-			Machines.Wire(go.AddComponent(type));
-		var mower = go.AddComponent<Mower>();
-		Machines.Wire(mower);
-		go.SetActive(true);
-		var animal = HorseAhead(mower, "m_tConnectionCheckPoint", "m_StripeHangeCurve", "m_StripeBendCurve");
-
-		var interactions = new List<Interaction>();
-		mower.GetInteractions(interactions);
-		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Connect"));
-		interactions.Clear();
-		mower.GetInteractions(interactions);
-		GameScene.Player.OnInteraction(interactions.Find(i => i.Name == "Use"));
-		ControllerSupport.Instance.OnUpActionEvent();
-		Input.PressKey(KeyCode.D);
-		GameScene.Frames(60);
-		Assert.True(animal.MoveDirection.x > 0.1f);
+		Assert.True(HitchAndSteerRight<Mower>("Mower").MoveDirection.x > 0.1f);
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// A horse with its collar (its own AI left asleep), 1.5 ahead of the machine's connection check
-	// point, the stripes the machine draws to it, and the cart driving preset the game's resources
-	// hold, which horse-drawn machines drive with.
-	static MalbersAnimations.Controller.MAnimal HorseAhead(Component machine, string checkPoint, params string[] curves)
+	// A horse-drawn machine with a horse 1.5 ahead of its connection check point and the cart
+	// driving preset the game's resources hold, which horse-drawn machines drive with; the horse is
+	// hitched by the machine's Connect, and the machine is used and driven forward at the first
+	// step with the strafe-right key held for a second.
+	static MalbersAnimations.Controller.MAnimal HitchAndSteerRight<T>(string name) where T : Component, IInteractive
 	{
 		GameScene.Player.ActivityPresetsByActivityType[typeof(CartDrivingActivity)] = SceneData.CreateAsset<CartDrivingActivityPreset>("Driving cart preset", p =>
 		{
 			SceneData.Set(p, "m_acSpeedUpClips", new AudioClip[1]);
 			SceneData.Set(p, "m_acSpeedDownClips", new AudioClip[1]);
 		});
-		var states = GameScene.Asleep("KazioStates");
-		states.AddComponent<CharacterState_LeadingHorse>();
-		states.AddComponent<KazioStates>();
-		states.SetActive(true);
-		var horse = GameScene.Asleep("Horse");
-		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
-		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
-		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
-		var collar = GameScene.Child(horse, "HorseCollar");
-		GameScene.Child(collar, "Connection_L");
-		GameScene.Child(collar, "Connection_R");
-		horse.transform.position = ((Transform)SceneData.Get(machine, checkPoint)).position + Vector3.forward * 1.5f;
-		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
-			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
-				GameScene.Child(((Transform)SceneData.Get(machine, side)).gameObject, point);
-		foreach (string curve in curves)
-			SceneData.Set(machine, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		var go = GameScene.Asleep(name);
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper) })
+			Machines.Wire(go.AddComponent(type));
+		var machine = go.AddComponent<T>();
+		Machines.Wire(machine);
+		go.SetActive(true);
+		var ahead = ((Transform)SceneData.Get(machine, "m_tConnectionCheckPoint")).position + Vector3.forward * 1.5f;
+		var (animal, _) = Machines.Horse(machine, ahead, "m_StripeHangeCurve", "m_StripeBendCurve");
+
+		foreach (string use in new[] { "Connect", "Use" })
+		{
+			var interactions = new List<Interaction>();
+			machine.GetInteractions(interactions);
+			GameScene.Player.OnInteraction(interactions.Find(i => i.Name == use));
+		}
+		ControllerSupport.Instance.OnUpActionEvent();
+		Input.PressKey(KeyCode.D);
+		GameScene.Frames(60);
 		return animal;
 	}
 
@@ -347,13 +299,8 @@ public class MachineTests
 	// that selling from the cart opens.
 	static (Cart, DynamicItemStack, Shop, GUIShop, GUICart) CartAtShop(ItemData kind, Ingredient[] stock)
 	{
-		var go = GameScene.Asleep("Cart");
-		go.AddComponent<Rigidbody>();
-		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
-			Machines.Wire(go.AddComponent(type));
-		var cart = go.AddComponent<Cart>();
-		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
-		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
+		var cart = Machines.Cart();
+		var go = cart.gameObject;
 		SceneData.Set(cart, "m_LoadZone", GameScene.Child(go, "LoadZone").AddComponent<HelperZone>());
 		var stackObject = GameScene.Child(go, "Stack");
 		for (int i = 0; i < 4; i++)
@@ -577,6 +524,43 @@ static class Machines
 
 	// What driving a tractor reaches besides: its dashboard, the inventory window, the player's
 	// IK, and the first-person view chosen.
+	// A hand-pulled cart with its two front wheels, asleep and not yet wired.
+	public static Cart Cart()
+	{
+		var go = GameScene.Asleep("Cart");
+		go.AddComponent<Rigidbody>();
+		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
+			Wire(go.AddComponent(type));
+		var cart = go.AddComponent<Cart>();
+		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
+		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
+		return cart;
+	}
+
+	// A horse with its collar (its own AI left asleep) standing at a place, the player's states
+	// for leading it, and the stripes and curves that a horse-drawn machine draws to it.
+	public static (MalbersAnimations.Controller.MAnimal, AIHorseV2_0) Horse(Component machine, Vector3 position, params string[] curves)
+	{
+		var states = GameScene.Asleep("KazioStates");
+		states.AddComponent<CharacterState_LeadingHorse>();
+		states.AddComponent<KazioStates>();
+		states.SetActive(true);
+		var horse = GameScene.Asleep("Horse");
+		horse.transform.position = position;
+		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
+		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
+		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
+		var collar = GameScene.Child(horse, "HorseCollar");
+		GameScene.Child(collar, "Connection_L");
+		GameScene.Child(collar, "Connection_R");
+		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
+			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
+				GameScene.Child(((Transform)SceneData.Get(machine, side)).gameObject, point);
+		foreach (string curve in curves)
+			SceneData.Set(machine, curve, new AnimationCurve(new Keyframe(0f, 0f)));
+		return (animal, ai);
+	}
+
 	public static void Driving()
 	{
 		var dashboard = Asleep<GUITractor>();

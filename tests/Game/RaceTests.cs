@@ -85,7 +85,11 @@ public class RaceTests
 		SceneData.Set(gate, "m_iSpeedID", 2);
 		go.SetActive(true);
 		race.Init();
-		var (cart, animal) = HorseCart();
+		var cart = Machines.Cart();
+		Machines.Wire(cart);
+		cart.gameObject.SetActive(true);
+		var (animal, ai) = Machines.Horse(cart, new Vector3(0f, 0f, 1.9f), "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight");
+		cart.SetupHorse(ai);
 
 		var racer = GameScene.Child(cart.gameObject, "Racer").AddComponent<RaceAIHorseCart>();
 		racer.Init(race);
@@ -94,40 +98,6 @@ public class RaceTests
 		GameScene.Frames(10);
 		Assert.True(animal.MoveDirection.x > 0.1f);
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	// A cart at the origin facing along z, a horse hitched to it (its own AI, which the hitch turns
-	// off, left asleep).
-	static (Cart, MalbersAnimations.Controller.MAnimal) HorseCart()
-	{
-		var states = GameScene.Asleep("KazioStates");
-		states.AddComponent<CharacterState_LeadingHorse>();
-		states.AddComponent<KazioStates>();
-		states.SetActive(true);
-		var go = GameScene.Asleep("Cart");
-		go.AddComponent<Rigidbody>();
-		foreach (var type in new[] { typeof(VehicleConnectionLimitter), typeof(WheelDriftHelper), typeof(AudioTires), typeof(HandPulledVehicle) })
-			Machines.Wire(go.AddComponent(type));
-		var cart = go.AddComponent<Cart>();
-		SceneData.Set(cart, "m_WheelColliders", new[] { GameScene.Child(go, "WheelFL").AddComponent<WheelCollider>(), GameScene.Child(go, "WheelFR").AddComponent<WheelCollider>() });
-		SceneData.Set(cart, "m_Wheels", new[] { GameScene.Child(go, "ModelFL").transform, GameScene.Child(go, "ModelFR").transform });
-		Machines.Wire(cart);
-		foreach (string side in new[] { "m_StripeLeft", "m_StripeRight" })
-			foreach (string point in new[] { "Stripe_Horse", "Stripe_Mid" })
-				GameScene.Child(((Transform)SceneData.Get(cart, side)).gameObject, point);
-		foreach (string curve in new[] { "m_StripeHangeCurve", "m_StripeBendCurveLeft", "m_StripeBendCurveRight" })
-			SceneData.Set(cart, curve, new AnimationCurve(new Keyframe(0f, 0f)));
-		go.SetActive(true);
-		var horse = GameScene.Asleep("Horse");
-		horse.transform.position = new Vector3(0f, 0f, 1.9f);
-		var animal = horse.AddComponent<MalbersAnimations.Controller.MAnimal>();
-		var ai = AnimalTests.Body<AIHorseV2_0>(horse, "Horse", new ItemData[0], false);
-		SceneData.Set(ai, "m_ReinsRenderers", new Renderer[0]);
-		var collar = GameScene.Child(horse, "HorseCollar");
-		GameScene.Child(collar, "Connection_L");
-		GameScene.Child(collar, "Connection_R");
-		cart.SetupHorse(ai);
-		return (cart, animal);
 	}
 
 	// The race ground as the scene holds it: the manager with its starter, a tractor race of three
